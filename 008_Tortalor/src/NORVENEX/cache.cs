@@ -1,0 +1,21 @@
+using System.Data.OleDb;
+using System.Data.SqlClient;
+using System.Linq.Expressions;
+
+namespace Tortalor.NORVENEX
+{
+    /// <summary>
+    /// Cache types with no members yet.
+    /// </summary>
+    public class StrongCache
+    {
+    }
+
+    public class WeakCache
+    {
+    }
+
+    public class SmartCache
+    {
+    }
+}

@@ -1,0 +1,10 @@
+namespace Tortalor.Aquilon2.Core
+{
+	public abstract class GlobalConstants 
+	{
+		protected GlobalConstants()
+		{
+		}
+
+	}
+}

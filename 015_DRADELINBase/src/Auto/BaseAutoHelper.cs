@@ -1,0 +1,50 @@
+using DRADELIN.Base.UI;
+using DRADELIN.Base.Common.Selector;
+using DRADELIN.Base.UI2;
+using DRADELIN.Base.Introspection;
+using OBBELOR.Libs.Reflector;
+using DRADELIN.Base.Common.Search;
+using DRADELIN.Base.Observers;
+
+namespace DRADELIN.Base.Auto
+{
+    /// <summary>
+    /// Extension helpers that turn auto-related values into the Russian text shown in the base
+    /// view.
+    /// </summary>
+    public static class BaseAutoHelper
+    {
+      /// <summary>
+      /// Maps each zone-usage state of an observer location to its display label.
+      /// </summary>
+      public static string ToBaseViewRepresentation(this ObserverLocationUsingTerritory usingTerritory)
+      {
+         switch (usingTerritory)
+         {
+            case ObserverLocationUsingTerritory.Unknown:
+               {
+                  return "Неизвестно";
+               }
+            case ObserverLocationUsingTerritory.WasOutside:
+               {
+                  return "Был за зоной";
+               }
+            case ObserverLocationUsingTerritory.WasInside:
+               {
+                  return "Был в зоне";
+               }
+            case ObserverLocationUsingTerritory.Outside:
+               {
+                  return "За зоной";
+               }
+            case ObserverLocationUsingTerritory.Inside:
+               {
+                  return "В зоне";
+               }
+         }
+         // Values without a case, including any added to the enum later, show as an empty string
+         // rather than throwing.
+         return "";
+      }
+    }
+}

@@ -1,0 +1,202 @@
+using OBBELOR.Libs;
+using Tortalor.Aquilon2.Core;
+using Tortalor.WebSite;
+using Net.Tortalor.XL;
+using Newtonsoft.Json;
+using System;
+using System.Collections.Generic;
+using System.Data;
+using DRADELIN.Base.Blocks;
+using DRADELIN.Base.Blocks.Dto;
+using DRADELIN.Base.BlockSettings.Dto;
+using DRADELIN.Base.BlockTasks;
+using DRADELIN.Base.BlockTasks.Dto;
+using DRADELIN.Base.Blocks.OperationalWorks.Dto;
+using DRADELIN.Base.CalcSchemas;
+using DRADELIN.Base.Calculations.BlockInteraction;
+using DRADELIN.Base.Collaterals.CollateralContractLinks.Dto;
+using DRADELIN.Base.Common.Formats;
+using DRADELIN.Base.Common.Transactions;
+using DRADELIN.Base.Common.Utils;
+using DRADELIN.Base.Common.BaseObjects;
+using DRADELIN.Base.Common.BaseObjects.Contracts;
+using DRADELIN.Base.Checks.Dto;
+using DRADELIN.Base.Clients;
+using DRADELIN.Base.Clients.Config;
+using DRADELIN.Base.Clients.Formats;
+using DRADELIN.Base.DepartmentModules.Dto;
+using DRADELIN.Base.Dogovors;
+using DRADELIN.Base.Echo;
+using DRADELIN.Base.Exchange;
+using DRADELIN.Base.Exchange.BankF101;
+using DRADELIN.Base.Exchange.BankF201;
+using DRADELIN.Base.Exchange.BankF201.Transport;
+using DRADELIN.Base.Exchange.BankF401;
+using DRADELIN.Base.Exchange.Kontur;
+using DRADELIN.Base.Exchange.TerminalTransactions;
+using DRADELIN.Base.Finances;
+using DRADELIN.Base.Finances.Contracts.DwhBalanceChanges.Dto;
+using DRADELIN.Base.FinancialPlans.Contracts.Dto;
+using DRADELIN.Base.FinancialPlans.Versions.Dto;
+using DRADELIN.Base.FinVections.Dto;
+using DRADELIN.Base.HistoryPrices;
+using DRADELIN.Base.IntegrationStocks;
+using DRADELIN.Base.IntegrationStocks.Mirerel.Shop;
+using DRADELIN.Base.Interfaces;
+using DRADELIN.Base.Log;
+using DRADELIN.Base.Log.Dto;
+using DRADELIN.Base.Mail.SMSServices;
+using DRADELIN.Base.Mail.SMSServices.Mirerel.Shop;
+using DRADELIN.Base.MailShare;
+using DRADELIN.Base.Modules;
+using DRADELIN.Base.Modules.Audit;
+using DRADELIN.Base.Modules.Audit.Dto;
+using DRADELIN.Base.Modules.DdlObjDataTypeHelper;
+using DRADELIN.Base.Modules.DownloadDataHandler.DataParsers;
+using DRADELIN.Base.Modules.DownloadDataHandler.DataTypes.Dto;
+using DRADELIN.Base.Modules.DtoFactory;
+using DRADELIN.Base.Modules.ExecutionFunctionQueue.Dto;
+using DRADELIN.Base.Modules.Msisdns;
+using DRADELIN.Base.Modules.Msisdns.Config;
+using DRADELIN.Base.Modules.Payment;
+using DRADELIN.Base.Modules.Payment.PigeonHoles.Section;
+using DRADELIN.Base.Money;
+using DRADELIN.Base.NetworkTariffs;
+using DRADELIN.Base.Notify;
+using DRADELIN.Base.Notify.Dto;
+using DRADELIN.Base.OperationParams.Config;
+using DRADELIN.Base.OperationParams.Dto;
+using DRADELIN.Base.OperationParams.Enums;
+using DRADELIN.Base.OperationParams.WebHelpers;
+using DRADELIN.Base.Operations;
+using DRADELIN.Base.OperationsExchange.Dto;
+using DRADELIN.Base.Operations.RequestEditors.Config;
+using DRADELIN.Base.PaymentCategories;
+using DRADELIN.Base.PaymentCategories.Dto;
+using DRADELIN.Base.Persons.Dto;
+using DRADELIN.Base.Printing;
+using DRADELIN.Base.Printing.Config;
+using DRADELIN.Base.Printing.Forms;
+using DRADELIN.Base.PrintTasks;
+using DRADELIN.Base.PrintTasks.Dto;
+using DRADELIN.Base.SchemaParams;
+using DRADELIN.Base.Security;
+using DRADELIN.Base.Smses;
+using DRADELIN.Base.Subscribers;
+using DRADELIN.Base.Subscribers.Dto;
+using DRADELIN.Base.TaskRestriction;
+using DRADELIN.Base.Tasks;
+using DRADELIN.Base.Tasks.Config;
+using DRADELIN.Base.Tasks.Dto;
+using DRADELIN.Base.Tasks.FinMonitoring;
+using DRADELIN.Base.Tasks.History.Skk;
+using DRADELIN.Base.Tasks.Tariff.Config;
+using DRADELIN.Base.TasksExecutionManager;
+using DRADELIN.Base.Translations.DataInfo;
+using DRADELIN.Base.Translations.Dto;
+using DRADELIN.Base.TriggerModules;
+using DRADELIN.Base.UserApplications;
+using DRADELIN.Base.UserApplications.Dto;
+using DRADELIN.Base.UserAttachedProperties.Dto;
+using DRADELIN.Base.UserLogs.Dto;
+using DRADELIN.Base.Users;
+using DRADELIN.Base.Users.Data;
+using DRADELIN.Base.UserSettings;
+using DRADELIN.Base.UserSettings.Config;
+using DRADELIN.Base.UserSettings.Dto;
+using DRADELIN.Base.Utils;
+using DRADELIN.Base.Validation;
+using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.Base;
+using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100;
+using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts;
+using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseObjects;
+using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Checks;
+using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.DebIntegration;
+using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.PaymentAcceptance;
+using DRADELIN.Common.Medo;
+using DRADELIN.Services.Configs;
+using DRADELIN.Validator.Validation;
+
+namespace DRADELIN.Base.Calculations.Processor
+{
+    /// <summary>
+    /// Adds a fine to a contract, or changes the sum and comment of an existing fine. Both paths
+    /// write a line to the contract log.
+    /// </summary>
+    public class AddFine : ValidationProcessor
+    {
+        /// <summary>
+        /// A calculationId above zero edits that charge, and zero or below creates a new incoming
+        /// charge in the contract bill category. The sum is stored as given, with no sign or range
+        /// check. A null comment throws on Trim. When transaction is null, TransactionHelper is
+        /// expected to open its own.
+        /// </summary>
+        public static CalculationInfo Execute(Int64 calculationId, Int64 contractId, double sum, string comment, User currentUser, Dictionary<string, FieldValidResult> fields, IDbTransaction transaction = null)
+        {
+            // Declared outside the lambda so the charge set inside the transaction can be returned
+            // after it.
+            CalculationInfo calculation = null;
+            TransactionHelper.InTransaction(t =>
+            {
+                // The contract is loaded first, so a missing contract aborts before any charge is
+                // read or written.
+                BaseDogovor dogovor = new ContractItemsFactory().GetById(contractId, t);
+                if (dogovor == null) throw new Exception("не удалось получить договор");
+
+                var calculationsFactory = new CalculationItemsFactory();
+                if (calculationId > 0)
+                {
+                    calculation = calculationsFactory.GetById(calculationId, t);
+                    if (calculation == null) throw new Exception("переданное начисление не найдено");
+                    var oldCalcSum = calculation.Sum;
+                    // Passing -1, an empty name and 0 means the edited fine carries no partner
+                    // share.
+                    calculation.SetCalculationSum(sum, -1, "", 0);
+                    calculation.MoneyDescription = comment.Trim();
+                    // UpdateTask gets null rather than t, so the update is not passed the
+                    // surrounding transaction. The discount path passes t instead.
+                    if (calculation.UpdateTask(null))
+                        LogFactory.AppendDogovorLog(dogovor.FilialId, currentUser.ID, dogovor.ID, "Операции с договором", "Изменение штрафа", oldCalcSum + ":" + sum, 0);
+                    else throw new Exception("ошибка обновления штрафа");
+                }
+                else
+                {
+                    ClientInfo client = dogovor.GetClient(t);
+                    var collateral = new Collaterals.CollateralContractLinks.CollateralContractLinkItemsFactory().GetMainCollateralForContract(dogovor.ID, t);
+                    // Passes null as the transaction argument, unlike AddDiscount, which passes t.
+                    // MoneyDirection.In with DogovorBill is what marks this charge as a fine. The
+                    // main collateral of the contract becomes the secondary linked object.
+                    calculation = calculationsFactory.AddCalculation(dogovor.FilialId, dogovor.CompanyId, MoneyDirection.In, "", dogovor, collateral, client, DateTime.Now, false, dogovor.GetUserTypes(), PaysStandartCategories.DogovorBill, "", currentUser.ID, currentUser.FIO, comment.Trim(), "", sum, 0, "", DateTime2.MinSystemDate, DateTime2.MinSystemDate, -1, "", 0, 0, OperationTypes.None, null);
+                    // The log value holds only the new sum. On edit it is "old:new", for example
+                    // 500:750.
+                    LogFactory.AppendDogovorLog(dogovor.FilialId, currentUser.ID, dogovor.ID, "Операции с договором", "Добавление штрафа", sum.ToString(), 0);
+                }
+            }, transaction);
+
+            return calculation;
+        }
+
+
+        /// <summary>
+        /// The form has three fields. txtSumm is validated as Long, so a fractional fine is
+        /// rejected at the form even though Execute takes a double.
+        /// </summary>
+        public override List<FieldValidResult> GetFormFields(string functionName)
+        {
+            return new List<FieldValidResult>()
+            {
+                 new FieldValidResult(){ FieldCode = "txtComment", FieldTitle = "Комментарий", FieldType = FieldType.Standart, ValidationValueType = ValidationValueType.String}
+                ,new FieldValidResult(){ FieldCode = "txtSumm", FieldTitle = "Размер штрафа, руб.", FieldType = FieldType.Editable, ValidationValueType = ValidationValueType.Long}
+                ,new FieldValidResult()
+                {
+                    FieldCode = "baseObject"
+                    ,FieldTitle = "baseObject"
+                    ,FieldType = FieldType.Standart
+                    ,ValidationValueType = ValidationValueType.JObjectStr
+                    ,Validator = DtoUtils.ValidateDeserializeObject<BaseObjectDto>
+                },
+            };
+        }
+
+    }
+}

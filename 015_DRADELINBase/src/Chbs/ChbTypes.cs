@@ -1,0 +1,5 @@
+using Tortalor.Aquilon2.Core;
+
+namespace DRADELIN.Base.Chbs
+{
+}

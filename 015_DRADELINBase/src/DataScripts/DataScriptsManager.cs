@@ -1,0 +1,6 @@
+namespace DRADELIN.Base.DataScripts
+{
+	internal class DataScriptsManager
+	{
+	}
+}

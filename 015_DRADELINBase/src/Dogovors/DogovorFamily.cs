@@ -1,0 +1,42 @@
+namespace DRADELIN.Base.Dogovors
+{
+    /// <summary>Семейства договоров в контексте финансовых вычислений</summary>
+    public enum DogovorFamily
+    {
+        /// <summary>Нет семейства</summary>
+        None = 0,
+
+        /// <summary>Займ</summary>
+        Loan = 1,
+
+        /// <summary>Покупка</summary>
+        Purchase = 2,
+
+        /// <summary>Комиссия (фантом, больше не используется)</summary>
+        /// 
+        /// <remarks>
+        /// Комиссия сделана с использованием уже существующего договора.
+        /// </remarks>
+        Commission = 3,
+
+        /// <summary>Не определено 1 (фантом)</summary>
+        Untyped0 = 4,
+
+        /// <summary>Не определен 2 (фантом)</summary>
+        Untyped1 = 5,
+
+        /// <summary>Аренда</summary>
+        Lease = 6,
+
+        /// <summary>Продажа</summary>
+        Sale = 7,
+
+        /// <summary>Рассрочка</summary> 
+        Installment = 8,
+
+        /// <summary>Чистый лизинг</summary> 
+        /// 
+        /// <remarks>Мы отдаём машину на конечный срок, и когда срок закончился - предоставляется выкуп (однако, выкуп мы отдаём уже обычной лизинговой компании)</remarks>
+        PlainLeasing = 9  
+    }
+}

@@ -1,0 +1,15 @@
+using Newtonsoft.Json;
+
+using DRADELIN.Base.FinancialProducts.CalculationModel.Base;
+
+namespace DRADELIN.Base.FinancialProducts.CalculationModel.MainModels
+{
+    /// <summary>
+    /// Main model for the commission family with no interval; only a Test field.
+    /// </summary>
+    public class KomissiaNoneModel : IMainFInancialModel
+    {
+        [JsonProperty(nameof(Test))]
+        public string Test { get; set; } = "test";
+    }
+}

@@ -1,0 +1,11 @@
+using Newtonsoft.Json;
+
+
+namespace DRADELIN.Base.Integration.PaymentOrders.TBank.Models
+{
+    public class Payer
+    {
+        [JsonProperty("accountNumber")]
+        public string AccountNumber { get; set; }
+    }
+}

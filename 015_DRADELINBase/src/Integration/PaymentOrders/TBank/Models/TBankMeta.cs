@@ -1,0 +1,6 @@
+namespace DRADELIN.Base.Integration.PaymentOrders.TBank.Models
+{
+    public class TBankMeta: PaymentOrderMeta
+    {
+    }
+}

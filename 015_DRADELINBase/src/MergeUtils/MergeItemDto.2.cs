@@ -1,0 +1,6 @@
+namespace DRADELIN.Base.MergeUtils
+{
+	using global::System;
+	using Newtonsoft.Json;
+
+}

@@ -1,0 +1,19 @@
+using DRADELIN.Base.Modules.DtoFactory.Classes;
+
+namespace DRADELIN.Base.Modules.DtoFactory.Payments
+{
+    /// <summary>
+    /// Обертка для просмотра в lite-view
+    /// </summary>
+    public class LiteViewPaymentDto : BasePaymentDto
+    {
+        /// <summary>
+        /// Новый объект обертки
+        /// </summary>
+        /// <param name="item">Платёж</param>
+        /// <param name="userProfile">Профиль текущего юзера</param>
+        public LiteViewPaymentDto(DRADELIN.Base.Payments.PayTask item, Users.Dto.UserProfileDto userProfile) : base(item, DtoObjectViewType.LiteView, userProfile)
+        {
+        }
+    }
+}

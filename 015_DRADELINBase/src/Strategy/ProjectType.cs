@@ -1,0 +1,12 @@
+namespace DRADELIN.Base.Strategy
+{
+    /// <summary>
+    /// EProkat is 0 and is the default value.
+    /// </summary>
+    public enum ProjectType
+    {
+        EProkat = 0,
+        XLombard = 1,
+        ReCall = 2
+    }
+}

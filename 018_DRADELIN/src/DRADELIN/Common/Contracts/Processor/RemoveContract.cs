@@ -1,0 +1,85 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using RennoLio.Dogovor;
+using DRADELIN.Base.Collaterals;
+using DRADELIN.Base.Collaterals.Common;
+using DRADELIN.Base.Collaterals.CollateralContractLinks;
+using DRADELIN.Base.Collaterals.Vehicle;
+using DRADELIN.Base.Common.Core;
+using DRADELIN.Base.Common.Utils.Enumerable;
+using DRADELIN.Base.Dogovors;
+using DRADELIN.Base.Observers;
+using DRADELIN.Base.Requests;
+using DRADELIN.Base.Validation;
+using DRADELIN.Base.WPF.Utils.Annotations;
+using DRADELIN.Validator.Validation;
+
+namespace DRADELIN.Common.Contracts.Processor
+{
+	/// <summary>
+	/// Deletes a contract together with any collateral that is linked to this contract alone,
+	/// inside the caller's transaction.
+	/// </summary>
+	public class RemoveContract : ValidationProcessor
+	{
+		public static BaseDogovor Execute(long userId, string userName, long contractId, [NotNull] IDbTransaction transaction)
+		{
+			if (transaction == null)
+			{
+				throw new ArgumentNullException("transaction");
+			}
+			DogovorInfo dogovorInfo = (DogovorInfo)new ContractItemsFactory().GetById(contractId, transaction);
+			CollateralItemsFactory collateralItemsFactory = new CollateralItemsFactory();
+			// Only collateral with exactly one link row for this contract is collected; collateral
+			// shared with other links is left in place.
+			List<CollateralBase> list = new List<CollateralBase>(
+				(new CollateralContractLinkItemsFactory().GetForContract(dogovorInfo.ID, transaction)
+					.GroupBy(l => l.CollateralId)
+					.Where(g => 1 == g.Count())
+					.Select(g => collateralItemsFactory.GetById(g.Key, transaction))).NotNull());
+			if (DRADELIN.Base.Observers.Config.CheckUseIntegrationWithWarehouse == "1")
+			{
+				// Every collected item is cast to CollateralAuto, so with the integration switched
+				// on any other collateral kind throws an InvalidCastException here.
+				foreach (CollateralAuto item in (from x in list
+												select (CollateralAuto)x).ToList())
+				{
+					if (item.ConcreteData != null && item.ConcreteData.Observers.Count > 0)
+					{
+						throw new Exception("Невозможно удалить договор с установленными маяками.\nУдалите маяки и повторите операцию.");
+					}
+				}
+			}
+			// Archiving first drops the contract's tasks and operations; passing recalcContract
+			// false skips the balance recalculation, since the contract is about to be deleted.
+			if (MoveToArchive.Execute(userId, userName, contractId, recalcContract: false, simpleDropObjects: true, transaction) == null)
+			{
+				throw new Exception("ошибка выборки договора");
+			}
+			if (dogovorInfo.RequestId > 0)
+			{
+				// Clears the request's link so that it does not point at a deleted contract.
+				new RequestItemsFactory().GetById(dogovorInfo.RequestId, transaction).ChangeContractLink(null, transaction);
+			}
+			foreach (CollateralBase item2 in list)
+			{
+				// Checked again after archiving, right before each delete; any second link aborts
+				// the whole removal.
+				if (new CollateralContractLinkItemsFactory().GetItems("", System.Data.SqlClient.SortOrder.Descending, null, 100, null, item2.Id, null, transaction).Count() > 1)
+				{
+					throw new Exception(string.Format("предмет залога {0} одновременно принадлежит нескольким договорам, удаление невозможно", item2.Id));
+				}
+				collateralItemsFactory.Delete(item2, transaction);
+			}
+			dogovorInfo.DeleteContract(transaction, deleteChildContracts: true);
+			return dogovorInfo;
+		}
+
+		public override List<FieldValidResult> GetFormFields(string functionName)
+		{
+			return new List<FieldValidResult>();
+		}
+	}
+}

@@ -1,0 +1,512 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+using Tortalor.Aquilon2.Core;
+
+using LANBEREX.Fields;
+using Newtonsoft.Json;
+
+using DRADELIN.Base;
+using DRADELIN.Base.Common.CoreLink;
+using DRADELIN.Base.Common.Utils.Exceptions;
+using DRADELIN.Base.Dogovors;
+using DRADELIN.Base.FinTech.PaymentGraph;
+using DRADELIN.Base.Operations;
+using DRADELIN.Base.Requests;
+using DRADELIN.Base.UserLogs;
+using DRADELIN.Common;
+
+using OBBELOR.Libs;
+
+namespace RennoLio
+{
+    /// <summary>
+    /// объекты для работы с договорами
+    /// </summary>
+    public partial class Dogovor
+    {
+        #region DogovorInfo
+        /// <summary>
+        /// класс описывает объект_договор
+        /// </summary>
+        public partial class DogovorInfo : BaseDogovor
+        {
+            internal sealed partial class io
+            {
+                /// <summary>
+                /// Undoes the last operation on bkd by state: every branch writes through
+                /// transaction t, and any exception aborts the rollback before the request
+                /// relinking at the end.
+                /// </summary>
+                internal void bkg(IDbTransaction t)
+                {
+                    switch (bkd.State)
+                    {
+                        case DogovorState.closed:
+                            // вернуть закрытый договор в текущие
+                            bkd.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
+                            // -1 unlinks the closing manager. Property 78 goes back to the minimum
+                            // system date, which stands for "not closed".
+                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            bkd.DBItem.Properties[102].ObjectValue = false;
+                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                            // The balance is recalculated after the fields change so it reflects
+                            // the restored status.
+                            bkd.RecalcCurrentBalance(t, true, false);
+                            break;
+                        case DogovorState.commisionClose:
+                            // вернуть закрытый комиссионный договор в текущие
+                            bkd.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
+                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            bkd.DBItem.Properties[102].ObjectValue = false;
+                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                            bkd.RecalcCurrentBalance(t, true, false);
+                            break;
+                        case DogovorState.saled:
+                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState; // переход к предыдущему статусу
+                            bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                            // Besides the status, the sale details recorded for the contract are
+                            // cleared.
+                            bkd.ResetSaledInfo();
+                            bkd.RecalcCurrentBalance(t, true, false);
+                            break;
+                        case DogovorState.execution:
+                            if (bkd.CurrentPaymentGraph != null &&
+                                (!String.IsNullOrEmpty(this.prevData) || bkd.CurrentPaymentGraph.KassaPayment != null))
+                            {
+                                bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                if (!String.IsNullOrEmpty(this.prevData))
+                                {
+                                    // тут объект, для того чтобы восстановить конкретную информацию из json, считанного из бд
+                                    PaymentGraphInfo restorePgi = ClonnableJsonObject.RestoreObject(this.prevData, typeof(PaymentGraphInfo), false) as PaymentGraphInfo;
+                                    if (restorePgi != null)
+                                    {
+                                        // The restored graph is saved without its cash payment,
+                                        // because the payment belonged to the operation being
+                                        // undone.
+                                        restorePgi.KassaPayment = null;
+                                        bkd.DBItem.AliasProperties["paymentGraph"].ObjectValue = restorePgi.Json;
+                                        bkd.DBItem.AliasProperties["OriginalContractSumSt"].ObjectValue = restorePgi.GraphSettings.Summ;
+                                    }
+                                    else
+                                        throw new SimpleErrorMessageException("ошибка восстановления предыдущего графика");
+                                }
+                                else
+                                {
+                                    // With no saved graph, the current one is kept but its cash
+                                    // payment is removed before it is serialised back.
+                                    bkd.CurrentPaymentGraph.KassaPayment = null;
+                                    bkd.DBItem.AliasProperties["paymentGraph"].ObjectValue = bkd.CurrentPaymentGraph.Json;
+                                }
+
+                                // Undoing a recalculation leaves the contract in badDebt rather
+                                // than in prevState.
+                                if (this.operationType == OperationTypes.Recalc)
+                                {
+                                    bkd.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
+                                }
+                                if (this.operationType == OperationTypes.Prolongation && Config.EnableSaveSummaryPaymentGraph == "1")
+                                {
+                                    try
+                                    {
+                                        List<Operation> ops = bkd.GetContractOperations(false, t);
+                                        // The moment one second ahead takes in operations stamped
+                                        // up to now. A failure here is only logged, so the
+                                        // rollback still goes on without a summary graph.
+                                        var summaryPaymentGraph = PaymentGraphInfo.BuildCurrentPaymentGraph(this.bkd, DateTime.Now.AddSeconds(1), ops, t);
+                                        if (summaryPaymentGraph == null) throw new Exception("не удалось получить объект суммарного графика платежей");
+                                        bkd.SummaryPaymentGraph = summaryPaymentGraph;
+                                    }
+                                    catch (Exception e)
+                                    {
+                                        UserLogManager.Instance.AddErrorLog("ошибка построения SummaryPaymentGraph", e, "номер договора: " + bkd.StringNumber);
+                                    }
+                                }
+                                // Drops the cached graph so the next read parses the paymentGraph
+                                // property just written.
+                                bkd._paymentGraph = null;
+                            }
+                            // если остался договор не в состоянии "2-действителен",где платежей нет,только кт
+                            else
+                            {
+                                // Reached when the graph is missing, or when there is neither
+                                // saved data nor a cash payment. The fields are cleared and the
+                                // state is forced to badDebt.
+                                bkd.DBItem.Properties[84].ObjectValue = "";
+                                bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                                bkd.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
+                            }
+
+                            bkd.RecalcCurrentBalance(t, true, false);
+                            break;
+                        case DogovorState.prolongation:
+                            // вернуть продленный договор в текущие
+                            bkd.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
+                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            bkd.DBItem.Properties[102].ObjectValue = false;
+                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+
+                            // возвращаем к предыдущему графику
+                            if (bkd.Family != DogovorFamily.commission && bkd.CurrentPaymentGraph != null && !String.IsNullOrEmpty(this.prevData))
+                            {
+                                // A saved graph that does not parse aborts the rollback rather
+                                // than keeping the prolongated schedule.
+                                PaymentGraphInfo restorePgi = ClonnableJsonObject.RestoreObject(this.prevData, typeof(PaymentGraphInfo), false) as PaymentGraphInfo;
+                                if (restorePgi != null)
+                                {
+                                    restorePgi.KassaPayment = null;
+                                    bkd.DBItem.AliasProperties["paymentGraph"].ObjectValue = restorePgi.Json;
+                                    bkd._paymentGraph = null;
+                                }
+                                else
+                                    throw new SimpleErrorMessageException("ошибка восстановления предыдущего графика");
+                            }
+                            bkd.RecalcCurrentBalance(t, true, false);
+                            break;
+                        case DogovorState.prolongationBan:
+                            if (bkd.ProlongationsInfo != null)
+                            {
+                                // ReverseList gives the newest entries first. Ban entries are
+                                // skipped, so this is the latest real prolongation, and only that
+                                // one is removed.
+                                ProlongationInfo lastProlongation = bkd.ProlongationsInfo.ReverseList.Where(x => !x.IsBan).FirstOrDefault();
+                                if (lastProlongation != null)
+                                {
+                                    // нет необходимости вызывать ReloadProlongationInfo, т.к. список сбрасывается и загружается
+                                    // при вызове SetXml
+                                    bkd.ProlongationsInfo.PList.Remove(lastProlongation);
+                                    bkd.ProlongationsInfo.SetXml();
+
+                                    // исправляем статус (не получилось использовать MoveToPrevContractState, его надо
+                                    // переорганизовать)
+                                    bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
+                                    bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+
+                                    if (bkd.IsUsingSubContracts)
+                                    {
+                                        foreach (Dogovor.DogovorInfo sub in bkd.SubContracts)
+                                        {
+                                            // Each subcontract loses its own latest non-ban
+                                            // prolongation. Subcontracts without one are left
+                                            // unchanged.
+                                            lastProlongation =
+                                                sub.ProlongationsInfo.ReverseList.Where(x => !x.IsBan).FirstOrDefault();
+                                            if (lastProlongation != null)
+                                            {
+                                                sub.ProlongationsInfo.PList.Remove(lastProlongation);
+                                                sub.ProlongationsInfo.SetXml();
+
+                                                sub.ReloadProlongationInfo();
+                                                sub.RecalcCurrentBalance(t, false, false);
+                                            }
+                                        }
+                                    }
+
+                                    if (!String.IsNullOrEmpty(this.prevData))
+                                    {
+                                        // восстанавливаем данные о договоре до бана
+                                        ContractPreviousSimpleData restoreCpsd
+                                            = Newtonsoft.Json.JsonConvert.DeserializeObject(this.prevData, typeof(ContractPreviousSimpleData),
+                                                                                            DRADELIN.Base.Config.JsonDateFormatSettings) as
+                                                ContractPreviousSimpleData;
+
+                                        // Only positive saved values overwrite the current ones.
+                                        // Zero or negative means the value was not captured, so
+                                        // the current sum stays.
+                                        if (restoreCpsd.ContractSum > 0)
+                                            bkd.DBItem.Properties[72].ObjectValue = restoreCpsd.ContractSum;
+                                        if (restoreCpsd.PaymentSum > 0)
+                                            bkd.DBItem.AliasProperties["paymentSumm"].ObjectValue = restoreCpsd.PaymentSum;
+                                        if (restoreCpsd.MinPay > 0)
+                                            bkd.DBItem.AliasProperties["minPay"].ObjectValue = restoreCpsd.MinPay;
+                                    }
+
+                                    // обновляем информацию о продлениях
+                                    bkd.ReloadProlongationInfo();
+                                    bkd.RecalcCurrentBalance(t, true);
+                                }
+                                else
+                                {
+                                    // Contracts created after the cutoff date must have a
+                                    // prolongation record. Older ones did not record prolongations
+                                    // and simply go back to execution.
+                                    if (bkd.CreationDate > new DateTime(2020, 1, 1))
+                                        throw new Exception("не найдена информация о последем продлении договора");
+                                    else
+                                    {
+                                        //это старый формат договоров , где не фиксировалось продление
+                                        bkd.DBItem.Properties[48].ObjectValue = DogovorState.execution;
+                                        bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                        bkd.RecalcCurrentBalance(t, true);
+                                    }
+                                }
+                            }
+                            else
+                                throw new Exception("данные о продлениях не были загружены корректно");
+                            break;
+                        case DogovorState.transformDepositInCentralObject:
+                            {
+                                BaseDogovor chContract = bkd.GetChildContract(t);
+                                if (chContract != null)
+                                {
+                                    // && binds tighter than ||, so this reads as (a bilet type and
+                                    // Config.Bilet.UseBSOReestr is "1") or (a bilet2 type and
+                                    // Config.Bilet2.UseBSOReestr is "1").
+                                    if ((bkd.ContractTypeName == "bilet" ||
+                                         bkd.ContractTypeName == "bilet_pts")
+                                        && Config.Bilet.UseBSOReestr == "1" ||
+                                        (bkd.ContractTypeName == "bilet2" ||
+                                         bkd.ContractTypeName == "bilet2_pts")
+                                        && Config.Bilet2.UseBSOReestr == "1")
+                                    {
+                                        // меняем статус на сданный
+                                        BSO.BSOItem bsoItem = BSO.GetBso(chContract.FilialId, chContract.StringNumber, t as System.Data.SqlClient.SqlTransaction);
+                                        // A missing blank is skipped, but a blank that is found
+                                        // and fails to change to Free stops the rollback before
+                                        // the child contract is deleted.
+                                        if (bsoItem != null && !bsoItem.ChangeState(BSO.BSOStates.Free, t))
+                                            throw new SimpleErrorMessageException("ошибка изменения статуса бланка БСО");
+                                    }
+
+                                    // The child is removed only after its blank is freed. The
+                                    // parent's status is restored only after the delete succeeds,
+                                    // so a failed delete leaves the parent unchanged.
+                                    if (!CoreValues.DeleteCoreItem(chContract.DBItem, t))
+                                        throw new SimpleErrorMessageException("ошибка удаления дочернего договора");
+
+                                    bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
+                                    bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                                    bkd.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
+                                    bkd.RecalcCurrentBalance(t, true, false);
+                                }
+                                else
+                                    throw new Exception("дочерний договор не найден");
+                            }
+                            break;
+                        case DogovorState.transformCentralObjectInDeposit:
+                            {
+                                // Property 111 holds the id of the contract this one was made
+                                // from. Zero or negative means there is nothing to return to.
+                                long chId = ((IntegerProperty)bkd.DBItem.Properties[111]).TypedValue;
+                                if (chId > 0)
+                                {
+                                    // меняем статус на сданный
+                                    if ((bkd.ContractTypeName == "bilet" ||
+                                        bkd.ContractTypeName == "bilet_pts")
+                                        && Config.Bilet.UseBSOReestr == "1" ||
+                                        (bkd.ContractTypeName == "bilet2" ||
+                                         bkd.ContractTypeName == "bilet2_pts")
+                                        && Config.Bilet2.UseBSOReestr == "1")
+                                    {
+                                        BSO.BSOItem bsoItem = BSO.GetBso(bkd.FilialId, bkd.StringNumber, t as System.Data.SqlClient.SqlTransaction);
+                                        if (bsoItem != null && !bsoItem.ChangeState(BSO.BSOStates.Free, t))
+                                            throw new SimpleErrorMessageException("ошибка изменения статуса бланка БСО");
+                                    }
+
+                                    // Here the current contract is the derived one, so it is
+                                    // deleted and the parent loaded by chId gets the previous
+                                    // status back.
+                                    if (!CoreValues.DeleteCoreItem(bkd.DBItem, t))
+                                        throw new SimpleErrorMessageException("ошибка удаления текущего договора");
+
+                                    BaseDogovor chContract = new ContractItemsFactory().GetById(chId, t);
+                                    chContract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                                    chContract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                                    chContract.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
+                                    chContract.RecalcCurrentBalance(t, true, false);
+                                }
+                                else
+                                    throw new Exception("не установлен код родительского договора");
+                            }
+                            break;
+                        case DogovorState.annuled:
+                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            bkd.DBItem.Properties[102].ObjectValue = false;
+                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+
+                            bkd.RecalcCurrentBalance(t, true, false);
+                            break;
+                        case DogovorState.revokedByUser:
+                        case DogovorState.lostByUser:
+                        case DogovorState.cancelled:
+                        case DogovorState.closedByUser:
+                        case DogovorState.forCancellation:
+                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            bkd.DBItem.Properties[102].ObjectValue = false;
+                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                            bkd.RecalcCurrentBalance(t, true, false);
+                            break;
+                        case DogovorState.filling:
+                        case DogovorState.refuse:
+                            if (bkd.Family == DogovorFamily.credit ||
+                                bkd.Family == DogovorFamily.commission)
+                            {
+                                // Undoing a commission prolongation restores the earlier
+                                // commission terms and sum from prevData and saves them at once.
+                                // Without prevData only the balance is recalculated.
+                                if (operationType == OperationTypes.Prolongation && bkd.Family == DogovorFamily.commission)
+                                {
+                                    if (!String.IsNullOrEmpty(prevData))
+                                    {
+                                        CommissionContractInfo restoreCci
+                                            = CommissionContractInfo.RestoreFromJson(prevData);
+                                        bkd.CommisionContractValues = restoreCci;
+                                        bkd.DBItem.Properties[72].ObjectValue = restoreCci.ContractSum;
+                                        // The original sum is kept equal to the restored contract
+                                        // sum so both hold the pre-prolongation value.
+                                        bkd.OriginalContractSumSt = restoreCci.ContractSum;
+                                        if (!bkd.Update(t))
+                                            throw new Exception("ошибка сохранения изменений в договоре");
+                                    }
+                                }
+                                else
+                                {
+                                    // Other credit and commission cases drop property 84, the
+                                    // closing date and the realisation date, and end in badDebt.
+                                    bkd.DBItem.Properties[84].ObjectValue = "";
+                                    bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                    bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                                    bkd.MoveToRealisationDateSt = DateTime2.MinSystemDate;
+                                    bkd.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
+                                }
+
+                                bkd.RecalcCurrentBalance(t, true, false);
+                            }
+                            else if (bkd.Family == DogovorFamily.depo || bkd.Family == DogovorFamily.payment)
+                            {
+                                DogovorInfo workedContract = null;
+
+                                // "0": if the contract is linked to an earlier one through
+                                // linkedDogIdForClosed, the earlier contract is restored. "1": the
+                                // current contract itself is restored.
+                                switch (Config.MoveToSalonType)
+                                {
+                                    //пирамиды
+                                    case "0":
+                                        if (((IntegerProperty)bkd.DBItem.AliasProperties["linkedDogIdForClosed"]).TypedValue > 0)
+                                        {
+                                            BaseDogovor oldContract = new ContractItemsFactory().GetById(((IntegerProperty)bkd.DBItem.AliasProperties["linkedDogIdForClosed"]).TypedValue, t);
+                                            if (oldContract == null)
+                                            {
+                                                throw new Exception("ошибка выборки договора");
+                                            }
+                                            // The loaded contract is cast to DogovorInfo, so a
+                                            // different BaseDogovor type throws here.
+                                            workedContract = (DogovorInfo)oldContract;
+                                        }
+                                        else
+                                        {
+                                            workedContract = bkd;
+                                        }
+                                        break;
+                                    // пагода, аллис
+                                    case "1":
+                                        workedContract = bkd;
+                                        break;
+                                }
+
+                                workedContract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                workedContract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                                workedContract.MoveToRealisationDateSt = DateTime2.MinSystemDate;
+                                workedContract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                                workedContract.RecalcCurrentBalance(t, true, false);
+
+                                // When the earlier contract was restored, the current one only
+                                // stood in for it, so it is deleted.
+                                if (workedContract.ItemID != bkd.ItemID)
+                                {
+                                    if (!CoreValues.DeleteCoreItem(bkd.DBItem, t))
+                                        throw new Exception("ошибка удаления связанного договора");
+                                }
+                            }
+                            else
+                                throw new Exception("неизвестный тип договора");
+                            break;
+                        // Any state not listed is simply returned to prevState, with the closing
+                        // date and the unbalanced flag cleared.
+                        default:
+                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                            bkd.RecalcCurrentBalance(t, true, false);
+                            break;
+                    }
+
+                    // Runs after every branch that did not throw, so a request that was closed
+                    // against this contract is pointed back at it.
+                    var r = new RequestItemsFactory().GetLinkedRequest(bkd.DBItem.ID, t);
+                    if (r != null)
+                    {
+                        if (r.WorkingState == RequestWorkingState.closed)
+                            r.ChangeContractLink(bkd.DBItem.ID, t);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// периуд запрета продления
+        /// </summary>
+        public enum BanPeriodType
+        {
+            /// <summary>
+            /// Means no ban period applies.
+            /// </summary>
+            None = -1,
+            /// <summary>
+            /// фиксированный период, срок взят из чеклиста из поля P013
+            /// </summary>
+            FixSumm = 0,
+            /// <summary>
+            /// период определен на основе срока исполнения заявки продления(в днях)
+            /// </summary>
+            PerDays = 1
+        }
+
+        /// <summary>
+        /// Sets which sum the commission is calculated from.
+        /// </summary>
+        public enum CommissionCalculationType
+        {
+            /// <summary>
+            /// от фактической суммы
+            /// </summary>
+            FromFactSum = 0,
+            /// <summary>
+            /// от минимально продливаемой суммы
+            /// </summary>
+            FromMinimalSum = 1
+        }
+        /// <summary>
+        /// Sets how the commission profit is derived from the actual principal sum.
+        /// </summary>
+        public enum CommissionProfitType
+        {
+            /// <summary>
+            /// процентная от фактической основной суммы
+            /// </summary>
+            Percent = 0,
+            /// <summary>
+            /// фиксированная от фактической основной суммы
+            /// </summary>
+            FixSum = 1,
+            /// <summary>
+            /// процентная от разницы  фактической основной суммы и минимальной
+            /// </summary>
+            DeltaSum = 2
+        }
+        /// <summary>
+        /// Sets how the closing period of a commission contract is defined.
+        /// </summary>
+        public enum CommisionClosedPeriodType
+        {
+            Month = 0,
+            TermLess = 1,
+            CustomDate = 2
+        }
+        #endregion
+    }
+}

@@ -1,0 +1,10 @@
+using Newtonsoft.Json;
+
+namespace DRADELIN.Images.Web.Dto
+{
+    public class ServiceResponse<T> : ServiceResponse
+    {
+        [JsonProperty("data")]
+        public T Data { get; set; }
+    }
+}

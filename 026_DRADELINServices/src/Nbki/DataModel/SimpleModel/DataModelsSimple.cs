@@ -1,0 +1,10 @@
+using System.Xml.Serialization;
+
+namespace DRADELIN.Services.Nbki.DataModel.SimpleModel
+{
+	/// <summary>
+	/// No explicit values are given, so the members are numbered 0, 1 and 2 in declaration order.
+	/// </summary>
+	public enum RequestType { CreditHistory, Score2, Qbch }
+	public enum Gender { Male, Female }
+}

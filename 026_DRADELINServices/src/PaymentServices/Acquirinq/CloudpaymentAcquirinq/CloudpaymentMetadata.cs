@@ -1,0 +1,11 @@
+using DRADELIN.Acq.Classes;
+
+namespace DRADELIN.Services.PaymentServices.Acquirinq.CloudpaymentAcquirinq
+{
+    /// <summary>
+    /// CloudPayments-specific metadata carried in the "data" field.
+    /// </summary>
+    public class CloudpaymentMetadata : CommonMetadata
+    {
+    }
+}
