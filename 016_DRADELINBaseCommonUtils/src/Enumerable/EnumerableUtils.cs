@@ -1,0 +1,40 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace DRADELIN.Base.Common.Utils.Enumerable
+{
+	public static class EnumerableUtils
+	{
+		/// <summary>
+		/// The items that are not null; a null sequence gives an empty one.
+		/// </summary>
+		public static IEnumerable<T> NotNull<T>(this IEnumerable<T> instance) where T : class
+		{
+			return instance?.Where(i => i != null) ?? System.Linq.Enumerable.Empty<T>();
+		}
+
+		/// <summary>
+		/// The values of the items that have one; a null sequence gives an empty one.
+		/// </summary>
+		public static IEnumerable<T> NotNull<T>(this IEnumerable<T?> instance) where T : struct
+		{
+			return instance?.Where(i => i.HasValue).Select(i => i.Value) ?? System.Linq.Enumerable.Empty<T>();
+		}
+
+		/// <summary>
+		/// The greatest selected value, or defaultValue for a null or empty sequence.
+		/// </summary>
+		public static TResult MaxOrDefault<T, TResult>(this IEnumerable<T> instance, Func<T, TResult> selector, TResult defaultValue = default(TResult))
+		{
+			if (selector == null)
+			{
+				throw new ArgumentNullException(nameof(selector));
+			}
+
+			var values = instance?.Select(selector).ToList();
+
+			return values == null || values.Count == 0 ? defaultValue : values.Max();
+		}
+	}
+}
