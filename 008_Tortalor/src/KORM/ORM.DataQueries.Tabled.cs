@@ -58,7 +58,7 @@ namespace Tortalor.KORM
                     object o = null;
 
                     // сохраняем объект
-                    if (DataProvider.Type == DbProviderType.MsSql)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         // On MsSql the insert query is built with the last flag true and run as a
                         // scalar, so the key comes back in the same round trip as the insert.

@@ -22,7 +22,7 @@ using Tortalor.KORM;
 namespace Tortalor.KORM {
 	public static partial class ORM {
 
-		public static void SetDefaultConnection(string connectionString, ProviderType provider) {
+		public static void SetDefaultConnection(string connectionString, ProviderType provider = ProviderType.SQL) {
 			if (connectionString == null) {
 				throw new ArgumentNullException("connectionString");
 			}

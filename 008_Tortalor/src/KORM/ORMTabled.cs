@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Reflection;
 using System.Data;
-using Tortalor.KORM.Tables;
 using Tortalor.KORM.Exceptions;
 #endregion
 namespace Tortalor.KORM
@@ -1295,7 +1294,7 @@ namespace Tortalor.KORM
 
 
 
-                    if (DataProvider.Type == ProviderType.MSSQL)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         cmdText = Core.GetInsertQuery(sourceObject, Core.GetMappingByAttributes(sourceObject.GetType()), tableName, true);
                         using (IDbConnection conn = DataProvider.GetNewDbConnection())

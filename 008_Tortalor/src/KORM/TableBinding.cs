@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Reflection;
 using System.Data;
 using Tortalor.KORM.Exceptions;
-using Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM;
 using System.ComponentModel;
 using DataQueries = Tortalor.KORM.ORM.DataQueries;
 

@@ -56,7 +56,7 @@ namespace Tortalor.KORM
                     // built with the last flag true and reads the identity from the same command,
                     // while every other provider runs a plain insert and then asks for the
                     // identity in a second command.
-                    if (DataProvider.Type == SupportedProviderType.SqlClient)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         // The mapping is fetched twice, once to build the SQL text and once to
                         // bind the parameters. Both calls use the same type, so the parameter
@@ -174,7 +174,7 @@ namespace Tortalor.KORM
                     object objScalar = null;
                     // Only SqlClient is handled below; any other provider throws
                     // NotImplementedException, so this overload is SqlClient-only.
-                    if (DataProvider.Type == SupportedProviderType.SqlClient)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         // To insert an explicit key, IDENTITY_INSERT is switched on and off around
                         // the insert in the same batch. Outside that window, SQL Server rejects
@@ -295,7 +295,7 @@ namespace Tortalor.KORM
                     object objScalar = null;
                     // SqlClient builds its query before the connection opens; other providers
                     // build theirs inside the try, so a build failure there is swallowed as well.
-                    if (DataProvider.Type == SupportedProviderType.SqlClient)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         sqlIString = Core.GetInsertQuery(sourceObject, Core.GetMappingByAttributes(sourceObject.GetType()), tableName, true);
                         
@@ -428,7 +428,7 @@ namespace Tortalor.KORM
                     object objScalar = null;
                     // SqlClient reads the identity from the insert command itself; other providers
                     // issue SELECT @@IDENTITY afterwards on the same connection.
-                    if (DataProvider.Type == SupportedProviderType.SqlClient)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         objScalar = Core.ExecuteScalar(
                             Core.FillParametersByObject(DataProvider.GetNewDbCommand(Core.GetInsertQuery(sourceObject, Core.GetMappingByAttributes(sourceObject.GetType()), tableName, true),
@@ -510,7 +510,7 @@ namespace Tortalor.KORM
                     object objScalar = null;
                     // Unlike the key-field transaction overload, this one supports non-SqlClient
                     // providers and has no explicit-ID option.
-                    if (DataProvider.Type == SupportedProviderType.SqlClient)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         objScalar = Core.ExecuteScalar(
                             Core.FillParametersByObject(DataProvider.GetNewDbCommand(Core.GetInsertQuery(sourceObject, Core.GetMappingByAttributes(sourceObject.GetType()), tableName, true),
@@ -597,7 +597,7 @@ namespace Tortalor.KORM
                     // The SqlClient query is built outside the try, so a bad set name throws to
                     // the caller. On other providers the build sits inside the try and is
                     // swallowed.
-                    if (DataProvider.Type == SupportedProviderType.SqlClient)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         sqlIString = Core.GetInsertQuery(sourceObject, Core.GetMappingBySet(sourceObject.GetType(), propertiesSetName), tableName, true);
 
@@ -724,7 +724,7 @@ namespace Tortalor.KORM
                     object objScalar = null;
                     // The set mapping controls which columns are written; the key is still found
                     // through the key attributes, not through the set.
-                    if (DataProvider.Type == SupportedProviderType.SqlClient)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         objScalar = Core.ExecuteScalar(
                             Core.FillParametersByObject(DataProvider.GetNewDbCommand(Core.GetInsertQuery(sourceObject, Core.GetMappingBySet(sourceObject.GetType(), propertiesSetName), tableName, true),
@@ -799,7 +799,7 @@ namespace Tortalor.KORM
                     object objScalar = null;
                     // Other providers run the insert and then SELECT @@IDENTITY in the same
                     // transaction.
-                    if (DataProvider.Type == SupportedProviderType.SqlClient)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         objScalar = Core.ExecuteScalar(
                             Core.FillParametersByObject(DataProvider.GetNewDbCommand(Core.GetInsertQuery(sourceObject, Core.GetMappingBySet(sourceObject.GetType(), propertiesSetName), tableName, true),
@@ -884,7 +884,7 @@ namespace Tortalor.KORM
                     object objScalar = null;
                     // On SqlClient the query build sits outside the try, so mapping errors throw.
                     // Other providers build inside the try, where errors are swallowed.
-                    if (DataProvider.Type == SupportedProviderType.SqlClient)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         sqlIString = Core.GetInsertQuery(sourceObject, Core.GetMappingBySet(sourceObject.GetType(), propertiesSetName), tableName, true);
 
@@ -1013,7 +1013,7 @@ namespace Tortalor.KORM
                     object objScalar = null;
                     // SqlClient reads the identity in one command; other providers use a second
                     // command on the same connection.
-                    if (DataProvider.Type == SupportedProviderType.SqlClient)
+                    if (DataProvider.Type == ProviderType.SQL)
                     {
                         objScalar = Core.ExecuteScalar(
                             Core.FillParametersByObject(DataProvider.GetNewDbCommand(Core.GetInsertQuery(sourceObject, Core.GetMappingBySet(sourceObject.GetType(), propertiesSetName), tableName, true),

@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq.Expressions;
 
-namespace Tortalor.NORVENEX
+namespace Tortalor.KORM
 {
     /// <summary>
     /// Plain holder with public fields; the empty constructor leaves Name null and Value null.

@@ -2,7 +2,7 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Linq.Expressions;
 
-namespace Tortalor.NORVENEX
+namespace Tortalor.KORM
 {
     /// <summary>
     /// Cache types with no members yet.

@@ -3,7 +3,7 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Linq.Expressions;
 
-namespace Tortalor.NORVENEX
+namespace Tortalor.KORM
 {
     /// <summary>
     /// Runs after mapping with the target, the mapped data and the values that found no property to

@@ -1,6 +1,6 @@
 using System;
 
-namespace Tortalor.NORVENEX.Exceptions
+namespace Tortalor.KORM.Exceptions
 {
     /// <summary>
     /// Raised when a PropertyMap attribute does not fit its property; the message names the type
