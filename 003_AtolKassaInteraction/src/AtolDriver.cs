@@ -536,11 +536,11 @@ namespace AtolKassaInteraction
             try
             {
                 if (null != checkOperation.Positions.NotNull())
-                    foreach (Position position in checkOperation.Positions)
+                    foreach (Position position in checkOperation.Positions.NotNull())
                         if (!await RegisterPositionAsync(position))
                             await Fptr.ThrowCurrentErrorAsync();
                 if (null != checkOperation.Payments.NotNull())
-                    foreach (Payment payment in checkOperation.Payments)
+                    foreach (Payment payment in checkOperation.Payments.NotNull())
                         if (!await RegisterPaymentAsync(payment))
                             await Fptr.ThrowCurrentErrorAsync();
                 // The receipt-level tax is registered only when both the VAT type and the VAT sum
@@ -618,12 +618,12 @@ namespace AtolKassaInteraction
             // receipt is opened.
             switch (checkOperation.OperationType)
             {
-                case CheckOperationTypes.IncomeCheck:
-                case CheckOperationTypes.IncomeReturnCheck:
-                case CheckOperationTypes.OutcomeCheck:
-                case CheckOperationTypes.ChangeCorrection:
-                case CheckOperationTypes.ChangeReturnCorrection:
-                case CheckOperationTypes.ChangeDebitCorrection:
+                case CheckOperationTypes.Sell:
+                case CheckOperationTypes.SellReturn:
+                case CheckOperationTypes.Buy:
+                case CheckOperationTypes.SellCorrection:
+                case CheckOperationTypes.SellCorrectionReturn:
+                case CheckOperationTypes.BuyCorrection:
                     break;
 
                 default:

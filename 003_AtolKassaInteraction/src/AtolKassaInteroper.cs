@@ -209,7 +209,7 @@ namespace AtolKassaInteraction
                 // exceptions. Success is returned only if no exception is thrown.
                 await Driver.ProcessCashAsync(cashOperation);
 
-                return OperationResult.Success;
+                return OperationResult.Done;
             }
         }
 
@@ -228,7 +228,7 @@ namespace AtolKassaInteraction
                 // operation.
                 Operator = @operator ?? throw new ArgumentNullException(nameof(@operator));
 
-                return OperationResult.Success;
+                return OperationResult.Done;
             }
         }
 

@@ -29,7 +29,7 @@ namespace AtolKassaInteraction.InteractionModel
                     return AtolConstantValues.SellCorrectionCheckType;
                 case CheckOperationTypes.SellReturn:
                     return AtolConstantValues.SellReturnCheckType;
-                case CheckOperationTypes.SellReturnCorrection:
+                case CheckOperationTypes.SellCorrectionReturn:
                     return AtolConstantValues.SellReturnCorrectionCheckType;
 
                 case CheckOperationTypes.Buy:
@@ -38,7 +38,7 @@ namespace AtolKassaInteraction.InteractionModel
                     return AtolConstantValues.BuyCorrectionCheckType;
                 case CheckOperationTypes.BuyReturn:
                     return AtolConstantValues.BuyReturnCheckType;
-                case CheckOperationTypes.BuyReturnCorrection:
+                case CheckOperationTypes.BuyCorrectionReturn:
                     return AtolConstantValues.BuyReturnCorrectionCheckType;
                 default:
                     throw new NotSupportedException();
@@ -53,18 +53,18 @@ namespace AtolKassaInteraction.InteractionModel
             // values throw.
             switch (instance)
             {
-                // NoTax maps to the driver's default tax system, not to a separate "no tax" code.
-                case TaxModels.NoTax:
+                // Unspecified maps to the driver's default tax system, not to a separate "no tax" code.
+                case TaxModels.Unspecified:
                     return AtolConstantValues.TaxSystemDefault;
-                case TaxModels.Order:
+                case TaxModels.Osn:
                     return AtolConstantValues.TaxSystemOsn;
-                case TaxModels.SimplifiedIncome:
+                case TaxModels.UsnIncome:
                     return AtolConstantValues.TaxSystemUsnIncome;
-                case TaxModels.SimplifiedIncomeOutcome:
+                case TaxModels.UsnIncomeOutcome:
                     return AtolConstantValues.TaxSystemUsnDiff;
-                case TaxModels.Unified:
+                case TaxModels.Envd:
                     return AtolConstantValues.TaxSystemEnvd;
-                case TaxModels.Agricultural:
+                case TaxModels.Esn:
                     return AtolConstantValues.TaxSystemEsn;
                 case TaxModels.Patent:
                     return AtolConstantValues.TaxSystemPatent;
@@ -83,17 +83,17 @@ namespace AtolKassaInteraction.InteractionModel
             {
                 case AgentTypes.None:
                     return AtolConstantValues.AgentTypeNone;
-                case AgentTypes.BankPaying:
+                case AgentTypes.BankPayingAgent:
                     return AtolConstantValues.AgentTypeBankPaying;
-                case AgentTypes.BankPayingSub:
+                case AgentTypes.BankPayingSubAgent:
                     return AtolConstantValues.AgentTypeBankPayingSub;
-                case AgentTypes.Paying:
+                case AgentTypes.PayingAgent:
                     return AtolConstantValues.AgentTypePaying;
-                case AgentTypes.PayingSub:
+                case AgentTypes.PayingSubAgent:
                     return AtolConstantValues.AgentTypePayingSub;
                 case AgentTypes.Attorney:
                     return AtolConstantValues.AgentTypeAttorney;
-                case AgentTypes.Comission:
+                case AgentTypes.ComissionAgent:
                     return AtolConstantValues.AgentTypeComission;
                 case AgentTypes.Another:
                     return AtolConstantValues.AgentTypeAnother;
@@ -110,31 +110,31 @@ namespace AtolKassaInteraction.InteractionModel
             // and 120), and each maps to its own driver constant.
             switch (instance)
             {
-                // AppPosition maps to the department VAT type, so the rate comes from the
+                // TaxDepartment maps to the department VAT type, so the rate comes from the
                 // department setting rather than from the position.
-                case VatTypes.AppPosition:
+                case VatTypes.TaxDepartment:
                     return AtolConstantValues.VatTypeDepartment;
-                case VatTypes.Vat5:
+                case VatTypes.Vats5:
                     return AtolConstantValues.VatType5;
-                case VatTypes.Vat105:
+                case VatTypes.Vats105:
                     return AtolConstantValues.VatType105;
-                case VatTypes.Vat7:
+                case VatTypes.Vats7:
                     return AtolConstantValues.VatType7;
-                case VatTypes.Vat107:
+                case VatTypes.Vats107:
                     return AtolConstantValues.VatType107;
-                case VatTypes.Vat10:
+                case VatTypes.Vats10:
                     return AtolConstantValues.VatType10;
-                case VatTypes.Vat110:
+                case VatTypes.Vats110:
                     return AtolConstantValues.VatType110;
-                case VatTypes.Vat20:
+                case VatTypes.Vats20:
                     return AtolConstantValues.VatType20;
-                case VatTypes.Vat120:
+                case VatTypes.Vats120:
                     return AtolConstantValues.VatType120;
-                case VatTypes.Vat0:
+                case VatTypes.Vats0:
                     return AtolConstantValues.VatType0;
-                // No (without VAT) and Vat0 (zero rate) are separate values with separate
+                // NoVats (without VAT) and Vats0 (zero rate) are separate values with separate
                 // constants and must not be merged.
-                case VatTypes.No:
+                case VatTypes.NoVats:
                     return AtolConstantValues.VatTypeNo;
                 default:
                     throw new NotSupportedException();
@@ -150,9 +150,9 @@ namespace AtolKassaInteraction.InteractionModel
             {
                 case PaymentTypes.Cash:
                     return AtolConstantValues.PaymentTypeCash;
-                case PaymentTypes.Electron:
+                case PaymentTypes.Electronic:
                     return AtolConstantValues.PaymentTypeElectronic;
-                case PaymentTypes.PrePaid:
+                case PaymentTypes.Prepaid:
                     return AtolConstantValues.PaymentTypePrepaid;
                 case PaymentTypes.Credit:
                     return AtolConstantValues.PaymentTypeCredit;
@@ -160,15 +160,15 @@ namespace AtolKassaInteraction.InteractionModel
                     return AtolConstantValues.PaymentTypeOther;
                 // The numbered types 6 to 10 pass straight through to the driver's numbered
                 // payment constants under the same numbers.
-                case PaymentTypes.PaymentType6:
+                case PaymentTypes.No6:
                     return AtolConstantValues.PaymentType6;
-                case PaymentTypes.PaymentType7:
+                case PaymentTypes.No7:
                     return AtolConstantValues.PaymentType7;
-                case PaymentTypes.PaymentType8:
+                case PaymentTypes.No8:
                     return AtolConstantValues.PaymentType8;
-                case PaymentTypes.PaymentType9:
+                case PaymentTypes.No9:
                     return AtolConstantValues.PaymentType9;
-                case PaymentTypes.PaymentType10:
+                case PaymentTypes.No10:
                     return AtolConstantValues.PaymentType10;
                 default:
                     throw new NotSupportedException();

@@ -17,17 +17,16 @@ namespace AtolKassaInteraction.InteractionModel
                 case AtolKassaInteraction.InteractionModel.CheckDocumentStatuses.None:
                     return OperationResult.None;
                 case AtolKassaInteraction.InteractionModel.CheckDocumentStatuses.Cancelled:
-                    return OperationResult.Cancel;
+                    return OperationResult.Cancelled;
                 case AtolKassaInteraction.InteractionModel.CheckDocumentStatuses.Aborted:
                     return OperationResult.Aborted;
                 case AtolKassaInteraction.InteractionModel.CheckDocumentStatuses.Completed:
                 // NoAction counts as success, the same as Completed.
                 case AtolKassaInteraction.InteractionModel.CheckDocumentStatuses.NoAction:
-                    return OperationResult.Completed;
-                // An aborted print still counts as a completed operation, reported as completed
-                // without print.
+                    return OperationResult.Done;
+                // An aborted print is reported as NotPrinted.
                 case AtolKassaInteraction.InteractionModel.CheckDocumentStatuses.PrintAborted:
-                    return OperationResult.CompletedWithoutPrint;
+                    return OperationResult.NotPrinted;
                 default:
                     throw new InvalidOperationException();
             }
