@@ -21,6 +21,14 @@ namespace DRADELIN.Base.Common.Utils.String
 			return instance.Split(new char[0], StringSplitOptions.RemoveEmptyEntries);
 		}
 
+		/// <summary>
+		/// The text as a LIKE pattern matching it anywhere: "%text%".
+		/// </summary>
+		public static string ToBothLikeString(this string instance)
+		{
+			return "%" + (instance ?? "") + "%";
+		}
+
 		public static string RemoveIfStartsWith(this string instance, string token)
 		{
 			if (instance == null)
