@@ -3,7 +3,6 @@ using System.Net;
 using OBBELOR.Libs.SimpleHttp;
 using Newtonsoft.Json;
 using OBBELOR.Libs;
-using OBBELOR.Libs.Xml;
 using OBBELOR.Libs.Text;
 using Newtonsoft.Json.Linq;
 using System.IO;
@@ -248,17 +247,17 @@ namespace DRADELIN.Finmonitoring
 			switch (catalogType)
 			{
 				case RosFinCatalogType.Terror:
-					activeCatalogUrl = "https://portal.fedsfm.ru/SkedDownload/GetActiveSked?type=xml21";
+					activeCatalogUrl = BaseUrl + "SkedDownload/GetActiveSked?type=xml21";
 					// Only this list arrives zipped; the other two are saved straight as XML.
 					isArchive = true;
 					break;
 
 				case RosFinCatalogType.MoneyBlock:
-					activeCatalogUrl = "https://portal.fedsfm.ru/XmlCatalogDownload/GetActiveMvk?type=xml";
+					activeCatalogUrl = BaseUrl + "XmlCatalogDownload/GetActiveMvk?type=xml";
 					break;
 
 				case RosFinCatalogType.Weapon:
-					activeCatalogUrl = "https://portal.fedsfm.ru/XmlCatalogDownload/GetActiveOONRus";
+					activeCatalogUrl = BaseUrl + "XmlCatalogDownload/GetActiveOONRus";
 					break;
 			}
 

@@ -2,7 +2,6 @@ using System.Net;
 using OBBELOR.Libs.SimpleHttp;
 using Newtonsoft.Json;
 using OBBELOR.Libs;
-using OBBELOR.Libs.Xml;
 using OBBELOR.Libs.Text;
 using Newtonsoft.Json.Linq;
 using Ionic.Zip;
