@@ -10,6 +10,7 @@ using DRADELIN.Base.Common.Utils.Path;
 using DRADELIN.Images.Dom;
 using DRADELIN.Images.Dom.Utils;
 using DRADELIN.Images.Utils;
+using PathUtils = DRADELIN.Base.Common.Utils.Path.PathUtils;
 
 namespace DRADELIN.Images.Web
 {

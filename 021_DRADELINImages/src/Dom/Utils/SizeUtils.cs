@@ -14,7 +14,7 @@ namespace DRADELIN.Images.Dom.Utils
         /// <param name="image">The image to resize.</param>
         /// <param name="size"> The desired size</param>
         /// <returns> return image</returns>
-        public static Image ResizeImage(Image image, Size size, bool preserveAspectRatio, out string error)
+        public static Image ResizeImage(this Image image, Size size, bool preserveAspectRatio, out string error)
         {
             Image resizedImage = null;
             error = "";
