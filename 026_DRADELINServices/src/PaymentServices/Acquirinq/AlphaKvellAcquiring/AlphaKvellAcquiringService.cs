@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Security.Cryptography;
 using OBBELOR.Libs.SimpleHttp;
 using Newtonsoft.Json;
-using DRADELIN.Acq.Classes;
 using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Services.PaymentServices.Acquirinq.AlphaKvellAcquiring.Models;
 using DRADELIN.Services.PaymentServices.AlphaKvell;

@@ -1,4 +1,3 @@
-using DRADELIN.Acq.Classes;
 
 namespace DRADELIN.Services.PaymentServices.Acquirinq.CloudpaymentAcquirinq
 {

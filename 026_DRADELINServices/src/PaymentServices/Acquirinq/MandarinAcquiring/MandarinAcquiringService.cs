@@ -4,7 +4,6 @@ using System.Security.Cryptography;
 using System.Text;
 using OBBELOR.Libs.SimpleHttp;
 using Newtonsoft.Json;
-using DRADELIN.Acq.Classes;
 using DRADELIN.Services.PaymentServices.Acquirinq.MandarinAcquiring.PaymentInit;
 
 namespace DRADELIN.Services.PaymentServices.Acquirinq.MandarinAcquiring

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using DRADELIN.Acq.Classes;
 
 namespace DRADELIN.Services.PaymentServices.Acquirinq.MandarinAcquiring.PaymentInit
 {
