@@ -99,7 +99,7 @@ namespace DRADELIN.RabbitMq
                     };
                     // Heartbeat interval in seconds, so a dead peer is noticed within a few of
                     // these intervals.
-                    ConnectionFactory.RequestedHeartbeat = 10;
+                    ConnectionFactory.RequestedHeartbeat = TimeSpan.FromSeconds(10);
 
                     // On any failure the catch below releases the partial connection and channel,
                     // leaving Binded false so a later attempt starts clean.
@@ -395,12 +395,15 @@ namespace DRADELIN.RabbitMq
             consumer.Received += async (model, deliverEventArgs) =>
             {
                 T item = null;
+                // The client lends the body only while this handler runs synchronously, so it is
+                // copied before the first await.
+                var body = deliverEventArgs.Body.ToArray();
 
                 Logger.Instance.Debug($"{nameof(RabbitMqManager)} {nameof(ProcessQueue)} item getted");
 
                 exception = await ExceptionsEater.TryCallDefaultAsync(async cancellationToken =>
                 {
-                    var content = await Task.Run(() => Encoding.UTF8.GetString(deliverEventArgs.Body), ct);
+                    var content = await Task.Run(() => Encoding.UTF8.GetString(body), ct);
 
                     item = await Task.Run(() => content.Deserialize<T>(), ct);
                 }, ct);
@@ -474,7 +477,7 @@ namespace DRADELIN.RabbitMq
                         // Publishes a copy of the body to the tail of the same queue, then acks
                         // the original. Only Persistent is set on the copy, so other properties
                         // and headers of the original are not carried over.
-                        exception = await TryRequeue(channel, queueName, deliverEventArgs.Body, deliverEventArgs.DeliveryTag, ct);
+                        exception = await TryRequeue(channel, queueName, body, deliverEventArgs.DeliveryTag, ct);
                         if (exception != null)
                         {
                             Logger.Instance.Error($"{nameof(RabbitMqManager)} {nameof(ProcessQueue)} requeue failed", exception);

@@ -403,7 +403,7 @@ namespace DRADELIN.RabbitMq
             T message = null;
             var deserializeException = await ExceptionsEater.TryCallDefaultAsync(async c =>
             {
-                var content = await Task.Run(() => Encoding.UTF8.GetString(rmqMessage.Body), ct);
+                var content = await Task.Run(() => Encoding.UTF8.GetString(rmqMessage.Body.ToArray()), ct);
                 message = await Task.Run(() => content.Deserialize<T>(), ct);
             }, ct);
             // A body that deserializes to null is handled like a deserialization error. It is
@@ -491,7 +491,7 @@ namespace DRADELIN.RabbitMq
                         Logger.Instance.Info(nameof(RabbitMqQueuesManager) + " " + nameof(ProcessQueue) + " " + nameof(action) + " re hard");
                         // If the publish fails, the ack is skipped. The original stays
                         // unacknowledged on the channel.
-                        var requeueException = await TryRequeue(channel, queueName,rmqMessage.Body, rmqMessage.DeliveryTag, ct);
+                        var requeueException = await TryRequeue(channel, queueName,rmqMessage.Body.ToArray(), rmqMessage.DeliveryTag, ct);
                         if (requeueException != null)
                         {
                             Logger.Instance.Error(
