@@ -86,6 +86,7 @@ namespace DRADELIN.Images.Web
                 var s = responce.GetResponseStream();                
                 var sr = new StreamReader(s);
                 var res = sr.ReadToEnd();
+                responce.Close();
                 return res;
             }
             catch (Exception ex)
