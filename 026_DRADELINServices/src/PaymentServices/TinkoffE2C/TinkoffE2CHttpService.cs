@@ -2,7 +2,6 @@ namespace DRADELIN.Services.PaymentServices.TinkoffE2C
 {
     using System.Collections.Generic;
     using DRADELIN.Base.Common.Utils.Json;
-    using DRADELIN.Services.Events.Dtos;
 
 
 

@@ -1,4 +1,3 @@
-using DRADELIN.Base.Common.Utils.Strings;
 
 namespace DRADELIN.Services.Equifax.DataModel.Validation
 {

@@ -66,7 +66,7 @@ namespace DRADELIN.Services.PaymentServices.Acquirinq.AlphaKvellAcquiring
 
             originalRequest = $"REQUEST {nameof(AlphaKvellAcquiringService)}.{nameof(GetRedirectUrlForClientPayment)}\r\n{bodyData}";
 
-            var request = new SimpleRequest(serviceUrl, HttpMetod.Post, requestMimeType: "application/x-www-form-urlencoded");
+            var request = new SimpleRequest(serviceUrl, HttpMetod.Post, userContentType: "application/x-www-form-urlencoded");
 
             var result = request.Execute(bodyData);
 
