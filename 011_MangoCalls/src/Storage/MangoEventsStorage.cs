@@ -3,8 +3,6 @@ using System.Linq;
 using System.Threading;
 using MangoCalls.DataProviders;
 using MangoCalls.Dto;
-using Prototypes;
-using DRADELIN.Base.Common.Utils.ExtensionsCollection;
 using DRADELIN.Base.Common.Utils.Synchronisation;
 using DRADELIN.Logging;
 

@@ -1,0 +1,91 @@
+using System;
+using MangoCalls;
+using MangoCalls.Common;
+using MangoCalls.Mirerel;
+using MangoCalls.Mirerel.Api;
+using MangoCalls.Model;
+using Back.Tests.Finmonitoring;
+using Xunit;
+
+namespace Back.Tests.MangoCalls
+{
+    public class MirerelTests
+    {
+        private static SubscriptionEvent Received() => new SubscriptionEvent
+        {
+            SubscriptionId = "sub-1",
+            TargetId = "79001112233@pbx.example",
+            EventData = new EventData
+            {
+                Type = "xsi:CallReceivedEvent",
+                Call = new Call
+                {
+                    CallId = "callhalf-1",
+                    ExtTrackingId = "trk-1",
+                    Personality = "Terminator",
+                    RemoteParty = new RemoteParty { Address = new Address { CountryCode = "7", Text = "tel:+79161234567" } },
+                    StartTime = "1700000000123"
+                }
+            }
+        };
+
+        [Fact]
+        public void PushedReceivedEventBecomesIncomingCallRecord()
+        {
+            var record = Received().ConvertToCallRecord();
+
+            Assert.Equal(CallDirections.In, record.Direction);
+            Assert.Equal("Appeared", record.CallState);
+            Assert.Equal("1700000000", record.TimestampString);
+            Assert.Equal("trk-1", record.CallIdString);
+            Assert.Equal("callhalf-1", record.EntryIdString);
+            Assert.Equal("sub-1", record.ApiKey);
+            Assert.Equal(ProviderType.Mirerel, record.ProviderType);
+            Assert.Equal("tel:+79161234567", record.PhoneFrom.OriginalNumber);
+            Assert.Equal("79001112233", record.PhoneTo.NumberExtension);
+            Assert.Equal("79001112233", record.UserExtension);
+        }
+
+        [Fact]
+        public void UnsupportedEventGivesNoRecord()
+        {
+            var pushed = Received();
+            pushed.EventData.Type = "xsi:CallUpdatedEvent";
+
+            Assert.Null(pushed.ConvertToCallRecord());
+        }
+
+        [Fact]
+        public void MakeCallPostsToSubscriberWithToken()
+        {
+            using (var server = new LocalHttpServer((request, body) =>
+                LocalHttpServer.Text(request.Headers["X-MPBX-API-AUTH-TOKEN"] == "tok" ? 200 : 401, "")))
+            {
+                var manager = new MirerelApiManager(new MirerelSettings { BaseUrl = server.BaseUrl + "v1", Token = "tok", UserNumber = "9001112233" });
+
+                var result = manager.MakeCall("79161234567");
+
+                Assert.True(result.Item1);
+                Assert.Null(result.Item2);
+                Assert.Equal("POST /v1/abonents/9001112233/call?phoneNumber=79161234567", server.Requests[0]);
+            }
+        }
+
+        [Fact]
+        public void RecordLinkIsRetriedWithBareNumber()
+        {
+            using (var server = new LocalHttpServer((request, body) =>
+                request.Url.AbsolutePath == "/v1/records/trk-1/9001112233/reference"
+                    ? LocalHttpServer.Text(200, "{\"url\":\"http://files.example/rec.mp3\",\"fileSize\":10}")
+                    : LocalHttpServer.Text(404, "")))
+            {
+                var manager = new MirerelApiManager(new MirerelSettings { BaseUrl = server.BaseUrl + "v1", Token = "tok" });
+
+                var link = manager.GetRecordGlobalLink("/records/trk-1/79001112233@pbx.example/reference");
+
+                Assert.Equal("http://files.example/rec.mp3", link);
+                Assert.Equal(2, server.Requests.Count);
+            }
+        }
+    }
+}
