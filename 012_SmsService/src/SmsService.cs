@@ -31,7 +31,7 @@ namespace SmsService
 
     public class SmsIntelProvider : ISmsProvider
     {
-        private const string ServiceUrl = "https://lcab.smsint.ru/lcabApi/sendSms.php?login={0}&password={1}&txt={2}&to={3}";
+        public static string ServiceUrl = "https://lcab.smsint.ru/lcabApi/sendSms.php?login={0}&password={1}&txt={2}&to={3}";
         private string Login { get; }
 
         private string Password { get; }
@@ -65,7 +65,7 @@ namespace SmsService
 
     public class SmsAeroProvider : ISmsProvider
     {
-        private const string ServiceUrl = "https://gate.smsaero.ru/send/?type=3&user={0}&password={1}&to={2}&text={3}&from={4}";
+        public static string ServiceUrl = "https://gate.smsaero.ru/send/?type=3&user={0}&password={1}&to={2}&text={3}&from={4}";
         private string Login { get; }
 
         private string Password { get; }
@@ -97,7 +97,7 @@ namespace SmsService
 
     public class SmsCRuProvider : ISmsProvider
     {
-        private const string ServiceUrl = "https://smsc.ru/sys/send.php?login={0}&psw={1}&phones={2}&mes={3}&sender={4}";
+        public static string ServiceUrl = "https://smsc.ru/sys/send.php?login={0}&psw={1}&phones={2}&mes={3}&sender={4}";
         private string Login { get; }
 
         private string Password { get; }
@@ -156,7 +156,7 @@ namespace SmsService
         /// Placeholders are filled out of order: {4} is the sender, {2} the phone and {3} the text,
         /// matching the argument order of String.Format in SendSms.
         /// </summary>
-        private const string ServiceUrl = "https://lk.ibatele.com/sendsms.php?user={0}&pwd={1}&sadr={4}&dadr={2}&text={3}";
+        public static string ServiceUrl = "https://lk.ibatele.com/sendsms.php?user={0}&pwd={1}&sadr={4}&dadr={2}&text={3}";
         private string Login { get; }
 
         private string Password { get; }
@@ -299,7 +299,7 @@ namespace SmsService.Bytehand
     public class BytehandProvider : ISmsProvider
     {
         private const string ServiceUrl = "https://api.bytehand.com/v2";
-        string SendUrl = "https://api.bytehand.com/v2/sms/messages";
+        public static string SendUrl = "https://api.bytehand.com/v2/sms/messages";
         private string ApiKey { get; }
 
         internal BytehandProvider(string apiKey)

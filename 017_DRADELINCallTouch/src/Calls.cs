@@ -88,7 +88,26 @@ namespace DRADELIN.CallTouch
                 return list; 
             }
 
-            
+            /// <summary>
+            /// The calls of one page of the call log: each element of its "records" array read as a
+            /// CallInfo. A page without the array gives no calls; elements that read as null are
+            /// skipped.
+            /// </summary>
+            private static List<CallInfo> ExtractCallObjects(JObject page)
+            {
+                List<CallInfo> calls = new List<CallInfo>();
+                JArray records = page.GetValue("records") as JArray;
+                if (records != null)
+                {
+                    foreach (JToken record in records)
+                    {
+                        CallInfo call = record.ToObject<CallInfo>();
+                        if (call != null)
+                            calls.Add(call);
+                    }
+                }
+                return calls;
+            }
 
             public class CallInfo
             {

@@ -40,6 +40,8 @@ namespace OBBELOR.Libs.Services.Tasks
         protected string _resultComment = "";
         protected int _resultState;
         protected DateTime _lastModification = DateTime2.MinSystemDate;
+        protected string _lastError = "";
+        protected string _errorTrace = "";
 
         public Task()
         {
@@ -129,7 +131,7 @@ namespace OBBELOR.Libs.Services.Tasks
         public bool Loaded { get { return _loaded; } }
 
         /// <summary>Error text of the last failed read or write.</summary>
-        public string LastError { get; protected set; } = "";
+        public string LastError { get { return _lastError; } protected set { _lastError = value; } }
 
         public Guid ClientId { get { return _clientId; } set { _clientId = value; } }
         public int SystemId { get { return _systemId; } set { _systemId = value; } }
@@ -190,6 +192,7 @@ namespace OBBELOR.Libs.Services.Tasks
             catch (Exception ex)
             {
                 LastError = ex.Message;
+                _errorTrace = ex.ToString();
                 return false;
             }
         }
@@ -233,6 +236,7 @@ namespace OBBELOR.Libs.Services.Tasks
             catch (Exception ex)
             {
                 LastError = ex.Message;
+                _errorTrace = ex.ToString();
                 return false;
             }
         }
@@ -253,6 +257,7 @@ namespace OBBELOR.Libs.Services.Tasks
             catch (Exception ex)
             {
                 LastError = ex.Message;
+                _errorTrace = ex.ToString();
                 return false;
             }
         }

@@ -63,7 +63,8 @@ namespace OBBELOR.Libs.Services.Tasks
         /// <summary>
         /// The tasks of filter, in its order and page, each made as taskType (a Task subclass
         /// with a constructor taking a SqlDataReader, or one without arguments). Runs within
-        /// transaction, or on its own connection when it is null. A failure throws.
+        /// transaction, or on its own connection when it is null. When the read fails it gives
+        /// null and leaves the error text in filter.LastError.
         /// </summary>
         public static List<Task> GetTasksByPages(TaskFilter filter, Type taskType, SqlTransaction transaction = null)
         {
@@ -71,10 +72,10 @@ namespace OBBELOR.Libs.Services.Tasks
                 throw new ArgumentNullException(nameof(filter));
             taskType = taskType ?? typeof(Task);
             var result = new List<Task>();
-            var sql = filter.SelectQuery;
             SqlConnection own = null;
             try
             {
+                var sql = filter.SelectQuery;
                 SqlCommand cmd;
                 if (transaction != null)
                 {
@@ -96,6 +97,12 @@ namespace OBBELOR.Libs.Services.Tasks
                             result.Add(Create(taskType, reader));
                     }
                 }
+                filter.LastError = "";
+            }
+            catch (Exception ex)
+            {
+                filter.LastError = ex.Message;
+                return null;
             }
             finally
             {

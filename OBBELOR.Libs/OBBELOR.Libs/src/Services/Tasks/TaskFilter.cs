@@ -38,6 +38,15 @@ namespace OBBELOR.Libs.Services.Tasks
         /// <summary>employeeid to match; -1 for any.</summary>
         public long EmployeeId { get; set; } = -1;
 
+        /// <summary>objectid_1 to match; -1 for any.</summary>
+        public long Object1 { get; set; } = -1;
+
+        /// <summary>objectid_2 to match; -1 for any.</summary>
+        public long Object2 { get; set; } = -1;
+
+        /// <summary>objectid_3 to match; -1 for any.</summary>
+        public long Object3 { get; set; } = -1;
+
         /// <summary>parentid to match (0: tasks without a parent); -1 for any.</summary>
         public long ParentId { get; set; } = -1;
 
@@ -72,6 +81,9 @@ namespace OBBELOR.Libs.Services.Tasks
         public long? Skip { get; set; }
 
         public long? Take { get; set; }
+
+        /// <summary>Error text of the last failed read by this filter (TaskFactory.GetTasksByPages).</summary>
+        public string LastError { get; set; } = "";
 
         /// <summary>
         /// The whole condition of the filter (without WHERE). Reading it puts the values of the
@@ -149,6 +161,21 @@ namespace OBBELOR.Libs.Services.Tasks
             {
                 sb.Append(" and employeeid = " + OwnPrefix + "employeeid");
                 SetOwnParam("employeeid", EmployeeId);
+            }
+            if (Object1 != -1)
+            {
+                sb.Append(" and objectid_1 = " + OwnPrefix + "object1");
+                SetOwnParam("object1", Object1);
+            }
+            if (Object2 != -1)
+            {
+                sb.Append(" and objectid_2 = " + OwnPrefix + "object2");
+                SetOwnParam("object2", Object2);
+            }
+            if (Object3 != -1)
+            {
+                sb.Append(" and objectid_3 = " + OwnPrefix + "object3");
+                SetOwnParam("object3", Object3);
             }
             if (ParentId != -1)
             {
