@@ -1,7 +1,7 @@
 namespace DRADELIN.Base.Common.Utils.MimeTypes
 {
     /// <summary>
-    /// These names follow the top-level media types of MIME.
+    /// These names follow the top-level media types of MIME; Unknown stands for a missing type.
     /// </summary>
     public enum FileTypes
     {
@@ -14,5 +14,8 @@ namespace DRADELIN.Base.Common.Utils.MimeTypes
         Multipart,
         Text,
         Video,
+
+        /// <summary> No MIME type is known. </summary>
+        Unknown,
     }
 }
