@@ -14,5 +14,9 @@ namespace DRADELIN.Controls
     Blue = 5,
     Teal = 6,
     Violet = 7,
+    String = 8,
+    AutoString = 9,
+    SimpleAutoString = 10,
+    dvString = 11,
   }
 }

@@ -30,18 +30,22 @@ namespace DRADELIN.Controls
                 switch (_buttonStyle)
                 {
                     case XButtonStyle.Normal:
+                    case XButtonStyle.Gray:
                         BackColor = Color.FromArgb(204, 206, 219);
                         break;
                     case XButtonStyle.Success:
+                    case XButtonStyle.Blue:
                         BackColor = Color.FromArgb(0, 166, 208);
                         break;
                     case XButtonStyle.Alert:
                         BackColor = Color.Red;
                         break;
                     case XButtonStyle.Action:
+                    case XButtonStyle.Green:
                         BackColor = Color.FromArgb(103, 230, 103);
                         break;
                     case XButtonStyle.Warnig:
+                    case XButtonStyle.Orange:
                         BackColor = Color.FromArgb(255, 182, 16);
                         break;
                 }

@@ -10,5 +10,9 @@ namespace DRADELIN.Controls
     Alert,
     Action,
     Warnig,
+    Blue,
+    Green,
+    Orange,
+    Gray,
   }
 }

@@ -27,11 +27,11 @@ namespace DRADELIN.Controls
 			}
 			else
 			{
+				// Reset before the worker starts, so the dialog never sees the flag of an earlier
+				// action.
+				parentForm.ActionFinished = false;
 				new Thread((() =>
 				{
-					// The flag is reset on the worker thread, so the dialog may open before it
-					// turns false.
-					parentForm.ActionFinished = false;
 					try
 					{
 						action();

@@ -94,14 +94,16 @@ namespace DRADELIN.Controls
         {
             get
             {
-                // True only when OneClickAction is set, ForceDisableOneClickEvent is off, and
-                // there is somewhere for the click to go: a OneClick subscriber, or a ValueChanged
-                // subscriber while ViewMode is Add, EditView or View, where the click falls
-                // through to btnEdit_Click.
-                return OneClickAction
+                // True only when OneClickAction is set (the Hyperlink modes count as set),
+                // ForceDisableOneClickEvent is off, and there is somewhere for the click to go: a
+                // OneClick subscriber, or a ValueChanged subscriber while ViewMode is Add,
+                // EditView, View or a Hyperlink mode, where the click falls through to
+                // btnEdit_Click.
+                var hyperlink = ViewMode == CustomViewModes.Hyperlink || ViewMode == CustomViewModes.HyperlinkRO;
+                return (OneClickAction || hyperlink)
                     && !ForceDisableOneClickEvent
                     && (_oneClick != null
-                    || (ValueChanged != null && (ViewMode == CustomViewModes.Add || ViewMode == CustomViewModes.EditView || ViewMode == CustomViewModes.View)));
+                    || (ValueChanged != null && (ViewMode == CustomViewModes.Add || ViewMode == CustomViewModes.EditView || ViewMode == CustomViewModes.View || hyperlink)));
             }
         }
 
@@ -256,6 +258,13 @@ namespace DRADELIN.Controls
             Check,
             Chat,
             Print,
+            Normal,
+            DescrView,
+            Info,
+            CustomEdit,
+            Hyperlink,
+            HyperlinkRO,
+            Button,
         }
 
         protected void SetViewMode(CustomViewModes mode, Button btn)
@@ -265,6 +274,11 @@ namespace DRADELIN.Controls
             switch (mode)
             {
                 case CustomViewModes.None:
+                case CustomViewModes.Normal:
+                case CustomViewModes.DescrView:
+                case CustomViewModes.Info:
+                case CustomViewModes.Hyperlink:
+                case CustomViewModes.HyperlinkRO:
                     {
                         btn.Visible = false;
                         txtEditValue.Visible = false;
@@ -272,6 +286,7 @@ namespace DRADELIN.Controls
                     break;
                 case CustomViewModes.Edit:
                 case CustomViewModes.EditView:
+                case CustomViewModes.CustomEdit:
                     {
                         btn.Visible = true;
                         btn.Image = ImagesContainer.Instance.Edit;
@@ -314,6 +329,7 @@ namespace DRADELIN.Controls
                     }
                     break;
                 case CustomViewModes.Del:
+                case CustomViewModes.Button:
                     {
                         btn.Visible = true;
                         btn.Image = ImagesContainer.Instance.Del2;
@@ -606,6 +622,10 @@ namespace DRADELIN.Controls
                 case CustomViewModes.View:
                 case CustomViewModes.Check:
                 case CustomViewModes.Print:
+                case CustomViewModes.CustomEdit:
+                case CustomViewModes.Hyperlink:
+                case CustomViewModes.HyperlinkRO:
+                case CustomViewModes.Button:
                     {
                         // Every mode but Edit raises its event at once, passing the edit box text.
                         // None and unknown values do nothing.

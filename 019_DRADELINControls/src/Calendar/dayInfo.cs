@@ -10,6 +10,11 @@ namespace DRADELIN.Controls.Calendar
     public class DayInfo
     {
         public DayInfo() { }
+        public DayInfo(DateTime date, string title)
+        {
+            Date = date;
+            Title = title;
+        }
         public DayInfo(DateTime date, string title, PartDayInfo part1, PartDayInfo part2, PartDayInfo part3, PartDayInfo part4)
         {
             Date = date;

@@ -93,7 +93,7 @@ namespace DRADELIN.Controls.Forms
 			this.infoErrorUrl.TitleViewMode2 = DRADELIN.Controls.ctrlInfoPanel.CustomViewModes.None;
 			this.infoErrorUrl.Value = "Открыть ссылку в браузере";
 			this.infoErrorUrl.ValueCursor = null;
-			this.infoErrorUrl.ViewBorderTypes = DRADELIN.Controls.ClassTypes.XTypes.BorderTypes.Bottom;
+			this.infoErrorUrl.ViewBorderTypes = DRADELIN.Controls.XTypes.BorderTypes.Bottom;
 			this.infoErrorUrl.ViewMode = DRADELIN.Controls.ctrlInfoPanel.CustomViewModes.View;
 			this.infoErrorUrl.ViewMode_2 = DRADELIN.Controls.ctrlInfoPanel.CustomViewModes.None;
 			this.infoErrorUrl.ViewMode_3 = DRADELIN.Controls.ctrlInfoPanel.CustomViewModes.None;
