@@ -75,22 +75,20 @@ namespace OBBELOR.Libs.Services.Tasks
             SqlConnection own = null;
             try
             {
-                var sql = filter.SelectQuery;
                 SqlCommand cmd;
                 if (transaction != null)
                 {
-                    cmd = new SqlCommand(sql, transaction.Connection, transaction);
+                    cmd = new SqlCommand("", transaction.Connection, transaction);
                 }
                 else
                 {
                     own = new SqlConnection(Settings.ConnectionString);
                     own.Open();
-                    cmd = new SqlCommand(sql, own);
+                    cmd = new SqlCommand("", own);
                 }
                 using (cmd)
                 {
-                    foreach (var p in filter.FilterParams)
-                        cmd.Parameters.Add(((ICloneable)p).Clone());
+                    filter.FillSelect(cmd);
                     using (var reader = cmd.ExecuteReader())
                     {
                         while (reader.Read())
@@ -112,7 +110,7 @@ namespace OBBELOR.Libs.Services.Tasks
         }
 
         /// <summary>A table or column name written as a SQL Server identifier ([name]).</summary>
-        public static string QuoteName(string name)
+        internal static string QuoteName(string name)
         {
             return "[" + name.Replace("]", "]]") + "]";
         }

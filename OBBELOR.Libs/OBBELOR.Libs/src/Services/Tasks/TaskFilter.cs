@@ -20,7 +20,7 @@ namespace OBBELOR.Libs.Services.Tasks
         {
             TableName = TaskFactory.DefaultTableName;
             States = new List<TaskStates>();
-            FilterParams = new List<SqlParameter>();
+            _filterParams = new List<SqlParameter>();
             AdditionalFilter = "";
             OrderQuery = "";
             OrderColumnType = "";
@@ -61,7 +61,21 @@ namespace OBBELOR.Libs.Services.Tasks
         /// <summary>Extra SQL condition, with or without a leading "and"; its values go in FilterParams.</summary>
         public string AdditionalFilter { get; set; }
 
-        public List<SqlParameter> FilterParams { get; set; }
+        private List<SqlParameter> _filterParams;
+
+        /// <summary>
+        /// Values of the SQL of the filter: those the caller added for AdditionalFilter, and those
+        /// of the filter's own conditions (named "@tf_..."), kept in step with them on each read.
+        /// </summary>
+        public List<SqlParameter> FilterParams
+        {
+            get
+            {
+                BuildWhere();
+                return _filterParams;
+            }
+            set { _filterParams = value ?? new List<SqlParameter>(); }
+        }
 
         /// <summary>ORDER BY clause ("order by id desc"); empty orders by id.</summary>
         public string OrderQuery { get; set; }
@@ -85,10 +99,7 @@ namespace OBBELOR.Libs.Services.Tasks
         /// <summary>Error text of the last failed read by this filter (TaskFactory.GetTasksByPages).</summary>
         public string LastError { get; set; } = "";
 
-        /// <summary>
-        /// The whole condition of the filter (without WHERE). Reading it puts the values of the
-        /// filter's own conditions into FilterParams.
-        /// </summary>
+        /// <summary>The whole condition of the filter (without WHERE); its values are in FilterParams.</summary>
         public string RealOutFilterQuery
         {
             get { return BuildWhere(); }
@@ -100,27 +111,29 @@ namespace OBBELOR.Libs.Services.Tasks
             get { return "select count(*) from " + QuotedTable + Hint + " where " + BuildWhere(); }
         }
 
-        /// <summary>SELECT of the filter's rows in order, with the page; its values are in FilterParams.</summary>
-        public string SelectQuery
+        /// <summary>
+        /// Fills cmd with the SELECT of the filter's rows in order, with the page, and copies of
+        /// its values (a parameter belongs to one command only).
+        /// </summary>
+        internal void FillSelect(SqlCommand cmd)
         {
-            get
+            var sql = "select * from " + QuotedTable + Hint + " where " + BuildWhere() + " " + Order;
+            foreach (var p in _filterParams)
+                cmd.Parameters.Add(((ICloneable)p).Clone());
+            long? skip = Skip;
+            long? take = Take;
+            if (!take.HasValue && Page > 0 && PageSize > 0 && PageSize < int.MaxValue)
             {
-                var sql = "select * from " + QuotedTable + Hint + " where " + BuildWhere() + " " + Order;
-                long? skip = Skip;
-                long? take = Take;
-                if (!take.HasValue && Page > 0 && PageSize > 0 && PageSize < int.MaxValue)
-                {
-                    skip = (long)(Page - 1) * PageSize;
-                    take = PageSize;
-                }
-                if (take.HasValue)
-                {
-                    SetOwnParam("skip", Math.Max(0, skip ?? 0));
-                    SetOwnParam("take", take.Value);
-                    sql += " offset " + OwnPrefix + "skip rows fetch next " + OwnPrefix + "take rows only";
-                }
-                return sql;
+                skip = (long)(Page - 1) * PageSize;
+                take = PageSize;
             }
+            if (take.HasValue)
+            {
+                sql += " offset @tfpage_skip rows fetch next @tfpage_take rows only";
+                cmd.Parameters.AddWithValue("@tfpage_skip", Math.Max(0, skip ?? 0));
+                cmd.Parameters.AddWithValue("@tfpage_take", take.Value);
+            }
+            cmd.CommandText = sql;
         }
 
         internal string QuotedTable
@@ -140,7 +153,7 @@ namespace OBBELOR.Libs.Services.Tasks
 
         private string BuildWhere()
         {
-            FilterParams.RemoveAll(p => p.ParameterName.StartsWith(OwnPrefix, StringComparison.Ordinal));
+            _filterParams.RemoveAll(p => p.ParameterName.StartsWith(OwnPrefix, StringComparison.Ordinal));
             var sb = new StringBuilder("1 = 1");
             if (!IgnoreClientIdInSelectQuery)
             {
@@ -206,8 +219,8 @@ namespace OBBELOR.Libs.Services.Tasks
 
         private void SetOwnParam(string name, object value)
         {
-            FilterParams.RemoveAll(p => p.ParameterName == OwnPrefix + name);
-            FilterParams.Add(new SqlParameter(OwnPrefix + name, value));
+            _filterParams.RemoveAll(p => p.ParameterName == OwnPrefix + name);
+            _filterParams.Add(new SqlParameter(OwnPrefix + name, value));
         }
     }
 }
