@@ -1,4 +1,3 @@
-using DRADELIN.Services.Nbki.Core.Interfaces;
 using Newtonsoft.Json;
 
 namespace DRADELIN.Services.Nbki.DataModel.SimpleModel
