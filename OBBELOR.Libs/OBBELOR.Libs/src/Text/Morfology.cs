@@ -36,9 +36,9 @@ namespace OBBELOR.Libs.Text
         };
 
         /// <summary>A whole number in words, masculine ("один", "два"); 0 gives "ноль".</summary>
-        public static string ConvertNumericToText(long value)
+        public static string ConvertNumericToText(long value, bool withFraction = false)
         {
-            return ConvertNumericToText((decimal)value, false);
+            return ConvertNumericToText((decimal)value, withFraction);
         }
 
         /// <summary>
