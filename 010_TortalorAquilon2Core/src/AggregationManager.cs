@@ -7,7 +7,7 @@ namespace Tortalor.Aquilon2.Core
     using System.Collections.Generic;
     using System.Data.SqlClient;
     using System.Text;
-    using Tortalor.KORM.ORM;
+    using static Tortalor.KORM.ORM;
 
     #endregion
 

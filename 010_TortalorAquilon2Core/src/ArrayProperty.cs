@@ -5,8 +5,7 @@ namespace Tortalor.Aquilon2.Core
 
     using System;
     using Tortalor.KORM;
-    using Tortalor.KORM.ORM;
-    using Tortalor.KORM.DataContext;
+    using static Tortalor.KORM.ORM;
 
     #endregion
 

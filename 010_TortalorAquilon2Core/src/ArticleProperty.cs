@@ -5,8 +5,7 @@ namespace Tortalor.Aquilon2.Core
     using System;
     using System.Xml;
     using Tortalor.KORM;
-    using Tortalor.KORM.ORM;
-    using Tortalor.KORM.DataContext;
+    using static Tortalor.KORM.ORM;
     using System.Collections.Generic;
 
     #endregion

@@ -1,5 +1,4 @@
 using System;
-using KORM;
 
 
 namespace Tortalor.Aquilon2.Core

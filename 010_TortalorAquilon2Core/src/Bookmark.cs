@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.Security;
 using XmlSerializerPlus;
 
 namespace Tortalor.Aquilon2.Core
@@ -287,7 +286,7 @@ namespace Tortalor.Aquilon2.Core
             SortManager sm = new SortManager(new List<SortCondition>() { new SortCondition(DbItemField.SortIndex, SortModes.ASC) }, BaseInfo.ConfigSettings.DefaultLanguage, CatalogId);
             args.sortManager = sm;
 
-            return ItemsToElements<Bookmark>(Item.GetItems(args).Values);
+            return ItemsToElements<Bookmark>(Tortalor.Aquilon2.Core.Item.GetItems(args).Values);
 
         }
 

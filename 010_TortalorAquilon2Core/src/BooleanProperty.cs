@@ -1,5 +1,4 @@
 using System;
-using Tortalor.Aquilon2.Core.Security;
 using XmlSerializerPlus;
 
 namespace Tortalor.Aquilon2.Core
@@ -9,7 +8,7 @@ namespace Tortalor.Aquilon2.Core
 
     public class BooleanProperty : Property
     {
-        [KORM.PropertyValue]
+        [PropertyValue]
         private long _longValue;
 
         public BooleanProperty()

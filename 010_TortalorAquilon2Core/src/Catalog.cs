@@ -7,10 +7,8 @@ using System.Linq;
 using XmlSerializerPlus.Core;
 using XmlSerializerPlus.Core.Transformers;
 using Tortalor.KORM;
-using Tortalor.KORM.DBFactory;
-using Tortalor.KORM.Migration;
-using Tortalor.KORM.ORM;
-using Tortalor.KORM.ORM.DataQueries;
+using static Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM.DataQueries;
 using Newtonsoft.Json.Linq;
 
 namespace Tortalor.Aquilon2.Core
@@ -449,8 +447,8 @@ namespace Tortalor.Aquilon2.Core
         {
             string sql = "select {Names:*} from Catalogs where Id =" + catalogId.ToString();
 
-            ICommand comm = DataQueries.Build.BuildCommand(sql, new Catalog(language));
-            Catalog outCatalog = (Catalog)ObjectFactory.GetObject(comm, typeof(Catalog), new NameValuePair("CurrentLanguage.ID", language.ID));
+            IDbCommand comm = DataQueries.Build.BuildCommand(sql, new Catalog(language));
+            Catalog outCatalog = (Catalog)ObjectFactory.GetObject(comm, typeof(Catalog), new[] { new NameValuePair("CurrentLanguage.ID", language.ID) });
             outCatalog.CurrentLanguage = language;
             return outCatalog;
         }
@@ -481,7 +479,7 @@ namespace Tortalor.Aquilon2.Core
                     // If opening the connection or starting the transaction throws a SqlException,
                     // tran is still null and this Rollback call throws.
                     tran.Rollback();
-                    if (Tortalor.KORM.DBFactory.Logs.LoggingType == Tortalor.KORM.DBFactory.Logs.LogsType.ThrowOut)
+                    if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                         throw ex;
                     Logs err = new Logs(1, "Cannot delete existing catalog from DB, Error: " + ex.Message, ex.StackTrace);
                     err.InsertIdentity();
@@ -572,7 +570,7 @@ namespace Tortalor.Aquilon2.Core
                 {
                     tran.Rollback();
                     
-                    if (Tortalor.KORM.DBFactory.Logs.LoggingType == Tortalor.KORM.DBFactory.Logs.LogsType.ThrowOut)
+                    if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                         throw ex;
                     Logs err = new Logs(1, "Cannot add new catalog to DB, Error: " + ex.Message, ex.StackTrace);
                     err.InsertIdentity();
@@ -587,27 +585,13 @@ namespace Tortalor.Aquilon2.Core
         }
 
         /// <summary>
-        /// Создание нового каталога, создаются таблицы для групп свойств объектов и объектов, для пользователей и групп пользователей.
+        /// Script of the tables of a catalog: its counter columns in DictionariesValues and the
+        /// tables Groups_, Items_, PropertiesGroups_, Properties_, ItemData_, PropertyGroupsToGroups_,
+        /// RolePermissions_ and ItemsLinks_ with the catalog's ID, with per-language columns for
+        /// BaseInfo.ContentLanguages.
         /// </summary>
-        /// <param name="CreateCatTran">Транзакция, в которой будет создан каталог</param>
-        /// <param name="IsUseID">Передается в базовую вставку</param>
-        /// <returns>Объект <code>Catalog</code></returns>
-        public override object InsertIdentity(IDbTransaction CreateCatTran, bool IsUseID)
+        public static string CreateTablesSql(long id)
         {
-            long id = 0;
-            // The base insert must run first, because it assigns this.ID, and every table and
-            // function name below is built from that ID.
-            base.InsertIdentity(CreateCatTran, IsUseID);
-            id = this.ID;
-
-            // The language list is reloaded inside the transaction, so the per-language columns
-            // match the languages that exist at this moment. For example, languages 1 and 2
-            // produce Title_1 and Title_2. A language added later has no columns in existing
-            // catalogs.
-            BaseInfo.ContentLanguages = ContentLanguage.GetAllFromDB(CreateCatTran);
-
-            //здесь будем создавать все необходимые для работы с каталогом таблицы
-            Sql2kDBManager db = new Sql2kDBManager(CreateCatTran);
             StringBuilder sb = new StringBuilder();
 
             // Two counter columns per catalog are added to the shared DictionariesValues table.
@@ -831,6 +815,35 @@ namespace Tortalor.Aquilon2.Core
             sb.Append("    [Id]");
             sb.Append(")  ON [PRIMARY]");
             sb.Append(") ON [PRIMARY]");
+
+            return sb.ToString();
+        }
+
+        /// <summary>
+        /// Создание нового каталога, создаются таблицы для групп свойств объектов и объектов, для пользователей и групп пользователей.
+        /// </summary>
+        /// <param name="CreateCatTran">Транзакция, в которой будет создан каталог</param>
+        /// <param name="IsUseID">Передается в базовую вставку</param>
+        /// <returns>Объект <code>Catalog</code></returns>
+        public override object InsertIdentity(IDbTransaction CreateCatTran, bool IsUseID)
+        {
+            long id = 0;
+            // The base insert must run first, because it assigns this.ID, and every table and
+            // function name below is built from that ID.
+            base.InsertIdentity(CreateCatTran, IsUseID);
+            id = this.ID;
+
+            // The language list is reloaded inside the transaction, so the per-language columns
+            // match the languages that exist at this moment. For example, languages 1 and 2
+            // produce Title_1 and Title_2. A language added later has no columns in existing
+            // catalogs.
+            BaseInfo.ContentLanguages = ContentLanguage.GetAllFromDB(CreateCatTran);
+
+            //здесь будем создавать все необходимые для работы с каталогом таблицы
+            Sql2kDBManager db = new Sql2kDBManager(CreateCatTran);
+            StringBuilder sb = new StringBuilder();
+
+            sb.Append(CreateTablesSql(id));
 
             // All the tables are created in one batch inside the transaction. A failure in any of
             // them rolls back the whole catalog creation.
@@ -1063,17 +1076,17 @@ namespace Tortalor.Aquilon2.Core
                 //Write global properties groups
                 foreach (PropertiesGroup pg in PropertiesGroup.GetGlobalPropertiesGroups(mCat.ID, cl, true).Values)
                 {
-                    Tortalor.KORM.Migration.DataMassLoad.ProcessPropertiesGroups(pg, streamWriter);
+                    DataMassLoad.ProcessPropertiesGroups(pg, streamWriter);
                 }
                 //Write global properties groups
                 foreach (PropertiesGroup pg in PropertiesGroup.GetGlobalPropertiesGroups(mCat.ID, cl, false).Values)
                 {
-                    Tortalor.KORM.Migration.DataMassLoad.ProcessPropertiesGroups(pg, streamWriter);
+                    DataMassLoad.ProcessPropertiesGroups(pg, streamWriter);
                 }
 
                 foreach (Group group in mCat.Groups.Values)
                 {
-                    Tortalor.KORM.Migration.DataMassLoad.ProcessGroups(group, streamWriter);
+                    DataMassLoad.ProcessGroups(group, streamWriter);
                 }
             }
             streamWriter.Close();
@@ -1299,7 +1312,7 @@ namespace Tortalor.Aquilon2.Core
                 {
                     tran.Rollback();//ошибка, транзакция отменена
 
-                    if (Tortalor.KORM.DBFactory.Logs.LoggingType == Tortalor.KORM.DBFactory.Logs.LogsType.ThrowOut)
+                    if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                         throw ex;
                     Logs err = new Logs(1, "Cannot load the structure from file \"" + fileName + "\", Error: " + ex.Message, ex.StackTrace);
                     err.InsertIdentity();
@@ -1337,7 +1350,7 @@ namespace Tortalor.Aquilon2.Core
             }
             else
             {
-                Catalog c = new Catalog(KORM.DBFactory.BaseInfo.ConfigSettings.DefaultLanguage, alias);
+                Catalog c = new Catalog(BaseInfo.ConfigSettings.DefaultLanguage, alias);
                 c.Select();
                 return c.ID;
             }
@@ -1353,7 +1366,7 @@ namespace Tortalor.Aquilon2.Core
         {
             // Owner and LastChangeAuthor are passed as null and only their ids are kept. Title and
             // the other string fields must not be null.
-            return new Catalog(this._ID, this._title.Clone().ToString(), this._description.Clone().ToString(), this._metaTitle.Clone().ToString(), this._metaDescription.Clone().ToString(), this._metaKeywords.Clone().ToString(), this._creationDate, this._currentLanguage, null, this._lastChangeAuthorId, this._lastModification, null, this._ownerId, this._sortIndex, this.MetaStatus, this._isSystem, Tortalor.Aquilon2.Utils.CloneDictionary<long, Group>(this._groups), Tortalor.Aquilon2.Utils.CloneDictionary<long, PropertiesGroup>(this._itemTemplates), Tortalor.Aquilon2.Utils.CloneDictionary<long, PropertiesGroup>(this._globalPropertiesGroupsForItems), Tortalor.Aquilon2.Utils.CloneDictionary<long, PropertiesGroup>(this._globalPropertiesGroupsForGroups), this._alias);
+            return new Catalog(this._ID, this._title.Clone().ToString(), this._description.Clone().ToString(), this._metaTitle.Clone().ToString(), this._metaDescription.Clone().ToString(), this._metaKeywords.Clone().ToString(), this._creationDate, this._currentLanguage, null, this._lastChangeAuthorId, this._lastModification, null, this._ownerId, this._sortIndex, this.MetaStatus, this._isSystem, Utils.CloneDictionary<long, Group>(this._groups), Utils.CloneDictionary<long, PropertiesGroup>(this._itemTemplates), Utils.CloneDictionary<long, PropertiesGroup>(this._globalPropertiesGroupsForItems), Utils.CloneDictionary<long, PropertiesGroup>(this._globalPropertiesGroupsForGroups), this._alias);
         }
         #endregion
 

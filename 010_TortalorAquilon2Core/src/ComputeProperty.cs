@@ -1,7 +1,6 @@
 using System;
 using System.Text;
 using System.Data;
-using Tortalor.Aquilon2.Core.Security;
 using XmlSerializerPlus;
 
 namespace Tortalor.Aquilon2.Core
@@ -11,7 +10,7 @@ namespace Tortalor.Aquilon2.Core
 
     public class ComputeProperty : Property
     {
-        [KORM.PropertyValue]
+        [PropertyValue]
         private object _objectValue;
 
         public ComputeProperty()

@@ -1,5 +1,4 @@
 using System;
-using Tortalor.Aquilon2.Core.Security;
 using XmlSerializerPlus;
 
 namespace Tortalor.Aquilon2.Core

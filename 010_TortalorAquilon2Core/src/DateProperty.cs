@@ -2,7 +2,6 @@ using System;
 using Tortalor.KORM;
 using System.Globalization;
 #if NET_2_8
-using Tortalor.KORM.DynamicMethods;
 #endif
 #if NET_4_6
 using Newtonsoft.Json;
@@ -11,7 +10,6 @@ using Newtonsoft.Json;
 
 #if NET_2_8
 using StringDictionary = System.Collections.Specialized.StringDictionary;
-using DateTime = ASoft.DateTime;
 #endif
 namespace Tortalor.Aquilon2.Core
 {

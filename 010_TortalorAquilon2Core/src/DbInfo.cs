@@ -1,5 +1,5 @@
 using System;
-using Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM;
 using System.Data;
 
 namespace Tortalor.Aquilon2.Core

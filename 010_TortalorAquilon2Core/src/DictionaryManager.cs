@@ -1,9 +1,8 @@
 using System;
 using System.Collections.Generic;
-using Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM;
 using System.Data;
 using Tortalor.Aquilon2.Core;
-using Tortalor.KORM.Security;
 
 namespace Tortalor.Aquilon2.Core
 {

@@ -2,11 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM;
 using Tortalor.KORM;
 using System.Data;
 using Tortalor.Aquilon2.Core;
-using Tortalor.KORM.Security;
 
 namespace Tortalor.Aquilon2.Core
 {

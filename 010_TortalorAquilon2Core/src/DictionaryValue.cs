@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using Tortalor.KORM;
-using Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM;
 using System.Data;
 using System.Text;
 using Tortalor.Aquilon2.Core;
-using Tortalor.KORM.Security;
 
 namespace Tortalor.Aquilon2.Core
 {

@@ -2,7 +2,7 @@ namespace Tortalor.Aquilon2.Core
 {
   using System;
   using Tortalor.KORM;
-  using Tortalor.KORM.ORM;
+  using static Tortalor.KORM.ORM;
   using System.Text.RegularExpressions;
 
   [Serializable]

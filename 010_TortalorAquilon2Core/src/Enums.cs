@@ -39,6 +39,13 @@ namespace Tortalor.Aquilon2.Core
         RandomSort = -14,
         RevisionId = -15,
         Status = -16,
+        Name = -17,
+        Text = -18,
+        Url = -19,
+        KeyWords = -20,
+        ShortDescription = -21,
+        ProductNumber = -22,
+        Random = RandomSort,
         /// <summary>
         /// int.MinValue works as an "unset" marker that no column ever uses.
         /// </summary>
@@ -87,6 +94,9 @@ namespace Tortalor.Aquilon2.Core
         LocalProperties = 2,
         AllProperties = 3,
         MainProperties = 4,
+        Full = AllProperties,
+        Полный = AllProperties,
+        FLAT = None,
     }
 
     [Serializable]

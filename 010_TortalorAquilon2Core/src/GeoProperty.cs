@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM;
 
 namespace Tortalor.Aquilon2.Core
 {

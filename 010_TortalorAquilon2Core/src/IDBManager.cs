@@ -7,6 +7,6 @@ namespace Tortalor.Aquilon2.Core
         /// <summary>
         /// Each pair gives a field name and a flag that applies to that field.
         /// </summary>
-        void CreateIndex(string tableName, KeyValuePair<string, bool>[] fields);
+        void CreateIndex(string tableName, params KeyValuePair<string, bool>[] fields);
     }
 }

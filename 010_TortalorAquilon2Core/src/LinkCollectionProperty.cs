@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using Tortalor.KORM;
-using Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM;
 
 namespace Tortalor.Aquilon2.Core
 {

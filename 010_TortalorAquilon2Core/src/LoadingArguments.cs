@@ -3,9 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Tortalor.Aquilon2.Core.EntityManagement;
 using Tortalor.KORM;
-using Tortalor.LogService;
 
 #endregion Usings
 

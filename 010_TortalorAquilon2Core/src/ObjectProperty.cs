@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Text;
 using System.Xml.Serialization;
 using Tortalor.KORM;
-using Tortalor.XmlSerializerPlus;
 using System.IO;
 
 namespace Tortalor.Aquilon2.Core

@@ -1,9 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM;
 using Tortalor.KORM;
-using Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM;
 using Tortalor.Aquilon2.Core;
 using System.Xml;
 using System.Data;

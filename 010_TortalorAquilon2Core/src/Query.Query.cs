@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using InfipowerPlus;
-using Tortalor.Aquilon2.Interfaces.Exceptions;
-using Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM;
 
 namespace Tortalor.Aquilon2.Core
 {

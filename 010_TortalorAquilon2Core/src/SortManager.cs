@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Text;
 using System.Xml;
-using Tortalor.Aquilon2.Data;
 
 namespace Tortalor.Aquilon2.Core
 {

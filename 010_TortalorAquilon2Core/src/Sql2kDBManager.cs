@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Tortalor.KORM.ORM;
+using static Tortalor.KORM.ORM;
 using System.Data;
 
 namespace Tortalor.Aquilon2.Core
@@ -19,7 +19,7 @@ namespace Tortalor.Aquilon2.Core
         
 
         #region IDBManager Members
-        public void CreateIndex(string tableName, KeyValuePair<string, bool>[] fields)
+        public void CreateIndex(string tableName, params KeyValuePair<string, bool>[] fields)
         {
             StringBuilder indexName = new StringBuilder();
             // The index name is IX_, the table, then each column joined by underscores, e.g. table

@@ -190,7 +190,7 @@ namespace Tortalor.Aquilon2.Core
             // Adds 100000 on every call, so reusing the same arguments keeps increasing it.
             la.filterManager.tt += 100000;
 
-            return DataElement.ItemsToElements<Tag>(Item.GetItems(la, out pageCount).Values);
+            return DataElement.ItemsToElements<Tag>(Tortalor.Aquilon2.Core.Item.GetItems(la, out pageCount).Values);
         }
 
         /// <summary>
@@ -521,7 +521,7 @@ namespace Tortalor.Aquilon2.Core
             if (tagProp.InsertIdentity(tran) == null)
                 return null;
 
-            TagProperty s = new TagProperty(BaseInfo.ConfigSettings.DefaultLanguage, CatalogId, tagProp.CatalogId, tagProp.IsGroup ? DbItems.TagGroup : DbItems.Item);
+            TagProperty s = new TagProperty(BaseInfo.ConfigSettings.DefaultLanguage, CatalogId, tagProp.CatalogId, tagProp.IsGroup ? DbItems.Group : DbItems.Item);
             s.IsGlobal = true;
             s.IsGroup = false;
             // For example, alias "news" and title "Tags" give the name "tags newsTags".

@@ -62,7 +62,7 @@ namespace Tortalor.Aquilon2.Core
         }
 
         // клонируем ассоц.массив с учетом того, что есть нулл
-        public static Dictionary<K, T> CloneDictionary<K, T>(Dictionary<K, T> oldDict) where T : DbItem
+        public static Dictionary<K, T> CloneDictionary<K, T>(this Dictionary<K, T> oldDict) where T : DbItem
         {
             if (oldDict == null)
                 return null;

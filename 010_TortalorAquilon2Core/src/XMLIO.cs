@@ -21,7 +21,7 @@ namespace Tortalor.Aquilon2.Core
         /// Serializes objects (cast to T) into XML and writes it to sr; returns false on any
         /// exception, so a partial write can leave sr holding part of the text.
         /// </summary>
-        public static bool SaveObjectsToXML<T>(object objects, StreamWriter sr, bool isData)
+        public static bool SaveObjectsToXML<T>(T objects, StreamWriter sr, bool isData = false)
         {
             try
             {
@@ -99,7 +99,7 @@ namespace Tortalor.Aquilon2.Core
         /// Exceptions from deserialization propagate here and skip Close, leaving the reader open;
         /// the caller keeps ownership of stream.
         /// </summary>
-        public static T LoadObjectsFromXML<T>(Stream stream, bool isData)
+        public static T LoadObjectsFromXML<T>(Stream stream, bool isData = false)
         {
             // Create an XmlReader
             XmlReader xw = XmlReader.Create(stream);
