@@ -4,6 +4,7 @@ using MangoCalls.Common;
 using MangoCalls.Mirerel;
 using MangoCalls.Mirerel.Api;
 using MangoCalls.Model;
+using DRADELIN.Phone;
 using Back.Tests.Finmonitoring;
 using Xunit;
 
@@ -44,6 +45,8 @@ namespace Back.Tests.MangoCalls
             Assert.Equal("tel:+79161234567", record.PhoneFrom.OriginalNumber);
             Assert.Equal("79001112233", record.PhoneTo.NumberExtension);
             Assert.Equal("79001112233", record.UserExtension);
+            Assert.False(record.IsInner);
+            Assert.Equal("79161234567", record.ExternalNumber.ToClearingNumber());
         }
 
         [Fact]

@@ -3,6 +3,7 @@ namespace MangoCalls
     using System;
     using MangoCalls.Common;
     using MangoCalls.Model;
+    using DRADELIN.Phone;
     using Newtonsoft.Json;
 
     /// <summary>
@@ -43,5 +44,25 @@ namespace MangoCalls
         /// </summary>
         [JsonIgnore]
         public string LineNumberOrigin => UserSide?.LineNumber ?? "";
+
+        /// <summary>
+        /// The company line in the form line aliases are kept in: its clearing number when it is a
+        /// phone number, else as given.
+        /// </summary>
+        [JsonIgnore]
+        public string LineNumberForMnemonic => LineNumberOrigin.ParseNumber().ToClearingNumber(LineNumberOrigin);
+
+        /// <summary>
+        /// The outside party's phone: the caller of an incoming call, the callee of an outgoing one.
+        /// </summary>
+        [JsonIgnore]
+        public Tuple<PhoneNumber, bool> ExternalNumber =>
+            (Direction == CallDirections.In ? PhoneFrom : Direction == CallDirections.Out ? PhoneTo : null)?.ClearingNumber;
+
+        /// <summary>
+        /// A call with no outside phone number, between extensions of the PBX.
+        /// </summary>
+        [JsonIgnore]
+        public bool IsInner => ExternalNumber == null;
     }
 }

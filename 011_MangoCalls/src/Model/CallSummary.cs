@@ -2,6 +2,7 @@ namespace MangoCalls.Model
 {
     using System;
     using MangoCalls.Common;
+    using DRADELIN.Phone;
     using Newtonsoft.Json;
 
     /// <summary>
@@ -35,6 +36,13 @@ namespace MangoCalls.Model
         /// </summary>
         [JsonIgnore]
         public string UserExtension => (Direction == CallDirections.Out ? From : To)?.NumberExtension ?? "";
+
+        /// <summary>
+        /// The line in the form line aliases are kept in: its clearing number when it is a phone
+        /// number, else as given.
+        /// </summary>
+        [JsonIgnore]
+        public string LineNumberForMnemonic => (LineNumber ?? "").ParseNumber().ToClearingNumber(LineNumber ?? "");
 
         private static DateTime? ToDateTime(long seconds) =>
             seconds > 0 ? DateTimeOffset.FromUnixTimeSeconds(seconds).LocalDateTime : (DateTime?)null;
