@@ -30,7 +30,14 @@ namespace DRADELIN.Services.DaData
             CityByIP,
 
             RegionByLocation,
-            BankByBik
+            BankByBik,
+
+            /// <summary>
+            /// Names the base layer (015, 018) uses for the cleaning operations.
+            /// </summary>
+            Clean = Address,
+            CleanAdderss = Address,
+            NAME = Fio
         }
 
         /// <summary>

@@ -1,0 +1,140 @@
+using System;
+using System.Security.Cryptography;
+using System.Text;
+using Back.Tests.Libs;
+using DRADELIN.Services.DaData;
+using DRADELIN.Services.PaymentServices.TKB;
+using DRADELIN.Services.Telegram;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Back.Tests.Services
+{
+    /// <summary>Outside-service clients of 026, each pointed through its own settings at a listener on 127.0.0.1.</summary>
+    public class DaDataApiTests
+    {
+        public class CleanAddress
+        {
+            public string result { get; set; }
+            public string okato { get; set; }
+        }
+
+        [Fact]
+        public void CleansAnAddressWithItsKeysAndReadsTheFirstAnswer()
+        {
+            using (var server = new LocalServer(r => LocalServer.Reply(200,
+                "[{\"source\":\"мск сухонская 11\",\"result\":\"г Москва, ул Сухонская, д 11\",\"okato\":\"45280583000\"}]", "application/json")))
+            {
+                Config.ApiUrl = server.BaseUrl + "api/v1/";
+
+                var address = Api.ExecuteSingleRequest<CleanAddress>("мск сухонская 11", Api.OperationTypes.Address, out var error, "tok", "sec");
+
+                Assert.Equal("", error);
+                Assert.Equal("г Москва, ул Сухонская, д 11", address.result);
+                Assert.Equal("45280583000", address.okato);
+                var seen = server.Requests[0];
+                Assert.Equal("POST /api/v1/clean/address", seen.Method + " " + seen.PathAndQuery);
+                Assert.Equal("Token tok", seen.Headers["Authorization"]);
+                Assert.Equal("sec", seen.Headers["X-Secret"]);
+                Assert.Equal("[\"мск сухонская 11\"]", seen.Body);
+            }
+        }
+
+        [Fact]
+        public void ARefusedRequestGivesNoResultAndItsError()
+        {
+            using (var server = new LocalServer(r => LocalServer.Reply(403, "{\"detail\":\"Forbidden\"}", "application/json")))
+            {
+                Config.ApiUrl = server.BaseUrl;
+
+                var address = Api.ExecuteSingleRequest<CleanAddress>("Иванов Иван", Api.OperationTypes.Fio, out var error, "bad", "bad");
+
+                Assert.Null(address);
+                Assert.Contains("403", error);
+                Assert.Equal("/clean/name", server.Requests[0].PathAndQuery);
+            }
+        }
+    }
+
+    public class TkbPayoutTests
+    {
+        private static string Sign(string body, string key)
+        {
+            using (var hmac = new HMACSHA1(Encoding.UTF8.GetBytes(key)))
+                return Convert.ToBase64String(hmac.ComputeHash(Encoding.UTF8.GetBytes(body)));
+        }
+
+        private static LocalServer Bank(string stateReply)
+        {
+            return new LocalServer(r => r.PathAndQuery == "/api/v1/card/unregistered/credit"
+                ? LocalServer.Reply(200, "{\"ExtId\":\"ord-7\",\"OrderId\":55}", "application/json")
+                : LocalServer.Reply(200, stateReply, "application/json"));
+        }
+
+        [Fact]
+        public void PaysOutToACardSignedAndReadsTheFinalState()
+        {
+            using (var server = Bank("{\"OrderInfo\":{\"ExtId\":\"ord-7\",\"OrderID\":55,\"State\":0,\"StateDescription\":\"Исполнен\",\"Amount\":150050}}"))
+            {
+                var service = new TKBTerminalService(server.BaseUrl, "login-1", "key-1");
+
+                var result = service.ProcessPayment("ord-7", "4276000011112222", 150050, out var request, out var response, out var debug);
+
+                Assert.Equal(55, result.OrderInfo.OrderID);
+                Assert.Equal(150050, result.OrderInfo.Amount);
+                Assert.Equal("", result.OrderInfo.StateDescription);
+                Assert.Equal(2, server.Requests.Count);
+
+                var credit = server.Requests[0];
+                var body = JObject.Parse(credit.Body);
+                Assert.Equal("ord-7", (string)body["ExtId"]);
+                Assert.Equal(150050, (long)body["Amount"]);
+                Assert.Equal("4276000011112222", (string)body["CardInfo"]["CardNumber"]);
+                Assert.Equal("login-1", credit.Headers["TCB-Header-Login"]);
+                Assert.Equal(Sign(credit.Body, "key-1"), credit.Headers["TCB-Header-Sign"]);
+
+                var state = server.Requests[1];
+                Assert.Equal("/api/v1/order/state", state.PathAndQuery);
+                Assert.Equal("ord-7", (string)JObject.Parse(state.Body)["ExtID"]);
+                Assert.Equal(Sign(state.Body, "key-1"), state.Headers["TCB-Header-Sign"]);
+                Assert.Contains("/api/v1/order/state", request);
+            }
+        }
+
+        [Fact]
+        public void AnErrorStateEndsThePayoutWithTheBanksMessage()
+        {
+            using (var server = Bank("{\"OrderInfo\":{\"ExtId\":\"ord-8\",\"OrderID\":56,\"State\":6},\"ErrorInfo\":{\"ErrorCode\":12,\"ErrorMessage\":\"Карта заблокирована\"}}"))
+            {
+                var service = new TKBTerminalService(server.BaseUrl, "login-1", "key-1");
+
+                var error = Assert.Throws<Exception>(() =>
+                    service.ProcessPayment("ord-8", "4276000011112222", 100, out _, out _, out _));
+
+                Assert.Equal("Карта заблокирована", error.Message);
+            }
+        }
+    }
+
+    public class TelegramServiceTests
+    {
+        [Fact]
+        public void SendsTheMessageToItsChatAndRefusesWhatTheBotApiRefuses()
+        {
+            using (var server = new LocalServer(r => LocalServer.Reply(400, "{\"ok\":false,\"error_code\":400,\"description\":\"Bad Request: chat not found\"}", "application/json")))
+            {
+                TelegramService.ApiUrl = server.BaseUrl;
+                var service = new TelegramService("notices_bot", "123:abc", "-1001");
+
+                var error = Assert.Throws<Exception>(() => service.SendMessage("Новая заявка", out var request, out var response, out var transportError));
+
+                Assert.Contains("Bad Request: chat not found", error.Message);
+                var seen = server.Requests[0];
+                Assert.Equal("POST /bot123:abc/sendMessage", seen.Method + " " + seen.PathAndQuery);
+                var body = JObject.Parse(seen.Body);
+                Assert.Equal("-1001", (string)body["chat_id"]);
+                Assert.Equal("Новая заявка", (string)body["text"]);
+            }
+        }
+    }
+}
