@@ -2,7 +2,7 @@ namespace DRADELIN.Validator.Validation
 {
     /// <summary>
     /// Проверка, которой подвергается приведённое значение поля. Остальные имена - те же проверки
-    /// под именами, которыми их называют отдельные обработчики форм: имена, которые всегда идут с
+    /// под именами, которыми их называют отдельные обработчики форм: имена, которые обычно идут с
     /// функцией Validator, означают Custom; имена, называющие только тип значения, означают None.
     /// </summary>
     public enum ValidationValueType
@@ -39,6 +39,7 @@ namespace DRADELIN.Validator.Validation
         text = Custom,
         Null = Custom,
         mustBeEnum = Custom,
+        Int = Custom,
 
         mustBeNotEmpty = NotEmptyString,
         NonEmptyText = NotEmptyString,
@@ -52,7 +53,6 @@ namespace DRADELIN.Validator.Validation
 
         Long = None,
         LongValue = None,
-        Int = None,
         Int32 = None,
         Int64 = None,
         Bigint = None,
