@@ -308,7 +308,7 @@ namespace Tortalor.Aquilon2.ClientEnvironment
             /// </summary>
             public bool LoginUser(string login)
             {
-                User user = new User(BaseInfo.ConfigSettings.DefaultLanguage, login, UserInfoType.LOGIN);
+                User user = new User(BaseInfo.ConfigSettings.DefaultLanguage, login, UserInfoType.Login);
                 try
                 {
                     SetCurrentUserData(user, 1);
