@@ -29,6 +29,7 @@ namespace Tortalor.Aquilon2.Core
         protected CurrentLink _currentLink;
         protected Dictionary<string, List<Property>> _additionalFields;
         protected Dictionary<long, Group> _subGroups;
+        protected Dictionary<long, Item> _items;
         protected Dictionary<long, PropertiesGroup> _localPropertiesGroups;
         /// <summary>
         /// Columns of the last loaded row that are not mapped to a member (the global property
@@ -154,6 +155,35 @@ namespace Tortalor.Aquilon2.Core
                 return _propertiesGroups;
             }
             set { _propertiesGroups = value; }
+        }
+
+        /// <summary>
+        /// The group above this one; null for a top group.
+        /// </summary>
+        [PropertyMap(Ignore = true)]
+        public Group ParentGroup
+        {
+            get
+            {
+                if (ParentId <= 0) return null;
+                var group = new Group(CurrentLanguage, CatalogId, ParentId);
+                return group.Select(LoadingType.GlobalProperties) == null ? null : group;
+            }
+        }
+
+        /// <summary>
+        /// Active items of the group, with their global properties.
+        /// </summary>
+        [PropertyMap(Ignore = true)]
+        public Dictionary<long, Item> Items
+        {
+            get
+            {
+                if (_items == null)
+                    _items = Item.GetItems(CurrentLanguage, CatalogId, ID, HolderStatus.Active, LoadingType.GlobalProperties);
+                return _items;
+            }
+            set { _items = value; }
         }
 
         /// <summary>
@@ -460,6 +490,7 @@ namespace Tortalor.Aquilon2.Core
             copy._aliasProperties = null;
             copy._propertiesGroups = null;
             copy._subGroups = null;
+            copy._items = null;
             copy._localPropertiesGroups = null;
             return copy;
         }

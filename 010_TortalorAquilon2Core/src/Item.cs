@@ -98,6 +98,25 @@ namespace Tortalor.Aquilon2.Core
 
         #region Properties of the holder
         /// <summary>
+        /// The standard field of the item's ID, for conditions.
+        /// </summary>
+        public static readonly DbItemField ItemIDField = DbItemField.ID;
+
+        /// <summary>
+        /// The group the item is in; null for an item outside any group.
+        /// </summary>
+        [PropertyMap(Ignore = true)]
+        public Group Group
+        {
+            get
+            {
+                if (GroupId <= 0) return null;
+                var group = new Group(CurrentLanguage, CatalogId, GroupId);
+                return group.Select(LoadingType.GlobalProperties) == null ? null : group;
+            }
+        }
+
+        /// <summary>
         /// All properties loaded for the item (global and local), by property ID.
         /// </summary>
         [PropertyMap(Ignore = true)]
