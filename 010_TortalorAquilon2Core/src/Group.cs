@@ -8,11 +8,11 @@ using Tortalor.KORM;
 namespace Tortalor.Aquilon2.Core
 {
     /// <summary>
-    /// Элемент каталога
+    /// Группа каталога
     /// </summary>
     /// <remarks>
-    /// DataTable: Groups_{CatalogId}; global property values are the columns Property_{lang}_{id}
-    /// of that table, local ones rows of ItemData_{CatalogId}.
+    /// DataTable: Groups_{CatalogId}; the group's property values are the columns
+    /// Property_{lang}_{id} of that table (group properties are global).
     /// </remarks>
     [Serializable]
     [ClassMap("Groups_{CatalogId}")]
@@ -270,8 +270,8 @@ namespace Tortalor.Aquilon2.Core
         }
 
         /// <summary>
-        /// Fills Properties with the catalog's properties of this item and their values: global
-        /// ones from the item's row, local ones from ItemData_{CatalogId}.
+        /// Fills Properties with the catalog's group properties and their values from the group's
+        /// row.
         /// </summary>
         internal void LoadProperties(LoadingType loadingType, IDbTransaction tran)
         {
