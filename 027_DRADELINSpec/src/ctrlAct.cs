@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Drawing;
 using System.Windows.Forms;
 
-using LANBEREX.InterOp.Api;
+using static LANBEREX.InterOp.Api;
 
 using DRADELIN.Controls;
 using DRADELIN.Spec.Classes;

@@ -3,7 +3,7 @@ using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
 
-using LANBEREX.InterOp.Api;
+using static LANBEREX.InterOp.Api;
 
 using Newtonsoft.Json;
 

@@ -3,11 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
 using LANBEREX.InterOp;
-using LANBEREX.InterOp.Api;
+using static LANBEREX.InterOp.Api;
 using LANBEREX.Shared;
 using Newtonsoft.Json;
 using DRADELIN.Controls;
-using DRADELIN.Controls.XTypes;
+using static DRADELIN.Controls.XTypes;
 using DRADELIN.Spec.Classes;
 
 namespace DRADELIN.Spec

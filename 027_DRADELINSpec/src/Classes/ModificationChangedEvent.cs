@@ -1,4 +1,4 @@
-using LANBEREX.InterOp.Api;
+using static LANBEREX.InterOp.Api;
 
 namespace DRADELIN.Spec.Classes
 {
