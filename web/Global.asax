@@ -5,6 +5,8 @@
     protected void Application_Start(object sender, EventArgs e)
     {
         var settings = ConfigurationManager.AppSettings;
+        // The connection string of the engine and its ORM.
+        Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.ConnectionString = settings["connectionString"];
         // The images client (DRADELIN.Images.Uploader) talks to the images handler of this program.
         DRADELIN.Images.Config.Init(settings["imagesApiUrl"], Server.MapPath("~/" + settings["imagesLocalStoragePath"]), "/images/", false);
     }
