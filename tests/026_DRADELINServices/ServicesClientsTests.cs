@@ -3,6 +3,8 @@ using System.Security.Cryptography;
 using System.Text;
 using Back.Tests.Libs;
 using DRADELIN.Services.DaData;
+using DRADELIN.Services.Nbki;
+using DRADELIN.Services.Nbki.DataModel;
 using DRADELIN.Services.PaymentServices.TKB;
 using DRADELIN.Services.Telegram;
 using Newtonsoft.Json.Linq;
@@ -113,6 +115,44 @@ namespace Back.Tests.Services
 
                 Assert.Equal("Карта заблокирована", error.Message);
             }
+        }
+    }
+
+    public class NbkiReplyTests
+    {
+        private static readonly Service Nbki = new Service(new Core(), "http://127.0.0.1:1/", "http://127.0.0.1:1/");
+
+        private static byte[] Reply(string report)
+        {
+            return Encoding.GetEncoding(1251).GetBytes("<?xml version=\"1.0\" encoding=\"windows-1251\"?><product><preply>" + report + "</preply></product>");
+        }
+
+        [Fact]
+        public void ReadsTheCreditHistoryAndTotalsAccountsWithoutTheBureausCalculations()
+        {
+            var history = Nbki.MakeCreditHistoryResult(Reply("<report>"
+                + "<PersonReply><name1>Иванов</name1><first>Иван</first><paternal>Петрович</paternal><birthDt>1980-05-01</birthDt></PersonReply>"
+                + "<AccountReply><acctTypeText>Кредит</acctTypeText><currencyCode>RUB</currencyCode><curBalanceAmt>1000</curBalanceAmt><accountRatingText>Активный</accountRatingText></AccountReply>"
+                + "<AccountReply><currencyCode>RUB</currencyCode><curBalanceAmt>200</curBalanceAmt><accountRatingText>Счет закрыт</accountRatingText></AccountReply>"
+                + "<inqControlNum>77</inqControlNum></report>"));
+
+            Assert.Equal("Иванов Иван Петрович", history.PersonDatas[0].Fio);
+            Assert.True(history.PersonDatas[0].IsMain);
+            Assert.Equal(new DateTime(1980, 5, 1), history.PersonDatas[0].BirthDate);
+            Assert.Equal(2, history.AggregationData.AccountsTotal);
+            Assert.Equal(1, history.AggregationData.AccountsOpened);
+            Assert.Equal("Кредит", history.AccountDatas[0].Type);
+            Assert.Equal(1200m, history.AggregationData.BalanceTotalBalance);
+            Assert.Equal(1200m, history.AggregationData.TotalBalance["RUB"]);
+        }
+
+        [Fact]
+        public void AnErrorOfTheBureauStopsTheTranslation()
+        {
+            var error = Assert.Throws<NbkiResponseException>(() =>
+                Nbki.MakeCreditHistoryResult(Reply("<err><Text>Неверный пароль</Text></err><err><Text>Запрос отклонен</Text></err>")));
+
+            Assert.Equal("Неверный пароль" + Environment.NewLine + "Запрос отклонен" + Environment.NewLine, error.Message);
         }
     }
 

@@ -130,7 +130,7 @@ namespace DRADELIN.Services.Nbki
     public class CurrencyCode
     {
         [XmlAttribute] public string Code { get; set; }
-        [XmlText] public decimal Value { get; set; }
+        [XmlAttribute] public decimal Value { get; set; }
         [XmlIgnore] public bool ValueSpecified { get; set; }
     }
 
