@@ -17,18 +17,15 @@ namespace DRADELIN.Services.Telegram
         /// </summary>
         public static string ApiUrl = "https://api.telegram.org/";
 
+        private readonly string BotKey;
+        private readonly string ChatId;
+
+        /// <param name="botName">the bot's name as the settings keep it; the Bot API needs only its key</param>
         public TelegramService(string botName, string botKey, string chatId)
         {
-            BotName = botName ?? "";
             BotKey = botKey ?? "";
             ChatId = chatId ?? "";
         }
-
-        public string BotName { get; }
-
-        public string BotKey { get; }
-
-        public string ChatId { get; }
 
         /// <summary>
         /// A message can be sent only with a bot key and a chat.

@@ -17,6 +17,11 @@ namespace DRADELIN.Services.PaymentServices.Acquirinq
 		TinkofTKSPayment = 5,
 		Mandarin = 6,
 		Moneta = 7,
-		AlphaKvell = 8
+		AlphaKvell = 8,
+
+		/// <summary>
+		/// The names the contract layer (018, LKProcessor) reads the same processors under.
+		/// </summary>
+		none = None, ukassa = Ukassa, cloudpayments = Cloudpayments, tinkof = Tinkof, mandarin = Mandarin, moneta = Moneta, alphakvell = AlphaKvell
     }
 }
