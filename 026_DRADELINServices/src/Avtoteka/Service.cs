@@ -17,7 +17,12 @@ namespace DRADELIN.Services.Avtoteka
         private string _clientSecret;
         private string _token;
 
-        private string _baseURL = "https://pro.autoteka.ru";
+        /// <summary>
+        /// Address of the service; a setting, so that a run can point it at another host.
+        /// </summary>
+        public static string ServiceUrl = "https://pro.autoteka.ru";
+
+        private string _baseURL = ServiceUrl;
 
         public Service(string clientId, string clientSecret)
         {

@@ -70,8 +70,8 @@ namespace DRADELIN.Services.DaData
 
             string url = "";
 
-            // Cleaning operations go to the configured base URL, while suggestion operations use
-            // fixed addresses on the suggestions host.
+            // Cleaning operations go to the configured base URL, suggestion operations to the
+            // configured suggestions host.
             switch (operation)
             {
                 case OperationTypes.Address:
@@ -83,13 +83,13 @@ namespace DRADELIN.Services.DaData
                 case OperationTypes.CityByIP:
                     // The IP is appended to the query string as given, with no URL encoding, so
                     // data must already be a bare address.
-                    url = "https://suggestions.dadata.ru/suggestions/api/4_1/rs/iplocate/address?ip=" + data;
+                    url = Config.SuggestionsUrl + "iplocate/address?ip=" + data;
                     break;
                 case OperationTypes.RegionByLocation:
-                    url = "https://suggestions.dadata.ru/suggestions/api/4_1/rs/geolocate/address";
+                    url = Config.SuggestionsUrl + "geolocate/address";
                     break;
                 case OperationTypes.BankByBik:
-                    url = "http://suggestions.dadata.ru/suggestions/api/4_1/rs/suggest/bank";
+                    url = Config.SuggestionsUrl + "suggest/bank";
                     break;
                 // None and unknown values leave url empty, which makes this method return null
                 // rather than a request.

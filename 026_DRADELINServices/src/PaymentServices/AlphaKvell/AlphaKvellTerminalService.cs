@@ -28,7 +28,12 @@ namespace DRADELIN.Services.PaymentServices.AlphaKvell
         private string _certSerial = "";
         private bool _signByKey = false;
         private string _payoutKey = "";
-        private string _baseUrl = "https://api.pay.kvell.group";
+        /// <summary>
+        /// Address of the service; a setting, so that a run can point it at another host.
+        /// </summary>
+        public static string ServiceUrl = "https://api.pay.kvell.group";
+
+        private string _baseUrl = ServiceUrl;
         private string _baseUrlStage = "https://api.pay.stage.kvell.group";
 
         public AlphaKvellTerminalService(string apiKey, string secret, string certSerial, bool signByKey, string payoutKey = "")

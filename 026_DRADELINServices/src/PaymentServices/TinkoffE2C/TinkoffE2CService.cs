@@ -29,7 +29,12 @@ namespace DRADELIN.Services.PaymentServices.TinkoffE2C
         }
 
 
-        public string BaseUrl => "https://securepay.tinkoff.ru/e2c/";
+        /// <summary>
+        /// Address of the service; a setting, so that a run can point it at another host.
+        /// </summary>
+        public static string ServiceUrl = "https://securepay.tinkoff.ru/e2c/";
+
+        public string BaseUrl => ServiceUrl;
         public AddCardResultRespone AddCard(ClientInfo clientInfo, out string originalRequest, out string originalResponse, out string debugInfo)
         {
             Dictionary<string, string> dict = AddCard_GetDictValues(clientInfo);

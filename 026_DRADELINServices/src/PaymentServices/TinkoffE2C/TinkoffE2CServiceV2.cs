@@ -29,7 +29,12 @@ namespace DRADELIN.Services.PaymentServices.TinkoffE2C
         }
 
 
-        public string BaseUrl => "https://securepay.tinkoff.ru/e2c/v2/";
+        /// <summary>
+        /// Address of the service; a setting, so that a run can point it at another host.
+        /// </summary>
+        public static string ServiceUrl = "https://securepay.tinkoff.ru/e2c/v2/";
+
+        public string BaseUrl => ServiceUrl;
 
         private void AddCryptoParams(Dictionary<string, string> input)
         {

@@ -14,7 +14,12 @@ namespace DRADELIN.Services.PaymentServices.Acquirinq.AlphaKvellAcquiring
     /// </summary>
     public class AlphaKvellAcquiringService
     {
-        private string _baseUrl = "https://pay.kvell.group";
+        /// <summary>
+        /// Address of the service; a setting, so that a run can point it at another host.
+        /// </summary>
+        public static string ServiceUrl = "https://pay.kvell.group";
+
+        private string _baseUrl = ServiceUrl;
         private string _baseUrlStage = "https://pay.stage.kvell.group";
 
         public string GetRedirectUrlForClientPayment(string merchantId, string secret, AlphaKvellAcquiringMetadata metadata,

@@ -10,7 +10,12 @@ namespace DRADELIN.Services.PaymentServices.Acquirinq.MandarinAcquiring
 {
     public class MandarinAcquiringService
     {
-        private readonly string _baseUrl = "https://secure.mandarinpay.com";
+        /// <summary>
+        /// Address of the service; a setting, so that a run can point it at another host.
+        /// </summary>
+        public static string ServiceUrl = "https://secure.mandarinpay.com";
+
+        private readonly string _baseUrl = ServiceUrl;
 
         /// <summary>
         /// Creates a Mandarin transaction and returns its userWebLink. Throws on a provider error,

@@ -13,7 +13,12 @@ namespace DRADELIN.Services.PaymentServices.Acquirinq.MonetaAcquiring
     /// </summary>
     public class MonetaAcquiringService
     {
-        private readonly string _baseUrl = "https://www.payanyway.ru";
+        /// <summary>
+        /// Address of the service; a setting, so that a run can point it at another host.
+        /// </summary>
+        public static string ServiceUrl = "https://www.payanyway.ru";
+
+        private readonly string _baseUrl = ServiceUrl;
 
         /// <summary>
         /// Returns the response body itself as the payment link. originalRequest and
