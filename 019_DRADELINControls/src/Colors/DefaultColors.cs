@@ -27,15 +27,40 @@ namespace DRADELIN.Controls.Colors
             switch (type)
             {
                 case DataValueTypes.Danger:
+                case DataValueTypes.Error:
+                case DataValueTypes.Failure:
+                case DataValueTypes.Critical:
+                case DataValueTypes.Alarm:
+                case DataValueTypes.Red:
+                case DataValueTypes.Killed:
+                case DataValueTypes.Debet:
                     return Danger;
                 case DataValueTypes.Result:
+                case DataValueTypes.Success:
+                case DataValueTypes.Ok:
+                case DataValueTypes.Good:
+                case DataValueTypes.Complete:
+                case DataValueTypes.Completed:
+                case DataValueTypes.Credit:
                     return Success;
                 case DataValueTypes.Warning:
                 case DataValueTypes.SimpleAutoString:
+                case DataValueTypes.Attention:
+                case DataValueTypes.OnHold:
+                case DataValueTypes.NotInitialized:
                     return Warning;
                 case DataValueTypes.Disabled:
+                case DataValueTypes.Default_Gray:
+                case DataValueTypes.Secondary:
+                case DataValueTypes.Cancel:
+                case DataValueTypes.NoData:
+                case DataValueTypes.NoStatus:
                     return Disabled;
                 case DataValueTypes.Blue:
+                case DataValueTypes.Info:
+                case DataValueTypes.Primary:
+                case DataValueTypes.Working:
+                case DataValueTypes.Planned:
                     return Blue;
                 case DataValueTypes.Teal:
                     return Teal;
