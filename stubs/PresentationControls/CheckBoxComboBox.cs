@@ -119,14 +119,19 @@ namespace PresentationControls
         private void ShowPopup()
         {
             DroppedDown = false;
+            foreach (var item in CheckBoxItems)
+            {
+                item.Font = Font;
+            }
             var panel = new FlowLayoutPanel
             {
                 FlowDirection = FlowDirection.TopDown,
                 WrapContents = false,
                 AutoScroll = true,
                 BackColor = SystemColors.Window,
+                Font = Font,
                 Width = Width,
-                Height = Math.Min(200, Math.Max(1, CheckBoxItems.Count) * 24 + 4)
+                Height = Math.Min(200, Math.Max(24, CheckBoxItems.Sum(c => c.PreferredSize.Height + c.Margin.Vertical)) + 4)
             };
             panel.Controls.AddRange(CheckBoxItems.Cast<Control>().ToArray());
             _popup?.Dispose();
