@@ -8,7 +8,6 @@ using System.Net;
 using System.Net.Sockets;
 using DRADELIN.Base.BusinessTasks;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Common.DataServiceRemote;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Companies;
 using DRADELIN.Base.Filials;

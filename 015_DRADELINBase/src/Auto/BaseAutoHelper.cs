@@ -1,9 +1,3 @@
-using DRADELIN.Base.UI;
-using DRADELIN.Base.Common.Selector;
-using DRADELIN.Base.UI2;
-using DRADELIN.Base.Introspection;
-using OBBELOR.Libs.Reflector;
-using DRADELIN.Base.Common.Search;
 using DRADELIN.Base.Observers;
 
 namespace DRADELIN.Base.Auto

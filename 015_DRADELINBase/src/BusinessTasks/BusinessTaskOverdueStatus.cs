@@ -1,4 +1,3 @@
-using DRADELIN.Base.Common.Utils.Extensions;
 
 namespace DRADELIN.Base.BusinessTasks
 {

@@ -1,4 +1,3 @@
-using DRADELIN.Base.Common.Resources.BusinessTasks;
 
 namespace DRADELIN.Base.BusinessTasks
 {

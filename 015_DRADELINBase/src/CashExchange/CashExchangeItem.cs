@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using OBBELOR.Libs.Services.Cachers;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Payments;
 using DRADELIN.Base.Operations;

@@ -6,7 +6,6 @@ using DRADELIN.Base.Telephony;
 using DRADELIN.Base.Notifications;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;
-using DRADELIN.Base.Common.Matches.Dtos;
 using DRADELIN.Base.Common.OldTasks;
 
 namespace DRADELIN.Base.Chat

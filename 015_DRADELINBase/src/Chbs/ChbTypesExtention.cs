@@ -1,5 +1,4 @@
 using Tortalor.Aquilon2.Core;
-using DRADELIN.Base.Finmonitoring;
 using DRADELIN.Base.OperationsExchange;
 
 namespace DRADELIN.Base.Chbs

@@ -1,12 +1,10 @@
 using OBBELOR.Libs;
 using DRADELIN.Base.Common.Utils.String;
 using LANBEREX.Fields;
-using LANBEREX.Fields.ManyToOne;
 using Newtonsoft.Json;
 using System;
 using System.Data.SqlClient;
 using DRADELIN.Base.DaData;
-using DRADELIN.Base.DB;
 using DRADELIN.Base.Utils;
 using DRADELIN.Parser.Shared;
 

@@ -3,7 +3,6 @@ using LANBEREX.Fields;
 using Newtonsoft.Json;
 using System;
 using System.Data.SqlClient;
-using DRADELIN.Base.DB;
 using DRADELIN.Base.Utils;
 
 namespace DRADELIN.Base.Classes

@@ -1,5 +1,4 @@
 using LANBEREX.Fields;
-using LANBEREX.Fields.ManyToOne;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
@@ -7,7 +6,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
 using DRADELIN.Base.Common.Utils.String;
-using DRADELIN.Base.DB;
 using DRADELIN.Base.Utils;
 
 namespace DRADELIN.Base.Classes

@@ -1,5 +1,4 @@
 using DRADELIN.Base.Classes;
-using DRADELIN.Base.Xl.Objects.Creators.Base;
 using DRADELIN.Parser.Shared;
 
 namespace DRADELIN.Base.Classes

@@ -1,10 +1,8 @@
 using OBBELOR.Libs;
 using LANBEREX.Fields;
-using LANBEREX.Fields.ManyToOne;
 using Newtonsoft.Json;
 using System;
 using System.Data.SqlClient;
-using DRADELIN.Base.DB;
 using DRADELIN.Base.Utils;
 
 namespace DRADELIN.Base.Classes

@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using Tortalor.Aquilon2.Core.Constants;
+using static Tortalor.Aquilon2.Core.Constants;
 using DRADELIN.Base.Common.Utils;
 
 namespace DRADELIN.Base.ConfigurationManagment

@@ -2,7 +2,6 @@ using System;
 using Tortalor.Aquilon2.Core;
 using System.Data;
 using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.Contracts.Fields;
 using DRADELIN.Base.Dogovors;
 
 namespace DRADELIN.Base.Contracts

@@ -1,4 +1,3 @@
-using OBBELOR.Libs.Services.ServicesCommonAPI;
 using System;
 using System.Threading;
 using System.Threading.Tasks;

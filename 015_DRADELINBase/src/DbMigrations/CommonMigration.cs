@@ -1,6 +1,5 @@
 using System;
 using System.Data;
-using Tortalor.Aquilon2.Classes;
 
 namespace DRADELIN.Base.DbMigrations
 {

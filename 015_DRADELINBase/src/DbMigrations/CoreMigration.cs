@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.Classes;
 
 namespace DRADELIN.Base.DbMigrations
 {

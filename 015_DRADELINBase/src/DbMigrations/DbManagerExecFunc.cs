@@ -1,4 +1,3 @@
-using Tortalor.Aquilon2.Base;
 using Tortalor.Aquilon2.Core;
 using System;
 using System.Collections.Generic;

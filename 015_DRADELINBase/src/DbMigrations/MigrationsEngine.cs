@@ -1,4 +1,3 @@
-using Tortalor.Aquilon2.Classes;
 using Tortalor.Aquilon2.Core;
 
 namespace DRADELIN.Base.DbMigrations

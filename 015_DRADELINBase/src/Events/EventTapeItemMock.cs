@@ -1,6 +1,4 @@
 using System;
-using OBBELOR.Libs.Services.Users;
-using DRADELIN.Base.Broker;
 using DRADELIN.Base.Common.BaseObjects;
 
 namespace DRADELIN.Base.Events

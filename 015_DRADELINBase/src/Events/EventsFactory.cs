@@ -1,14 +1,12 @@
 using OBBELOR.Libs;
 using OBBELOR.Libs.Services;
 using OBBELOR.Libs.Services.Tasks;
-using OBBELOR.Libs.Services.Users;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using DRADELIN.Base.Broker;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.CoreLink;

@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.ExtendedModels;
 using DRADELIN.Base.Common.Transactions;
 
 namespace DRADELIN.Base.Filials

@@ -1,5 +1,4 @@
 using System;
-using Tortalor.Aquilon2.Core.Serialization;
 using DRADELIN.Base.Utils;
 
 namespace DRADELIN.Base.FinTech

@@ -4,9 +4,7 @@ using System.Security.Cryptography;
 using System.Text;
 using OBBELOR.Libs;
 using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.Common.QueriesMaster;
 using DRADELIN.Base.Common.Utils.Enums;
-using DRADELIN.Base.Common.Utils.Extensions.Object;
 using DRADELIN.Base.Common.Utils.Logging;
 
 namespace DRADELIN.Base.FinTech

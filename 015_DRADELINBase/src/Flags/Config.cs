@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Common.SystemSettings;
 using DRADELIN.Base.Common.Transactions;
 
 

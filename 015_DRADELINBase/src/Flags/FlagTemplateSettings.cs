@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using DRADELIN.Base.Common.BaseObjects;
 using Tortalor.Aquilon2.Core;
-using Common;
-using DRADELIN.Base.Common.BLL.BaseObject;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.Common.Users;
 
 namespace DRADELIN.Base.Flags
 {

@@ -1,7 +1,6 @@
 using DRADELIN.Base.Common;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.FinesAutomation.Line.BLL;
 using DRADELIN.Base.UserRoles;
 using RoleModuleSettings = DRADELIN.Base.UserRoles.RoleModuleSettings;
 

@@ -6,8 +6,6 @@ using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.Common.Users;
-using DRADELIN.Base.DocFlow.Documents;
 using DRADELIN.Base.UserRoles;
 
 namespace DRADELIN.Base.Folders

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Tortalor.Aquilon2.Core;
-using Common;
 using DRADELIN.Base.Common.BaseObjects;
 
 namespace DRADELIN.Base.Folders

@@ -1,18 +1,10 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using DRADELIN.Base.ARPOperations;
 using DRADELIN.Base.AccountsReceivable.Tasks;
-using DRADELIN.Base.BankAccounts.Sources;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.Utils.Exceptions;
-using DRADELIN.Base.Controller;
-using DRADELIN.Base.DocumentGenerator;
-using DRADELIN.Base.Finances;
-using DRADELIN.Base.Integration.ClientsData.Processor;
 using DRADELIN.Base.Modules.Configs.CallAnalysis;
-using DRADELIN.Base.Modules.Configs.Exchange.Adaptival;
-using DRADELIN.Base.Modules.Configs.Exchange.MoneyFactory;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Notifications;
 using DRADELIN.Base.Okb;
@@ -28,15 +20,9 @@ using DRADELIN.Base.PaymentRequests.Tasks;
 using DRADELIN.Base.Modules;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.ModuleViewSettings;
-using DRADELIN.Base.Common.FtpClient;
-using DRADELIN.Base.Common.StoredQueries.V2;
-using DRADELIN.Base.BankNote;
-using DRADELIN.Base.BankNote.Rules.Interface;
 using DRADELIN.Base.CallAnalysis.Tasks;
 using DRADELIN.Base.CallAnalysis;
 using DRADELIN.Base.PaymentOrders.Tasks;
-using DRADELIN.Base.SchedulerV2.Tasks;
-using DRADELIN.Base.Services.Torvomex;
 
 namespace DRADELIN.Base.GlobalProcessor
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common;
-using DRADELIN.Base.XL_DB;
 
 namespace DRADELIN.Base.Investors
 {

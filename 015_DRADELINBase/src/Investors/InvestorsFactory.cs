@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
-using A2.Extentions;
 using OBBELOR.Libs;
 using OBBELOR.Libs.Services.Tasks;
 using DRADELIN.Base.Calculations;
@@ -11,7 +10,7 @@ using DRADELIN.Base.PaymentCategories;
 using DRADELIN.Base.Payments;
 using DRADELIN.Base.Sources;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.BaseInfo;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 
 namespace DRADELIN.Base.Investors
 {

@@ -3,8 +3,6 @@ using Tortalor.Aquilon2.Core;
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using DRADELIN.Base.SuperService;
-using DRADELIN.Base.Cache;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Utils;
 

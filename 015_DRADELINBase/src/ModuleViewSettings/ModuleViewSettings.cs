@@ -1,8 +1,6 @@
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.MyTasks;
 using System.Data;
 using DRADELIN.Base.Common.MyTasks;
-using DRADELIN.Base.Common.StoredQueries.V2;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.TableViewSettings;
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using DRADELIN.Base.PaymentCategories;
-using DRADELIN.Base.Plugin;
 using DRADELIN.Base.Utils;
 using Newtonsoft.Json;
 

@@ -1,5 +1,4 @@
 using System.Data.SqlClient;
-using DRADELIN.Base.Plugin;
 using DRADELIN.Base.Utils;
 
 namespace DRADELIN.Base.Money

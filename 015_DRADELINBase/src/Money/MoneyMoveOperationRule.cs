@@ -1,8 +1,6 @@
-using KORM;
 using System;
 using System.Data.SqlClient;
 using DRADELIN.Base.PaymentCategories;
-using DRADELIN.Base.Plugin;
 using DRADELIN.Base.Utils;
 using Newtonsoft.Json;
 using DRADELIN.Base.Sources;

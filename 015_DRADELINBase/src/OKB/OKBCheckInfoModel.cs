@@ -1,6 +1,5 @@
 using DRADELIN.Base.Classes;
 using DRADELIN.Services.Nbki.DataModel.SimpleModel;
-using DRADELIN.Services.Nbki.Requests;
 using System;
 using OBBELOR.Libs;
 

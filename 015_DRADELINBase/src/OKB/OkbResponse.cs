@@ -1,6 +1,5 @@
 using DRADELIN.Base.Common;
 using Newtonsoft.Json;
-using DRADELIN.Services.Finmonitoring.DataElements;
 
 namespace DRADELIN.Base.Okb
 {

@@ -4,19 +4,8 @@ using System.Collections.Generic;
 using System.Linq;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.Common.Security;
 using DRADELIN.Base.Common.Utils.Exceptions;
-using DRADELIN.Base.Observers.Providers;
-using DRADELIN.Base.Observers.Providers.IRZOnline;
-using DRADELIN.Base.Observers.Providers.IRZObservers;
-using DRADELIN.Base.Observers.Providers.Autofon;
-using DRADELIN.Base.Observers.Providers.VehicleControl;
-using DRADELIN.Base.Observers.Providers.Starline;
-using DRADELIN.Base.Observers.Providers.XKeeper;
-using DRADELIN.Base.Observers.Providers.Wayrecall;
-using DRADELIN.Base.ServicesInteraction.Helpers;
 using DRADELIN.Base.Services;
-using DRADELIN.Base.Services.Wialon;
 using DRADELIN.Base.Utils;
 using DRADELIN.Logging;
 using DRADELIN.Spec;
@@ -24,7 +13,6 @@ using Tortalor.KORM;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common.Core;
 using DRADELIN.Base.UserLogs;
-using DRADELIN.Base.WPF.Utils;
 
 namespace DRADELIN.Base.Observers
 {

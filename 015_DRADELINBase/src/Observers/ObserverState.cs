@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using System;
 using OBBELOR.Libs;
-using DRADELIN.Base.Services.Geolink;
 
 namespace DRADELIN.Base.Observers
 {

@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text.RegularExpressions;
-using DRADELIN.Base.Observers.Providers;
 using DRADELIN.Base.UserLogs;
 using DRADELIN.Base.Common.Utils.Exceptions;
 

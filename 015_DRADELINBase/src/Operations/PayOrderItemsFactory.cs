@@ -3,14 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using OBBELOR.Libs;
 using OBBELOR.Libs.Services;
-using OBBELOR.Libs.Services.Fields;
 using OBBELOR.Libs.Services.Tasks;
 using LANBEREX.Fields;
 using System.Data.SqlClient;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Sources;
 using DRADELIN.Base.Users;
-using DRADELIN.Base.Clients.Managers;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Print;
 

@@ -1,6 +1,6 @@
 using OBBELOR.Libs.DB;
 using OBBELOR.Libs.Services.Tasks;
-using Tortalor.Aquilon2.Core.BaseInfo;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 using DRADELIN.Base.Filials;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Common.Transactions;

@@ -5,7 +5,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using Tortalor.Aquilon2.Core;
 using Tortalor.KORM;
-using DRADELIN.Base.Localization;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.UtilsContainer;
 

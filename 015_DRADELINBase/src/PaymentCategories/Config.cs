@@ -2,8 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Tortalor.Aquilon2.Core;
 using Tortalor.KORM;
-using DRADELIN.Base.Localization;
-using DRADELIN.Finmonitoring.Meta;
 
 namespace DRADELIN.Base.PaymentCategories
 {

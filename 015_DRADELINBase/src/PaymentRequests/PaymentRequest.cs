@@ -6,12 +6,8 @@ using System.Linq;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Common.BaseObjects.OwnedObservableObjects;
-using DRADELIN.Base.Common.DiffCompass;
 using DRADELIN.Base.Common.Utils.Json;
-using DRADELIN.Base.Dictionaries.BaseTypes;
 using DRADELIN.Base.Flags;
-using DRADELIN.Base.Finances.Pay;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Security;
 

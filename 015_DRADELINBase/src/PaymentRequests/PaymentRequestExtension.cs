@@ -1,4 +1,3 @@
-using DRADELIN.Base.PaymentRequests.InterOp;
 
 namespace DRADELIN.Base.PaymentRequests
 {

@@ -1,5 +1,4 @@
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.Task;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -8,23 +7,14 @@ using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Operations;
 using DRADELIN.Base.Payments;
 using DRADELIN.Base.PaymentRequests;
-using DRADELIN.Base.Settings;
 using OBBELOR.Libs;
 using System.Data.SqlClient;
 using Newtonsoft.Json.Linq;
 using System.Data;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.CashServices;
 using OBBELOR.Libs.Services.Tasks;
-using OBBELOR.Libs.Services.Tasks.Requests;
-using static OBBELOR.Libs.Services.Tasks.BaseTask;
-using Tortalor.Aquilon2.Services.Tasks.TasksService;
-using DRADELIN.Base.Sbermarket;
-using Tortalor.Aquilon2.Secure;
-using DRADELIN.Base.WPF.Utils.Tasks;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using Newtonsoft.Json;
-using DRADELIN.Base.Passports;
 using DRADELIN.Base.Payments.Processor;
 
 namespace DRADELIN.Base.Payments

@@ -5,8 +5,7 @@ using System.Data.SqlClient;
 using System.Linq;
 
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.BaseInfo;
-using Tortalor.Aquilon2.Core.Settings;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 
 using LANBEREX.Fields;
 

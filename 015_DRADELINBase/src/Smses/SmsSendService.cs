@@ -1,7 +1,6 @@
 using System;
 using OBBELOR.Libs.Text;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Clients.Events;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;
@@ -9,7 +8,6 @@ using DRADELIN.Base.Filials;
 using static DRADELIN.Base.Filials.Config;
 using DRADELIN.Base.Modules.Configs.Smses;
 using Tortalor.Aquilon2.Core;
-using BD.SourceManager.BD.Fields;
 using SmsService;
 using static DRADELIN.Base.Companies.Config;
 using DRADELIN.Base.Events;

@@ -3,7 +3,7 @@ namespace DRADELIN.Base.Sources
     using System.Collections.Generic;
     using System.Linq;
     using Tortalor.Aquilon2.Core;
-    using Tortalor.Aquilon2.Core.BaseInfo;
+    using static Tortalor.Aquilon2.Core.BaseInfo;
     using DRADELIN.Base.Common.CoreLink;
 
     /// <summary>

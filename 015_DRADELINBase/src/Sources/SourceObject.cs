@@ -2,12 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Common.Attributes;
 using DRADELIN.Base.Common.CoreLink;
 using OBBELOR.Libs.Text;
 using Tortalor.Aquilon2.Core;
 using Newtonsoft.Json;
-using DRADELIN.Base.Common.Templates;
 using DRADELIN.Base.Common.Utils.Exceptions;
 
 namespace DRADELIN.Base.Sources

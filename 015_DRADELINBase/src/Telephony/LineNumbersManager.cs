@@ -2,7 +2,6 @@ using Tortalor.Aquilon2.Core;
 using Tortalor.KORM;
 using System.Collections.Generic;
 using System.Linq;
-using DRADELIN.ParserShared;
 
 namespace DRADELIN.Base.Telephony
 {

@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using DRADELIN.HttpEngine;
 
 namespace DRADELIN.Base.Telephony
 {

@@ -1,7 +1,5 @@
 using System;
 using Newtonsoft.Json;
-using DRADELIN.Base.Modules.Objects;
-using DRADELIN.Base.Objects.Common;
 
 namespace DRADELIN.Base.Telephony
 {

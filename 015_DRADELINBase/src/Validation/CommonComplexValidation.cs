@@ -1,7 +1,6 @@
 using OBBELOR.Libs;
 using System;
 using System.Collections.Generic;
-using DRADELIN.Base.Resources;
 using DRADELIN.Validator.Validation;
 
 namespace DRADELIN.Base.Validation

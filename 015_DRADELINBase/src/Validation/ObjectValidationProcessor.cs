@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DRADELIN.Base.Common.Utils;
-using DRADELIN.Base.Intarface;
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Validator.Validation;
 

@@ -1,5 +1,4 @@
 using System;
-using DRADELIN.Base.Common.Categories;
 using DRADELIN.Base.Modules.Configs.VehicleFines;
 using DRADELIN.Base.Services.VehicleFinesServices.Shtrafovnet.Dto;
 using DRADELIN.Base.Utils;

@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 using System.Threading.Tasks;
-using DRADELIN.Base.Common.Utils.Exceptions.Utils;
 
 namespace DRADELIN.Base.VehicleFines
 {

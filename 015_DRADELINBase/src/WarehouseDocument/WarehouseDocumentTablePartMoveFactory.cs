@@ -9,8 +9,6 @@ namespace DRADELIN.Base.WarehouseDocument
 
     using DRADELIN.Base.Common.BaseObjects;
     using DRADELIN.Base.Common.BaseObjects.Contracts;
-    using DRADELIN.Base.Common.SmartTaskInteraction;
-    using DRADELIN.Base.Reflection;
 
     /// <summary>
     /// Фабрика для работы с табличной частью документа типа перемещение

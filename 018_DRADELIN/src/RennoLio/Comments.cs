@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using System.Globalization;
 using System.Collections.Generic;
 using System.Security;
-using A2.Docs;
 
 namespace RennoLio
 {

@@ -1,7 +1,7 @@
 using System;
 using OBBELOR.Libs;
 using System.Globalization;
-using Tortalor.Aquilon2.Core.Utils;
+using static Tortalor.Aquilon2.Core.Utils;
 using Newtonsoft.Json;
 using DRADELIN.Base.Utils;
 using System.Xml;

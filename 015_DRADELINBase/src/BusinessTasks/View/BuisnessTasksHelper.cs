@@ -1,7 +1,6 @@
 using System;
 using DRADELIN.Base.Common.Utils.Text.Ru;
 using DRADELIN.Base.Contacts;
-using DRADELIN.Base.Contacts.Tasks;
 
 namespace DRADELIN.Base.BusinessTasks.View
 {

@@ -2,8 +2,7 @@ namespace DRADELIN.Base.Classes.Documents
 {
 	using LANBEREX.Fields;
 	using Newtonsoft.Json;
-    using DRADELIN.Base.Classes.Utils;
-    using DRADELIN.Base.Packs;
+    using static DRADELIN.Base.Classes.Utils;
     using DRADELIN.Base.Utils;
 
     /// <summary>

@@ -5,7 +5,7 @@ namespace DRADELIN.Base.Clients.Processor
     using System.Data;
     using System.Linq;
     using Tortalor.Aquilon2.Core;
-    using Tortalor.Aquilon2.Core.BaseInfo;
+    using static Tortalor.Aquilon2.Core.BaseInfo;
     using Clients;
     using DaData;
     using Validation;

@@ -10,7 +10,6 @@ namespace DRADELIN.Base.Clients.Processor
     using System.Data;
     using Validator.Validation;
     using Validator;
-    using WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Welcomes;
     using DRADELIN.Base.Common.Transactions;
 
     /// <summary>

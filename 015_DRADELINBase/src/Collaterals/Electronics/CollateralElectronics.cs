@@ -1,6 +1,5 @@
 using Newtonsoft.Json;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Client;
 using DRADELIN.Base.Collaterals.Common;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Common.MyTasks;

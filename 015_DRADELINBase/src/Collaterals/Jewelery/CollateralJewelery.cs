@@ -1,9 +1,7 @@
 using Newtonsoft.Json;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Client;
 using DRADELIN.Base.Collaterals.Common;
-using DRADELIN.Base.Common.Location;
 
 namespace DRADELIN.Base.Collaterals.Jewelery
 {

@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Client;
 using DRADELIN.Base.Collaterals.Common;
 
 namespace DRADELIN.Base.Collaterals.Other

@@ -1,6 +1,6 @@
 using System;
 using System.Linq;
-using DRADELIN.Base.Auto.CarTypes;
+using static DRADELIN.Base.Auto.CarTypes;
 using DRADELIN.Base.Collaterals.Common;
 using DRADELIN.Base.Observers;
 

@@ -1,4 +1,3 @@
-using A2;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Filials;

@@ -13,7 +13,7 @@ using OBBELOR.Libs.DB;
 using OBBELOR.Libs.Services.Tasks;
 
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.BaseInfo;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Classes;
@@ -38,10 +38,8 @@ using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Phone;
 using DRADELIN.Base;
 using DRADELIN.Base.Contacts;
-using DRADELIN.DB_Version;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Telephony.Extensions;
-using DRADELIN.Phone.Bcmd.Extensions;
 
 namespace DRADELIN.Base.DbMigrations.Clients
 {

@@ -9,9 +9,7 @@ using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.Common.Utils.Db;
 using DRADELIN.Base.IntegrationData.Clients;
-using DRADELIN.Base.MySQL;
 
 namespace DRADELIN.Base.DBMigrations.Clients
 {

@@ -4,7 +4,6 @@ using System.Data;
 using DRADELIN.Base.CommonChecks;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;
-using DRADELIN.Base.ObjectsParsing.Parsers;
 using DRADELIN.Base.Users;
 
 namespace DRADELIN.Base.DbMigrations.CommonChecks

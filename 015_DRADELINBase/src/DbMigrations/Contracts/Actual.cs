@@ -11,14 +11,13 @@ using DRADELIN.Base.Classes;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.CommonChecks;
 using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.Common.CoreLink.SystemMessage.InteractionTypes;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Common.Utils.Parsing;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Flags;
-using DRADELIN.Base.Flags.Config;
+using static DRADELIN.Base.Flags.Config;
 using DRADELIN.Base.UtilsContainer;
 using DRADELIN.Base.Utils;
 

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using Aquilon2.Containers;
 using DRADELIN.Base.AddServices;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Common.Utils.Parsing;
-using DRADELIN.Base.Dictionary;
-using DRADELIN.Base.ContractsContainers;
 
 namespace DRADELIN.Base.DBMigrations.Dictionary
 {

@@ -5,7 +5,6 @@ using OBBELOR.Libs;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.Utils.Exceptions;
-using DRADELIN.Base.ContractsContainers;
 using DRADELIN.Base.Notifications;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.PaymentCategories;

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using System.Data.SqlClient;
-using DRADELIN.Base.ContractsContainers;
 using DRADELIN.Base.Notifications;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Common.BaseObjects.Contracts;

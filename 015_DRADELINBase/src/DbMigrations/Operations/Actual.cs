@@ -5,7 +5,6 @@ using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Money;
 using System.Data;
 using System.Linq;
-using Aquilon2.Containers;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Operations;
 using System;

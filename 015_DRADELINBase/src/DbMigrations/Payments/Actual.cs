@@ -9,7 +9,6 @@ using DRADELIN.Base.Payments;
 using System.Xml;
 using System.Data;
 using System.Linq;
-using DRADELIN.Base.Common.Utils.Strings;
 using DRADELIN.Base.Money;
 
 namespace DRADELIN.Base.DBMigrations.Payments

@@ -6,7 +6,6 @@ using System.Linq;
 using OBBELOR.Libs;
 using OBBELOR.Libs.DB;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.Formula;
 using Newtonsoft.Json;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.MyTasks;

@@ -1,5 +1,4 @@
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.Classes;
 using System;
 using System.Collections.Generic;
 using System.Data;

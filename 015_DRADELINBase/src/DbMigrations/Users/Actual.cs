@@ -9,7 +9,6 @@ using OBBELOR.Libs.Text;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Enumerable;
-using DRADELIN.Base.Surroundings;
 using DRADELIN.Base.Users;
 
 namespace DRADELIN.Base.DbMigrations.Users

@@ -1,10 +1,7 @@
 using System;
-using A2.OverdueTools;
 using LANBEREX.Fields;
 using Newtonsoft.Json;
-using DRADELIN.Base.SharedObjects;
 using System.Data.SqlClient;
-using A2.Utility;
 using OBBELOR.Libs;
 using OBBELOR.Libs.Text;
 

@@ -1,11 +1,7 @@
-using A2.OverdueTools;
-using A2.Utility;
 using LANBEREX.Fields;
 using Newtonsoft.Json;
 using System;
-using DRADELIN.Base.SharedObjects;
 using DRADELIN.Base.Utils;
-using A2.Log;
 using OBBELOR.Libs;
 
 namespace DRADELIN.Base.FinTech.PaymentGraph {

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Linq.Expressions;
-using DRADELIN.Base.Common.Tables;
 
 namespace DRADELIN.Base.FinTech.PaymentGraph
 {

@@ -1,5 +1,4 @@
 using System;
-using A2.Utility;
 using OBBELOR.Libs;
 
 namespace DRADELIN.Base.FinTech.PaymentGraph

@@ -1,4 +1,3 @@
-using A2.OverdueTools;
 using Newtonsoft.Json;
 
 namespace DRADELIN.Base.FinTech.PaymentGraph {

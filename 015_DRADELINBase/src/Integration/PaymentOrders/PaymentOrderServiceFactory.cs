@@ -4,7 +4,7 @@ using System.Linq;
 using DRADELIN.Base.Companies;
 using DRADELIN.Base.Integration.PaymentOrders.ModuleBank;
 using DRADELIN.Base.Integration.PaymentOrders.TBank;
-using DRADELIN.Base.Companies.Config;
+using static DRADELIN.Base.Companies.Config;
 
 namespace DRADELIN.Base.Integration.PaymentOrders
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DRADELIN.Base.Common.MyTasks;
-using DRADELIN.Base.Common.OldTasks.TasksSerializeHelpers;
 using DRADELIN.Base.Common.Utils;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.OldTasks;

@@ -3,7 +3,6 @@
 
 using System;
 using DRADELIN.Base.Metrics.ModuleMetrics;
-using DRADELIN.Base.Validator;
 
 #endregion
 

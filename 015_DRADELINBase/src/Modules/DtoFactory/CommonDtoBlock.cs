@@ -7,12 +7,10 @@ using DRADELIN.Base.Modules.DtoFactory.Classes;
 
 using DRADELIN.Base.Operations;
 
-using DRADELIN.Base.Common.DateTimeUtils;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
 using DRADELIN.Base.UserRoles;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Controls;
-using DRADELIN.Base.Modules.DtoFactory.Classes.Layouts;
 using DRADELIN.Base.TableViewSettings;
 
 namespace DRADELIN.Base.Modules.DtoFactory

@@ -3,7 +3,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DRADELIN.BaseUtils;
 
 namespace DRADELIN.Base.Money.BonusCardTypes
 {

@@ -1,9 +1,6 @@
-using DRADELIN.Base.Common.References;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using B2BSuiteEntities;
-using DRADELIN.Base.Common.JsonObjects;
 using DRADELIN.Base.Common.BaseObjects;
 
 namespace DRADELIN.Base.Money.ClientBalance

@@ -7,8 +7,8 @@ using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Utils;
-using DRADELIN.Base.Companies.Config;
-using DRADELIN.Base.Filials.Config;
+using static DRADELIN.Base.Companies.Config;
+using static DRADELIN.Base.Filials.Config;
 using DRADELIN.Base.Operations;
 using DRADELIN.Base.Payments;
 

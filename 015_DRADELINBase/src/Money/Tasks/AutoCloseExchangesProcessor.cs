@@ -1,6 +1,6 @@
 using System;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.Filials.Config;
+using static DRADELIN.Base.Filials.Config;
 using DRADELIN.Base.OperationsExchange;
 using DRADELIN.Base.Utils;
 

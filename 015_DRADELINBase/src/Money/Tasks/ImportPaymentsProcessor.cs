@@ -18,7 +18,6 @@ namespace DRADELIN.Base.Money.Tasks
 
     using OBBELOR.Libs.SimpleHttp;
 
-    using S22.Imap;
 
     /// <summary>
     /// Обработчик выполняющий загрузку выписки из банка (на данный момент только Сбербанк) и автоматического проведения по созданным документам.

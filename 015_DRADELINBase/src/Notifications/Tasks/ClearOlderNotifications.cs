@@ -6,7 +6,6 @@ using DRADELIN.Base.BusinessTasks;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.UserLogs;
-using DRADELIN.Base.TaskManagers;
 
 namespace DRADELIN.Base.Notifications.Tasks
 {

@@ -1,10 +1,8 @@
 using OBBELOR.Libs.Services.Tasks;
-using Tortalor.Aquilon2.Core.ExecutionClasses;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Contracts;
-using DRADELIN.Base.Db.Utils;
 using DRADELIN.Base.Filials;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Modules;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Windows.Forms;
-using DRADELIN.Base.Companies.Config;
+using static DRADELIN.Base.Companies.Config;
 using DRADELIN.Base.Integration.PaymentOrders;
 using DRADELIN.Base.UserLogs;
 using DRADELIN.Base.VehicleFines;

@@ -1,22 +1,17 @@
-using Tortalor.Aquilon2.Core.Task;
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
-using DRADELIN.Base.Common.BaseObjects.Templates;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Operations;
 using DRADELIN.Base.PaymentRequests;
 using DRADELIN.Base.Payments;
 using DRADELIN.Base.Security;
-using DRADELIN.Base.Settings;
 using DRADELIN.Base.Strategy;
 using DRADELIN.Base.UserLogs;
 using OBBELOR.Libs;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.TransferObject;
 using DRADELIN.Services;
-using DRADELIN.Validator.Processor;
 using DRADELIN.Base.Contracts;
 
 namespace DRADELIN.Base.Payments.Processor

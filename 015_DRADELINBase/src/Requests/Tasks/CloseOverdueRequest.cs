@@ -3,8 +3,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DRADELIN.Base.Modules.Configs.Requests;
-using DRADELIN.Base.Modules.Configs.UCollections;
-using DRADELIN.Base.Modules.UCollections;
 using DRADELIN.Base.UserLogs;
 
 namespace DRADELIN.Base.Requests.Tasks

@@ -1,22 +1,15 @@
 using System;
 using System.Data;
-using OBBELOR.Libs.Arm;
-using OBBELOR.Libs.QueryTools;
 using OBBELOR.Libs.SimpleHttp;
-using OBBELOR.Libs.Soap;
 
 using Newtonsoft.Json;
 
 using DRADELIN.Base.Common;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.String;
-using DRADELIN.Base.Dogovors.InterOp;
 using DRADELIN.Base.Modules.Configs.CallAnalysis;
 using DRADELIN.Base.Services.RechkaAI.Models;
 using DRADELIN.Base.Telephony;
-using DRADELIN.Base.Telephony.Operators.Interaction;
-using DRADELIN.Base.Users.ProxyManagement;
-using DRADELIN.Base.Users.ProxyManagement.ProxyServerInteractions;
 using DRADELIN.Base.Utils;
 
 namespace DRADELIN.Base.Services.RechkaAI

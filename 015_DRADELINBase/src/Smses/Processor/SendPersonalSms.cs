@@ -1,5 +1,4 @@
 using Tortalor.Aquilon2.Core;
-using Tortalor.Core;
 using OBBELOR.Libs;
 using System;
 using System.Collections.Generic;
@@ -11,34 +10,16 @@ using DRADELIN.Base.Events;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Requests;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Dogovors;
-using DRADELIN.Base.Domain.ExternalCombinedFields.Fields;
-using DRADELIN.Base.Domain.Log.Events;
 using DRADELIN.Base.Requests;
-using DRADELIN.Base.Services.HtmlRendering.PdfModels;
 using DRADELIN.Base.Users;
 using DRADELIN.Base.Validation;
 using DRADELIN.Validator.Validation;
 using System.Data;
 using DRADELIN.Base.Integration;
 using DRADELIN.Base.Integration.Wazzup24;
-using DRADELIN.Base.Modules.Licences;
 using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Common.Utils.Exceptions;
-using DRADELIN.Base.Integration.Umnico.Interaction;
-using DRADELIN.Base.Data.ExternalCombinedFields.Repositores;
-using DRADELIN.Base.Data.Files;
-using DRADELIN.Base.Validation.Exceptions;
-using DRADELIN.Base.Domain.Letters.Services;
-using DRADELIN.Base.Settings.Reflection;
-using DRADELIN.Base.Validation.GeocodeAddress;
-using DRADELIN.Base.DataView.DataParserService.DataViewBuildingServices;
-using XL.ParserShared.Entities.DataView.RuleMatch;
-using XL.ParserShared.Entities.DataView.FormValidationResult;
-using DRADELIN.Base.DataView.DataParserService.FieldInfoProvider.ExternalCombinedFields;
-using DRADELIN.Base.DataView.DataParserService.FieldKeyResolveService;
-using XL.ParserShared.Entities.DataView.Entries;
 using IDbTransaction = System.Data.IDbTransaction;
-using DRADELIN.Base.Requests.MessengerIntegrations;
 
 
 namespace DRADELIN.Base.Smses.Processor

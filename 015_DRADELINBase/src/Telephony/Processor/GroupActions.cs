@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using Tortalor.Aquilon2.Core.DatabaseTools;
 using DRADELIN.Base.CallAnalysis;
 using DRADELIN.Base.Modules;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.GroupAction;
 using DRADELIN.Base.Utils;
-using static Tortalor.Aquilon2.Core.DatabaseTools.WhereFilter;
 
 namespace DRADELIN.Base.Telephony.Processor {
     public class GroupActions {

@@ -1,4 +1,3 @@
-using DRADELIN.Base.Documents.DocViewUtils;
 using DRADELIN.Services.TpsEventsCommon;
 
 namespace DRADELIN.Base.TpsEvents.View

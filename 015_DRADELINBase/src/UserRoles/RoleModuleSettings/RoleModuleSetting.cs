@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using DRADELIN.Base.Common.Code;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Common.Utils.Json;
-using DRADELIN.Base.ModuleMenuItems;
 using DRADELIN.Base.ModuleViewSettings;
 using DRADELIN.Base.Modules;
 using DRADELIN.Base.Users;

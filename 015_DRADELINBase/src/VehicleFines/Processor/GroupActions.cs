@@ -9,7 +9,6 @@ using System.Linq;
 using System.Text;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Common.Links;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Companies;

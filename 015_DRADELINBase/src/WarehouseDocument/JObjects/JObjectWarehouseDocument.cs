@@ -1,7 +1,6 @@
 namespace DRADELIN.Base.WarehouseDocument.JObjects
 {
     using System;
-    using OBBELOR.Libs.Reflection;
     using Common.BaseObjects;
 
 

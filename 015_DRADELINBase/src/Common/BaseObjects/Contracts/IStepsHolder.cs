@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Data;
-using DRADELIN.Base.Steps;
-using DRADELIN.Base.Steps.SalesStep.Groups;
 using LANBEREX.Fields;
 using Tortalor.Aquilon2.Core;
 

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Net;
 using System.Security.Cryptography.X509Certificates;
 
-using DRADELIN.Base.Currencies;
 using DRADELIN.Base.PaymentOrders;
 using DRADELIN.Base.UserLogs;
 using DRADELIN.Base.VehicleFines;

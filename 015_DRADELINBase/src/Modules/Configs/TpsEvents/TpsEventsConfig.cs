@@ -3,12 +3,7 @@ namespace DRADELIN.Base.Modules.Configs.TpsEvents
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using Common.Utils.DateTimes;
-    using Common.Utils.Json;
     using Services.Interaction.Tps;
-    using Services.Interaction.Tps.Gelios;
-    using Services.Interaction.Tps.Stels;
-    using Services.Interaction.Tps.Wialon;
     using DRADELIN.Base.TpsEvents;
 
     public class TpsEventsConfig : ITpsEventsConfig, IModuleConfig

@@ -2,15 +2,9 @@ using Newtonsoft.Json;
 using DRADELIN.Base.AccountsReceivable;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Database;
 using DRADELIN.Base.Filials;
-using DRADELIN.Base.Mail;
-using DRADELIN.Base.Mail.Dtos;
-using DRADELIN.Base.MailASS;
-using DRADELIN.Base.Modules.DeloInvoicePayments.Dto;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Requests;
-using DRADELIN.Base.Requests.Processess;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
 

@@ -2,13 +2,11 @@ using Newtonsoft.Json;
 using DRADELIN.Base.AccountsReceivable;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Database;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.UserRoles;
 using DRADELIN.Base.Users;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
-using DRADELIN.Services.Application;
 
 namespace DRADELIN.Base.Modules.DtoFactory.AccountsReceivable
 {

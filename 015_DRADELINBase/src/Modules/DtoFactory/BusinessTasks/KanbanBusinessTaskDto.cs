@@ -1,16 +1,12 @@
 using System;
 using DRADELIN.Base.BusinessTasks;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
-using DRADELIN.Base.Common.BaseObjects.View;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Controls;
 using DRADELIN.Base.Modules.DtoFactory.Classes.FieldsView;
 using DRADELIN.Base.BusinessTasks.View;
-using DRADELIN.Base.Uom;
-using DRADELIN.Base.Tariffs;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Security;
-using DRADELIN.XL1;
 using DRADELIN.Validator;
 
 namespace DRADELIN.Base.Modules.DtoFactory.BusinessTasks

@@ -1,28 +1,8 @@
 using System.Data.Entity;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Clients.ClientCharges;
-using DRADELIN.Base.Clients.ClientTypes;
-using DRADELIN.Base.Clients.DebtorsRegisterRecord;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Company;
-using DRADELIN.Base.CompanyCheckingAccounts;
-using DRADELIN.Base.Contracts.ContractCharge;
-using DRADELIN.Base.Currencies;
-using DRADELIN.Base.Data;
-using DRADELIN.Base.DataContext.Money;
-using DRADELIN.Base.Dictionaries.CompanyMarkets;
-using DRADELIN.Base.Dictionaries.MarketGeography;
-using DRADELIN.Base.Files;
-using DRADELIN.Base.Forms;
-using DRADELIN.Base.Infrastucture.Timer;
-using DRADELIN.Base.Infrastucture.Timer.Attributes;
-using DRADELIN.Base.Lessons.LessonTime;
-using DRADELIN.Base.Modules.ConflictModule.Conflicts;
-using DRADELIN.Base.Modules.ConflictModule.ConflictTypes;
-using DRADELIN.Base.ModuleTables;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Products;
-using DRADELIN.Base.Taxes.CompanyTaxTypes;
 
 namespace DRADELIN.Base.Modules.DtoFactory.Classes
 {

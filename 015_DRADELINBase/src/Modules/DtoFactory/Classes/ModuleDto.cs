@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Fields;
-using DRADELIN.Base.Modules.ConflictModule;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Kanban;
 using DRADELIN.Base.Modules.ModuleContracts;
 using DRADELIN.Base.Modules.ModuleListSettngs;

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.Web.Script.Serialization;
 using Newtonsoft.Json;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.ModuleFilter;

@@ -1,9 +1,6 @@
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Data;
 using DRADELIN.Base.Dictionaries;
-using DRADELIN.Base.Dictionaries.MarginTableTypes;
-using DRADELIN.Base.Fields;
 using DRADELIN.Base.Modules.ModuleContracts;
 using DRADELIN.Base.Modules.ModuleListSettngs;
 using DRADELIN.Base.TableViewSettings;

@@ -1,18 +1,11 @@
 using System.Collections.Generic;
-using DRADELIN.Base.Global;
 using DRADELIN.Base.Users;
-using DRADELIN.Base.Users.Personal;
 using DRADELIN.Validator;
 using DRADELIN.Validator.Validation;
 using DRADELIN.Base.Validation;
-using DRADELIN.Base.Common.Serialization.Json;
 using Newtonsoft.Json.Linq;
-using DRADELIN.Base.Employees;
-using DRADELIN.Base.Plat;
-using DRADELIN.Base.Collections;
 using DRADELIN.Base.Services;
 using DRADELIN.Base.Security;
-using DRADELIN.Base.Communications;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Requests;
 

@@ -1,4 +1,3 @@
-using DRADELIN.Base.UserLogEvents;
 
 namespace DRADELIN.Base.UserRoles.RoleModuleSettings.View
 {

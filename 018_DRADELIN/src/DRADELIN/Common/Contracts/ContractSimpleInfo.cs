@@ -4,10 +4,8 @@ using System.Linq;
 using System.Text;
 
 using OBBELOR.Libs;
-using OBBELOR.Libs.Messages;
 
 using LANBEREX.Fields;
-using LANBEREX.Fields.Template;
 
 using Newtonsoft.Json;
 

@@ -1,6 +1,5 @@
 using OBBELOR.Libs;
 
-using DRADELIN.Base.Common.TabUnitBuild;
 using DRADELIN.Base.Common.Utils;
 using DRADELIN.Base.Documents;
 using DRADELIN.Base.Dogovors;

@@ -1,4 +1,4 @@
-using Tortalor.Aquilon2.Core.BaseInfo;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using DRADELIN.Base.DbMigrations;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using LANBEREX.Fields;
-using DRADELIN.Base.Common.Fabrics;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Chat;
 using DRADELIN.Base.Users.Dto;
@@ -12,7 +11,6 @@ using DRADELIN.Base.Integration;
 using DRADELIN.Base.Integration.Wazzup24;
 using DRADELIN.Base.Integration.Wazzup24.Classes;
 using DRADELIN.Base.Telephony;
-using DRADELIN.Base.Tasks;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Dialogs;
 using DRADELIN.Base.Integration.Umnico.Classes;
 

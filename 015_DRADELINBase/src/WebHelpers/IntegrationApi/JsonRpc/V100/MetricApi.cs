@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using DRADELIN.Base.Metrics.Common;
 using DRADELIN.Base.Metrics.Periods;
 using DRADELIN.Base.Metrics.Processor;
-using DRADELIN.Base.Metrics.TaskMonitoring;
 using DRADELIN.Base.Metrics.Widgets;
 using DRADELIN.Base.Modules.DtoFactory.Metrics;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params;

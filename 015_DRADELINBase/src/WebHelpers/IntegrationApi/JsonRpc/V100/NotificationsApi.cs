@@ -6,11 +6,9 @@ using DRADELIN.Base.Common;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.BusinessTasks;
 
-using DRADELIN.Base.DataAccess;
 
 using DRADELIN.Base.Notifications.Processor;
 
-using DRADELIN.Base.SearchFactory;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params;

@@ -6,7 +6,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 
     using DRADELIN.Base.Common.Utils.Exceptions;
     using DRADELIN.Base.DaData;
-    using DRADELIN.Base.DaData.Service;
+    using static DRADELIN.Base.DaData.Service;
     using DRADELIN.Base.UserLogs;
     using DRADELIN.Services.DaData;
 

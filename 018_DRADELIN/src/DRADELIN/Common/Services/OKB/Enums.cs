@@ -1,7 +1,5 @@
 using System;
 using DRADELIN.Base.Requests;
-using DRADELIN.Controls.ExcelGrig;
-using DRADELIN.Base.Services.XML.OKB;
 namespace DRADELIN.Common.Services.OKB
 {
     /// <summary>
