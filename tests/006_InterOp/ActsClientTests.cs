@@ -1,8 +1,5 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
+using Back.Tests.Libs;
 using LANBEREX.Shared;
 using Xunit;
 using ActsApi = LANBEREX.InterOp.Api;
@@ -10,45 +7,24 @@ using ActsApi = LANBEREX.InterOp.Api;
 namespace Back.Tests.LanberexInterOp
 {
     /// <summary>
-    /// The inspection-acts client of 006 reading replies that an HttpListener serves on 127.0.0.1.
+    /// The inspection-acts client of 006 reading replies served on 127.0.0.1.
     /// </summary>
     public class ActsClientTests : IDisposable
     {
-        private readonly HttpListener _listener = new HttpListener();
-        private readonly string _url;
+        private readonly LocalServer _server;
         private string _reply = "";
-        private string _lastQuery = "";
 
         public ActsClientTests()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _url = "http://127.0.0.1:" + port + "/";
-            _listener.Prefixes.Add(_url);
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-            ActsApi.Init("http://127.0.0.1:" + port + "/acts", _url, "key");
+            _server = new LocalServer(r => LocalServer.Reply(200, _reply, "application/json"));
+            ActsApi.Init(_server.BaseUrl + "acts", _server.BaseUrl, "key");
         }
 
-        private void Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = _listener.GetContext(); } catch { return; }
-                _lastQuery = ctx.Request.Url.PathAndQuery;
-                byte[] body = Encoding.UTF8.GetBytes(_reply);
-                ctx.Response.ContentType = "application/json; charset=utf-8";
-                ctx.Response.OutputStream.Write(body, 0, body.Length);
-                ctx.Response.Close();
-            }
-        }
+        private string LastQuery => _server.Requests[_server.Requests.Count - 1].PathAndQuery;
 
         public void Dispose()
         {
-            _listener.Close();
+            _server.Dispose();
         }
 
         [Fact]
@@ -66,7 +42,7 @@ namespace Back.Tests.LanberexInterOp
             var act = ActsApi.InspectionActFactory.GetAct(Guid.Empty, "42", out error);
 
             Assert.Equal("", error);
-            Assert.Contains("idoc.ashx?token=" + Guid.Empty + "&operation=get&key=42", _lastQuery);
+            Assert.Contains("idoc.ashx?token=" + Guid.Empty + "&operation=get&key=42", LastQuery);
             Assert.Equal(docKey, act.DocKey);
             Assert.Equal(new DateTime(2021, 3, 5, 14, 30, 0), act.CreationTime);
             Assert.Equal(3, act.Steps.Count);

@@ -4,7 +4,7 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Web;
 using MangoCalls;
-using Back.Tests.Finmonitoring;
+using Back.Tests.Libs;
 using Xunit;
 
 namespace Back.Tests.MangoCalls
@@ -14,14 +14,14 @@ namespace Back.Tests.MangoCalls
         [Fact]
         public void RedirectSendsSignedRouteCommand()
         {
-            using (var server = new LocalHttpServer((request, body) =>
-                LocalHttpServer.Text(200, request.Url.AbsolutePath == "/vpbx/commands/route" ? "{\"result\":1000}" : "{\"result\":4001}")))
+            using (var server = new LocalServer(request =>
+                LocalServer.Reply(200, request.PathAndQuery == "/vpbx/commands/route" ? "{\"result\":1000}" : "{\"result\":4001}")))
             {
                 IPClient.Settings = new IPClientSettings { MangoUrl = server.BaseUrl + "vpbx/", MangoKey = "key", MangoSign = "salt" };
 
                 Assert.True(IPClient.RedirectCallMango(new CallRecord { CallIdString = "c-1" }, "202", out var error), error);
 
-                var form = HttpUtility.ParseQueryString(server.Requests[0].Split(new[] { ' ' }, 3)[2]);
+                var form = HttpUtility.ParseQueryString(server.Requests[0].Body);
                 Assert.Equal("key", form["vpbx_api_key"]);
                 Assert.Contains("\"call_id\":\"c-1\"", form["json"]);
                 Assert.Contains("\"to_number\":\"202\"", form["json"]);

@@ -5,7 +5,7 @@ using MangoCalls.Mirerel;
 using MangoCalls.Mirerel.Api;
 using MangoCalls.Model;
 using DRADELIN.Phone;
-using Back.Tests.Finmonitoring;
+using Back.Tests.Libs;
 using Xunit;
 
 namespace Back.Tests.MangoCalls
@@ -61,8 +61,8 @@ namespace Back.Tests.MangoCalls
         [Fact]
         public void MakeCallPostsToSubscriberWithToken()
         {
-            using (var server = new LocalHttpServer((request, body) =>
-                LocalHttpServer.Text(request.Headers["X-MPBX-API-AUTH-TOKEN"] == "tok" ? 200 : 401, "")))
+            using (var server = new LocalServer(request =>
+                LocalServer.Reply(request.Headers.TryGetValue("X-MPBX-API-AUTH-TOKEN", out var token) && token == "tok" ? 200 : 401, "")))
             {
                 var manager = new MirerelApiManager(new MirerelSettings { BaseUrl = server.BaseUrl + "v1", Token = "tok", UserNumber = "9001112233" });
 
@@ -70,17 +70,17 @@ namespace Back.Tests.MangoCalls
 
                 Assert.True(result.Item1);
                 Assert.Null(result.Item2);
-                Assert.Equal("POST /v1/abonents/9001112233/call?phoneNumber=79161234567", server.Requests[0]);
+                Assert.Equal("POST /v1/abonents/9001112233/call?phoneNumber=79161234567", server.Requests[0].Method + " " + server.Requests[0].PathAndQuery);
             }
         }
 
         [Fact]
         public void RecordLinkIsRetriedWithBareNumber()
         {
-            using (var server = new LocalHttpServer((request, body) =>
-                request.Url.AbsolutePath == "/v1/records/trk-1/9001112233/reference"
-                    ? LocalHttpServer.Text(200, "{\"url\":\"http://files.example/rec.mp3\",\"fileSize\":10}")
-                    : LocalHttpServer.Text(404, "")))
+            using (var server = new LocalServer(request =>
+                request.PathAndQuery == "/v1/records/trk-1/9001112233/reference"
+                    ? LocalServer.Reply(200, "{\"url\":\"http://files.example/rec.mp3\",\"fileSize\":10}")
+                    : LocalServer.Reply(404, "")))
             {
                 var manager = new MirerelApiManager(new MirerelSettings { BaseUrl = server.BaseUrl + "v1", Token = "tok" });
 

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using DRADELIN.Finmonitoring;
 using DRADELIN.Finmonitoring.Classes;
+using Back.Tests.Libs;
 using Xunit;
 
 namespace Back.Tests.Finmonitoring
@@ -53,20 +54,20 @@ namespace Back.Tests.Finmonitoring
         [Fact]
         public void LogonThenDownloadActiveList()
         {
-            using (var server = new LocalHttpServer((request, body) =>
+            using (var server = new LocalServer(request =>
             {
-                var path = request.Url.AbsolutePath;
-                if (path == "/account/login" && request.HttpMethod == "GET")
-                    return LocalHttpServer.Text(200, "<title>Вход в личный кабинет</title>");
+                var path = request.PathAndQuery.Split('?')[0];
+                if (path == "/account/login" && request.Method == "GET")
+                    return LocalServer.Reply(200, "<title>Вход в личный кабинет</title>");
                 if (path == "/account/login")
-                    return LocalHttpServer.Text(200, body.Contains("\"Password\":\"secret\"")
+                    return LocalServer.Reply(200, request.Body.Contains("\"Password\":\"secret\"")
                         ? "{\"IsAuthenticated\":true,\"RedirectUrl\":\"/Home\"}"
                         : "{\"IsAuthenticated\":false,\"Message\":\"Неверный пароль\"}");
                 if (path == "/Home")
-                    return LocalHttpServer.Text(200, "<title>РФМ. Личный кабинет</title>");
+                    return LocalServer.Reply(200, "<title>РФМ. Личный кабинет</title>");
                 if (path == "/XmlCatalogDownload/GetActiveMvk")
-                    return LocalHttpServer.Text(200, Catalogue);
-                return LocalHttpServer.Text(200, "{}");
+                    return LocalServer.Reply(200, Catalogue);
+                return LocalServer.Reply(200, "{}");
             }))
             {
                 Check.BaseUrl = server.BaseUrl;
@@ -85,7 +86,7 @@ namespace Back.Tests.Finmonitoring
                 Assert.Equal(2, list.Count);
                 Assert.Equal(RosFinCatalogType.MoneyBlock, current.CatalogType);
                 Assert.Equal("01.12.2026", current.TerroristCatalogNumber);
-                Assert.Contains(server.Requests, r => r.StartsWith("GET /XmlCatalogDownload/GetActiveMvk?type=xml"));
+                Assert.Contains(server.Requests, r => r.Method == "GET" && r.PathAndQuery.StartsWith("/XmlCatalogDownload/GetActiveMvk?type=xml"));
             }
         }
     }

@@ -1,9 +1,6 @@
 using System;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading;
 using System.Web;
+using Back.Tests.Libs;
 using DRADELIN.Users;
 using Newtonsoft.Json;
 using Xunit;
@@ -12,42 +9,17 @@ using AuthApi = DRADELIN.Users.InterOp.Api;
 namespace Back.Tests.Users
 {
     /// <summary>
-    /// The client of 030 against the auth handler of 029, served by an HttpListener on 127.0.0.1.
+    /// The client of 030 against the auth handler of 029, served on 127.0.0.1.
     /// </summary>
     public class AuthServiceTests : IDisposable
     {
-        private readonly HttpListener _listener = new HttpListener();
-        private readonly string _url;
-
-        public AuthServiceTests()
-        {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            _url = "http://127.0.0.1:" + port + "/";
-            _listener.Prefixes.Add(_url);
-            _listener.Start();
-            new Thread(Serve) { IsBackground = true }.Start();
-        }
-
-        private void Serve()
-        {
-            while (_listener.IsListening)
-            {
-                HttpListenerContext ctx;
-                try { ctx = _listener.GetContext(); } catch { return; }
-                var res = AuthHandler.ProcessRequest(HttpRuntime.Cache, ctx.Request.QueryString, ctx.Request.RemoteEndPoint.Address.ToString());
-                byte[] body = Encoding.UTF8.GetBytes(JsonConvert.SerializeObject(res));
-                ctx.Response.ContentType = "application/json";
-                ctx.Response.OutputStream.Write(body, 0, body.Length);
-                ctx.Response.Close();
-            }
-        }
+        private readonly LocalServer _server = new LocalServer(r => LocalServer.Reply(200,
+            JsonConvert.SerializeObject(AuthHandler.ProcessRequest(HttpRuntime.Cache, HttpUtility.ParseQueryString(new Uri("http://h" + r.PathAndQuery).Query), "127.0.0.1")),
+            "application/json"));
 
         public void Dispose()
         {
-            _listener.Close();
+            _server.Dispose();
         }
 
         private static Client CachedClient()
@@ -62,11 +34,11 @@ namespace Back.Tests.Users
         public void ClientPingsCreatesAndChecksToken()
         {
             var client = CachedClient();
-            AuthApi.Init(_url.Substring("http://".Length).TrimEnd('/'), client.ApiKey.ToString(), "7", "Иванов");
+            AuthApi.Init(_server.BaseUrl.Substring("http://".Length).TrimEnd('/'), client.ApiKey.ToString(), "7", "Иванов");
 
             string error;
             Assert.True(AuthApi.Ping(out error), error);
-            Assert.True(AuthApi.CheckConnection(_url, client.ApiKey.ToString(), out error), error);
+            Assert.True(AuthApi.CheckConnection(_server.BaseUrl, client.ApiKey.ToString(), out error), error);
 
             Guid token = AuthApi.CreateToken(null, null, out error);
             Assert.NotEqual(Guid.Empty, token);
@@ -84,15 +56,15 @@ namespace Back.Tests.Users
             var owner = CachedClient();
             var other = CachedClient();
             string error;
-            AuthApi.Init(_url, owner.ApiKey.ToString(), "1", "a");
+            AuthApi.Init(_server.BaseUrl, owner.ApiKey.ToString(), "1", "a");
             Guid token = AuthApi.CreateToken("", "", out error);
             Assert.NotEqual(Guid.Empty, token);
 
-            AuthApi.Init(_url, other.ApiKey.ToString(), "1", "a");
+            AuthApi.Init(_server.BaseUrl, other.ApiKey.ToString(), "1", "a");
             Assert.False(AuthApi.CheckToken(token, out error));
 
             // Not cached, and the database can't be reached: the service answers state 0 with its error.
-            AuthApi.Init(_url, Guid.NewGuid().ToString(), "1", "a");
+            AuthApi.Init(_server.BaseUrl, Guid.NewGuid().ToString(), "1", "a");
             Assert.Equal(Guid.Empty, AuthApi.CreateToken("1", "a", out error));
             Assert.NotEqual("", error);
             Assert.False(AuthApi.Ping(out error));
