@@ -23,6 +23,11 @@ namespace DRADELIN.Base.Clients
         /// <summary>
         /// Представитель клиента
         /// </summary>
-        Client
+        Client,
+
+        /// <summary>
+        /// Контактное лицо клиента (то же, что представитель)
+        /// </summary>
+        ContactPerson = Client
     }
 }

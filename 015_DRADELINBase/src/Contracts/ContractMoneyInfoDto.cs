@@ -8,7 +8,6 @@ using Core = DRADELIN.Base.Dogovors.Core;
 
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Clients.Action;
 using DRADELIN.Base.Common;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Localization;

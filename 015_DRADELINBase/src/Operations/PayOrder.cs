@@ -12,7 +12,6 @@ using DRADELIN.Base.Money;
 using DRADELIN.Base.Print;
 using DRADELIN.Base.Sources;
 using DRADELIN.Base.Users;
-using DRADELIN.Base.Clients.Managers;
 using DRADELIN.Base.Clients;
 
 

@@ -61,11 +61,11 @@ namespace DRADELIN.Base.Clients.Processor
             {
                 dict.Add("ctrlPersonDefaultInfo1_CtrlFio", "ФИО не были распознаны, провести распознавание автоматически?");
             }
-            if (!String.IsNullOrEmpty(livingAddress.DisplayAddress) && livingAddress.ValidationStatus == AddressValidationStatus.Manual)
+            if (!String.IsNullOrEmpty(livingAddress.DisplayAddress) && livingAddress.ValidationStatus == DRADELIN.Base.Classes.Address.ValidationTypes.Manual)
             {
                 dict.Add("ctrlPersonDefaultInfo1_CtrlLivingPlace", "Адрес проживания не был распознан, провести распознавание автоматически?");
             }
-            if (!string.IsNullOrEmpty(passport.RegisterAddress.DisplayAddress) && passport.RegisterAddress.ValidationStatus == AddressValidationStatus.Manual)
+            if (!string.IsNullOrEmpty(passport.RegisterAddress.DisplayAddress) && passport.RegisterAddress.ValidationStatus == DRADELIN.Base.Classes.Address.ValidationTypes.Manual)
             {
                 dict.Add("ctrlClientDocument", "Адрес прописки не был распознан, провести распознавание автоматически?");
             }

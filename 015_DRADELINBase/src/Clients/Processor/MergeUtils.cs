@@ -2,6 +2,7 @@ using OBBELOR.Libs;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Enumerable;
@@ -50,7 +51,7 @@ namespace DRADELIN.Base.Clients.Processor
                 result = queryClientItem.MixInTo(mergeItem, "ClientClient", false);
                 // Only meaningful changes are kept, so identical stored and form values drop out;
                 // a null result from either step passes through as null.
-                result = result?.MeanfullChanges()?.ToDictionary();
+                result = result?.MeanfullChanges(false, false, false, false, false, true, true)?.ToDictionary(x => x.Key, x => x.Value);
 
             }, tran);
 

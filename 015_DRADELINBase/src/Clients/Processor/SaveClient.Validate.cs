@@ -830,7 +830,7 @@ namespace DRADELIN.Base.Clients.Processor
 							}
 						}
 
-						if (clientPassport != null && (DocumentsType)clientPassport.DocumentType == DocumentsType.Rf
+						if (clientPassport != null && clientPassport.DocumentType == PassportType.Rf
 							&& clientPassport.Citizenship.Trim().ToLower() == "рф")
 						{
 							if (Config.ClientsRequiredInn == "1" && cINN.State == FieldValidStates.Ok && string.IsNullOrWhiteSpace(cINN.StringValue))

@@ -29,6 +29,7 @@ using DRADELIN.Base;
 using DRADELIN.Base.Model.Clients;
 using DRADELIN.Images.Dom;
 using JsonCollection = DRADELIN.Base.Modules.DtoFactory.Classes.JsonCollection;
+using Address = DRADELIN.Base.Classes.Address;
 
 namespace DRADELIN.Base.Clients.Processor
 {
@@ -274,7 +275,7 @@ namespace DRADELIN.Base.Clients.Processor
                 var propertyChangeLevel = userModuleManager.GetDataModificationAccessLevel(BaseObjectTypes.Client);
                 decimal propertyValue;
                 //начальное значение бонусов
-                if (propertyChangeLevel >= RoleModuleSettings.CommonPermitionLevels.Root)
+                if (propertyChangeLevel >= UserRoles.RoleModuleSettings.CommonPermitionLevels.Super)
                 {
                     propertyValue = initialBonuses;
                     if (propertyValue != client.InitialClientBonuses)
@@ -322,7 +323,7 @@ namespace DRADELIN.Base.Clients.Processor
                 client.DontAddBonuses = !enabledBonuses;
 
                 //начальное значение клиенского счета
-                if (propertyChangeLevel >= RoleModuleSettings.CommonPermitionLevels.Root)
+                if (propertyChangeLevel >= UserRoles.RoleModuleSettings.CommonPermitionLevels.Super)
                 {
                     propertyValue = initialPersonalAccount;
                     if (propertyValue != client.InitialClientAccountBalance)
@@ -334,7 +335,7 @@ namespace DRADELIN.Base.Clients.Processor
                         newValuesReceived = true;
                     }
                 }
-                if (propertyChangeLevel >= RoleModuleSettings.CommonPermitionLevels.Root)
+                if (propertyChangeLevel >= UserRoles.RoleModuleSettings.CommonPermitionLevels.Super)
                 {
                     propertyValue = initialProfit;
                     if (propertyValue != client.InitialClientProfit)
@@ -418,10 +419,10 @@ namespace DRADELIN.Base.Clients.Processor
                     var dispCurrent = (client.DisplayName ?? "").Replace("'", "''");
                     var propertyId = CoreValues.GetPropertyId(16, "fullClientFIO");
                     var sql = $"update items_16 set property_1_{propertyId} = '{dispCurrent}' where property_1_11 = {client.ID}";
-                    DB.Exec.ExecuteNoQuery(sql, t as SqlTransaction);
+                    OBBELOR.Libs.DB.Exec.ExecuteNoQuery(sql, t as SqlTransaction);
                     propertyId = 20;
                     sql = $"update items_14 set property_1_{propertyId} = '{dispCurrent}' where property_1_23 = {client.ID}";
-                    DB.Exec.ExecuteNoQuery(sql, t as SqlTransaction);
+                    OBBELOR.Libs.DB.Exec.ExecuteNoQuery(sql, t as SqlTransaction);
                 }
 
                 return client;

@@ -7,7 +7,6 @@ namespace DRADELIN.Base.Clients.Processor
     using System;
     using System.Data;
     using System.Linq;
-    using WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Welcomes;
     using DRADELIN.Base.Common.Transactions;
 
     /// <summary>

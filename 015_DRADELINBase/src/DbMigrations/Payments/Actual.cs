@@ -37,7 +37,7 @@ namespace DRADELIN.Base.DBMigrations.Payments
                         // recalculate.
                         if (pt.PaymentClientId > 0)
                         {
-                            Clients.Client client = new Clients.ClientItemsFactory().GetById(pt.PaymentClientId, t);
+                            Base.Clients.ClientInfo client = new Base.Clients.ClientItemsFactory().GetById(pt.PaymentClientId, t);
                             client.RecalcMoneyBalance(t);
                         }
                     }

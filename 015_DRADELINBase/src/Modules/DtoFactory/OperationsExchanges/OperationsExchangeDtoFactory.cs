@@ -12,8 +12,6 @@ using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.TableViewSettings;
-using DRADELIN.Base.Clients.OperationTypesRepository;
-using DRADELIN.Base.Clients.ClientData;
 using DRADELIN.Base.Common.VirtualArchive;
 using DRADELIN.Base.Filials;
 using DRADELIN.Base.Companies;

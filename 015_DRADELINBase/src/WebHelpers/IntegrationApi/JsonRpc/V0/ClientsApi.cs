@@ -245,7 +245,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0
                                                             "",
                                                             parameters.ExternalCode,
                                                             sendSmsInfo: true,
-                                                            t: t);
+                                                            transaction: t);
 				}
 
                 return existingClient;
@@ -738,7 +738,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0
                                                                     "",
                                                                     "",
                                                                     sendSmsInfo: true,
-                                                                    t: t);
+                                                                    transaction: t);
                         }
                     });
                 }
