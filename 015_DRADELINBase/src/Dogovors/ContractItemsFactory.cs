@@ -20,6 +20,23 @@ namespace DRADELIN.Base.Dogovors
 		/// </summary>
 		public static long TableIdConst = 16;
 
+		/// <summary>Поле состояния договора</summary>
+		public const long ContractCurrentState = DogovorFields.STATES;
+
+		/// <summary>Поле кода семейства договора</summary>
+		public const string ProductFamily = DogovorFields.FAMILY;
+
+		/// <summary>Поле признака "ожидает операции в кассе"</summary>
+		public const long ShowInKassaField = DogovorFields.CASH_STATUS;
+
+		/// <summary>Поле даты последнего обновления состояния</summary>
+		public const string UpdateContractStateDateField = nameof(BaseDogovor.UpdateContractStateDate);
+
+		/// <summary>Поля результатов круговой проверки</summary>
+		public const string CircleCheckInfoField = "CircleCheckInfo";
+
+		public const string CircleCheckDeltaInfoField = "CircleCheckDeltaInfo";
+
 		/// <summary>
 		/// Binds the base factory to table 16, which holds the contracts.
 		/// </summary>
@@ -117,7 +134,7 @@ namespace DRADELIN.Base.Dogovors
 			foreach (var chunk in CommonTools.SplitArray(tmp, 250))
 			{
 				var q = CreateNewFilter();
-				q.Condition(DbItemField.Id, SearchSign.In, chunk);
+				q.Condition(DbItemField.ID, SearchSign.In, chunk);
 				var result = GetByFilter(q, transaction);
 				list.AddRange(result);
 			}
@@ -134,8 +151,8 @@ namespace DRADELIN.Base.Dogovors
 			var filter = CreateNewFilter().Condition("InternalCode", internalCode);
 			if (onlyNotArhive)
 			{
-				// Excludes contracts whose type field equals DogovorState.Arhived.
-				filter.Condition((long) WellKnownContractTableFields.DogovorType, SearchSign.NotEqual, (long) DogovorState.Arhived);
+				// Excludes contracts whose type field equals DogovorState.ArchivedDogovor.
+				filter.Condition((long) WellKnownContractTableFields.DogovorType, SearchSign.NotEqual, (long) DogovorState.ArchivedDogovor);
 			}
 
 			var dog = GetItemByFilter(filter, transaction);
