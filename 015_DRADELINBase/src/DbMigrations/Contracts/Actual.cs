@@ -234,7 +234,7 @@ namespace DRADELIN.Base.DbMigrations.Contracts {
 								newCheck.TotalReportCheckResult = certInfo;
 								newCheck.ClientData = clientCheckData;
 								newCheck.AutoData = autoCheckData;
-								newCheck.ClientDriverLicence = client?.DriverLicenceInfo;
+								newCheck.ClientDriverLicence = DRADELIN.Base.Classes.InputCheckData.ConvertDriverLicenceToTotalReportData(client?.DriverLicenceInfo);
 								newCheck.ClientAttorney = attorney;
 								newCheck.PrincipalData = principalCheckData;
 
