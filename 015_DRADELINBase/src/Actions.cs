@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Windows.Forms;
-using DRADELIN.Base.Common.LogCore;
 using DRADELIN.Base.Common.CoreLink;
 using Tortalor.Aquilon2.Core;
 using Tortalor.KORM;
-using DRADELIN.Base.Common.Localization;
 
 namespace DRADELIN.Base {
     /// <summary>

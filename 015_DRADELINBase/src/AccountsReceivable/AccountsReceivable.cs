@@ -24,6 +24,7 @@ namespace DRADELIN.Base.AccountsReceivable
     using Security;
     using Users;
     using Utils;
+    using Field = LANBEREX.Fields.Field;
 
     /// <summary>
     /// Дебиторская задолженность

@@ -1,9 +1,6 @@
 using OBBELOR.Libs;
 using OBBELOR.Libs.Services.Tasks;
 using Tortalor.KORM;
-using Tortalor.KORM.Expressions.Operations;
-using Tortalor.KORM.SqlGeneratorParts;
-using Tortalor.KORM.SqlGeneratorParts.Queries;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.OldTasks;
 using DRADELIN.Base.Common.Transactions;
@@ -19,10 +16,8 @@ using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Dogovors;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Management;
 using System.Data.SqlClient;
 using DRADELIN.Base.Modules.DtoFactory;
-using DRADELIN.Base.Queue;
 
 namespace DRADELIN.Base.AccountsReceivable
 {

@@ -11,7 +11,6 @@ using DRADELIN.Base.Common.Transactions;
 using System.Linq;
 using DRADELIN.Base.Modules.Configs.CallAnalysis;
 using DRADELIN.Base.Services.Interaction.CallAnalysis;
-using DRADELIN.Base.Modules.Configs.BankInfo;
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Base.Users;
 using DRADELIN.Base.Modules.DtoFactory.Telephony;

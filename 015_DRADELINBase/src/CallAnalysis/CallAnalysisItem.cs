@@ -10,6 +10,7 @@ using DRADELIN.Base.Services.XReCall;
 using DRADELIN.Base.Common.OldTasks;
 using OBBELOR.Libs.Services.Tasks;
 using DRADELIN.Base.Utils;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Base.CallAnalysis
 {

@@ -15,6 +15,7 @@ using DRADELIN.Base.Common.OldTasks;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.Utils;
+using Task = OBBELOR.Libs.Services.Tasks.Task;
 
 namespace DRADELIN.Base.Chat
 {

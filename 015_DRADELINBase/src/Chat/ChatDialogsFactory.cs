@@ -42,15 +42,15 @@ namespace DRADELIN.Base.Chat
             var result = new List<ChannelInfo>();
             var linesFromWazzupManager = new List<ChannelInfo>();
 
-            if (Config.Wazzap24_Enabled == "1")
+            if (Integration.Config.Wazzap24_Enabled == "1")
             {
                 linesFromWazzupManager = Integration.Wazzup24.Manager.Chanells;
             }
-            else if (Config.Teletype_Enabled == "1")
+            else if (Integration.Config.Teletype_Enabled == "1")
             {
                 linesFromWazzupManager = Integration.Teletype.Manager.Chanells;
             }
-            else if (Config.Umnico_Enabled == "1")
+            else if (Integration.Config.Umnico_Enabled == "1")
             {
                 linesFromWazzupManager = Integration.Umnico.Manager.Chanells;
             }
@@ -71,7 +71,7 @@ namespace DRADELIN.Base.Chat
                         // plainId.
                         string linePhone = "";
 
-                        if (Config.Wazzap24_Enabled == "1")
+                        if (Integration.Config.Wazzap24_Enabled == "1")
                         {
                             linePhone = lineFromWazzupManager.plainId;
                             if (lineFromWazzupManager.transport == WazzupSettings.ChanellTransportWhatsApp || lineFromWazzupManager.transport == WazzupSettings.ChanellTransportWhatsAppBusiness)
@@ -87,7 +87,7 @@ namespace DRADELIN.Base.Chat
                                 lineType = TypeLineNumberAlias.Avito;
                             }
                         }
-                        else if (Config.Teletype_Enabled == "1")
+                        else if (Integration.Config.Teletype_Enabled == "1")
                         {
                             linePhone = lineFromWazzupManager.plainId;
                             if (lineFromWazzupManager.transport == Integration.Teletype.Settings.ChannelTypeWhatsApp || lineFromWazzupManager.transport == Integration.Teletype.Settings.ChannelTypeWhatsAppBusiness)
@@ -103,7 +103,7 @@ namespace DRADELIN.Base.Chat
                                 lineType = TypeLineNumberAlias.Avito;
                             }
                         }
-                        else if (Config.Umnico_Enabled == "1")
+                        else if (Integration.Config.Umnico_Enabled == "1")
                         {
                             linePhone = lineFromWazzupManager.identifier;
                             if (lineFromWazzupManager.ChannelType == Integration.Umnico.Classes.ChannelType.whatsapp2)
@@ -327,15 +327,15 @@ namespace DRADELIN.Base.Chat
             };
 
             ChannelInfo channelFromService = null;
-            if (Config.Wazzap24_Enabled == "1")
+            if (Integration.Config.Wazzap24_Enabled == "1")
             {
                 channelFromService = Integration.Wazzup24.Manager.Chanells.FirstOrDefault(x => x.channelId == channelId);
             }
-            else if (Config.Teletype_Enabled == "1")
+            else if (Integration.Config.Teletype_Enabled == "1")
             {
                 channelFromService = Integration.Teletype.Manager.Chanells.FirstOrDefault(x => x.channelId == channelId);
             }
-            else if (Config.Umnico_Enabled == "1")
+            else if (Integration.Config.Umnico_Enabled == "1")
             {
                 channelFromService = Integration.Umnico.Manager.Chanells.FirstOrDefault(x => x.id == channelId);
             }

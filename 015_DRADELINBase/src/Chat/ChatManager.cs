@@ -35,6 +35,7 @@ using DRADELIN.Base.WPF.Utils.Annotations;
 using DRADELIN.Finmonitoring.Payments;
 using DRADELIN.Phone;
 using DRADELIN.Validator;
+using Settings = DRADELIN.Base.Integration.Teletype.Settings;
 
 namespace DRADELIN.Base.Chat
 {

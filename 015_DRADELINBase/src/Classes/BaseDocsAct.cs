@@ -1,6 +1,6 @@
 using System.Data.SqlClient;
 using LANBEREX.Fields;
-using LANBEREX.InterOp.Api;
+using static LANBEREX.InterOp.Api;
 using Newtonsoft.Json;
 
 namespace DRADELIN.Base.Classes

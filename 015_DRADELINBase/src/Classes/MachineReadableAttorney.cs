@@ -2,7 +2,7 @@ using System;
 using System.Data.SqlClient;
 using OBBELOR.Libs;
 using LANBEREX.Fields;
-using LANBEREX.InterOp.Api;
+using static LANBEREX.InterOp.Api;
 using Newtonsoft.Json;
 using PositionInOrganization = DRADELIN.Base.Converters.Dtos.PositionInOrganization;
 using DRADELIN.Base.Utils;

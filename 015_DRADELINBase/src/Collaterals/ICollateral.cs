@@ -1,6 +1,5 @@
 using System.Data;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Common.Utils.Logs;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Images.Dom;
 

@@ -25,6 +25,8 @@ using DRADELIN.Parser.Shared;
 using DRADELIN.Services.Avtoteka.Models;
 
 using Newtonsoft.Json;
+using DriverLicence = DRADELIN.Parser.Shared.DriverLicence;
+using CertInfo = DRADELIN.Parser.Shared.CertInfo;
 
 namespace DRADELIN.Base.CommonChecks
 {
@@ -135,7 +137,7 @@ namespace DRADELIN.Base.CommonChecks
         {
             // Resolved through the company buffer on every read; with the code -1 the result
             // depends on what GetOrDefault gives for a missing key.
-            get => Config.CompaniesBuffer.GetOrDefault(PersonalDataProcessorCode);
+            get => Companies.Config.CompaniesBuffer.GetOrDefault(PersonalDataProcessorCode);
             set
             {
                 // A null company is stored as code -1 with an empty name. The code and the name

@@ -9,6 +9,7 @@ using DRADELIN.Base.OKB;
 using DRADELIN.Base.Scorista;
 using DRADELIN.Parser.Shared;
 using DRADELIN.Services.Nbki.DataModel.SimpleModel;
+using Address = DRADELIN.Base.Classes.Address;
 
 #nullable enable
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using OBBELOR.Libs.Services.Tasks;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Utils;
 using DRADELIN.Base.Common.OldTasks;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Users;

@@ -111,7 +111,7 @@ namespace DRADELIN.Base.Contracts
             {
                 // Unlike the other getters there is no null check here, so this relies on
                 // ClientPayments never returning null, which it never does.
-                return ClientPayments.Where(x => x.CategoryId != Config.PaysCategoryClientsDeposit).ToList();
+                return ClientPayments.Where(x => x.CategoryId != PaymentCategories.Config.PaysCategoryClientsDeposit).ToList();
             }
         }
         #endregion
@@ -139,7 +139,7 @@ namespace DRADELIN.Base.Contracts
                     // Deposit and balance-flow categories are left out, so service totals count
                     // only charges for services.
                     return ClientCalculations.Where(x =>
-                        x.CategoryId != Config.PaysCategoryClientsDeposit && x.CategoryId != PaysStandartCategories.ClientBalanceFlow && x.CategoryId != PaysStandartCategories.DogovorDeposit
+                        x.CategoryId != PaymentCategories.Config.PaysCategoryClientsDeposit && x.CategoryId != PaysStandartCategories.ClientBalanceFlow && x.CategoryId != PaysStandartCategories.DogovorDeposit
                         ).ToList();
                 }
                 return new List<CalculationInfo>();
@@ -213,7 +213,7 @@ namespace DRADELIN.Base.Contracts
                     ClientPayments.Where(
                         x =>
                             x.CategoryId != PaysStandartCategories.ContractPrepayment  && x.CategoryId != PaysStandartCategories.DogovorDeposit
-                            && x.CategoryId != Config.PaysCategoryClientsDeposit && x.CategoryId != Config.PaysCategoryClientBonus
+                            && x.CategoryId != PaymentCategories.Config.PaysCategoryClientsDeposit && x.CategoryId != PaymentCategories.Config.PaysCategoryClientBonus
                         ).ToList();
             }
         }

@@ -8,6 +8,7 @@ using System.Data.SqlClient;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.AdditionalDocuments;
 using DRADELIN.Base.Utils;
+using Group = DRADELIN.Base.AdditionalDocuments.Group;
 
 namespace DRADELIN.Base.Documents
 {

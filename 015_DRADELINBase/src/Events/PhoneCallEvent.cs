@@ -4,7 +4,6 @@ using System.Linq;
 using Newtonsoft.Json;
 using MangoCalls;
 using MangoCalls.Common;
-using DRADELIN.Base.Broker;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Flags;
 using DRADELIN.Base.WPF.Utils.Annotations;

@@ -1,7 +1,6 @@
 using System;
 using System.Data;
 using Newtonsoft.Json;
-using DRADELIN.Base.Broker;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.Transactions;

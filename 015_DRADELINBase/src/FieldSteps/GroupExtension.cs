@@ -7,6 +7,7 @@ using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Notifications;
 using DRADELIN.Base.Users;
 using Tortalor.Aquilon2.Core;
+using Field = LANBEREX.Fields.Field;
 
 namespace DRADELIN.Base.FieldSteps
 {

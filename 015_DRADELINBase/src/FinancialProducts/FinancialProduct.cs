@@ -203,7 +203,7 @@ namespace DRADELIN.Base.FinancialProducts
         /// </summary>
         public Company Company
         {
-            get { return !Config.CompaniesBuffer.ContainsKey(this.CompanyId) ? null : Config.CompaniesBuffer[this.CompanyId]; }
+            get { return !Companies.Config.CompaniesBuffer.ContainsKey(this.CompanyId) ? null : Companies.Config.CompaniesBuffer[this.CompanyId]; }
 
             set
             {

@@ -6,14 +6,10 @@ using OBBELOR.Libs;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Common.QueriesMaster;
-using DRADELIN.Base.Common.ReferencingLib.Substitutes;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils;
 using DRADELIN.Base.Common.Utils.Enums;
 using DRADELIN.Base.Common.Utils.Exceptions;
-using DRADELIN.Base.Common.Utils.Extensions.DateTimes;
-using DRADELIN.Base.Common.Utils.Extensions.Object;
 using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Common.Utils.Logging;
 using DRADELIN.Base.Common.Utils.ViewHelpers;
@@ -200,9 +196,9 @@ namespace DRADELIN.Base.Flags
         public FlagTemplate GetFlagTemplate()
         {
             FlagTemplate res = null;
-            if (DRADELIN.Base.Config.FlagsCache.ContainsKey(this.TemplateId))
+            if (Flags.Config.FlagsCache.ContainsKey(this.TemplateId))
             {
-                res = DRADELIN.Base.Config.FlagsCache[this.TemplateId];
+                res = Flags.Config.FlagsCache[this.TemplateId];
             }
             return res;
         }

@@ -8,7 +8,6 @@ using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.Common.QueriesMaster;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.ViewHelpers;
 using DRADELIN.Base.Common.Utils;

@@ -18,9 +18,11 @@ using DRADELIN.Base.UserLogs;
 using DRADELIN.Base.UtilsContainer;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Utils;
-using DRADELIN.Base.DaData.Service;
+using static DRADELIN.Base.DaData.Service;
 using DRADELIN.Base.Companies;
 using DRADELIN.Base.Model.Clients;
+using DRADELIN.Base.Common.Utils.Json;
+using Fio = DRADELIN.Base.Classes.Fio;
 
 namespace DRADELIN.Base.Import
 {
@@ -181,7 +183,7 @@ namespace DRADELIN.Base.Import
                                 // the lookup that follows normally succeeds. The second GetValue
                                 // call, with the flag set to true, is a fallback when the first
                                 // finds nothing.
-                                var dict = Config.GetDictionary("user_dicts_client_categories");
+                                var dict = Dictionaries.Config.GetDictionary("user_dicts_client_categories");
                                 //добавить в справочник
                                 dict.AddValueIfNotExistsWithSameCodeOrTitle(s, null);
 

@@ -1,9 +1,7 @@
 using System;
 using Newtonsoft.Json;
 using OBBELOR.Libs.SimpleHttp;
-using A2.Extentions;
 
-using DRADELIN.Base.Admin;
 using DRADELIN.Base.Requests;
 using DRADELIN.Base.Requests.View;
 using Tortalor.Aquilon2.Core;
@@ -72,19 +70,8 @@ namespace DRADELIN.Base.Integration
                     $"Не удалось сформировать запрос к banki.ru. Заявка: {request.ItemID}, статус: {request.WorkingState.ToBaseViewRepresentation()}");
             }
 
-            var req = new SimpleRequest(
-                        url:              url,
-                        method:           HttpMetod.GET,
-                        cookies:          null,
-                        timeout:          3000,
-                        bodyData:         "",
-                        postParams:       null,
-                        pv:               "",
-                        referer:          "",
-                        autoRedirect:     false,
-                        cred:             null,
-                        prox:             null
-                    );
+            var req = new SimpleRequest(url: url, metod: HttpMetod.GET, cookies: null, conTimeOut: 3000, referer: "", credentials: null, proxy: null);
+            req.Request.AllowAutoRedirect = false;
             // A three-second timeout applies, and redirects are not followed.
             var response = req.Execute();
 

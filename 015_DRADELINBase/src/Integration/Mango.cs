@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 using DRADELIN.Services.Mango;
 using DRADELIN.Services.Mango.Models;
-using A2.Extentions;
 using DRADELIN.Base.Requests;
 using Tortalor.Aquilon2.Core;
 

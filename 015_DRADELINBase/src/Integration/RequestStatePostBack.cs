@@ -70,19 +70,8 @@ namespace DRADELIN.Base.Integration
                 sendUrl = sendUrl + postParams;
             }
 
-            var req = new SimpleRequest(
-                        url:              sendUrl,
-                        method:           method,
-                        cookies:          null,
-                        timeout:          3000,
-                        bodyData:         "",
-                        postParams:       null,
-                        pv:               "",
-                        referer:          "",
-                        autoRedirect:     false,
-                        cred:             null,
-                        prox:             null
-                    );
+            var req = new SimpleRequest(url: sendUrl, metod: method, cookies: null, conTimeOut: 3000, referer: "", credentials: null, proxy: null);
+            req.Request.AllowAutoRedirect = false;
 
             SimpleResponse response = null;
 

@@ -1,9 +1,6 @@
 using System;
 using OBBELOR.Libs;
 using OBBELOR.Libs.SimpleHttp;
-using A2.Extentions;
-using DRADELIN.Base.Admin;
-using DRADELIN.Base.Leads;
 using DRADELIN.Base.Requests;
 using DRADELIN.Base.Requests.View;
 using Tortalor.Aquilon2.Core;

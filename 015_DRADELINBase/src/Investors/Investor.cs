@@ -5,7 +5,7 @@ namespace DRADELIN.Base.Investors
     using OBBELOR.Libs.Services.Tasks;
     using OBBELOR.Libs.Text;
     using Tortalor.Aquilon2.Core;
-    using Tortalor.Aquilon2.Core.BaseInfo;
+    using static Tortalor.Aquilon2.Core.BaseInfo;
     using Tortalor.Aquilon2.Core.BaseInfo.Config;
     using Tortalor.KORM;
     using Tortalor.KORM.Expressions;

@@ -6,7 +6,7 @@ using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Dogovors;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.BaseInfo;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 using Tortalor.Aquilon2.Core.Extentions;
 
 namespace DRADELIN.Base.Investors

@@ -1,5 +1,5 @@
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.BaseInfo;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 using System;
 using System.Collections.Generic;
 using System.Data;

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using Tortalor.Aquilon2.Core.BaseInfo;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 using OBBELOR.Libs;
 using OBBELOR.Libs.Text;
 using DRADELIN.Finmonitoring.Classes;

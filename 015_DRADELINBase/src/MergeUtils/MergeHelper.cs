@@ -9,6 +9,7 @@ namespace DRADELIN.Base.MergeUtils
 	using DRADELIN.Base.MergeUtils;
 	using DRADELIN.Base.Common.Utils.Enumerable;
 	using Newtonsoft.Json;
+	using Fio = DRADELIN.Base.Classes.Fio;
 
 
 	/// <summary>

@@ -1,13 +1,7 @@
 using OBBELOR.Libs;
-using OBBELOR.Libs.Common;
-using OBBELOR.Libs.Common.DataMapper;
-using OBBELOR.Libs.Services.ObjEvents;
-using OBBELOR.Libs.Services.Phones;
 using OBBELOR.Libs.Services.Tasks;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.Constants;
-using Tortalor.Aquilon2.Core.Model;
-using DRADELIN.Base.ClientUsers;
+using static Tortalor.Aquilon2.Core.Constants;
 using DRADELIN.Base.TableViewSettings;
 using DRADELIN.Base.ModuleFilter;
 using System.Data;

@@ -1,14 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DRADELIN.Base.Authorization;
-using DRADELIN.Base.Mailing;
-using DRADELIN.Base.Mailing.AbstractModels;
-using DRADELIN.Base.Plugin;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Users;
 using DRADELIN.Base.PaymentCategories;
-using DRADELIN.Base.Partners;
 using DRADELIN.Base.Contacts;
 
 namespace DRADELIN.Base.Money

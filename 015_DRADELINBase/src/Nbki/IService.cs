@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Companies;
 using DRADELIN.Services.Nbki.DataModel.SimpleModel;
+using Address = DRADELIN.Base.Classes.Address;
 
 namespace DRADELIN.Base.Nbki
 {

@@ -342,7 +342,7 @@ namespace DRADELIN.Base.Notifications
                 {
                     // Closures go to the user log only when the setting is exactly "1"; a logging
                     // failure does not stop the closure.
-                    if (Config.LoggingFinishNotification == "1")
+                    if (Security.Config.LoggingFinishNotification == "1")
                     {
                         ExceptionsEater.CallDefault(() =>
                         {

@@ -4,7 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using OBBELOR.Libs;
 using OBBELOR.Libs.Services;
-using OBBELOR.Libs.Services.Fields;
 using OBBELOR.Libs.Services.Tasks;
 using LANBEREX.Fields;
 using DRADELIN.Base.Dogovors;

@@ -14,7 +14,7 @@ using Newtonsoft.Json;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;
-using DRADELIN.Base.Filials.Config;
+using static DRADELIN.Base.Filials.Config;
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Money.Processor;

@@ -6,10 +6,6 @@ using System.Text;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common.OldTasks;
 using DRADELIN.Base.Integration.PaymentOrders;
-using Tortalor.Aquilon2.Control;
-using Tortalor.Aquilon2.NamedHelpers;
-using Tortalor.Aquilon2.Services;
-using Tortalor.Aquilon2.SimpleFactories.ControlWithValue;
 using OBBELOR.Libs.Services.Tasks;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.Transactions;
@@ -158,22 +154,22 @@ namespace DRADELIN.Base.PaymentOrders
 
             // AppendFilter is assumed to skip null values, since every optional argument is passed
             // through it unchecked.
-            AppendFilter(filter, sb, smartFilterText, conditionType: Conditions.Like, alias: "text", fieldNames: new[] { "id", "ExternalNumber", "ManagerName" });
-            AppendFilter(filter, sb, dateFrom, conditionType: Conditions.GreaterOrEqual, alias: "dateMin", fieldNames: new[] { "creationtime" });
+            AppendFilter(filter, sb, smartFilterText, checkNull: null, condition: Conditions.Like, parameterName: "text", properties: new[] { "id", "ExternalNumber", "ManagerName" });
+            AppendFilter(filter, sb, dateFrom, checkNull: null, condition: Conditions.GreaterOrEqual, parameterName: "dateMin", properties: new[] { "creationtime" });
             // One day is added so that a date-only upper bound still covers the whole of that day;
             // for example, dateTo = 10.05 becomes <= 11.05 00:00.
-            AppendFilter(filter, sb, dateTo == null ? dateTo : dateTo.Value.AddDays(1), conditionType: Conditions.LessOrEqual, alias: "dateMax", fieldNames: new[] { "creationtime" });
+            AppendFilter(filter, sb, dateTo == null ? dateTo : dateTo.Value.AddDays(1), checkNull: null, condition: Conditions.LessOrEqual, parameterName: "dateMax", properties: new[] { "creationtime" });
 
             // A null id also fails this comparison, so null and non-positive ids both mean no
             // object condition.
             if (linkedObjectId > 0)
             {
-                AppendFilter(filter, sb, linkedObjectId, conditionType: Conditions.Equal, alias: "LinkedObjectId", fieldNames: new[] { "LinkedObjectId" });
+                AppendFilter(filter, sb, linkedObjectId, checkNull: null, condition: Conditions.Equal, parameterName: "LinkedObjectId", properties: new[] { "LinkedObjectId" });
             }
 
             if (linkedObjectType != null && (BaseObjectTypes) linkedObjectType != BaseObjectTypes.None)
             {
-                AppendFilter(filter, sb, (int) linkedObjectType, conditionType: Conditions.Equal, alias: "LinkedObjectType", fieldNames: new[] { "LinkedObjectType" });
+                AppendFilter(filter, sb, (int) linkedObjectType, checkNull: null, condition: Conditions.Equal, parameterName: "LinkedObjectType", properties: new[] { "LinkedObjectType" });
             }
 
             if (states != null)

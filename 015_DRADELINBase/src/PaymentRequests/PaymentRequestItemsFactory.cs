@@ -11,7 +11,7 @@ using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.OldTasks;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.Companies.Config;
+using static DRADELIN.Base.Companies.Config;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Base.Money;
@@ -22,6 +22,7 @@ using DRADELIN.Base.Utils;
 using DRADELIN.Images.Dom;
 using DRADELIN.Base.Security;
 using DRADELIN.Base.WPF.Utils.Annotations;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Base.PaymentRequests
 {

@@ -1,13 +1,11 @@
 using System.Collections.Generic;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.Common.Formatters;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Events;
 using Tortalor.Aquilon2.Core;
 using OBBELOR.Libs.Text;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.DataGridExtensions.Filters;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 
 namespace DRADELIN.Base.Smses

@@ -6,7 +6,7 @@ namespace DRADELIN.Base.Strategy
     using System.Data.SqlClient;
     using System.Linq;
     using Tortalor.Aquilon2.Core;
-    using Tortalor.Aquilon2.Core.BaseInfo;
+    using static Tortalor.Aquilon2.Core.BaseInfo;
     using DRADELIN.Base.Analytics;
     using DRADELIN.Base.BusinessTasks;
     using DRADELIN.Base.Calculations;
@@ -28,6 +28,7 @@ namespace DRADELIN.Base.Strategy
     using DRADELIN.Base.WPF.Utils.Annotations;
     using LANBEREX.Fields;
     using DRADELIN.Services.PaymentServices.Acquirinq;
+    using Field = LANBEREX.Fields.Field;
 
     /// <summary>
     /// Default implementations of the customisation points. Most are no-ops or return empty values,

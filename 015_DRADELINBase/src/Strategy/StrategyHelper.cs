@@ -24,6 +24,7 @@ namespace DRADELIN.Base.Strategy
     using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Requests;
     using DRADELIN.Base.WebHelpers.Requests;
     using DRADELIN.Services.PaymentServices.Acquirinq;
+    using Field = LANBEREX.Fields.Field;
 
     /// <summary>
     /// Класс-хелпер для переопределения различных стретегий.

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using Tortalor.Utils;
 using System.Data;
 using System.Text;
 using DRADELIN.Base.Common.MyTasks;

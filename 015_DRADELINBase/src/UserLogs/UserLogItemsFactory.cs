@@ -41,7 +41,7 @@ namespace DRADELIN.Base.UserLogs
             // For example, "a&&b||c" is searched literally.
             if ((text.Contains("&&") && text.Contains("||")) || (!text.Contains("&&") && !text.Contains("||")))
             {
-                AppendFilter(filter, sb, text, conditions: Conditions.Like, type: "text", columns: new[]
+                AppendFilter(filter, sb, text, checkNull: null, condition: Conditions.Like, parameterName: "text", properties: new[]
                 {
                     "ownername",
                     "title",
@@ -181,15 +181,15 @@ namespace DRADELIN.Base.UserLogs
             var sb = new StringBuilder();
             if (dateFrom.HasValue)
             {
-                AppendFilter(filter, sb, dateFrom, conditions: DRADELIN.Base.Common.OldTasks.Conditions.GreaterOrEqual, type: "starttimeFrom", columns: new[] { "starttime" });
+                AppendFilter(filter, sb, dateFrom, checkNull: null, condition: DRADELIN.Base.Common.OldTasks.Conditions.GreaterOrEqual, parameterName: "starttimeFrom", properties: new[] { "starttime" });
             }
             if (dateTo.HasValue)
             {
-                AppendFilter(filter, sb, dateTo, conditions: DRADELIN.Base.Common.OldTasks.Conditions.LessOrEqual, type: "starttimeTo", columns: new[] { "starttime" });
+                AppendFilter(filter, sb, dateTo, checkNull: null, condition: DRADELIN.Base.Common.OldTasks.Conditions.LessOrEqual, parameterName: "starttimeTo", properties: new[] { "starttime" });
             }
             if (userId.HasValue)
             {
-                AppendFilter(filter, sb, userId, conditions: DRADELIN.Base.Common.OldTasks.Conditions.Equal, type: "ownerid", columns: new[] { "ownerid" });
+                AppendFilter(filter, sb, userId, checkNull: null, condition: DRADELIN.Base.Common.OldTasks.Conditions.Equal, parameterName: "ownerid", properties: new[] { "ownerid" });
             }
             if (actionTypes != null)
             {
@@ -198,7 +198,7 @@ namespace DRADELIN.Base.UserLogs
                 var actionTypesIds = actionTypes.NotNull().Select(s => (long)s).ToList();
                 if (actionTypesIds.Any())
                 {
-                    AppendFilter(filter, sb, actionTypesIds, conditions: DRADELIN.Base.Common.OldTasks.Conditions.Equal, type: "objectid_3", columns: new[] { "objectid_3" });
+                    AppendFilter(filter, sb, actionTypesIds, condition: DRADELIN.Base.Common.OldTasks.Conditions.Equal, parameterName: "objectid_3", properties: new[] { "objectid_3" });
                 }
             }
             if (objectTypes != null)
@@ -206,7 +206,7 @@ namespace DRADELIN.Base.UserLogs
                 var objectTypesIds = objectTypes.NotNull().Select(s => (long)s).ToList();
                 if (objectTypesIds.Any())
                 {
-                    AppendFilter(filter, sb, objectTypesIds, conditions: DRADELIN.Base.Common.OldTasks.Conditions.Equal, type: "objectid_2", columns: new[] { "objectid_2" });
+                    AppendFilter(filter, sb, objectTypesIds, condition: DRADELIN.Base.Common.OldTasks.Conditions.Equal, parameterName: "objectid_2", properties: new[] { "objectid_2" });
                 }
             }
             if (eventTypes != null)
@@ -214,14 +214,14 @@ namespace DRADELIN.Base.UserLogs
                 var eventTypesIds = eventTypes.NotNull().Select(x => (long)x).ToList();
                 if (eventTypesIds.Any())
                 {
-                    AppendFilter(filter, sb, eventTypesIds, conditions: DRADELIN.Base.Common.OldTasks.Conditions.Equal, type: "EventType", columns: new[] { "EventType" });
+                    AppendFilter(filter, sb, eventTypesIds, condition: DRADELIN.Base.Common.OldTasks.Conditions.Equal, parameterName: "EventType", properties: new[] { "EventType" });
                 }
             }
 
             // Only true is filtered, so unchecking shows both important and ordinary changes.
             if (isImportantChange)
             {
-                AppendFilter(filter, sb, isImportantChange, conditions: DRADELIN.Base.Common.OldTasks.Conditions.Equal, type: "IsImportantChange", columns: new[] { "IsImportantChange" });
+                AppendFilter(filter, sb, isImportantChange, checkNull: null, condition: DRADELIN.Base.Common.OldTasks.Conditions.Equal, parameterName: "IsImportantChange", properties: new[] { "IsImportantChange" });
             }
             // The text filter is appended last, after the structured conditions in the same
             // builder.

@@ -253,7 +253,7 @@ namespace DRADELIN.Base.Utils
         /// A null separator falls back to Config.EditSummSeparator. An empty string passed in is
         /// used as given.
         /// </summary>
-        public static string FormatSumm(object val, string sumSeparator = null)
+        public static string FormatSumm(this object val, string sumSeparator = null)
         {
             if (sumSeparator == null)
             {

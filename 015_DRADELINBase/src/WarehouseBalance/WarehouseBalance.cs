@@ -5,7 +5,6 @@ using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.OldTasks;
 using OBBELOR.Libs.Services.Tasks;
-using DRADELIN.Base.Reflection;
 
 namespace DRADELIN.Base.WarehouseBalance
 {

@@ -5,7 +5,6 @@ using System.Data;
 using System.Data.SqlClient;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Common.Connections;
 using DRADELIN.Base.Common.OldTasks;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.WarehouseNomenclature;

@@ -6,8 +6,6 @@ using OBBELOR.Libs.Services.Tasks;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.OldTasks;
-using DRADELIN.Base.Common.SmartTaskInteraction;
-using DRADELIN.Base.Reflection;
 
 namespace DRADELIN.Base.WarehouseDocument
 {

@@ -8,14 +8,11 @@ using System.Linq;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.DemandFlow;
 using DRADELIN.Base.Observers;
-using DRADELIN.Base.SubscriptionAccountGeneral;
 using DRADELIN.Base.UserLogs;
 using DRADELIN.Base.Warehouse;
 using DRADELIN.Base.WarehouseBalance;
 using DRADELIN.Base.WarehouseDocument;
-using Tortalor.CommonLibraries.Extensions;
 namespace DRADELIN.Base.WarehouseNomenclature
 {
     /// <summary>

@@ -8,6 +8,7 @@ using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Requests;
 using DRADELIN.Base.UserLogs;
 using DRADELIN.Base.Utils;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Base.AccountsReceivable.Tasks
 {

@@ -168,9 +168,9 @@ namespace DRADELIN.Base.BusinessTasks.Processor
                 result.TaskTypeName = parms.TaskTypeName;
                 result.PrimaryObject = parms.PrimaryObject;
                 result.CommonDescription = parms.CommonDescription;
-                var dictType = Config.GetTaskDictOnTheObjectCode(parms.PrimaryObject?.BaseObjectType ?? BaseObjectTypes.None);
+                var dictType = Dictionaries.Config.GetTaskDictOnTheObjectCode(parms.PrimaryObject?.BaseObjectType ?? BaseObjectTypes.None);
                 if (dictType == null)
-                    dictType = Config.GetTaskDictOnTheObjectCode(BaseObjectTypes.None);
+                    dictType = Dictionaries.Config.GetTaskDictOnTheObjectCode(BaseObjectTypes.None);
                 result.PrimaryDictValue = dictType.Items.FirstOrDefault(i => i.Code == parms.TaskTypeCode)?.StaticValue;
                 result.Author = currentUser;
                 if (parms.AvaliabilityDateTime != null && parms.AvaliabilityDateTime.Value.Kind != System.DateTimeKind.Utc) throw new Exception("дата должна быть в UTC");

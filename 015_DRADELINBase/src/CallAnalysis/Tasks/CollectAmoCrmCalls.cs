@@ -29,7 +29,7 @@ namespace DRADELIN.Base.CallAnalysis.Tasks
                 {
                     switch (source.ExType.Value)
                     {
-                        case CallAnalysisExternalSourcesTypes.AmoCrm:
+                        case CallAnalysisExternalSourcesTypes.amoCRM:
                         {
                             var synchronizer = new Integration.AmoCRM.CallAnalysis.Processor(source.BaseURL,source.Token);
                             synchronizer.Run();

@@ -3,7 +3,6 @@ using System.Data;
 using System.Threading;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.Core;
-using DRADELIN.Base.Common.CoreJoins;
 using DRADELIN.Images.Dom;
 using LANBEREX.Fields;
 using DRADELIN.Base.Modules.DtoFactory;

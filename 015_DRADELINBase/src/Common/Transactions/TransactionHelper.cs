@@ -4,6 +4,7 @@ using OBBELOR.Libs.Services.Tasks;
 using System.Data.SqlClient;
 using System.Threading;
 using System.Threading.Tasks;
+using Task = System.Threading.Tasks.Task;
 
 namespace DRADELIN.Base.Common.Transactions
 {

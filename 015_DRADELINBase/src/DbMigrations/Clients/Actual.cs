@@ -40,6 +40,7 @@ using DRADELIN.Base;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Telephony.Extensions;
+using Address = DRADELIN.Base.Classes.Address;
 
 namespace DRADELIN.Base.DbMigrations.Clients
 {

@@ -10,6 +10,7 @@ using DRADELIN.Base.Classes;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Enumerable;
 using DRADELIN.Base.Users;
+using Address = DRADELIN.Base.Classes.Address;
 
 namespace DRADELIN.Base.DbMigrations.Users
 {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using Tortalor.Aquilon2.Core.Utils;
+using static Tortalor.Aquilon2.Core.Utils;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Operations;

@@ -5,9 +5,7 @@ using System.Text;
 using Newtonsoft.Json;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Common.OldTasks;
-using DRADELIN.Base.Common.Query;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.Db;
 using DRADELIN.Base.Modules.ModuleListSettngs;
 using DRADELIN.Base.TableViewSettings;
 

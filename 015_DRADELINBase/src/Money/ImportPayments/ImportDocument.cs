@@ -50,6 +50,7 @@ using DRADELIN.Base.Money;
 using BudgetCostInfo = DRADELIN.Base.BudgetCosts.BudgetCostInfo;
 using DRADELIN.Base.RecivableAccountSettings;
 using DRADELIN.Base.Payments.PayGroups;
+using DRADELIN.Base.Common.Utils.Json;
 using FactoringInfo = DRADELIN.Base.Finance.Factorings.FactoringInfo;
 
 namespace DRADELIN.Base.Money.ImportPayments

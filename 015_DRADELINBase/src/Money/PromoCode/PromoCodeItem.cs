@@ -1,3 +1,4 @@
+using OBBELOR.Libs;
 using Tortalor.Aquilon2.Core;
 using System;
 using DRADELIN.Base.Common.CoreLink;

@@ -19,6 +19,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Base.Operations.Processor
 {

@@ -4,7 +4,7 @@ using System.Linq;
 using A2.Franky.Libs.Models;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Companies;
-using DRADELIN.Base.Companies.Config;
+using static DRADELIN.Base.Companies.Config;
 using DRADELIN.Base.Integration.PaymentOrders;
 using DRADELIN.Base.Modules.Configs.VehicleFines;
 using DRADELIN.Base.Modules.DtoFactory;

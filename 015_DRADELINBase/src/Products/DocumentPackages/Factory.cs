@@ -6,6 +6,7 @@ using Tortalor.Aquilon2.Core;
 using Tortalor.KORM;
 using System.Data.SqlClient;
 using DRADELIN.Base.Common.CoreLink;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Base.Products.DocumentPackages
 {

@@ -14,6 +14,8 @@ using DRADELIN.Base.Modules.DtoFactory.Classes.JsonCollection;
 using DRADELIN.Base.Common.Utils.Enumerable;
 using DRADELIN.Base.Modules.Configs.Requests;
 using DRADELIN.Base.Common.BaseObjects;
+using Address = DRADELIN.Base.Classes.Address;
+using Field = LANBEREX.Fields.Field;
 
 namespace DRADELIN.Base.Requests.Processor
 {

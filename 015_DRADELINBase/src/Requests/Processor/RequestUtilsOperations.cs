@@ -20,6 +20,7 @@ using DRADELIN.Phone;
 using DRADELIN.Validator;
 using DRADELIN.Validator.Validation;
 using DRADELIN.Web.Extensions;
+using Field = LANBEREX.Fields.Field;
 
 namespace DRADELIN.Base.Requests.Processor
 {

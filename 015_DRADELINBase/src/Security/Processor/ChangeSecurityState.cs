@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Common.Managment;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Dictionaries;
 using DRADELIN.Base.Events;

@@ -11,6 +11,7 @@ using DRADELIN.Base.Modules.Configs.CallAnalysis;
 using DRADELIN.Base.Services.RechkaAI.Models;
 using DRADELIN.Base.Telephony;
 using DRADELIN.Base.Utils;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Base.Services.RechkaAI
 {

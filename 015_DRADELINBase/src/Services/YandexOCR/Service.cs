@@ -156,7 +156,7 @@ namespace DRADELIN.Base.Services.YandexOCR
 
             });
 
-            SimpleRequest request = new SimpleRequest(url,  HttpMetod.POST, contentType: "application/json", headers: headers);
+            SimpleRequest request = new SimpleRequest(url,  HttpMetod.POST, userContentType: "application/json", requestHeaders: headers);
 
             SimpleResponse response = request.Execute(content);
 

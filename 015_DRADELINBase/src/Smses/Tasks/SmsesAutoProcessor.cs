@@ -17,6 +17,7 @@ using DRADELIN.Base.Common.CoreLink;
 using Newtonsoft.Json;
 using DRADELIN.Base.Utils;
 using static DRADELIN.Base.Filials.Config;
+using Task = System.Threading.Tasks.Task;
 
 namespace DRADELIN.Base.Smses.Tasks
 {

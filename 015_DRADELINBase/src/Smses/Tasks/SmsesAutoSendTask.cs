@@ -12,6 +12,7 @@ using System;
 using DRADELIN.Base.Clients;
 using OBBELOR.Libs;
 using OBBELOR.Libs.Services.Tasks;
+using Task = System.Threading.Tasks.Task;
 
 namespace DRADELIN.Base.Smses.Tasks
 {

@@ -5,8 +5,8 @@ using System.Data;
 using System.Data.SqlClient;
 
 using OBBELOR.Libs;
-using OBBELOR.Libs.Services.DataMapper;
 using OBBELOR.Libs.Services.Tasks;
+using Task = OBBELOR.Libs.Services.Tasks.Task;
 
 namespace DRADELIN.Base.Telephony.CallTraking
 {

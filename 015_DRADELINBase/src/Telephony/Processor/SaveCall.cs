@@ -45,6 +45,7 @@ using DRADELIN.Spec;
 using DRADELIN.Users;
 using DRADELIN.Users.InterOp;
 using DRADELIN.Validator.Validation;
+using ClientInfo = DRADELIN.Base.Clients.ClientInfo;
 
 namespace DRADELIN.Base.Telephony.Processor
 {
@@ -185,7 +186,7 @@ namespace DRADELIN.Base.Telephony.Processor
 					request.RequestCreationMethod = ObjectCreationMethods.FromCallManual;
 
 					//находим первый тип сделки
-					var dealType = Config.DealTypesBuffer.Values.First();
+					var dealType = Requests.Config.DealTypesBuffer.Values.First();
 
 					// The big-data item is initialised before sales steps and fields are set, and
 					// it is written by UpdateBigData before Update.

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
-using DRADELIN.Base.Common.Code;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Common.OldTasks;
 using DRADELIN.Base.Common.Transactions;

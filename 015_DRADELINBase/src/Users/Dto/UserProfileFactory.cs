@@ -5,7 +5,7 @@ using System;
 using System.Collections.Generic;
 using DRADELIN.Base.Common.Ext;
 using DRADELIN.Base.Common.FileStorages;
-using DRADELIN.Base.Filials.Config;
+using static DRADELIN.Base.Filials.Config;
 using DRADELIN.Base.Locking;
 using DRADELIN.Base.Logger;
 using DRADELIN.Base.Users.Config;

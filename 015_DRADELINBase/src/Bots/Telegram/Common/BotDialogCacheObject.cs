@@ -1,7 +1,5 @@
 using Tortalor.Aquilon2.Core;
 using System;
-using DRADELIN.Base.Common.Localization;
-using DRADELIN.Base.Dictionary;
 using DRADELIN.Base.Users;
 using DRADELIN.Base.WebHelpers.Requests;
 

@@ -9,8 +9,6 @@ using DRADELIN.Base.Common.Utils.Data;
 using DRADELIN.Base.Common.Utils.Enumerable;
 using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Contacts;
-using DRADELIN.Base.Controls;
-using DRADELIN.Base.Core;
 using DRADELIN.Base.Filials;
 using DRADELIN.Base.Metrics.Common;
 using DRADELIN.Base.Metrics.Contracts;

@@ -1,5 +1,6 @@
 namespace DRADELIN.Base.Metrics.ModuleMetrics.Pays
 {
+    using OBBELOR.Libs;
     using OBBELOR.Libs.Services.Tasks;
     using System;
     using System.Collections.Generic;

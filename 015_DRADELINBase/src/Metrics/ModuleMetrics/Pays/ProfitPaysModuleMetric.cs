@@ -1,14 +1,11 @@
 namespace DRADELIN.Base.Metrics.ModuleMetrics.Pays
 {
     using OBBELOR.Libs;
-    using TortalorEntity;
     using System;
     using System.Collections.Generic;
     using DRADELIN.Base.Common.Utils.Enumerable;
-    using DRADELIN.Base.Compatibility;
     using DRADELIN.Base.Contacts;
     using DRADELIN.Base.Filials;
-    using DRADELIN.Base.General;
     using DRADELIN.Base.Metrics.Common;
     using DRADELIN.Base.Metrics.Contracts;
     using DRADELIN.Base.Money;

@@ -127,7 +127,7 @@ namespace DRADELIN.Base.Metrics.ModuleMetrics.Requests
                 case DealTypeKey:
                     {
                         var dealTypeId = Convert.ToInt64(group);
-                        var dealType = Config.DealTypesBuffer?.GetOrDefault( dealTypeId );
+                        var dealType = Base.Requests.Config.DealTypesBuffer?.GetOrDefault( dealTypeId );
                         // A missing buffer or an unknown service both display as "неизвестно".
                         string dealRepresentation = dealType != null ? dealType.Title : "неизвестно";
 

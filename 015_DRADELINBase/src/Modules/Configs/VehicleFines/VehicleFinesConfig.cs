@@ -5,6 +5,7 @@ using System.Text;
 using DRADELIN.Base.PaymentCategories;
 using DRADELIN.Base.Services.Interaction.VehicleFines;
 using DRADELIN.Base.Utils;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Base.Modules.Configs.VehicleFines
 {

@@ -125,7 +125,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.AccountsReceivable
             filter.Values.Add(new FilterFieldValueDto { Value = "-1", Title = "Неважно" });
             // Only deal types whose base type is AccountsReceivable are offered; if the buffer
             // holds none, the list contains just "-1".
-            var dealTypes = Config.DealTypesBuffer.Values.Where(x => x.DealTypeBaseType == BaseObjectTypes.AccountsReceivable);
+            var dealTypes = Base.Requests.Config.DealTypesBuffer.Values.Where(x => x.DealTypeBaseType == BaseObjectTypes.AccountsReceivable);
 
             foreach(var dt in dealTypes)
             {

@@ -1,13 +1,10 @@
 using System;
 using DRADELIN.Base.BusinessTasks;
-using DRADELIN.Base.Uom;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Controls;
 using DRADELIN.Base.Utils;
-using DRADELIN.Base.Calendars;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Users.Dto;
-using DRADELIN.XL1;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.BusinessTasks.View;
 

@@ -1,16 +1,12 @@
 using System.Collections.Generic;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Contracts.Dto;
-using DRADELIN.Base.Contracts.BaseObjects;
 using DRADELIN.Base.Flags;
-using DRADELIN.Base.Validators;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Collaterals;
 using DRADELIN.Base.Utils;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Collaterals.Extensions;
-using DRADELIN.Base.Search;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
 
 namespace DRADELIN.Base.Modules.DtoFactory.Collaterals

@@ -352,7 +352,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Requests
                 
                 //подставка
                 //расхождение кодировки и заголовков слов
-                if (Config.Dicts.ContainsKey(code.Key))
+                if (Dictionaries.Config.Dicts.ContainsKey(code.Key))
                 {
                     // A detail list is built only when the configured dictionaries contain the
                     // key; its FieldId is the dictionary key, which pairs it with the option that
@@ -376,7 +376,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Requests
                     }
 
                     //fill values of sub selector
-                    foreach (var dictValue in Config.Dicts[code.Key].Items)
+                    foreach (var dictValue in Dictionaries.Config.Dicts[code.Key].Items)
                     {
                         // Detail options store the title as their value, matching the RefuseState
                         // text used as the current value.

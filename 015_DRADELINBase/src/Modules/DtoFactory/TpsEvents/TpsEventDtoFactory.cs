@@ -1,31 +1,23 @@
 using Tortalor.Aquilon2.Core;
 using System.Collections.Generic;
 using DRADELIN.Base.BusinessTasks;
-using DRADELIN.Base.BusinessTasks.Data;
 using DRADELIN.Base.BusinessTasks.View;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Common.Exceptions.GraphQL;
 using DRADELIN.Base.Common.Utils.Enums;
 using DRADELIN.Base.Companies;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Dictionaries;
 using DRADELIN.Base.Filials;
-using DRADELIN.Base.FinmonitoringEntity;
 using DRADELIN.Base.Flags;
-using DRADELIN.Base.GpsDevices;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
-using DRADELIN.Base.Modules.VehicleBiLink.Data;
 using DRADELIN.Base.TableViewSettings;
 using DRADELIN.Base.TpsEvents;
 using DRADELIN.Base.TpsEvents.View;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
-using DRADELIN.Base.Users.Data;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
-using DRADELIN.Base.Vehicles.Data;
-using DRADELIN.ParserShared;
 
 namespace DRADELIN.Base.Modules.DtoFactory.TpsEvents
 {

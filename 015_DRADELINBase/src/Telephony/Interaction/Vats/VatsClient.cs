@@ -4,7 +4,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using Tortalor.Aquilon2.Core.BaseInfo;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 using MangoCalls;
 using MangoCalls.Common;
 using MangoCalls.Dto;
@@ -610,7 +610,7 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 					// An unknown caller gets a new client, and incoming-call rules may then create
 					// a request for that client.
 					ClientInfo client = await Task.Run(
-					() => ClientItemsFactory.GetOrCreateClientByClearingPhoneNumberSafe(summary.From?.ClearingNumber?.PhoneClean(), "", "", t));
+					() => ClientItemsFactory.GetOrCreateClientByClearingPhoneNumberSafe(summary.From?.ClearingNumber?.ToClearingNumber(), "", "", t));
 
 					if (client == null)
 						Logger.Instance.Warning("VatsClient ProcessSummaryAsync null == client");

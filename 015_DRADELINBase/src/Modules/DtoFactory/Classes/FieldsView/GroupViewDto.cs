@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Common.DataAccess;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Command;
 using DRADELIN.Controls;
 

@@ -8,6 +8,7 @@ using DRADELIN.Base.Modules.DtoFactory.Classes.FieldsView;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Dictionaries.VirtualDictionaries;
 using DRADELIN.Base.Dictionaries;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Base.Modules.DtoFactory.Clients.CutomsViews
 {
@@ -56,7 +57,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients.CutomsViews
             // Unless the setting is exactly "1", the block is rebuilt through GetAsyncBlockInfo,
             // reusing the first block's code. The meta info set above stays on the replaced
             // object, and the filter is passed to the new call instead.
-            if (Config.SplitClientAccountForCompany != "1")
+            if (Money.Config.SplitClientAccountForCompany != "1")
             {
                 CurrentClientAccount =
                     new ClientDtoFactory().GetAsyncBlockInfo(item, CurrentClientAccount.Code, userProfile, filter);

@@ -18,6 +18,7 @@ using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
 using DRADELIN.Base.Chat;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Integration.Wazzup24.Classes;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Base.Modules.DtoFactory.Smses.CutomsViews
 {

@@ -1,6 +1,5 @@
 using System;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Invoicing.CreditScoring;
 using DRADELIN.Services.Equifax.DataModel.SimpleModel;
 using DRADELIN.Services.Equifax.DataModel.SimpleModel.Client;
 using DRADELIN.Services.Equifax.DataModel.SimpleModel.Client.Company;

@@ -1,5 +1,4 @@
 using DRADELIN.Base.Requests;
-using DRADELIN.Base.Requests.RequestFactories;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0.Dto;
 
 namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.DtoHelpers

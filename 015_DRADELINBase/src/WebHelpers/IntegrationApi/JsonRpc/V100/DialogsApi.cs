@@ -393,12 +393,12 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 {
                     ChannelInfo channel = null;
 
-                    if(Config.Wazzap24_Enabled=="1")
+                    if(Integration.Config.Wazzap24_Enabled=="1")
                         channel = Manager.Chanells.FirstOrDefault(x => x.channelId == d.ChannelId);
 
-                    if (Config.Teletype_Enabled == "1")
+                    if (Integration.Config.Teletype_Enabled == "1")
                         channel = Teletype.Manager.Chanells.FirstOrDefault(x => x.channelId == d.ChannelId);
-                    else if (Config.Umnico_Enabled == "1")
+                    else if (Integration.Config.Umnico_Enabled == "1")
                         channel = Umnico.Manager.Chanells.FirstOrDefault(x => x.channelId == d.ChannelId);
 
 
@@ -475,11 +475,11 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 
             ChannelInfo channel = null;
 
-            if(Config.Wazzap24_Enabled=="1")
+            if(Integration.Config.Wazzap24_Enabled=="1")
                 channel = Manager.Chanells.FirstOrDefault(x => x.channelId == parameters.ChannelId);
-            else if (Config.Teletype_Enabled == "1")
+            else if (Integration.Config.Teletype_Enabled == "1")
                 channel = Teletype.Manager.Chanells.FirstOrDefault(x => x.channelId == parameters.ChannelId);
-            else if (Config.Umnico_Enabled == "1")
+            else if (Integration.Config.Umnico_Enabled == "1")
                 channel = Umnico.Manager.Chanells.FirstOrDefault(x => x.channelId == parameters.ChannelId);
 
 

@@ -209,11 +209,11 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                     if (flagInfo == null)
                     {
                         //проверка наличия кеша шаблонов
-                        if (Config.FlagsCache.ContainsKey(parameters.TemplateId) == false)
+                        if (Flags.Config.FlagsCache.ContainsKey(parameters.TemplateId) == false)
                             throw new Exception("шаблон флага с указанным кодом не найден");
 
                         //получаем флаг из шаблона
-                        flagInfo = Config.FlagsCache[parameters.TemplateId].GetFlagInfo();
+                        flagInfo = Flags.Config.FlagsCache[parameters.TemplateId].GetFlagInfo();
                         flagInfo.NewFlag = true;
                         tempList.Add(flagInfo);
                     }

@@ -47,7 +47,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             {
                 // Timing is collected only when the setting is exactly the string "1"; any other
                 // value, including null, turns it off.
-                bool needTimeLog = Config.EnablePerfomanceLog == "1";
+                bool needTimeLog = Security.Config.EnablePerfomanceLog == "1";
                 string timeLog = string.Empty;
 
                 if (needTimeLog) // сохранить время затраченное на вычисления данных для последующей записи в лог

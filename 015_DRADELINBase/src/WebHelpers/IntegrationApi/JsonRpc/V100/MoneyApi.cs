@@ -10,6 +10,7 @@ using DRADELIN.Base.Utils;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Money;
 using DRADELIN.Validator.Validation;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 {

@@ -3,7 +3,6 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts
     using System;
     using System.Collections.Generic;
 
-    using A2.Extents;
     using OBBELOR.Libs;
 
     using Tortalor.Aquilon2.Core;
@@ -15,10 +14,8 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts
     using DRADELIN.Base.Common.BaseObjects.Contracts;
     using DRADELIN.Base.Common.Utils.Json;
     using DRADELIN.Base.Contracts;
-    using DRADELIN.Base.Currency;
     using DRADELIN.Base.Dogovors;
     using DRADELIN.Base.Events;
-    using DRADELIN.Base.Events.OwnerItems;
     using DRADELIN.Base.Filials;
     using DRADELIN.Base.Flags;
     using DRADELIN.Base.Operations;
@@ -147,12 +144,12 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts
         public Filial Filial
         {
             get {
-                    if (FilialId <= 0 || !Config.FilialsBuffer.ContainsKey(FilialId))
+                    if (FilialId <= 0 || !Filials.Config.FilialsBuffer.ContainsKey(FilialId))
                     {
                         return null;
                     }
 
-                    return Config.FilialsBuffer[FilialId];
+                    return Filials.Config.FilialsBuffer[FilialId];
                 }
         }
 

@@ -17,14 +17,13 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Requests
     using DRADELIN.Base.Clients;
     using DRADELIN.Base.Common.Utils.Json;
     using DRADELIN.Base.Contacts;
-    using DRADELIN.Base.Core.ModuleProperties.Filials;
     using DRADELIN.Base.Events;
-    using DRADELIN.Base.Events.OwnerItems;
     using DRADELIN.Base.Filials;
     using DRADELIN.Base.Flags;
     using DRADELIN.Base.Requests;
     using DRADELIN.Base.Requests.View;
     using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Core;
+    using Field = LANBEREX.Fields.Field;
 
     /// <summary>
     /// Flat record of a loan application as it is sent through the integration API. Lookups back to
