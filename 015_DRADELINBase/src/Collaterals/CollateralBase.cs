@@ -30,7 +30,7 @@ using Tortalor.Aquilon2.Core;
 
 namespace DRADELIN.Base.Collaterals
 {
-    public class CollateralBase : VerySmartTask<long>, ICollateral, IImagesHolder, IFlags
+    public class CollateralBase : VerySmartTask<long>, IBaseObject, ICollateral, IImagesHolder, IFlags
     {
         #region Images
 

@@ -42,6 +42,9 @@ namespace DRADELIN.Base.TableViewSettings
             Width = width;
             IsBasicColumn = isBasicColumn;
         }
+        public ColumnSettings(string id, string title, int width) : this(id, title, width, false)
+        {
+        }
         public ColumnSettings(string id, string title, int width, bool isBasicColumn, string sortProperty)
         {
             Id = id;

@@ -27,7 +27,7 @@ namespace DRADELIN.Base.TpsEvents
 	/// <summary>
 	/// Этот код был сгенерирован автоматически.
 	/// </summary>
-	public class TpsEvent : VerySmartTask<long>, IClientHolder, IUpdateable, IEventTapeHolder
+	public class TpsEvent : VerySmartTask<long>, IBaseObject, IClientHolder, IUpdateable, IEventTapeHolder
 	{
 		#region Константы
 

@@ -198,7 +198,7 @@ namespace DRADELIN.Base.Metrics.Processor
 
 		        // Static lists ignore dates; regular metrics use the widget's actual period. Other
 		        // types leave currValue null and groupsValue empty.
-		        if (metric.MetricType == MetricTypes.StaticList)
+		        if (metric.MetricType == MetricTypes.Instant)
 		        {
 			        currValue = metric.Calculate(userIdForFiltering);
 			        groupsValue = metric.CalculateGroups(userIdForFiltering);

@@ -1,10 +1,8 @@
 using System.Collections.Generic;
 using System.Linq;
-using DRADELIN.BD.Fields;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.OldTasks;
-using DRADELIN.Base.Common.Query;
 using DRADELIN.Base.Modules.DtoFactory.AccountsReceivable;
 using DRADELIN.Base.Modules.DtoFactory.BusinessTasks;
 using DRADELIN.Base.Modules.DtoFactory.CallAnalysis;
@@ -14,7 +12,6 @@ using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Collaterals;
 using DRADELIN.Base.Modules.DtoFactory.CommonChecks;
 using DRADELIN.Base.Modules.DtoFactory.Geovizor;
-using DRADELIN.Base.Modules.DtoFactory.ModuleDashboard;
 using DRADELIN.Base.Modules.DtoFactory.Operations;
 using DRADELIN.Base.Modules.DtoFactory.OperationsExchanges;
 using DRADELIN.Base.Modules.DtoFactory.Payments;
@@ -134,7 +131,7 @@ namespace DRADELIN.Base.Modules.DtoFactory
         /// The baseObject argument is not used here. Module ids must match exactly, including the
         /// ones ending in "ModuleId" and their spelling. Unknown ids give null.
         /// </summary>
-        public virtual BaseDtoFactory GetFactory(string moduleId, IBaseObject baseObject)
+        public virtual BaseDtoFactory GetFactory(string moduleId, IBaseObject baseObject = null)
         {
             BaseDtoFactory result = null;
 

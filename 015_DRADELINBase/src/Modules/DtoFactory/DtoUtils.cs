@@ -435,6 +435,7 @@ namespace DRADELIN.Base.Modules.DtoFactory
         /// </summary>
         public static List<FilterFieldValueDto> GetFilterValuesFromEnum<T>(
             Func<T, string> presenter, IEnumerable<T> excludeValues = null)
+            where T : struct
         {
             if (!typeof(T).IsEnum)
                 throw new ArgumentException("T");
@@ -453,6 +454,7 @@ namespace DRADELIN.Base.Modules.DtoFactory
         /// </summary>
         public static List<FilterFieldValueDto> GetFilterValuesFromEnum<T, T2>(
             Func<T, T2, string> presenter, T2 influencingValue, IEnumerable<T> excludeValues = null)
+            where T : struct
         {
             if (!typeof(T).IsEnum)
                 throw new ArgumentException("T");

@@ -313,10 +313,10 @@ namespace DRADELIN.Base.Users.Dto
             // Флаги
             UserFlags = new Dictionary<long, List<FlagDto>>();
             // Flags are keyed by the numeric value of each BaseObjectTypes member except
-            // UnknownObject. Dictionary.Add throws if two enum names share one value.
+            // None. Dictionary.Add throws if two enum names share one value.
             foreach (BaseObjectTypes type in Enum.GetValues(typeof(BaseObjectTypes)))
             {
-                if (type == BaseObjectTypes.UnknownObject) continue;
+                if (type == BaseObjectTypes.None) continue;
 
                 var aviableFlags = user.GetUserFlags(RoleIds, AviableFilials, type);
                 UserFlags.Add((int)type, aviableFlags.Select(x => x.GetFlagInfo().ConvertToDto()).ToList());

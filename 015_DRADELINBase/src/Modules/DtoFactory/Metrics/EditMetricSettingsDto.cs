@@ -260,7 +260,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Metrics
 
 	        // This runs after all prefill steps, so for text metrics the saved period, time scale
 	        // and view type are always replaced by these fixed values.
-	        if (metricModule.MetricType == MetricType.Text)
+	        if (metricModule.MetricType == MetricTypes.Instant)
 	        {
 	            PeriodType.Disabled = true;
 	            PeriodType.DefaultValue = "100";

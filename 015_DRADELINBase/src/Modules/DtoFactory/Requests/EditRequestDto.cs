@@ -161,7 +161,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Requests
             };
             // Lists service types meant for any object or for requests only. The first one becomes
             // the default, or "" if there are none.
-            var requestTypes = DRADELIN.Base.Requests.Config.DealTypesBuffer.Values.Where(x => x.DealTypeBaseType == BaseObjectTypes.Any || x.DealTypeBaseType == BaseObjectTypes.Request);
+            var requestTypes = DRADELIN.Base.Requests.Config.DealTypesBuffer.Values.Where(x => x.DealTypeBaseType == BaseObjectTypes.None || x.DealTypeBaseType == BaseObjectTypes.Request);
             RequestTypeField.DefaultValue = requestTypes.FirstOrDefault()?.ItemID.ToString() ?? "";
             foreach (var item1 in requestTypes)
             {
