@@ -10,7 +10,6 @@ using System.Linq;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Common.BaseObjects.View;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Notifications.View;

@@ -28,23 +28,14 @@ using DRADELIN.Base.Clients;
 using DRADELIN.Base.Telephony;
 using DRADELIN.Base.Strategy;
 using DRADELIN.Base.WarehouseBalance;
-using DRADELIN.Base.Dogovors.Autorisations.Intercom;
 using DRADELIN.Base.WarehouseDocument;
 using DRADELIN.Base.Geovisor;
 using DRADELIN.Base.Geovisor.Kenejda;
 using DRADELIN.Base.CallAnalysis;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Dogovors.Autorisations;
-using DRADELIN.Base.Modules.FailedOperations;
 using DRADELIN.Base.PaymentOrders;
-using DRADELIN.Base.ToDoItems;
-using DRADELIN.Base.MessageItems;
-using DRADELIN.Base.WinToDoItems;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Requests;
-using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseObjects;
-using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Clients;
-using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Payments;
 using DRADELIN.Base.AccountsReceivable;
 
 namespace DRADELIN.Base.Common.BaseObjects

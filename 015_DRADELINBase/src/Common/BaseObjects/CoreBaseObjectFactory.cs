@@ -130,7 +130,7 @@ namespace DRADELIN.Base.Common.BaseObjects
 			{
 				// With no sort given, rows come oldest first by creation time, so paging stays
 				// stable.
-				newFilter.OrderBy(DateFields.DateCreatedMs, SortModes.Asc);
+				newFilter.OrderBy(DbItemField.CreationDate, SortModes.ASC);
 			}
 
 			return newFilter;

@@ -7,7 +7,6 @@ using DRADELIN.Base.BusinessTasks.View;
 using DRADELIN.Base.Common;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Common.BaseObjects.View;
 using DRADELIN.Base.Common.Utils.Enums;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;

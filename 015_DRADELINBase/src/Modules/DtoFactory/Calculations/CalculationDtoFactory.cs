@@ -9,7 +9,6 @@ namespace DRADELIN.Base.Modules.DtoFactory.Calculations {
     using DRADELIN.Base.Calculations;
     using DRADELIN.Base.Common.BaseObjects;
     using DRADELIN.Base.Common.BaseObjects.Contracts;
-    using DRADELIN.Base.Common.BaseObjects.View;
     using DRADELIN.Base.Contacts;
     using DRADELIN.Base.Documents;
     using DRADELIN.Base.Filials;

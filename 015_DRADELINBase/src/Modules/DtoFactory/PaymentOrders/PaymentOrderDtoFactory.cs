@@ -11,7 +11,6 @@ using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Common.BaseObjects.View;
 using DRADELIN.Base.Flags;
 using DRADELIN.Base.Integration.PaymentOrders;
 

@@ -6,7 +6,6 @@ using OBBELOR.Libs;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Common.BaseObjects.View;
 using DRADELIN.Base.Companies;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Dogovors;

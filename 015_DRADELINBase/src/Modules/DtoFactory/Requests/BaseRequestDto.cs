@@ -1,6 +1,5 @@
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Common.BaseObjects.View;
 using DRADELIN.Base.Data;
 using DRADELIN.Base.Dictionaries;
 using DRADELIN.Base.Modules.DtoFactory;

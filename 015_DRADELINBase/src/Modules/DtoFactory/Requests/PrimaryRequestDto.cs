@@ -7,7 +7,6 @@ using DRADELIN.Base.Classes;
 using DRADELIN.Base.Catalog;
 using DRADELIN.Base.Catalog.Options;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Common.BaseObjects.View;
 using DRADELIN.Base.Data;
 using DRADELIN.Base.Dictionaries;
 using DRADELIN.Base.Modules.Catalog.Options.DtoFactory;
