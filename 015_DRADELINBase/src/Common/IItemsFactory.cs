@@ -34,7 +34,7 @@ namespace DRADELIN.Base.Common
         /// <summary>
         /// Выбрать записи по фильтру
         /// </summary>
-        IEnumerable<T> GetByFilter(TaskFilter filter, IDbTransaction transaction = null);
+        IEnumerable<T> GetByFilter(OBBELOR.Libs.Services.Tasks.TaskFilter filter, IDbTransaction transaction = null);
 
         /// <summary>
         /// Выбрать все записи
