@@ -23,7 +23,7 @@ namespace DRADELIN.Base.Metrics.ModuleMetrics
         /// <summary>
         /// Строковое представление поля для count(...)
         /// </summary>
-        protected override string ItemIdFieldString => CoreValues.GetPropertyColumnName(DbItemField.Id);
+        protected override string ItemIdFieldString => CoreValues.GetPropertyColumnName(DbItemField.ID);
 
         /// <summary>
         /// Сопоставить ключ метрики и колонку таблицы
