@@ -23,7 +23,7 @@ namespace DRADELIN.Base.Chat
     /// Dialog record stored through the SmartTask base; ContractId, RequestId and FilialId reuse
     /// the base Object1..Object3 slots.
     /// </summary>
-    public class ChatDialogInfo : SmartTask, IBaseObject<long>
+    public class ChatDialogInfo : SmartTask, IBaseObject, IBaseObject<long>
     {
 
         public string DialogClientFio { get; set; } = "";

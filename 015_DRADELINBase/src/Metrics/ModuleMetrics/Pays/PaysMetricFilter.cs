@@ -83,8 +83,8 @@ namespace DRADELIN.Base.Metrics.ModuleMetrics.Pays
                 var safeContractDocumentType = ContractDocumentType.Replace("'", "''");
                 result.AdditionalFilter +=
                     " and ("
-                        + String.Format("(docPackTypeCode = '{0}' and baseObjectType = {1}) or ", safeContractDocumentType, (int)BaseObjectTypes.Doc)
-                        + String.Format("(SecondaryObjectDescriptor2 = '{0}' and SecondaryObjectType = {1})", safeContractDocumentType, (int)BaseObjectTypes.Doc)
+                        + String.Format("(docPackTypeCode = '{0}' and baseObjectType = {1}) or ", safeContractDocumentType, (int)BaseObjectTypes.Contract)
+                        + String.Format("(SecondaryObjectDescriptor2 = '{0}' and SecondaryObjectType = {1})", safeContractDocumentType, (int)BaseObjectTypes.Contract)
                     + ") ";
             }
 
