@@ -115,12 +115,12 @@ namespace DRADELIN.Base.Strategy
                 lastValuesIsReq = false;
             }
 
-            var type = BaseObjectTypes.NotSet;
+            var type = BaseObjectTypes.None;
             // When both lists are empty, the type stays NotSet. When only inactive items exist,
             // the type becomes BaseContract, because the flag was cleared by the request fallback.
             if (activeContract != null || activeRequest != null)
             {
-                type = lastValuesIsReq ? BaseObjectTypes.Request : BaseObjectTypes.BaseContract;
+                type = lastValuesIsReq ? BaseObjectTypes.Request : BaseObjectTypes.Contract;
             }
 
             return new Tuple<BaseObjectTypes, RequestModuleDto, BaseContractModuleDto>(type, activeRequest, activeContract);

@@ -45,7 +45,7 @@ namespace DRADELIN.Base.Requests.Processor
                     // LastOrDefault means that if the buffer holds several entries with this id,
                     // the last matching one wins. Only types based on Empty or Request are
                     // accepted.
-                    DealType dealType = Config.DealTypesBuffer.Values.LastOrDefault(x => (x.DealTypeBaseType == BaseObjectTypes.Empty || x.DealTypeBaseType == BaseObjectTypes.Request) && x.ItemID == dealTypeId);
+                    DealType dealType = Config.DealTypesBuffer.Values.LastOrDefault(x => (x.DealTypeBaseType == BaseObjectTypes.None || x.DealTypeBaseType == BaseObjectTypes.Request) && x.ItemID == dealTypeId);
                     if (dealType == null) { throw new Exception("Переданный тип услуги не найден"); }
 
                     // The template groups are filled in place and become the result. If SalesSteps
@@ -123,7 +123,7 @@ namespace DRADELIN.Base.Requests.Processor
                 }
                 else
                 {
-                    DealType dealType = Config.DealTypesBuffer.Values.LastOrDefault(x =>(x.DealTypeBaseType == BaseObjectTypes.Empty || x.DealTypeBaseType == BaseObjectTypes.Request)  && x.ItemID == dealTypeId);
+                    DealType dealType = Config.DealTypesBuffer.Values.LastOrDefault(x =>(x.DealTypeBaseType == BaseObjectTypes.None || x.DealTypeBaseType == BaseObjectTypes.Request)  && x.ItemID == dealTypeId);
                     if (dealType == null) { throw new Exception("Переданный тип услуги не найден"); }
 
                     fgs = dealType.SalesSteps?.GetStepsForEdit()?.ToList();//предполагается, что передаются апдэйтнутые стэпы, а то получается муть с ридонли полями
@@ -178,7 +178,7 @@ namespace DRADELIN.Base.Requests.Processor
                 }
                 else
                 {
-                    DealType dealType = Config.DealTypesBuffer.Values.LastOrDefault(x => (x.DealTypeBaseType == BaseObjectTypes.Empty || x.DealTypeBaseType == BaseObjectTypes.Request) && x.ItemID == dealTypeId);
+                    DealType dealType = Config.DealTypesBuffer.Values.LastOrDefault(x => (x.DealTypeBaseType == BaseObjectTypes.None || x.DealTypeBaseType == BaseObjectTypes.Request) && x.ItemID == dealTypeId);
                     if (dealType == null) { throw new Exception("Переданный тип услуги не найден"); }
 
                     fgs = dealType.SalesSteps?.GetStepsForEdit()?.ToList();//предполагается, что передаются апдэйтнутые стэпы, а то получается муть с ридонли полями

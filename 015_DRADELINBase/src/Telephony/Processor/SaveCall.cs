@@ -232,7 +232,7 @@ namespace DRADELIN.Base.Telephony.Processor
 					// The link type is None only when neither a request nor a contract was loaded.
 					// Otherwise it follows the request or contract mode.
 					item.LinkedBaseObjectType =
-						requestInfo == null && dogovorInfo == null ? BaseObjectTypes.None : isProcessRequest ? BaseObjectTypes.Request : BaseObjectTypes.BaseContract;
+						requestInfo == null && dogovorInfo == null ? BaseObjectTypes.None : isProcessRequest ? BaseObjectTypes.Request : BaseObjectTypes.Contract;
 
 					item.OpenedBaseObjectType = item.LinkedBaseObjectType;
 				}
