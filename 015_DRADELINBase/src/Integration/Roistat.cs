@@ -8,7 +8,6 @@ using DRADELIN.Services.Roistat;
 using static DRADELIN.Base.Requests.View.RequestExtensions;
 using DRADELIN.Base.Filials;
 using System.Text.RegularExpressions;
-using static DRADELIN.Base.Common.Phones;
 
 namespace DRADELIN.Base.Integration
 {
@@ -21,44 +20,44 @@ namespace DRADELIN.Base.Integration
 		/// <summary>
 		/// Перевод статуса
 		/// </summary>
-		private static List<Services.Roistat.StatusInfo> _roisstatStatuses;
+		private static List<DRADELIN.Services.Roistat.StatusInfo> _roisstatStatuses;
 
-		public static List<Services.Roistat.StatusInfo> RoisstatStatuses
+		public static List<DRADELIN.Services.Roistat.StatusInfo> RoisstatStatuses
 		{
 			get
 			{
 				// The list is built lazily once and cached in a static field without locking.
 				if (_roisstatStatuses == null) {
 					//
-					_roisstatStatuses = new List<Services.Roistat.StatusInfo>();
+					_roisstatStatuses = new List<DRADELIN.Services.Roistat.StatusInfo>();
 					//
 					StatusInfo status = new StatusInfo();
 					status.id = ((int)RequestWorkingState.ClientFailure).ToString();
-					status.name = ToBaseViewRepresentation(RequestWorkingState.ClientFailure);
+					status.name = RequestWorkingState.ClientFailure.ToBaseViewRepresentation();
 					status.type = "canceled";
 					_roisstatStatuses.Add(status);
 
 					status = new StatusInfo();
 					status.id = ((int)RequestWorkingState.CompanyFailure).ToString();
-					status.name = ToBaseViewRepresentation(RequestWorkingState.CompanyFailure);
+					status.name = RequestWorkingState.CompanyFailure.ToBaseViewRepresentation();
 					status.type = "canceled";
 					_roisstatStatuses.Add(status);
 
 					status = new StatusInfo();
 					status.id = ((int)RequestWorkingState.ClientLoss).ToString();
-					status.name = ToBaseViewRepresentation(RequestWorkingState.ClientLoss);
+					status.name = RequestWorkingState.ClientLoss.ToBaseViewRepresentation();
 					status.type = "canceled";
 					_roisstatStatuses.Add(status);
 
 					status = new StatusInfo();
 					status.id = ((int)RequestWorkingState.InProcess).ToString();
-					status.name = ToBaseViewRepresentation(RequestWorkingState.InProcess);
+					status.name = RequestWorkingState.InProcess.ToBaseViewRepresentation();
 					status.type = "progress";
 					_roisstatStatuses.Add(status);
 
 					status = new StatusInfo();
 					status.id = ((int)RequestWorkingState.ProcessingCancel).ToString();
-					status.name = ToBaseViewRepresentation(RequestWorkingState.ProcessingCancel);
+					status.name = RequestWorkingState.ProcessingCancel.ToBaseViewRepresentation();
 					status.type = "canceled";
 					_roisstatStatuses.Add(status);
 
@@ -66,25 +65,25 @@ namespace DRADELIN.Base.Integration
 					// Complete appears twice, first as canceled and later as paid; lookups by id
 					// use FirstOrDefault, so the first entry, canceled, is the one found.
 					status.id = ((int)RequestWorkingState.Complete).ToString();
-					status.name = ToBaseViewRepresentation(RequestWorkingState.Complete);
+					status.name = RequestWorkingState.Complete.ToBaseViewRepresentation();
 					status.type = "canceled";
 					_roisstatStatuses.Add(status);
 
 					status = new StatusInfo();
 					status.id = ((int)RequestWorkingState.Success).ToString();
-					status.name = ToBaseViewRepresentation(RequestWorkingState.Success);
+					status.name = RequestWorkingState.Success.ToBaseViewRepresentation();
 					status.type = "paid";
 					_roisstatStatuses.Add(status);
 
 					status = new StatusInfo();
 					status.id = ((int)RequestWorkingState.New).ToString();
-					status.name = ToBaseViewRepresentation(RequestWorkingState.New);
+					status.name = RequestWorkingState.New.ToBaseViewRepresentation();
 					status.type = "progress";
 					_roisstatStatuses.Add(status);
 
 					status = new StatusInfo();
 					status.id = ((int)RequestWorkingState.Complete).ToString();
-					status.name = ToBaseViewRepresentation(RequestWorkingState.Complete);
+					status.name = RequestWorkingState.Complete.ToBaseViewRepresentation();
 					status.type = "paid";
 					_roisstatStatuses.Add(status);
 				}
@@ -116,7 +115,7 @@ namespace DRADELIN.Base.Integration
 			}
 			//
 			var result = "";
-			Services.Roistat.Processor.UploadStatuses(RoisstatStatuses, out result);
+			DRADELIN.Services.Roistat.Processor.UploadStatuses(RoisstatStatuses, out result);
 		}
 
 		/// <summary>
@@ -330,7 +329,7 @@ namespace DRADELIN.Base.Integration
 			res.fields.Add("crmSource", crmSourceValue);
 			//
 			var state = RequestWorkingState.Success;
-			res.fields.Add("originalState", ToBaseViewRepresentation(state));
+			res.fields.Add("originalState", state.ToBaseViewRepresentation());
 			res.fields.Add("originalRefuseState", "");
 			//
 			var filialTitle = "";

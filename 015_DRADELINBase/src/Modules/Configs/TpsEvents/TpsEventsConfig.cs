@@ -5,6 +5,8 @@ namespace DRADELIN.Base.Modules.Configs.TpsEvents
     using System.Linq;
     using Services.Interaction.Tps;
     using DRADELIN.Base.TpsEvents;
+    using DRADELIN.Base.Common.Utils.DateTimes;
+    using DRADELIN.Base.Common.Utils.Json;
 
     public class TpsEventsConfig : ITpsEventsConfig, IModuleConfig
     {

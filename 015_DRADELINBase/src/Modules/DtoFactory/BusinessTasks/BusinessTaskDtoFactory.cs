@@ -15,6 +15,7 @@ using DRADELIN.Base.TableViewSettings;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
+using BusinessTaskDto = DRADELIN.Base.BusinessTasks.BusinessTask;
 
 namespace DRADELIN.Base.Modules.DtoFactory.BusinessTasks
 {

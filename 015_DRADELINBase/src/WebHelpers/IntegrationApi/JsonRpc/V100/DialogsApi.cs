@@ -13,6 +13,8 @@ using DRADELIN.Base.Integration.Wazzup24.Classes;
 using DRADELIN.Base.Telephony;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Dialogs;
 using DRADELIN.Base.Integration.Umnico.Classes;
+using Teletype = DRADELIN.Base.Integration.Teletype;
+using Umnico = DRADELIN.Base.Integration.Umnico;
 
 namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 {
