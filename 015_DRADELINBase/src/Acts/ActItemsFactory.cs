@@ -44,7 +44,7 @@ namespace DRADELIN.Base.Acts
 
             // Descending by finish time so the single item taken by GetItemByFilter is the most
             // recently finished act.
-            filter = filter.OrderBy("finishedTime", SortModes.Desc);
+            filter = filter.OrderBy("finishedTime", SortModes.DESC);
 
             return GetItemByFilter(filter, tran);
         }
@@ -207,13 +207,13 @@ namespace DRADELIN.Base.Acts
                 filter = filter.Condition("plannedTime", SearchSign.Greater, plannedTimeMin.Value);
 
             if (plannedTimeMax.HasValue)
-                filter = filter.Condition("plannedTime", SearchSign.Less, plannedTimeMax.Value);
+                filter = filter.Condition("plannedTime", SearchSign.Lower, plannedTimeMax.Value);
 
             if (clientTimeMin.HasValue)
                 filter = filter.Condition("clientTime", SearchSign.Greater, clientTimeMin.Value);
 
             if (clientTimeMax.HasValue)
-                filter = filter.Condition("clientTime", SearchSign.Less, clientTimeMax.Value);
+                filter = filter.Condition("clientTime", SearchSign.Lower, clientTimeMax.Value);
 
             if (autoId > 0)
                 filter = filter.Condition("autoId", autoId);
@@ -227,12 +227,12 @@ namespace DRADELIN.Base.Acts
                 autoCond.Or();
                 foreach (var pattern in CarTypes.GetMarkaPatterns(smartFilter))
                 {
-                    autoCond.Condition("autoTitle", SearchSign.Like, "%" + pattern + "%");
+                    autoCond.Condition("autoTitle", SearchSign.LIKE, "%" + pattern + "%");
                 }
-                autoCond.Condition("autoTitle", SearchSign.Like, "%" + smartFilter + "%");
-                autoCond.Condition(-12L, SearchSign.Like, "%" + smartFilter + "%");
-                autoCond.Condition(-3L, SearchSign.Like, "%" + smartFilter + "%");
-                autoCond.Condition(5L, SearchSign.Like, "%" + smartFilter + "%");
+                autoCond.Condition("autoTitle", SearchSign.LIKE, "%" + smartFilter + "%");
+                autoCond.Condition(-12L, SearchSign.LIKE, "%" + smartFilter + "%");
+                autoCond.Condition(-3L, SearchSign.LIKE, "%" + smartFilter + "%");
+                autoCond.Condition(5L, SearchSign.LIKE, "%" + smartFilter + "%");
 
                 // If the text parses as a positive number it is also tried as an exact id, e.g.
                 // "1234" matches field -8 equal to 1234 besides the substring matches.
@@ -267,7 +267,7 @@ namespace DRADELIN.Base.Acts
             if (lastModificationFrom.HasValue)
                 filter = filter.Condition(DefFields.LastModificationTime, SearchSign.Greater, lastModificationFrom.Value.Date);
             if (lastModificationTo.HasValue)
-                filter = filter.Condition(DefFields.LastModificationTime, SearchSign.LessOrEqual, lastModificationTo.Value.Date.AddDays(1));
+                filter = filter.Condition(DefFields.LastModificationTime, SearchSign.LowerOrEqual, lastModificationTo.Value.Date.AddDays(1));
 
             return filter;
         }

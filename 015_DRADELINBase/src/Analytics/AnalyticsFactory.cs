@@ -174,12 +174,12 @@ namespace DRADELIN.Base.Analytics
             // an end of 31.01 becomes "before 01.02".
             if (beginDate > DateTime2.MinSystemDate)
             {
-                qr.Condition("BeginPeriodDateTime", SearchSign.More, beginDate);
+                qr.Condition("BeginPeriodDateTime", SearchSign.Greater, beginDate);
             }
 
             if (endDate > DateTime2.MinSystemDate)
             {
-                qr.Condition("EndPeriodDateTime", SearchSign.Less, endDate.AddDays(1));
+                qr.Condition("EndPeriodDateTime", SearchSign.Lower, endDate.AddDays(1));
             }
 
             if (parentReportId > 0)
@@ -189,10 +189,10 @@ namespace DRADELIN.Base.Analytics
             else
             {
                 // With no parent given, only top-level reports are returned.
-                qr.Condition("ParentReportId", SearchSign.LessOrEqual, 0);
+                qr.Condition("ParentReportId", SearchSign.LowerOrEqual, 0);
             }
 
-            qr.OrderBy("BeginPeriodDateTime", SortModes.Descending);
+            qr.OrderBy("BeginPeriodDateTime", SortModes.DESC);
 
             return qr.QueryItemList(templateId).Select(x => new ReportContainer(x)).ToList();
         }

@@ -46,16 +46,16 @@ namespace DRADELIN.Base.Auto
          if (!String.IsNullOrEmpty(pattern))
          {
             // The pattern goes into a LIKE unescaped, so any '%' or '_' it holds act as wildcards.
-            var subQuery = CreateNewEmptyFilter().Or().Condition(DbItemField.Title, SearchSign.Like, "%" + pattern + "%");
+            var subQuery = CreateNewEmptyFilter().Or().Condition(DbItemField.Title, SearchSign.LIKE, "%" + pattern + "%");
             var markas = CarTypes.GetMarkaPatterns(pattern);
             foreach (var marka in markas)
 			{
-				subQuery = subQuery.Or().Condition(DbItemField.Title, SearchSign.Like, "%" + marka + "%");
+				subQuery = subQuery.Or().Condition(DbItemField.Title, SearchSign.LIKE, "%" + marka + "%");
 			}
-			subQuery.Condition("gosNumber", SearchSign.Like, "%" + pattern + "%");
-			subQuery.Condition("CustomCode1", SearchSign.Like, "%" + pattern + "%");
-			subQuery.Condition("CustomCode2", SearchSign.Like, "%" + pattern + "%");
-			subQuery.Condition(DbItemField.Title, SearchSign.Like, "%" + pattern + "%");
+			subQuery.Condition("gosNumber", SearchSign.LIKE, "%" + pattern + "%");
+			subQuery.Condition("CustomCode1", SearchSign.LIKE, "%" + pattern + "%");
+			subQuery.Condition("CustomCode2", SearchSign.LIKE, "%" + pattern + "%");
+			subQuery.Condition(DbItemField.Title, SearchSign.LIKE, "%" + pattern + "%");
 			query.And(subQuery);
          }
          return GetByFilter(query)?.ToList() ?? new List<AutoInfo>();
@@ -76,7 +76,7 @@ namespace DRADELIN.Base.Auto
          foreach (var part in ids_.SplitArray(250))
          {
             var query = CreateNewFilter();
-            query.Condition(DbItemField.Id, SearchSign.In, part);
+            query.Condition(DbItemField.ID, SearchSign.In, part);
             results.AddRange(GetByFilter(query, transaction));
          }
          return results;
@@ -90,7 +90,7 @@ namespace DRADELIN.Base.Auto
       {
          if (!String.IsNullOrEmpty(regNumber))
          {
-            return GetItemByFilter(CreateNewFilter().Condition("ExternalCode", SearchSign.Like, regNumber), transaction);
+            return GetItemByFilter(CreateNewFilter().Condition("ExternalCode", SearchSign.LIKE, regNumber), transaction);
          }
          return null;
       }
@@ -99,7 +99,7 @@ namespace DRADELIN.Base.Auto
       {
          if (!String.IsNullOrEmpty(regNumber))
          {
-            return GetItemByFilter(CreateNewFilter().Condition("gosNumber", SearchSign.Like, regNumber), transaction);
+            return GetItemByFilter(CreateNewFilter().Condition("gosNumber", SearchSign.LIKE, regNumber), transaction);
          }
          return null;
       }

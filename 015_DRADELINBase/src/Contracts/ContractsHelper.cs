@@ -594,7 +594,7 @@ namespace DRADELIN.Base.Contracts
             // not matter.
             return GetQueryForNextDogovorIndex(filialId, dogFamily, docPack)
                 ?.Condition(DogovorFields.DATE, SearchSign.GreaterOrEqual, date.Date)
-                ?.Condition(DogovorFields.DATE, SearchSign.Less, date.Date.AddDays(1));
+                ?.Condition(DogovorFields.DATE, SearchSign.Lower, date.Date.AddDays(1));
         }
 
         private long GetCountDogovorsForDate(long filialId, DateTime date, DogovorFamily dogFamily, string docPack, IDbTransaction transaction = null)
@@ -622,7 +622,7 @@ namespace DRADELIN.Base.Contracts
             // index as a duplicate.
             if (0 < currentDogovorId)
             {
-                query = query.Condition(DbItemFields.Dbif_ID, SearchSign.NotEq, currentDogovorId);
+                query = query.Condition(DbItemFields.Dbif_ID, SearchSign.NotEqual, currentDogovorId);
             }
 
             query = query.Condition(DogovorFields.INDEX, currentIndex);
@@ -778,7 +778,7 @@ namespace DRADELIN.Base.Contracts
 
                     if (currentDogovorId > 0)
                     {
-                        query = query.Condition(DbItemFields.Dbif_ID, SearchSign.NotEq, currentDogovorId);
+                        query = query.Condition(DbItemFields.Dbif_ID, SearchSign.NotEqual, currentDogovorId);
                     }
 
                     exsits = query.Count() > 0;

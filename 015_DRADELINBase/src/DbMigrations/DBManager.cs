@@ -246,7 +246,7 @@ namespace DRADELIN.Base.DbMigrations
                         if (groupId > 0)
                             group =
                                 new Query(BaseInfo.ConfigSettings.DefaultLanguage, catalogId).Condition(
-                                    DbItemField.Id, groupId).QueryGroup();
+                                    DbItemField.ID, groupId).QueryGroup();
 
                         if (group != null || groupId == 0)
                         {
@@ -324,7 +324,7 @@ namespace DRADELIN.Base.DbMigrations
                         if (groupId > 0)
                             group =
                                 new Query(BaseInfo.ConfigSettings.DefaultLanguage, catalogId).Condition(
-                                    DbItemField.Id, groupId).QueryGroup();
+                                    DbItemField.ID, groupId).QueryGroup();
 
                         if (group != null || groupId == 0)
                         {

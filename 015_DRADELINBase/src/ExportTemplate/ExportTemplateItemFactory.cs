@@ -159,7 +159,7 @@ namespace DRADELIN.Base.ExportTemplate
                 {
                     Transaction = t
                 };
-                query.Condition(DbItemField.Id, SearchSign.Equal, id);
+                query.Condition(DbItemField.ID, SearchSign.Equal, id);
                 var item = query.QueryItem(GroupId);
                 result = item != null ? new ExportTemplateItem(item as Item) : null;
             }, transaction);

@@ -120,7 +120,7 @@ namespace DRADELIN.Base.Investors
                 itemIds.AddRange(dog.ParentContractsIds);
 
                 invQuery = new Query(ConfigSettings.DefaultLanguage, TableIdConst)
-                    .Condition("dogId", SearchSign.IN, itemIds.ToArray());
+                    .Condition("dogId", SearchSign.In, itemIds.ToArray());
             }
 
             if (invQuery != null)

@@ -253,7 +253,7 @@ namespace DRADELIN.Base.PaymentCategories
                 var q =
                         new Query(BaseInfo.ConfigSettings.DefaultLanguage,
                             17).OrderBy(DbItemField.SortCode,
-                            SortModes.Ascending);
+                            SortModes.ASC);
                 q.Transaction = transaction;
                 foreach (var item in q.QueryItems(Config.BaseGroup.ID).Values)
                 {

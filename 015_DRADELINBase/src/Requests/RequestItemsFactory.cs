@@ -265,7 +265,7 @@ namespace DRADELIN.Base.Requests
         {
             // Every filter from this factory keeps only rows with a positive dealTypeId. Items
             // without a deal type are never returned.
-            return base.CreateNewFilter().Condition("dealTypeId", SearchSign.GreaterThan, 0);
+            return base.CreateNewFilter().Condition("dealTypeId", SearchSign.Greater, 0);
         }
 
         public Query AppendWorkingState(Query filter, RequestWorkingState? requestWorkingState)
@@ -350,7 +350,7 @@ namespace DRADELIN.Base.Requests
                 {
                     // The ids are stored pipe-delimited, so the pipes around the id stop 1 from
                     // matching 12 or 21.
-                    tempQuery.Or().Condition("ResponsibleManagerIds", SearchSign.Like, $"%|{user.ID}|%");
+                    tempQuery.Or().Condition("ResponsibleManagerIds", SearchSign.LIKE, $"%|{user.ID}|%");
                 }
                 query.And(tempQuery);
             }
@@ -405,9 +405,9 @@ namespace DRADELIN.Base.Requests
             if (requestOverdue)
             {
                 var filter = CreateNewEmptyFilter();
-                filter = filter.Condition("reminderTime", SearchSign.GreaterThan,
+                filter = filter.Condition("reminderTime", SearchSign.Greater,
                     OBBELOR.Libs.DateTime2.MinSystemDate);
-                filter = filter.Condition("reminderTime", SearchSign.LessOrEqualThan,
+                filter = filter.Condition("reminderTime", SearchSign.LowerOrEqual,
                     DateTime.UtcNow);
                 // Requests whose state 34 is 0 are also counted as overdue, whatever their
                 // reminder time. The MinSystemDate bound skips reminders that were never set.
@@ -418,28 +418,28 @@ namespace DRADELIN.Base.Requests
             {
                 var filter = CreateNewEmptyFilter();
                 if (dateFrom.HasValue)
-                    filter = filter.Condition(DbItemField.CreationDate, SearchSign.GreaterOrEqualThan,
+                    filter = filter.Condition(DbItemField.CreationDate, SearchSign.GreaterOrEqual,
                         dateFrom.Value);
                 if (dateTo.HasValue)
-                    filter = filter.Condition(DbItemField.CreationDate, SearchSign.LessThan, dateTo.Value);
+                    filter = filter.Condition(DbItemField.CreationDate, SearchSign.Lower, dateTo.Value);
                 query = query.And(filter);
             }
             if (dateRemindFrom.HasValue)
             {
-                query = query.Condition("feedBackReminderTime", SearchSign.GreaterOrEqualThan, dateRemindFrom.Value);
+                query = query.Condition("feedBackReminderTime", SearchSign.GreaterOrEqual, dateRemindFrom.Value);
             }
 
             if (dateRemindTo.HasValue)
             {
-                query = query.Condition("feedBackReminderTime", SearchSign.LessOrEqualThan, dateRemindTo.Value);
+                query = query.Condition("feedBackReminderTime", SearchSign.LowerOrEqual, dateRemindTo.Value);
             }
             // Whenever either reminder bound is set, the sentinel minimum and maximum dates are
             // excluded too. Without that, requests with no reminder would match an open-ended
             // range.
             if (dateRemindFrom.HasValue || dateRemindTo.HasValue)
             {
-                query = query.Condition("feedBackReminderTime", SearchSign.GreaterThan, OBBELOR.Libs.DateTime2.MinSystemDate);
-                query = query.Condition("feedBackReminderTime", SearchSign.LessOrEqualThan, OBBELOR.Libs.DateTime2.MaxSystemDate);
+                query = query.Condition("feedBackReminderTime", SearchSign.Greater, OBBELOR.Libs.DateTime2.MinSystemDate);
+                query = query.Condition("feedBackReminderTime", SearchSign.LowerOrEqual, OBBELOR.Libs.DateTime2.MaxSystemDate);
             }
             var filialIdsList = filialIds?.Where(x => x > 0).ToList();
             if ((filialIdsList != null) && (0 < filialIdsList.Count))
@@ -449,19 +449,19 @@ namespace DRADELIN.Base.Requests
                 {
                     // Additional branch ids are matched as '#id' followed by any characters and
                     // then another '#'. The primary branch, field 12, is ORed in through In.
-                    filial = filial.Condition("AdditionalFilials", SearchSign.Like, string.Format("%#{0}%#", id));
+                    filial = filial.Condition("AdditionalFilials", SearchSign.LIKE, string.Format("%#{0}%#", id));
                 }
                 filial = filial.Condition(12L, SearchSign.In, filialIdsList);
                 query = query.And(filial);
             }
             if (lastActivityFrom.HasValue)
             {
-                query = query.Condition(9L, SearchSign.GreaterOrEqualThan, lastActivityFrom.Value);
+                query = query.Condition(9L, SearchSign.GreaterOrEqual, lastActivityFrom.Value);
             }
 
             if (lastActivityTo.HasValue)
             {
-                query = query.Condition(9L, SearchSign.LessOrEqualThan, lastActivityTo.Value);
+                query = query.Condition(9L, SearchSign.LowerOrEqual, lastActivityTo.Value);
                 // With an upper bound set, an activity date equal to the minimum system date
                 // (never active) would otherwise always pass the LessOrEqualThan check, so it is
                 // excluded here.
@@ -485,7 +485,7 @@ namespace DRADELIN.Base.Requests
                         // The flag id is followed by a comma in the pattern, so 1 does not match
                         // 12. This relies on TemplateId not being the last member of a JSON
                         // object.
-                        flagsFilter.Or().Condition("Flags", SearchSign.Like, "%TemplateId\":" + flag + ",%");
+                        flagsFilter.Or().Condition("Flags", SearchSign.LIKE, "%TemplateId\":" + flag + ",%");
                     }
                 }
 
@@ -537,7 +537,7 @@ namespace DRADELIN.Base.Requests
                     tempFilterIncluded = true;
                     tempQuery2 = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L);
                     tempQuery2.And();
-                    tempQuery2.Condition("feedBackReminderTime", SearchSign.LessOrEqualThan, DateTime.Now.ToUniversalTime());
+                    tempQuery2.Condition("feedBackReminderTime", SearchSign.LowerOrEqual, DateTime.Now.ToUniversalTime());
                     tempQuery2.Condition("feedBackReminderTime", SearchSign.NotEqual, OBBELOR.Libs.DateTime2.MinSystemDate);
                     tempQuery2.Condition("feedBackReminderTime", SearchSign.NotEqual, OBBELOR.Libs.DateTime2.MaxSystemDate);
                     tempQuery.Or(tempQuery2);
@@ -550,8 +550,8 @@ namespace DRADELIN.Base.Requests
                     // Day boundaries come from the server's local midnight and are then converted
                     // to UTC, so "today" follows the server's time zone. Each bucket is open at
                     // its start and closed at its end: (start, start+1 day].
-                    tempQuery2.Condition("feedBackReminderTime", SearchSign.GreaterThan, DateTime.Now.Date.ToUniversalTime());
-                    tempQuery2.Condition("feedBackReminderTime", SearchSign.LessOrEqualThan, DateTime.Now.Date.AddDays(1).ToUniversalTime());
+                    tempQuery2.Condition("feedBackReminderTime", SearchSign.Greater, DateTime.Now.Date.ToUniversalTime());
+                    tempQuery2.Condition("feedBackReminderTime", SearchSign.LowerOrEqual, DateTime.Now.Date.AddDays(1).ToUniversalTime());
                     tempQuery.Or(tempQuery2);
                 }
                 if (clientFeedBackStatuses.Count(x => x == ClientFeedBackStatusTypes.Tomorrow) > 0)
@@ -559,8 +559,8 @@ namespace DRADELIN.Base.Requests
                     tempFilterIncluded = true;
                     tempQuery2 = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L);
                     tempQuery2.And();
-                    tempQuery2.Condition("feedBackReminderTime", SearchSign.GreaterThan, DateTime.Now.Date.AddDays(1).ToUniversalTime());
-                    tempQuery2.Condition("feedBackReminderTime", SearchSign.LessOrEqualThan, DateTime.Now.Date.AddDays(2).ToUniversalTime());
+                    tempQuery2.Condition("feedBackReminderTime", SearchSign.Greater, DateTime.Now.Date.AddDays(1).ToUniversalTime());
+                    tempQuery2.Condition("feedBackReminderTime", SearchSign.LowerOrEqual, DateTime.Now.Date.AddDays(2).ToUniversalTime());
                     tempQuery.Or(tempQuery2);
                 }
                 if (clientFeedBackStatuses.Count(x => x == ClientFeedBackStatusTypes.AfterTomorrow) > 0)
@@ -568,8 +568,8 @@ namespace DRADELIN.Base.Requests
                     tempFilterIncluded = true;
                     tempQuery2 = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L);
                     tempQuery2.And();
-                    tempQuery2.Condition("feedBackReminderTime", SearchSign.GreaterThan, DateTime.Now.Date.AddDays(2).ToUniversalTime());
-                    tempQuery2.Condition("feedBackReminderTime", SearchSign.LessOrEqualThan, DateTime.Now.Date.AddDays(3).ToUniversalTime());
+                    tempQuery2.Condition("feedBackReminderTime", SearchSign.Greater, DateTime.Now.Date.AddDays(2).ToUniversalTime());
+                    tempQuery2.Condition("feedBackReminderTime", SearchSign.LowerOrEqual, DateTime.Now.Date.AddDays(3).ToUniversalTime());
                     tempQuery.Or(tempQuery2);
                 }
                 // Later starts right after the latest day bucket that was selected. If only Later
@@ -593,7 +593,7 @@ namespace DRADELIN.Base.Requests
                         tempFilterIncluded = true;
                         tempQuery2 = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L);
                         tempQuery2.And();
-                        tempQuery2.Condition("feedBackReminderTime", SearchSign.GreaterThan, tempTime.ToUniversalTime());
+                        tempQuery2.Condition("feedBackReminderTime", SearchSign.Greater, tempTime.ToUniversalTime());
                         tempQuery2.Condition("feedBackReminderTime", SearchSign.NotEqual, OBBELOR.Libs.DateTime2.MaxSystemDate);
                         tempQuery.Or(tempQuery2);
                     }
@@ -608,7 +608,7 @@ namespace DRADELIN.Base.Requests
                 var tempFilter = CreateNewEmptyFilter();
                 // The search text goes into LIKE patterns unescaped, so % and _ typed by the user
                 // act as wildcards.
-                tempFilter = tempFilter.Or().Condition(15L, SearchSign.Like, "%" + smartFilter + "%");
+                tempFilter = tempFilter.Or().Condition(15L, SearchSign.LIKE, "%" + smartFilter + "%");
 
                 foreach (var phone in Classes.Utils.GetPhonesFromSearchString(smartFilter, 4))
                 {
@@ -616,19 +616,19 @@ namespace DRADELIN.Base.Requests
                     tempFilter = AppendContactPhoneFilter(tempFilter, phone, true);
                 }
 
-                tempFilter = tempFilter.Or().Condition("SearchIndex", SearchSign.Like, "%" + smartFilter + "%");
-                tempFilter = tempFilter.Or().Condition(20L, SearchSign.Like, "%" + smartFilter + "%");
+                tempFilter = tempFilter.Or().Condition("SearchIndex", SearchSign.LIKE, "%" + smartFilter + "%");
+                tempFilter = tempFilter.Or().Condition(20L, SearchSign.LIKE, "%" + smartFilter + "%");
 
                 long smartFilterIdValue;
                 // A purely numeric search also matches the request id directly. Zero and negative
                 // numbers are skipped.
                 if (long.TryParse(smartFilter, out smartFilterIdValue) && smartFilterIdValue > 0)
                 {
-                    tempFilter = tempFilter.Or().Condition(DbItemField.Id, smartFilterIdValue);
+                    tempFilter = tempFilter.Or().Condition(DbItemField.ID, smartFilterIdValue);
                 }
 
-                tempFilter = tempFilter.Or().Condition("CustomField1", SearchSign.Like, "%" + smartFilter + "%");
-                tempFilter = tempFilter.Or().Condition("SourceDetail", SearchSign.Like, "%" + smartFilter + "%");
+                tempFilter = tempFilter.Or().Condition("CustomField1", SearchSign.LIKE, "%" + smartFilter + "%");
+                tempFilter = tempFilter.Or().Condition("SourceDetail", SearchSign.LIKE, "%" + smartFilter + "%");
 
                 query = query.And(tempFilter);
             }
@@ -656,7 +656,7 @@ namespace DRADELIN.Base.Requests
             {
                 foreach (var flag in excludingFlags)
                 {
-                    query.AndNot().Condition("Flags", SearchSign.Like, "%TemplateId\":" + flag + ",%");
+                    query.AndNot().Condition("Flags", SearchSign.LIKE, "%TemplateId\":" + flag + ",%");
                 }
 
                 // A bare And() after the AndNot chain makes any conditions added later join with
@@ -680,7 +680,7 @@ namespace DRADELIN.Base.Requests
                 var reqFieldRegion = "RegionTzSt";
                 // Rows whose RegionTzSt is not above -100 are always excluded, so a client with an
                 // unknown region never matches while this filter is on.
-                query.Condition(reqFieldRegion, SearchSign.GreaterThan, -100L);
+                query.Condition(reqFieldRegion, SearchSign.Greater, -100L);
                 // When min <= max the window is one contiguous band of offsets. It is also tried
                 // shifted by -24 and +24 so that offsets that cross midnight still fall inside the
                 // band; the three bands are ORed together.
@@ -688,16 +688,16 @@ namespace DRADELIN.Base.Requests
                 {
                     var totalTempFilter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L);
                     var conditionStringInsideQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L)
-                        .And().Condition(reqFieldRegion, SearchSign.GreaterOrEqualThan, fieldTimestampMin)
-                        .And().Condition(reqFieldRegion, SearchSign.LessOrEqualThan, fieldTimestampMax);
+                        .And().Condition(reqFieldRegion, SearchSign.GreaterOrEqual, fieldTimestampMin)
+                        .And().Condition(reqFieldRegion, SearchSign.LowerOrEqual, fieldTimestampMax);
                     totalTempFilter.Or(conditionStringInsideQuery);
                     conditionStringInsideQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L)
-                       .And().Condition(reqFieldRegion, SearchSign.GreaterOrEqualThan, fieldTimestampMin - 24)
-                       .And().Condition(reqFieldRegion, SearchSign.LessOrEqualThan, fieldTimestampMax - 24);
+                       .And().Condition(reqFieldRegion, SearchSign.GreaterOrEqual, fieldTimestampMin - 24)
+                       .And().Condition(reqFieldRegion, SearchSign.LowerOrEqual, fieldTimestampMax - 24);
                     totalTempFilter.Or(conditionStringInsideQuery);
                     conditionStringInsideQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L)
-                       .And().Condition(reqFieldRegion, SearchSign.GreaterOrEqualThan, fieldTimestampMin + 24)
-                       .And().Condition(reqFieldRegion, SearchSign.LessOrEqualThan, fieldTimestampMax + 24);
+                       .And().Condition(reqFieldRegion, SearchSign.GreaterOrEqual, fieldTimestampMin + 24)
+                       .And().Condition(reqFieldRegion, SearchSign.LowerOrEqual, fieldTimestampMax + 24);
                     totalTempFilter.Or(conditionStringInsideQuery);
                     query.And(totalTempFilter);
                 }
@@ -708,16 +708,16 @@ namespace DRADELIN.Base.Requests
                     // in shape from the contiguous case above.
                     var tempFilter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L);
                     var conditionStringInsideQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L)
-                        .Or().Condition(reqFieldRegion, SearchSign.GreaterOrEqualThan, fieldTimestampMin)
-                        .Or().Condition(reqFieldRegion, SearchSign.LessOrEqualThan, fieldTimestampMax);
+                        .Or().Condition(reqFieldRegion, SearchSign.GreaterOrEqual, fieldTimestampMin)
+                        .Or().Condition(reqFieldRegion, SearchSign.LowerOrEqual, fieldTimestampMax);
                     tempFilter.And(conditionStringInsideQuery);
                     conditionStringInsideQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L)
-                       .Or().Condition(reqFieldRegion, SearchSign.GreaterOrEqualThan, fieldTimestampMin - 24)
-                       .Or().Condition(reqFieldRegion, SearchSign.LessOrEqualThan, fieldTimestampMax - 24);
+                       .Or().Condition(reqFieldRegion, SearchSign.GreaterOrEqual, fieldTimestampMin - 24)
+                       .Or().Condition(reqFieldRegion, SearchSign.LowerOrEqual, fieldTimestampMax - 24);
                     tempFilter.And(conditionStringInsideQuery);
                     conditionStringInsideQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14L)
-                       .Or().Condition(reqFieldRegion, SearchSign.GreaterOrEqualThan, fieldTimestampMin + 24)
-                       .Or().Condition(reqFieldRegion, SearchSign.LessOrEqualThan, fieldTimestampMax + 24);
+                       .Or().Condition(reqFieldRegion, SearchSign.GreaterOrEqual, fieldTimestampMin + 24)
+                       .Or().Condition(reqFieldRegion, SearchSign.LowerOrEqual, fieldTimestampMax + 24);
                     tempFilter.And(conditionStringInsideQuery);
                     query.And(tempFilter);
                 }
@@ -846,7 +846,7 @@ namespace DRADELIN.Base.Requests
             {
                 Query query = CreateNewFilter();
 
-                query.Condition(DbItemField.Id, SearchSign.In, cutIds);
+                query.Condition(DbItemField.ID, SearchSign.In, cutIds);
 
                 var requests = GetByFilter(query, null)?.ToList() ?? new List<Request>();
                 if (requests.Count > 0)
@@ -877,7 +877,7 @@ namespace DRADELIN.Base.Requests
             totalPagesCount = 0;
 
             Query query = CreateNewFilter();
-            query.Condition(DbItemField.Id, SearchSign.GreaterThan, 0);
+            query.Condition(DbItemField.ID, SearchSign.Greater, 0);
             // onlyOpened matches only state 1 in field 34.
             if (onlyOpened)
                 query.Condition(34L, 1L);
@@ -891,7 +891,7 @@ namespace DRADELIN.Base.Requests
                 var filial = CreateNewEmptyFilter().Or();
                 foreach (var id in filialIdsList)
                 {
-                    filial = filial.Condition("AdditionalFilials", SearchSign.Like, string.Format("%#{0}%#", id));
+                    filial = filial.Condition("AdditionalFilials", SearchSign.LIKE, string.Format("%#{0}%#", id));
                 }
                 filial = filial.Condition(12L, SearchSign.In, filialIdsList);
                 query = query.And(filial);
@@ -900,7 +900,7 @@ namespace DRADELIN.Base.Requests
             if (!string.IsNullOrEmpty(searchText))
             {
                 var tempFilter = CreateNewEmptyFilter();
-                tempFilter = tempFilter.Or().Condition(15L, SearchSign.Like, "%" + searchText + "%");
+                tempFilter = tempFilter.Or().Condition(15L, SearchSign.LIKE, "%" + searchText + "%");
 
                 foreach (var phone in Classes.Utils.GetPhonesFromSearchString(searchText, 4))
                 {
@@ -908,25 +908,25 @@ namespace DRADELIN.Base.Requests
                     tempFilter = AppendContactPhoneFilter(tempFilter, phone, true);
                 }
 
-                tempFilter = tempFilter.Or().Condition(29L, SearchSign.Like, "%" + searchText + "%");
-                tempFilter = tempFilter.Or().Condition(33L, SearchSign.Like, "%" + searchText + "%");
-                tempFilter = tempFilter.Or().Condition(20L, SearchSign.Like, "%" + searchText + "%");
+                tempFilter = tempFilter.Or().Condition(29L, SearchSign.LIKE, "%" + searchText + "%");
+                tempFilter = tempFilter.Or().Condition(33L, SearchSign.LIKE, "%" + searchText + "%");
+                tempFilter = tempFilter.Or().Condition(20L, SearchSign.LIKE, "%" + searchText + "%");
 
                 long idValue;
                 if (long.TryParse(searchText, out idValue) && idValue > 0)
                 {
-                    tempFilter = tempFilter.Or().Condition(DbItemField.Id, idValue);
+                    tempFilter = tempFilter.Or().Condition(DbItemField.ID, idValue);
                 }
 
                 // The search text is matched against the Value members of the JSON in
                 // SummaryFields.
-                tempFilter = tempFilter.Or().Condition("SummaryFields", SearchSign.Like, "%\"Value\":\"%" + searchText + "%\"%");
-                tempFilter = tempFilter.Or().Condition("SourceDetail", SearchSign.Like, "%" + searchText + "%");
+                tempFilter = tempFilter.Or().Condition("SummaryFields", SearchSign.LIKE, "%\"Value\":\"%" + searchText + "%\"%");
+                tempFilter = tempFilter.Or().Condition("SourceDetail", SearchSign.LIKE, "%" + searchText + "%");
 
                 query = query.And(tempFilter);
             }
 
-            query = query.OrderBy(DbItemField.CreationDate, SortModes.Descending);
+            query = query.OrderBy(DbItemField.CreationDate, SortModes.DESC);
 
             // A negative page number returns every match unpaged, and totalPagesCount stays 0.
             // Otherwise pages hold 100 rows, newest first.
@@ -1042,7 +1042,7 @@ namespace DRADELIN.Base.Requests
                 actualString = ":" + actualString + ":";
             }
 
-            return query.Or().Condition("ClearingPhonesRedundancy", SearchSign.Like, actualString.ToBothLikeString());
+            return query.Or().Condition("ClearingPhonesRedundancy", SearchSign.LIKE, actualString.ToBothLikeString());
         }
 
         public static Query AppendContactPhoneFilter(Query query, string phone, bool allowPart)
@@ -1053,7 +1053,7 @@ namespace DRADELIN.Base.Requests
                 actualString = ":" + actualString + ":";
             }
 
-            return query.Or().Condition("ContactClearingPhonesRedundancy", SearchSign.Like, actualString.ToBothLikeString());
+            return query.Or().Condition("ContactClearingPhonesRedundancy", SearchSign.LIKE, actualString.ToBothLikeString());
         }
 
         /// <summary>
@@ -1069,7 +1069,7 @@ namespace DRADELIN.Base.Requests
                 throw new ArgumentNullException("query");
             // With no arguments, requests sort by creation date, newest first. Column values not
             // listed below leave the query unsorted.
-            mode = mode ?? SortModes.Descending;
+            mode = mode ?? SortModes.DESC;
             order = order ?? RequestsOrderColumns.RequsetDate;
             switch (order)
             {

@@ -212,12 +212,12 @@ namespace DRADELIN.Base.Strategy
             long cancelState = 17L;
 
             var query = new Query(ConfigSettings.DefaultLanguage, 16L)
-                .Condition(11L, SearchSign.Equally, clientId)
-                .Condition(48L, SearchSign.GreaterOrEqually, state)
-                .Condition("BaseDogovorId", SearchSign.LessOrEqually, 0);
+                .Condition(11L, SearchSign.Equal, clientId)
+                .Condition(48L, SearchSign.GreaterOrEqual, state)
+                .Condition("BaseDogovorId", SearchSign.LowerOrEqual, 0);
             if (!loadParentContracts)
             {
-                query.Condition(48L, SearchSign.NotEqually, cancelState);
+                query.Condition(48L, SearchSign.NotEqual, cancelState);
             }
 
             // Sorting is applied only when both a property and a direction are given. Otherwise
@@ -225,7 +225,7 @@ namespace DRADELIN.Base.Strategy
             if (!string.IsNullOrEmpty(orderProperty) && orderDirection != null)
             {
                 // Direction is encoded as 1 for ascending and 0 for anything else.
-                query = BaseObjectHelper.ApplySortingCommon(query, new List<Tuple<string, int, int>> { new Tuple<string, int, int>(orderProperty, orderDirection == SortModes.Ascending ? 1 : 0, -1) }) as Query;
+                query = BaseObjectHelper.ApplySortingCommon(query, new List<Tuple<string, int, int>> { new Tuple<string, int, int>(orderProperty, orderDirection == SortModes.ASC ? 1 : 0, -1) }) as Query;
             }
 
             return query;

@@ -295,7 +295,7 @@ namespace DRADELIN.Base.Strategy
             // request heads the list. Each one is turned into a module DTO here because the
             // binding strategy works only with DTO collections.
             var requests = new RequestItemsFactory()
-                .GetClientRequests(clientId, null, active, null, RequestsOrderColumns.LastActionDate, SortModes.Desc)
+                .GetClientRequests(clientId, null, active, null, RequestsOrderColumns.LastActionDate, SortModes.DESC)
                 .Select(r => r.ToModuleDto())
                 .ToList();
             // Because the constructor is private, Instance and this are the same object, so this
@@ -308,7 +308,7 @@ namespace DRADELIN.Base.Strategy
                     clientId, 
                     false, 
                     ((long)ContractSqlOrderTypes.AllActualForTelephony).ToString(), 
-                    SortModes.Desc, 
+                    SortModes.DESC, 
                     null)
                 .Select(r => r.ToModuleDtoBase()).ToList();
             // The final choice is left to the binding strategy. It gets both lists already ordered

@@ -352,7 +352,7 @@ namespace DRADELIN.Base.Users
 
             // Wrapped in % for a substring match, e.g. "ova" becomes "%ova%".
             if (!string.IsNullOrEmpty(textPattern))
-                query.Condition(UserFields.ExtFIO, SearchSign.Like, "%" + textPattern + "%");
+                query.Condition(UserFields.ExtFIO, SearchSign.LIKE, "%" + textPattern + "%");
 
 
             // Only the exact string "1" turns sorting on.

@@ -445,7 +445,7 @@ AND wb.nomenclatureId = {0} AND wb.realCount > 0;",
 			int? pageNumber = default(int?), 
 			int? pageSize = default(int?), 
 			string sortProperty = null,
-			SortModes orderDirection = SortModes.Desc)
+			SortModes orderDirection = SortModes.DESC)
 		{
 			List<long> warehouseIds = null;
 			string txtSmartFilter = "";

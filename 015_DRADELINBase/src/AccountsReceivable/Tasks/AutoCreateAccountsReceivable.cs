@@ -65,7 +65,7 @@ namespace DRADELIN.Base.AccountsReceivable.Tasks
                                         // State limits depend on the project type; other project
                                         // types get no state condition.
                                         if (Base.Config.CurrentProjectType == Strategy.ProjectType.XAuto)
-                                            contractFilter.Condition(ContractStateFieldId, SearchSign.SmallerThan, 9L);
+                                            contractFilter.Condition(ContractStateFieldId, SearchSign.Lower, 9L);
 
                                         if (Base.Config.CurrentProjectType == Strategy.ProjectType.XLombard)
                                             contractFilter.Condition(
@@ -81,7 +81,7 @@ namespace DRADELIN.Base.AccountsReceivable.Tasks
 
                                         // Id 0 or below means no case is linked, so contracts that
                                         // already have one are not picked again on later runs.
-                                        contractFilter.Condition(nameof(BaseDogovor.AccountsReceivableId), SearchSign.SmallerOrEqual, 0);
+                                        contractFilter.Condition(nameof(BaseDogovor.AccountsReceivableId), SearchSign.LowerOrEqual, 0);
 
                                         // Separate OR group: a contract qualifies when either
                                         // configured limit is reached. With limit 5000, a balance
@@ -92,10 +92,10 @@ namespace DRADELIN.Base.AccountsReceivable.Tasks
                                         
                                         // Если задана сумма, привязка идет по ней
                                         if (sumAfterAccountsReceivableAutoCreate > 0)
-                                            conditions.Condition("OperationBalanceSumSt", SearchSign.SmallerOrEqual, (-1)*sumAfterAccountsReceivableAutoCreate);
+                                            conditions.Condition("OperationBalanceSumSt", SearchSign.LowerOrEqual, (-1)*sumAfterAccountsReceivableAutoCreate);
                                         // Если задано количество дней, привязка происходит по задержке дней
                                         if (countDaysOfOverdue > 0)
-                                            conditions.Condition("DaysToPaymentSt", SearchSign.SmallerOrEqual, (-1)*countDaysOfOverdue);
+                                            conditions.Condition("DaysToPaymentSt", SearchSign.LowerOrEqual, (-1)*countDaysOfOverdue);
                                         
                                         // AND-combines the OR group with the base filter so the
                                         // state and no-case rules always apply.

@@ -556,7 +556,7 @@ namespace DRADELIN.Base.Bots.Telegram
                         Tortalor.Aquilon2.Core.SearchSign.Include,
                         "%" + resFuncCheckPhone + "%"
                     );
-                    query.OrderBy(Tortalor.Aquilon2.Core.DbItemField.ID, Tortalor.Aquilon2.Core.SortModes.Ascendant);
+                    query.OrderBy(Tortalor.Aquilon2.Core.DbItemField.ID, Tortalor.Aquilon2.Core.SortModes.ASC);
                     user = new Tortalor.Aquilon2.Core.User(query.QueryItem());
                 }, out exp);
                 if (exp != null)

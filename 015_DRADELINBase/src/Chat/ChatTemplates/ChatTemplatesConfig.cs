@@ -105,7 +105,7 @@ namespace DRADELIN.Base.Chat.ChatTemplates
 					{
 						Transaction = t
 					}
-					.OrderBy(DbItemField.OrderBy, SortModes.Asc)
+					.OrderBy(DbItemField.OrderBy, SortModes.ASC)
 					.QueryItems(Config.ChatTemplatesConfigGroup.ID)
 					.Values
 					.Select(x => new ChatTemplateItem(x)).ToList();

@@ -197,13 +197,13 @@ namespace DRADELIN.Base.Common.Core
         public virtual T GetById(long id, IDbTransaction transaction = null)
         {
             return GetItemByFilter((UseEmptyFilterForId ? CreateNewEmptyFilter() : CreateNewFilter()).
-                Condition(DbItemField.Id, id), transaction);
+                Condition(DbItemField.ID, id), transaction);
         }
 
         public virtual Query CreateFilterById(long id)
         {
             return (UseEmptyFilterForId ? CreateNewEmptyFilter() : CreateNewFilter()).
-                Condition(DbItemField.Id, id);
+                Condition(DbItemField.ID, id);
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace DRADELIN.Base.Common.Core
             foreach (var f in sortingInfo)
             {
                 // Only 1 means ascending; every other value sorts descending.
-                var direction = 1 == f.Item2 ? SortModes.Ascending : SortModes.Descending;
+                var direction = 1 == f.Item2 ? SortModes.ASC : SortModes.DESC;
 
                 var propertyId = -1L;
 

@@ -55,7 +55,7 @@ namespace DRADELIN.Base.Common.CoreLink
         public static Group GetCoreGroup(long catalogId, long itemId, IDbTransaction tran = null)
         {
             var query = new Tortalor.Aquilon2.Core.Query(BaseInfo.ConfigSettings.DefaultLanguage, catalogId)
-                    .Condition(DbItemField.Id, itemId);
+                    .Condition(DbItemField.ID, itemId);
             query.Transaction = tran;
             return query.QueryGroup();
         }

@@ -322,7 +322,7 @@ namespace DRADELIN.Base.DbMigrations.Contracts {
 			TransactionHelper.InTransaction(
 				t => {
 					var contractsFactory = new ContractItemsFactory();
-					var filter = contractsFactory.CreateNewFilter().Condition("dogFlags", SearchSign.Different, "");
+					var filter = contractsFactory.CreateNewFilter().Condition("dogFlags", SearchSign.NotEqual, "");
 					var contracts = contractsFactory.GetByFilter(filter, t);
 
 					foreach(BaseDogovor c in contracts) {
@@ -473,8 +473,8 @@ namespace DRADELIN.Base.DbMigrations.Contracts {
 			var factory = new ContractItemsFactory();
 			var filter = factory.CreateNewFilter();
 
-			filter.Condition("dogFlags", SearchSign.Different, "");
-			filter.Condition("dogFlags", SearchSign.Different, "[]");
+			filter.Condition("dogFlags", SearchSign.NotEqual, "");
+			filter.Condition("dogFlags", SearchSign.NotEqual, "[]");
 
 			filter.PageSize = 500;
 			int pageNumber = 0;

@@ -61,8 +61,8 @@ namespace DRADELIN.Base.DbMigrations.Requests
                     {
                         RequestItemsFactory factory = new RequestItemsFactory();
                         var query = factory.CreateNewEmptyFilter()
-                            .Condition(DbItemField.ItemID, SearchSign.Morethanequal, currentId)
-                            .Condition(DbItemField.ItemID, SearchSign.Less, currentId + limit);
+                            .Condition(DbItemField.ID, SearchSign.GreaterOrEqual, currentId)
+                            .Condition(DbItemField.ID, SearchSign.Lower, currentId + limit);
 
                         var requests = factory.GetByFilter(query, t);
                         allRequest.AddRange(requests);

@@ -89,7 +89,7 @@ namespace DRADELIN.Base.DbMigrations.Users
                 var clientsFactory = new DRADELIN.Base.Clients.ClientItemsFactory();
 
                 // Only users with a linked client id above zero are loaded.
-                q.Condition("LinkedClientId", SearchSign.MORE, 0);
+                q.Condition("LinkedClientId", SearchSign.Greater, 0);
                 q.Transaction = t;
                 var users = EnumerableUtils.NotNull(q.QueryItems().Values).Select(i => new User(i));
                 foreach (var user in users)

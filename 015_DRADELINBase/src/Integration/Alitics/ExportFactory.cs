@@ -31,7 +31,7 @@ namespace DRADELIN.Base.Integration.Alitics
 			foreach (var items in splitItems)
 			{
 				var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14);
-				query.Condition(DbItemField.ItemID, SearchSign.In, (object) items);
+				query.Condition(DbItemField.ID, SearchSign.In, (object) items);
 				requests.AddRange(new RequestItemsFactory().GetByFilter(query, null));
 			}
 		    // Newest log entry first, so the dictionary below keeps the latest state change of
@@ -62,7 +62,7 @@ namespace DRADELIN.Base.Integration.Alitics
             var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14);
             query.Condition(DbItemField.CreationDate, SearchSign.GreaterOrEqual, date.Date);
             // Half-open range covering the whole calendar day of date, whatever its time part.
-            query.Condition(DbItemField.CreationDate, SearchSign.Less, date.Date.AddDays(1));
+            query.Condition(DbItemField.CreationDate, SearchSign.Lower, date.Date.AddDays(1));
 	        // Unknown means no working-state filter at all.
 	        if (workingState != RequestWorkingState.Unknown)
 	        {

@@ -195,7 +195,7 @@ namespace DRADELIN.Base.Money.PromoCode
                     Transaction = t
                 };
 
-                var item = query.Condition(DbItemField.OBJ_ID, SearchSign.EQUAL, id)
+                var item = query.Condition(DbItemField.OBJ_ID, SearchSign.Equal, id)
                     .QueryItem(GroupId);
 
                 result = item != null ? new PromoCodeItem(item) : null;
@@ -218,7 +218,7 @@ namespace DRADELIN.Base.Money.PromoCode
 
                 // The promo string is matched against the item title, so lookup by code depends on
                 // PromoString being stored as the title.
-                var item = query.Condition(DbItemField.OBJ_TITLE, SearchSign.EQUAL, promocodeString)
+                var item = query.Condition(DbItemField.OBJ_TITLE, SearchSign.Equal, promocodeString)
                     .QueryItem(GroupId);
 
                 result = item != null ? new PromoCodeItem(item) : null;

@@ -26,7 +26,7 @@ namespace DRADELIN.Base.Requests.Tasks
                 filter.Condition(34L, SearchSign.In, new List<long>() { (long)RequestWorkingState.ClientFailure, (long)RequestWorkingState.New});
                 // For example, with AutoCloseRequestDays = 30, the requests caught are those whose
                 // last action is more than 30 days old.
-                filter.Condition("LastActionDate", SearchSign.Less, DateTime.Now.AddDays((-1)*config.AutoCloseRequestDays));
+                filter.Condition("LastActionDate", SearchSign.Lower, DateTime.Now.AddDays((-1)*config.AutoCloseRequestDays));
 
                 IEnumerable<Request> requests = null;
                 List<long> success = new List<long>();

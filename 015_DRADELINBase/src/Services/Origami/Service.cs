@@ -25,7 +25,7 @@ namespace DRADELIN.Base.Services.Origami
 			var filter = factory.CreateNewFilter();
 			// Window is the last 30 days by local time, measured on the last action date, not on
 			// the creation date.
-			filter.Condition("LastActionDate", SearchSign.GreaterOrEquals, DateTime.Now.AddDays(-30));
+			filter.Condition("LastActionDate", SearchSign.GreaterOrEqual, DateTime.Now.AddDays(-30));
 
 			return factory.GetByFilter(filter)
 				.ToList();

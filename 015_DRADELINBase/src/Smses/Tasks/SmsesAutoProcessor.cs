@@ -142,7 +142,7 @@ namespace DRADELIN.Base.Smses.Tasks
                                     // condition on the year-less birthday property; their values
                                     // are overwritten in place, and if either is missing the
                                     // template sends nothing.
-                                    var baseSis = conditions.FirstOrDefault(x => x.PropertyId == dateBirdayPropertyId && x.SearchSign == SearchSign.Great);
+                                    var baseSis = conditions.FirstOrDefault(x => x.PropertyId == dateBirdayPropertyId && x.SearchSign == SearchSign.Greater);
 
                                     if (baseSis == null)
                                     {
@@ -150,7 +150,7 @@ namespace DRADELIN.Base.Smses.Tasks
                                     }
                                     baseSis.Value = beginDate;
 
-                                    baseSis = conditions.FirstOrDefault(x => x.PropertyId == dateBirdayPropertyId && x.SearchSign == SearchSign.Less);
+                                    baseSis = conditions.FirstOrDefault(x => x.PropertyId == dateBirdayPropertyId && x.SearchSign == SearchSign.Lower);
 
                                     if (baseSis == null)
                                     {

@@ -207,7 +207,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.AccountsReceivable
         }
         public override SortModes DefaultSortDirection
         {
-            get { return SortModes.Desc; }
+            get { return SortModes.DESC; }
         }
         public override List<ColumnSettings> GetColumns()
         {

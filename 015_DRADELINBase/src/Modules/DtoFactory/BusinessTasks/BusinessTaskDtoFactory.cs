@@ -286,7 +286,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.BusinessTasks
         /// RenderTableRow. With the descending direction, the newest tasks sort first.
         /// </summary>
         public override string DefaultSortColumn => "24CF6B6B-ED0E-4066-BC8F-E33E0A1FB8C6";
-        public override SortModes DefaultSortDirection => SortModes.Descending;
+        public override SortModes DefaultSortDirection => SortModes.DESC;
 
 
         /// <summary>

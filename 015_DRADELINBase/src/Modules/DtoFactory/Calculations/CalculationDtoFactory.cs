@@ -428,7 +428,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Calculations {
         }
         public override SortModes DefaultSortDirection {
             get {
-                return SortModes.Desc;
+                return SortModes.DESC;
             }
         }
 

@@ -379,7 +379,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.CallAnalysis
 		/// RenderTableRow, otherwise the default sort refers to a column the table lacks.
 		/// </summary>
 		public override string DefaultSortColumn => "11965a81-4e65-43a7-86df-225087f3928d";
-		public override SortModes DefaultSortDirection => SortModes.Descending;
+		public override SortModes DefaultSortDirection => SortModes.DESC;
 
 		public override List<TableViewSettings.ColumnSettings> GetColumns()
 		{

@@ -112,7 +112,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.CommonChecks
 
         public override SortModes DefaultSortDirection
         {
-            get { return SortModes.Descending; }
+            get { return SortModes.DESC; }
         }
 
         public override List<ColumnSettings> GetColumns()

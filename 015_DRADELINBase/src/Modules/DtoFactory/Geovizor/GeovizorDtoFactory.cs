@@ -248,7 +248,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Geovizor
             get
             {
                 // Newest incidents come first.
-                return Tortalor.Aquilon2.Core.SortModes.Desc;
+                return Tortalor.Aquilon2.Core.SortModes.DESC;
             }
         }
 

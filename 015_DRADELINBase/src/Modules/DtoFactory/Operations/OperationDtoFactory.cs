@@ -334,7 +334,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Operations
         {
             get
             {
-                return SortModes.Desc;
+                return SortModes.DESC;
             }
         }
 

@@ -108,7 +108,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.OperationsExchanges
         /// id.
         /// </summary>
         public override string DefaultSortColumn => "69225711-5e28-4c1e-a78a-92d4bb0c7e0a";
-        public override SortModes DefaultSortDirection => SortModes.Descending;
+        public override SortModes DefaultSortDirection => SortModes.DESC;
 
         public override List<ColumnSettings> GetColumns()
         {

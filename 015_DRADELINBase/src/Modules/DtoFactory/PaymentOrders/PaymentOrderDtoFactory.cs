@@ -134,7 +134,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.PaymentOrders
         /// </summary>
         public override string DefaultSortColumn => "154b89aa-ce98-40fa-81ed-f0688a370693";
 
-        public override SortModes DefaultSortDirection => SortModes.Desc;
+        public override SortModes DefaultSortDirection => SortModes.DESC;
 
         public override List<ColumnSettings> GetColumns()
         {

@@ -240,7 +240,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.PaymentRequests
         public override SortModes DefaultSortDirection
         {
             get
-            { return SortModes.Descending; }
+            { return SortModes.DESC; }
         }
         public override List<ColumnSettings> GetColumns()
         {

@@ -766,7 +766,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Payments
         {
             get
             {
-                return SortModes.Desc;
+                return SortModes.DESC;
             }
         }
 

@@ -441,7 +441,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Requests
         public override SortModes DefaultSortDirection
         {
             // Newest requests come first by default.
-            get { return SortModes.Desc; }
+            get { return SortModes.DESC; }
         }
 
         /// <summary>
@@ -457,7 +457,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Requests
             new ColumnSettings("52EB3E26-5AD1-417D-9E87-B8D8B21C7203", "Номер", 80, true, "-8")
             , new ColumnSettings("5bb7dc1d-e6f1-4b2a-aa3d-ca99e070cbbe", "Филиал", 120, true, "12"){ IsUsage = false}
             , new ColumnSettings("04052E81-A8B2-4A76-9C80-36E26603E8C8", "Дата создания", 110, true, "-4")
-            , new ColumnSettings("AD000FB1-29A6-4B7F-AA4B-E7A109A1861D", "Обратная связь", 140, false, "feedBackReminderTime"){ SortedDirection = (int)SortModes.Desc }
+            , new ColumnSettings("AD000FB1-29A6-4B7F-AA4B-E7A109A1861D", "Обратная связь", 140, false, "feedBackReminderTime"){ SortedDirection = (int)SortModes.DESC }
             , new ColumnSettings("12799EA1-EF44-4A39-B76F-01C9AF0DBD2C", "Услуга", 120, true, "DealTypeTitleSt")
             , new ColumnSettings("E9B38FB1-A3B6-4D06-B5C4-7C566E7A83B9", "Время клиента", 80, true, "RegionTzSt"){ IsUsage = false}
             , new ColumnSettings("6B48EB26-3970-48B9-BC8F-909DE6A853E9", "Регион клиента", 100, true, "") { IsUsage = false}

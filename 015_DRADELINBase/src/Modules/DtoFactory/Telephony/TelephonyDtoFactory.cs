@@ -202,7 +202,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Telephony
         /// descending direction, it shows the newest calls first by default.
         /// </summary>
         public override string DefaultSortColumn => "875D1CCC-F7A6-4388-BAC6-1714C5D526CA";
-        public override Tortalor.Aquilon2.Core.SortModes DefaultSortDirection => Tortalor.Aquilon2.Core.SortModes.Desc;
+        public override Tortalor.Aquilon2.Core.SortModes DefaultSortDirection => Tortalor.Aquilon2.Core.SortModes.DESC;
 
         public override List<ColumnSettings> GetColumns()
         {
@@ -648,7 +648,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Telephony
                         "3E3E7170-40DC-46C1-95DD-B83B2CCB15D8",
                         "F1932740-1821-41E3-B135-F2D80526B677"
                     }, tableId, "Ближайшие звонки"
-                    , "875D1CCC-F7A6-4388-BAC6-1714C5D526CA", Tortalor.Aquilon2.Core.SortModes.Desc);
+                    , "875D1CCC-F7A6-4388-BAC6-1714C5D526CA", Tortalor.Aquilon2.Core.SortModes.DESC);
             }
             return null;
         }
@@ -669,7 +669,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Telephony
                 // with 50 as the count argument. For example, a call on the 10th gives the range
                 // from the 3rd to the 17th, because both bounds start from midnight of the call
                 // date.
-                return ((PhoneCallsItemsFactory)getItemsfactory).GetFilterForItemsForClientOrNumber(null, call.GetExternalNumber().ToClearingNumber(""), "CreatedDateTimeDt", Tortalor.Aquilon2.Core.SortModes.Desc, viewDate.Date.AddDays(-7), viewDate.Date.AddDays(7), true, 50, null);
+                return ((PhoneCallsItemsFactory)getItemsfactory).GetFilterForItemsForClientOrNumber(null, call.GetExternalNumber().ToClearingNumber(""), "CreatedDateTimeDt", Tortalor.Aquilon2.Core.SortModes.DESC, viewDate.Date.AddDays(-7), viewDate.Date.AddDays(7), true, 50, null);
             }
             return null;
         }

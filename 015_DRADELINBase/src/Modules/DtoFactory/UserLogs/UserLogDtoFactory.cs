@@ -233,7 +233,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.UserLogs
             get
             {
                 // Newest entries first, in line with the time column used as the default sort.
-                return SortModes.Descending;
+                return SortModes.DESC;
             }
         }
 

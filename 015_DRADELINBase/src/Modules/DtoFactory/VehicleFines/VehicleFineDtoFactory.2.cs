@@ -377,7 +377,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.VehicleFines
         {
             // Paired with the default column, descending order puts the most recently added fines
             // at the top of the list.
-            get { return SortModes.Descending; }
+            get { return SortModes.DESC; }
         }
 
         /// <summary>Возвращает колонки, которые объект предоставляет для табличного представления списка.</summary>

@@ -181,7 +181,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.WarehouseBalance
         }
         public override SortModes DefaultSortDirection
         {
-            get { return SortModes.Desc; }
+            get { return SortModes.DESC; }
         }
 
         public override List<ColumnSettings> GetColumns()

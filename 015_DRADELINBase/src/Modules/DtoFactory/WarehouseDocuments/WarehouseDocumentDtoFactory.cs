@@ -178,7 +178,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.WarehouseDocuments
         }
         public override SortModes DefaultSortDirection
         {
-            get { return SortModes.Desc; }
+            get { return SortModes.DESC; }
         }
 
         public override List<ColumnSettings> GetColumns()

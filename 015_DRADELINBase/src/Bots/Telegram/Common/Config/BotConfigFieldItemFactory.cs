@@ -29,7 +29,7 @@ namespace DRADELIN.Base.Bots.Telegram.Common.Config
 			// Runs inside the caller's transaction when one is given, otherwise in one of its own.
 			TransactionHelper.InTransaction(t => 
 			{
-				var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, CatalogId).OrderBy(DbItemField.Id, SortModes.Asc);
+				var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, CatalogId).OrderBy(DbItemField.ID, SortModes.ASC);
 				query.Transaction = t;
 
 				fieldList = query.QueryItems(BotConfig.BotConfigFieldsConfigGroup.ID)
@@ -52,7 +52,7 @@ namespace DRADELIN.Base.Bots.Telegram.Common.Config
 				var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, CatalogId);
 				query.Transaction = t;
 
-				var item = query.Condition(DbItemField.ItemId, SearchSign.Equals, id)
+				var item = query.Condition(DbItemField.ID, SearchSign.Equals, id)
 					.QueryItem(BotConfig.BotConfigFieldsConfigGroup.ID);
 
 				if (item != null)

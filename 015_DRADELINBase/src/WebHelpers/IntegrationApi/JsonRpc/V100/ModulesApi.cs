@@ -558,7 +558,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new Exception("ошибка инициализации DTO-фабрики для модуля");
 
             // When SortMode is missing, sorting is ascending.
-            var sortOrder = parameters.SortMode.HasValue ? parameters.SortMode.Value : SortModes.Asc;
+            var sortOrder = parameters.SortMode.HasValue ? parameters.SortMode.Value : SortModes.ASC;
             var filter = factory.RestoreCollectionFilter(module.Id, profile.AviableFilials.Select(x => x.ID).ToList(),
                                 profile.CurrentFilial, profile.AviableCompanies.Select(x => x.ID).ToList(), profile.CurrentUserId, profile.RoleIds,
                                 parameters.Filter, parameters.PageNumber, parameters.PageSize,
@@ -581,7 +581,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (!string.IsNullOrEmpty(sortSettings.SortProperty))
                 filter = filter.ApplySortingCommon(new List<Tuple<string, int, int>>
                 {
-                    new Tuple<string, int, int>(sortSettings.SortProperty, (sortOrder == SortModes.Asc ? 1 : 0), -1)
+                    new Tuple<string, int, int>(sortSettings.SortProperty, (sortOrder == SortModes.ASC ? 1 : 0), -1)
                 });
 
             var items = TransactionHelper.InTransaction(t =>
@@ -683,7 +683,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (sortSettings == null)
                 throw new Exception("не удалось идентифицировать столбец сортировки: " + parameters.SortColumn);
 
-            var sortOrder = parameters.SortMode.HasValue ? parameters.SortMode.Value : SortModes.Asc;
+            var sortOrder = parameters.SortMode.HasValue ? parameters.SortMode.Value : SortModes.ASC;
 
             var profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
             IBaseObjectFactory factory = null;
@@ -709,7 +709,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (!string.IsNullOrEmpty(sortSettings.SortProperty))
                 filter = filter.ApplySortingCommon(new List<Tuple<string, int, int>>
                 {
-                    new Tuple<string, int, int>(sortSettings.SortProperty, (sortOrder == SortModes.Asc ? 1 : 0), -1)
+                    new Tuple<string, int, int>(sortSettings.SortProperty, (sortOrder == SortModes.ASC ? 1 : 0), -1)
                 });
 
             var items = TransactionHelper.InTransaction(t =>
