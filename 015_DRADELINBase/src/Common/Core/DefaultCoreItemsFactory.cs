@@ -247,6 +247,31 @@ namespace DRADELIN.Base.Common.Core
         }
 
         /// <summary>
+        /// Сохраняет элемент объекта без его собственного обновления (пересчетов и версий), как
+        /// SimpleUpdate фабрик клиентов и промокодов; объект должен уже быть в базе.
+        /// </summary>
+        public void SimpleUpdate(T item, IDbTransaction transaction = null)
+        {
+            if (null == item)
+            {
+                throw new ArgumentNullException(nameof(item));
+            }
+
+            if (null == item.DBItem)
+            {
+                throw new ArgumentException();
+            }
+
+            TransactionHelper.InTransaction(t =>
+            {
+                if (!item.DBItem.Update(t))
+                {
+                    throw new Exception(@"Ошибка обновления объекта");
+                }
+            }, transaction);
+        }
+
+        /// <summary>
         /// Модифицирует связанный с объектом элемент или возвращает false
         /// </summary>
         /// <param name="item"></param>
