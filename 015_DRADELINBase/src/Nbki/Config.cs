@@ -1,9 +1,5 @@
-using DRADELIN.Base.Core;
-using DRADELIN.Base.Nbki.Interfaces;
-
 #if !BUILDMODE_XlNbkiClient
 
-using DRADELIN.Spec.Reports.BusinessClient.Extensions;
 using System.Web.Hosting;
 using DRADELIN.Base.Helpers;
 #endif

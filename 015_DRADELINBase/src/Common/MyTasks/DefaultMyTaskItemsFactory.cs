@@ -38,40 +38,40 @@ namespace DRADELIN.Base.Common.MyTasks
         /// <summary>
         /// Unwraps a nullable value; a null value adds only the NULL check, if one is asked for.
         /// </summary>
-        public static void AppendFilter<TP>(MyTaskFilter filter, StringBuilder sb, TP? value, bool? checkNull, Conditions condition,
-            string parameterName, params string[] properties)
+        public static void AppendFilter<TP>(MyTaskFilter filter, StringBuilder sb, TP? value, bool? checkNull = null, Conditions conditionType = Conditions.Equal,
+            string alias = null, params string[] fieldNames)
             where TP : struct
         {
             if (null != value)
-                AppendFilter(filter, sb, value.Value, checkNull, condition, parameterName, properties);
+                AppendFilter(filter, sb, value.Value, checkNull, conditionType, alias, fieldNames);
             else
-                AppendFilter(filter, sb, (object)null, checkNull, condition, parameterName, properties);
+                AppendFilter(filter, sb, (object)null, checkNull, conditionType, alias, fieldNames);
         }
 
         /// <summary>
-        /// Adds "(property op @parameterName)" for the value, ORed over the properties and ANDed to
-        /// what sb holds; checkNull adds an IS NULL (true) or IS NOT NULL (false) check of a single
-        /// property. Like values are wrapped in %; an empty Like value adds nothing.
+        /// Adds "(field op @alias)" for the value, ORed over the fields and ANDed to what sb holds;
+        /// checkNull adds an IS NULL (true) or IS NOT NULL (false) check of a single field. Like
+        /// values are wrapped in %; an empty Like value adds nothing.
         /// </summary>
-        public static void AppendFilter<TP>(MyTaskFilter filter, StringBuilder sb, TP value, bool? checkNull, Conditions condition,
-            string parameterName, params string[] properties)
+        public static void AppendFilter<TP>(MyTaskFilter filter, StringBuilder sb, TP value, bool? checkNull = null, Conditions conditionType = Conditions.Equal,
+            string alias = null, params string[] fieldNames)
         {
             if (filter == null)
                 throw new ArgumentNullException(nameof(filter));
             if (sb == null)
                 throw new ArgumentNullException(nameof(sb));
-            if (null == parameterName && !checkNull.HasValue)
+            if (null == alias && !checkNull.HasValue)
                 return;
             if (null == (object)value && !checkNull.HasValue)
                 return;
-            if (properties == null)
+            if (fieldNames == null)
                 return;
-            properties = properties.Where(p => null != p).ToArray();
-            if (0 == properties.Length)
+            fieldNames = fieldNames.Where(p => null != p).ToArray();
+            if (0 == fieldNames.Length)
                 return;
-            if (checkNull.HasValue && 1 < properties.Length)
+            if (checkNull.HasValue && 1 < fieldNames.Length)
                 throw new NotSupportedException();
-            var strComp = DefaultTaskItemsFactory<SmartTask>.ConditionToString(condition);
+            var strComp = DefaultTaskItemsFactory<SmartTask>.ConditionToString(conditionType);
             if (null == strComp && !checkNull.HasValue)
                 return;
 
@@ -79,13 +79,13 @@ namespace DRADELIN.Base.Common.MyTasks
             {
                 if (0 < sb.Length)
                     sb.Append(" AND");
-                sb.Append(" (" + properties[0] + " " + (checkNull.Value ? "IS NULL" : "IS NOT NULL") + ")");
+                sb.Append(" (" + fieldNames[0] + " " + (checkNull.Value ? "IS NULL" : "IS NOT NULL") + ")");
             }
-            if (null != (object)value && null != parameterName && null != strComp)
+            if (null != (object)value && null != alias && null != strComp)
             {
-                parameterName = "@" + parameterName;
+                alias = "@" + alias;
                 object paramValue = value;
-                if (Conditions.Like == condition)
+                if (Conditions.Like == conditionType)
                 {
                     var str = value as string;
                     if (null == str)
@@ -96,32 +96,31 @@ namespace DRADELIN.Base.Common.MyTasks
                 {
                     if (0 < sb.Length)
                         sb.Append(" AND");
-                    filter.FilterParams.Add(new SqlParameter(parameterName, paramValue));
-                    sb.Append(" (" + string.Join(" OR ", properties.Select(p => "(" + p + " " + strComp + " " + parameterName + ")")) + ")");
+                    filter.FilterParams.Add(new SqlParameter(alias, paramValue));
+                    sb.Append(" (" + string.Join(" OR ", fieldNames.Select(p => "(" + p + " " + strComp + " " + alias + ")")) + ")");
                 }
             }
         }
 
         /// <summary>
-        /// Adds a condition matching any of the values (parameters @parameterName0, 1, ...), ORed
-        /// over values and properties and ANDed to what sb holds. Null values are skipped; an empty
-        /// list adds nothing.
+        /// Adds a condition matching any of the values (parameters @alias0, 1, ...), ORed over values
+        /// and fields and ANDed to what sb holds. Null values are skipped; an empty list adds nothing.
         /// </summary>
-        public static void AppendFilter<TP>(MyTaskFilter filter, StringBuilder sb, List<TP> values, Conditions condition,
-            string parameterName, params string[] properties)
+        public static void AppendFilter<TP>(MyTaskFilter filter, StringBuilder sb, List<TP> values, Conditions conditionType,
+            string alias, params string[] fieldNames)
         {
             if (filter == null)
                 throw new ArgumentNullException(nameof(filter));
             if (sb == null)
                 throw new ArgumentNullException(nameof(sb));
-            if (properties == null || values == null)
+            if (fieldNames == null || values == null)
                 return;
-            properties = properties.Where(p => null != p).ToArray();
-            if (0 == properties.Length)
+            fieldNames = fieldNames.Where(p => null != p).ToArray();
+            if (0 == fieldNames.Length)
                 return;
-            if (Conditions.Like == condition && typeof(TP) != typeof(string))
+            if (Conditions.Like == conditionType && typeof(TP) != typeof(string))
                 throw new NotSupportedException();
-            var strComp = DefaultTaskItemsFactory<SmartTask>.ConditionToString(condition);
+            var strComp = DefaultTaskItemsFactory<SmartTask>.ConditionToString(conditionType);
             values = values.Where(v => null != (object)v).ToList();
             if (0 == values.Count)
                 return;
@@ -129,12 +128,12 @@ namespace DRADELIN.Base.Common.MyTasks
             var parts = new List<string>();
             for (var i = 0; i < values.Count; i++)
             {
-                var paramName = $"@{parameterName}{i}";
+                var paramName = $"@{alias}{i}";
                 object paramValue = values[i];
-                if (condition == Conditions.Like)
+                if (conditionType == Conditions.Like)
                     paramValue = $"%{values[i]}%";
                 filter.FilterParams.Add(new SqlParameter(paramName, paramValue));
-                parts.AddRange(properties.Select(p => "(" + p + " " + strComp + " " + paramName + ")"));
+                parts.AddRange(fieldNames.Select(p => "(" + p + " " + strComp + " " + paramName + ")"));
             }
             if (0 < sb.Length)
                 sb.Append(" AND");
