@@ -342,7 +342,7 @@ namespace DRADELIN.Base.AccountsReceivable
                             // If the JSON parses to null, the cast leaves _salesSteps null, so the
                             // next read will try to parse again; a parse exception instead leaves
                             // an empty list.
-                            this._salesSteps = JsonConvert.DeserializeObject(json, typeof(GroupsList), Config.JsonDateFormatSettings) as GroupsList;
+                            this._salesSteps = JsonConvert.DeserializeObject(json, typeof(GroupsList), Base.Config.JsonDateFormatSettings) as GroupsList;
                         }
                         catch
                         {
@@ -360,7 +360,7 @@ namespace DRADELIN.Base.AccountsReceivable
                 string json = "";
                 if (this._salesSteps != null)
                 {
-                    json = JsonConvert.SerializeObject(this._salesSteps, Config.JsonDateFormatSettings);
+                    json = JsonConvert.SerializeObject(this._salesSteps, Base.Config.JsonDateFormatSettings);
                 }
 
                 this._deal_steps = json;
@@ -406,7 +406,7 @@ namespace DRADELIN.Base.AccountsReceivable
                 string json = "";
                 if (this._summaryFields != null)
                 {
-                    json = JsonConvert.SerializeObject(this._summaryFields, Config.JsonDateFormatSettings);
+                    json = JsonConvert.SerializeObject(this._summaryFields, Base.Config.JsonDateFormatSettings);
                 }
 
                 this._summaryFieldsVar = json;
@@ -429,7 +429,7 @@ namespace DRADELIN.Base.AccountsReceivable
                 {
                     // A JSON literal null yields a null list here, which is returned as is; only
                     // an exception falls back to an empty list.
-                    summaryFields = JsonConvert.DeserializeObject(json, typeof(List<Field>), Config.JsonDateFormatSettings) as List<Field>;
+                    summaryFields = JsonConvert.DeserializeObject(json, typeof(List<Field>), Base.Config.JsonDateFormatSettings) as List<Field>;
                 }
                 catch
                 {
@@ -455,7 +455,7 @@ namespace DRADELIN.Base.AccountsReceivable
                     {
                         try
                         {
-                            this._currentSalesStep = JsonConvert.DeserializeObject(json, typeof(SimpleOrderedField), Config.JsonDateFormatSettings) as SimpleOrderedField;
+                            this._currentSalesStep = JsonConvert.DeserializeObject(json, typeof(SimpleOrderedField), Base.Config.JsonDateFormatSettings) as SimpleOrderedField;
                         }
                         catch
                         {
@@ -475,7 +475,7 @@ namespace DRADELIN.Base.AccountsReceivable
                 string json = "";
                 if (this._currentSalesStep != null)
                 {
-                    json = JsonConvert.SerializeObject(this._currentSalesStep, Config.JsonDateFormatSettings);
+                    json = JsonConvert.SerializeObject(this._currentSalesStep, Base.Config.JsonDateFormatSettings);
                 }
 
                 this._currentSalesStepVal = json;
@@ -1098,7 +1098,7 @@ namespace DRADELIN.Base.AccountsReceivable
             // The summary shows the numeric Id, not the padded string number used in
             // BaseObjectName.
             result += "Код: " + this.Id + lineSeparator;
-            result += "Создано: " + this.AccountingDate.ToString(Config.DefaultTimeFormat) + lineSeparator;
+            result += "Создано: " + this.AccountingDate.ToString(Base.Config.DefaultTimeFormat) + lineSeparator;
             result += "В работе: " + this.WorkingTimeString + lineSeparator;
             result += "Сумма начальной задолженности: " + CommonTools.FormatSumm(this.SumN, null) + lineSeparator;
             result += "Сумма текущей задолженности: " + CommonTools.FormatSumm(this.SumT, null) + lineSeparator;
@@ -1114,7 +1114,7 @@ namespace DRADELIN.Base.AccountsReceivable
             {
                 result += lineSeparator;
                 result += "Связаться с клиентом " + lineSeparator;
-                result += "Время: " + target.NotificationTime.Value.ToString(Config.DefaultTimeFormat) + lineSeparator;
+                result += "Время: " + target.NotificationTime.Value.ToString(Base.Config.DefaultTimeFormat) + lineSeparator;
                 string usersList = "";
                 if (target.TargetUserCodesList.Count > 0)
                 {

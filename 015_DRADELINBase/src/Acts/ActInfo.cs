@@ -281,12 +281,12 @@ namespace DRADELIN.Base.Acts
                 if (_eSigns is null)
                 {
                     var t = ESignJson;
-                    _eSigns = string.IsNullOrEmpty(t) ? new List<ESign>() : t.Deserialize<List<ESign>>(Config.JsonDateFormatSettings);
+                    _eSigns = string.IsNullOrEmpty(t) ? new List<ESign>() : t.Deserialize<List<ESign>>(Base.Config.JsonDateFormatSettings);
                 }
                 return _eSigns;
             }
             // A null value is passed to Serialize as is. The cached list is not replaced here.
-            set { ESignJson = value.Serialize(Config.JsonDateFormatSettings); }
+            set { ESignJson = value.Serialize(Base.Config.JsonDateFormatSettings); }
         }
 
         /// <summary>

@@ -117,7 +117,7 @@ namespace DRADELIN.Base.Analytics
                     // description yields null.
                     if (!string.IsNullOrEmpty(DBItem?.Description ?? ""))
                     {
-                        _report = (ReportTemplate)Newtonsoft.Json.JsonConvert.DeserializeObject(DBItem.Description, typeof(ReportTemplate), Config.JsonDateFormatSettings);
+                        _report = (ReportTemplate)Newtonsoft.Json.JsonConvert.DeserializeObject(DBItem.Description, typeof(ReportTemplate), Base.Config.JsonDateFormatSettings);
                     }
                 }
                 return _report;
@@ -166,7 +166,7 @@ namespace DRADELIN.Base.Analytics
                 DBItem.Title = _report.Title;
                 // The whole report is stored as JSON in Description, and the period is copied into
                 // separate properties so it can be queried.
-                DBItem.Description = Newtonsoft.Json.JsonConvert.SerializeObject(_report, Config.JsonDateFormatSettings);
+                DBItem.Description = Newtonsoft.Json.JsonConvert.SerializeObject(_report, Base.Config.JsonDateFormatSettings);
 
                 BeginDate = _report.BeginDate;
                 EndDate = _report.EndDate;

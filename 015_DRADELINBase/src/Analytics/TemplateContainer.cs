@@ -21,7 +21,7 @@ namespace DRADELIN.Base.Analytics
                 // Description are not seen until Template is assigned again.
                 if (_template == null && !string.IsNullOrEmpty(base.Description))
                 {
-                    _template = (ReportTemplate)Newtonsoft.Json.JsonConvert.DeserializeObject(Description, typeof(ReportTemplate), Config.JsonDateFormatSettings);
+                    _template = (ReportTemplate)Newtonsoft.Json.JsonConvert.DeserializeObject(Description, typeof(ReportTemplate), Base.Config.JsonDateFormatSettings);
                 }
                 return _template;
             }
@@ -39,7 +39,7 @@ namespace DRADELIN.Base.Analytics
             if (Template != null)
             {
                 Title = _template.Title;
-                Description = Newtonsoft.Json.JsonConvert.SerializeObject(_template, Config.JsonDateFormatSettings);
+                Description = Newtonsoft.Json.JsonConvert.SerializeObject(_template, Base.Config.JsonDateFormatSettings);
             }
             else 
             {

@@ -36,7 +36,7 @@ namespace DRADELIN.Base.Integration
                 .Replace("%approvalStatus%", request.AggregatedSecurityStatusString)
                 .Replace("%partnerid%", request.PartnerId.ToString())
                 .Replace("%currentStep%", (request.CurrentSalesStep?.Title ?? "") )
-                .Replace("%creationDate%", (request.CreationDate.ToString(Config.DefaultDateFormat) ?? ""));
+                .Replace("%creationDate%", (request.CreationDate.ToString(Base.Config.DefaultDateFormat) ?? ""));
 
             return postParams;
         }

@@ -366,7 +366,7 @@ namespace DRADELIN.Base.Integration
                 {
                     Id = _customFields.FirstOrDefault(x => x.Name == "contractCreationDate")?.Id,
                     Value = request?.DealDate > DateTime2.MinSystemDate
-                        ? request.DealDate.ToString(Config.DefaultTimeMediumFormat)
+                        ? request.DealDate.ToString(Base.Config.DefaultTimeMediumFormat)
                         : "none"
                 }
             };

@@ -23,7 +23,7 @@ namespace DRADELIN.Base.Money
         /// Excluded from serialization so that serializing this object does not recurse through its
         /// own Json property.
         /// </summary>
-        [JsonIgnore] public string Json => JsonConvert.SerializeObject(this, Config.JsonDateFormatSettings);
+        [JsonIgnore] public string Json => JsonConvert.SerializeObject(this, Base.Config.JsonDateFormatSettings);
         /// <summary>
         /// Returns null for a null or empty string instead of throwing. Malformed JSON still throws
         /// from the deserializer.
@@ -33,7 +33,7 @@ namespace DRADELIN.Base.Money
             LatePaymentInfo obj = null;
             if (!string.IsNullOrEmpty(json))
             {
-                obj = JsonConvert.DeserializeObject(json, typeof(LatePaymentInfo), Config.JsonDateFormatSettings) as LatePaymentInfo;
+                obj = JsonConvert.DeserializeObject(json, typeof(LatePaymentInfo), Base.Config.JsonDateFormatSettings) as LatePaymentInfo;
             }
 
             return obj;

@@ -636,7 +636,7 @@ namespace DRADELIN.Base.OperationsExchange
         /// <summary>
         /// The name is the id plus the opening time in the configured medium format.
         /// </summary>
-        public string BaseObjectName => Id + " от " +  OpenedTime.ToString(Config.DefaultTimeMediumFormat);
+        public string BaseObjectName => Id + " от " +  OpenedTime.ToString(Base.Config.DefaultTimeMediumFormat);
 
         #endregion
 

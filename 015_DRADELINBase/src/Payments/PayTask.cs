@@ -341,7 +341,7 @@ namespace DRADELIN.Base.Payments
             var strPayParams = "";
             strPayParams += @"Код: " + Id + lineSeparator;
             strPayParams += @"Сотрудник: " + OwnerTitle + lineSeparator;
-            strPayParams += @"Дата: " + AccountingDate.ToString(Config.DefaultTimeMediumFormat) + lineSeparator;
+            strPayParams += @"Дата: " + AccountingDate.ToString(Base.Config.DefaultTimeMediumFormat) + lineSeparator;
             strPayParams += @"Сумма: " + CommonTools.FormatSumm(DirectionSum, null) + lineSeparator;
             // The subcategory is appended directly after the category title, with no separator.
             strPayParams += @"Категория: " + CategoryTitle + (!string.IsNullOrEmpty(SubCategory) ? SubCategory : "") +
@@ -363,7 +363,7 @@ namespace DRADELIN.Base.Payments
         /// Uses the absolute id, so a negative id is shown without its sign, e.g. "№42".
         /// </summary>
         public string BaseObjectName
-            => $"№{Math.Abs(Id)} от {AccountingDate.ToString(Config.DefaultDateFormat)}, {CommonTools.FormatSumm(Sum, null)} руб.";
+            => $"№{Math.Abs(Id)} от {AccountingDate.ToString(Base.Config.DefaultDateFormat)}, {CommonTools.FormatSumm(Sum, null)} руб.";
 
         public long BaseObjectFilialId => FilialId;
         public long BaseObjectCompanyId => CompanyId;

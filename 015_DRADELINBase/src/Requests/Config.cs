@@ -70,7 +70,7 @@ namespace DRADELIN.Base.Requests
                 q.Transaction = t;
                 // All deal types in the base group, sorted by title. Add throws if the same id
                 // shows up twice.
-                var typesList = q.OrderBy(DbItemField.Title, SortModes.ToUp).QueryItems(BaseDealTypesGroup.ID);
+                var typesList = q.OrderBy(DbItemField.Title, SortModes.ASC).QueryItems(BaseDealTypesGroup.ID);
                 foreach (var dt in typesList.Values)
                 {
                     DealType newDT = new DealType(dt);

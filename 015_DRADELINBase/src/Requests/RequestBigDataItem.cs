@@ -111,7 +111,7 @@ namespace DRADELIN.Base.Requests
             // field values.
             GroupsList groups = this.SalesSteps == null
                 ? null
-                : JsonExtension.Deserialize<GroupsList>(this.SalesSteps, Config.JsonDateFormatSettings, null);
+                : JsonExtension.Deserialize<GroupsList>(this.SalesSteps, Base.Config.JsonDateFormatSettings, null);
             if (groups != null && groups.Steps != null)
             {
                 for (var i = 0; i < groups.Steps.Count; i++)

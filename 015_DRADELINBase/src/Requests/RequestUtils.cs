@@ -173,7 +173,7 @@ namespace DRADELIN.Base.Requests
                     case "refferal":
                         // This webhook is sent only for one registration key; other installations
                         // send nothing for this UTM source.
-                        if (Config.RegKey == "REG_KEY_PLACEHOLDER_1")
+                        if (Base.Config.RegKey == "REG_KEY_PLACEHOLDER_1")
                         {
                             serviceUrl = "https://partner-lender.example/lead-webhook.php";
                             serviceParams = "dealTypeId=%dealTypeId%&id=%id%&state=%status%&stateDetail=%statusDetail%&alterState=%alterstatus%&alterStateDetail=%alterstatusDetail%&dealSum=%dealSum%&partnerCode=%partnerid%&creationDate=%creationDate%";
@@ -189,7 +189,7 @@ namespace DRADELIN.Base.Requests
                         BankiRu.SetRequestState(request);
                         return;
                     default:
-                        if (Config.RegKey == "REG_KEY_PLACEHOLDER_2")
+                        if (Base.Config.RegKey == "REG_KEY_PLACEHOLDER_2")
                         {
                             serviceUrl = "https://app.mobile-partner.example/webhook?token=WEBHOOK_TOKEN_PLACEHOLDER";
                             serviceParams = "ObjectType=%objectType%&ClientIntegrationId=%clientCode%&DealTypeId=%dealTypeId%&Id=%id%&RequestWorkingState=%status%&ApprovalStatus=%approvalStatus%&RejectStatus=%statusDetail%&CurrentStep=%currentStep%";

@@ -81,7 +81,7 @@ namespace DRADELIN.Base.Sources
                         // The 'as' cast can still leave null, for example when the stored text is
                         // the JSON literal null.
                         _additionalInfo = JsonConvert.DeserializeObject(infoData, typeof(SourceObjectAdditionalSettings),
-                            Config.JsonDateFormatSettings) as SourceObjectAdditionalSettings;
+                            Base.Config.JsonDateFormatSettings) as SourceObjectAdditionalSettings;
                     }
                     else
                     {
@@ -98,7 +98,7 @@ namespace DRADELIN.Base.Sources
                 string infoData = "";
                 if (_additionalInfo != null)
                 {
-                    infoData = JsonConvert.SerializeObject(_additionalInfo, Config.JsonDateFormatSettings);
+                    infoData = JsonConvert.SerializeObject(_additionalInfo, Base.Config.JsonDateFormatSettings);
                 }
                 this.SetProperty("strValue3", infoData);
             }

@@ -49,7 +49,7 @@ namespace DRADELIN.Base.Classes.Documents
 			var result = base.GetFieldsValues();
 
 			Field field = null;
-			if (Config.ProgramRegion == "1")
+			if (Base.Config.ProgramRegion == "1")
 			{
 				field = new Field("Номер договора", this.PolisContractNuber);
 				field.Code = "PolisContractNuber";

@@ -25,12 +25,12 @@ namespace DRADELIN.Base.Classes.Documents
 				bool result = base.IsValid;
 				if (result)
 				{
-					if (Config.ProgramRegion == "0")
+					if (Base.Config.ProgramRegion == "0")
 					{
 						result = DRADELIN.Validator.Osago.Validate(_number);
 					}
 					else
-						if (Config.ProgramRegion == "1")
+						if (Base.Config.ProgramRegion == "1")
 					{
 						result = DRADELIN.Validator.OsagoRB.Validate(_number);
 					}
@@ -51,7 +51,7 @@ namespace DRADELIN.Base.Classes.Documents
 			var result = base.GetFieldsValues();
 			var fld = result.GetField("doc_number");
 			fld.Title = "Номер полиса";
-			if (Config.ProgramRegion == "1")
+			if (Base.Config.ProgramRegion == "1")
 				fld.Lng = "en";
 			// Applied in every region; the form looks the validator up by this name.
 			result.GetField("doc_number").Validator = "OSAGO_NUMBER";
@@ -71,7 +71,7 @@ namespace DRADELIN.Base.Classes.Documents
 						// A number that passes the regional check is stored in its formatted form;
 						// one that fails is kept as typed so the user's input is not lost.
 						case "doc_number":
-							if (Config.ProgramRegion == "0")
+							if (Base.Config.ProgramRegion == "0")
 							{
 								if (DRADELIN.Validator.Osago.Validate(field.Value))
 								{
@@ -83,7 +83,7 @@ namespace DRADELIN.Base.Classes.Documents
 								}
 							}
 							else
-							if (Config.ProgramRegion == "1")
+							if (Base.Config.ProgramRegion == "1")
 							{
 								if (DRADELIN.Validator.OsagoRB.Validate(field.Value))
 								{

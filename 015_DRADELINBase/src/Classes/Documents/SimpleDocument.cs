@@ -44,7 +44,7 @@ namespace DRADELIN.Base.Classes.Documents
 		{
 			get
 			{
-				string result = Config.EmptyDefaultString;
+				string result = Base.Config.EmptyDefaultString;
 				if (IsEmpty) return result;
 
 				if (string.IsNullOrEmpty(Number))
@@ -58,18 +58,18 @@ namespace DRADELIN.Base.Classes.Documents
 				{
 					if (DateFrom != null)
 					{
-						result = result + ", c " + DateFrom.Value.ToString(Config.DefaultDateFormat) + " по " + DateTo.Value.ToString(Config.DefaultDateFormat);
+						result = result + ", c " + DateFrom.Value.ToString(Base.Config.DefaultDateFormat) + " по " + DateTo.Value.ToString(Base.Config.DefaultDateFormat);
 					}
 					else
 					{
-						result = result + ", по " + DateTo.Value.ToString(Config.DefaultDateFormat);
+						result = result + ", по " + DateTo.Value.ToString(Base.Config.DefaultDateFormat);
 					}
 				}
 				else
 				{
 					if (DateFrom != null)
 					{
-						result = result + ", от " + DateFrom.Value.ToString(Config.DefaultDateFormat);
+						result = result + ", от " + DateFrom.Value.ToString(Base.Config.DefaultDateFormat);
 					}
 				}
 				return result;
@@ -139,13 +139,13 @@ namespace DRADELIN.Base.Classes.Documents
 			field.Lng = "ru";
 			result.Fields.Add(field);
 			// Unset dates are shown as an empty string instead of the minimum system date.
-			field = new Field("Дата начала", _dateFrom > DateTime2.MinSystemDate ? _dateFrom.ToString(Config.DefaultDateFormat) : "");
+			field = new Field("Дата начала", _dateFrom > DateTime2.MinSystemDate ? _dateFrom.ToString(Base.Config.DefaultDateFormat) : "");
 			field.Code = "doc_dateFrom";
 			field.FieldType = "date-string";
 			field.Size = 1;
 			field.IsRequired = true;
 			result.Fields.Add(field);
-			field = new Field("Дата окончания", _dateTo > DateTime2.MinSystemDate ? _dateTo.ToString(Config.DefaultDateFormat) : "");
+			field = new Field("Дата окончания", _dateTo > DateTime2.MinSystemDate ? _dateTo.ToString(Base.Config.DefaultDateFormat) : "");
 			field.Code = "doc_dateTo";
 			field.FieldType = "date-string";
 			field.Size = 1;

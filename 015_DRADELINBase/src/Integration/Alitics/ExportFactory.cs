@@ -68,7 +68,7 @@ namespace DRADELIN.Base.Integration.Alitics
 	        {
 		        // The working-state field is addressed differently when RegKey is the all-zero
 		        // value.
-		        if (Config.RegKey != "00000000-0000-0000-0000-000000000000")
+		        if (Base.Config.RegKey != "00000000-0000-0000-0000-000000000000")
 		        {
                     query.Condition(27L, (long)workingState);
 		        }
@@ -109,7 +109,7 @@ namespace DRADELIN.Base.Integration.Alitics
             }
             
             // With the all-zero RegKey the session id replaces the advert client id.
-            if (Config.RegKey == "00000000-0000-0000-0000-000000000000")
+            if (Base.Config.RegKey == "00000000-0000-0000-0000-000000000000")
             {
                 dto.client_id = request.SessionId;
             }
@@ -151,7 +151,7 @@ namespace DRADELIN.Base.Integration.Alitics
                 dto.ym_client_id = "";
             }
             
-            if (Config.RegKey == "00000000-0000-0000-0000-000000000000")
+            if (Base.Config.RegKey == "00000000-0000-0000-0000-000000000000")
             {
                 dto.client_id = request.SessionId;
             }

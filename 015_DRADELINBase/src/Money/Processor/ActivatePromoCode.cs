@@ -186,7 +186,7 @@ namespace DRADELIN.Base.Money.Processor
                     "",
                     managerId,
                     managerFio,
-                    logParams.Serialize(Config.JsonDateFormatSettings),
+                    logParams.Serialize(Base.Config.JsonDateFormatSettings),
                     "",
                     messageError.StackTrace,
                     out _);

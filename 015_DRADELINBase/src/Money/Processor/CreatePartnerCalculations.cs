@@ -88,8 +88,8 @@ namespace DRADELIN.Base.Money.Processor
 
                     // The period is always in the comment; the user text is appended after a comma
                     // only when it is given.
-                    string fullOperationComment = "Период начисления: " + filteredBeginDate.ToString(Config.DefaultDateFormat) +
-                                                  "-" + filteredEndDate.ToString(Config.DefaultDateFormat);
+                    string fullOperationComment = "Период начисления: " + filteredBeginDate.ToString(Base.Config.DefaultDateFormat) +
+                                                  "-" + filteredEndDate.ToString(Base.Config.DefaultDateFormat);
 
                     if (!string.IsNullOrEmpty(operationComment))
                     {

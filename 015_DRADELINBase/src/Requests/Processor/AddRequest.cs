@@ -103,7 +103,7 @@ namespace DRADELIN.Base.Requests.Processor
                 // The creation method is set only when it is still None, so a request first made
                 // some other way keeps its original creation method when it is updated through the
                 // API.
-                if (request.RequestCreationMethod == ObjectCreationMethods.None)
+                if (request.RequestCreationMethod == ObjectCreationMethods.Unknown)
                 {
                     request.RequestCreationMethod = ObjectCreationMethods.FromApi;
                 }

@@ -322,7 +322,7 @@ namespace DRADELIN.Base.Requests.Processor
                 // same format.
                 str = fpass == null || DateTime2.MinSystemDate >= fpass.IssuedDate
                     ? null
-                    : fpass.IssuedDate.ToString(Config.DefaultDateFormat);
+                    : fpass.IssuedDate.ToString(Base.Config.DefaultDateFormat);
                 result.Add("PassportIssueDate", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
                     caption: "Дата выдачи паспорта"));
                 if (fpass?.IsFullData == true)
@@ -349,7 +349,7 @@ namespace DRADELIN.Base.Requests.Processor
                 var rpass = passport as PassportResidence;
                 str = rpass == null || DateTime2.MinSystemDate >= rpass.ExpirationDate
                     ? null
-                    : rpass.ExpirationDate.ToString(Config.DefaultDateFormat);
+                    : rpass.ExpirationDate.ToString(Base.Config.DefaultDateFormat);
                 result.Add("PassportExpirationDate", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
                     caption: "Дата окончания паспорта"));
                 str = string.IsNullOrEmpty(rpass?.Citizenship)
@@ -361,7 +361,7 @@ namespace DRADELIN.Base.Requests.Processor
                 // "PassportIssueDate" key; SetPassport writes that key back into RegistryDate.
                 str = rpass == null || DateTime2.MinSystemDate >= rpass.RegistryDate
                     ? null
-                    : rpass.RegistryDate.ToString(Config.DefaultDateFormat);
+                    : rpass.RegistryDate.ToString(Base.Config.DefaultDateFormat);
                 result.Add("PassportIssueDate", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
                     caption: "Дата выдачи паспорта"));
             }
@@ -370,7 +370,7 @@ namespace DRADELIN.Base.Requests.Processor
                 var fpass = passport as PassportForegin;
                 str = fpass == null || DateTime2.MinSystemDate >= fpass.ExpirationDate
                     ? null
-                    : fpass.ExpirationDate.ToString(Config.DefaultDateFormat);
+                    : fpass.ExpirationDate.ToString(Base.Config.DefaultDateFormat);
                 result.Add("PassportExpirationDate", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
                     caption: "Дата окончания паспорта"));
                 str = string.IsNullOrEmpty(fpass?.Citizenship)
@@ -380,7 +380,7 @@ namespace DRADELIN.Base.Requests.Processor
                     caption: "Гражданство"));
                 str = fpass == null || DateTime2.MinSystemDate >= fpass.RegistryDate
                     ? null
-                    : fpass.RegistryDate.ToString(Config.DefaultDateFormat);
+                    : fpass.RegistryDate.ToString(Base.Config.DefaultDateFormat);
                 result.Add("PassportIssueDate", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
                     caption: "Дата выдачи паспорта"));
             }
@@ -840,7 +840,7 @@ namespace DRADELIN.Base.Requests.Processor
                     // A missing or unparsable date is stored as MinSystemDate, which the reader
                     // shows as an empty value.
                     passOldReal.RegistryDate = (!changes[key].NotExistsTarget
-                        && tempString != null && DateTime.TryParseExact(tempString, Config.DefaultDateFormat,
+                        && tempString != null && DateTime.TryParseExact(tempString, Base.Config.DefaultDateFormat,
                         System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime dt) ? dt as DateTime? : null) ?? DateTime2.MinSystemDate;
                     hasChanges = true;
                 }
@@ -878,7 +878,7 @@ namespace DRADELIN.Base.Requests.Processor
                     {
                         tempString = (string)changes[key].Target;
                         t4.ExpirationDate = (!changes[key].NotExistsTarget 
-                            && tempString != null && DateTime.TryParseExact(tempString, Config.DefaultDateFormat, 
+                            && tempString != null && DateTime.TryParseExact(tempString, Base.Config.DefaultDateFormat, 
                             System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime dt) ? dt as DateTime? : null) ?? DateTime2.MinSystemDate;
                         hasChanges = true;
                     }
@@ -903,7 +903,7 @@ namespace DRADELIN.Base.Requests.Processor
                     {
                         tempString = (string)changes[key].Target;
                         t2.ExpirationDate = (!changes[key].NotExistsTarget &&
-                            tempString != null && DateTime.TryParseExact(tempString, Config.DefaultDateFormat,
+                            tempString != null && DateTime.TryParseExact(tempString, Base.Config.DefaultDateFormat,
                             System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None,
                             out DateTime dt) ? dt as DateTime? : null) ?? DateTime2.MinSystemDate;
                         hasChanges = true;

@@ -264,21 +264,21 @@ namespace DRADELIN.Base.Requests.Processor
 				switch (validators)
 				{
 					case "OSAGO_NUMBER":
-						if (Config.ProgramRegion == "0")
+						if (Base.Config.ProgramRegion == "0")
 							r = Osago.Validate(field.Value);
-						else if (Config.ProgramRegion == "1" /*RB*/)
+						else if (Base.Config.ProgramRegion == "1" /*RB*/)
 							r = OsagoRB.Validate(field.Value);
 						break;
 					case "DriverLicence":
-						if (Config.ProgramRegion == "0")
+						if (Base.Config.ProgramRegion == "0")
 							r = DriverLicence.Validate(field.Value);
-						else if (Config.ProgramRegion == "1" /*RB*/)
+						else if (Base.Config.ProgramRegion == "1" /*RB*/)
 							r = DriverLicenceRB.Validate(field.Value); //на замену обычного функционала РФ
 						break;
 					case "STS":
-						if (Config.ProgramRegion == "0")
+						if (Base.Config.ProgramRegion == "0")
 							r = DRADELIN.Validator.STS.Validate(field.Value);
-						else if (Config.ProgramRegion == "1" /*RB*/)
+						else if (Base.Config.ProgramRegion == "1" /*RB*/)
 							r = STSRB.Validate(field.Value); //на замену обычного функционала РФ
 						break;
 					case "PTS":

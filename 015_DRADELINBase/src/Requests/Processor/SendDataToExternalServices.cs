@@ -102,7 +102,7 @@ namespace DRADELIN.Base.Requests.Processor
 
                             // Profit is sent only for this registration key and only for requests
                             // of that one branch; every other request goes out with zero profit.
-                            if (Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
+                            if (Base.Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
                             {
                                 if (request.FilialId == 78)
                                     dealProfit = request.DealProfit;
@@ -169,7 +169,7 @@ namespace DRADELIN.Base.Requests.Processor
                         {
                             decimal dealProfit = 0;
 
-                            if (Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
+                            if (Base.Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
                             {
                                 if (request.FilialId == 78)
                                     dealProfit = request.DealProfit;
@@ -250,7 +250,7 @@ namespace DRADELIN.Base.Requests.Processor
                                 // Unlike the Mango and Roistat blocks, this service gets the
                                 // request's own profit for every other registration key, and for
                                 // this key only requests of that one branch carry profit.
-                                if (Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
+                                if (Base.Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
                                 {
                                     if (request.FilialId == 78)
                                         dealProfit = request.DealProfit;
