@@ -435,7 +435,7 @@ namespace DRADELIN.Base.Classes
 
 		public string qc { get; set; } = ""; //код обработки
 
-		public override ObjectWarningState WarningState => ObjectWarningState.Unknown;
+		public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
 		#region Расчетные данные
 

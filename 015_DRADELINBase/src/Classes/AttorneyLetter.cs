@@ -55,7 +55,7 @@ namespace DRADELIN.Base.Classes
         /// </summary>
         public override ObjectWarningState WarningState
         {
-            get { return ObjectWarningState.None; }
+            get { return ObjectWarningState.Normal; }
         }
 
         public override void Clear()

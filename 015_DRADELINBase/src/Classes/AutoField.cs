@@ -39,7 +39,7 @@ namespace DRADELIN.Base.Classes
 		}
 
 		public string AutoTitle { get; set; }
-		public override ObjectWarningState WarningState { get { return ObjectWarningState.Unknown; } }
+		public override ObjectWarningState WarningState { get { return ObjectWarningState.Normal; } }
 		public override bool IsFullyCompleted{ get { return _autoId > 0; } }
 
 		[JsonIgnore]

@@ -36,7 +36,7 @@ namespace DRADELIN.Base.Classes
         /// <summary>
         /// Состояние предупреждения объекта
         /// </summary>
-        public override ObjectWarningState WarningState => ObjectWarningState.None;
+        public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
         /// <summary>
         /// The setter copies into the private list instead of keeping the caller's reference; a

@@ -24,7 +24,7 @@ namespace DRADELIN.Base.Classes
 
 		protected string _kpp = "";
 
-		public override ObjectWarningState WarningState => ObjectWarningState.Unknown;
+		public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
 		/// <summary>
 		/// Emptiness looks only at the bank fields; INN, KPP and client name alone still leave the

@@ -16,7 +16,7 @@ namespace DRADELIN.Base.Classes
         public override ObjectWarningState WarningState
         {
             // A missing act is reported as an error, which ties the warning state to IsEmpty.
-            get { return ActInfo != null ? ObjectWarningState.None : ObjectWarningState.ErrorExists; }
+            get { return ActInfo != null ? ObjectWarningState.Normal : ObjectWarningState.Danger; }
         }
 
         /// <summary>

@@ -12,7 +12,7 @@ namespace DRADELIN.Base.Classes
     {
         public override ObjectWarningState WarningState
         {
-            get { return ObjectWarningState.None; }
+            get { return ObjectWarningState.Normal; }
         }
 
         /// <summary>

@@ -71,7 +71,7 @@ namespace DRADELIN.Base.Classes
         /// and IsEmpty is true.
         /// </summary>
         public override bool IsFullyCompleted { get { return !string.IsNullOrEmpty(number); } }
-        public override ObjectWarningState WarningState { get { return ObjectWarningState.NONE; } }
+        public override ObjectWarningState WarningState { get { return ObjectWarningState.Normal; } }
 
         [JsonIgnore]
         public DataResultState SummaryState { get { return summaryState; } }

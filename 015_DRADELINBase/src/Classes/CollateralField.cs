@@ -13,7 +13,7 @@ namespace DRADELIN.Base.Classes
     {
         protected long _collateralId = -1;
 
-        public override ObjectWarningState WarningState => ObjectWarningState.None;
+        public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
         public long CollateralId
         {

@@ -19,7 +19,7 @@ namespace DRADELIN.Base.Classes
     {
         private long? _clientId;
         private long? _contractId;
-        public override ObjectWarningState WarningState => ObjectWarningState.None;
+        public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
         [JsonIgnore]
         public bool DataNotLoaded

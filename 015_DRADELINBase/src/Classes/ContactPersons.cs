@@ -115,7 +115,7 @@ namespace DRADELIN.Base.Classes
     /// </summary>
     public class OldContactPersons : JsonObject
     {
-        public override ObjectWarningState WarningState => ObjectWarningState.None;
+        public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
         public List<OldContactPerson> List
         {
@@ -172,7 +172,7 @@ namespace DRADELIN.Base.Classes
     /// </summary>
     public class ContactPersons : JsonObject
     {
-        public override ObjectWarningState WarningState => ObjectWarningState.None;
+        public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
         public List<ContactPerson> List
         {

@@ -276,7 +276,7 @@ namespace DRADELIN.Base.Classes
 		{
 			get
 			{
-				return ObjectWarningState.NONE;
+				return ObjectWarningState.Normal;
 			}
 		}
 		/// <summary>

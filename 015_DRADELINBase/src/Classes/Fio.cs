@@ -407,7 +407,7 @@ namespace DRADELIN.Base.Classes
 		{
 			get
 			{
-				return ObjectWarningState.NONE;
+				return ObjectWarningState.Normal;
 			}
 		}
 	}

@@ -14,7 +14,7 @@ namespace DRADELIN.Base.Classes
     {
         public override ObjectWarningState WarningState
         {
-            get { return ObjectWarningState.None; }
+            get { return ObjectWarningState.Normal; }
         }
 
         private const string Delimiter = "_";

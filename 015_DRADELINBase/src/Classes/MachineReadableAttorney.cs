@@ -22,7 +22,7 @@ namespace DRADELIN.Base.Classes
 
         public override ObjectWarningState WarningState
         {
-            get { return ObjectWarningState.None; }
+            get { return ObjectWarningState.Normal; }
         }
 
         public override bool IsEmpty

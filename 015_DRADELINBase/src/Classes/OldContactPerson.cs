@@ -15,7 +15,7 @@ namespace DRADELIN.Base.Classes
     /// </summary>
     public class OldContactPerson : JsonObject
     {
-        public override ObjectWarningState WarningState => ObjectWarningState.None;
+        public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
         private const string Delimiter = "_";
         public string Name { get; set; } = "";

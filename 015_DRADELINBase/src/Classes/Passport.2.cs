@@ -19,7 +19,7 @@ namespace DRADELIN.Base.Classes
         /// <summary>
         /// The warning state is fixed, so a passport never raises a warning whatever its contents.
         /// </summary>
-        public override ObjectWarningState WarningState => ObjectWarningState.none;
+        public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
         [JsonIgnore]
         public virtual string Citizenship
@@ -193,7 +193,7 @@ namespace DRADELIN.Base.Classes
                             case "pass_issueDate":
                                 // A field code that matches none of the cases is skipped, leaving
                                 // the property unchanged.
-                                IssuedDate = Utils.CommonTools.GetDate(fld.Value, false);
+                                IssuedDate = Base.Utils.CommonTools.GetDate(fld.Value, false);
                                 continue;
                         }
                     }

@@ -108,7 +108,7 @@ namespace DRADELIN.Base.Classes
         {
             get
             {
-                return ObjectWarningState.None;
+                return ObjectWarningState.Normal;
             }
         }
 

@@ -30,7 +30,7 @@ namespace DRADELIN.Base.Classes
 		public string BodyNumber { get; set; } = "";
 		public string Color { get; set; } = "";
 
-		public override ObjectWarningState WarningState => ObjectWarningState.Unknown;
+		public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
 		/// <summary>
 		/// Requires every identifying field, but Year &gt; 0 is always met by the default 1900, so

@@ -63,7 +63,7 @@ namespace DRADELIN.Base.Classes
 		{
 			get
 			{
-				return ObjectWarningState.NONE;
+				return ObjectWarningState.Normal;
 			}
 		}
 

@@ -419,32 +419,32 @@ namespace DRADELIN.Base.DbMigrations
                             // for Integer, String and Boolean and is ignored for the other types.
                             switch ((PropertyType)type)
                             {
-                                case PropertyType.Integer:
+                                case PropertyType.IntegerProperty:
                                     property = new IntegerProperty();
                                     if (!string.IsNullOrEmpty(defValue))
                                         property.ObjectValue = CommonTools.GetLong(defValue);
                                     break;
-                                case PropertyType.String:
+                                case PropertyType.StringProperty:
                                     property = new StringProperty();
                                     ((StringProperty)property)._systemColumnType = "varchar(8000)"; // начиная с 4.7.08 строки, по возможности, запихиваются в колонку типа varchar(8000)
                                     if (!string.IsNullOrEmpty(defValue))
                                         property.ObjectValue = defValue;
                                     break;
-                                case PropertyType.Text:
+                                case PropertyType.TextProperty:
                                     property = new TextProperty();
                                     break;
-                                case PropertyType.Double:
+                                case PropertyType.DoubleProperty:
                                     property = new DoubleProperty();
                                     break;
-                                case PropertyType.Boolean:
+                                case PropertyType.BooleanProperty:
                                     property = new BooleanProperty();
                                     if (!string.IsNullOrEmpty(defValue))
                                         property.ObjectValue = CommonTools.GetBool(defValue);
                                     break;
-                                case PropertyType.Date:
+                                case PropertyType.DateProperty:
                                     property = new DateProperty();
                                     break;
-                                case PropertyType.DateTime:
+                                case PropertyType.DateTimeProperty:
                                     property = new DateTimeProperty();
                                     break;
                                 case PropertyType.Money:

@@ -164,7 +164,7 @@ namespace DRADELIN.Base.Filials
         public static Tortalor.Aquilon2.Core.Group GetFilialGroup(long id)
         {
             Tortalor.Aquilon2.Core.Group filialGroup = new Tortalor.Aquilon2.Core.Group(BaseInfo.ConfigSettings.DefaultLanguage, (int)Common.Catalogs.Catalog.Filials, id);
-            filialGroup.Select(Tortalor.Aquilon2.Core.LoadingType.FULL);
+            filialGroup.Select(Tortalor.Aquilon2.Core.LoadingType.Full);
             return filialGroup;
         }
 

@@ -59,7 +59,7 @@ namespace DRADELIN.Base.Flags
 
             error = TransactionHelper.InTransaction((t) =>
                 {
-                    Query qBaseFlags = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17).Condition(DbItemField.ALIAS, FLAGS_BASEGROUP_ALIAS);
+                    Query qBaseFlags = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17).Condition(DbItemField.Alias, FLAGS_BASEGROUP_ALIAS);
                     qBaseFlags.Transaction = t;
                     FlagsBaseGroup = qBaseFlags.QueryGroup();
                     if (FlagsBaseGroup == null)

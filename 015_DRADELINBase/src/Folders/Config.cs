@@ -43,7 +43,7 @@ namespace DRADELIN.Base.Folders
             {
                 // The root group is found by its alias in table 17; FoldersFactory uses the same
                 // table.
-                Query qBaseFolders = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17).Condition(DbItemField.ALIAS, FOLDERS_BASEGROUP_ALIAS);
+                Query qBaseFolders = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17).Condition(DbItemField.Alias, FOLDERS_BASEGROUP_ALIAS);
                 qBaseFolders.Transaction = t;
                 FoldersBaseGroup = qBaseFolders.QueryGroup();
                 // On first run the root group does not exist yet and is created here within the

@@ -69,13 +69,13 @@ namespace DRADELIN.Base.PaymentCategories
                 {
                     //обновление заголовка в объектах
                     var commandIn = new SqlCommand($"update a2_tasks set {commandSqlTextBase}, profitType = {(int) ProfitTypes.Profit} " +
-                                                   $"where objectid_1 = {category.ItemID} and payDirection = {(int) MoneyDirection.Income}", (SqlConnection) transaction.Connection)
+                                                   $"where objectid_1 = {category.ItemID} and payDirection = {(int) MoneyDirection.In}", (SqlConnection) transaction.Connection)
                     { Transaction = (SqlTransaction) transaction };
                     commandIn.Parameters.AddWithValue("@categoryTitle", category.Title);
                     commandIn.ExecuteNonQuery();
 
                     var commandOut = new SqlCommand($"update a2_tasks set {commandSqlTextBase}, profitType = {(int) ProfitTypes.Expense} " +
-                                                    $"where objectid_1 = {category.ItemID} and payDirection = {(int) MoneyDirection.Expence}", (SqlConnection) transaction.Connection)
+                                                    $"where objectid_1 = {category.ItemID} and payDirection = {(int) MoneyDirection.Out}", (SqlConnection) transaction.Connection)
                     { Transaction = (SqlTransaction) transaction };
                     commandOut.Parameters.AddWithValue("@categoryTitle", category.Title);
                     commandOut.ExecuteNonQuery();
@@ -86,7 +86,7 @@ namespace DRADELIN.Base.PaymentCategories
                 {
                     //обновление заголовка в объектах
                     var command = new SqlCommand($"update a2_tasks set {commandSqlTextBase}, profitType = @profitType " +
-                                                 $"where objectid_1 = {category.ItemID} and (payDirection = {(int) MoneyDirection.Expence} or payDirection = {(int) MoneyDirection.Income})", (SqlConnection) transaction.Connection)
+                                                 $"where objectid_1 = {category.ItemID} and (payDirection = {(int) MoneyDirection.Out} or payDirection = {(int) MoneyDirection.In})", (SqlConnection) transaction.Connection)
                     { Transaction = (SqlTransaction) transaction };
                     command.Parameters.AddWithValue("@categoryTitle", category.Title);
                     var profitTypeToday = category.ProfitType;
@@ -101,7 +101,7 @@ namespace DRADELIN.Base.PaymentCategories
 
             //обновление заголовка в объектах
             var command2 = new SqlCommand($"update a2_tasks set {commandSqlTextBase}, profitType = {(int) ProfitTypes.None} " +
-                                          $"where objectid_1 = {category.ItemID} and payDirection <> {(int) MoneyDirection.Expence} and payDirection <> {(int) MoneyDirection.Income}", (SqlConnection) transaction.Connection)
+                                          $"where objectid_1 = {category.ItemID} and payDirection <> {(int) MoneyDirection.Out} and payDirection <> {(int) MoneyDirection.In}", (SqlConnection) transaction.Connection)
             { Transaction = (SqlTransaction) transaction };
             command2.Parameters.AddWithValue("@categoryTitle", category.Title);
             command2.ExecuteNonQuery();

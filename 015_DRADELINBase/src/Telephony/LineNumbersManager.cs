@@ -21,7 +21,7 @@ namespace DRADELIN.Base.Telephony
         {
             error = "";
             Aliases = new List<LineNumberAlias>();
-            _baseGroup = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17).Condition(DbItemField.ALIAS, _lineNumbersGroupAlias).QueryGroup();
+            _baseGroup = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17).Condition(DbItemField.Alias, _lineNumbersGroupAlias).QueryGroup();
             if (_baseGroup == null)
             {
                 // Creates the group at the root when it is missing; after a successful insert

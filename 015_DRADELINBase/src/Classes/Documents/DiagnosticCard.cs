@@ -66,7 +66,7 @@ namespace DRADELIN.Base.Classes.Documents
                         switch (fld.Code)
                         {
                             case "diagnosticCard_milleage":
-                                this.Milleage = Utils.CommonTools.GetInt(fld.Value);
+                                this.Milleage = Base.Utils.CommonTools.GetInt(fld.Value);
                                 break;
                         }
                     }

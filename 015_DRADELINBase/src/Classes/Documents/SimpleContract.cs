@@ -26,7 +26,7 @@ namespace DRADELIN.Base.Classes.Documents
             get
             {
                 // Договора не проверяецются
-                return ObjectWarningState.none;
+                return ObjectWarningState.Normal;
             }
         }
         //Признак что объект пустой

@@ -28,7 +28,7 @@ namespace DRADELIN.Base.Classes.Documents
 		/// <summary>
 		/// Expired documents are flagged as errors; documents without an end date never are.
 		/// </summary>
-		public override ObjectWarningState WarningState => IsExpired ? ObjectWarningState.Error : ObjectWarningState.Default;
+		public override ObjectWarningState WarningState => IsExpired ? ObjectWarningState.Danger : ObjectWarningState.Normal;
 
 		/// <summary>
 		/// Empty only when all four values are unset; any single value makes the document

@@ -18,9 +18,9 @@ namespace DRADELIN.Base.Classes.Documents
             {
                 // An invalid record, one without number or date, is flagged as an error.
                 if (!this.IsValid)
-                    return ObjectWarningState.error;
+                    return ObjectWarningState.Danger;
                 else
-                    return ObjectWarningState.none;
+                    return ObjectWarningState.Normal;
             }
         }
 
@@ -223,7 +223,7 @@ namespace DRADELIN.Base.Classes.Documents
                                 this._number = fld.Value;
                                 break;
                             case "rec_date":
-                                _recordDate = Utils.CommonTools.GetDate(fld.Value);
+                                _recordDate = Base.Utils.CommonTools.GetDate(fld.Value);
                                 break;
                             case "rec_title":
                                 this._documentTitle = fld.Value;

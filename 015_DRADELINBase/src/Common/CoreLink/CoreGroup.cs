@@ -384,7 +384,7 @@ namespace DRADELIN.Base.Common.CoreLink
             PropertyType pType = item.Properties[propertyId].Ptype;
             switch (pType)
             {
-                case PropertyType.String:
+                case PropertyType.StringProperty:
                     {
                         string oldValue = item.Properties[propertyId].StringValue;
                         if (!string.IsNullOrEmpty(oldValue))
@@ -396,7 +396,7 @@ namespace DRADELIN.Base.Common.CoreLink
                         }
                     }
                     break;
-                case PropertyType.Integer:
+                case PropertyType.IntegerProperty:
                     {
                         Int64 oldValue = (item.Properties[propertyId] as IntegerProperty).TypedValue;
                         if (oldValue > 0)
@@ -409,7 +409,7 @@ namespace DRADELIN.Base.Common.CoreLink
                         }
                     }
                     break;
-                case PropertyType.Double:
+                case PropertyType.DoubleProperty:
                     {
                         double oldValue = (item.Properties[propertyId] as DoubleProperty).TypedValue;
                         if (oldValue > 0.0)
@@ -419,7 +419,7 @@ namespace DRADELIN.Base.Common.CoreLink
                         }
                     }
                     break;
-                case PropertyType.DateTime:
+                case PropertyType.DateTimeProperty:
                     {
                         // For the DateTime type the property is read as DateProperty. If the
                         // property object is of another class, the cast gives null and reading

@@ -649,26 +649,26 @@ namespace DRADELIN.Base.Common.CoreLink
             // changed.
             switch (item.Properties[propertyId].Ptype)
             {
-                case PropertyType.Text:
+                case PropertyType.TextProperty:
                     string val = item.Properties[propertyId].StringValue;
                     // Text compares ignore case and surrounding spaces; a null newValue throws
                     // here.
                     if (!string.IsNullOrEmpty(val) && val.ToLower().Trim() != newValue.ToString().ToLower().Trim())
                         retVal = true;
                     break;
-                case PropertyType.Integer:
+                case PropertyType.IntegerProperty:
                     long intVal = (item.Properties[propertyId] as IntegerProperty).TypedValue;
                     // Convert.ToInt32 throws for new values outside the int range, even though the
                     // stored value is a long.
                     if (intVal > 0 && (intVal != Convert.ToInt32(newValue)))
                         retVal = true;
                     break;
-                case PropertyType.Double:
+                case PropertyType.DoubleProperty:
                     var dblVal = (item.Properties[propertyId] as DoubleProperty).TypedValue;
                     if (dblVal > 0 && (dblVal != Convert.ToDouble(newValue)))
                         retVal = true;
                     break;
-                case PropertyType.Date:
+                case PropertyType.DateProperty:
                     DateTime date = ((DateProperty)(item.Properties[propertyId] as DateProperty)).TypedValue;
                     // newValue must be a boxed DateTime, or the cast throws.
                     if (date > DateTime2.MinSystemDate && (date != (DateTime)newValue))

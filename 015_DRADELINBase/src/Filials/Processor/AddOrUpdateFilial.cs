@@ -49,7 +49,7 @@ namespace DRADELIN.Base.Filials.Processor
                 // Re-read with FULL loading inside the same transaction, so the Filial is built
                 // from the stored state of the new group.
                 filialGroup = new Tortalor.Aquilon2.Core.Group(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (Int32)Common.Catalogs.Catalog.Filials, filialGroup.ID);
-                filialGroup = filialGroup.Select(Tortalor.Aquilon2.Core.LoadingType.FULL, transaction) as Tortalor.Aquilon2.Core.Group;
+                filialGroup = filialGroup.Select(Tortalor.Aquilon2.Core.LoadingType.Full, transaction) as Tortalor.Aquilon2.Core.Group;
                 if (filialGroup == null)
                 {
                     throw new Exception("не удалось выбрать группу филиала");
@@ -62,7 +62,7 @@ namespace DRADELIN.Base.Filials.Processor
             else
             {
                 Tortalor.Aquilon2.Core.Group filialGroup = new Tortalor.Aquilon2.Core.Group(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (Int32)Common.Catalogs.Catalog.Filials, filialDto.ID);
-                filialGroup = filialGroup.Select(Tortalor.Aquilon2.Core.LoadingType.FULL, transaction) as Tortalor.Aquilon2.Core.Group;
+                filialGroup = filialGroup.Select(Tortalor.Aquilon2.Core.LoadingType.Full, transaction) as Tortalor.Aquilon2.Core.Group;
                 if (filialGroup == null)
                 {
                     throw new Exception("не удалось выбрать группу филиала");

@@ -86,7 +86,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
         /// </summary>
         public override ObjectWarningState WarningState
         {
-            get { return ObjectWarningState.None; }
+            get { return ObjectWarningState.Normal; }
         }
 
         /// <summary>

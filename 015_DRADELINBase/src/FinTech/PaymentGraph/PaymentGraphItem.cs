@@ -57,7 +57,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph {
 
         public override ObjectWarningState WarningState {
             get {
-                return ObjectWarningState.None;
+                return ObjectWarningState.Normal;
             }
         }
 

@@ -124,10 +124,10 @@ namespace DRADELIN.Base.Money.ClientBalance
 			_endDate = DateTime.Now;
 			_clientAllPayments = new PaymentItemsFactory().GetPaymentsForClient(_client.ID);
 			_clientAllCalculations = new CalculationItemsFactory().GetCalculationsForClient(_client.ID);
-			_clientAccountPayments = _clientAllPayments.Where(x => x.CategoryId == Config.PaysCategoryClientsDeposit).ToList();
+			_clientAccountPayments = _clientAllPayments.Where(x => x.CategoryId == PaymentCategories.Config.PaysCategoryClientsDeposit).ToList();
 			// Non-account payments tied to an operation are excluded here, because they appear as
 			// linked objects of that operation row.
-			var allNotAccountPayments = _clientAllPayments.Where(x => x.CategoryId != Config.PaysCategoryClientsDeposit && x.PaymentOperationId <= 0).ToList();
+			var allNotAccountPayments = _clientAllPayments.Where(x => x.CategoryId != PaymentCategories.Config.PaysCategoryClientsDeposit && x.PaymentOperationId <= 0).ToList();
 
 			// Account payments whose operation is not among the payment operations still need
 			// their own row, or their amount would never reach the account balance.
@@ -164,7 +164,7 @@ namespace DRADELIN.Base.Money.ClientBalance
 				if (AllRows[j].MoneyObject is PayTask) {
 					var payRaw = AllRows[j].MoneyObject as PayTask;
 
-					if (payRaw.CategoryId == Config.PaysCategoryClientsDeposit) {
+					if (payRaw.CategoryId == PaymentCategories.Config.PaysCategoryClientsDeposit) {
 						tmpBalance += Convert.ToDecimal(AllRows[j].MoneyObject.DirectionSum);
 					}
 				} else if (AllRows[j].MoneyObject is Operation) {
@@ -175,7 +175,7 @@ namespace DRADELIN.Base.Money.ClientBalance
 
 						// Payments outside balance-flow and both deposit categories reduce the
 						// amount due, e.g. linked 300 and 200 lower it by 500.
-						var virtualPaysTotalSum = Convert.ToDecimal(AllRows[j].LinkedObjects.Select(x => x as PayTask).Where(x => x.CategoryId != PaysStandartCategories.ClientBalanceFlow && x.CategoryId != Config.PaysCategoryClientsDeposit && x.CategoryId != PaysStandartCategories.DogovorDeposit).Sum(x => x.DirectionSum));
+						var virtualPaysTotalSum = Convert.ToDecimal(AllRows[j].LinkedObjects.Select(x => x as PayTask).Where(x => x.CategoryId != PaysStandartCategories.ClientBalanceFlow && x.CategoryId != PaymentCategories.Config.PaysCategoryClientsDeposit && x.CategoryId != PaysStandartCategories.DogovorDeposit).Sum(x => x.DirectionSum));
 						tmpPaymentToSum -= virtualPaysTotalSum;
 
 						var depositsTotalSum = Convert.ToDecimal(AllRows[j].LinkedObjects.Select(x => x as PayTask).Where(x => x.CategoryId == PaysStandartCategories.DogovorDeposit && x.Direction == MoneyDirection.In).Sum(x => x.Sum));
@@ -192,7 +192,7 @@ namespace DRADELIN.Base.Money.ClientBalance
 						var depositWriteSum = Convert.ToDecimal(AllRows[j].LinkedObjects.Select(x => x as PayTask).Where(x => x.CategoryId == PaysStandartCategories.DogovorDeposit && x.Direction == MoneyDirection.Out).Sum(x => x.Sum));
 						tmpDepositBalance -= depositWriteSum;
 
-						tmpBalance += Convert.ToDecimal(AllRows[j].LinkedObjects.Select(x => x as PayTask).Where(x => x.CategoryId == Config.PaysCategoryClientsDeposit).Sum(x => x.DirectionSum));
+						tmpBalance += Convert.ToDecimal(AllRows[j].LinkedObjects.Select(x => x as PayTask).Where(x => x.CategoryId == PaymentCategories.Config.PaysCategoryClientsDeposit).Sum(x => x.DirectionSum));
 
 						foreach (var flObjPay in AllRows[j].LinkedObjects.Select(x => x as PayTask).Where(x => x.CategoryId == PaysStandartCategories.ClientBalanceFlow).ToList()) {
 							if (flObjPay.DirectionSum < 0) {

@@ -155,7 +155,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients
                 Title = "E-mail",
                 Value =
                     (30000 > (int)dataAccessLevel
-                        ? Utils.CommonTools.MaskMail(item.Email)
+                        ? Base.Utils.CommonTools.MaskMail(item.Email)
                         : item.Email),
                 SystemColor = DataValueTypes.Default
             };

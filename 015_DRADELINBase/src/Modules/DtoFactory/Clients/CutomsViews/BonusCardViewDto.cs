@@ -63,7 +63,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients.CutomsViews
 
                 // The starting balance is formatted as a sum. It is filled even when the value is
                 // zero, unlike the percent fields.
-                this.BeginBonusSumField.CurrentValue = Utils.CommonTools.FormatSumm(bonusCard.BonusValue);
+                this.BeginBonusSumField.CurrentValue = Base.Utils.CommonTools.FormatSumm(bonusCard.BonusValue);
                 this.CardTypeName = bonusCard.CardTypeName;
             }
         }

@@ -18,7 +18,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0.Dto
 		public double Sum { get; set; }
 
 		[JsonProperty("Direction")]
-		public MoneyDirection Direction { get; set; } = MoneyDirection.None;  //состаявляющая суммы: прямой платеж/доп начисление/скидка
+		public MoneyDirection Direction { get; set; } = MoneyDirection.Undefined;  //состаявляющая суммы: прямой платеж/доп начисление/скидка
 		
 		public long CategoryId { get; set; }        //ид категории ПДС
 

@@ -17,7 +17,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0.Dto
 		public double Sum { get; set; }
 
 		[JsonProperty("Direction")]
-		public MoneyDirection Direction { get; set; } = MoneyDirection.None;  //состаявляющая суммы: прямой платеж/доп начисление/скидка
+		public MoneyDirection Direction { get; set; } = MoneyDirection.Undefined;  //состаявляющая суммы: прямой платеж/доп начисление/скидка
 
 		public decimal Amount { get; set; }         //количество
 
