@@ -36,22 +36,22 @@ namespace DRADELIN.Base.Security
                     switch (field.Value)
                     {
                         case "В процессе проверки":
-                            return FieldGroupStates.InProgress;
+                            return FieldGroupStates.EditValues;
                         case "Одобрено":
-                            return FieldGroupStates.Approved;
+                            return FieldGroupStates.EditSuccess;
                         case "Отклонено":
-                            return FieldGroupStates.Canceled;
+                            return FieldGroupStates.EditFail;
                         case "Запрос дополнительных данных":
-                            return FieldGroupStates.RequestSomeData;
+                            return FieldGroupStates.NeedAddInfo;
                         case "Неизвестно":
-                            return FieldGroupStates.Undefined;
+                            return FieldGroupStates.New;
                         case "":
-                            return FieldGroupStates.Undefined;
+                            return FieldGroupStates.New;
                         case null:
-                            return FieldGroupStates.Undefined;
+                            return FieldGroupStates.New;
                         // Any other legacy text counts as Approved, not as Undefined.
                         default:
-                            return FieldGroupStates.Approved;
+                            return FieldGroupStates.EditSuccess;
                     }
                 }
 
@@ -65,22 +65,22 @@ namespace DRADELIN.Base.Security
                         switch (oldVal.LeftBorder)
                         {
                             case 0:
-                                return FieldGroupStates.Undefined;
+                                return FieldGroupStates.New;
                             case 1:
-                                return FieldGroupStates.InProgress;
+                                return FieldGroupStates.EditValues;
                             case 2:
-                                return FieldGroupStates.Canceled;
+                                return FieldGroupStates.EditFail;
                             case 3:
-                                return FieldGroupStates.RequestSomeData;
+                                return FieldGroupStates.NeedAddInfo;
                             case 4:
-                                return FieldGroupStates.Approved;
+                                return FieldGroupStates.EditSuccess;
                             default:
-                                return FieldGroupStates.Approved;
+                                return FieldGroupStates.EditSuccess;
                         }
                     }
                 }
             }
-            return FieldGroupStates.Undefined;
+            return FieldGroupStates.New;
         }
     }
 }

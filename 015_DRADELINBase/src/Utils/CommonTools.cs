@@ -163,7 +163,7 @@ namespace DRADELIN.Base.Utils
         /// shorter. Example: 5 items with count 2 give [2,2,1]. Null or empty input gives an empty
         /// list. A count of zero or less never resets, so everything lands in one chunk.
         /// </summary>
-        public static List<List<long>> SplitArray(List<long> values, int count)
+        public static List<List<long>> SplitArray(this List<long> values, int count)
         {
             var result = new List<List<long>>();
             if (values == null)
@@ -189,7 +189,7 @@ namespace DRADELIN.Base.Utils
         /// <summary>
         /// Generic form of the same chunking, with the same rules.
         /// </summary>
-        public static List<List<T>> SplitArray<T>(List<T> values, int count)
+        public static List<List<T>> SplitArray<T>(this List<T> values, int count)
         {
             var result = new List<List<T>>();
             if (values == null)
@@ -216,7 +216,7 @@ namespace DRADELIN.Base.Utils
         /// <summary>
         /// Same chunking for strings.
         /// </summary>
-        public static List<List<string>> SplitArray(List<string> values, int count)
+        public static List<List<string>> SplitArray(this List<string> values, int count)
         {
             var result = new List<List<string>>();
 
@@ -459,7 +459,7 @@ namespace DRADELIN.Base.Utils
         /// Uses the Days, Hours and Minutes components of the interval, not its totals, all as
         /// absolute values. A negative interval therefore reads the same as a positive one.
         /// </summary>
-        public static string GetTimeIntervalString(TimeSpan interval, bool withMinutes = false, bool shortTitleFormat = false, bool compressShortTitle = false)
+        public static string GetTimeIntervalString(this TimeSpan interval, bool withMinutes = false, bool shortTitleFormat = false, bool compressShortTitle = false)
         {
             string result = "";
             string minString = "";
@@ -724,7 +724,7 @@ namespace DRADELIN.Base.Utils
         /// Placeholder values from Config and empty text are returned unmasked. Other values keep 2
         /// leading and 5 trailing characters.
         /// </summary>
-        public static string MaskMail(string mail)
+        public static string MaskMail(this string mail)
         {
             string result = mail;
             if (result != Config.NoMailValue && !string.IsNullOrEmpty(result) && Config.EmptyDefaultString != result)
@@ -1044,7 +1044,7 @@ namespace DRADELIN.Base.Utils
             return GetDaysCountString(Convert.ToInt32(count), shortTitleFormat);
         }
 
-        public static string FirstCharToUpper(string input)
+        public static string FirstCharToUpper(this string input)
         {
             string result = "";
             if (!string.IsNullOrEmpty(input))
@@ -1505,7 +1505,7 @@ namespace DRADELIN.Base.Utils
         /// </summary>
         /// <param name="value"></param>
         /// <returns></returns>
-        public static DateTime GetDate(string value, bool needTime = false, string format = "")
+        public static DateTime GetDate(this string value, bool needTime = false, string format = "")
         {
             DateTime result = OBBELOR.Libs.DateTime2.MinSystemDate;
             if (!string.IsNullOrEmpty(value))
@@ -1558,7 +1558,7 @@ namespace DRADELIN.Base.Utils
         /// </summary>
         /// <param name="value">строка</param>
         /// <returns></returns>
-        public static double GetDouble(string value)
+        public static double GetDouble(this string value)
         {
             var result = double.MinValue;
             if (!string.IsNullOrEmpty(value))
@@ -1582,7 +1582,7 @@ namespace DRADELIN.Base.Utils
             return result;
         }
 
-        public static double GetDouble(string value, double errorValue)
+        public static double GetDouble(this string value, double errorValue)
         {
             double val = GetDouble(value);
             // Works as an equality test against the sentinel, since no other double lies within
@@ -1597,7 +1597,7 @@ namespace DRADELIN.Base.Utils
         /// <summary>
         /// Same rules as GetDouble, with decimal.MinValue as the failure sentinel.
         /// </summary>
-        public static decimal GetDecimal(string value)
+        public static decimal GetDecimal(this string value)
         {
             var result = decimal.MinValue;
             if (!string.IsNullOrEmpty(value))
@@ -1621,7 +1621,7 @@ namespace DRADELIN.Base.Utils
             return result;
         }
 
-        public static decimal GetDecimal(string value, decimal errorValue)
+        public static decimal GetDecimal(this string value, decimal errorValue)
         {
             var val = GetDecimal(value);
             if (val == decimal.MinValue)
@@ -1664,7 +1664,7 @@ namespace DRADELIN.Base.Utils
         /// at 3% (37.035) may be stored just below the midpoint and give 37.03. The decimal
         /// overloads give 37.04.
         /// </summary>
-        public static double GetFloatPercentSumm(double value, double percent)
+        public static double GetFloatPercentSumm(this double value, double percent)
         {
             double result = 0;
             if (percent > 0)
@@ -1675,7 +1675,7 @@ namespace DRADELIN.Base.Utils
             return result;
         }
 
-        public static decimal GetFloatPercentSumm(decimal value, decimal percent)
+        public static decimal GetFloatPercentSumm(this decimal value, decimal percent)
         {
             decimal result = 0;
             if (percent > 0)
@@ -1972,7 +1972,7 @@ namespace DRADELIN.Base.Utils
         /// <param name="utc"></param>
         /// <param name="returnIfUtcNull"></param>
         /// <returns></returns>
-        public static string FormatNowWithUtcOffset(long utc = -100, string returnIfUtcNull = "")
+        public static string FormatNowWithUtcOffset(this long utc, string returnIfUtcNull = "")
         {
             if (utc == -100)
             {

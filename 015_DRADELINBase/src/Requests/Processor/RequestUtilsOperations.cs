@@ -6,6 +6,7 @@ using Tortalor.Aquilon2.Core;
 using Tortalor.Aquilon2.Core.Cache;
 using LANBEREX.Fields;
 using DRADELIN.Base.Common.BaseObjects;
+using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Event;
 using DRADELIN.Base.Events;
 using DRADELIN.Base.Modules.DtoFactory;

@@ -39,9 +39,10 @@ namespace DRADELIN.Base.Services.VehicleFinesServices.Shtrafovnet.Dto
         /// <summary> "paid", "partpaid" or "nopaid" </summary>
         public string PaidStatusString { get; set; } = "";
 
-        public bool IsDiscount { get; set; }
+        public bool? IsDiscount { get; set; }
 
-        public long? DiscountSize { get; set; }
+        /// <summary> Discount in percent </summary>
+        public double? DiscountSize { get; set; }
 
         public bool? IsExpired { get; set; }
 
