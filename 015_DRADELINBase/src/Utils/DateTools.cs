@@ -62,14 +62,19 @@ namespace DRADELIN.Base.Utils
             return DateTime.IsLeapYear(date.Year) ? 366 : 365;
         }
 
-        public static DateTime GetFirstDayOfMonth(DateTime date)
+        public static DateTime GetFirstDayOfMonth(this DateTime date)
         {
             return new DateTime(date.Year, date.Month, 1);
         }
 
-        public static DateTime GetLastDayOfMonth(DateTime date)
+        public static DateTime GetLastDayOfMonth(this DateTime date)
         {
             return new DateTime(date.Year, date.Month, DateTime.DaysInMonth(date.Year, date.Month));
+        }
+
+        public static int GetCountDaysInMonth(this DateTime date)
+        {
+            return DateTime.DaysInMonth(date.Year, date.Month);
         }
 
         /// <summary>
