@@ -51,7 +51,7 @@ namespace DRADELIN.Base.AddServices
         public static AddServiceInfo GetAddService(long id, System.Data.IDbTransaction t)
         {
             var service = new Item(BaseInfo.ConfigSettings.DefaultLanguage, 17L, id);
-            service.Select(LoadingType.OnlyItemTable, t);
+            service.Select(LoadingType.None, t);
             return new AddServiceInfo(service);
         }
 
@@ -85,7 +85,7 @@ namespace DRADELIN.Base.AddServices
                     else
                     {
                         // Reloads after insert so the group's ID and fields match the stored row.
-                        AddServicesBaseGroup.Select(LoadingType.OnlyItemTable, t);
+                        AddServicesBaseGroup.Select(LoadingType.None, t);
                     }
                 }
                 if (AddServicesBaseGroup == null) throw new Exception("отсутвует корневая группа дополнительных услуг");

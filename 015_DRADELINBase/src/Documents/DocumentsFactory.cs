@@ -3582,7 +3582,7 @@ namespace DRADELIN.Base.Documents
 
             // The collateral kind goes in front of the name as its numeric value. For example,
             // collateral value 2 with "zalog.docx" gives "2_zalog.docx".
-            if (collateralType != Collaterals.CollateralTypes.Unknown && result != "")
+            if (collateralType != Collaterals.CollateralTypes.None && result != "")
             {
                 result = ((int)collateralType).ToString() + "_" + result;
             }
@@ -3664,7 +3664,7 @@ namespace DRADELIN.Base.Documents
                 string prefix = "";
                 // With Unknown collateral the key has no collateral part, for example
                 // "docTypeCurrentVersion_30000".
-                if (collateralType != Collaterals.CollateralTypes.Unknown)
+                if (collateralType != Collaterals.CollateralTypes.None)
                 {
                     prefix = postfix + docType + "_" + (int)collateralType + "";
                 }
@@ -3749,7 +3749,7 @@ namespace DRADELIN.Base.Documents
 
             string versionStr = "";
             // Only collateral values above Unknown get a collateral part in the key.
-            if (collateralType > Collaterals.CollateralTypes.Unknown)
+            if (collateralType > Collaterals.CollateralTypes.None)
             {
                 versionStr = DbInfo.GetValue("AZ",
                     prefix + docType + "_" + (int)collateralType + postfix, transaction);

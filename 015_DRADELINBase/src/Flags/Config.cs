@@ -71,7 +71,7 @@ namespace DRADELIN.Base.Flags
                         if (FlagsBaseGroup.InsertIdentity(t) == null)
                             FlagsBaseGroup = null;
                         else
-                            FlagsBaseGroup.Select(LoadingType.DEEP, t);
+                            FlagsBaseGroup.Select(LoadingType.Full, t);
                     }
                     if (FlagsBaseGroup != null)
                     {

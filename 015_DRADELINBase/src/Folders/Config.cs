@@ -59,7 +59,7 @@ namespace DRADELIN.Base.Folders
                     if (FoldersBaseGroup.InsertIdentity(t) == null)
                         FoldersBaseGroup = null;
                     else
-                        FoldersBaseGroup.Select(LoadingType.DEEP, t);
+                        FoldersBaseGroup.Select(LoadingType.Full, t);
                 }
                 if (FoldersBaseGroup != null)
                 {

@@ -48,7 +48,7 @@ namespace DRADELIN.Base.Common.CoreLink
                 BaseInfo.ConfigSettings.DefaultLanguage,
                 catalogId,
                 itemId);
-            _item.Select(LoadingType.LoadAllPropertyValues);
+            _item.Select(LoadingType.AllProperties);
         }
 
         [JsonIgnore]
@@ -218,7 +218,7 @@ namespace DRADELIN.Base.Common.CoreLink
         {
             // Looks the item up by its database id; the query runs in the given transaction, or
             // without one when tran is null.
-            var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, catalogId).Condition(DbItemField.DbId, itemId); //ид объекта
+            var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, catalogId).Condition(DbItemField.ID, itemId); //ид объекта
             query.Transaction = tran;
             return query.QueryItem();
         }
@@ -232,7 +232,7 @@ namespace DRADELIN.Base.Common.CoreLink
 
             // Reloads the copy with all property values so that it is as complete as an item from
             // the loading constructor.
-            return (Item)copyItem.Select(LoadingType.LoadAllPropertyValues, transaction);
+            return (Item)copyItem.Select(LoadingType.AllProperties, transaction);
         }
 
         public static Item AddCoreItem(long catalogId, long groupId,
@@ -250,7 +250,7 @@ namespace DRADELIN.Base.Common.CoreLink
 
                 if (ret != null)
                 {
-                    ret.Select(LoadingType.LoadAllPropertyValues, t);
+                    ret.Select(LoadingType.AllProperties, t);
                 }
                 else
                 {
@@ -330,7 +330,7 @@ namespace DRADELIN.Base.Common.CoreLink
                 case DbItemField.MetaDescription: return "MetaDescription_1";
                 case DbItemField.MetaTitle: return "MetaTitle_1";
                 case DbItemField.GroupId: return "GroupId";
-                case DbItemField.DbId: return "Id";
+                case DbItemField.ID: return "Id";
                 case DbItemField.IsSystem: return "IsSystem";
                 case DbItemField.OwnerId: return "OwnerId";
                 case DbItemField.LastModification: return "LastModification";
