@@ -19,7 +19,6 @@ namespace DRADELIN.Base.AccountsReceivable
     using Images.Utils;
     using Newtonsoft.Json;
     using Notifications;
-    using RealEstates;
     using BusinessTasks;
     using Security;
     using Users;

@@ -4,11 +4,8 @@ using System.Data;
 using Tortalor.Aquilon2.Core;
 using System.Linq;
 using DRADELIN.Base.Auto;
-using DRADELIN.Base.Cars.Factory;
-using DRADELIN.Base.Cars.Works;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Modules.DtoFactory;
-using DRADELIN.Base.Modules.Staff;
 using DRADELIN.Base.Utils;
 
 namespace DRADELIN.Base.Acts

@@ -6,9 +6,6 @@ using Tortalor.Aquilon2.Core;
 using OBBELOR.Libs.Services.Tasks;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.UI;
-using DRADELIN.Base.UI2;
-using DRADELIN.Base.Introspection;
 using DRADELIN.Base.Utils;
 
 namespace DRADELIN.Base.Auto

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using OBBELOR.Libs;
 using Tortalor.Aquilon2.Core;
-using KORM.Attributes;
 using Newtonsoft.Json;
 using DRADELIN.Base.BusinessTasks.View;
 using DRADELIN.Base.Common.BaseObjects;

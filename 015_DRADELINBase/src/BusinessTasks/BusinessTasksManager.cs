@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Contacts;
-using DRADELIN.Base.Contacts.Tasks;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using System.Threading;
 using DRADELIN.Base.Common.Utils.Workers;

@@ -11,7 +11,6 @@ using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.OldTasks;
-using DRADELIN.Base.Common.Repository.Bases;
 using DRADELIN.Base.Common.Utils.Enumerable;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Contacts;

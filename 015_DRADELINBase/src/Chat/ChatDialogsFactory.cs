@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Tortalor.Aquilon2.Common;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Integration;
 using DRADELIN.Base.Integration.Wazzup24.Classes;

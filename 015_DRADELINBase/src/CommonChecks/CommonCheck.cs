@@ -17,7 +17,6 @@ using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Nbki;
 using DRADELIN.Base.Okb;
 using DRADELIN.Base.Scorista;
-using DRADELIN.Base.Services.AutoRu.Models;
 using DRADELIN.Base.Users;
 
 using DRADELIN.Parser.Shared;

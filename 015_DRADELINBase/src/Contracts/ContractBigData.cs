@@ -11,7 +11,6 @@ using DRADELIN.Base.Common.OldTasks;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.Common.ObjectLinks;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Utils;
 

@@ -1,8 +1,6 @@
-using A2.CommonVisualElements.Catalog;
 using DRADELIN.Base.Money;
 using OBBELOR.Libs;
 using Newtonsoft.Json;
-using OBBELOR.Libs.Spreadsheets;
 using Tortalor.Aquilon2.Core;
 using Core = DRADELIN.Base.Dogovors.Core;
 
@@ -10,19 +8,8 @@ using DRADELIN.Base.Classes;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common;
 using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.Common.Localization;
 using DRADELIN.Base.Common.Utils;
-using DRADELIN.Base.Common.Utils.CsvExport;
 using DRADELIN.Base.Common.Utils.FrameworkExtensions;
-using DRADELIN.Base.Common.Utils.Localization;
-using DRADELIN.Base.Common.Utils.Object;
-using DRADELIN.Base.Common.Utils.Spreadsheets;
-using DRADELIN.Base.Dogovors.Contract.SignModal;
-using DRADELIN.Base.FilialServices;
-using DRADELIN.Base.Join;
-using DRADELIN.Base.Language;
-using DRADELIN.Base.Map;
-using DRADELIN.Base.Map.Graphics;
 using DRADELIN.Base.Payments;
 
 namespace DRADELIN.Base.Contracts

@@ -4,29 +4,23 @@ using System.Linq;
 using System.Data;
 using Tortalor.Aquilon2.Core;
 using static Tortalor.Aquilon2.Core.BaseInfo;
-using OBBELOR.Libs.ConfigFiles.AppSettings;
 using static OBBELOR.Libs.DateTime2;
 using OBBELOR.Libs;
 using OBBELOR.Libs.DB;
 using OBBELOR.Libs.Text;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Companies;
-using DRADELIN.Base.Contracts.Config;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Filials;
-using DRADELIN.Base.Fields;
-using DRADELIN.Base.Fields.Spec;
 using DRADELIN.Base.Integration;
 using DRADELIN.Base.UserLogs;
 using DRADELIN.Base.Security;
 using DRADELIN.Base.Contracts;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Dictionaries;
-using DRADELIN.Base.Finances.Config;
 using DRADELIN.Base.WebHelpers;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc;
 using DRADELIN.Base.UtilsContainer;
-using OBBELOR.Libs.ConfigFiles.Config;
 
 namespace DRADELIN.Base.Contracts
 {

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.QueryConditions;
 using DRADELIN.Base.Common;
 using DRADELIN.Base.Common.CoreLink;
 

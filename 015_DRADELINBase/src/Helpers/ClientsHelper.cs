@@ -9,23 +9,12 @@ using System.Net.Http;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.Common.Utils.Csv;
 using DRADELIN.Base.Common.Utils.Exceptions;
-using DRADELIN.Base.Common.Utils.SqlHelpers;
-using DRADELIN.Base.Dictionary;
-using DRADELIN.Base.FeatureToggles;
-using DRADELIN.Base.Logging;
 using DRADELIN.Base.Model;
-using DRADELIN.Base.Model.CarWashServices;
 using DRADELIN.Base.Model.Clients;
-using DRADELIN.Base.Model.Numbering;
-using DRADELIN.Base.Model.Routing;
 using DRADELIN.Base.Strategy;
-using DRADELIN.Base.Strategy.BusinessObjectItemsFunc;
 using DRADELIN.Base.WPF.Utils;
-using DRADELIN.ParserShared;
 using DRADELIN.Services;
-using DRADELIN.Services.PackageInfo;
 
 namespace DRADELIN.Base.Helpers
 {

@@ -1,4 +1,3 @@
-using S22.Imap;
 using System;
 using System.Net.Security;
 

@@ -3,7 +3,6 @@ using System;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Integration;
 using DRADELIN.Base.Requests;
-using DRADELIN.Image;
 using static DRADELIN.Base.Log.LogFactory;
 
 namespace DRADELIN.Base.Integration

@@ -2,7 +2,6 @@ using System;
 using System.Net;
 using OBBELOR.Libs;
 using OBBELOR.Libs.SimpleHttp;
-using DRADELIN.Base.Admin;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Requests;
 using DRADELIN.Base.UserLogs;

@@ -2,16 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using OBBELOR.Libs;
-using DRADELIN.Attributes;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Logger;
 using DRADELIN.Base.Requests;
-using DRADELIN.Base.Requests.Accessory;
 using DRADELIN.Base.Requests.View;
-using DRADELIN.Base.Services.Enums;
-using DRADELIN.Common.Attributes;
 using DRADELIN.Services.SmartAnalytics;
-using DRADELIN.Services.SmartAnalytics.Responses;
 
 namespace DRADELIN.Base.Integration
 {

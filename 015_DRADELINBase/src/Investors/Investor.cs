@@ -1,18 +1,13 @@
 namespace DRADELIN.Base.Investors
 {
     using OBBELOR.Libs;
-    using OBBELOR.Libs.Currency;
     using OBBELOR.Libs.Services.Tasks;
     using OBBELOR.Libs.Text;
     using Tortalor.Aquilon2.Core;
     using static Tortalor.Aquilon2.Core.BaseInfo;
     using Tortalor.Aquilon2.Core.BaseInfo.Config;
     using Tortalor.KORM;
-    using Tortalor.KORM.Expressions;
     using LANBEREX.Fields;
-    using LANBEREX.Fields.Search;
-    using BD.Library;
-    using Bd30.Merlin;
     using Microsoft.VisualBasic;
     using Newtonsoft.Json.Linq;
     using System;
@@ -31,21 +26,12 @@ namespace DRADELIN.Base.Investors
     using DRADELIN.Base.Common.Utils.Exceptions;
     using DRADELIN.Base.Companies;
     using DRADELIN.Base.Contracts;
-    using DRADELIN.Base.Contracts.Exceptions;
     using DRADELIN.Base.Dogovors;
-    using DRADELIN.Base.DogovorsNS;
-    using DRADELIN.Base.Employees;
     using DRADELIN.Base.Filials;
     using DRADELIN.Base.Money;
     using DRADELIN.Base.Operations;
     using DRADELIN.Base.Payments;
-    using DRADELIN.Base.PaymentViews;
-    using DRADELIN.Base.PayPlanner;
-    using DRADELIN.Base.PrimaryDocuments;
-    using DRADELIN.Base.ProductsCodex;
-    using DRADELIN.Base.Proto;
     using DRADELIN.Base.Sources;
-    using DRADELIN.Base.States;
     using DRADELIN.Base.Users;
     using DRADELIN.Base.Utils;
     using DRADELIN.Logging;

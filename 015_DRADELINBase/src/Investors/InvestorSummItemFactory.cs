@@ -7,7 +7,6 @@ using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Dogovors;
 using Tortalor.Aquilon2.Core;
 using static Tortalor.Aquilon2.Core.BaseInfo;
-using Tortalor.Aquilon2.Core.Extentions;
 
 namespace DRADELIN.Base.Investors
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Text;
-using Tortalor.Aquilon2.Core.MyTasks;
 using System.Data;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Common.OldTasks;

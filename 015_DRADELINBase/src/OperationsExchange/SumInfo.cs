@@ -1,30 +1,12 @@
 using System.Linq;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.CustomFields;
-using Tortalor.Aquilon2.Core.Fields;
-using Tortalor.Aquilon2.Core.MyTasks;
-using Tortalor.Aquilon2.Core.OldTasks;
-using Tortalor.Aquilon2.Core.OldTasks.Exceptions;
 using ItemsFilters = Tortalor.Aquilon2.Core.OldTasks.ItemsFilters;
-using DRADELIN.Base.ARPOperations;
-using Tortalor.Aquilon2.Collections;
-using DRADELIN.Base.BankAccounts;
 using DRADELIN.Base.Classes;
-using DRADELIN.Base.Finances;
-using DRADELIN.Base.Processes;
 using DRADELIN.Base.Sources;
 using DRADELIN.Base.Common;
 using Newtonsoft.Json;
-using DRADELIN.Base.Company;
-using DRADELIN.Base.CustomFields;
-using DRADELIN.Base.Classes.AddressSearch;
 using DRADELIN.Base.Modules;
-using DRADELIN.Base.Finmonitoring;
 using DRADELIN.Services.Nbki.DataModel.SimpleModel;
-using DRADELIN.Services.Nbki.Requests;
-using DRADELIN.Services.Nbki.Responses;
-using DRADELIN.Services.Nbki.ResponseTypes;
-using XL.Chbs.DataModels.ResponseXmlMapping;
 
 namespace DRADELIN.Base.OperationsExchange
 {

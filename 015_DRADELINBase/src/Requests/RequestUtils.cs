@@ -7,7 +7,6 @@ using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Events;
 using DRADELIN.Base.Integration;
-using DRADELIN.Base.Modules.Configs.UCollections;
 using DRADELIN.Base.Requests.View;
 using DRADELIN.Base.UserLogs;
 using BaseObjects = DRADELIN.Base.Common.BaseObjects;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Newtonsoft.Json;
 
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Common.Managment;
 using DRADELIN.Base.Common.Utils;
 using DRADELIN.Base.Common.Utils.Exceptions;
 

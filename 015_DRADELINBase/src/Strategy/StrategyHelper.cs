@@ -4,7 +4,6 @@ namespace DRADELIN.Base.Strategy
     using System.Collections.Generic;
     using System.Data;
     using System.Linq;
-    using Aquilon2.Core;
     using Tortalor.Aquilon2.Core;
     using LANBEREX.Fields;
     using DRADELIN.Base.Analytics;

@@ -5,7 +5,6 @@ using System.Globalization;
 using System.Threading;
 using System.Threading.Tasks;
 using OBBELOR.Libs;
-using OBBELOR.UnifiedLogging;
 using JetBrains.Annotations;
 using Newtonsoft.Json;
 using DRADELIN.Base.Auto;
@@ -19,7 +18,6 @@ using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Events;
-using DRADELIN.Base.Services.Geolink;
 using DRADELIN.Services.TpsEventsCommon;
 
 namespace DRADELIN.Base.TpsEvents

@@ -1,13 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Telegram.Bot;
-using Telegram.Bot.Args;
-using Telegram.Bot.Types;
-using Telegram.Bot.Types.Enums;
 using System.Threading;
 using System.Threading.Tasks;
-using Telegram.Bot.Types.ReplyMarkups;
 using DRADELIN.Base.Bots.Telegram.Common;
 using DRADELIN.Base.UserLogs;
 

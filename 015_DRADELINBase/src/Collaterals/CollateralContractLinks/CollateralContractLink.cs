@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Text;
 using System.Text.RegularExpressions;
-using DRADELIN.Base.Client;
 using DRADELIN.Base.Collaterals.Common;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Common.OldTasks;

@@ -1,15 +1,10 @@
 using System;
 using Tortalor.Aquilon2.Core;
-using A2.Common2;
-using A2.DesignPatterns2;
-using DRADELIN.Localization.Common2;
-using DRADELIN.Security;
 using S2Layout = LANBEREX.Fields.S2BDLayout;
 using OBBELOR.Libs;
 using System.Linq;
 using System.Data.SqlClient;
 using System.Data;
-using A2.Query;
 namespace DRADELIN.Base.Common.CoreLink
 {
     public class CoreGroup

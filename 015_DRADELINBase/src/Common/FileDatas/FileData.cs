@@ -5,7 +5,6 @@ using DRADELIN.Base.Common.DocumentBlobs;
 using DRADELIN.Base.Common.MyTasks;
 using OBBELOR.Libs;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.DataContracts.Common;
 using DRADELIN.Base.WPF.Utils.Annotations;
 using Newtonsoft.Json;
 using DRADELIN.Base.Common.OldTasks;

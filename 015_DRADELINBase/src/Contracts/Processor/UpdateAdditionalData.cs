@@ -4,7 +4,6 @@ using System.Data;
 using Tortalor.KORM;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Contracts;
-using DRADELIN.Base.Contracts.Factory;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Users;
 using DRADELIN.Base.Utils;

@@ -11,7 +11,6 @@ using DRADELIN.Base.Operations;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Dogovors;
 
-using DRADELIN.Base.Finances.Payments;
 using DRADELIN.Base.FinTech.PDN;
 
 namespace DRADELIN.Base.FinTech.PaymentGraph

@@ -2,13 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Web;
-using Tortalor.Aquilon2.Classes;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.Enums;
 using DRADELIN.Base.Requests;
 using DRADELIN.Base.Requests.RequestStateLog;
 using DRADELIN.Base.Utils;
-using DRADELIN.Base.Utils.SpecificBase;
 
 namespace DRADELIN.Base.Integration.Alitics
 {

@@ -8,7 +8,6 @@ using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Metrics.Common;
 using DRADELIN.Base.Metrics.Contracts;
-using DRADELIN.Base.Metrics.Dal;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using DRADELIN.Base.Users;
 

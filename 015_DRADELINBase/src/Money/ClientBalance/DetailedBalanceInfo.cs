@@ -12,8 +12,6 @@ using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Operations;
 using DRADELIN.Base.PaymentCategories;
 using DRADELIN.Base.Payments;
-using DRADELIN.BaseUtils;
-using DRADELIN.Register;
 
 namespace DRADELIN.Base.Money.ClientBalance
 {

@@ -1,7 +1,6 @@
 using System;
 using Tortalor.Aquilon2.Core;
 using System.Data;
-using Tortalor.Aquilon2.Core.Const;
 using DRADELIN.Base.Payments;
 using DRADELIN.Base.Sources;
 using DRADELIN.Base.Common;

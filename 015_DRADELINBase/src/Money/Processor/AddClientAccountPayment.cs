@@ -14,7 +14,6 @@ using DRADELIN.Base.PaymentCategories;
 using DRADELIN.Base.Payments;
 using DRADELIN.Base.Security;
 using DRADELIN.Base.Sources;
-using DRADELIN.Base.Staffs;
 using DRADELIN.Base.Utils;
 using DRADELIN.Validator.Validation;
 using DRADELIN.Base.Validation;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using A2.Franky.Libs.Models;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Companies;
 using static DRADELIN.Base.Companies.Config;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using OBBELOR.Libs;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.Cache;
 using LANBEREX.Fields;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.Utils.Json;
-using DRADELIN.Base.Event;
 using DRADELIN.Base.Events;
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Base.Modules.DtoFactory.Classes.JsonCollection;
@@ -16,11 +14,9 @@ using DRADELIN.Base.Utils;
 using DRADELIN.Base.Validation;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Requests;
-using DRADELIN.DB;
 using DRADELIN.Phone;
 using DRADELIN.Validator;
 using DRADELIN.Validator.Validation;
-using DRADELIN.Web.Extensions;
 using Field = LANBEREX.Fields.Field;
 
 namespace DRADELIN.Base.Requests.Processor

@@ -1,37 +1,23 @@
 using System;
 using System.Linq;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Core;
-using Tortalor.Web.Helpers;
 using OBBELOR.Libs;
 using System.Web;
-using DRADELIN.Base.BaseObjects.Settings;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Common.Placings;
-using DRADELIN.Base.DataView.DataParserService.MiddleResponses;
 using DRADELIN.Base.Events;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Requests;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Dogovors;
-using DRADELIN.Base.Domain.Log.Events;
 using DRADELIN.Base.Filials;
-using DRADELIN.Base.Logging;
-using DRADELIN.Base.Modules.Configs.Crms;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Payments;
-using DRADELIN.Base.Paytypes;
 using DRADELIN.Base.Requests;
 using DRADELIN.Base.Smses.Templates;
-using DRADELIN.Base.Validation.Exceptions;
 using IDbTransaction = System.Data.IDbTransaction;
-using DRADELIN.Base.Modules.Configs.Data;
 using DRADELIN.Base.Security;
-using XL.ParserShared.Entities;
-using DRADELIN.Base.Modules.Configs.Sale;
 using DRADELIN.Base.Users;
 using DRADELIN.Base.WebHelpers;
-using DRADELIN.Base.Theming;
 
 
 namespace DRADELIN.Base.Smses.Events

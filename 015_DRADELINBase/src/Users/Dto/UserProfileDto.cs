@@ -8,13 +8,9 @@ using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Companies;
-using DRADELIN.Base.Extensions;
 using DRADELIN.Base.Filials;
-using DRADELIN.Base.Filials.FidlialProvider;
 using DRADELIN.Base.Flags;
-using DRADELIN.Base.Functions;
 using DRADELIN.Base.ModuleViewSettings;
-using DRADELIN.Base.ModuleViewSettings.Cache;
 using DRADELIN.Base.Modules;
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
@@ -28,14 +24,7 @@ using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Notificati
 using System.Data;
 using System.Data.SqlClient;
 using System.Web;
-using DRADELIN.Base.Common.Settings;
 using DRADELIN.Base.Common.Utils.Logging;
-using DRADELIN.Base.ModuleAccess.ModuleAccessTree;
-using DRADELIN.Base.ModuleViewSettings.BaseFields;
-using DRADELIN.Base.ModuleViewSettings.BaseFields.Masks;
-using DRADELIN.Base.ModuleViewSettings.Factory.ModuleViewSettings;
-using DRADELIN.Base.ModuleViewSettings.Layout;
-using DRADELIN.Base.UserRoles.RoleModuleAdminsSettings;
 namespace DRADELIN.Base.Users.Dto
 {
     public class UserProfileDto

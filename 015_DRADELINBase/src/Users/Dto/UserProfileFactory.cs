@@ -1,28 +1,17 @@
 using Tortalor.Aquilon2.Core;
 using Newtonsoft.Json;
-using Sms.Main;
 using System;
 using System.Collections.Generic;
-using DRADELIN.Base.Common.Ext;
-using DRADELIN.Base.Common.FileStorages;
 using static DRADELIN.Base.Filials.Config;
 using DRADELIN.Base.Locking;
-using DRADELIN.Base.Logger;
-using DRADELIN.Base.Users.Config;
 using DRADELIN.Base.UserLogs;
 using DRADELIN.Images;
 using CommonExtensions = DRADELIN.Base.Common.Ext.CommonExtensions;
 using static DRADELIN.Base.Common.Ext.CommonExtensions;
 using Filial = DRADELIN.Base.Filials.Filial;
-using DRADELIN.Base.Common.Server;
 using Module = DRADELIN.Base.Settings.Module;
-using DRADELIN.Base.Main;
-using DRADELIN.Images.DataProcessing;
 using DRADELIN.Base.Common.Transactions;
 using System.Net.NetworkInformation;
-using DRADELIN.Base.Users.Additional;
-using DRADELIN.Tortalor.Proto.AuthTortalorTicket;
-using DRADELIN.Base.Permission.Permissions;
 
 namespace DRADELIN.Base.Users.Dto
 {

@@ -1,12 +1,9 @@
 using System;
-using DRADELIN.Base.Calls.Utils;
 using DRADELIN.Base.Common.Utils.Enums;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Modules.Configs.VehicleFines;
-using DRADELIN.Base.Payments.Utils;
 using DRADELIN.Base.Services.VehicleFinesServices.Shtrafovnet.Dto;
 using DRADELIN.Base.Users;
-using DRADELIN.Base.VehiclePlates;
 
 namespace DRADELIN.Base.VehicleFines.View
 {

@@ -15,13 +15,7 @@ using DRADELIN.Base.Users;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
 using OBBELOR.Libs;
-using DRADELIN.Base.Mail;
-using DRADELIN.Base.MailASS;
-using DRADELIN.Base.Mail.Dtos;
-using DRADELIN.Services.Application;
-using DRADELIN.Base.Processes;
 using Tortalor.Aquilon2.Core;
-using DRADELIN.Base.Database;
 
 namespace DRADELIN.Base.Modules.DtoFactory.AccountsReceivable
 {

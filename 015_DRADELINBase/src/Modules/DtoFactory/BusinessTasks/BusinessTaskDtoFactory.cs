@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Tools;
 using DRADELIN.Base.BusinessTasks;
 using DRADELIN.Base.BusinessTasks.View;
 using DRADELIN.Base.Common;

@@ -3,12 +3,8 @@ using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
-using DRADELIN.Base.Modules.SpecificationGenerator.Dto;
-using DRADELIN.Base.Specifications;
-using DRADELIN.Base.Specifications.Dto;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
-using DRADELIN.Services.Application;
 
 namespace DRADELIN.Base.Modules.DtoFactory.Calculations
 {

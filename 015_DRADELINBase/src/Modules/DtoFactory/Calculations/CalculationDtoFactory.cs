@@ -27,20 +27,8 @@ namespace DRADELIN.Base.Modules.DtoFactory.Calculations {
     using Config = DRADELIN.Base.Calculations.Config;
     using DRADELIN.Base.Companies;
     using DRADELIN.Base.Flags;
-    using DRADELIN.Base.Money.Dto;
     using DRADELIN.Base.Dogovors;
-    using DRADELIN.Base.Modules.DtoFactory.Classes.Сontrols;
-    using DRADELIN.Base.Operations.Coordinators;
-    using DRADELIN.Base.ARP.AnalyticsReportParameters;
     using DRADELIN.Base.Common;
-    using DRADELIN.Base.Common.BaseCollectionContract;
-    using DRADELIN.Chessington.Control;
-    using DRADELIN.Chessington.PropertyGridHelper;
-    using DRADELIN.Export.TableExport;
-    using DRADELIN.Base.TransferCategories;
-    using DRADELIN.Base.AAA.OperationPermissions;
-    using DRADELIN.Base.ARP.Locations;
-    using DRADELIN.Base.Utils.DeleteReason;
 
     #endregion using
 

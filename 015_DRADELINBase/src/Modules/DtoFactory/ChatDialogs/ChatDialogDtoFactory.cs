@@ -1,10 +1,7 @@
 using System.Collections.Generic;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Contracts.Dto;
-using DRADELIN.Base.Validators;
 using DRADELIN.Base.Flags;
-using DRADELIN.Base.Search;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Contracts;
 using DRADELIN.Base.Utils;

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using DRADELIN.Base.Contracts;
 using DRADELIN.Base.Filials;
-using DRADELIN.Base.Managers;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
 using DRADELIN.Base.TableViewSettings;

@@ -16,17 +16,14 @@ using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Filials;
-using DRADELIN.Base.Exchanges;
 using DRADELIN.Base.Sources;
 using DRADELIN.Base.Companies;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using OBBELOR.Libs;
-using DRADELIN.Base.Dogovors.View;
 using System.Drawing;
 
 using DRADELIN.Base.Contracts;
 using DRADELIN.Base.TableViewSettings;
-using DRADELIN.Base.Strategy.Factorys;
 using DRADELIN.Base.Documents;
 using DRADELIN.Base.Money;
 

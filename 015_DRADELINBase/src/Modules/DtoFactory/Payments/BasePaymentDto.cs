@@ -1,8 +1,6 @@
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
-using DRADELIN.Base.Modules.DtoFactory.Contracts;
-using DRADELIN.Base.UsersRanks.Classes;
 
 namespace DRADELIN.Base.Modules.DtoFactory.Payments
 {

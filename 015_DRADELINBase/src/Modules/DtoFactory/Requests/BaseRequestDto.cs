@@ -1,6 +1,5 @@
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Data;
 using DRADELIN.Base.Dictionaries;
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
@@ -8,14 +7,10 @@ using DRADELIN.Base.Modules.DtoFactory.Classes.FieldsView;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
 using DRADELIN.Base.Modules.DtoFactory.Classes.JsonCollection;
 using DRADELIN.Base.Modules.DtoFactory.Clients;
-using DRADELIN.Base.Modules.Finances.DtoFactory;
-using DRADELIN.Base.Modules.Requests.DtoFactory;
 using DRADELIN.Base.Requests;
 using DRADELIN.Base.Requests.View;
-using DRADELIN.Base.Sales;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
-using DRADELIN.Base.WorkInfo;
 using System.Linq;
 
 namespace DRADELIN.Base.Modules.DtoFactory.Requests

@@ -11,7 +11,6 @@ using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
 using DRADELIN.Base.Modules.DtoFactory.Classes.FieldsView;
 using DRADELIN.Base.Modules.DtoFactory.Classes.JsonCollection;
 using DRADELIN.Base.Modules.DtoFactory.Clients;
-using DRADELIN.Base.Modules.DtoFactory.Common;
 using DRADELIN.Base.Telephony;
 using DRADELIN.Base.Telephony.Extensions;
 using DRADELIN.Base.Utils;

@@ -4,7 +4,6 @@ using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Companies;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Dogovors;
-using DRADELIN.Base.Logging;
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Command;
@@ -26,7 +25,6 @@ using System.Linq;
 using DRADELIN.Base.CallAnalysis;
 using DRADELIN.Base.Filials;
 using DRADELIN.Controls;
-using DRADELIN.Base.Utils.Extensions;
 using DRADELIN.Base.Classes;
 
 namespace DRADELIN.Base.Modules.DtoFactory.Telephony

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Filters;
 using DRADELIN.Base.UserLogs;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;

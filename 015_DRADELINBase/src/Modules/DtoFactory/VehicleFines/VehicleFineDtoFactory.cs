@@ -1,27 +1,14 @@
 using DRADELIN.Base.Common.BaseObjects.Contracts;
-using DRADELIN.Base.Filters;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
-using DRADELIN.Base.Modules.Operations;
 using DRADELIN.Base.Users;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Users.Dto;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.VehicleFines;
-using DRADELIN.Base.Settings;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
-using DRADELIN.Base.Repository;
 using DRADELIN.Base.Flags;
-using DRADELIN.Base.BrunoMobile;
 using DRADELIN.Base.Common.BaseObjects;
-using DRADELIN.Base.Modules.DtoFactory.Classes.Filters.Dialogues;
-using DRADELIN.Base.Common.BaseObjects.Relations;
-using DRADELIN.Base.ExtentionMethods;
-using DRADELIN.Base.Vehicles;
-using DRADELIN.ARP.InterOp.Common.DataTypes;
-using DRADELIN.Base.Common.BaseObjects.Workflow;
-using DRADELIN.Base.Modules.Vehicles;
-using DRADELIN.Base.ARP;
 using DRADELIN.Base.Companies;
 
 namespace DRADELIN.Base.Modules.DtoFactory.VehicleFines

@@ -3,7 +3,6 @@ using OBBELOR.Libs;
 using DRADELIN.Base.Services.VehicleFinesServices.Common;
 using DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd.Dto;
 using DRADELIN.Base.Services.VehicleFinesServices.Shtrafovnet.Dto;
-using DRADELIN.Base.Services.VehicleFinesServices.VehicleFinesManager.Dto;
 
 namespace DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd
 {

@@ -23,14 +23,11 @@ using DRADELIN.Base.Modules.Configs.Requests;
 using DRADELIN.Base.Modules.Configs.Telephony;
 using DRADELIN.Base.Notifications;
 using DRADELIN.Base.Requests;
-using DRADELIN.Base.Requests.CoreLink;
 using DRADELIN.Base.Telephony.Extensions;
 using DRADELIN.Base.UserLogs;
-using DRADELIN.Base.WebHelpers.IntegrationApi.Requests;
 using DRADELIN.Base.WPF.Utils.Annotations;
 using DRADELIN.Phone;
 using DRADELIN.Base.Strategy;
-using DRADELIN.Base.WebHelpers.IntegrationApi.BaseContracts;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Requests;
 

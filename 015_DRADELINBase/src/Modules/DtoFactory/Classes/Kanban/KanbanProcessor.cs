@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using OBBELOR.Libs;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Logging;
 using DRADELIN.Base.BusinessTasks;
 using DRADELIN.Base.BusinessTasks.View;
 using DRADELIN.Base.Common;
@@ -11,10 +10,7 @@ using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils;
-using DRADELIN.Base.Messenger;
 using DRADELIN.Base.Modules.DtoFactory.BusinessTasks;
-using DRADELIN.Services.Domain;
-using DRADELIN.Services.WorkflowManager.Common;
 
 namespace DRADELIN.Base.Modules.DtoFactory.Classes.Kanban
 {

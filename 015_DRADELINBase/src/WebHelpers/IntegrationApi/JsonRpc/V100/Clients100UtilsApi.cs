@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using DRADELIN.Base.Assets;
-using DRADELIN.Base.Assets.Configuration;
-using DRADELIN.Base.Assets.Dto;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Clients.Processor;

@@ -14,7 +14,6 @@ using DRADELIN.Base.Operations;
 using DRADELIN.Base.Sources;
 using DRADELIN.Base.Strategy;
 using DRADELIN.Base.Utils;
-using DRADELIN.Base.Utils.Exceptions;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params;
 using DRADELIN.Base.WPF.Utils.Annotations;
 using DRADELIN.Validator.Validation;

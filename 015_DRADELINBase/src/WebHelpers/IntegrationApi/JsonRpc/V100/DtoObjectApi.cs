@@ -5,8 +5,6 @@ using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Flags;
-using DRADELIN.Base.Flags.DTO;
-using DRADELIN.Base.Flags.Extension;
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.FieldsView;
