@@ -96,7 +96,7 @@ namespace DRADELIN.Images
                 string fileNameSmall = this.fileId + "_small" + fi.Extension;
                 string fileNameMedium = this.fileId + "_medium" + fi.Extension;
 
-                fileName = di.FullName + "\\" + fileName;
+                fileName = Path.Combine(di.FullName, fileName);
 
                 try
                 {
@@ -109,20 +109,20 @@ namespace DRADELIN.Images
                         Image image = this.ResizeImage(originalImage, smallSize, true, out this.fileError);
                         if (image != null)
                         {
-                            string subDirPath_Small = di.FullName + "\\s\\";
+                            string subDirPath_Small = Path.Combine(di.FullName, "s");
                             if (!Directory.Exists(subDirPath_Small))
                                 Directory.CreateDirectory(subDirPath_Small);
-                            image.Save(subDirPath_Small + fileNameSmall, ImageFormat.Jpeg);
+                            image.Save(Path.Combine(subDirPath_Small, fileNameSmall), ImageFormat.Jpeg);
 
                             if (mediumSize.IsEmpty)
                                 mediumSize = GetDefaultResizedSize(context, "mediumSize");
                             image = this.ResizeImage(originalImage, mediumSize, true, out this.fileError);
                             if (image != null)
                             {
-                                string subDirPath_Medium = di.FullName + "\\m\\";
+                                string subDirPath_Medium = Path.Combine(di.FullName, "m");
                                 if (!Directory.Exists(subDirPath_Medium))
                                     Directory.CreateDirectory(subDirPath_Medium);
-                                image.Save(subDirPath_Medium + fileNameMedium, ImageFormat.Jpeg);
+                                image.Save(Path.Combine(subDirPath_Medium, fileNameMedium), ImageFormat.Jpeg);
 
                                 this.url = uploadUrl + this.fileId + fi.Extension;
                                 this.surl = uploadUrl + "s/" + fileNameSmall;

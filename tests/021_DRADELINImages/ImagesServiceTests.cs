@@ -139,6 +139,20 @@ namespace Back.Tests.Images
             Assert.Equal(new[] { fake }, errorFiles);
         }
 
+        [Fact]
+        public void OlderUploadMakesSmallAndMediumCopies()
+        {
+            string picture = Picture("old.png", 640, 480);
+
+            var reply = JsonConvert.DeserializeObject<UploadImagesServiceResponseOld>(System.Text.Encoding.UTF8.GetString(
+                new WebClient().UploadFile(_url + "images.ashx?operation=upload&clientId=9", picture)));
+
+            var image = Assert.Single(reply.Data);
+            Assert.Equal("", image.fileError);
+            Assert.True(File.Exists(Path.Combine(_root, "images", "9", "s", image.fileId + "_small.png")));
+            Assert.True(File.Exists(Path.Combine(_root, "images", "9", "m", image.fileId + "_medium.png")));
+        }
+
         /// <summary>
         /// A request taken by the HttpListener, given to ASP.NET as the web host would give it.
         /// </summary>
