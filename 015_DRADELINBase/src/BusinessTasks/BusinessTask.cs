@@ -11,6 +11,7 @@ using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Common.Utils.Json;
+using DRADELIN.Base.Common.Utils.Marker.Attributes;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Dictionaries;
 using DRADELIN.Base.Events;
@@ -801,7 +802,7 @@ namespace DRADELIN.Base.BusinessTasks
         {
             // Finished or canceled tasks have no pending deadline. Null is stored as the maximum
             // system date.
-            if (Status == BusinessTaskStatuses.Executed || Status == BusinessTaskStatuses.Canceled)
+            if (Status == BusinessTaskStatuses.Finished || Status == BusinessTaskStatuses.Canceled)
             {
                 DeadlineDateTime = null;
                 return;
@@ -876,7 +877,7 @@ namespace DRADELIN.Base.BusinessTasks
                             FinishDateTime = DateTime2.MinSystemDate;
                         }
                         break;
-                    case BusinessTaskStatuses.Executed:
+                    case BusinessTaskStatuses.Finished:
                     case BusinessTaskStatuses.Canceled:
                         // Both Executed and Canceled count as finished and stamp the finish time.
                         // Any other non-InProgress status clears it.

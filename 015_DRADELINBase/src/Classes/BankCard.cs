@@ -110,7 +110,7 @@ namespace DRADELIN.Base.Classes
                 DisplayCardType = CardType.ToString(),
                 CardType = CardType,
                 ClearingNumber = ClearingNumber,
-                DisplayNumber = (int)level < (int)UserRoles.RoleModuleSettings.CommonPermitionLevels.Personal? MaskedNumber : FormattedNumber,
+                DisplayNumber = (int)level < (int)UserRoles.RoleModuleSettings.CommonPermitionLevels.Full? MaskedNumber : FormattedNumber,
                 ClientName = ClientName,
                 IsNotUsing = IsNotUsing,
                 ValidDate = ValidDate,

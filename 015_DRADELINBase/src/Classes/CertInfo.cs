@@ -24,8 +24,8 @@ namespace DRADELIN.Base.Classes
         public string value2 = "";
         public string certpage = "";
         public string reportpage = "";
-        public CheckTypes checkType = CheckTypes.NONE;
-        public DataResultState summaryState = DataResultState.NONE;
+        public CheckTypes checkType = CheckTypes.Undefined;
+        public DataResultState summaryState = DataResultState.Undefined;
 
         public CertInfo()
             : base()
@@ -104,8 +104,8 @@ namespace DRADELIN.Base.Classes
             value1 = "";
             value2 = "";
             url = "";
-            summaryState = DataResultState.NONE;
-            checkType = CheckTypes.NONE;
+            summaryState = DataResultState.Undefined;
+            checkType = CheckTypes.Undefined;
         }
         /// <summary>
         /// Always reports failure and changes nothing.

@@ -4,7 +4,6 @@ using OBBELOR.Libs;
 using LANBEREX.Fields;
 using static LANBEREX.InterOp.Api;
 using Newtonsoft.Json;
-using PositionInOrganization = DRADELIN.Base.Converters.Dtos.PositionInOrganization;
 using DRADELIN.Base.Utils;
 
 namespace DRADELIN.Base.Classes

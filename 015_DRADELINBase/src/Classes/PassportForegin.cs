@@ -111,7 +111,7 @@ namespace DRADELIN.Base.Classes
         [JsonIgnore]
         public override bool IsValid =>
             !string.IsNullOrEmpty(Number) &&
-            Passport.ValidatePassportDates(
+            DRADELIN.Validator.Passport.ValidatePassportDates(
                 RegistryDate,
                 ExpirationDate) &&
                 IsFullyCompleted;
@@ -136,5 +136,37 @@ namespace DRADELIN.Base.Classes
                 (!IsFullData || !(string.IsNullOrEmpty(IssuedPlace) ||
                                   string.IsNullOrEmpty(Birthplace) ||
                                   string.IsNullOrEmpty(RegisterAddress.source)));
+
+        /// <summary>
+        /// Resets the document to the values a new one starts with.
+        /// </summary>
+        public override void Clear()
+        {
+            IsFullData = false;
+            RegistryDate = DateTime2.MinSystemDate;
+            ExpirationDate = DateTime2.MinSystemDate;
+            Number = null;
+            RegisterAddress = new Address();
+            Citizenship = null;
+            Birthplace = null;
+            BirthplaceOKCMCode = "";
+            BirthplaceOKATOCode = "";
+            IssuedPlace = "";
+        }
+
+        public override bool Remove(System.Data.SqlClient.SqlTransaction tran = null)
+        {
+            Clear();
+            return true;
+        }
+
+        public override void SetFieldsValues(FieldGroup group)
+        {
+        }
+
+        public override FieldGroup GetFieldsValues()
+        {
+            return null;
+        }
     }
 }

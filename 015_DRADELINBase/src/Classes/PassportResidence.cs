@@ -217,5 +217,37 @@ namespace DRADELIN.Base.Classes
 
         [JsonIgnore]
         public override bool IsEmpty => string.IsNullOrEmpty(Number);
+
+        /// <summary>
+        /// Resets the document to the values a new one starts with.
+        /// </summary>
+        public override void Clear()
+        {
+            IsFullData = false;
+            RegistryDate = default(DateTime);
+            ExpirationDate = default(DateTime);
+            Number = null;
+            RegisterAddress = new Address();
+            Citizenship = null;
+            Birthplace = null;
+            BirthplaceOKCMCode = "";
+            BirthplaceOKATOCode = "";
+            IssuedPlace = "";
+        }
+
+        public override bool Remove(System.Data.SqlClient.SqlTransaction tran = null)
+        {
+            Clear();
+            return true;
+        }
+
+        public override void SetFieldsValues(FieldGroup group)
+        {
+        }
+
+        public override FieldGroup GetFieldsValues()
+        {
+            return null;
+        }
     }
 }

@@ -185,7 +185,7 @@ namespace DRADELIN.Base.Classes
             {
                 Title = Title,
                 OriginalPhone = OriginalPhone,
-                DisplayPhone = CommonPermitionLevels.MainSpecialist > level ? MaskedPhone : FormattedPhone,
+                DisplayPhone = CommonPermitionLevels.Full > level ? MaskedPhone : FormattedPhone,
                 Comment = Comment,
                 IsInternational = International
             };

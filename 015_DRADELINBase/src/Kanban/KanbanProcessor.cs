@@ -67,12 +67,12 @@ namespace DRADELIN.Base.Kanban
                 var notStartedObjects = allObjects.Where(x => 
                                             x.State != TaskStates.Cancelled
                                             && (x.CurrentSalesStep == null
-                                                || (x.CurrentSalesStep != null && x.CurrentSalesStep.Order == 0 && x.CurrentSalesStep.State == LANBEREX.Fields.FieldGroupStates.Empty)));
+                                                || (x.CurrentSalesStep != null && x.CurrentSalesStep.Order == 0 && x.CurrentSalesStep.State == LANBEREX.Fields.FieldGroupStates.New)));
 
                 // This is the complement of the not-started test for items with a step. Finished
                 // items are excluded, so they never reach a step column.
                 var otherObjects = allObjects.Where(x => x.CurrentSalesStep != null 
-                                                            && (x.CurrentSalesStep.Order > 0 || x.CurrentSalesStep.State > LANBEREX.Fields.FieldGroupStates.Empty)
+                                                            && (x.CurrentSalesStep.Order > 0 || x.CurrentSalesStep.State > LANBEREX.Fields.FieldGroupStates.New)
                                                             && x.Status != AccountsReceivable.AccountReceivableStates.Finish);
 
 
@@ -154,13 +154,13 @@ namespace DRADELIN.Base.Kanban
                 RequestItemsFactory requestItemsFactory = new RequestItemsFactory();
 
                 Query query = requestItemsFactory.CreateNewFilter();
-                query.Condition("dealTypeId", SearchSign.Equals, dealType.ItemID);
+                query.Condition("dealTypeId", SearchSign.Equal, dealType.ItemID);
 
-                var finalStatuses = new List<long>() { (int)RequestState.Canceled, (int)RequestState.Agreed };
+                var finalStatuses = new List<long>() { (int)RequestState.Closed };
 
                 // Cancelled and agreed requests are excluded in the query itself, so only open
                 // requests are loaded.
-                query.Condition((int)RequestFields.State, SearchSign.ExcludeBoth, finalStatuses);
+                query.Condition((int)RequestFields.State, SearchSign.NotIn, finalStatuses);
 
                 var allObjects = requestItemsFactory.GetByFilter(query);
 

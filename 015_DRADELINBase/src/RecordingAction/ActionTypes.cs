@@ -23,6 +23,22 @@ namespace DRADELIN.Base.RecordingAction
 		/// <summary>
 		/// Проверка итогов за день
 		/// </summary>
-		TotalReport = 2
+		TotalReport = 2,
+		/// <summary>
+		/// Проверки по клиенту
+		/// </summary>
+		ChecksByClient = 3,
+		/// <summary>
+		/// Запросы информации по VIN
+		/// </summary>
+		GetVinInfo = 4,
+		/// <summary>
+		/// Авторизация
+		/// </summary>
+		Authorisation = 5,
+		/// <summary>
+		/// Баланс операторов API
+		/// </summary>
+		ApiOperatorBalance = 6
 	}
 }

@@ -15,7 +15,7 @@ namespace DRADELIN.Base.BusinessTasks.View
 
         public static Tuple<bool, string, TimeSpan?, ExpirationStatus> GetOverdueStatus(BusinessTaskStatuses status, DateTime? avaliabilityDateTime, DateTime? expectedСompletionDateTime, DateTime? startDateTime, DateTime? finishDateTime)
         {
-            var result = new Tuple<bool, string, TimeSpan?, ExpirationStatus>(false, "", default(TimeSpan?), avaliabilityDateTime != null && avaliabilityDateTime <= DateTime.UtcNow ? ExpirationStatus.Unknown : ExpirationStatus.Valid);
+            var result = new Tuple<bool, string, TimeSpan?, ExpirationStatus>(false, "", default(TimeSpan?), avaliabilityDateTime != null && avaliabilityDateTime <= DateTime.UtcNow ? ExpirationStatus.Accured : ExpirationStatus.NotAccured);
             switch (status)
             {
                 case BusinessTaskStatuses.Build:

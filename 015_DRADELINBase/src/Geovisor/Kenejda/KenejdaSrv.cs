@@ -14,7 +14,6 @@ using DRADELIN.Base.Contracts;
 using DRADELIN.Images;
 using DRADELIN.Base.VehicleFines;
 using DRADELIN.Users.InterOp;
-using static DRADELIN.Base.DAL.Data;
 
 namespace DRADELIN.Base.Geovisor.Kenejda
 {
