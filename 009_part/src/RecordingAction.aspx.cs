@@ -4,12 +4,9 @@ using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using DRADELIN.Base.DataProvider;
-using DRADELIN.Base.ExceptionLogger;
 using DRADELIN.Base.RecordingAction;
 using DRADELIN.Base.Security;
 using DRADELIN.Parser.Shared;
-using static DRADELIN.Parser.Shared.GlobalHelpers;
 
 public partial class reports_RecordingAction : Page
 {
@@ -76,7 +73,7 @@ public partial class reports_RecordingAction : Page
 
         foreach (ActionTypes action in Enum.GetValues(typeof(ActionTypes)))
         {
-            if (action != ActionTypes.Unknown)
+            if (action != ActionTypes.None)
                 ddlActionType.Items.Add(new ListItem(action.ToString(), ((int)action).ToString()));
         }
     }
@@ -253,11 +250,11 @@ public partial class reports_RecordingAction : Page
         get { return (System.Web.Profile.DefaultProfile)this.Context.Profile; }
     }
 
-    protected ASP.global_asax ApplicationInstance
+    protected HttpApplication ApplicationInstance
     {
         get
         {
-            return (ASP.global_asax)this.Context.ApplicationInstance;
+            return (HttpApplication)this.Context.ApplicationInstance;
         }
     }
 
