@@ -125,12 +125,12 @@ namespace DRADELIN.Base.FieldSteps
                 switch (step.FieldGroupState)
                 {
                     //шаг не проверен или черновик - уведомления не посылаются
-                    case FieldGroupStates.NotChecked:
-                    case FieldGroupStates.Draft:
+                    case FieldGroupStates.New:
+                    case FieldGroupStates.EditValues:
                         continue;
 
                     //отменённый шаг уведомляет только предыдущий шаг, не относящийся к СБ
-                    case FieldGroupStates.Rejected:
+                    case FieldGroupStates.EditFail:
                         // Only a rejected security step sends notice back, to the nearest earlier
                         // non-security step; if none exists, nobody is notified.
                         if (preRejectedStep == null && step.IsSecurity)
@@ -148,7 +148,7 @@ namespace DRADELIN.Base.FieldSteps
                         continue;
 
                     //ошибка - обрабатывается так же, как отмена
-                    case FieldGroupStates.Error:
+                    case FieldGroupStates.NeedAddInfo:
                         if (preRejectedStep == null && step.IsSecurity)
                         {
                             for (int j = i - 1; j >= 0; j--)
@@ -177,9 +177,9 @@ namespace DRADELIN.Base.FieldSteps
                     else if (step != null
                         && step.CNAF
                         && nextStep != null
-                        && step.FieldGroupState == FieldGroupStates.Successfully)
+                        && step.FieldGroupState == FieldGroupStates.EditSuccess)
                     {
-                        if (nextStep.FieldGroupState == FieldGroupStates.NotChecked || nextStep.FieldGroupState == FieldGroupStates.Draft)
+                        if (nextStep.FieldGroupState == FieldGroupStates.New || nextStep.FieldGroupState == FieldGroupStates.EditValues)
                             afterSuccessStep = nextStep;
                     }
                 }

@@ -98,13 +98,13 @@ namespace DRADELIN.Base.ModuleViewSettings
             TransactionHelper.InTransaction(t =>
             {
                 var filterFactory = new ModuleFilterFactory();
-                foreach (var moduleFilter in filterFactory.GetModuleFilters(moduleId: item.ModuleId, transaction: t))
+                foreach (var moduleFilter in filterFactory.GetModuleFilters(userId: null, moduleId: item.ModuleId, transaction: t))
                 {
                     filterFactory.Delete(moduleFilter, t);
                 }
 
                 var viewFactory = new TableViewSettingsFactory();
-                foreach (var viewSetting in viewFactory.GetModuleSettings(moduleId: item.ModuleId, transaction: t))
+                foreach (var viewSetting in viewFactory.GetModuleSettings(UserId: null, moduleId: item.ModuleId, transaction: t))
                 {
                     viewFactory.Delete(viewSetting, t);
                 }

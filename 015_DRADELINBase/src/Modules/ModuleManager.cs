@@ -89,12 +89,12 @@ namespace DRADELIN.Base.Modules
                 if (string.IsNullOrEmpty(moduleId))
                 {
                     tabs.AddRange(new RoleModuleSettingItemsFactory().GetByRole(roleId)?
-                        .SelectMany(s => s.GetModuleTabs()) ?? new List<ModuleViewSettings.ModuleViewSettings>());
+                        .SelectMany(s => s.GetModuleTabs(null)) ?? new List<ModuleViewSettings.ModuleViewSettings>());
                 }
                 else
                 {
                     tabs.AddRange(new RoleModuleSettingItemsFactory()
-                        .GetByRoleAndModule(roleId, moduleId)?.GetModuleTabs() ?? 
+                        .GetByRoleAndModule(roleId, moduleId)?.GetModuleTabs(null) ?? 
                                   new List<ModuleViewSettings.ModuleViewSettings>());
                 }
             }

@@ -41,8 +41,7 @@ namespace DRADELIN.Base.Modules
         /// </summary>
         [JsonIgnore]
         public Dictionary<string, string> CurrentFilterData =>
-            CurrentFilterDataString.Deserialize(typeof(Dictionary<string, string>)) as
-                Dictionary<string, string>;
+            CurrentFilterDataString.Deserialize<Dictionary<string, string>>();
 
     }
 
@@ -138,7 +137,7 @@ namespace DRADELIN.Base.Modules
         /// </summary>
         public FilterStateInfo FilterState
         {
-            get { return FilterStateStr.Deserialize(typeof(FilterStateInfo)) as FilterStateInfo; }
+            get { return FilterStateStr.Deserialize<FilterStateInfo>(); }
             set { FilterStateStr = value.Serialize(); }
         }
 

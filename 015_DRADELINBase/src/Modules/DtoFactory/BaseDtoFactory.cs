@@ -102,7 +102,7 @@ namespace DRADELIN.Base.Modules.DtoFactory
         /// <summary>
         /// Блок асинхронной подгрузки; у модуля без блоков - null.
         /// </summary>
-        public virtual AsyncBlockDto GetAsyncBlockInfo(IBaseObject primaryObject, string blockCode, UserProfileDto userProfile, Dictionary<string, string> filter)
+        public virtual AsyncBlockDto GetAsyncBlockInfo(IBaseObject primaryObject, string blockCode, UserProfileDto userProfile, Dictionary<string, string> filter = null)
         {
             return null;
         }

@@ -24,7 +24,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Calculations {
     using DRADELIN.Base.TableViewSettings;
     using DRADELIN.Base.UserRoles.RoleModuleSettings;
     using DRADELIN.Base.Users.Dto;
-    using Config = DRADELIN.Base.Calculations.Config;
+    using Config = DRADELIN.Base.Config;
     using DRADELIN.Base.Companies;
     using DRADELIN.Base.Flags;
     using DRADELIN.Base.Dogovors;

@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using Tortalor.Aquilon2.Core;
+using DRADELIN.Base.Metrics.Dal;
 using DRADELIN.Base.Metrics.ModuleMetrics;
 using DRADELIN.Base.Metrics.Widgets;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;

@@ -273,7 +273,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.PaymentRequests
         /// <summary>
         /// Возвращает строку таблицы TableRowDto
         /// </summary>
-        public override TableRowDto RenderTableRow(User currentUser, RoleModuleSettings.CommonPermitionLevels personalDataAccessLevel,
+        public override TableRowDto RenderTableRow(User currentUser, UserRoles.RoleModuleSettings.CommonPermitionLevels personalDataAccessLevel,
             IBaseObject obj, out IEnumerable<DRADELIN.Base.Flags.FlagInfo> userFlags)
         {
             // Rows are built only from PaymentRequest objects; any other type gives null here and

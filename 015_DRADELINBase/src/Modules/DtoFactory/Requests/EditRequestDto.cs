@@ -132,7 +132,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Requests
                 SubItems = new List<FilterFieldDto>()
             };
             // Source values are titles, so the title is what gets stored.
-            SourceField.Values.AddRange(global::Advert.GetSourcesWithSourceType().Select(x => new FilterFieldValueDto()
+            SourceField.Values.AddRange(DRADELIN.Base.Advert.GetSourcesWithSourceType().Select(x => new FilterFieldValueDto()
             {
                 Title = x.Title,
                 Value = x.Title

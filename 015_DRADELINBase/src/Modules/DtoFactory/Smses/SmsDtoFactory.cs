@@ -149,7 +149,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Smses
         /// first.
         /// </summary>
         public override string DefaultSortColumn => "9F0B103E-6F9E-4FA8-8937-09E11AA49BE0";
-        public override SortModes DefaultSortDirection => SortModes.Reverse;
+        public override SortModes DefaultSortDirection => SortModes.DESC;
 
         /// <summary>
         /// Each column has an id, a title, a width, a sort flag and a sort expression. The ids must

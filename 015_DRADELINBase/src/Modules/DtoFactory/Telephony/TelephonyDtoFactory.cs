@@ -434,9 +434,9 @@ namespace DRADELIN.Base.Modules.DtoFactory.Telephony
                 // Sales probability comes from QuestionNumeric1 with the text from Question4.
                 // Conflict probability comes from QuestionNumeric9 with the text from Question20.
                 // The last argument to the colour helper is false for sales and true for conflict.
-                var field = new FieldViewDto { Code = "SellProbability", Title = "Вероятность продаж", Value = CallAnalysis.Utils.GetPositivePercent(callAnalysis.QuestionNumeric1), Detailing = callAnalysis.Question4, FieldType = ViewFieldTypes.SimpleWithTextDetail, SystemColor = CallAnalysis.Utils.GetHighlightColorForGui3(callAnalysis.QuestionNumeric1, false) };
+                var field = new FieldViewDto { Code = "SellProbability", Title = "Вероятность продаж", Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(callAnalysis.QuestionNumeric1), Detailing = callAnalysis.Question4, FieldType = ViewFieldTypes.SimpleWithTextDetail, SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(callAnalysis.QuestionNumeric1, false) };
                 group.Fields.Add(field);
-                field = new FieldViewDto { Code = "ConflictProbability", Title = "Вероятность конфликта", Value = CallAnalysis.Utils.GetPositivePercent(callAnalysis.QuestionNumeric9), Detailing = callAnalysis.Question20, FieldType = ViewFieldTypes.SimpleWithTextDetail, SystemColor = CallAnalysis.Utils.GetHighlightColorForGui3(callAnalysis.QuestionNumeric9, true) };
+                field = new FieldViewDto { Code = "ConflictProbability", Title = "Вероятность конфликта", Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(callAnalysis.QuestionNumeric9), Detailing = callAnalysis.Question20, FieldType = ViewFieldTypes.SimpleWithTextDetail, SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(callAnalysis.QuestionNumeric9, true) };
                 group.Fields.Add(field);
                 // A QuestionNumeric7 of 0 means the client led the conversation, and that is shown
                 // in red. Any other value means the operator led, and that is shown as info.
@@ -499,7 +499,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Telephony
             result.DataLoaded = true;
 
             var group = result.Groups.FirstOrDefault(x => x.Code == "Contract");
-            Requests.Request request = null;
+            DRADELIN.Base.Requests.Request request = null;
             BaseDogovor contract = null;
             // A call that is already linked to a request or a contract shows only those links. A
             // link code that is zero or less gives null for that side, even when the other side is
@@ -575,7 +575,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Telephony
         /// This follows the same three cases and the same command rule as FillContractGroup, but
         /// applied to requests.
         /// </summary>
-        private void FillRequestGroup(ref GroupViewDto group, Requests.Request request, UserProfileDto userProfile, bool addCommand)
+        private void FillRequestGroup(ref GroupViewDto group, DRADELIN.Base.Requests.Request request, UserProfileDto userProfile, bool addCommand)
         {
             FieldViewDto field;
             string addDenialReason;
