@@ -67,11 +67,11 @@ namespace DRADELIN.Base.Nbki
         /// Corpus and House are filled only when their type is exactly "корпус" or "дом"; any other
         /// type drops the value.
         /// </summary>
-        private static Services.Nbki.DataModel.SimpleModel.Address MapAddress(Base.Classes.Address address)
+        private static DRADELIN.Services.Nbki.DataModel.SimpleModel.Address MapAddress(Base.Classes.Address address)
         {
             if (address == null)
                 return null;
-            return new Services.Nbki.DataModel.SimpleModel.Address
+            return new DRADELIN.Services.Nbki.DataModel.SimpleModel.Address
             {
                 District = address.city_district,
                 City = address.City,
@@ -88,7 +88,7 @@ namespace DRADELIN.Base.Nbki
 
         #region Свойства
         public NbkiUser Requestor { get; }
-        public Services.Nbki.IService NbkiService { get; }
+        public DRADELIN.Services.Nbki.IService NbkiService { get; }
         #endregion
 
         #region Конструктор
@@ -96,7 +96,7 @@ namespace DRADELIN.Base.Nbki
         /// Private, so instances come only from ServiceFactory, which fills Requestor from the
         /// company's settings.
         /// </summary>
-        private Service(Services.Nbki.Service service, NbkiUser requestor)
+        private Service(DRADELIN.Services.Nbki.Service service, NbkiUser requestor)
         {   
             NbkiService = service ?? throw new ArgumentNullException(nameof(service));
             Requestor = requestor ?? throw new ArgumentNullException(nameof(requestor));   
@@ -119,8 +119,8 @@ namespace DRADELIN.Base.Nbki
                         "для работы с сервисом НБКИ необходимо обязательно задать юридическое лицо");
 
                 return new Service(
-                    new Services.Nbki.Service(
-                        new Services.Nbki.Core(),
+                    new DRADELIN.Services.Nbki.Service(
+                        new DRADELIN.Services.Nbki.Core(),
                         company.Nbki_BaseUri,
                         company.Nbki_QbchUri),
                     new NbkiUser
@@ -168,10 +168,10 @@ namespace DRADELIN.Base.Nbki
             // any other value that isn't Male maps to Female.
             if (name.Gender != Base.Classes.Gender.Undefined)
             {
-                person.Gender = Base.Classes.Gender.Male == name.Gender ? Services.Nbki.DataModel.SimpleModel.Gender.Male : Services.Nbki.DataModel.SimpleModel.Gender.Female;
+                person.Gender = Base.Classes.Gender.Male == name.Gender ? DRADELIN.Services.Nbki.DataModel.SimpleModel.Gender.Male : DRADELIN.Services.Nbki.DataModel.SimpleModel.Gender.Female;
             }
             
-            var nbkiPassport = new Services.Nbki.DataModel.SimpleModel.Passport
+            var nbkiPassport = new DRADELIN.Services.Nbki.DataModel.SimpleModel.Passport
             {
                 Series = passport.Series,
                 Number = passport.Number,

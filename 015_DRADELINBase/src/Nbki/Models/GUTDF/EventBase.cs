@@ -1,5 +1,6 @@
 using System.Xml.Serialization;
 using DRADELIN.Base.Nbki.Models.GUTDF.FL.Events;
+using DRADELIN.Base.Nbki.Models.GUTDF.UL.Events;
 
 namespace DRADELIN.Base.Nbki.Models.GUTDF
 {

@@ -1,0 +1,9 @@
+namespace DRADELIN.Base.Nbki.Models.GUTDF.FL
+{
+    /// <summary>
+    /// Сумма обязательств (элемент FL_19_Amount)
+    /// </summary>
+    public class Amount
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DRADELIN.Base.Nbki.Models.GUTDF.UL.Events
+{
+    /// <summary>
+    /// Событие 1.4.1 по юридическому лицу
+    /// </summary>
+    public class UL_Event_1_4_1 : EventBase
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace DRADELIN.Base.Nbki.Models.GUTDF.UL.Events
+{
+    /// <summary>
+    /// Событие 2.2 по юридическому лицу
+    /// </summary>
+    public class UL_Event_2_2 : EventBase
+    {
+    }
+}
