@@ -45,6 +45,11 @@ namespace Tortalor.Aquilon2.Core
         KeyWords = -20,
         ShortDescription = -21,
         ProductNumber = -22,
+        /// <summary>
+        /// Rating of the item and the number of its votes: they have no column of the item row.
+        /// </summary>
+        RatingValue = -23,
+        RatingVotes = -24,
         Random = RandomSort,
         /// <summary>
         /// int.MinValue works as an "unset" marker that no column ever uses.

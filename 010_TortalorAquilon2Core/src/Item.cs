@@ -497,6 +497,21 @@ namespace Tortalor.Aquilon2.Core
         }
         #endregion
 
+        /// <summary>
+        /// Writes a copy of the item with all its loaded property values as a new item of the
+        /// group, within the transaction; the copy gets its own id (and a unique alias).
+        /// </summary>
+        public Item Copy(long groupId, IDbTransaction transaction)
+        {
+            var copy = (Item)Clone();
+            copy.GroupId = groupId;
+            if (copy._properties != null)
+                foreach (Property p in copy._properties.Values)
+                    p.IsChanged = true;
+            copy.InsertIdentity(transaction);
+            return copy;
+        }
+
         public override object Clone()
         {
             var copy = (Item)MemberwiseClone();

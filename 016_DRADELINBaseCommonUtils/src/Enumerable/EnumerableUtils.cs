@@ -7,6 +7,14 @@ namespace DRADELIN.Base.Common.Utils.Enumerable
 	public static class EnumerableUtils
 	{
 		/// <summary>
+		/// A sequence holding just the item.
+		/// </summary>
+		public static IEnumerable<T> One<T>(this T item)
+		{
+			yield return item;
+		}
+
+		/// <summary>
 		/// The items that are not null; a null sequence gives an empty one.
 		/// </summary>
 		public static IEnumerable<T> NotNull<T>(this IEnumerable<T> instance) where T : class
