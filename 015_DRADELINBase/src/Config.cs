@@ -156,8 +156,15 @@ namespace DRADELIN.Base
                 exception += error + Environment.NewLine;
             if (!InitConfigurationValue("regKey", out RegKey, "", out error))
                 exception += error + Environment.NewLine;
+            InitFolderConfigs(ref exception);
             return string.IsNullOrEmpty(exception);
         }
+
+        /// <summary>
+        /// Loads the settings and caches of the folders' Config classes (Config.Folders.cs), adding
+        /// the error text of each one that fails to exception.
+        /// </summary>
+        static partial void InitFolderConfigs(ref string exception);
 
         #endregion
     }

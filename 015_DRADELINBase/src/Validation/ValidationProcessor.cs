@@ -202,9 +202,10 @@ namespace DRADELIN.Base.Validation
         {
             errorCode = ValidErrorCodes.NONE;
             errorDesription = "";
-            // With None, no check is made for any type, including Bool.
-            if (validationValueType == ValidationValueType.None) return true;
-            if (validationValueType == ValidationValueType.Custom)
+            // With None, no check is made for any type, including Bool, unless the field brings
+            // its own Validator (the form processors pair None with one): that one then runs.
+            if (validationValueType == ValidationValueType.None && validator == null) return true;
+            if (validationValueType == ValidationValueType.Custom || validationValueType == ValidationValueType.None)
             {
                 if (validator == null)
                 {

@@ -300,6 +300,14 @@ namespace DRADELIN.Base.Common.Core
             return await GetByFilterAsync(filter, transaction, ct);
         }
 
+        /// <summary>
+        /// Core items are read through Query filters; like the task factories, no LINQ source.
+        /// </summary>
+        public virtual IQueryable<T> Queryable
+        {
+            get { throw new NotSupportedException(); }
+        }
+
         public virtual IEnumerable<T> GetByFilter(Query filter, IDbTransaction transaction)
         {
             // Like GetItemByFilter, this sets the transaction on the caller's filter object.

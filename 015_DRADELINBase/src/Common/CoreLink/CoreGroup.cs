@@ -1,6 +1,5 @@
 using System;
 using Tortalor.Aquilon2.Core;
-using S2Layout = LANBEREX.Fields.S2BDLayout;
 using OBBELOR.Libs;
 using System.Linq;
 using System.Data.SqlClient;

@@ -714,7 +714,7 @@ namespace DRADELIN.Base.Common.CoreLink
             // that does not split into exactly two parts with a known prefix throws.
             string[] parseRes = slider.Split(new string[] { NumberSliderDelimiter }, StringSplitOptions.RemoveEmptyEntries);
             id = -1;
-            fieldId = DbItemField.Undefined;
+            fieldId = DbItemField.None;
             alias = null;
 
             if (parseRes.Length == 2)

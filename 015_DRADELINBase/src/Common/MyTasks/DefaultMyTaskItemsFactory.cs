@@ -149,6 +149,15 @@ namespace DRADELIN.Base.Common.MyTasks
             return new TItem();
         }
 
+        /// <summary>
+        /// Turns a row loaded as TItem into the item handed out; GetById and GetByFilter pass each
+        /// loaded row through it. Factories of a base type override it to give the concrete type.
+        /// </summary>
+        public virtual TItem Create(TItem value)
+        {
+            return value;
+        }
+
         public Task<TItem> CreateAsync(CancellationToken ct)
         {
             return Task.FromResult(Create());
@@ -161,7 +170,7 @@ namespace DRADELIN.Base.Common.MyTasks
         {
             var item = new TItem();
             item.LoadById(id, transaction);
-            return item.Loaded ? item : null;
+            return item.Loaded ? Create(item) : null;
         }
 
         public virtual async Task<TItem> GetByIdAsync(TId id, IDbTransaction transaction, CancellationToken ct)
@@ -186,7 +195,7 @@ namespace DRADELIN.Base.Common.MyTasks
                         {
                             var item = new TItem();
                             item.LoadFromReader(reader);
-                            result.Add(item);
+                            result.Add(Create(item));
                         }
                     }
                 }

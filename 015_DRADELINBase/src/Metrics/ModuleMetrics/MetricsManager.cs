@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Tortalor.Aquilon2.Core;
+using DRADELIN.Base.Metrics.Dal;
 
 namespace DRADELIN.Base.Metrics.ModuleMetrics
 {

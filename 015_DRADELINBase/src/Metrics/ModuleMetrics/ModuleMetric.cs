@@ -8,6 +8,7 @@ using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Metrics.Common;
 using DRADELIN.Base.Metrics.Contracts;
+using DRADELIN.Base.Metrics.Dal;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using DRADELIN.Base.Users;
 
@@ -435,7 +436,10 @@ namespace DRADELIN.Base.Metrics.ModuleMetrics
             });
         }
 
-        private static T Execute<T>(string sql, Dictionary<string, object> parameters, Func<SqlCommand, T> read)
+        /// <summary>
+        /// Runs the built SQL with its parameters in a transaction and reads the result.
+        /// </summary>
+        protected virtual T Execute<T>(string sql, Dictionary<string, object> parameters, Func<SqlCommand, T> read)
         {
             return TransactionHelper.InTransaction(t =>
             {

@@ -6,6 +6,7 @@ using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Metrics.Common;
 using DRADELIN.Base.Metrics.Contracts;
+using DRADELIN.Base.Metrics.Dal;
 using DRADELIN.Base.Metrics.ModuleMetrics;
 using DRADELIN.Base.Metrics.Periods;
 using DRADELIN.Base.Metrics.Widgets;
