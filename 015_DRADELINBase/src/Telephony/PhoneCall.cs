@@ -768,7 +768,7 @@ namespace DRADELIN.Base.Telephony
             get
             {
                 return ConnectedDateTime == null &&
-                    CallState >= CallState.Calling;
+                    CallState >= CallState.Appeared;
             }
         }
 
