@@ -94,4 +94,10 @@ namespace DRADELIN.Base.Collaterals
         string ContractNumberProperty { get; }
     }
 
+    /// <summary>
+    /// Залог с типизированными данными конкретного вида (ConcreteData).
+    /// </summary>
+    public interface ICollateral<T> : ICollateral, DRADELIN.Base.Common.Utils.Containers.IContainer<T>
+    {
+    }
 }

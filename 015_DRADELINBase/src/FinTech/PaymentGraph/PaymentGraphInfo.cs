@@ -2388,7 +2388,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
 
                         if (settings.PeriodType == PayPeriodType.Day)
                         {
-                            result.PSK = settings.CountPeriods / settings.PeriodPercent * 365;
+                            result.PSK = settings.PeriodPercent / settings.CountPeriods * 365;
                         }
                         else if (!settings.UseCBRPSK)
                         {
