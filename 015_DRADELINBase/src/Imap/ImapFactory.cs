@@ -1,5 +1,6 @@
 using System;
 using System.Net.Security;
+using S22.Imap;
 
 namespace DRADELIN.Base.Imap
 {
@@ -8,6 +9,13 @@ namespace DRADELIN.Base.Imap
     /// </summary>
     public class ImapFactory
     {
+        /// <summary>
+        /// IMAP server of Яндекс.Почта (host, port, SSL).
+        /// </summary>
+        public static string YandexImapHost = "imap.yandex.com";
+        public static int YandexImapPort = 993;
+        public static bool YandexImapSsl = true;
+
         public static ImapClient GetImapClient(string provider, string login, string password)
         {
             ImapClient client = null;
@@ -16,7 +24,7 @@ namespace DRADELIN.Base.Imap
             // connecting.
             if (provider == "Яндекс.Почта")
             {
-                client = new ImapClient("imap.yandex.com", 993, true, null);
+                client = new ImapClient(YandexImapHost, YandexImapPort, YandexImapSsl, null);
             }
             else
             {

@@ -11,7 +11,7 @@ namespace DRADELIN.Base.Integration
 {
     public class BankiRu
     {
-        public const string ApiUrl = "https://tracking.banki.ru/";
+        public static string ApiUrl = "https://tracking.banki.ru/";
 
         public static string Approval = "";
 

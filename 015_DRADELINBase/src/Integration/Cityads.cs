@@ -11,7 +11,7 @@ namespace DRADELIN.Base.Integration
 {
     public class Cityads
     {
-        public const string ApiUrl = "https://postback.cityads.com/service/postback/";
+        public static string ApiUrl = "https://postback.cityads.com/service/postback/";
 
         public static string Secret = "";
 

@@ -20,7 +20,7 @@ namespace DRADELIN.Base.Integration
 		/// <summary>
 		/// Url отправки статусов
 		/// </summary>
-		public const string ApiUrl = "http://api.leads.su/advertiser/conversion/createUpdate";
+		public static string ApiUrl = "http://api.leads.su/advertiser/conversion/createUpdate";
 
 		/// <summary>
 		/// Установить состояние заявки

@@ -10,7 +10,7 @@ namespace DRADELIN.Base.Integration
 {
     public class Vbr
     {
-        public const string ApiUrl = "https://adv.vbr.ru/api/v2/postback/";
+        public static string ApiUrl = "https://adv.vbr.ru/api/v2/postback/";
 
         public static string Client = "";
 

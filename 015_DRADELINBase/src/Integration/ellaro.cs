@@ -15,7 +15,7 @@ namespace DRADELIN.Base.Integration
         /// <summary>
         /// URL сервера сервиса Ellaro.
         /// </summary>
-        public const String ApiUrl = "https://app.ellaro.com/api/leads/set_status";
+        public static String ApiUrl = "https://app.ellaro.com/api/leads/set_status";
 
         /// <summary>
         /// Ключ, используемый для доступа к сервису.

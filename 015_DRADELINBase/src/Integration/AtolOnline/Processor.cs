@@ -11,6 +11,11 @@ namespace DRADELIN.Base.Integration.AtolOnline
 	public class Processor
 	{
 		/// <summary>
+		/// Адрес API АТОЛ Онлайн
+		/// </summary>
+		public static string ApiUrl = "https://online.atol.ru/possystem/v4/";
+
+		/// <summary>
 		/// Получить объект из результата запроса
 		/// </summary>
 		/// <param name="operation"></param>
@@ -82,7 +87,7 @@ namespace DRADELIN.Base.Integration.AtolOnline
 			// 10000 ms.
 			GetPrintResultRequestResult result = null;
 			//
-			var request = new SimpleRequest("https://online.atol.ru/possystem/v4/" + codeGroup + "/report/" + documentId + "?token=" + token, HttpMetod.Get, null, 10000, "application/json; charset=utf-8");
+			var request = new SimpleRequest(ApiUrl + codeGroup + "/report/" + documentId + "?token=" + token, HttpMetod.Get, null, 10000, "application/json; charset=utf-8");
 			//
 			requestResult = GetResult(nameof(GetPrintResultRequestResult), request, "", typeof(GetPrintResultRequestResult), out resultHtml);
 			// The type check comes first, so an error body parsed into GetPrintResultRequestResult
@@ -140,7 +145,7 @@ namespace DRADELIN.Base.Integration.AtolOnline
 					throw new Exception(nameof(PrintDocument) + " - неизвестный тип операции");
 			}
 			//
-			var requestUrl = "https://online.atol.ru/possystem/v4/" + codeGroup + "/" + operationString + "?token=" + token;
+			var requestUrl = ApiUrl + codeGroup + "/" + operationString + "?token=" + token;
 			var postData = JsonConvert.SerializeObject(printObject);
 			//
 			var request = new SimpleRequest(requestUrl, HttpMetod.Post, null, 10000, "application/json; charset=utf-8");
@@ -176,7 +181,7 @@ namespace DRADELIN.Base.Integration.AtolOnline
 			resultHtml = "";
 			string token = "";
 			//
-			var request = new SimpleRequest("https://online.atol.ru/possystem/v4/getToken?login=" + login + "&pass=" + passowrd, HttpMetod.Get, null, 10000, "application/json; charset=utf-8");
+			var request = new SimpleRequest(ApiUrl + "getToken?login=" + login + "&pass=" + passowrd, HttpMetod.Get, null, 10000, "application/json; charset=utf-8");
 			requestResult = GetResult(nameof(GetToken), request, "", typeof(GetTokenRequestResult), out resultHtml);
 			if ((requestResult.error != null) && (requestResult.error.HasError)) {
 				throw new Exception(nameof(GetToken) + " - " + requestResult.error.text);

@@ -21,6 +21,10 @@ namespace DRADELIN.Base.Integration.Teletype
     /// </summary>
     public class Manager
     {
+        /// <summary>
+        /// Адрес API сервиса Teletype
+        /// </summary>
+        public static string ApiUrl = "https://api.teletype.app/public/api/v1";
 
         /// <summary>
         /// Replaced wholesale by GetAvailableChannels and by InitDefaultChannel; after
@@ -106,7 +110,7 @@ namespace DRADELIN.Base.Integration.Teletype
         {
             List<ChannelInfo> result = null;
             // The token goes unescaped into the query string.
-            string url = $"https://api.teletype.app/public/api/v1/channels?token={token}";
+            string url = ApiUrl + $"/channels?token={token}";
 
             // The timeout is 3000 here, shorter than the 10000 used for sending.
             var req = new SimpleRequest(url, HttpMetod.GET, null, 3000, "", null, "", "");
@@ -192,7 +196,7 @@ namespace DRADELIN.Base.Integration.Teletype
             ex = null;
             try
             {
-                string url = $"https://api.teletype.app/public/api/v1/message/send?token={Token}";
+                string url = ApiUrl + $"/message/send?token={Token}";
                 // Form-encoded body built by hand without escaping, so a text containing & or =
                 // would be split into extra fields.
                 string data = $"dialogId={dialogId}&text={text}";
@@ -261,7 +265,7 @@ namespace DRADELIN.Base.Integration.Teletype
                 if (string.IsNullOrEmpty(clientPhone))
                     throw new Exception("не указан телефон клиента");
 
-                string url = $"https://api.teletype.app/public/api/v1/dialog/create?token={Token}";
+                string url = ApiUrl + $"/dialog/create?token={Token}";
                 // Values are not URL-escaped, so a phone with + is sent as is and is read by form
                 // decoding as a space.
                 string data = $"channelId={channelId}&clientPhone={clientPhone}";

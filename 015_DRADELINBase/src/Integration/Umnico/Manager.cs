@@ -15,6 +15,11 @@ namespace DRADELIN.Base.Integration.Umnico
     public class Manager
     {
         /// <summary>
+        /// Адрес API сервиса Umnico
+        /// </summary>
+        public static string ApiUrl = "https://api.umnico.com/v1.3";
+
+        /// <summary>
         /// Fetches channels and caches the active ones in Chanells, together with the first active
         /// whatsapp2 channel id. Returns true only when that id was found. Otherwise ex explains
         /// why. The out channels list holds every channel fetched, inactive ones included.
@@ -88,7 +93,7 @@ namespace DRADELIN.Base.Integration.Umnico
             List<Integration.Wazzup24.Classes.ChannelInfo> result = null;
             try
             {
-                string commandApi = "https://api.umnico.com/v1.3/integrations";
+                string commandApi = ApiUrl + "/integrations";
 
                 // The timeout is 10000, the same value used by every request in this class.
                 SimpleRequest simpleRequest = new SimpleRequest(
@@ -160,7 +165,7 @@ namespace DRADELIN.Base.Integration.Umnico
                 ExceptionsEater.TryCallDefault(() =>
                 {
                     // Parse failures are swallowed here and fall through to the raw response text.
-                    errors = JsonConvert.DeserializeObject(request.OriginalError, typeof(UmnicoErrorList)) as UmnicoErrorList;
+                    errors = JsonConvert.DeserializeObject(request.OriginalResponse, typeof(UmnicoErrorList)) as UmnicoErrorList;
                 }, out ex);
                 if (errors != null && errors.errors != null && errors.errors.Length > 0)
                 {
@@ -198,7 +203,7 @@ namespace DRADELIN.Base.Integration.Umnico
                     resultString = "Вебхук для такого адреса уже установлен в системе Umnico для заданного API токена";
                     return true;
                 }
-                string commandApi = "https://api.umnico.com/v1.3/webhooks";
+                string commandApi = ApiUrl + "/webhooks";
 
                 SimpleRequest simpleRequest = new SimpleRequest(
                           commandApi
@@ -249,7 +254,7 @@ namespace DRADELIN.Base.Integration.Umnico
                 return new List<WebhookLeadInfo>();
             }
             // leadId is put into the query string without URL encoding.
-            string commandApi = $"https://api.umnico.com/v1.3/leads?&id={leadId}";
+            string commandApi = ApiUrl + $"/leads?&id={leadId}";
             return SendGetRequest<List<WebhookLeadInfo>>(commandApi, out ex);
 
         }
@@ -258,14 +263,14 @@ namespace DRADELIN.Base.Integration.Umnico
         //Получение всех установленных вебхуков
         public static List<HookInfo> GetHooks(out Exception ex)
         {
-            string commandApi = "https://api.umnico.com/v1.3/webhooks";
+            string commandApi = ApiUrl + "/webhooks";
             return SendGetRequest<List<HookInfo>>(commandApi, out ex);
         }
 
         //Получить информацию по всем Users
         public static List<UmnicoUser> GetUsers(out Exception ex)
         {
-            string commandApi = "https://api.umnico.com/v1.3/managers";
+            string commandApi = ApiUrl + "/managers";
             return SendGetRequest<List<UmnicoUser>>(commandApi, out ex);
         }
 
@@ -296,7 +301,7 @@ namespace DRADELIN.Base.Integration.Umnico
                 var loginSystemExcept = newUsersLogins.Except(systemUsersLogins);
                 if (loginSystemExcept.Any())
                 {
-                    var commandApi = "https://api.umnico.com/v1.3/managers";
+                    var commandApi = ApiUrl + "/managers";
                     SimpleRequest simpleRequest = new SimpleRequest(
                               commandApi
                             , HttpMetod.POST
@@ -438,7 +443,7 @@ namespace DRADELIN.Base.Integration.Umnico
                 #endregion
 
 
-                string commandApiSend = "https://api.umnico.com/v1.3/messaging/post";
+                string commandApiSend = ApiUrl + "/messaging/post";
                 if (string.IsNullOrEmpty(commandApiSend))
                 {
                     throw new Exception("Не удалось получить адрес api метода Umnico");

@@ -53,7 +53,7 @@ namespace DRADELIN.Base.Services.RechkaAI
 		/// <summary>
 		/// Адрес сервера AI
 		/// </summary>
-		private string _baseUrl = "https://api.rechka.ai";
+		public static string _baseUrl = "https://api.rechka.ai";
 
 		/// <summary>
 		/// Client ID

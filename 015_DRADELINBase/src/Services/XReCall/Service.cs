@@ -22,7 +22,7 @@ public class Service : CallAnalysis.ICallAnalysisService
 
     private string _key = "<API_KEY>";
 
-    private string _baseUrl = "https://ai-call.example/api";
+    public static string _baseUrl = "https://ai-call.example/api";
 
     private SendCallResponse SendCall(string callId, string callURL, string callLine = "")
     {

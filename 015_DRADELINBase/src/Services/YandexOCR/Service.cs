@@ -29,6 +29,11 @@ namespace DRADELIN.Base.Services.YandexOCR
         private string _oauthToken = "<oauth-token>";
         private string _iamToken = "";
         private string _folderId = "<folder-id>";
+        /// <summary>
+        /// Адреса сервисов IAM и OCR
+        /// </summary>
+        public static string IamUrl = "https://iam.api.cloud.yandex.net/iam/v1";
+        public static string OcrUrl = "https://ocr.api.cloud.yandex.net/ocr/v1";
         #endregion
 
         #region Methods...
@@ -39,7 +44,7 @@ namespace DRADELIN.Base.Services.YandexOCR
         /// </summary>
         private void GetIAMToken()
         {
-            SimpleRequest request = new SimpleRequest($"https://iam.api.cloud.yandex.net/iam/v1/tokens?yandexPassportOauthToken={_oauthToken}",  HttpMetod.POST);
+            SimpleRequest request = new SimpleRequest(IamUrl + $"/tokens?yandexPassportOauthToken={_oauthToken}",  HttpMetod.POST);
 
             SimpleResponse response = request.Execute();
 
@@ -78,7 +83,7 @@ namespace DRADELIN.Base.Services.YandexOCR
 
             GetIAMToken();
 
-            string url = $"https://ocr.api.cloud.yandex.net/ocr/v1/recognizeText";
+            string url = OcrUrl + "/recognizeText";
 
             List<KeyValuePair<string, string>> headers =
                 new List<KeyValuePair<string, string>>()

@@ -18,7 +18,7 @@ namespace DRADELIN.Base.Integration.AtolOnline.Classes
         {
             OriginalVat = vatType;
             vat = new AtolVat(vatType);
-            payment_object = DRADELIN.Base.Integration.AtolOnline.Classes.Converters.ToAtolOnlinePaymentObjectTypeString(paymentObjectType);
+            payment_object = DRADELIN.Base.Integration.AtolOnline.Converters.ToAtolOnlinePaymentObjectTypeString(paymentObjectType);
         }
 
         /// <summary>

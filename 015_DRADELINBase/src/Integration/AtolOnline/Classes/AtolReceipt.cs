@@ -15,7 +15,7 @@ namespace DRADELIN.Base.Integration.AtolOnline.Classes
         /// </summary>
         public AtolReceipt(Money.MoneyTransferTypes paymentType, string paymentPlace, Companies.Company companyInfo, Clients.ClientInfo clientInfo, List<AtolPriceItem> positions)
         {
-            this.company = DRADELIN.Base.Integration.AtolOnline.Classes.Converters.ToAtolOnlineCompany(companyInfo);
+            this.company = DRADELIN.Base.Integration.AtolOnline.Converters.ToAtolOnlineCompany(companyInfo);
             company.payment_address = paymentPlace;
 
             OriginalPaymentType = paymentType;
@@ -23,7 +23,7 @@ namespace DRADELIN.Base.Integration.AtolOnline.Classes
             // has a contact. The phone stays empty.
             if (clientInfo != null)
             {
-                client = DRADELIN.Base.Integration.AtolOnline.Classes.Converters.ToAtolOnlineClient(clientInfo);
+                client = DRADELIN.Base.Integration.AtolOnline.Converters.ToAtolOnlineClient(clientInfo);
             }
             else
             {
@@ -67,7 +67,7 @@ namespace DRADELIN.Base.Integration.AtolOnline.Classes
             // never stored or deserialized.
             get
             {
-                return new List<AtolPayment>() { new AtolPayment() { sum = total, type = DRADELIN.Base.Integration.AtolOnline.Classes.Converters.ToAtolOnlinePaymentType(OriginalPaymentType) } };
+                return new List<AtolPayment>() { new AtolPayment() { sum = total, type = DRADELIN.Base.Integration.AtolOnline.Converters.ToAtolOnlinePaymentType(OriginalPaymentType) } };
             }
 
         }

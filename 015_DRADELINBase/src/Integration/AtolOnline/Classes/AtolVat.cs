@@ -6,7 +6,7 @@ namespace DRADELIN.Base.Integration.AtolOnline.Classes
 
         public AtolVat(Money.VatTypes vatType) {
             OriginalVat = vatType;
-            type = DRADELIN.Base.Integration.AtolOnline.Classes.Converters.ToAtolOnlineVatString(vatType);
+            type = DRADELIN.Base.Integration.AtolOnline.Converters.ToAtolOnlineVatString(vatType);
         }
 
         /// <summary>

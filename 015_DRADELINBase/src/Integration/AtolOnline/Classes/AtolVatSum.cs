@@ -56,7 +56,7 @@ namespace DRADELIN.Base.Integration.AtolOnline.Classes
             }
 
             OriginalVat = vat;
-            type = DRADELIN.Base.Integration.AtolOnline.Classes.Converters.ToAtolOnlineVatString(vat);            
+            type = DRADELIN.Base.Integration.AtolOnline.Converters.ToAtolOnlineVatString(vat);            
         }
 
         /// <summary>

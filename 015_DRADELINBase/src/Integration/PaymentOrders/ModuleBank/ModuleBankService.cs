@@ -35,7 +35,7 @@ namespace DRADELIN.Base.Integration.PaymentOrders.ModuleBank
         /// <summary>
         /// Базовый URL для API МодульБанк
         /// </summary>
-        private String _baseUrl = "https://api.modulbank.ru/v1";
+        public static String _baseUrl = "https://api.modulbank.ru/v1";
 
         /// <summary>
         /// Тестовый URL для API МодульБанк
@@ -68,7 +68,7 @@ namespace DRADELIN.Base.Integration.PaymentOrders.ModuleBank
             if (!IsConfigReady) { throw new Exception("Некорректная конфигурация ModuleBank"); }
 
             PaymentOrderStates? orderState = null;
-            String url = this._baseUrl + "/operation-history/" + _company.Orders_ModuleBank_AccountId;
+            String url = _baseUrl + "/operation-history/" + _company.Orders_ModuleBank_AccountId;
             var operationRequestObject = new OperationRequest()
             {
                 Operations = new List<String>() { paymentId }
@@ -134,7 +134,7 @@ namespace DRADELIN.Base.Integration.PaymentOrders.ModuleBank
 
             if (payOrder.OrderStatus != PaymentOrderStates.InProgress && payOrder.OrderStatus != PaymentOrderStates.Success) {
                 String postData = JsonConvert.SerializeObject(request);
-                SimpleRequest httpRequest = new SimpleRequest(this._baseUrl + "/operation-upload?idempotency-key=" + payOrder.ExternalNumber, HttpMetod.POST, null, -1, "application/json", _headers);
+                SimpleRequest httpRequest = new SimpleRequest(_baseUrl + "/operation-upload?idempotency-key=" + payOrder.ExternalNumber, HttpMetod.POST, null, -1, "application/json", _headers);
                 SimpleResponse response = httpRequest.Execute(postData);
                 if (response != null && response.Response.StatusCode == HttpStatusCode.OK) {
                     payOrder.OrderStatus = PaymentOrderStates.InProgress;

@@ -31,7 +31,7 @@ namespace DRADELIN.Base.Integration.PaymentOrders.TBank
 
         private Company _company;
 
-        private string _baseUrl = "https://secured-openapi.tbank.ru";
+        public static string _baseUrl = "https://secured-openapi.tbank.ru";
         private string _testUrl = "https://business.tbank.ru/openapi/sandbox/secured/api/v1/payment/ruble-transfer/pay";
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd
         /// The registration number is the upper-cased plate plus the region, e.g. "a123bc" and "77"
         /// give "A123BC77". A null AutoNumber throws.
         /// </summary>
-        public static CarCommonInfo ToCommonCarInfo(this Auto instance)
+        public static CarCommonInfo ToCommonCarInfo(this Dto.Auto instance)
         {
             return new CarCommonInfo
             {

@@ -16,6 +16,12 @@ namespace DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd
     public class OnlinegibddService : IVehicleFinesService
     {
         /// <summary>
+        /// Адреса API сервиса (машины партнера и штрафы v2)
+        /// </summary>
+        public static string ApiUrl = "https://onlinegibdd.ru/api";
+        public static string ApiV2Url = "https://api.onlinegibdd.ru/v2";
+
+        /// <summary>
         /// All fines come from one call to GetNewFinesAsync, not one call per vehicle.
         /// </summary>
         public bool IsOneRequestForAllFines => true;
@@ -33,7 +39,7 @@ namespace DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd
                 
                 // The token travels in the form body. It is not URL-encoded, so any reserved
                 // characters in it reach the server as they are.
-                stringResult = await Task.Run(async () => await webClient.UploadStringTaskAsync("https://onlinegibdd.ru/api/partner_auto/get", "POST", "token=" + AuthToken), ct);
+                stringResult = await Task.Run(async () => await webClient.UploadStringTaskAsync(ApiUrl + "/partner_auto/get", "POST", "token=" + AuthToken), ct);
                 // The error check must run before deserializing, because an error body does not
                 // have the shape of the success response.
                 HandleActionResponse(stringResult);
@@ -57,7 +63,7 @@ namespace DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd
                 webClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
                 // The plate is assumed to be exactly six characters followed by the region, e.g.
                 // "A123BC77" splits into "A123BC" and "77". Shorter input makes Substring throw.
-                var stringResult = webClient.UploadString("https://onlinegibdd.ru/api/partner_auto/save", "POST",
+                var stringResult = webClient.UploadString(ApiUrl + "/partner_auto/save", "POST",
                     "token=" + AuthToken + "&auto_type=" + title + "&auto_number=" + regnumber.Substring(0, 6) + "&auto_region=" + regnumber.Substring(6) + "&auto_cdi=" + stsNumber);
                 HandleActionResponse(stringResult);
             }
@@ -85,7 +91,7 @@ namespace DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd
                 {
                     webClient.Encoding = Encoding.UTF8;
                     webClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
-                    var stringResult = webClient.UploadString("https://onlinegibdd.ru/api/partner_auto/delete", "POST",
+                    var stringResult = webClient.UploadString(ApiUrl + "/partner_auto/delete", "POST",
                         "token=" + AuthToken + "&id=" + car.ExternalId);
                     HandleActionResponse(stringResult);
                 }
@@ -111,7 +117,7 @@ namespace DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd
                 webClient.Encoding = Encoding.UTF8;
                 webClient.Headers[HttpRequestHeader.ContentType] = "application/x-www-form-urlencoded";
                 
-                var stringResult = webClient.UploadString(" https://api.onlinegibdd.ru/v2/partner_fines/get_photos", "POST", "token=" + AuthToken + "&bill_id=" + billId);
+                var stringResult = webClient.UploadString(ApiV2Url + "/partner_fines/get_photos", "POST", "token=" + AuthToken + "&bill_id=" + billId);
                 HandleActionResponse(stringResult);
 
                 var finesResposnse = stringResult.Deserialize<PhotosResponse>();
@@ -140,7 +146,7 @@ namespace DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd
                 // Only the date is sent, so the time of day in lastDateTime is dropped and fines
                 // from that whole day are requested again. The creation and regNumbers arguments
                 // are not used.
-                stringResult = await Task.Run(async () => await webClient.UploadStringTaskAsync("https://api.onlinegibdd.ru/v2/partner_fines", "POST", "token=" + AuthToken + "&status=all&date_added_start=" + dateStringValue), ct);
+                stringResult = await Task.Run(async () => await webClient.UploadStringTaskAsync(ApiV2Url + "/partner_fines", "POST", "token=" + AuthToken + "&status=all&date_added_start=" + dateStringValue), ct);
                 HandleActionResponse(stringResult);
 
                 var finesResposnse = stringResult.Deserialize<FinesResponse>();
