@@ -1,12 +1,16 @@
 using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 using System.Text;
 using Newtonsoft.Json;
+using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Utils;
 
-namespace DRADELIN.Base.Modules.Configs
+namespace DRADELIN.Base.Modules.Configs.Common
 {
-	public class CommonConfig : IModuleConfig
+	public class CommonConfig : IModuleConfig, ICommonConfig
 	{
 		private static CommonConfig _instance;
 		public static CommonConfig Instance
@@ -28,6 +32,10 @@ namespace DRADELIN.Base.Modules.Configs
 		private const string ModulesShtrafovnetRequestInterval = "ModulesShtrafovnetRequestInterval";
 		private const string ModulesShtrafovnetCategoryTitle = "ModulesShtrafovnetCategoryTitle";
 		private const string ModulesShtrafovnetCalculationType = "ModulesShtrafovnetCalculationType";
+		private const string ModulesCommonAdministratorRoleIds = "ModulesCommonAdministratorRoleIds";
+		private const string ModulesCommonParthnerRoleIds = "ModulesCommonParthnerRoleIds";
+		private const string ModulesCommonMechanicRoleIds = "ModulesCommonMechanicRoleIds";
+		private const string ModulesCommonRequestsRoleIds = "ModulesCommonRequestsRoleIds";
 		public const long SettingsCatalogId = 17;
 		#endregion
 
@@ -100,6 +108,15 @@ namespace DRADELIN.Base.Modules.Configs
 			//Расчет процентов по договорам
 			errors.Append(Config.InitConfigurationValue(
 				ModulesShtrafovnetCalculationType, out errorText, "0"));
+			//Роли администраторов, партнеров, механиков и работающих с заявками
+			errors.Append(Config.InitConfigurationValue(
+				ModulesCommonAdministratorRoleIds, out errorText, ""));
+			errors.Append(Config.InitConfigurationValue(
+				ModulesCommonParthnerRoleIds, out errorText, ""));
+			errors.Append(Config.InitConfigurationValue(
+				ModulesCommonMechanicRoleIds, out errorText, ""));
+			errors.Append(Config.InitConfigurationValue(
+				ModulesCommonRequestsRoleIds, out errorText, ""));
 			
 			error = errors.ToString();
 			// Success means no setting reported anything.
@@ -232,6 +249,63 @@ namespace DRADELIN.Base.Modules.Configs
 			get { return CommonTools.GetInt(CalculationTypeString); }
 			set { CalculationTypeString = value.ToString(); }
 		}
+
+		#region Роли
+
+		/// <summary>
+		/// Коды ролей из настройки (JSON-массив); пустая настройка - пустой список.
+		/// </summary>
+		private static IEnumerable<string> GetRoleIds(string key)
+		{
+			return Config.GetConfigurationValue(key).Deserialize<List<string>>() ?? Enumerable.Empty<string>();
+		}
+
+		private static void SetRoleIds(string key, IEnumerable<string> value, IDbTransaction transaction = null)
+		{
+			Config.SetConfigurationValue(key, value?.ToList().Serialize() ?? "", transaction);
+		}
+
+		[Obsolete("OldStyle")]
+		public IEnumerable<string> AdministratorRoleIds
+		{
+			get { return GetRoleIds(ModulesCommonAdministratorRoleIds); }
+			set { SetRoleIds(ModulesCommonAdministratorRoleIds, value); }
+		}
+
+		public IEnumerable<string> ParthnerRoleIds
+		{
+			get { return GetRoleIds(ModulesCommonParthnerRoleIds); }
+			set { SetRoleIds(ModulesCommonParthnerRoleIds, value); }
+		}
+
+		public IEnumerable<string> MechanicRoleIds
+		{
+			get { return GetRoleIds(ModulesCommonMechanicRoleIds); }
+			set { SetRoleIds(ModulesCommonMechanicRoleIds, value); }
+		}
+
+		public IEnumerable<string> RequestsRoleIds
+		{
+			get { return GetRoleIds(ModulesCommonRequestsRoleIds); }
+			set { SetRoleIds(ModulesCommonRequestsRoleIds, value); }
+		}
+
+		public void SetAdministratorRoleIds(IEnumerable<string> roleIds, IDbTransaction transaction)
+		{
+			SetRoleIds(ModulesCommonAdministratorRoleIds, roleIds, transaction);
+		}
+
+		public void SetParthnerRoleIds(IEnumerable<string> roleIds, IDbTransaction transaction)
+		{
+			SetRoleIds(ModulesCommonParthnerRoleIds, roleIds, transaction);
+		}
+
+		public void SetMechanicRoleIds(IEnumerable<string> roleIds, IDbTransaction transaction)
+		{
+			SetRoleIds(ModulesCommonMechanicRoleIds, roleIds, transaction);
+		}
+
+		#endregion
 
 		public static string GetSaveDocPath(BaseDogovor di, int docType)
 		{

@@ -180,7 +180,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.BusinessTasks
             fDto.Values.Add(new FilterFieldValueDto { Value = "-1", Title = "Неважно" });
             // The casts to BooleanEnum select the linkage-status wording for the None and True
             // options.
-            fDto.Values.Add(new FilterFieldValueDto { Value = $"{(long)BooleanEnum.None}", Title = ((BooleanEnum)BooleanEnum.None).ToLinkageStatusViewRepresentation() });
+            fDto.Values.Add(new FilterFieldValueDto { Value = $"{(long)BooleanEnum.False}", Title = ((BooleanEnum)BooleanEnum.False).ToLinkageStatusViewRepresentation() });
             fDto.Values.Add(new FilterFieldValueDto { Value = $"{(long)BooleanEnum.True}", Title = ((BooleanEnum)BooleanEnum.True).ToLinkageStatusViewRepresentation() });
             fDto.DefaultValue = "-1";
             res.PrimaryFields.Add(fDto);

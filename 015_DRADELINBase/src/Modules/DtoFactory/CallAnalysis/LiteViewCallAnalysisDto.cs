@@ -105,50 +105,50 @@ namespace DRADELIN.Base.Modules.DtoFactory.CallAnalysis
             {
                 case "SellProbability":
                     result.Title = "Вероятность продажи";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric1);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric1);
                     result.Detailing = item.Question4;
                     // The false flag is used for every score except ConflictProbability, which
                     // passes true.
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric1, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric1, false);
                     break;
 
                 case "SetContact":
                     result.Title = "Установление контакта";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric2);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric2);
                     result.Detailing = item.Question14;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric2, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric2, false);
                     break;
                 case "IdentifyNeeds":
                     result.Title = "Выявление потребностей";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric3);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric3);
                     result.Detailing = item.Question15;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric3, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric3, false);
                     break;
                 case "Pain":
                     result.Title = "Усиление боли";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric4);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric4);
                     result.Detailing = item.Question16;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric4, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric4, false);
                     break;
                 case "HandlingObjections":
                     result.Title = "Отработка возражений";
                     // Score numbers and detail question numbers do not line up one to one:
                     // objections use numeric 6, while presentation below uses numeric 5.
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric6);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric6);
                     result.Detailing = item.Question18;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric6, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric6, false);
                     break;
                 case "ConflictProbability":
                     result.Title = "Вероятность конфликта";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric9);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric9);
                     result.Detailing = item.Question20;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric9, true);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric9, true);
                     break;
                 case "Presentation":
                     result.Title = "Презентация %";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric5);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric5);
                     result.Detailing = item.Question21;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric5, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric5, false);
                     break;
                 case "Leader":
                     result.Title = "Лидер разговора";

@@ -3,6 +3,7 @@ using System.Linq;
 using OBBELOR.Libs;
 using DRADELIN.Base.CallAnalysis;
 using DRADELIN.Base.CallAnalysis.Estimation;
+using DRADELIN.Base.Common.Utils.Enums;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Modules.Configs.CallAnalysis;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
@@ -111,7 +112,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.CallAnalysis
             };
             // One option is added for each EstimationManager value. None gets a single space as
             // its title, so an unrated call shows a blank choice and not a label.
-            var estimationsManager = EnumExtention.GetValues<EstimationManager>();
+            var estimationsManager = EnumExtensions.GetList<EstimationManager>();
             foreach (var value in estimationsManager)
             {
                 EstimationManagerField.Values.Add(new FilterFieldValueDto
@@ -156,7 +157,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.CallAnalysis
                 CurrentValue = ((int)item.EstimationRop).ToString(),
                 Values = new List<FilterFieldValueDto>(),
             };
-            var estimationRops = EnumExtention.GetValues<EstimationRop>();
+            var estimationRops = EnumExtensions.GetList<EstimationRop>();
             foreach (var value in estimationRops)
             {
                 EstimationRopField.Values.Add(new FilterFieldValueDto
@@ -206,9 +207,9 @@ namespace DRADELIN.Base.Modules.DtoFactory.CallAnalysis
             {
                 case "SellProbability":
                     result.Title = "Вероятность продажи";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric1);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric1);
                     result.Detailing = item.Question4;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric1, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric1, false);
                     // Only the sell probability row uses the Main type, so it is shown as the
                     // headline score.
                     result.FieldType = ViewFieldTypes.TextPercentAndDetailMain;
@@ -216,41 +217,41 @@ namespace DRADELIN.Base.Modules.DtoFactory.CallAnalysis
 
                 case "SetContact":
                     result.Title = "Установление контакта";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric2);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric2);
                     result.Detailing = item.Question14;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric2, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric2, false);
                     break;
                 case "IdentifyNeeds":
                     result.Title = "Выявление потребностей";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric3);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric3);
                     result.Detailing = item.Question15;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric3, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric3, false);
                     break;
                 case "Pain":
                     result.Title = "Усиление боли";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric4);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric4);
                     result.Detailing = item.Question16;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric4, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric4, false);
                     break;
                 case "HandlingObjections":
                     result.Title = "Отработка возражений";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric6);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric6);
                     result.Detailing = item.Question18;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric6, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric6, false);
                     break;
                 case "ConflictProbability":
                     result.Title = "Вероятность конфликта";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric9);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric9);
                     result.Detailing = item.Question20;
                     // Passing true reverses the coloring, since a high conflict probability is the
                     // bad outcome.
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric9, true);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric9, true);
                     break;
                 case "Presentation":
                     result.Title = "Презентация %";
-                    result.Value = Utils.GetPositivePercent(item.QuestionNumeric5);
+                    result.Value = DRADELIN.Base.CallAnalysis.Utils.GetPositivePercent(item.QuestionNumeric5);
                     result.Detailing = item.Question21;
-                    result.SystemColor = Utils.GetHighlightColorForGui3(item.QuestionNumeric5, false);
+                    result.SystemColor = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric5, false);
                     break;
                 case "Leader":
                     result.Title = "Лидер разговора";
@@ -269,7 +270,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.CallAnalysis
                     // The grade comes from the same color function as the SellProbability row, so
                     // the two always agree. A color other than these three leaves the detail as
                     // just "вероятность продажи ".
-                    var probabilitySell = Utils.GetHighlightColorForGui3(item.QuestionNumeric1, false);
+                    var probabilitySell = DRADELIN.Base.CallAnalysis.Utils.GetHighlightColorForGui3(item.QuestionNumeric1, false);
                     if (probabilitySell == DataValueTypes.Primary)
                         result.Detailing += "высокая";
                     else if (probabilitySell == DataValueTypes.Warning)

@@ -39,7 +39,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients
         {
             // Users below the Base personal-data level see a masked e-mail and notification phone.
             // Phones, bank cards and contact persons get the same level through ToDto.
-            bool maskPersonalData = userProfile.PersonalDataAccessLevel < PersonalDataAccessLevels.Base;
+            bool maskPersonalData = userProfile.PersonalDataAccessLevel < UserRoles.RoleModuleSettings.CommonPermitionLevels.Basiс;
 
             var clientDtoFactory = new ClientDtoFactory();
 
@@ -294,7 +294,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients
                         SubItems = new List<FilterFieldDto>()
                     };
 
-                    var adds = AddServices.Config.GetSortedAddSeviceList(true);
+                    var adds = AddServices.Config.GetSortedAddSeviceList(true, null);
                     foreach (var add in adds)
                     {
                         var valueDto = new FilterFieldValueDto

@@ -58,7 +58,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients
 
             // The vehicle fines and violation tables are appended only for the Rnd project type,
             // after the two common tables.
-            if (Config.CurrentProjectType == ProjectType.Rnd)
+            if (DRADELIN.Base.Config.CurrentProjectType == DRADELIN.Base.Strategy.ProjectType.Rnd)
             {
                 AdditionalTables.Add(clientDtoFactory.GetModuleTableDtoForTableId("clientTables_ClientVehicleFines"));
                 AdditionalTables.Add(clientDtoFactory.GetModuleTableDtoForTableId("clientTables_ClientGeovisorViolation"));
@@ -231,7 +231,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients
             if (!string.IsNullOrEmpty(e))
             { 
                 string f = e + "_small.jpg";
-                PhotoUrl = Config.ServiceUrl + "clients/" + f;
+                PhotoUrl = DRADELIN.Base.Config.ServiceUrl + "clients/" + f;
             }
 
             ClientBalancePanel = clientDtoFactory.GetCurrentBalancePanel(item);

@@ -262,13 +262,13 @@ namespace DRADELIN.Base.Modules.DtoFactory.Geovizor
             return new List<ColumnSettings>
             {
                 new ColumnSettings("5210A27C-DF60-4E62-9298-31F4E9D23087", "Номер", 70, false, nameof(DRADELIN.Base.Geovisor.Kenejda.KenejdaSrv.Id)),
-                new ColumnSettings("F54B3311-8B62-4F72-9F82-89B2AB96EC78", "Дата нарушения", 150, true, nameof(DRADELIN.Base.Geovisor.Kenejda.KenejdaSrv.DateEvent)),
+                new ColumnSettings("F54B3311-8B62-4F72-9F82-89B2AB96EC78", "Дата нарушения", 150, true, "DateEvent"),
 				new ColumnSettings("9D5E9916-DD7C-42CC-A78D-0A67FB813101", "Автомобиль", 250, true, nameof(DRADELIN.Base.Geovisor.Kenejda.KenejdaSrv.AutoTitle)),
                 new ColumnSettings("D0AAB8F4-7D4A-44C2-BAF2-B091A153AAA2", "Балл", 70, true, nameof(DRADELIN.Base.Geovisor.Kenejda.KenejdaSrv.ClientPoint)),
 				new ColumnSettings("FAD92391-8F74-4F20-801F-12DB2006D0E2", "Договор", 80, true, nameof(DRADELIN.Base.Geovisor.Kenejda.KenejdaSrv.ContractTitle)),
 				new ColumnSettings("25AA14E3-AB49-41EC-89BC-2E549F43E15C", "Клиент", 230, true, nameof(DRADELIN.Base.Geovisor.Kenejda.KenejdaSrv.ContractClientFio)),
                 new ColumnSettings("761D490F-58BC-4432-B6D2-EB78432C55DD", "В городе", 80, true, nameof(DRADELIN.Base.Geovisor.Kenejda.KenejdaSrv.IsInCity)),
-                new ColumnSettings("AE6C44B0-3644-4815-9150-663C6BBBDBE2", "Код маяка", 80, true, nameof(DRADELIN.Base.Geovisor.Kenejda.KenejdaSrv.MonitoringIdStr)),
+                new ColumnSettings("AE6C44B0-3644-4815-9150-663C6BBBDBE2", "Код маяка", 80, true, "MonitoringIdStr"),
 				new ColumnSettings("AF51BDDD-2820-4106-B0A6-534F3DE356C4", "Скорость", 100, true, nameof(DRADELIN.Base.Geovisor.Kenejda.KenejdaSrv.MaxSpeed)),
                 new ColumnSettings("4D6D2D88-2675-43BF-9068-A49C5250C16D", "Разрешено", 100, true, nameof(DRADELIN.Base.Geovisor.Kenejda.KenejdaSrv.MaxLimitSpeed)),
                 new ColumnSettings("0E3ACFF2-4915-48E8-8520-C7D247B35937", "Превышено", 100, true, nameof(DRADELIN.Base.Geovisor.Kenejda.KenejdaSrv.DifferenceSpeed)),

@@ -12,6 +12,7 @@ using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
 using DRADELIN.Base.Modules.DtoFactory.Clients;
 using DRADELIN.Base.Requests;
 using DRADELIN.Base.Requests.View;
+using DRADELIN.Base.Users;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
 using DRADELIN.Controls;

@@ -15,7 +15,6 @@ using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
 using DRADELIN.Base.TableViewSettings;
 using DRADELIN.Base.TpsEvents;
 using DRADELIN.Base.TpsEvents.View;
-using DRADELIN.Base.VehicleFines.View;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
