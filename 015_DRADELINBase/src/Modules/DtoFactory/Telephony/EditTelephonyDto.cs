@@ -238,11 +238,11 @@ namespace DRADELIN.Base.Modules.DtoFactory.Telephony
             // A linked request wins over a linked contract when both codes are set.
             if (item.RequestCode > 0)
             {
-                CallSubject.CurrentValue = ((int)DRADELIN.Base.Telephony.CallSubject.Request).ToString();
+                CallSubject.CurrentValue = ((int)DRADELIN.Base.Telephony.CallSubject.Buyout).ToString();
             }
             else if (item.ContractCode > 0)
             {
-                CallSubject.CurrentValue = ((int)DRADELIN.Base.Telephony.CallSubject.Contract).ToString();
+                CallSubject.CurrentValue = ((int)DRADELIN.Base.Telephony.CallSubject.Buy).ToString();
             }
 
 
