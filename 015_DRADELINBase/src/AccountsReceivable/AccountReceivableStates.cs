@@ -23,6 +23,11 @@ namespace DRADELIN.Base.AccountsReceivable
         /// <summary>
         /// Завершено
         /// </summary>
-        Finish = 3
+        Finish = 3,
+
+        /// <summary>
+        /// Передано
+        /// </summary>
+        Transferred = 4
     }
 }

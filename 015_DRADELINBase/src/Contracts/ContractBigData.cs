@@ -13,6 +13,7 @@ using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Utils;
+using TransferData = DRADELIN.Base.Common.TransferData;
 
 
 namespace DRADELIN.Base.Contracts

@@ -2,7 +2,6 @@ using DRADELIN.Base.Money;
 using OBBELOR.Libs;
 using Newtonsoft.Json;
 using Tortalor.Aquilon2.Core;
-using Core = DRADELIN.Base.Dogovors.Core;
 
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Clients;

@@ -5,7 +5,6 @@ namespace DRADELIN.Base.Investors
     using OBBELOR.Libs.Text;
     using Tortalor.Aquilon2.Core;
     using static Tortalor.Aquilon2.Core.BaseInfo;
-    using Tortalor.Aquilon2.Core.BaseInfo.Config;
     using Tortalor.KORM;
     using LANBEREX.Fields;
     using Microsoft.VisualBasic;
@@ -785,7 +784,7 @@ namespace DRADELIN.Base.Investors
                 }
                 if (calcSumm > 0.0)
                 {
-                    task = new PaymentItemsFactory().AddPayment(MoneyDirection.Out, "", di, null, null, DateTime.Now, di?.GetUserTypes(t), PaymentCategories.Config.PaysCategoryInvestorPayPercent, "", user.ID, user.FIO, description, calcSumm, 1, "", SourcesManager.KassaSource, di.FilialId, di.CompanyId, false, null, false, operationId, operationId, t, null);
+                    task = new PaymentItemsFactory().AddPayment(MoneyDirection.Out, "", di, null, null, DateTime.Now, di?.GetUserTypes(t), PaymentCategories.Config.PaysCategoryInvestorPayPercent, "", user.ID, user.FIO, description, calcSumm, 1, "", SourcesManager.KassaSource, di.FilialId, di.CompanyId, false, null, false, operationId, operationId, t);
                     if (task != null)
                     {
                         task.EmployeeId = this.ItemID;

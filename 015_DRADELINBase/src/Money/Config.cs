@@ -101,7 +101,7 @@ namespace DRADELIN.Base.Money
         /// </summary>
         public static List<long> CalculatedPenyCategoriesIds
         {
-            get { return CalculatedPenyCategoriesIdsValue.SplitIds(); }
+            get { return CommonTools.GetLongArray(CalculatedPenyCategoriesIdsValue); }
         }
 
         public static string CalculatedPenyPercent1Value = "";
@@ -306,7 +306,7 @@ namespace DRADELIN.Base.Money
 
         public static List<long> CalculatedBonusesCategoriesIds
         {
-            get { return CalculatedBonusesCategoriesIdsValue.SplitIds(); }
+            get { return CommonTools.GetLongArray(CalculatedBonusesCategoriesIdsValue); }
         }
 
         public static string PartnerCategoriesIdsValue = "";
@@ -325,7 +325,7 @@ namespace DRADELIN.Base.Money
                     // Empty text gives an empty list without calling SplitIds.
                     if (!string.IsNullOrEmpty(PartnerCategoriesIdsValue))
                     {
-                        _partnerCategoriesIds = PartnerCategoriesIdsValue.SplitIds();
+                        _partnerCategoriesIds = CommonTools.GetLongArray(PartnerCategoriesIdsValue);
                     }
                     else
                     {
@@ -340,7 +340,7 @@ namespace DRADELIN.Base.Money
 
         public static List<long> PaymentBonusesCategoriesIds
         {
-            get { return PaymentBonusesCategoriesIdsValue.SplitIds(); }
+            get { return CommonTools.GetLongArray(PaymentBonusesCategoriesIdsValue); }
         }
 
         public static string MaxBonusesPaymentPercentValue = "";

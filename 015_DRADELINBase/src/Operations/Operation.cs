@@ -35,7 +35,7 @@ namespace DRADELIN.Base.Operations
     /// <summary>
     /// Класс Операций (логика и описание)
     /// </summary>
-    public class Operation : SmartTask, IMoneyPaymentResult
+    public class Operation : SmartTask, IMoneyPaymentResult, IBaseObject, IFilialHolder, IClientHolder
     {
         protected decimal _amount;
         protected long _companyId;
@@ -1508,7 +1508,7 @@ namespace DRADELIN.Base.Operations
             // already deleted row reaches the "already deleted" exception instead of repeating the
             // rollback.
             var tOp = new OperationItemsFactory().GetById(Id, transaction);
-            if (tOp != null && !tOp.NotFound)
+            if (tOp != null && tOp.Loaded)
             {
                 // With aviableAnywayCancel false, only the last operation on its contract, or a
                 // payment operation that no later penalty operation depends on, may be cancelled;
@@ -1566,7 +1566,7 @@ namespace DRADELIN.Base.Operations
                 {
                     if (currentCalc.PaymentResultState == PaymentResultStates.NotPayd || (currentCalc.PaymentResultState == PaymentResultStates.NotNeedPay && currentCalc.PaydSum == 0))
                     {
-                        if (!currentCalc.DeleteTask(transaction))
+                        if (!currentCalc.DeleteTask((SqlTransaction)transaction))
                         {
                             throw new Exception("ошибка удаления начисления"+currentCalc.Description);
                         }

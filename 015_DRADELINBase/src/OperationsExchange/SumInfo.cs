@@ -1,6 +1,5 @@
 using System.Linq;
 using Tortalor.Aquilon2.Core;
-using ItemsFilters = Tortalor.Aquilon2.Core.OldTasks.ItemsFilters;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Sources;
 using DRADELIN.Base.Common;

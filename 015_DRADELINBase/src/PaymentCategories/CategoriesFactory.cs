@@ -252,7 +252,7 @@ namespace DRADELIN.Base.PaymentCategories
             {
                 var q =
                         new Query(BaseInfo.ConfigSettings.DefaultLanguage,
-                            17).OrderBy(DbItemField.SortCode,
+                            17).OrderBy(DbItemField.SortIndex,
                             SortModes.ASC);
                 q.Transaction = transaction;
                 foreach (var item in q.QueryItems(Config.BaseGroup.ID).Values)

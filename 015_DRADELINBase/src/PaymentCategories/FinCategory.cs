@@ -142,7 +142,7 @@ namespace DRADELIN.Base.PaymentCategories
                     foreach (var userTitle in _item.Description.Split(new[] {','}, StringSplitOptions.RemoveEmptyEntries))
                     {
                         var user = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 1)
-                            .Condition((byte) DbItemField.Title, userTitle.Trim()).QueryItem();
+                            .Condition(DbItemField.Title, userTitle.Trim()).QueryItem();
                         if (user != null)
                         {
                             _approveUsers.Add(user);

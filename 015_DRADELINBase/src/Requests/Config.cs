@@ -60,13 +60,13 @@ namespace DRADELIN.Base.Requests
                 AllSummaryViews = new Dictionary<string, SummaryView>();
                 // This query has no transaction set, unlike the item query below, so it may run
                 // outside t.
-                BaseDealTypesGroup = new Query(ConfigSettings.DefaultLanguage, (long)BaseObjectTypes.DealTypes).Condition(DbItemField.Name, "requestsSettings").QueryGroup();
+                BaseDealTypesGroup = new Query(ConfigSettings.DefaultLanguage, 17L).Condition(DbItemField.Name, "requestsSettings").QueryGroup();
                 if (BaseDealTypesGroup == null)
                 {
                     throw new Exception("base requests settings group not found");
                 }
 
-                var q = new Query(ConfigSettings.DefaultLanguage, (long)BaseObjectTypes.DealTypes);
+                var q = new Query(ConfigSettings.DefaultLanguage, 17L);
                 q.Transaction = t;
                 // All deal types in the base group, sorted by title. Add throws if the same id
                 // shows up twice.
@@ -129,7 +129,7 @@ namespace DRADELIN.Base.Requests
                 cn.Open();
                 tran = cn.BeginTransaction();
 
-                Item i = new Item(ConfigSettings.DefaultLanguage, (long)BaseObjectTypes.DealTypes);
+                Item i = new Item(ConfigSettings.DefaultLanguage, 17L);
                 i.Title = title;
                 i.GroupId = Config.BaseDealTypesGroup.ID;
                 var resultItem = i.InsertIdentity(tran);

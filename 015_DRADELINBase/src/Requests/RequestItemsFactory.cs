@@ -144,7 +144,7 @@ namespace DRADELIN.Base.Requests
                                 // "Approved" is expressed as NotIn every other known state,
                                 // including the empty string. That way rows holding values outside
                                 // this list still count as approved.
-                                filter2 = new List<string>(AvaliableSecurityStates.Where(s => !string.IsNullOrEmpty(s) && s != "Одобрено").Concat(string.Empty));
+                                filter2 = new List<string>(AvaliableSecurityStates.Where(s => !string.IsNullOrEmpty(s) && s != "Одобрено").Concat(new[] { string.Empty }));
                                 break;
                             default:
                                 filter1 = new List<string>(new[] { value });
@@ -503,13 +503,13 @@ namespace DRADELIN.Base.Requests
             {
                 query = query.Condition("AlterRefuseState", SearchSign.In, alterCancelledState);
             }
-            var clientLegalStatusTypeList = clientLegalStatuses?.NotNull().Select(s => (long)s.Value).ToList();
+            var clientLegalStatusTypeList = clientLegalStatuses?.Where(s => s.HasValue).Select(s => (long)s.Value).ToList();
             if (clientLegalStatusTypeList != null && clientLegalStatusTypeList.Any())
             {
                 query = query.Condition("ClientLegalStatus", SearchSign.In,
                     clientLegalStatusTypeList);
             }
-            var clientLoyaltyStatusTypeList = clientLoyaltyStatuses?.NotNull().Select(s => (long)s.Value).ToList();
+            var clientLoyaltyStatusTypeList = clientLoyaltyStatuses?.Where(s => s.HasValue).Select(s => (long)s.Value).ToList();
             if (clientLoyaltyStatusTypeList != null && clientLoyaltyStatusTypeList.Any())
             {
                 query = query.Condition("ClientLoyaltyStatus", SearchSign.In,
@@ -800,7 +800,7 @@ namespace DRADELIN.Base.Requests
                 if (innerItem.InsertIdentity(t) != null)
                 {
                     // Устанавливаем состояния как новая
-                    innerItem.Select(LoadingType.AfterInsert, t);
+                    innerItem.Select(LoadingType.Full, t);
                     innerItem.Properties[27L].ObjectValue = 5L;
                     innerItem.Properties[38L].ObjectValue = -1L;
                     innerItem.Properties[34L].ObjectValue = 0L;

@@ -121,7 +121,7 @@ namespace DRADELIN.Base.Money.ClientBalance
 				_beginDate = _client.DBItem.CreationDate;
 			_endDate = DateTime.Now;
 			_clientAllPayments = new PaymentItemsFactory().GetPaymentsForClient(_client.ID);
-			_clientAllCalculations = new CalculationItemsFactory().GetCalculationsForClient(_client.ID);
+			_clientAllCalculations = new CalculationItemsFactory().GetCalculationsForClient(_client.ID, null, null, DateTime2.MinSystemDate, DateTime2.MinSystemDate, false);
 			_clientAccountPayments = _clientAllPayments.Where(x => x.CategoryId == PaymentCategories.Config.PaysCategoryClientsDeposit).ToList();
 			// Non-account payments tied to an operation are excluded here, because they appear as
 			// linked objects of that operation row.

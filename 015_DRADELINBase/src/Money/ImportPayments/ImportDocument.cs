@@ -22,7 +22,6 @@ using System.Data.SqlClient;
 using System.IO;
 using System.Net.Http;
 using Newtonsoft.Json;
-using CommonZ = DRADELIN.Base.Common.Common;
 using System.Data;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Transactions;
@@ -30,9 +29,7 @@ using DRADELIN.Base.Utils;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Money;
-using BudgetCostInfo = DRADELIN.Base.BudgetCosts.BudgetCostInfo;
 using DRADELIN.Base.Common.Utils.Json;
-using FactoringInfo = DRADELIN.Base.Finance.Factorings.FactoringInfo;
 
 namespace DRADELIN.Base.Money.ImportPayments
 {

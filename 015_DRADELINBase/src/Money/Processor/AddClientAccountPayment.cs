@@ -81,7 +81,7 @@ namespace DRADELIN.Base.Money.Processor
             if (sum > 0)
             {
                 new PaymentItemsFactory().AddPayment(MoneyDirection.In, externalCode, baseObject: primaryObject, objectClient: client,
-                operationDate: date, categoryId: PaymentCategories.Config.PaysCategoryClientsDeposit, transactionCode: "", userId: userId, author: userName,
+                operationDate: date, categoryId: PaymentCategories.Config.PaysCategoryClientsDeposit, subCategory: "", userId: userId, author: userName,
                 payDescription: actionTitle + ": " + comment, sumNumber: sum, currencyid: 0, currencySymbol: "",
                 source: source, filialId: filial.ID, companyId: company.ItemID, saveOperationExchange: ignoreOperationExchange,
                 operationExchange: openedItem, cashOnline: false, operationId: operation.Id, operationExchangeId: 0, transaction: transaction);
@@ -103,7 +103,7 @@ namespace DRADELIN.Base.Money.Processor
                 }
 
                 new PaymentItemsFactory().AddPayment(MoneyDirection.Out, "", baseObject: primaryObject, objectClient: client,
-                operationDate: date, categoryId: PaymentCategories.Config.PaysCategoryClientsDeposit, transactionCode: "", userId: userId, author: userName,
+                operationDate: date, categoryId: PaymentCategories.Config.PaysCategoryClientsDeposit, subCategory: "", userId: userId, author: userName,
                 payDescription: actionTitle + ": " + comment, sumNumber: Math.Abs(sum), currencyid: 1, currencySymbol: "",
                 source: source, filialId: filial.ID, companyId: company.ItemID, saveOperationExchange: ignoreOperationExchange,
                 operationExchange: openedItem, cashOnline: false, operationId: operation.Id, operationExchangeId: 0, transaction: transaction);

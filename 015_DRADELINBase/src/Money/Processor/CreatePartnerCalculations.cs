@@ -113,8 +113,7 @@ namespace DRADELIN.Base.Money.Processor
                         calculationId: -1, isContinueOperation: false,
                         previousOperation: null,
                         mustBeExported: false, xmlData: "",
-                        t: t,
-                        expenseItem: -1, currency: null);
+                        t: t);
 
                     // создаем партнерское начисление
                     var partnerCalculation = new CalculationItemsFactory().AddCalculation(

@@ -196,7 +196,8 @@ namespace DRADELIN.Base.Money.Processor
                     // least one entry was added.
                     var lastComissionPayment = comissionPayments.Last();
                     lastComissionPayment.SetPaymentSum(lastComissionPayment.SourceTypeId,
-                        lastComissionPayment.Sum + (sumNeedCommission - comissionSum));
+                        lastComissionPayment.Sum + (sumNeedCommission - comissionSum), lastComissionPayment.PartnerId,
+                        lastComissionPayment.PartnerName, lastComissionPayment.PartnerPercent);
 
                     if (!lastComissionPayment.UpdateTask((SqlTransaction)transaction))
                         throw new Exception("ошибка обновления корреции коммиссии");

@@ -37,7 +37,7 @@ namespace DRADELIN.Base.Money.PromoCode
                 {
                     _PromoCodeGroup =
                         new Query(BaseInfo.ConfigSettings.DefaultLanguage, CATALOG_ID)
-                            .Condition(DbItemField.OBJ_ALIAS, GROUP_ALIAS)
+                            .Condition(DbItemField.Alias, GROUP_ALIAS)
                             .QueryGroup();
                 }
                 return _PromoCodeGroup;
@@ -195,7 +195,7 @@ namespace DRADELIN.Base.Money.PromoCode
                     Transaction = t
                 };
 
-                var item = query.Condition(DbItemField.OBJ_ID, SearchSign.Equal, id)
+                var item = query.Condition(DbItemField.ID, SearchSign.Equal, id)
                     .QueryItem(GroupId);
 
                 result = item != null ? new PromoCodeItem(item) : null;
@@ -218,7 +218,7 @@ namespace DRADELIN.Base.Money.PromoCode
 
                 // The promo string is matched against the item title, so lookup by code depends on
                 // PromoString being stored as the title.
-                var item = query.Condition(DbItemField.OBJ_TITLE, SearchSign.Equal, promocodeString)
+                var item = query.Condition(DbItemField.Title, SearchSign.Equal, promocodeString)
                     .QueryItem(GroupId);
 
                 result = item != null ? new PromoCodeItem(item) : null;

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Companies;
 using static DRADELIN.Base.Companies.Config;

@@ -223,7 +223,7 @@ namespace DRADELIN.Base.Payments.Processor
                         // Read before AccountingDate is overwritten below; moving this line after
                         // the assignment would pass the new date as the old one.
                         operationDate = result.AccountingDate;
-                        result.GetPaymentParams();
+                        result.GetPaymentParams(Environment.NewLine);
 
                         result.Direction = payDirection;
                         result.AccountingDate = dateTimePay;
@@ -568,13 +568,13 @@ namespace DRADELIN.Base.Payments.Processor
                         {
                             DRADELIN.Base.UserLogs.UserLogManager.Instance.AddLogAction(DRADELIN.Base.UserLogs.UserEventTypes.UserAction, DRADELIN.Base.UserLogs.UserActionType.Create
                                 , "Добавление платежа", result.BaseObject, "", currentUser.ID, currentUser.FIO,
-                                result.GetPaymentParams(), transactionObj: t);
+                                result.GetPaymentParams(Environment.NewLine), "", "", t);
                         }
                         else
                         {
                             DRADELIN.Base.UserLogs.UserLogManager.Instance.AddLogAction(DRADELIN.Base.UserLogs.UserEventTypes.UserAction, DRADELIN.Base.UserLogs.UserActionType.Create
                                 , "Изменение платежа", result.BaseObject, "", currentUser.ID, currentUser.FIO,
-                                result.GetPaymentParams(), transactionObj: t);
+                                result.GetPaymentParams(Environment.NewLine), "", "", t);
                         }
                     }
                 }
@@ -600,7 +600,7 @@ namespace DRADELIN.Base.Payments.Processor
                             var filial = new Filial(currentUser?.GetUserFilial());
 
                             new DRADELIN.Base.Smses.Events.SmsesEventManager().RaiseUserPayEvent(currentUser.ID, currentUser.FIO ?? "",
-                                                        filial?.ID ?? -1, result, 0, result != null ? false : true);
+                                                        filial?.ID ?? -1, result, 0, result != null ? false : true, t);
                         }
                         else
                         {
@@ -845,7 +845,7 @@ namespace DRADELIN.Base.Payments.Processor
                         // Non-cash sources use a document template id 100 times the cash one, e.g.
                         // 995 becomes 99500. This runs before the null check below, so a direction
                         // other than In or Out would throw here for such a source.
-                        if (source.AdditionalInfo.SourceType != MoneyTransferTypes.Cash && source.AdditionalInfo.SourceType != MoneyTransferTypes.Undefined)
+                        if (source.AdditionalInfo.SourceType != MoneyTransferTypes.Cash && source.AdditionalInfo.SourceType != MoneyTransferTypes.None)
                         {
                             result.DocumentId = result.DocumentId * 100;
                         }

@@ -1,0 +1,281 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Data.SqlClient;
+using System.Linq;
+using OBBELOR.Libs;
+using OBBELOR.Libs.Services.Tasks;
+using DRADELIN.Base.CashExchange;
+using DRADELIN.Base.Clients;
+using DRADELIN.Base.Common.BaseObjects;
+using DRADELIN.Base.Common.Transactions;
+using DRADELIN.Base.Common.Utils.Exceptions;
+using DRADELIN.Base.Contacts;
+using DRADELIN.Base.Modules.DtoFactory;
+using DRADELIN.Base.Modules.DtoFactory.Operations;
+using DRADELIN.Base.Money;
+using DRADELIN.Base.OperationsExchange;
+using DRADELIN.Base.Sources;
+using DRADELIN.Base.Utils;
+
+namespace DRADELIN.Base.Operations
+{
+    /// <summary>
+    /// Операции таблицы dog_operations: создание, выборки по договорам, сменам, клиентам, группам и номера кассовых документов
+    /// </summary>
+    public class OperationItemsFactory : TaskBaseObjectFactory<Operation>
+    {
+        public OperationItemsFactory() : base(Config.OperaitionsTableName)
+        {
+        }
+
+        public override BaseDtoFactory GetDtoFactory()
+        {
+            return new OperationDtoFactory();
+        }
+
+        private List<Operation> Select(TaskFilter filter, IDbTransaction tran)
+        {
+            // null - ошибка запроса, а не пустая выборка
+            var result = GetByFilter(filter, tran)?.ToList();
+            if (result == null)
+            {
+                var errorMessage = filter.LastError;
+                if (string.IsNullOrEmpty(errorMessage)) errorMessage = "ошибка получения списка операций";
+                throw new SimpleErrorMessageException(errorMessage);
+            }
+            return result;
+        }
+
+        /// <summary>
+        /// Создает операцию и возвращает ее, перечитанной из базы. Смена операций - текущая для филиала и даты операции
+        /// (isContinueOperation - вернуть только открытую последнюю смену).
+        /// </summary>
+        public Operation AddOperation(long userId, string userName, DateTime operationDate, MoneyDirection moneyDirection, SourceObject source,
+            OperationTypes operationType, long filialId, string filialTitle, long companyId, long dogovorId, long carId, long tripId,
+            string dogovorNumber, string carNumber, string tripNumber, ClientInfo objectReference, double sum, string title, string description,
+            int status, string source_name, string source2, long calculationId, bool isContinueOperation, Operation previousOperation,
+            bool mustBeExported, string xmlData, IDbTransaction t)
+        {
+            if (filialId <= 0) throw new Exception("не указан код филиала для добавления операции");
+
+            return TransactionHelper.InTransaction(tran =>
+            {
+                var operation = new Operation
+                {
+                    OwnerId = userId,
+                    OwnerTitle = userName ?? "",
+                    CreationTime = DateTime.Now,
+                    State = TaskStates.Enable,
+                    AccountingDate = operationDate,
+                    Direction = moneyDirection,
+                    SourceCode = source?.Code ?? -1,
+                    OperationType = operationType,
+                    FilialId = filialId,
+                    FilialTitle = filialTitle ?? "",
+                    CompanyId = companyId,
+                    DocumentsUserId = dogovorId,
+                    DogovorIdBegin = carId,
+                    DogovorIdEnd = tripId,
+                    DogovorNumbers = dogovorNumber ?? "",
+                    ContractFamilyTypeCode = carNumber ?? "",
+                    ContractDocPackTypeCode = tripNumber ?? "",
+                    DogovorClientId = objectReference?.ItemID ?? -1,
+                    DogovorClientFio = objectReference?.DisplayName ?? "",
+                    ClientLegalStatus = objectReference?.ClientLegalStatus ?? ClientLegalStatusTypes.None,
+                    ClientLoyaltyStatus = objectReference?.ClientLoyaltyStatus ?? ClientLoyaltyStatusTypes.None,
+                    Sum = Math.Abs(sum),
+                    MoneyDescription = title ?? "",
+                    OperationComment = description ?? "",
+                    DogovorPreviousState = status,
+                    PreviousData = source_name ?? "",
+                    CurrentData = source2 ?? "",
+                    BigDataId = calculationId,
+                    ParentOperationId = previousOperation?.Id ?? 0,
+                    NeedKassaProcessing = mustBeExported,
+                    AdditionalInfo = xmlData ?? ""
+                };
+
+                bool needRecalc;
+                operation.OperationsExchangeId = new OperationsExchangeItemsFactory().GetCurrentOperationsExchange(filialId,
+                    OperationsExchangeTypes.Operations, operationDate, isContinueOperation, tran, out needRecalc)?.Id ?? -1;
+
+                if (!operation.Add(tran)) throw new Exception("ошибка создания операции: " + operation.LastError);
+
+                var result = new Operation(operation.Id, tran);
+                if (!result.Loaded) throw new Exception("ошибка выборки созданной операции");
+                return result;
+            }, t);
+        }
+
+        /// <summary>
+        /// Фильтр операций по направлению и датам учета (незаданные - не ограничивают)
+        /// </summary>
+        public TaskFilter GetOperationsFilter(MoneyDirection direction, DateTime dateBegin, DateTime dateEnd)
+        {
+            var filter = CreateFilter();
+            filter.AdditionalFilter = " 1 = 1";
+            if (direction != MoneyDirection.Undefined) filter.AdditionalFilter += " and direction = " + (int)direction;
+            if (dateBegin > DateTime2.MinSystemDate)
+            {
+                filter.AdditionalFilter += " and operationDate >= @dateBegin";
+                filter.FilterParams.Add(new SqlParameter("@dateBegin", dateBegin));
+            }
+            if (dateEnd > DateTime2.MinSystemDate)
+            {
+                filter.AdditionalFilter += " and operationDate < @dateEnd";
+                filter.FilterParams.Add(new SqlParameter("@dateEnd", dateEnd.Date.AddDays(1)));
+            }
+            filter.OrderQuery = "order by operationDate desc, id desc";
+            filter.OrderColumnType = "datetime";
+            return filter;
+        }
+
+        /// <summary>
+        /// Фильтр операций по списку идентификаторов
+        /// </summary>
+        public TaskFilter GetOperationsInFilter(List<long> ids)
+        {
+            var filter = CreateFilter();
+            var list = ids?.Where(x => x > 0).Distinct().ToList() ?? new List<long>();
+            // пустой список не выбирает ничего
+            filter.AdditionalFilter = list.Count > 0 ? " id in (" + string.Join(",", list) + ")" : " 1 = 0";
+            return filter;
+        }
+
+        public List<Operation> GetByIdsList(List<long> ids, IDbTransaction tran = null)
+        {
+            var list = ids?.Where(x => x > 0).Distinct().ToList();
+            if (list == null || list.Count == 0) return new List<Operation>();
+
+            var result = new List<Operation>();
+            foreach (var subIds in CommonTools.SplitArray(list, 300))
+                result.AddRange(Select(GetOperationsInFilter(subIds), tran));
+            return result;
+        }
+
+        /// <summary>
+        /// Операции, начатые или законченные на договорах из списка; operationTypes ограничивает типами
+        /// </summary>
+        public List<Operation> GetByContractsIdsList(List<long> contractIds, List<OperationTypes> operationTypes = null, IDbTransaction tran = null)
+        {
+            var list = contractIds?.Where(x => x > 0).Distinct().ToList();
+            if (list == null || list.Count == 0) return new List<Operation>();
+
+            var result = new List<Operation>();
+            foreach (var subIds in CommonTools.SplitArray(list, 300))
+            {
+                var ids = string.Join(",", subIds);
+                var filter = CreateFilter();
+                filter.AdditionalFilter = " (objectid_2 in (" + ids + ") or objectid_3 in (" + ids + "))";
+                if (operationTypes != null && operationTypes.Count > 0)
+                    filter.AdditionalFilter += " and systemId in (" + string.Join(",", operationTypes.Select(x => (int)x)) + ")";
+                filter.OrderQuery = "order by operationDate desc, id desc";
+                filter.OrderColumnType = "datetime";
+                result.AddRange(Select(filter, tran));
+            }
+            return result;
+        }
+
+        public List<Operation> GetContractOperations(long contractId, bool withoutPaymentOperations, IDbTransaction tran = null)
+        {
+            return GetContractOperations(new[] { contractId }, withoutPaymentOperations, tran);
+        }
+
+        /// <summary>
+        /// Операции договоров; withoutPaymentOperations - без платежных операций
+        /// </summary>
+        public List<Operation> GetContractOperations(long[] contractIds, bool withoutPaymentOperations, IDbTransaction tran = null)
+        {
+            var result = GetByContractsIdsList(contractIds?.ToList(), null, tran);
+            if (withoutPaymentOperations) result = result.Where(x => !x.IsPaymentOperation).ToList();
+            return result.OrderByDescending(x => x.AccountingDate).ToList();
+        }
+
+        public List<Operation> GetOperationsForClient(long clientId, IDbTransaction tran = null)
+        {
+            var filter = CreateFilter();
+            filter.AdditionalFilter = " dogovorClientId = " + clientId;
+            filter.OrderQuery = "order by operationDate desc, id desc";
+            filter.OrderColumnType = "datetime";
+            return Select(filter, tran);
+        }
+
+        public List<Operation> GetByOperationGroupCode(string operationGroupCode, IDbTransaction tran = null)
+        {
+            if (string.IsNullOrEmpty(operationGroupCode)) return new List<Operation>();
+            var filter = CreateFilter();
+            filter.AdditionalFilter = " OperationGroupCode = @groupCode";
+            filter.FilterParams.Add(new SqlParameter("@groupCode", operationGroupCode));
+            return Select(filter, tran);
+        }
+
+        /// <summary>
+        /// Операции операционной смены (или смены кассы) по ее типу; filter ограничивает юр. лицом
+        /// </summary>
+        public List<Operation> GetForOperationExchange(OperationsExchangeItem item, OperationsExchangeFilter exchangeFilter, IDbTransaction tran)
+        {
+            if (item == null) throw new ArgumentNullException(nameof(item));
+
+            var filter = CreateFilter();
+            switch (item.ExchangeType)
+            {
+                case OperationsExchangeTypes.Operations:
+                    filter.AdditionalFilter = " operationsExchangeId = " + item.Id;
+                    break;
+                case OperationsExchangeTypes.CashPoint:
+                    filter.AdditionalFilter = " cachExchangeId = " + item.Id;
+                    break;
+                default:
+                    throw new Exception("тип операционной смены не поддерживается");
+            }
+            if (exchangeFilter != null && exchangeFilter.CompanyId > 0) filter.AdditionalFilter += " and companyId = " + exchangeFilter.CompanyId;
+            return Select(filter, tran).OrderByDescending(x => x.AccountingDate).ToList();
+        }
+
+        /// <summary>
+        /// Операции кассовой смены
+        /// </summary>
+        public List<Operation> GetForCachExchange(CashExchangeItem item, IDbTransaction tran)
+        {
+            if (item == null) throw new ArgumentNullException(nameof(item));
+
+            var filter = CreateFilter();
+            filter.AdditionalFilter = " cachExchangeId = " + item.Id;
+            return Select(filter, tran).OrderByDescending(x => x.AccountingDate).ToList();
+        }
+
+        /// <summary>
+        /// Пересчитывает операции из списка по их платежам и начислениям
+        /// </summary>
+        public void RecalcOperations(long[] ids, IDbTransaction tran)
+        {
+            foreach (var operation in GetByIdsList(ids?.ToList(), tran))
+                operation.RecalcOperation(tran);
+        }
+
+        /// <summary>
+        /// Последний номер кассового документа юр. лица по направлению и источнику (0 - документов еще нет)
+        /// </summary>
+        public long GetCurrentPayOrderNumber(long companyId, MoneyDirection direction, SourceObject source, IDbTransaction tran)
+        {
+            return TransactionHelper.InTransaction(t =>
+            {
+                var sql = "select max(objectid_3) from " + Config.PayOrdersTableName + " where companyId = @companyId and direction = @direction";
+                using (var cmd = new SqlCommand { Connection = (SqlConnection)t.Connection, Transaction = (SqlTransaction)t })
+                {
+                    cmd.Parameters.AddWithValue("@companyId", companyId);
+                    cmd.Parameters.AddWithValue("@direction", (int)direction);
+                    if (source != null)
+                    {
+                        sql += " and sourceType = @sourceType";
+                        cmd.Parameters.AddWithValue("@sourceType", source.Code);
+                    }
+                    cmd.CommandText = sql;
+                    var res = cmd.ExecuteScalar();
+                    return res == null || res is DBNull ? 0L : Convert.ToInt64(res);
+                }
+            }, tran);
+        }
+    }
+}
