@@ -49,7 +49,7 @@ namespace DRADELIN.Base.Companies
                 }
                 if (_baseGroup != null)
                 {
-                    foreach (var item in new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17).OrderBy(0).QueryItems(_baseGroup.ID).Values)
+                    foreach (var item in new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17).OrderBy(DbItemField.SortIndex).QueryItems(_baseGroup.ID).Values)
                     {
                         var i = new Company(item);
                         // The first occurrence of an ItemID wins; later duplicates are skipped,

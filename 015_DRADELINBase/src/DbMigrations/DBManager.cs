@@ -447,17 +447,11 @@ namespace DRADELIN.Base.DbMigrations
                                 case PropertyType.DateTimeProperty:
                                     property = new DateTimeProperty();
                                     break;
-                                case PropertyType.Money:
+                                case PropertyType.DecimalProperty:
                                     property = new DecimalProperty();
                                     break;
-                                case PropertyType.Uid:
+                                case PropertyType.UIDProperty:
                                     property = new UIDProperty();
-                                    break;
-                                case PropertyType.Separator:
-                                    break;
-                                case PropertyType.Item:
-                                    break;
-                                case PropertyType.Unknown:
                                     break;
                             }
 

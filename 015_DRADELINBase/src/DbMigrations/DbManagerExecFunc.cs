@@ -105,7 +105,7 @@ namespace DRADELIN.Base.DBMigrations
                 || !OBBELOR.Libs.Services.Tasks.TaskFactory.UpdateLastModificationColumn(Base.CashExchange.Config.TableName)
                 || !OBBELOR.Libs.Services.Tasks.TaskFactory.UpdateLastModificationColumn(Base.OperationsExchange.Config.TableName)
                 || !OBBELOR.Libs.Services.Tasks.TaskFactory.UpdateLastModificationColumn(AutoDamages.AutoDamagesConfig.TableName)
-                || !OBBELOR.Libs.Services.Tasks.TaskFactory.UpdateLastModificationColumn(Auto.Equipment.Config.TableName)
+                || !OBBELOR.Libs.Services.Tasks.TaskFactory.UpdateLastModificationColumn(Base.Auto.Equipment.Config.TableName)
                 || !OBBELOR.Libs.Services.Tasks.TaskFactory.UpdateLastModificationColumn("AutoStatistics")
                 || !OBBELOR.Libs.Services.Tasks.TaskFactory.UpdateLastModificationColumn(Base.UserLogs.UserLogItemsFactory.TableName) 
                 || !OBBELOR.Libs.Services.Tasks.TaskFactory.UpdateLastModificationColumn(Base.Chat.ChatDialogsFactory.TableName)

@@ -259,7 +259,7 @@ namespace DRADELIN.Base.Dictionaries
 
                    // The group is reloaded so that its alias properties exist before they are
                    // written below.
-                   gr.Select(LoadingType.Row, transaction: t);
+                   gr.Select(LoadingType.None, t);
 
                    // The dictionary code is kept in the group's static URL property, and DictInfo
                    // reads Code from the group built after this step.
@@ -442,7 +442,7 @@ namespace DRADELIN.Base.Dictionaries
                                             {
                                                 var groupQuery =
                                                     new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17L)
-                                                        .Condition(DBItemsTableFields.Alias,
+                                                        .Condition(DbItemField.Alias,
                                                                    (object)BaseGroupAlias);
                                                 groupQuery.Transaction = t;
                                                 BaseGroup = groupQuery.QueryGroup();
@@ -466,7 +466,7 @@ namespace DRADELIN.Base.Dictionaries
                                                         // filled by the database, such as the ID and
                                                         // catalogue, are available before GetGroups uses
                                                         // them.
-                                                        BaseGroup.Select(LoadingType.Row, transaction: t);
+                                                        BaseGroup.Select(LoadingType.None, t);
                                                     }
 
                                                 }
@@ -485,7 +485,7 @@ namespace DRADELIN.Base.Dictionaries
                                                 Dictionary<long, Group> groups =
                                                     Group.GetGroups(BaseInfo.ConfigSettings.DefaultLanguage,
                                                                     BaseGroup.CatalogId, BaseGroup.ID,
-                                                                    HolderStatus.Actual, t);
+                                                                    HolderStatus.Active, t);
 
 
                                                 // All values for all dictionary groups are fetched
@@ -494,8 +494,8 @@ namespace DRADELIN.Base.Dictionaries
                                                 var valuesQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage,
                                                                             17L)
                                                                       .Condition(
-                                                                          DBItemsTableFields.GroupId,
-                                                                          SearchSign.Inclusion, groups.Keys);
+                                                                          DbItemField.GroupId,
+                                                                          SearchSign.In, groups.Keys);
                                                 valuesQuery.Transaction = t;
                                                 var values = valuesQuery.QueryItems().Values;
 

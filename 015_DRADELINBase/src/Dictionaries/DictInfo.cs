@@ -289,7 +289,7 @@ namespace DRADELIN.Base.Dictionaries
                 // are then set on the wrapper and written in one update. A failed update throws,
                 // which keeps the new entry out of Items.
                 Tortalor.Aquilon2.Core.Item addedItem = DRADELIN.Base.Common.CoreLink.CoreValues.AddCoreItem(17L, _group.ID, t);
-                addedItem.Select(LoadingType.Normal, t);
+                addedItem.Select(LoadingType.GlobalProperties, t);
                 DictValue dv = new DictValue(addedItem);
                 dv.Title = title;
                 dv.Code = code;
@@ -319,7 +319,7 @@ namespace DRADELIN.Base.Dictionaries
                 code = code.Trim();
                 colorCode = colorCode.Trim();
                 Tortalor.Aquilon2.Core.Item addedItem = DRADELIN.Base.Common.CoreLink.CoreValues.AddCoreItem(17L, _group.ID, t);
-                addedItem.Select(LoadingType.Normal, t);
+                addedItem.Select(LoadingType.GlobalProperties, t);
                 DictValue dv = new DictValue(addedItem);
                 dv.Title = title;
                 dv.Code = code;

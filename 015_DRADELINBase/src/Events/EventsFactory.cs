@@ -158,7 +158,7 @@ namespace DRADELIN.Base.Events
 
                             // The config switch overrides the caller and turns off syncing for
                             // every event.
-                            if ( Config.DontSyncCommentsWithObjects == "1" )
+                            if ( Security.Config.DontSyncCommentsWithObjects == "1" )
                                 dontSyncLastComment = true;
 
                             if ( !dontSyncLastComment && eventTapeItem != null )

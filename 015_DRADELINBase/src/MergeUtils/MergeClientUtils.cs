@@ -111,7 +111,7 @@ namespace DRADELIN.Base.MergeUtils
             Exception extWEx = null;
             // AddEvent returning null is failure; its own exception is rethrown when given,
             // otherwise a generic message is used.
-            if (EventsFactory.AddEvent(ServerDeviceEventTypes.UiUserEvent, BaseObjectTypes.Client, instance.ItemID,
+            if (EventsFactory.AddEvent(0, BaseObjectTypes.Client, instance.ItemID,
                     EventSlaveObjectType.JSonChangesHistoryItem, "",
                     ClientSession.Instance.CurrentUserId, ClientSession.Instance.CurrentUserName ?? "",
                     "изменение полей формы", messageText, DateTime.Now, out extWEx, false, transaction) == null)

@@ -15,6 +15,9 @@ namespace DRADELIN.Base.Notifications
 		FeedBack = 6,
 		System = 7,
 		TpsEvent = 8,
-		Common = 9
+		Common = 9,
+		Task = 10,
+		Message = 11,
+		Any = 12
 	}
 }

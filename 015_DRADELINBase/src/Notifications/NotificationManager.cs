@@ -146,7 +146,7 @@ namespace DRADELIN.Base.Notifications
 
         public async Task<IEnumerable<Notification>> GetNotificationsAsync(IDbTransaction transaction, CancellationToken ct)
         {
-            return await Task.Run(() => Factory.GetUnfinishedForUser(_currentUserId, _currentRoleIds, _aviableFilialsIds), ct);
+            return await Task.Run(() => Factory.GetUnfinishedForUser(_currentUserId, _currentRoleIds, _aviableFilialsIds, 0, 0, null, false, null), ct);
         }
 
         public async Task<IEnumerable<Notification>> GetNotificationsAsync(CancellationToken ct)
@@ -379,7 +379,7 @@ namespace DRADELIN.Base.Notifications
 
         public IEnumerable<Notification> GetNotificationsForObject(BaseObjectTypes type, long id, IDbTransaction transaction = null)
         {
-            return Factory.GetUnfinishedForObjectAndSession(null, type, id, transaction: transaction);
+            return Factory.GetUnfinishedForObjectAndSession(null, type, id, false, null, transaction: transaction);
         }
 
         public IEnumerable<Notification> GetNotificationsForObject(IBaseObject baseObject, IDbTransaction transaction = null)
@@ -391,7 +391,7 @@ namespace DRADELIN.Base.Notifications
         {
             // Takes one record from the query; which one counts as last depends on the factory's
             // ordering.
-            return Factory.GetUnfinishedForObjectAndSession(null, type, id, topRecords: 1, transaction: transaction).FirstOrDefault();
+            return Factory.GetUnfinishedForObjectAndSession(null, type, id, false, 1, transaction: transaction).FirstOrDefault();
         }
 
         public Notification GetLastNotificationForObject(IBaseObject baseObject, IDbTransaction transaction = null)
@@ -403,7 +403,7 @@ namespace DRADELIN.Base.Notifications
         {
             // Loads all unfinished reminders for the object and returns the first of the given
             // event type, or null.
-            return Factory.GetUnfinishedForObjectAndSession(null, type, id, transaction: transaction).FirstOrDefault(n => n.NotificationEventType == eventType);
+            return Factory.GetUnfinishedForObjectAndSession(null, type, id, false, null, transaction: transaction).FirstOrDefault(n => n.NotificationEventType == eventType);
         }
 
         public Notification GetLastNotificationForObject(IBaseObject baseObject, NotificationEventTypes? eventType, IDbTransaction transaction = null)

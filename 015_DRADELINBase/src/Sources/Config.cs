@@ -72,7 +72,7 @@ namespace DRADELIN.Base.Sources
                     var source = new Item(ConfigSettings.DefaultLanguage, 17L);
                     source.GroupId = SourcesBaseGroup.ID;
                     source.Title = "Наличные";
-                    if (source.InsertIdentity())
+                    if (source.InsertIdentity() != null)
                     {
                         source.Select();
                         source.AliasProperties["intValue0"].ObjectValue = 0L;
@@ -102,7 +102,7 @@ namespace DRADELIN.Base.Sources
                         var source = new Item(ConfigSettings.DefaultLanguage, 17L);
                         source.GroupId = SourcesBaseGroup.ID;
                         source.Title = "Банковский счет";
-                        if (source.InsertIdentity())
+                        if (source.InsertIdentity() != null)
                         {
                             source.Select();
                             source.AliasProperties["intValue0"].ObjectValue = 1L;
@@ -131,7 +131,7 @@ namespace DRADELIN.Base.Sources
                         var source = new Item(ConfigSettings.DefaultLanguage, 17L);
                         source.GroupId = SourcesBaseGroup.ID;
                         source.Title = "Банковская карта клиента";
-                        if (source.InsertIdentity())
+                        if (source.InsertIdentity() != null)
                         {
                             source.Select();
                             // Code 2 is an incoming-only, blocked source linked to source 1, and
@@ -169,7 +169,7 @@ namespace DRADELIN.Base.Sources
                         var source = new Item(ConfigSettings.DefaultLanguage, 17L);
                         source.GroupId = SourcesBaseGroup.ID;
                         source.Title = "Терминалы оплаты";
-                        if (source.InsertIdentity())
+                        if (source.InsertIdentity() != null)
                         {
                             source.Select();
                             var src = new SourceObject(source);
@@ -202,7 +202,7 @@ namespace DRADELIN.Base.Sources
                     var source = new Item(ConfigSettings.DefaultLanguage, 17L);
                     source.GroupId = SourcesBaseGroup.ID;
                     source.Title = "Внутреннее перемещение";
-                    if (source.InsertIdentity())
+                    if (source.InsertIdentity() != null)
                     {
                         source.Select();
                         var src = new SourceObject(source);

@@ -177,8 +177,8 @@ namespace DRADELIN.Base.Sources
 
             return TransactionHelper.InTransaction(t =>
             {
-                var query = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)EntityCommonCode.Source)
-                .Condition(ReservedDbItemFields.Id, sourceID)
+                var query = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, 17L)
+                .Condition(DbItemField.ID, sourceID)
                 .OrderBy(default(DbItemField), default(SortModes));
                 query.Transaction = transaction;
                 var itm = query.QueryItem(Config.SourcesBaseGroup.ID);
@@ -204,7 +204,7 @@ namespace DRADELIN.Base.Sources
         {
             var rslt = new List<SourceObject>();
             // загрузка источников
-            var query = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)EntityCommonCode.Source)
+            var query = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, 17L)
                 .OrderBy(default(DbItemField), default(SortModes));
             query.Transaction = tran;
             var srcs = query.QueryItems(Config.SourcesBaseGroup.ID);

@@ -154,7 +154,7 @@ namespace DRADELIN.Base.TasksManagment
                 }
                     
                 return result;
-            }, ct: ct);
+            }, null, ct);
 
             // Runs only after the transaction succeeds, so a failed batch (without
             // CompletateAnyway) repeats from the same id.

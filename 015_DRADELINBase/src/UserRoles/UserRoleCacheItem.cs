@@ -60,12 +60,12 @@ namespace DRADELIN.Base.UserRoles {
             Func<IRoleModuleSetting, CommonPermitionLevels> extractor, IDbTransaction transaction = null) {
             CommonPermitionLevels level = extractor != null && !(string.IsNullOrEmpty(module)) && Settings.ContainsKey(module)
                 ? extractor(Settings[module])
-                : CommonPermitionLevels.Denied;
+                : CommonPermitionLevels.None;
             // The all-modules flag only raises low levels: any level at or below Blocked in enum
             // order becomes Full. Higher stored levels are returned unchanged. This also lifts the
             // Denied given for a missing module, if Denied sits at or below Blocked.
             if (AllModulesAccessPermitted) {
-                level = level <= CommonPermitionLevels.Blocked ? CommonPermitionLevels.Full : level;
+                level = level <= CommonPermitionLevels.None ? CommonPermitionLevels.Full : level;
             }
             return level;
         }

@@ -627,7 +627,7 @@ namespace DRADELIN.Base.Users
             List<long> filialsIds = new List<long>();
 
             // если есть доступ к просмотру всех филиалов
-            if (user.AllFilialsAccessLevel() >= CommonPermitionLevels.AccessAllowed)
+            if (user.AllFilialsAccessLevel() >= CommonPermitionLevels.Full)
             {
                 // A user whose level is AccessAllowed or above gets every branch in the buffer,
                 // and the branch-adding step below is skipped.
@@ -1137,9 +1137,9 @@ namespace DRADELIN.Base.Users
 
             // Any level above AccessDenied lets public flags be shown. Private flags also need
             // AccessAllowed or above.
-            var showAnyway = flagPermition > CommonPermitionLevels.AccessDenied;
+            var showAnyway = flagPermition > CommonPermitionLevels.None;
 
-            var privateFlagsAllowed = flagPermition >= CommonPermitionLevels.AccessAllowed;
+            var privateFlagsAllowed = flagPermition >= CommonPermitionLevels.Full;
 
             if (showAnyway)
             {

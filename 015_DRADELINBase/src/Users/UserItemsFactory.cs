@@ -286,7 +286,7 @@ namespace DRADELIN.Base.Users
                 var items = new Query(BaseInfo.ConfigSettings.DefaultLanguage, BaseInfo.ConfigSettings.UserCatalog)
                 {
                     Transaction = t
-                }.Condition(UserFields.ID, userId).QueryItems().Values.NotNull();
+                }.Condition(DbItemField.ID, userId).QueryItems().Values.NotNull();
 
                 return items.Select(i => new User(i)).FirstOrDefault();
             }, transaction);
@@ -352,7 +352,7 @@ namespace DRADELIN.Base.Users
 
             // Wrapped in % for a substring match, e.g. "ova" becomes "%ova%".
             if (!string.IsNullOrEmpty(textPattern))
-                query.Condition(UserFields.ExtFIO, SearchSign.LIKE, "%" + textPattern + "%");
+                query.Condition(BaseInfo.ConfigSettings.FIOProperty, SearchSign.LIKE, "%" + textPattern + "%");
 
 
             // Only the exact string "1" turns sorting on.

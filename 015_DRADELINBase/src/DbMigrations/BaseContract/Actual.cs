@@ -1,7 +1,6 @@
 using System.Data;
 using System.Security.Policy;
 using Tortalor.Aquilon2.Core;
-using Core = DRADELIN.Base.Dogovors.Core;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common;
 using DRADELIN.Base.Common.BaseObjects;

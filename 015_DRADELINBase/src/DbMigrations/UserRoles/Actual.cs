@@ -23,7 +23,7 @@ namespace DRADELIN.Base.DbMigrations.UserRoles
                     // Role management is granted exactly where user management already was.
                     r.RolesManagmentPermitted = r.UsersManagmentPermitted;
 
-                    var settings = modSetFactory.GetByRole((long)r.Id, t);
+                    var settings = modSetFactory.GetByRole(r.Id, t);
                     // Max throws on an empty sequence, so a role without any module settings stops
                     // the whole transaction.
                     r.PersonalDataAccessLevel =

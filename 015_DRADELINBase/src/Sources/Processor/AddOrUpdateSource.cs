@@ -44,7 +44,7 @@ namespace DRADELIN.Base.Sources.Processor
             else
             {
                 //добавление нового счета
-                info = new SourceObject(CoreValues.AddCoreItem((long)EntityCommonCode.Source, Config.SourcesBaseGroup.ID, transaction));
+                info = new SourceObject(CoreValues.AddCoreItem(17L, Config.SourcesBaseGroup.ID, transaction));
             }
 
             if (info == null)

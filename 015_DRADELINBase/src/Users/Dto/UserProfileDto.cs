@@ -175,7 +175,7 @@ namespace DRADELIN.Base.Users.Dto
                 .ToDictionary(g => g.Key, g => g.ToList());
 
             ModuleViewSettingsFactory mvsFactory = new ModuleViewSettingsFactory();
-            var customModules = mvsFactory.GetCustomModulesByBase(user.ID).ToList();
+            var customModules = mvsFactory.GetCustomModulesByBase(user.ID, null).ToList();
 
             foreach (var data in basemodules)
             {
@@ -184,7 +184,7 @@ namespace DRADELIN.Base.Users.Dto
                 if (!((data.Module as UserModuleDto).IgnoreAccessRights))
                 {
                     if ((data.Module as IAccessResolver) is IAccessResolver accessFuncResolver &&
-                        accessFuncResolver.GetModuleFunctionsAccessLevel() <= enFunctionAccessLevel.None)
+                        accessFuncResolver.GetModuleFunctionsAccessLevel() <= CommonPermitionLevels.None)
                         continue;
                 }
 
@@ -212,7 +212,7 @@ namespace DRADELIN.Base.Users.Dto
                     // function access level is above None. A section that skips the access check
                     // may still show its base tab without these views.
                     if ((data.Module as IAccessResolver) is IAccessResolver accessFuncResolver &&
-                        accessFuncResolver.GetModuleFunctionsAccessLevel() > enFunctionAccessLevel.None)
+                        accessFuncResolver.GetModuleFunctionsAccessLevel() > CommonPermitionLevels.None)
                     {
                         foreach (var vSetting in customModules?.Where(m => m.BaseModuleId == data.Module.ModuleId) ?? Enumerable.Empty<ModuleViewSettings.ModuleViewSettings>())
                         {
@@ -235,7 +235,7 @@ namespace DRADELIN.Base.Users.Dto
                     {
                         if (moduleContext != null && moduleContext.ModulesTabsIds.Any())
                         {
-                            foreach (var tv in moduleContext.GetModuleTabs())
+                            foreach (var tv in moduleContext.GetModuleTabs(null))
                             {
                                 moduleSettings = tv;
                                 moduleState = moduleManager.GetStateForModule(tv.ModuleId);

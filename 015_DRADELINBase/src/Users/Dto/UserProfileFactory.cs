@@ -6,10 +6,7 @@ using static DRADELIN.Base.Filials.Config;
 using DRADELIN.Base.Locking;
 using DRADELIN.Base.UserLogs;
 using DRADELIN.Images;
-using CommonExtensions = DRADELIN.Base.Common.Ext.CommonExtensions;
-using static DRADELIN.Base.Common.Ext.CommonExtensions;
 using Filial = DRADELIN.Base.Filials.Filial;
-using Module = DRADELIN.Base.Settings.Module;
 using DRADELIN.Base.Common.Transactions;
 using System.Net.NetworkInformation;
 
