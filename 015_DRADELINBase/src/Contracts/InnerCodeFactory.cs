@@ -42,7 +42,7 @@ namespace DRADELIN.Base.Contracts
 			filter.Condition("InternalCode", internalCode);
 			// Adds a condition on the Id field together with the contract id. The result is true
 			// only when no contract matching these filters has the code.
-			filter.Condition(ContractFieldDescriptions.Id.ID, SearchSign.IsNotEmpty, contractID);
+			filter.Condition(DbItemField.ID, SearchSign.NotEqual, contractID);
 
 			return factory.GetCountByFilter(filter, transaction) == 0;
 		}

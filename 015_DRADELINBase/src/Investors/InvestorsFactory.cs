@@ -29,7 +29,7 @@ namespace DRADELIN.Base.Investors
 
                 // After the insert the item is reloaded in full and saved again; if that save
                 // fails the new row is both deleted and erased so no empty investor is left.
-                if (itemInvestors.InsertIdentity())
+                if (itemInvestors.InsertIdentity() != null)
                 {
                     itemInvestors.Select(LoadingType.Full);
                     if (itemInvestors.Update())

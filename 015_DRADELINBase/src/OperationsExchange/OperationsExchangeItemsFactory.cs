@@ -539,7 +539,7 @@ namespace DRADELIN.Base.OperationsExchange
             {
                 // Below CanEdit, the object's accounting time must not be earlier than the shift's
                 // opening. CanEdit and above skip the time check.
-                if (level < UserRoles.RoleModuleSettings.CommonPermitionLevels.CanEdit)
+                if (level < UserRoles.RoleModuleSettings.CommonPermitionLevels.Extended)
                 {
                     if (accountingTime >= lastOex.OpenedTime)
                     {

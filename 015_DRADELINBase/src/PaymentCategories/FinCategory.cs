@@ -60,7 +60,7 @@ namespace DRADELIN.Base.PaymentCategories
             {
                 // Property 21 holds the excluded flag as 1 or 0. Any other value counts as not
                 // excluded.
-                IsExcluded = item.GetItemPropertyLong(21) == 1;
+                IsExcluded = GetLongPropertyValue(21) == 1;
                 // Settings are positional. Missing trailing segments keep their defaults, so older
                 // shorter strings still load.
                 var segments = SettingsString.Split(';');

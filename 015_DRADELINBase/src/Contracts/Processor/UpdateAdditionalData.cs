@@ -258,7 +258,7 @@ namespace DRADELIN.Base.Contracts.Processor
             // is passed so the contract's own current code does not count as a duplicate.
             if (fldInnerCode.State == FieldValidStates.Valid)
             {
-                if (!InnerCodeFactory.CheckUniqueInternalCode(fields["ObjectId"].LongValue.Value, fldInnerCode.LongValue.ToString()))
+                if (!InnerCodeFactory.CheckUniqueInternalCode(fields["ObjectId"].LongValue.Value, fldInnerCode.LongValue.ToString(), null))
                 {
                     // Flipping the state to Error also stops Execute from writing the code, since
                     // it writes only Valid fields.

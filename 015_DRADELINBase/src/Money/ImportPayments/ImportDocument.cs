@@ -552,7 +552,7 @@ namespace DRADELIN.Base.Money.ImportPayments
 
                         // A positive DirectionSum is income; zero or a negative value is recorded
                         // as an expense.
-                        MoneyDirection direction = tmpPayment.DirectionSum > 0 ? MoneyDirection.In : MoneyDirection.Expense;
+                        MoneyDirection direction = tmpPayment.DirectionSum > 0 ? MoneyDirection.In : MoneyDirection.Out;
                         ClientInfo cli = null;
                         if (rule != null)
                         {

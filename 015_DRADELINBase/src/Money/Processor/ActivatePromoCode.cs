@@ -45,7 +45,7 @@ namespace DRADELIN.Base.Money.Processor
             }
 
             // Если у промокода другой тип объекта
-            if (promo.Target != TargetObjectType.Client)
+            if (promo.Target != (long)BaseObjectTypes.Client)
             {
                 promoError = "Промокод не подходит для применения к клиенту";
                 return;

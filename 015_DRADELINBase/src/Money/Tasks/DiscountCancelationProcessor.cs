@@ -28,8 +28,8 @@ namespace DRADELIN.Base.Money.Tasks
             var contracts = new List<BaseDogovor>();
             var calculationsIds = new List<List<long>>();
 
-            var whereQuery = $"objectType = {(int)ObjectTypes.Cashes} and " +
-                             $"calculationState = {(int)CalculationState.impossible} and " +
+            var whereQuery = $"objectType = {(int)PayTypes.Calculation} and " +
+                             $"calculationState = {(int)PaymentResultStates.NotNeedPay} and " +
                              "DiscountCanceled = 0 and DiscountSum > 0 and DiscountSum = floatSumm and DiscountDate > @minDate and DiscountDate < DATEADD(dd, DATEDIFF(dd, 0, getdate()), 0)";
             TransactionHelper.InTransaction(
                 t =>

@@ -168,7 +168,7 @@ namespace DRADELIN.Base.Requests.Processor
                         // assigned below. For a new request this list may be empty.
                         client = ClientItemsFactory.CreateClientInfo(clientName, request.Phones, "", "", "", "", false, t);
 
-                        Utils.MergeContactPersons(client, cnpers);
+                        Classes.Utils.MergeContactPersons(client, cnpers);
                     }
                     else
                     {
@@ -205,7 +205,7 @@ namespace DRADELIN.Base.Requests.Processor
                             var cnpers = contactPersons.Select(x => ContactPerson.FromDto(x));
                             contact = ClientItemsFactory.CreateClientInfo(infoContact_ClientName, request.Phones, "", "", "", "", true, t);
 
-                            Utils.MergeContactPersons(contact, cnpers);
+                            Classes.Utils.MergeContactPersons(contact, cnpers);
                         }
                         else
                         {

@@ -378,13 +378,13 @@ namespace DRADELIN.Base.Requests.Processor
 					if (stepValidation.FullValid)
 					{
 						if (group.IsReadyToNextStep)
-							group.FieldGroupState = FieldGroupStates.Full;
+							group.FieldGroupState = FieldGroupStates.EditSuccess;
 						else
-							group.FieldGroupState = FieldGroupStates.Partly;
+							group.FieldGroupState = FieldGroupStates.EditValues;
 					}
 					else
 						if (!group.IsEmpty) 
-						group.FieldGroupState = FieldGroupStates.Partly;
+						group.FieldGroupState = FieldGroupStates.EditValues;
 
 					if (group.IsSecurity)
 					{
