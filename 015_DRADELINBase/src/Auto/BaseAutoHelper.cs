@@ -15,15 +15,15 @@ namespace DRADELIN.Base.Auto
       {
          switch (usingTerritory)
          {
-            case ObserverLocationUsingTerritory.Unknown:
+            case ObserverLocationUsingTerritory.Inappropriate:
                {
                   return "Неизвестно";
                }
-            case ObserverLocationUsingTerritory.WasOutside:
+            case ObserverLocationUsingTerritory.LastTimeOutside:
                {
                   return "Был за зоной";
                }
-            case ObserverLocationUsingTerritory.WasInside:
+            case ObserverLocationUsingTerritory.LastTimeInside:
                {
                   return "Был в зоне";
                }

@@ -285,7 +285,7 @@ namespace DRADELIN.Base.Calculations
             // calcSum in FixPaymentResultState.
             object rez = new SqlCommand(String.Format(@"select sum(case payDirection when {0} then floatSumm else floatSumm*(-1) end) from {1} where ",
                                         (Int32)DRADELIN.Base.Money.MoneyDirection.In, TaskFactory.DefaultTableName) +
-                    String.Format(" objectType = {0} and calculationId = {1}", (Int32)PayTypes.PayTask, Id)) { Connection = (SqlConnection)tran.Connection, Transaction = (SqlTransaction)tran }.ExecuteScalar();
+                    String.Format(" objectType = {0} and calculationId = {1}", (Int32)PayTypes.Pay, Id)) { Connection = (SqlConnection)tran.Connection, Transaction = (SqlTransaction)tran }.ExecuteScalar();
 
             double sum = 0;
             // SUM over no rows returns NULL, which arrives as DBNull when no payment is linked

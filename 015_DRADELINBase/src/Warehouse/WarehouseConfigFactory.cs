@@ -246,7 +246,7 @@ namespace DRADELIN.Base.Warehouse
 
             TransactionHelper.InTransaction(t =>
             {
-                var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, CatalogId).OrderBy(DbItemField.Order, SortModes.ASC);
+                var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, CatalogId).OrderBy(DbItemField.SortIndex, SortModes.ASC);
                 query.Transaction = t;
                 configList = query.QueryItems(Config.WarehouseConfigGroup.ID).Values.Select(x => new WarehouseConfigItem(x)).ToList();
             }, transaction);

@@ -13,13 +13,13 @@ namespace DRADELIN.Base.WarehouseDocument
         {
             switch (documentType)
             {
-                case WarehouseDocumentType.Arrival:
+                case WarehouseDocumentType.Admission:
                     return "Поступление";
-                case WarehouseDocumentType.Move:
+                case WarehouseDocumentType.Moving:
                     return "Перемещение";
-                case WarehouseDocumentType.Deduction:
+                case WarehouseDocumentType.Writeoff:
                     return "Списание";
-                case WarehouseDocumentType.Realization:
+                case WarehouseDocumentType.Selling:
                     return "Реализация";
                 default:
                     return $"{documentType}";

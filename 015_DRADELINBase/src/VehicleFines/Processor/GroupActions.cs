@@ -136,7 +136,7 @@ namespace DRADELIN.Base.VehicleFines.Processor
 
                         // Only charges not yet paid, or not requiring payment, are deleted; any
                         // other payment state is reported as paid and kept.
-                        if (calculation.PaymentResultState == PaymentResultStates.NotOperated ||
+                        if (calculation.PaymentResultState == PaymentResultStates.NotPayd ||
                             calculation.PaymentResultState == PaymentResultStates.NotNeedPay)
                         {
                             // The third argument is the inverse of reCreate, so asking to
@@ -325,7 +325,7 @@ namespace DRADELIN.Base.VehicleFines.Processor
                                 // The bank is looked up by BIK through DaData; any API error or
                                 // empty answer leads to an empty account, which fails the fine
                                 // below.
-                                var response = Api.ExecuteSingleRequest<BankResponse>(JsonConvert.SerializeObject(new { query = fine.FineData.WireBankBik ?? "" }), Api.OperationTypes.SuggestFindByBic, out errMsg);
+                                var response = Api.ExecuteSingleRequest<BankResponse>(JsonConvert.SerializeObject(new { query = fine.FineData.WireBankBik ?? "" }), Api.OperationTypes.BankByBik, out errMsg);
 
                                 if (string.IsNullOrEmpty(errMsg))
                                 {
