@@ -166,7 +166,7 @@ namespace DRADELIN.Base.Nbki
 
             // With Undefined, Gender is left unset on Person rather than defaulting to a value;
             // any other value that isn't Male maps to Female.
-            if (name.Gender != Base.Classes.Gender.Undefined)
+            if (name.Gender != Base.Classes.Gender.Unknown)
             {
                 person.Gender = Base.Classes.Gender.Male == name.Gender ? DRADELIN.Services.Nbki.DataModel.SimpleModel.Gender.Male : DRADELIN.Services.Nbki.DataModel.SimpleModel.Gender.Female;
             }

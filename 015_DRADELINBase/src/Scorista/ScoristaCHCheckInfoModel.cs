@@ -41,7 +41,7 @@ namespace DRADELIN.Base.Scorista
             {
                 return false;
             }
-            if (model.Name == null || string.IsNullOrEmpty(model.Name.LastName) || string.IsNullOrEmpty(model.Name.FirstName) || model.Name.Gender == EGender.Undefined)
+            if (model.Name == null || string.IsNullOrEmpty(model.Name.LastName) || string.IsNullOrEmpty(model.Name.FirstName) || model.Name.Gender == Gender.Unknown)
             {
                 return false;
             }

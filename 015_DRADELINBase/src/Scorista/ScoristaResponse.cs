@@ -15,7 +15,7 @@ namespace DRADELIN.Base.Scorista
             {
                 switch (CheckType)
                 {
-                    case CheckTypes.Dossier:
+                    case CheckTypes.Delo:
                         return Service.GetDossierUrl(RequestId);
                     case CheckTypes.FullHistory:
                         return Service.GetFullHistoryUrl(RequestId);

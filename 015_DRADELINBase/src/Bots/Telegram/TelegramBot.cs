@@ -553,7 +553,7 @@ namespace DRADELIN.Base.Bots.Telegram
                     var query = new Tortalor.Aquilon2.Core.Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.UserCatalog);
                     query.Condition(
                         "Phones",
-                        Tortalor.Aquilon2.Core.SearchSign.Include,
+                        Tortalor.Aquilon2.Core.SearchSign.LIKE,
                         "%" + resFuncCheckPhone + "%"
                     );
                     query.OrderBy(Tortalor.Aquilon2.Core.DbItemField.ID, Tortalor.Aquilon2.Core.SortModes.ASC);

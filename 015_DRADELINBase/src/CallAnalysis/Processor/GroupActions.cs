@@ -28,9 +28,9 @@ namespace DRADELIN.Base.CallAnalysis.Processor
                 {
                     CurrentColumns = new List<ColumnDto>
                     {
-                        new ColumnDto("colDate", "Дата", 0, 80),
-                        new ColumnDto("colId", "Код анализа", 0, 80),
-                        new ColumnDto("colStatus", "Статус", 0, 180),
+                        new ColumnDto("colDate", "Дата", 0, 80, false),
+                        new ColumnDto("colId", "Код анализа", 0, 80, false),
+                        new ColumnDto("colStatus", "Статус", 0, 180, false),
                     },
                     CurrentRows = new List<TableRowDto>(),
                 }
@@ -83,9 +83,9 @@ namespace DRADELIN.Base.CallAnalysis.Processor
                 {
                     CurrentColumns = new List<ColumnDto>
                     {
-                        new ColumnDto("colDate", "Дата", 0, 80),
-                        new ColumnDto("colId", "Код анализа", 0, 80),
-                        new ColumnDto("colStatus", "Статус", 0, 180),
+                        new ColumnDto("colDate", "Дата", 0, 80, false),
+                        new ColumnDto("colId", "Код анализа", 0, 80, false),
+                        new ColumnDto("colStatus", "Статус", 0, 180, false),
                     },
                     CurrentRows = new List<TableRowDto>(),
                 }

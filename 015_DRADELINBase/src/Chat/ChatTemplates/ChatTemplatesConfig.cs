@@ -105,7 +105,7 @@ namespace DRADELIN.Base.Chat.ChatTemplates
 					{
 						Transaction = t
 					}
-					.OrderBy(DbItemField.OrderBy, SortModes.ASC)
+					.OrderBy(DbItemField.SortIndex, SortModes.ASC)
 					.QueryItems(Config.ChatTemplatesConfigGroup.ID)
 					.Values
 					.Select(x => new ChatTemplateItem(x)).ToList();
@@ -129,7 +129,7 @@ namespace DRADELIN.Base.Chat.ChatTemplates
 					{
 						Transaction = t
 					}
-					.Condition(DbItemField.ObjectID, SearchSign.Equal, id)
+					.Condition(DbItemField.ID, SearchSign.Equal, id)
 					.QueryItem(Config.ChatTemplatesConfigGroup.ID);
 
 				if (item != null)

@@ -23,8 +23,8 @@ namespace DRADELIN.Base.Telephony.Processor {
             var result = new GroupActionResult() {
                 TableValue = new ModuleTableDto() {
                     CurrentColumns = new List<ColumnDto>() {
-                        new ColumnDto("colDate", "Дата"),
-                        new ColumnDto("colId", "Код звонка"),
+                        new ColumnDto("colDate", "Дата", 0, 0, false),
+                        new ColumnDto("colId", "Код звонка", 0, 0, false),
                         new ColumnDto("colStatus", "Статус", 0, 180, false)
                     },
                     CurrentRows = new List<TableRowDto>()

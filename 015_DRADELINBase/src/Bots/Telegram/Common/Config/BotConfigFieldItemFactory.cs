@@ -52,7 +52,7 @@ namespace DRADELIN.Base.Bots.Telegram.Common.Config
 				var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, CatalogId);
 				query.Transaction = t;
 
-				var item = query.Condition(DbItemField.ID, SearchSign.Equals, id)
+				var item = query.Condition(DbItemField.ID, SearchSign.Equal, id)
 					.QueryItem(BotConfig.BotConfigFieldsConfigGroup.ID);
 
 				if (item != null)
@@ -81,7 +81,7 @@ namespace DRADELIN.Base.Bots.Telegram.Common.Config
 					var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, CatalogId);
 					query.Transaction = t;
 
-					var item = query.Condition("strValue0", SearchSign.Equals, tag)
+					var item = query.Condition("strValue0", SearchSign.Equal, tag)
 						.QueryItem(BotConfig.BotConfigFieldsConfigGroup.ID);
 
 					if (item != null)
