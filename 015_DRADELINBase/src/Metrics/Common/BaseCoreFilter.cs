@@ -60,26 +60,26 @@ namespace DRADELIN.Base.Metrics.Common
                 { 
                     if (dateFrom.HasValue)
                     {
-                        // Both bounds go through SearchSign.FromDateTime and ToDateTime; whether
-                        // each end is inclusive is decided by Query.
-                        filter = filter.And().Condition(fieldNumber, SearchSign.FromDateTime, dateFrom.Value);
+                        // Both bounds are inclusive (GreaterOrEqual, LowerOrEqual), as in the
+                        // task metrics.
+                        filter = filter.And().Condition(fieldNumber, SearchSign.GreaterOrEqual, dateFrom.Value);
                     }
 
                     if (dateTo.HasValue)
                     {
-                        filter = filter.And().Condition(fieldNumber, SearchSign.ToDateTime, dateTo.Value);
+                        filter = filter.And().Condition(fieldNumber, SearchSign.LowerOrEqual, dateTo.Value);
                     }         
                 }
                 else
                 {
                     if (dateFrom.HasValue)
                     {
-                        filter = filter.And().Condition(fieldId, SearchSign.FromDateTime, dateFrom.Value);
+                        filter = filter.And().Condition(fieldId, SearchSign.GreaterOrEqual, dateFrom.Value);
                     }
 
                     if (dateTo.HasValue)
                     {
-                        filter = filter.And().Condition(fieldId, SearchSign.ToDateTime, dateTo.Value);
+                        filter = filter.And().Condition(fieldId, SearchSign.LowerOrEqual, dateTo.Value);
                     }
                 } 
             }
@@ -87,12 +87,12 @@ namespace DRADELIN.Base.Metrics.Common
             {
                 if (dateFrom.HasValue)
                 {
-                    filter = filter.And().Condition(alias, SearchSign.FromDateTime, dateFrom.Value);
+                    filter = filter.And().Condition(alias, SearchSign.GreaterOrEqual, dateFrom.Value);
                 }
 
                 if (dateTo.HasValue)
                 {
-                    filter = filter.And().Condition(alias, SearchSign.ToDateTime, dateTo.Value);
+                    filter = filter.And().Condition(alias, SearchSign.LowerOrEqual, dateTo.Value);
                 }
             }
     
