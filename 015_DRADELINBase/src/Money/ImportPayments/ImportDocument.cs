@@ -162,7 +162,7 @@ namespace DRADELIN.Base.Money.ImportPayments
                     tmpPayment.PaymentCategoryTitle     = tmpExistsPayment.CategoryTitle;
                     tmpPayment.PaymentSubCategory       = tmpExistsPayment.SubCategory;
 
-                    tmpPayment.CategoryReactorType      = CategoryReactorTypes.ExistsPaymentWithCode;
+                    tmpPayment.CategoryReactorType      = CategoryReactorTypes.CurrentPayment;
 
                     tmpPayment.AlreadyLoadedPayment     = tmpExistsPayment;
                     tmpPayment.AlreadyLoadedPaymentId   = tmpExistsPayment.Id;
@@ -233,7 +233,7 @@ namespace DRADELIN.Base.Money.ImportPayments
                     // missing deposit category leaves the type as None.
                     if (!string.IsNullOrEmpty(payment.PaymentCategoryTitle))
                     {
-                        payment.CategoryReactorType = CategoryReactorTypes.RuleApplied;
+                        payment.CategoryReactorType = CategoryReactorTypes.Rule;
                     }
                 }
             }
@@ -247,7 +247,7 @@ namespace DRADELIN.Base.Money.ImportPayments
 
                     if (!string.IsNullOrEmpty(payment.PaymentCategoryTitle))
                     {
-                        payment.CategoryReactorType = CategoryReactorTypes.ContragentCategory;
+                        payment.CategoryReactorType = CategoryReactorTypes.Contragent;
                     }
                     else
                     {
@@ -259,7 +259,7 @@ namespace DRADELIN.Base.Money.ImportPayments
                             {
                                 payment.PaymentCategoryTitle = CategoriesFactory.GetCategoryByIdFromBuffer(DRADELIN.Base.PaymentCategories.Config.PaysCategoryClientsDeposit)?.Title ?? "";
 
-                                payment.CategoryReactorType = CategoryReactorTypes.ContragentCategory;
+                                payment.CategoryReactorType = CategoryReactorTypes.Contragent;
                             }
                         }
 

@@ -163,7 +163,7 @@ namespace DRADELIN.Base.PaymentOrders.Tasks
             }
 
             UserLogManager.Instance.AddLogActionSafe(UserEventTypes.SystemMessage, UserActionType.Create,
-                module:"PaymentOrder.AutoAddPaymentOrder", document: "", parameter1: "", comment: message, out Exception _);
+                "PaymentOrder.AutoAddPaymentOrder", null, "", -1, "system", "", message, "", out Exception _);
         }
     }
 }
