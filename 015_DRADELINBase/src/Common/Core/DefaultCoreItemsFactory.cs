@@ -327,7 +327,7 @@ namespace DRADELIN.Base.Common.Core
             filter.Transaction = transaction;
             // The out value counts pages, not rows, and depends on the page size already set on
             // the filter.
-            var queryResult = filter.QueryItems(-1, HolderStatus.None, LoadingType.NotLoad, false, out totalPagesCount);
+            var queryResult = filter.QueryItems(-1, HolderStatus.All, LoadingType.None, false, out totalPagesCount);
             var result = queryResult.Values.Select(Create).ToList();
 
             return result;

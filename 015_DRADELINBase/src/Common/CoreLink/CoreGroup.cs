@@ -23,7 +23,7 @@ namespace DRADELIN.Base.Common.CoreLink
         public CoreGroup(long groupId, long catalogId)
         {
             _group = new Group(BaseInfo.ConfigSettings.DefaultLanguage, catalogId, groupId);
-            _group.Select(LoadingType.Properties);
+            _group.Select(LoadingType.AllProperties);
         }
 
         /// <summary>
@@ -80,7 +80,7 @@ namespace DRADELIN.Base.Common.CoreLink
                 // counts as a failed insert.
                 group = group.InsertIdentity(tran) as Group;
                 if (group != null)
-                    group.Select(LoadingType.Properties, tran);
+                    group.Select(LoadingType.AllProperties, tran);
                 else
                     error = "insert item fail";
             }
