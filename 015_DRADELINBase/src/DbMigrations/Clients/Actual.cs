@@ -449,7 +449,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
         {
             TransactionHelper.InTransaction(t =>
             {
-                var factory = new Requests.RequestItemsFactory();
+                var factory = new Base.Requests.RequestItemsFactory();
                 var requestList = factory.GetAll(t);
                 foreach (var request in requestList)
                 {
@@ -483,7 +483,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
         {
             TransactionHelper.InTransaction(t =>
             {
-                var factory = new Telephony.PhoneCallsItemsFactory();
+                var factory = new Base.Telephony.PhoneCallsItemsFactory();
                 // The positional nulls are the filter arguments of GetItems. Their meaning depends
                 // on the order of its parameters, so check that order when changing any of them.
                 var phoneCallsList = factory.GetItems("CreatedDateTimeDt", SortOrder.Ascending, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, false, true, null, null, null, null, null, null, null, null, t);
@@ -660,16 +660,16 @@ namespace DRADELIN.Base.DbMigrations.Clients
                                     client.CompanyFactAddress = new Address { source = companyFactAddress, result = companyFactAddress, ValidationStatus = Address.ValidationTypes.Manual };
                                     client.CompanyRegisterAddress = new Address { source = companyRegisterAddress, result = companyRegisterAddress, ValidationStatus = Address.ValidationTypes.Manual };
                                     client.Bank = new BankInfo { BankName = bankName, RAccount = bankRAccount, KAccount = bankKAccount, Bik = bankBik };
-                                    var updSucces = client.Update(t);
+                                    var legalUpdSucces = client.Update(t);
 
-                                    if (!updSucces)
+                                    if (!legalUpdSucces)
                                         throw new Exception("FAIL");
                                 }
                                 break;
                             // Companies and sole traders already have the right status and are
                             // left as they are.
                             case ClientLegalStatusTypes.Legal:
-                            case ClientLegalStatusTypes.IP:
+                            case ClientLegalStatusTypes.Individual:
                                 break;
                             default:
                                 client.ClientLegalStatus = ClientLegalStatusTypes.Person;

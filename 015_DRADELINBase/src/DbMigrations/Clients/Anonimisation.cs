@@ -110,7 +110,7 @@ namespace DRADELIN.Base.DBMigrations.Clients
 
       // Unlike ShufflePhoneCalls, this loads every SMS with no limit and no transaction. A failed
       // update throws, and the rows changed before it stay changed.
-      var all = factory.GetAll();
+      var all = factory.GetAll(null);
 
       foreach (var sms in all)
       {
@@ -252,7 +252,7 @@ namespace DRADELIN.Base.DBMigrations.Clients
       // Finds clients whose ContactPersons JSON contains this client code. The trailing comma in
       // the pattern stops id 12 from matching 123. It only matches when ClientCode is not the last
       // field in the object.
-      var clients = ClientItemsFactory.GetClients(query.Condition("ContactPersons", SearchSign.Contains, $"%\"ClientCode\":{clientId},%"));
+      var clients = ClientItemsFactory.GetClients(query.Condition("ContactPersons", SearchSign.LIKE, $"%\"ClientCode\":{clientId},%"));
 
       foreach (var client in clients)
       {

@@ -36,7 +36,7 @@ namespace DRADELIN.Base.DBMigrations.Clients
 
         // Only clients with an empty WebUiIdRedundancy are touched, so running this again
         // processes just the new clients.
-        var clients = ClientItemsFactory.GetClients(query.Condition("WebUiIdRedundancy", SearchSign.IsEmpty, ""));
+        var clients = ClientItemsFactory.GetClients(query.Condition("WebUiIdRedundancy", SearchSign.Equal, ""));
 
         foreach (var client in clients)
         {
@@ -60,9 +60,9 @@ namespace DRADELIN.Base.DBMigrations.Clients
         var clientItemsFactory = new ClientItemsFactory();
 
         var filter = clientItemsFactory.CreateNewFilter();
-        filter = filter.Or().Condition("LeavingPlace", SearchSign.IsNotEmpty, "");
+        filter = filter.Or().Condition("LeavingPlace", SearchSign.NotEqual, "");
         // Property 26 is read below as AddressValue. Clients matching either condition are loaded.
-        filter = filter.Or().Condition(26, SearchSign.IsNotEmpty, "");
+        filter = filter.Or().Condition(26, SearchSign.NotEqual, "");
         var clients = clientItemsFactory.GetByFilter(filter, t);
 
         foreach (var client in clients)

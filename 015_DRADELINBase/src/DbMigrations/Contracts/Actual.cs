@@ -423,7 +423,7 @@ namespace DRADELIN.Base.DbMigrations.Contracts {
 					Query filter = contractsFactory.CreateNewFilter();
 
 					// The filter selects contracts whose property 11 equals 0.
-					filter.Condition(11L, SearchSign.Equals, 0);
+					filter.Condition(11L, SearchSign.Equal, 0);
 
 					IEnumerable<BaseDogovor> contracts = contractsFactory.GetByFilter(filter, t);
 

@@ -200,7 +200,7 @@ namespace DRADELIN.Base.DBMigrations.Payments
                         // A payment with no operation id keeps its company id.
                         if (pt.PaymentOperationId > 0)
                         {
-                            pt.CompanyId = new Operations.OperationItemsFactory().GetById(pt.PaymentOperationId).CompanyId;
+                            pt.CompanyId = new Base.Operations.OperationItemsFactory().GetById(pt.PaymentOperationId).CompanyId;
                             if (!pt.UpdateTask((SqlTransaction)t))
                             {
                                 throw new Exception("ошибка обновления платежа");

@@ -17,10 +17,10 @@ namespace DRADELIN.Base.DBMigrations.Requests
             {
                 var requestFactory = new RequestItemsFactory();
                 Query filter
-                    = requestFactory.CreateNewEmptyFilter().Condition(23L, SearchSign.Equals, (int)RequestTypes.Debters);
+                    = requestFactory.CreateNewEmptyFilter().Condition(23L, SearchSign.Equal, (int)RequestTypes.Debters);
                 // Picks debtor requests where either status is still None.
                 filter                    
-                    .And(requestFactory.CreateNewEmptyFilter().Or().Condition("ClientLegalStatus", SearchSign.Equals, (long)ClientLegalStatusTypes.None).Condition("ClientLoyaltyStatus", SearchSign.Equals, (long)ClientLoyaltyStatusTypes.None));
+                    .And(requestFactory.CreateNewEmptyFilter().Or().Condition("ClientLegalStatus", SearchSign.Equal, (long)ClientLegalStatusTypes.None).Condition("ClientLoyaltyStatus", SearchSign.Equal, (long)ClientLoyaltyStatusTypes.None));
                 
 
                 foreach (Request request in requestFactory.GetByFilter(filter, t))
