@@ -13,7 +13,9 @@ namespace DRADELIN.Base.Companies
         MFK = 2,
         MKK = 3,
         Rent = 4,
-        Leasing = 5
+        Leasing = 5,
+        Bank = 6,
+        Broker = 7
     }
 
     /// <summary>Системы налогообложения</summary>
