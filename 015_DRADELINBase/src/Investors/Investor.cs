@@ -316,13 +316,13 @@ namespace DRADELIN.Base.Investors
                 // Net balance of the investor's turnover payments: incoming payments (payDirection
                 // 1) add, all others subtract. The value is cached until ResetData runs or the
                 // query fails.
-                if ((this._currentSumm == long.MinValue) && !ExceptionsEater.TryCallDefault(() => (this._currentSumm = TransactionHelper.InTransaction<long>(delegate (System.Data.IDbTransaction t) {
+                if ((this._currentSumm == long.MinValue) && !ExceptionsEater.TryCallDefault(() => this._currentSumm = TransactionHelper.InTransaction<long>(delegate (System.Data.IDbTransaction t) {
                     List<SqlParameter> parameters = new List<SqlParameter>();
                     // The investor id goes straight into the SQL text and is compared as a string
                     // in employeeid.
                     string sql = "select sum(case payDirection when 1 then floatSumm else floatSumm*(-1) end) from a2_tasks where objectType = 0 and systemId = " + Payments.Config.PaysTaskCategoryId.ToString() + " and objectid_1 = " + PaymentCategories.Config.PaysCategoryInvestorOborotMoney.ToString() + " and employeeid = '" + this.ItemID.ToString() + "'";
                     return Convert.ToInt64(new PaymentItemsFactory().GetSumm(t, sql, parameters));
-                }, null)), out _))
+                }, null), out _))
                 {
                     this._currentSumm = long.MinValue;
                 }
@@ -466,14 +466,14 @@ namespace DRADELIN.Base.Investors
         {
             long result = 0L;
             if ((date != DateTime2.MinSystemDate) && 
-                !ExceptionsEater.TryCallDefault(() => (result = TransactionHelper.InTransaction<long>(delegate (System.Data.IDbTransaction t) {
+                !ExceptionsEater.TryCallDefault(() => result = TransactionHelper.InTransaction<long>(delegate (System.Data.IDbTransaction t) {
                 List<SqlParameter> parameters = new List<SqlParameter>();
                 string sql = "select sum(case payDirection when 1 then floatSumm else floatSumm*(-1) end) from a2_tasks where objectType = 0 and employeeid = " + this.ItemID.ToString();
                 sql = sql + " and objectid_1 = " + PaymentCategories.Config.PaysCategoryInvestorOborotMoney.ToString();
                 sql = sql + " and factCreationDate < @date";
                 parameters.Add(new SqlParameter("@date", date.AddDays(1.0)));
                 return Convert.ToInt64(new PaymentItemsFactory().GetSumm(t, sql, parameters));
-            }, transaction)), out _))
+            }, transaction), out _))
             {
                 result = long.MinValue;
             }
