@@ -26,7 +26,7 @@ namespace DRADELIN.Base.BusinessTasks
     /// ЗАДАЧА (версия 2.0) (!!!ВАЖНО: в BusinessTaskStatuses состояния расположены НЕ по порядку!!!).
     /// </summary>
     [Table(TableName)]
-    public class BusinessTask: VerySmartTask<long>, IFlags
+    public class BusinessTask: VerySmartTask<long>, IBaseObject, IFlags
     {
         #region Protected fields
         /// <summary>

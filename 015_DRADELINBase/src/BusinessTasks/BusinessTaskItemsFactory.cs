@@ -14,7 +14,7 @@ namespace DRADELIN.Base.BusinessTasks
     /// <summary>
     /// Фабрика задач (таблица BusinessTask).
     /// </summary>
-    public class BusinessTaskItemsFactory : DefaultMyVerySmartTaskItemsFactory<BusinessTask, long>
+    public class BusinessTaskItemsFactory : MyTaskBaseObjectFactory<BusinessTask>
     {
         /// <summary>
         /// Сохраняет задачу и обновляет сведения о ней в связанных объектах (IBusinessTask.TasksInfo).

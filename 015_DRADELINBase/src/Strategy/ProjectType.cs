@@ -7,6 +7,12 @@ namespace DRADELIN.Base.Strategy
     {
         EProkat = 0,
         XLombard = 1,
-        ReCall = 2
+        ReCall = 2,
+        Rnd = 3,
+        XAuto = 4,
+        Zalsatro = 5,
+        OsagoHistory = 6,
+        Agency = 7,
+        PawnshopProject = 8
     }
 }
