@@ -13,7 +13,7 @@ namespace DRADELIN.Base.Common.Utils.TaskManagment
         /// <summary>
         /// Действие задачи
         /// </summary>
-        protected Func<CancellationToken, Task> Action { get; }
+        protected Func<CancellationToken, Task> RunAction { get; }
 
         /// <summary>
         /// Запущена ли задача
@@ -27,7 +27,7 @@ namespace DRADELIN.Base.Common.Utils.TaskManagment
 
         public SimpleSingleTaskWithLastLaunchTime(Func<CancellationToken, Task> action)
         {
-            Action = action ?? throw new ArgumentNullException(nameof(action));
+            RunAction = action ?? throw new ArgumentNullException(nameof(action));
         }
 
         /// <summary>
@@ -39,7 +39,7 @@ namespace DRADELIN.Base.Common.Utils.TaskManagment
             {
                 Laucnhed = true;
                 LastLaunchTime = DateTime.UtcNow;
-                var task = Action(ct);
+                var task = RunAction(ct);
                 if (task != null)
                     await task;
             }
