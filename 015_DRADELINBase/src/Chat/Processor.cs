@@ -19,7 +19,7 @@ namespace DRADELIN.Base.Chat
         public static void CloseOutdatedDialogs()
         {
 
-            List<ChatDialogInfo> dialogs = new ChatDialogsFactory().GetNonFinishedDialogs();
+            List<ChatDialogInfo> dialogs = new ChatDialogsFactory().GetNonFinishedDialogs(null);
             foreach (var dialog in dialogs)
             {
                 // EndTime is reset to now on close, so it records when the dialog was closed.
@@ -50,7 +50,7 @@ namespace DRADELIN.Base.Chat
         public static void CloseAllNonFinishedDialogs()
         {
 
-            List<ChatDialogInfo> dialogs = new ChatDialogsFactory().GetNonFinishedDialogs();
+            List<ChatDialogInfo> dialogs = new ChatDialogsFactory().GetNonFinishedDialogs(null);
             foreach (var dialog in dialogs)
             {
 

@@ -29,7 +29,7 @@ namespace DRADELIN.Base.Telephony
 
 
 
-        public void AddMessageToLog(string message, object originalObject, double totalSeconds, bool? methodResult)
+        public void AddMessageToLog(string message, object originalObject, double totalSeconds = 0, bool? methodResult = null)
         {
             var log = new CacheLog();
             log.AddTime = DateTime.Now;

@@ -8,6 +8,7 @@ using DRADELIN.Base.Clients;
 using DRADELIN.Base.Events;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Requests;
 using DRADELIN.Base.Common.Transactions;
+using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Filials;
 using DRADELIN.Base.Money;

@@ -145,7 +145,7 @@ namespace DRADELIN.Base.Smses.Tasks
                         task.Message = SmsTemplatesManager.Instance.RenderSmsText(cl, cl.FIO.FirstName, cl.FIO.MiddleName, cl.FIO.Gender, null, null, null, 0, task.Message, false);
                     }
 
-                    task.SendSms();
+                    task.SendSms(null);
                 }
             }
             catch (Exception ex)
