@@ -1122,8 +1122,8 @@ namespace DRADELIN.Base.Telephony
             bool changed = SetValuesFrom(
                 copy,
                 onlyChanged: false,
-                withDefaultVals: false,
-                asRestored: false,
+                forceSetDefaults: false,
+                reset: false,
                 groups: new string[] { CorePg, BindingPg });
             return changed;
         }
@@ -1137,8 +1137,8 @@ namespace DRADELIN.Base.Telephony
             return SetValuesFrom(
                 copy,
                 onlyChanged: false,
-                withDefaultVals: true,
-                asRestored: true,
+                forceSetDefaults: true,
+                reset: true,
                 groups: new string[] { CorePg, BindingPg });
         }
 
@@ -1151,8 +1151,8 @@ namespace DRADELIN.Base.Telephony
             bool changed = SetValuesFrom(
                 copy,
                 onlyChanged: onlyChanged,
-                withDefaultVals: true,
-                asRestored: false,
+                forceSetDefaults: true,
+                reset: false,
                 groups: new string[] { MetaPg, BindingPg });
             return changed;
         }

@@ -276,7 +276,7 @@ namespace DRADELIN.Base.Telephony.Processor
 			}, transaction);
 
 			//автоматическое создание события 
-			if (request?.GetSalesSteps()?.Steps?.FirstOrDefault() != null)
+			if (request?.GetSalesSteps(transaction)?.Steps?.FirstOrDefault() != null)
 			{
 				//вставляем событие "автоматически создана из звонка"
 				if (EventsFactory.AddEvent(0,

@@ -684,13 +684,13 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 						{
 							await System.Threading.Tasks.Task.Run(() =>
 							{
-								ClientSession.Instance.NotificationManager.UpdateEventNotification(actor: null, eventObject: phoneCall,
-										state: null,
-										message: "Пропущенный звонок",
-										subject: null,
-										filials: new List<long> { phoneCall.FilialCode },
-										roles: DRADELIN.Base.Modules.Configs.Telephony.TelephonyConfig.Instance.ManagerUserRoleIds.ToList(),
-										timeout: DateTime.UtcNow,
+								ClientSession.Instance.NotificationManager.UpdateEventNotification(notification: null, baseObject: phoneCall,
+										client: null,
+										comment: "Пропущенный звонок",
+										users: null,
+										branches: new List<long> { phoneCall.FilialCode },
+										customRoles: DRADELIN.Base.Modules.Configs.Telephony.TelephonyConfig.Instance.ManagerUserRoleIds.ToList(),
+										notificationTime: DateTime.UtcNow,
 										type: NotificationEventTypes.MissedCall,
 										transaction: t);
 							}, cc);
@@ -824,7 +824,7 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 							req.ManagerId = -1;
 							req.LastManagerId = -1;
 
-							req.UpdateBigData(t, false);
+							req.UpdateBigData(t);
 							if (!req.DBItem.Update(t))
 								throw new SimpleErrorMessageException("update request fail");
 
