@@ -246,8 +246,8 @@ namespace DRADELIN.Base.Common.Transactions
         /// </summary>
         public static async Task<TRet> InTransactionAsync<TRet>(
             Func<IDbTransaction, CancellationToken, Task<TRet>> action,
-            IDbTransaction transaction,
-            CancellationToken ct)
+            IDbTransaction transaction = null,
+            CancellationToken ct = default(CancellationToken))
         {
             if (action == null)
             {
@@ -298,8 +298,8 @@ namespace DRADELIN.Base.Common.Transactions
         /// </summary>
         public static async Task InTransactionAsync(
             Func<IDbTransaction, CancellationToken, Task> action,
-            IDbTransaction transaction,
-            CancellationToken ct)
+            IDbTransaction transaction = null,
+            CancellationToken ct = default(CancellationToken))
         {
             if (action == null)
             {
