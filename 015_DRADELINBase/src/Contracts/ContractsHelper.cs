@@ -96,7 +96,7 @@ namespace DRADELIN.Base.Contracts
             ExceptionsEater.TryCallDefault(() =>
             {
                 // Only this registration sends contract updates to the webhook.
-                if (ProductConfig.RegKey == "ef5352e6-e971-4032-a146-72f24ca55495")
+                if (DRADELIN.Base.Config.RegKey == "ef5352e6-e971-4032-a146-72f24ca55495")
                 {
                     if (null != contract)
                         inputValues = contract.ItemID + ", ";
@@ -616,7 +616,7 @@ namespace DRADELIN.Base.Contracts
             // index as a duplicate.
             if (0 < currentDogovorId)
             {
-                query = query.Condition(DbItemFields.Dbif_ID, SearchSign.NotEqual, currentDogovorId);
+                query = query.Condition(DbItemField.ID, SearchSign.NotEqual, currentDogovorId);
             }
 
             query = query.Condition(DogovorFields.INDEX, currentIndex);
@@ -632,7 +632,7 @@ namespace DRADELIN.Base.Contracts
             query?.GetFilterManager().GetFilterSqlString();
 
             // для этой конфигурации индексы должны быть разными для каждой компании
-            if (ProductConfig.RegKey == "50acea3b-0a3a-41dd-a2b6-2d77436a3f2b")
+            if (DRADELIN.Base.Config.RegKey == "50acea3b-0a3a-41dd-a2b6-2d77436a3f2b")
             {
                 Filial filial = null;
                 if (Filials.Config.FilialsBuffer.ContainsKey(filialId))
@@ -650,7 +650,7 @@ namespace DRADELIN.Base.Contracts
                     query.Condition("companyId", companyId);
                 }
             }
-            else if (ProductConfig.RegKey == "cfb5d0d4-589e-40c2-8789-ba0bd15d6083")
+            else if (DRADELIN.Base.Config.RegKey == "cfb5d0d4-589e-40c2-8789-ba0bd15d6083")
             {
                 Filial filial = null;
                 if (Filials.Config.FilialsBuffer.ContainsKey(filialId))
@@ -702,7 +702,7 @@ namespace DRADELIN.Base.Contracts
             // "Last" here means the newest contract by date, with the ID breaking ties. It is not
             // the highest index.
             query.OrderBy(DogovorFields.DATE, SortModes.DESC);
-            query.OrderBy(DbItemFields.Dbif_ID, SortModes.DESC);
+            query.OrderBy(DbItemField.ID, SortModes.DESC);
             query.Top(1);
             var rows = query.QueryItems();
 
@@ -738,12 +738,15 @@ namespace DRADELIN.Base.Contracts
                 case DogovorNumberTypes.TYPE_3_VIN:
                     // For the VIN form the check compares the full stored number with the given
                     // text and leaves out the current contract's ID.
-                    exsits = Exec.ExecuteScalar(ConfigSettings.ConnectionString,
+                    exsits = Exec.ExecuteScalar(new System.Data.SqlClient.SqlCommand(
                         "select count(id) from items_16 with (nolock) where property_1_133 = @number and id <> @id",
-                        new List<System.Data.SqlClient.SqlParameter>()
+                        new System.Data.SqlClient.SqlConnection(ConfigSettings.ConnectionString))
                         {
-                            new System.Data.SqlClient.SqlParameter("@number", dogovorNumber),
-                            new System.Data.SqlClient.SqlParameter("@id", currentDogovorId)
+                            Parameters =
+                            {
+                                new System.Data.SqlClient.SqlParameter("@number", dogovorNumber),
+                                new System.Data.SqlClient.SqlParameter("@id", currentDogovorId)
+                            }
                         }) != 0;
                     break;
                 default:
@@ -772,7 +775,7 @@ namespace DRADELIN.Base.Contracts
 
                     if (currentDogovorId > 0)
                     {
-                        query = query.Condition(DbItemFields.Dbif_ID, SearchSign.NotEqual, currentDogovorId);
+                        query = query.Condition(DbItemField.ID, SearchSign.NotEqual, currentDogovorId);
                     }
 
                     exsits = query.Count() > 0;
