@@ -18,7 +18,7 @@ using DRADELIN.Base.Modules.Configs.Acquiring;
 using DRADELIN.Base.DbMigrations;
 
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.BaseInfo;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 using RennoLio;
 using Config = DRADELIN.Base.Config;
 

@@ -1,7 +1,7 @@
 using OBBELOR.Libs;
 using OBBELOR.Libs.Text;
 using Tortalor.Aquilon2.Core;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using System;
 using System.Collections.Generic;
 using System.Linq;

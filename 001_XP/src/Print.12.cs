@@ -4,8 +4,7 @@ using System.Linq;
 using System.Web;
 using System.Web.UI;
 using System.Web.UI.WebControls;
-using RennoLio.Dogovor;
-using DRADELIN.Api.FineReport;
+using static RennoLio.Dogovor;
 using DRADELIN.Base;
 using DRADELIN.Base.AddServices;
 using DRADELIN.Base.Clients;
@@ -14,8 +13,6 @@ using DRADELIN.Base.Common.Core;
 using DRADELIN.Base.Companies;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.FinTech;
-using DRADELIN.Base.Settings;
-using DRADELIN.Base.Spec.Common;
 using DRADELIN.Base.Utils;
 
 public partial class Print

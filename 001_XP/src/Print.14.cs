@@ -5,40 +5,28 @@ using System.Linq;
 
 using OBBELOR.Libs;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.Session;
-using Tortalor.Aquilon2.Core.SQL;
 
 using DRADELIN.Base.Classes;
-using DRADELIN.Base.Collaterals.Part;
 using DRADELIN.Base.Common.Core;
 using DRADELIN.Base.FinTech;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Operations;
-using DRADELIN.Base.Operations.Part;
 using DRADELIN.Base.Payments;
-using DRADELIN.Base.Tools.Extens;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Common;
 using DRADELIN.Base.Common.Utils;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using LANBEREX.Fields;
-using DRADELIN.Base.KassaDocuments;
 using DRADELIN.Base.PaymentCategories;
-using DRADELIN.Base.Reports;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Clients.Agreement;
 
-using DRADELIN.Base.Common.UI.Filters;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.ExtraDocuments;
 using DRADELIN.Base.Collaterals;
-using DRADELIN.Base.Dogovors.Sign;
 using DRADELIN.Base.Companies;
-using DRADELIN.Base.Collaterals.UI;
 using DRADELIN.Base.Users;
 using System.Web.UI;
-using DRADELIN.Base.Exceptions;
 using DRADELIN.Base.Documents;
 
 public partial class Print

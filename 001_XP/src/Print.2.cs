@@ -6,18 +6,13 @@ using System.Linq;
 using OBBELOR.Libs;
 using OBBELOR.Libs.Text;
 
-using Tortalor.Aquilon2.BussinesProcess.ContentServer;
-using Tortalor.Aquilon2.BussinesProcess.Framework;
-using Tortalor.Aquilon2.BussinesProcess.Framework.ExecuteResult;
 using Tortalor.Aquilon2.Core;
 
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 
 using DRADELIN.Base;
-using DRADELIN.Base.Addings;
 using DRADELIN.Base.Collaterals;
 using DRADELIN.Base.Common;
-using DRADELIN.Base.Common.Uids;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.FinTech;
 using DRADELIN.Base.Utils;

@@ -1,4 +1,4 @@
-using System;using System.Collections.Generic;using System.Linq;using RennoLio;using RennoLio.Dogovor;using DRADELIN.Base.Companies;using DRADELIN.Base.Filials;using DRADELIN.Base.Documents;using DRADELIN.Base.Dogovors;using DRADELIN.Base.LinkAttribute;using Aquilon2_CommonItem = Tortalor.Aquilon2.Core.Item;
+using System;using System.Collections.Generic;using System.Linq;using RennoLio;using static RennoLio.Dogovor;using DRADELIN.Base.Companies;using DRADELIN.Base.Filials;using DRADELIN.Base.Documents;using DRADELIN.Base.Dogovors;using DRADELIN.Base.LinkAttribute;using Aquilon2_CommonItem = Tortalor.Aquilon2.Core.Item;
 
 public partial class Print {
 	/// <summary>

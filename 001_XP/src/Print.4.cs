@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Web;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Classes.Documents;
@@ -13,7 +13,6 @@ using DRADELIN.Base.Collaterals.Other;
 using DRADELIN.Base.Collaterals.Vehicle;
 using DRADELIN.Base.Collaterals.Watch;
 using DRADELIN.Base.Dogovors;
-using DRADELIN.Base.Rates.Commission;
 using DRADELIN.Spec.Classes;
 
 public partial class Print

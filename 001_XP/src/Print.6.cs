@@ -7,16 +7,13 @@ using System.Web.UI.HtmlControls;
 using OBBELOR.Libs;
 using OBBELOR.Libs.Services.Tasks;
 using LANBEREX.Fields;
-using DRADELIN.Api.Constants.DocumentSignTypes;
 using DRADELIN.Base;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.CommonChecks;
 using DRADELIN.Base.Common.OldTasks;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Classes;
-using DRADELIN.Base.Dictionary;
 using DRADELIN.Base.Dogovors;
-using DRADELIN.Base.TemplateSign;
 using DRADELIN.Common.Helpers;
 using DRADELIN.Spec;
 

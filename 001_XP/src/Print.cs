@@ -5,14 +5,12 @@ using System.Collections.Generic;
 using System.Web;
 using System.Web.UI;
 using DRADELIN.Base.Calculations;
-using DRADELIN.Base.Charity;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.FinTech.PaymentGraph;
 using DRADELIN.Base.Log;
 using DRADELIN.Base.Operations;
 using DRADELIN.Base.Payments;
-using DRADELIN.Base.Workers;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base.FinTech;
 using DRADELIN.Base.AddServices;
 using DRADELIN.Base.Log;
@@ -20,10 +18,7 @@ using DRADELIN.Base.CommonChecks;
 using DRADELIN.Base.FinTech.PaymentGraph;
 using DRADELIN.Common;
 using DRADELIN.Base.FinTech.PaymentGraph;
-using XL.CreditLiveRequest;
-using XL.LiveMonitor;
 using DRADELIN.Base.CommonChecks;
-using server_Old_Code.ISB;
 
 /// <summary>
 /// Сводное описание для Print

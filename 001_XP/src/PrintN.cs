@@ -8,47 +8,20 @@ using System.Data;
 
 using OBBELOR.Libs;
 
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 
 using DRADELIN.Base;
-using DRADELIN.Base.Api.XLBase;
-using DRADELIN.Base.AquilonSettings;
-using DRADELIN.Base.BdMaster;
-using DRADELIN.Base.BrokerAgentDogovors;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Common.Logging;
-using DRADELIN.Base.Common.Permissions;
-using DRADELIN.Base.Common.PrintManagement;
-using DRADELIN.Base.Common.Reports;
 using DRADELIN.Base.Common.Utils;
-using DRADELIN.Base.DbSFields;
-using DRADELIN.Base.DirectAgents;
-using DRADELIN.Base.DogovorAppendices;
 using DRADELIN.Base.Dogovors;
-using DRADELIN.Base.Investition;
-using DRADELIN.Base.Investitors;
 using DRADELIN.Base.Investors;
-using DRADELIN.Base.Management.BlackBoxPrinting;
-using DRADELIN.Base.MoveMoney;
-using DRADELIN.Base.Objects;
 using DRADELIN.Base.Payments;
-using DRADELIN.Base.PaymentSchedule;
 using DRADELIN.Base.Security;
-using DRADELIN.Base.Systems.XLObject;
 using DRADELIN.Base.Users;
-using DRADELIN.Base.Contributions;
-using DRADELIN.Base.BankAccounts;
-using DRADELIN.Base.Properties;
-using XL.Optima.Services.SmsSender;
-using DRADELIN.Common.Interfaces;
 using LANBEREX.Fields;
-using DRADELIN.Base.Logic;
-using DRADELIN.Base.ObjectForms;
-using DRADELIN.Base.ObjectForms.Interfaces;
 using DRADELIN.Base.Common.BaseObjects;
 
 using WebConfig = DRADELIN.Base.Properties.WebAppSettings;
-using Aquilon20.Common.Exceptions.Base;
 
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Web;
 using Tortalor.Aquilon2.Core;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base.Utils;
 
 public partial class Print : System.Web.UI.Page

@@ -5,6 +5,7 @@ using System.IO.Packaging;
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Wordprocessing;
 using DocumentFormat.OpenXml;
+using OpenXmlPowerTools;
 
 namespace XP.Srv.Printer
 {
