@@ -15,6 +15,19 @@ namespace DRADELIN.Base.Common.Utils.Enumerable
 		}
 
 		/// <summary>
+		/// Removes the first item that matches and gives it; default when none matches.
+		/// </summary>
+		public static T RemoveWhere<T>(this List<T> list, Func<T, bool> predicate)
+		{
+			var index = list.FindIndex(i => predicate(i));
+			if (index < 0)
+				return default(T);
+			var item = list[index];
+			list.RemoveAt(index);
+			return item;
+		}
+
+		/// <summary>
 		/// The items that are not null; a null sequence gives an empty one.
 		/// </summary>
 		public static IEnumerable<T> NotNull<T>(this IEnumerable<T> instance) where T : class
