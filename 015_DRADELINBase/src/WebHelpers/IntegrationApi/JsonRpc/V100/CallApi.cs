@@ -13,10 +13,10 @@ using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Flags;
 using DRADELIN.Base.Telephony;
 using DRADELIN.Base.Telephony.Processor;
+using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Clients;
 using DRADELIN.Validator.Validation;
 using DRADELIN.Base.Users.Dto;
-using FilterData = DRADELIN.Base.Modules.DtoFactory.Classes.Filter.FilterData;
 
 namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 {

@@ -22,7 +22,6 @@ using DRADELIN.Base.Telephony;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Clients;
 using DRADELIN.Validator.Validation;
 using DRADELIN.Base.Users.Dto;
-using FilterData = DRADELIN.Base.Modules.DtoFactory.Classes.Filter.FilterData;
 
 namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 {

@@ -8,7 +8,6 @@ using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Clients;
 using DRADELIN.Validator.Validation;
 using DRADELIN.Base.Users.Dto;
-using FilterData = DRADELIN.Base.Modules.DtoFactory.Classes.Filter.FilterData;
 
 namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 {
