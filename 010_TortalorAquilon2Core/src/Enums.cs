@@ -57,6 +57,17 @@ namespace Tortalor.Aquilon2.Core
         None = int.MinValue,
     }
 
+    /// <summary>
+    /// Catalogs of the program's items: requests (14), contracts (16) and the settings catalog
+    /// that holds the investors' group (17).
+    /// </summary>
+    public enum ItemTypes
+    {
+        Request = 14,
+        Contract = 16,
+        InvestorsFactory = 17,
+    }
+
     public enum DbItems
     {
         Item = 1,
