@@ -158,7 +158,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc
                     "API: Строка запроса пуста",
                     null, httpRequest.UserHostAddress, -1, "system",
                     $"{ErrorCodes.UnknownError}: string.IsNullOrEmpty(requestString)",
-                        requestString);
+                        requestString, "");
                 return
                     SerializeResult(
                         CreateErrorResponse(ErrorCodes.UnknownError,
@@ -195,7 +195,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc
                     "API: Пустой объект запроса", null, httpRequest.UserHostAddress,
                     -1, "system",
                     $"{ErrorCodes.UnknownError}: null == request || null == requestObject",
-                        requestString);
+                        requestString, "");
                 return
                     SerializeResult(
                         CreateErrorResponse(ErrorCodes.UnknownError,
@@ -217,7 +217,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc
                     UserLogManager.Instance.AddLogAction(UserEventTypes.Error, UserActionType.None,
                         "API: Ошибка токена IntegrationApiKey", null,
                         httpRequest.UserHostAddress, -1, "system", ErrorCodes.InvalidApiKey.ToString(),
-                        requestString);
+                        requestString, "");
                     // From this point on, error responses echo the version and method back,
                     // because the request has been parsed. The earlier error paths return
                     // responses without these fields.
@@ -242,7 +242,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc
                             "API: Пользователь по токену не найден",
                             null, httpRequest.UserHostAddress, -1, "system",
                             ErrorCodes.InvalidUserKey.ToString(),
-                            requestString
+                            requestString, ""
                             );
                         return
                             SerializeResult(
@@ -269,7 +269,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc
                     "API: Не заданы токены авторизации",
                     null, httpRequest.UserHostAddress, -1,
                     "system", ErrorCodes.InvalidAuthType.ToString(),
-                    requestString);
+                    requestString, "");
                 return
                     SerializeResult(
                         FillResponse(CreateErrorResponse(ErrorCodes.InvalidAuthType), request.ApiKey,
@@ -320,7 +320,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc
                     "API: Пустой результат выполнения метода",
                     null, httpRequest.UserHostAddress, -1, "system",
                     $"{ErrorCodes.UnknownError}: null == result",
-                        requestString);
+                        requestString, "");
                 result = CreateErrorResponse(ErrorCodes.UnknownError,
                     new SimpleErrorMessageException("null == result"));
             }
