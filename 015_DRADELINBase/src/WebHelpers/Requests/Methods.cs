@@ -425,7 +425,7 @@ namespace DRADELIN.Base.WebHelpers.Requests
             }
             smsText += ", " + filial.Title;
 
-            var steps = request.GetSalesSteps();
+            var steps = request.GetSalesSteps(null);
             steps.ResetSummaryInfo();
             foreach (var one in steps.SummaryFields)
             {

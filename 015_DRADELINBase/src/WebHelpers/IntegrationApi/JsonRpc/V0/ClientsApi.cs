@@ -55,7 +55,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0
         {
             GetClientCalculationsOutputDto result = new GetClientCalculationsOutputDto();
             ClientInfo client = Helpers.GetDomClient(parameters);
-            var dbItems = new CalculationItemsFactory().GetCalculationsForClient(client.ItemID);
+            var dbItems = new CalculationItemsFactory().GetCalculationsForClient(client.ItemID, null, null, DateTime2.MinSystemDate, DateTime2.MinSystemDate, false);
             result.Calculations = dbItems.Where(x => (x.PaymentResultState != PaymentResultStates.Payd) && (x.PaymentResultState != PaymentResultStates.NotNeedPay))
                 .Select(x => x.ToDto()).ToList();
             return result;
@@ -77,10 +77,10 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0
             }
 
             var result = op.ToDto();
-            result.Payments = op.GetPayments()
+            result.Payments = op.GetPayments(null)
                 .Where(x => x.CategoryId != PaymentCategories.Config.PaysCategoryAcquiringCommission)
                 .Select(x => x.ToDto()).ToList();
-            result.Calculations = op.GetCalculations().Select(x => x.ToDto()).ToList();
+            result.Calculations = op.GetCalculations(null).Select(x => x.ToDto()).ToList();
 
             return result;
         }
@@ -280,7 +280,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0
             {
                 throw new Exception("заявка с указанным кодом не найдена");
             }
-            request.InitBigDataItem();
+            request.InitBigDataItem(null);
 
             if (request.ClientId != client.ID)
             {
@@ -352,7 +352,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0
             var dbItems =  new RequestItemsFactory().GetClientRequests(client.ID, null, null, null, RequestsOrderColumns.RequsetDate, SortModes.DESC) ?? new List<Request>();
 
             //нам нужно еще инициализировать данные из большого объекта. чтоб не делать кучу запросов к базе - заюзаем хак:
-            var bigDataItems = new RequestBigDataFactory().GetByIds(dbItems.Select(x => x.BigDataId).ToList());
+            var bigDataItems = new RequestBigDataFactory().GetByIds(dbItems.Select(x => x.BigDataId).ToList(), null);
             var dictBigData = bigDataItems?.ToDictionary(x => x.Id);
             foreach (var i in dbItems)
             {
@@ -624,7 +624,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0
             List<BaseDogovor> dogs = new List<BaseDogovor>();
             if ((data.ContractNumber != null))
             {
-                dogs.AddRange(new ContractItemsFactory().GetByStringNumber(data.ContractNumber));
+                dogs.AddRange(new ContractItemsFactory().GetByStringNumber(data.ContractNumber, null));
             }
 
             //выберем всех клиентов согласно параметрам

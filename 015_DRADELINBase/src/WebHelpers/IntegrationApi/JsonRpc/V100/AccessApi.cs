@@ -24,7 +24,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new System.Exception("не задан тип базового объекта в параметре InputObject.BaseObjectType");
             }
 
-            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser);
+            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
 
             bool result = false;
             string errorMessage = "";

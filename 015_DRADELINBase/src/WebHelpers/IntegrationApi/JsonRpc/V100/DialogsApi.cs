@@ -163,7 +163,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 
             ChatMessagesFactory messagesFactory = new ChatMessagesFactory();
 
-            return messagesFactory.GetMessagesForClient(parameters.DialogClientId, parameters.ChannelId, parameters.PageNumber,parameters.PageSize).Select(x => x.ToDto()).ToList();
+            return messagesFactory.GetMessagesForClient(parameters.DialogClientId, parameters.ChannelId, parameters.PageNumber,parameters.PageSize, null).Select(x => x.ToDto()).ToList();
         }
 
       

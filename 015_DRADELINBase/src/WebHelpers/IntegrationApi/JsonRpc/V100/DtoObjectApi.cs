@@ -45,7 +45,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new Exception("Входящие параметры заданы не верно: код базового объекта не определен");
 
             //получаем профиль
-            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser);
+            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
 
             //получаем уведомления
             Notification notification = profile.NotificationManager.GetLastNotificationForObject(parameters.InputObject.BaseObjectType, parameters.InputObject.BaseObjectId, NotificationEventTypes.FeedBack);
@@ -248,7 +248,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new Exception("не задан тип базового объекта в параметре BaseObjectType");
 
             //получаем профиль пользователя
-            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser);
+            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
 
             //получаем фабрику
             IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType);
@@ -303,7 +303,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new Exception("Не задано свойство для получение данных в параметре PropertyName");
 
             //получаем профиль пользователя
-            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser);
+            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
 
             //получаем фабрику
             IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType);
@@ -344,7 +344,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new Exception("не указан объект для создания ссылки");
 
             //получаем профиль пользователя
-            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser);
+            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
 
             TransactionHelper.InTransaction(t =>
             {
@@ -391,7 +391,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new Exception("не указан объект для удаления ссылки");
 
             //получаем профиль пользователя
-            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser);
+            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
 
             TransactionHelper.InTransaction(t =>
             {

@@ -24,7 +24,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
             //получаем профиль пользователя
-            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser);
+            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
 
             if (string.IsNullOrEmpty(parameters.KanbanViewCode))
                 throw new Exception("в параметре StringParamValue не задано значение кода KanbanViewCode");
@@ -46,7 +46,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
             //получаем профиль пользователя
-            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser);
+            UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
 
             if (string.IsNullOrEmpty(parameters.KanbanViewCode))
                 throw new Exception("в параметре StringParamValue не задано значение кода KanbanViewCode");

@@ -119,7 +119,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 parameters.CurrentUser.ID,
                 parameters.LockedObjectType,
                 parameters.LockedObjectId,
-                out lockingObject, out verifySuccessful, out error);
+                out lockingObject, out verifySuccessful, out error, null);
 
             LockingDto lockingResult = null;
             if (lockingObject != null)

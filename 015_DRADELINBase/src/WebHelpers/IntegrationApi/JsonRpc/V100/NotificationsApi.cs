@@ -204,7 +204,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new UnauthorizedAccessException("пользователь не авторизован");
             var userProfile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
             var factory = new Notifications.NotificationsFactory();
-            var list = factory.GetUnfinishedForUser(userProfile.CurrentUserId, userProfile.RoleIds, userProfile.AviableFilialsIds, -1, -1, "");
+            var list = factory.GetUnfinishedForUser(userProfile.CurrentUserId, userProfile.RoleIds, userProfile.AviableFilialsIds, -1, -1, "", false, null);
             var missedCalls = new List<Notifications.Notification>();
             var newItems = new List<Notifications.Notification>();
             var feedBacks = new List<Notifications.Notification>();
