@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using Tortalor.Aquilon2.Core;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 using DRADELIN.Base.Common;
 
 namespace DRADELIN.Base.Investors
@@ -70,7 +71,7 @@ namespace DRADELIN.Base.Investors
                     {
                         // Reloads the new group with its children so that Items can be enumerated
                         // below.
-                        InvestorsBaseGroup.Select(LoadingType.WithChildren);
+                        InvestorsBaseGroup.Select(LoadingType.Full);
                     }
                 }
 
