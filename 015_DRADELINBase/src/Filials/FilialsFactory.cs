@@ -116,7 +116,7 @@ namespace DRADELIN.Base.Filials
             List<Filial> filials = new List<Filial>();
             // Loads all branch groups without the condition used in GetFilials, so inactive ones
             // are included; each Filial is built from its id.
-            var filialGroups = new Tortalor.Aquilon2.Core.Query(BaseInfo.ConfigSettings.DefaultLanguage, (int)Common.Catalogs.Catalog.Filials).QueryGroups(0);
+            var filialGroups = new Tortalor.Aquilon2.Core.Query(BaseInfo.ConfigSettings.DefaultLanguage, BaseInfo.ConfigSettings.UserCatalog).QueryGroups(0);
             foreach (var group in filialGroups.Values)
             {
                 Filial filial = new Filial(group.ID);
@@ -133,7 +133,7 @@ namespace DRADELIN.Base.Filials
         {
             List<Filial> filials = new List<Filial>();
 
-            Tortalor.Aquilon2.Core.Query query = new Tortalor.Aquilon2.Core.Query(BaseInfo.ConfigSettings.DefaultLanguage, (int)Common.Catalogs.Catalog.Filials)
+            Tortalor.Aquilon2.Core.Query query = new Tortalor.Aquilon2.Core.Query(BaseInfo.ConfigSettings.DefaultLanguage, BaseInfo.ConfigSettings.UserCatalog)
                 .Condition(34L, 0);
                 
             // Only the exact config value "1" sorts by title; anything else uses the default field
@@ -163,7 +163,7 @@ namespace DRADELIN.Base.Filials
         /// <returns>Группа филиала</returns>
         public static Tortalor.Aquilon2.Core.Group GetFilialGroup(long id)
         {
-            Tortalor.Aquilon2.Core.Group filialGroup = new Tortalor.Aquilon2.Core.Group(BaseInfo.ConfigSettings.DefaultLanguage, (int)Common.Catalogs.Catalog.Filials, id);
+            Tortalor.Aquilon2.Core.Group filialGroup = new Tortalor.Aquilon2.Core.Group(BaseInfo.ConfigSettings.DefaultLanguage, BaseInfo.ConfigSettings.UserCatalog, id);
             filialGroup.Select(Tortalor.Aquilon2.Core.LoadingType.Full);
             return filialGroup;
         }

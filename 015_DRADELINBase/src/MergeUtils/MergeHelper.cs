@@ -416,7 +416,6 @@ namespace DRADELIN.Base.MergeUtils
 
 			foreach (var change in changes
 				.Where(p => p.Key.StartsWith(cpString))
-				.NotNull()
 				.ToDictionary(
 					p => int.Parse(p.Key.Substring(cpString.Length)), p => p.Value)
 				.OrderBy(p => p.Key)

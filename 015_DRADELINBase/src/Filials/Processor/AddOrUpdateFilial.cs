@@ -29,7 +29,7 @@ namespace DRADELIN.Base.Filials.Processor
             // child group are created first.
             if (filialDto.ID <= 0)
             {
-                Tortalor.Aquilon2.Core.Group filialGroup = new Tortalor.Aquilon2.Core.Group(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (Int32)Common.Catalogs.Catalog.Filials);
+                Tortalor.Aquilon2.Core.Group filialGroup = new Tortalor.Aquilon2.Core.Group(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.UserCatalog);
                 filialGroup.Title = filialDto.Title;
                 filialGroup.ParentId = 0;
                 if (filialGroup.InsertIdentity(transaction) == null || filialGroup.ID <= 0)
@@ -38,7 +38,7 @@ namespace DRADELIN.Base.Filials.Processor
                 }
 
                 // Создаем офисную группу
-                Tortalor.Aquilon2.Core.Group officeGroup = new Tortalor.Aquilon2.Core.Group(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (Int32)Common.Catalogs.Catalog.Filials);
+                Tortalor.Aquilon2.Core.Group officeGroup = new Tortalor.Aquilon2.Core.Group(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.UserCatalog);
                 officeGroup.Title = "Офисные сотрудники";
                 officeGroup.ParentId = filialGroup.ID;
                 if (officeGroup.InsertIdentity(transaction) == null)
@@ -48,7 +48,7 @@ namespace DRADELIN.Base.Filials.Processor
 
                 // Re-read with FULL loading inside the same transaction, so the Filial is built
                 // from the stored state of the new group.
-                filialGroup = new Tortalor.Aquilon2.Core.Group(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (Int32)Common.Catalogs.Catalog.Filials, filialGroup.ID);
+                filialGroup = new Tortalor.Aquilon2.Core.Group(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.UserCatalog, filialGroup.ID);
                 filialGroup = filialGroup.Select(Tortalor.Aquilon2.Core.LoadingType.Full, transaction) as Tortalor.Aquilon2.Core.Group;
                 if (filialGroup == null)
                 {
@@ -61,7 +61,7 @@ namespace DRADELIN.Base.Filials.Processor
             }
             else
             {
-                Tortalor.Aquilon2.Core.Group filialGroup = new Tortalor.Aquilon2.Core.Group(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (Int32)Common.Catalogs.Catalog.Filials, filialDto.ID);
+                Tortalor.Aquilon2.Core.Group filialGroup = new Tortalor.Aquilon2.Core.Group(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.UserCatalog, filialDto.ID);
                 filialGroup = filialGroup.Select(Tortalor.Aquilon2.Core.LoadingType.Full, transaction) as Tortalor.Aquilon2.Core.Group;
                 if (filialGroup == null)
                 {

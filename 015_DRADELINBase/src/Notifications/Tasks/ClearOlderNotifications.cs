@@ -77,7 +77,7 @@ namespace DRADELIN.Base.Notifications.Tasks
         {
             // The column number for the request's LastActionDate is looked up at run time. Here it
             // is used only to build the column name.
-            long lastActionDateCode = Common.CoreLink.CoreValues.GetPropertyId((long)Common.Structure.ItemTypes.Request, "LastActionDate");
+            long lastActionDateCode = Common.CoreLink.CoreValues.GetPropertyId((long)Tortalor.Aquilon2.Core.ItemTypes.Request, "LastActionDate");
 
             // Although this is a left join, the WHERE conditions on r throw out rows with no
             // matching request, so orphaned reminders are kept.
