@@ -15,16 +15,13 @@ namespace DRADELIN.Base.Common.Utils.Enumerable
 		}
 
 		/// <summary>
-		/// Removes the first item that matches and gives it; default when none matches.
+		/// Removes the items that match and gives them (an empty list when none matches).
 		/// </summary>
-		public static T RemoveWhere<T>(this List<T> list, Func<T, bool> predicate)
+		public static List<T> RemoveWhere<T>(this List<T> list, Func<T, bool> predicate)
 		{
-			var index = list.FindIndex(i => predicate(i));
-			if (index < 0)
-				return default(T);
-			var item = list[index];
-			list.RemoveAt(index);
-			return item;
+			var removed = list.Where(predicate).ToList();
+			list.RemoveAll(i => predicate(i));
+			return removed;
 		}
 
 		/// <summary>
