@@ -546,7 +546,7 @@ public partial class Print
                 string ids = actLogData[0].PrevValue;
                 if (!string.IsNullOrEmpty(ids)) // если не пустой список clientId-ов создаем фильтр
                 {
-                    var checkClientsPlaces = Converter.SplitIds(ids);
+                    var checkClientsPlaces = DRADELIN.Base.Utils.CommonTools.GetLongArray(ids);
 
                     var cif = new ClientItemsFactory();
                     var clientFilter = cif.CreateNewFilter().Condition(DbItemField.ID, SearchSign.InList, checkClientsPlaces.ToArray());

@@ -163,7 +163,7 @@ namespace DRADELIN.Base.Sources
             {
                 string strValue = GetStringPropertyValue("strValue0");
                 if (!string.IsNullOrEmpty(strValue))
-                    return Converter.SplitIds(strValue);
+                    return DRADELIN.Base.Utils.CommonTools.GetLongArray(strValue);
                 else
                     return new List<long>();
             }

@@ -26,7 +26,7 @@ namespace DRADELIN.Base.DbMigrations.Users
                 foreach (var us in UserItemsFactory.Instance.GetUsers(false, false, t))
                 {
                     var u = (DataElement) us;
-                    var addFilials = Converter.SplitIds(u.GetItem().AliasProperties["addFilials"].StringValue);
+                    var addFilials = DRADELIN.Base.Utils.CommonTools.GetLongArray(u.GetItem().AliasProperties["addFilials"].StringValue);
                     // Stores the ids wrapped and separated by colons, e.g. ids 3 and 17 become
                     // ":3:17:", and an empty list becomes ":".
                     u.GetItem().AliasProperties["addFilials"].StringValue = addFilials.Aggregate(new System.Text.StringBuilder(":"), (sb, c) => sb.Append(c.ToString()).Append(":")).ToString();
