@@ -224,7 +224,7 @@ namespace DRADELIN.Base.Modules
                     {
                         Title = "Отправить платежные поручения",
                         Icon = "send_data",
-                        Operation = "PaymentOrdersApi.AddPaymentOrder",
+                        Operation = "PaymentOrdersApi.GroupAction.AddPaymentOrder",
                         IsCodeConfirmation = true,
                         ActionResultType = GroupActionResultTypes.Table
                     },
