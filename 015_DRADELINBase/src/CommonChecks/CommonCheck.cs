@@ -24,6 +24,7 @@ using DRADELIN.Parser.Shared;
 using DRADELIN.Services.Avtoteka.Models;
 
 using Newtonsoft.Json;
+using DRADELIN.Base.Services.AutoRu.Models;
 using DriverLicence = DRADELIN.Parser.Shared.DriverLicence;
 using CertInfo = DRADELIN.Parser.Shared.CertInfo;
 
