@@ -245,7 +245,8 @@ namespace DRADELIN.Base.WebHelpers.Requests
                             null,
                             request.AviableFiliaslIds,
                             step.CustomUserRoles.ToList(),
-                            eventType: NotificationEventTypes.NewItem,
+                            notificationTime: null,
+                            type: NotificationEventTypes.NewItem,
                             transaction: t);
                     }
 

@@ -106,7 +106,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0
 
             TransactionHelper.InTransaction(t =>
             {
-                op.CancelOperation(t);
+                op.CancelOperation(t, false);
             });
             return new BooleanResponse() { OperationResult = true };
         }

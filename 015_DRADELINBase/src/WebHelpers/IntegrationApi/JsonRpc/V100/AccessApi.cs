@@ -19,7 +19,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             {
                 throw new System.Exception("некорректно задан тип проверки доступа");
             }
-            else if (parameters.InputObject.BaseObjectType == Base.Common.CoreLink.BaseObjectType.None)
+            else if (parameters.InputObject.BaseObjectType == Common.BaseObjects.BaseObjectTypes.None)
             {
                 throw new System.Exception("не задан тип базового объекта в параметре InputObject.BaseObjectType");
             }
@@ -39,7 +39,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 {
                     throw new System.Exception("не задан код базового объекта в параметре InputObject.BaseObjectId");
                 }
-                Common.BaseObjects.IBaseObjectFactory factory = new Common.BaseObjects.BaseObjectsFactory().CreateFactory(parameters.InputObject.BaseObjectType);
+                Common.BaseObjects.IBaseObjectFactory factory = new Common.BaseObjects.BaseObjectsFactory().CreateFactory(parameters.InputObject.BaseObjectType, null);
                 if (factory == null)
                 {
                     throw new System.Exception("не удалось создать фабрику для базового объекта: " + parameters.InputObject.BaseObjectType);

@@ -57,7 +57,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             double summ = valsResults["txtSumm"].DoubleValue.Value;
             string comment = valsResults["txtComment"].StringValue;
 
-            var baseObject = DRADELIN.Base.Calculations.Processor.AddDiscount.Execute(parameters.ObjectId, baseObjectWork.BaseObjectId, summ, comment, parameters.CurrentUser);
+            var baseObject = DRADELIN.Base.Calculations.Processor.AddDiscount.Execute(parameters.ObjectId, baseObjectWork.BaseObjectId, summ, comment, parameters.CurrentUser, valsResults);
 
             return new BaseObjectDto()
             {
@@ -83,7 +83,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             double summ = valsResults["txtSumm"].DoubleValue.Value;
             string comment = valsResults["txtComment"].StringValue;
 
-            var baseObject = DRADELIN.Base.Calculations.Processor.AddFine.Execute(parameters.ObjectId, baseObjectWork.BaseObjectId, summ, comment, parameters.CurrentUser);
+            var baseObject = DRADELIN.Base.Calculations.Processor.AddFine.Execute(parameters.ObjectId, baseObjectWork.BaseObjectId, summ, comment, parameters.CurrentUser, valsResults);
 
             return new BaseObjectDto()
             {

@@ -358,7 +358,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             var clients = ClientItemsFactory.GetClientsByFioCompanyNameOrCodes(pattern, parameters.ClientGroupCodes);
             // If the pattern contains a phone number, the whole pattern is passed as the search
             // phone, so the display name can show the matching phone.
-            var phones = Utils.GetPhonesFromSearchString(pattern, 4).ToList();
+            var phones = Classes.Utils.GetPhonesFromSearchString(pattern, 4).ToList();
 
             var searchPhone = "";
             if (phones.Count() > 0)

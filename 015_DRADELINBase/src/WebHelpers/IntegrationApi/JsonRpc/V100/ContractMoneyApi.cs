@@ -55,7 +55,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 // Берем атрибуты из словаря.
                 double addPaymentSum = validation.Results["txtSumPrepaymentIn"].DoubleValue.Value;
                 string comment = validation.Results["txtComment"].StringValue;
-                SourceObject source = validation.Results["ddlSourcePrepaymentIn"].LongValue.Value.GetSourceByCode();
+                SourceObject source = SourcesManager.GetSourceByCode(validation.Results["ddlSourcePrepaymentIn"].LongValue.Value);
                 long filialId = validation.Results["CurrentFilial"].LongValue.Value;
 
                 // Текущая дата
@@ -119,7 +119,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 // Берем атрибуты из словаря.
                 double movePaymentSum = validation.Results["txtSumPrepaymentOut"].DoubleValue.Value;
                 string comment = validation.Results["txtComment"].StringValue;
-                SourceObject source = validation.Results["ddlSourcePrepaymentOut"].LongValue.Value.GetSourceByCode();
+                SourceObject source = SourcesManager.GetSourceByCode(validation.Results["ddlSourcePrepaymentOut"].LongValue.Value);
                 long filialId = validation.Results["CurrentFilial"].LongValue.Value;
                 // The prepayment balance comes from the validated request, not from the database,
                 // and is used as the BeforeSum of the inner source.
@@ -161,7 +161,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 // Берем атрибуты из словаря.
                 double addPaymentSum = validation.Results["txtSumAddPay"].DoubleValue.Value;
                 string comment = validation.Results["txtComment"].StringValue;
-                SourceObject source = validation.Results["ddlSourceAddPay"].LongValue.Value.GetSourceByCode();
+                SourceObject source = SourcesManager.GetSourceByCode(validation.Results["ddlSourceAddPay"].LongValue.Value);
                 long filialId = validation.Results["CurrentFilial"].LongValue.Value;
                 double currentPrepaymentSum = validation.Results["_currentPrepaymentSum"].DoubleValue.Value;
 
@@ -234,9 +234,9 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 
                 // Оплата услуг и возврат аванса.
                 double returnPaymentSum = validation.Results["txtSumCrossPayPrepayment"].DoubleValue.Value;
-                SourceObject returnPaymentSource = validation.Results["ddlSourceCrossPayPrepayment"].LongValue.Value.GetSourceByCode();
+                SourceObject returnPaymentSource = SourcesManager.GetSourceByCode(validation.Results["ddlSourceCrossPayPrepayment"].LongValue.Value);
                 double addPaymentSum = validation.Results["txtSumCrossPayServices"].DoubleValue.Value;
-                SourceObject addPaymentSource = validation.Results["ddlSourceCrossPayServices"].LongValue.Value.GetSourceByCode();
+                SourceObject addPaymentSource = SourcesManager.GetSourceByCode(validation.Results["ddlSourceCrossPayServices"].LongValue.Value);
 
                 // Делаем возврат
                 ReturnPrepaiment(parameters.CurrentUser.ID, parameters.CurrentUser.FIO, filialId, dogovor, client, returnPaymentSource, returnPaymentSum, comment, currentPrepaymentSum, t);

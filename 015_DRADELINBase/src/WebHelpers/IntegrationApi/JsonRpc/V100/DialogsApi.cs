@@ -40,7 +40,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 
             ChatMessagesFactory chatMessagesFactory = new ChatMessagesFactory();
 
-            return chatMessagesFactory.GetMessagesState(parameters.LongParamIds);
+            return chatMessagesFactory.GetMessagesState(parameters.LongParamIds, null);
         }
 
 
@@ -107,7 +107,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 
             ChatManager cm = new ChatManager(profile.CurrentUserId, profile.CurrentUserName, profile.AviableFilialsIds);
 
-            long counTotal=cm.GetCountUnreadMessagesForUser(SelectionUnreadMessagesTypes.CurrentUserOrFreedomMessages);
+            long counTotal=cm.GetCountUnreadMessagesForUser(SelectionUnreadMessagesTypes.CurrentUserOrFreedomMessages, null);
 
             return new SimpleOutputDto() { LongParamValue = counTotal };
         }
@@ -253,13 +253,13 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 
             ChatManager cm = new ChatManager(profile.CurrentUserId, profile.CurrentUserName, profile.AviableFilialsIds);
 
-            ChatDialogInfo dialogInfo = cm.StartDialog(parameters.LongParamValue);
+            ChatDialogInfo dialogInfo = cm.StartDialog(parameters.LongParamValue, null);
 
             ChatDialogInfoDto output = null;
             switch (dialogInfo.ChangedReason)
             {
                 case ChangedDialogReasonTypes.Started:
-                    output = dialogInfo.ToDto(profile.ClientsDataReadingAcessLevel);
+                    output = dialogInfo.ToDto(profile.ClientsDataReadingAcessLevel, null);
                     break;
 
                 case ChangedDialogReasonTypes.NonStartedCurrentUser:
@@ -291,14 +291,14 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 
             ChatManager cm = new ChatManager(profile.CurrentUserId, profile.CurrentUserName, profile.AviableFilialsIds);
 
-            ChatDialogInfo dialogInfo= cm.FinishDialog(parameters.LongParamValue);
+            ChatDialogInfo dialogInfo= cm.FinishDialog(parameters.LongParamValue, null);
 
             ChatDialogInfoDto output = null;
             switch(dialogInfo.ChangedReason)
             {
                 case ChangedDialogReasonTypes.Finished:
                 case ChangedDialogReasonTypes.RemoveAsEmpty:
-                    output = dialogInfo.ToDto(profile.ClientsDataReadingAcessLevel);
+                    output = dialogInfo.ToDto(profile.ClientsDataReadingAcessLevel, null);
                     break;
 
                 case ChangedDialogReasonTypes.NonFinishedByCurrentUser:
@@ -327,7 +327,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 
             ChatManager cm = new ChatManager(profile.CurrentUserId, profile.CurrentUserName, profile.AviableFilialsIds);
 
-            ChatDialogInfo dialogInfo = cm.TakeDialog(parameters.LongParamValue);
+            ChatDialogInfo dialogInfo = cm.TakeDialog(parameters.LongParamValue, null);
 
             ChatDialogInfoDto output = null;
             switch (dialogInfo.ChangedReason)
@@ -335,7 +335,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 case ChangedDialogReasonTypes.NonTakeButFinished:
                     throw new Exception("Данный диалог уже закрыт. Забрать закрытый диалог невозможно.");
                 case ChangedDialogReasonTypes.Taken:
-                    output = dialogInfo.ToDto(profile.ClientsDataReadingAcessLevel);
+                    output = dialogInfo.ToDto(profile.ClientsDataReadingAcessLevel, null);
                     break;
 
             }
@@ -541,12 +541,12 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             ChatDialogInfoDto output = null;
             if (newDialog != null)
             {
-                output = newDialog.ToDto(profile.PersonalDataAccessLevel);
+                output = newDialog.ToDto(profile.PersonalDataAccessLevel, null);
             }
 
             if (currentDialog != null)
             {
-                output = currentDialog.ToDto(profile.PersonalDataAccessLevel);
+                output = currentDialog.ToDto(profile.PersonalDataAccessLevel, null);
 
                 output.AlreadyExists = true;
             }

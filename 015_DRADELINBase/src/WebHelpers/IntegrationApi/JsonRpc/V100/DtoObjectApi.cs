@@ -87,7 +87,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new Exception("контейнер файлов имеет значение NULL");
 
             //получаем фабрику
-            IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType);
+            IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType, null);
             if (factory == null)
                 throw new Exception("не удалось создать фабрику для базового объекта: " + parameters.BaseObjectType);
 
@@ -125,14 +125,14 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.ObjectId <= 0)
                 throw new Exception("не задан код базового объекта");
 
-            if (parameters.BaseObjectType == BaseObjects.BaseObjectTypes.None)
+            if (parameters.BaseObjectType == Common.BaseObjects.BaseObjectTypes.None)
                 throw new Exception("не задан тип базового объекта в параметре BaseObjectType");
 
             if (parameters.TemplateId <= 0)
                 throw new Exception("id шаблона флага не задан");
 
             //получаем фабрику
-            IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType);
+            IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType, null);
             if (factory == null)
                 throw new Exception("не удалось создать фабрику для базового объекта: " + parameters.BaseObjectType);
 
@@ -179,14 +179,14 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.ObjectId <= 0)
                 throw new Exception("не задан код базового объекта");
 
-            if (parameters.BaseObjectType == BaseObjects.BaseObjectTypes.None)
+            if (parameters.BaseObjectType == Common.BaseObjects.BaseObjectTypes.None)
                 throw new Exception("не задан тип базового объекта в параметре BaseObjectType");
 
             if (parameters.TemplateId <= 0)
                 throw new Exception("id шаблона флага не задан");
 
             //получаем фабрику
-            IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType);
+            IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType, null);
             if (factory == null)
                 throw new Exception("не удалось создать фабрику для базового объекта: " + parameters.BaseObjectType);
 
@@ -244,14 +244,14 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
-            if (parameters.BaseObjectType == BaseObjects.BaseObjectTypes.None)
+            if (parameters.BaseObjectType == Common.BaseObjects.BaseObjectTypes.None)
                 throw new Exception("не задан тип базового объекта в параметре BaseObjectType");
 
             //получаем профиль пользователя
             UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
 
             //получаем фабрику
-            IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType);
+            IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType, null);
             if (factory == null)
                 throw new Exception("не удалось создать фабрику для базового объекта: " + parameters.BaseObjectType);
 
@@ -306,7 +306,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             UserProfileDto profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
 
             //получаем фабрику
-            IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType);
+            IBaseObjectFactory factory = new BaseObjectsFactory().CreateFactory(parameters.BaseObjectType, null);
             if (factory == null)
                 throw new Exception("не удалось создать фабрику для базового объекта: " + parameters.BaseObjectType);
 

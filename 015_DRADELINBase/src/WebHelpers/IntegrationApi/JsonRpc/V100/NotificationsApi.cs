@@ -269,7 +269,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 Comment = validation.Results["txtComment"].StringValue,
                 Date = validation.Results["dateNotification"].DateTimeValue.Value,
                 BaseObjectId = validation.Results["BaseObjectId"].LongValue.Value,
-                BaseObjectType = (BaseObjects.BaseObjectTypes)validation.Results["BaseObjectType"].IntValue.Value,
+                BaseObjectType = (Common.BaseObjects.BaseObjectTypes)validation.Results["BaseObjectType"].IntValue.Value,
                 ExecutorType = (ExecutorTypes)validation.Results["ddlExecutorType"].IntValue.Value,
                 RoleIds = validation.Results["ctrlDictsRoles"].LstStringValue ?? new List<string>(),
                 UserCodes = validation.Results["lstUsers"].LstLongValue ?? new List<long>(),

@@ -53,7 +53,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                     var curUserProfile = DRADELIN.Base.Users.Dto.UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
                     
                     var tasksFactory = new DRADELIN.Base.BusinessTasks.BusinessTaskItemsFactory();
-                    var filter = tasksFactory.GetFilterForPotentialUserTasks(parameters.CurrentUser.ID, curUserProfile.RoleIds, parameters.PageSize);
+                    var filter = tasksFactory.GetFilterForPotentialUserTasks(parameters.CurrentUser.ID, curUserProfile.RoleIds, (int)parameters.PageSize);
                     var tasksList = tasksFactory.GetByFilter(filter);
                     
                     var factoryDto = new DRADELIN.Base.Modules.DtoFactory.BusinessTasks.BusinessTaskDtoFactory();
@@ -106,7 +106,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                     
                     // The returned group is recounted after the claims, so claimed tasks that left
                     // the potential filter update the count.
-                    return GetPotentialUserTasksCount(new Dto.Params.SimpleInputDto() { CurrentUser = parameters.CurrentUser });
+                    return GetPotentialUserTasksCount(new SimpleInputDto() { CurrentUser = parameters.CurrentUser });
                     
                 }
         

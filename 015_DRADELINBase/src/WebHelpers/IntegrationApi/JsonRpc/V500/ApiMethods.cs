@@ -48,7 +48,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V500
 				{
 					charges = operation.GetCalculations(t);
 				}
-				operation.CancelOperation(t);
+				operation.CancelOperation(t, false);
 				List<Tuple<double, string>> sums = new List<Tuple<double, string>>();
 				if (payments != null)
 				{
@@ -178,7 +178,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V500
 				}
 				string execCMDMessage = "";
 
-				resultOperation = Processor.AddPaymentOperation.Execute(
+				resultOperation = DRADELIN.Base.Money.Processor.AddPaymentOperation.Execute(
 					input.UserId,
 					input.UserName,
 					input.PaymentCalculations,

@@ -28,7 +28,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0.Dto
 		/// Unset is the value until the operation type is known.
 		/// </summary>
 		[JsonProperty("OperationType")]
-		public OperationTypes OperationType { get; set; } = OperationTypes.Unset;
+		public OperationTypes OperationType { get; set; } = OperationTypes.None;
 
 		[JsonProperty("OperationTypeTitle")]
 		public string OperationTypeTitle { get; set; } = "";

@@ -196,7 +196,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts
         /// </summary>
         public static ContractMoneyInfo GetMoneyInfo(this BaseContractModuleDto instance, IDbTransaction transaction)
         {
-            return new ContractMoneyInfo(instance, instance.ClientId, true, transaction);
+            return new ContractMoneyInfo(instance, instance.ClientId, true, transaction, false);
         }
 
         /// <summary>

@@ -24,7 +24,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0.Dto.Params
         public string PromoString { get; set; } = "";
          
         [JsonProperty("PromoCodeType")]
-        public PromoCodeType PromoCodeType { get; set; } = PromoCodeType.Unset;
+        public PromoCodeType PromoCodeType { get; set; } = PromoCodeType.None;
 
         [JsonProperty("Description")]
         public string Description { get; set; } = "";                                 

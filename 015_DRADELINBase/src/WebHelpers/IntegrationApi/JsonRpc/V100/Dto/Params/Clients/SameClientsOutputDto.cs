@@ -46,11 +46,11 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Client
 				{
 					CurrentColumns = new List<ColumnDto>
 					{
-						new ColumnDto("colCode", "Код", 0, 70),
-						new ColumnDto("colType", "Тип клиента", 0, 100),
-						new ColumnDto("colFio", "ФИО", 0, 300),
-						new ColumnDto("colPhone", "Телефон", 0, 110),
-						new ColumnDto("colSubPhone", "Доп. телефон", 0, 100)
+						new ColumnDto("colCode", "Код", 0, 70, false),
+						new ColumnDto("colType", "Тип клиента", 0, 100, false),
+						new ColumnDto("colFio", "ФИО", 0, 300, false),
+						new ColumnDto("colPhone", "Телефон", 0, 110, false),
+						new ColumnDto("colSubPhone", "Доп. телефон", 0, 100, false)
 					},
 					CurrentRows = clients.Select(x => new TableRowDto
 					{
