@@ -35,7 +35,7 @@ namespace DRADELIN.Base.Helpers
                 if (instance == null)
                     instance = Clients.ClientItemsFactory.GetOrCreateClientByClearingPhoneNumbers(phones?.List?.Select(p => p.ClearingPhone).ToList(), "", "", t);
 
-                if (instance?.ClientObjectType == ClientObjectTypes.Undefined)
+                if (instance?.ClientObjectType == ClientObjectTypes.Contact)
                 {
                     instance.FIO = Fio.CreateFromString(fio);
                     // The new phones are merged with the existing ones rather than replacing them.

@@ -77,7 +77,7 @@ namespace DRADELIN.Base.Helpers
                             PhoneCallEvent.CreatePhoneCallEvent(phoneCall).Serialize(),
                             phoneCall.DisconnectedDateTime ?? DateTime.Now,
                             out _,
-                            transaction: t);
+                            tran: t);
                     }
 
                     // Runs over the events list read before the add, so an event created just

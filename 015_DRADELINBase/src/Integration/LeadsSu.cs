@@ -45,7 +45,7 @@ namespace DRADELIN.Base.Integration
 			var comment = "";
 			var parameters = "";
 			// A New request is always reported as pending, whatever its working state.
-			if (request.State == RequestStates.New) {
+			if (request.State == RequestState.New) {
 				status = "pending";
 				parameters = "?token=" + ApiKey + "&goal_id=" + goalId + "&transaction_id=" + transactionId + "&adv_sub=" + adv_sub + "&status=" + status + "&comment=";
 			} else {

@@ -162,7 +162,7 @@ namespace DRADELIN.Base.Kanban
                 // requests are loaded.
                 query.Condition((int)RequestFields.State, SearchSign.NotIn, finalStatuses);
 
-                var allObjects = requestItemsFactory.GetByFilter(query);
+                var allObjects = requestItemsFactory.GetByFilter(query, null);
 
                 // Requests are split by state rather than by step, so a new request stays in this
                 // column whatever its current step is.

@@ -27,7 +27,7 @@ namespace DRADELIN.Base.Services.Origami
 			// the creation date.
 			filter.Condition("LastActionDate", SearchSign.GreaterOrEqual, DateTime.Now.AddDays(-30));
 
-			return factory.GetByFilter(filter)
+			return factory.GetByFilter(filter, null)
 				.ToList();
 		}
 

@@ -218,7 +218,7 @@ namespace DRADELIN.Base.Integration.PaymentOrders.ModuleBank
                                     calculation.FilialId,
                                     OperationsExchangeTypes.CashPoint,
                                     false,
-                                    transaction: t);
+                                    tran: t);
                         }
 
                         new PaymentItemsFactory().AddPayment(

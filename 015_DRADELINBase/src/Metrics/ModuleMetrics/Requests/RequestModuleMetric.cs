@@ -6,6 +6,7 @@ using SystemDataLink = System.Data;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Utils.Enumerable;
+using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Filials;
 using DRADELIN.Base.Metrics.Common;

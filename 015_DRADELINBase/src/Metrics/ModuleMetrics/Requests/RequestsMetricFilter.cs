@@ -56,7 +56,7 @@ namespace DRADELIN.Base.Metrics.ModuleMetrics.Requests
                     break;
                 case "Одобрено":
                     allStatesExceptRequested =
-                        new List<string>(factory.AvaliableSecurityStates.Where((s) => !string.IsNullOrEmpty(s) && s != "Одобрено").Concat(string.Empty));
+                        new List<string>(factory.AvaliableSecurityStates.Where((s) => !string.IsNullOrEmpty(s) && s != "Одобрено").Concat(new[] { string.Empty }));
                     break;
                 case "Неизвестно":
                     securityStates = new List<string> { securityString, string.Empty };
