@@ -70,7 +70,7 @@ namespace DRADELIN.Base.AccountsReceivable.Tasks
                                         if (Base.Config.CurrentProjectType == Strategy.ProjectType.XLombard)
                                             contractFilter.Condition(
                                                 ContractStateFieldId,
-                                                SearchSign.ContainedIn,
+                                                SearchSign.In,
                                                 new List<long>()
                                                 {
                                                     8L,
@@ -101,7 +101,7 @@ namespace DRADELIN.Base.AccountsReceivable.Tasks
                                         // state and no-case rules always apply.
                                         contractFilter = contractFilter.And(conditions);
 
-                                        List<BaseDogovor> contracts = new ContractItemsFactory().GetByFilter(contractFilter).ToList();
+                                        List<BaseDogovor> contracts = new ContractItemsFactory().GetByFilter(contractFilter, transaction).ToList();
                                         foreach (var contract in contracts)
                                         {
                                             var ar = new AccountsReceivable();
@@ -129,7 +129,7 @@ namespace DRADELIN.Base.AccountsReceivable.Tasks
                                                 ar.IsSyncSumDebit = Config.IsSyncSumDebitInContract == "1";
 
                                             var accountsReceivableFactory = new AccountsReceivableFactory();
-                                            accountsReceivableFactory.CreateOrUpdate(itemForUpdate: ar, transaction: transaction);
+                                            accountsReceivableFactory.CreateOrUpdate(accountsReceivable: ar, transaction: transaction);
                                         }
                                     });
                         }
@@ -141,9 +141,9 @@ namespace DRADELIN.Base.AccountsReceivable.Tasks
             if (exception != null)
             {
                 UserLogManager.Instance.AddErrorLog(
-                    moduleName: "AutoCreateAccountsReceivable",
-                    desc: "Ошибка автоматического создания делопроизводства для договоров с отрицательным балансом",
-                    details: exception.Message);
+                    title: "AutoCreateAccountsReceivable",
+                    error: "Ошибка автоматического создания делопроизводства для договоров с отрицательным балансом",
+                    stackTrace: exception.Message);
             }
         }
     }

@@ -10,6 +10,7 @@ namespace DRADELIN.Base.Money.Tasks
 
     using global::DRADELIN.Base.Common.Utils.Exceptions;
     using Imap;
+    using S22.Imap;
     using ImportPayments;
     using UserLogs;
     using Sources;
@@ -162,7 +163,7 @@ namespace DRADELIN.Base.Money.Tasks
         /// </summary>
         public static void Run()
         {
-            var imapClient = Imap.ImapFactory.GetImapClient(Config.ImportPaymentsMailService, Config.ImportPaymentsLogin, Config.ImportPaymentsPassword);
+            var imapClient = Imap.ImapFactory.GetImapClient(global::DRADELIN.Base.Money.Config.ImportPaymentsMailService, global::DRADELIN.Base.Money.Config.ImportPaymentsLogin, global::DRADELIN.Base.Money.Config.ImportPaymentsPassword);
             if (imapClient == null)
             {
                 throw new Exception("не удалось создать client Imap");
@@ -189,7 +190,7 @@ namespace DRADELIN.Base.Money.Tasks
                     var doc = new ImportDocument();
                     doc.ProcessFile(allLines);
                     /* получаем настройки для счета */
-                    var accountSettings = Config.ImportPaymentsAccounts.FirstOrDefault(x => x.AccountNumber == doc.AccountNumber);
+                    var accountSettings = global::DRADELIN.Base.Money.Config.ImportPaymentsAccounts.FirstOrDefault(x => x.AccountNumber == doc.AccountNumber);
                     if (accountSettings != null)
                     {
                         /* филиал по умолчанию */
@@ -212,7 +213,7 @@ namespace DRADELIN.Base.Money.Tasks
                         }
 
                         /* статья по умолчанию */
-                        var category = global::DRADELIN.Base.PaymentCategories.CategoriesFactory.GetCategoryByIdFromBuffer(Utils.CommonTools.GetInt(Config.ImportPaymentsDefaultPaymentCategoryId, 0));
+                        var category = global::DRADELIN.Base.PaymentCategories.CategoriesFactory.GetCategoryByIdFromBuffer(Utils.CommonTools.GetInt(global::DRADELIN.Base.Money.Config.ImportPaymentsDefaultPaymentCategoryId, 0));
                         if (category == null)
                         {
                             throw new Exception($@"Не задана категория по умолчанию");

@@ -50,7 +50,7 @@ namespace DRADELIN.Base.Requests.Processor
 
                     // The template groups are filled in place and become the result. If SalesSteps
                     // is null this is null and the loop below throws.
-                    List<FieldGroup> groups = dealType.SalesSteps?.GetStepsForEdit()?.ToList();//предполагается, что передаются апдэйтнутые стэпы, а то получается муть с ридонли полями
+                    List<FieldGroup> groups = dealType.SalesSteps?.GetStepsForEdit(null)?.ToList();//предполагается, что передаются апдэйтнутые стэпы, а то получается муть с ридонли полями
                     // Stored groups are cloned so that reading values from them cannot alter the
                     // request's own steps.
                     GroupsList dtoSteps = new GroupsList() { Steps = fgs.Select(x => x.CloneGroup(false)).ToList() };// сохранённые стэпы, объединить с шаблоном
@@ -106,7 +106,7 @@ namespace DRADELIN.Base.Requests.Processor
                     
                     // contactPersons must not be null on this path, because Select is called on it
                     // directly.
-                    merge = MergeClientUtils.CreateEmptyMergeProperties("RequestClient", true, clientFio, contactPersons: contactPersons.Select(x => ContactPerson.FromDto(x)));
+                    merge = MergeClientUtils.CreateEmptyMergeProperties("RequestClient", true, clientFio, readOnly: false, notExists: false, contactPersons: contactPersons.Select(x => ContactPerson.FromDto(x)));
                 }
 
                 List<FieldGroup> fgs = null;
@@ -126,7 +126,7 @@ namespace DRADELIN.Base.Requests.Processor
                     DealType dealType = Config.DealTypesBuffer.Values.LastOrDefault(x =>(x.DealTypeBaseType == BaseObjectTypes.None || x.DealTypeBaseType == BaseObjectTypes.Request)  && x.ItemID == dealTypeId);
                     if (dealType == null) { throw new Exception("Переданный тип услуги не найден"); }
 
-                    fgs = dealType.SalesSteps?.GetStepsForEdit()?.ToList();//предполагается, что передаются апдэйтнутые стэпы, а то получается муть с ридонли полями
+                    fgs = dealType.SalesSteps?.GetStepsForEdit(null)?.ToList();//предполагается, что передаются апдэйтнутые стэпы, а то получается муть с ридонли полями
                 }
 
                 // The "source" argument is false here, so the request items act as the target side
@@ -140,7 +140,7 @@ namespace DRADELIN.Base.Requests.Processor
                 // zero skips this step.
                 if(clientId < 0)
                     result = result.FixContactPersons();
-                result = result?.MeanfullChanges(false, false, false, false, false, true, true)?.ToDictionary();//объединяем, чтоб остались нужные нам поля
+                result = result?.MeanfullChanges(false, false, false, false, false, true, true)?.ToDictionary(x => x.Key, x => x.Value);//объединяем, чтоб остались нужные нам поля
             },
             tran);
 
@@ -181,7 +181,7 @@ namespace DRADELIN.Base.Requests.Processor
                     DealType dealType = Config.DealTypesBuffer.Values.LastOrDefault(x => (x.DealTypeBaseType == BaseObjectTypes.None || x.DealTypeBaseType == BaseObjectTypes.Request) && x.ItemID == dealTypeId);
                     if (dealType == null) { throw new Exception("Переданный тип услуги не найден"); }
 
-                    fgs = dealType.SalesSteps?.GetStepsForEdit()?.ToList();//предполагается, что передаются апдэйтнутые стэпы, а то получается муть с ридонли полями
+                    fgs = dealType.SalesSteps?.GetStepsForEdit(null)?.ToList();//предполагается, что передаются апдэйтнутые стэпы, а то получается муть с ридонли полями
                 }
 
                 // This fills result with the real steps, so an exception or a disabled apply still
@@ -202,7 +202,7 @@ namespace DRADELIN.Base.Requests.Processor
                     // and client card values are mixed in.
                     merge = merge.MixInTo(dto, "RequestClient", false)?.FixContactPersons();
 
-                    merge = merge?.MeanfullChanges(false, false, false, false, false, true, true)?.ToDictionary();//объединяем, чтоб остались нужные нам поля
+                    merge = merge?.MeanfullChanges(false, false, false, false, false, true, true)?.ToDictionary(x => x.Key, x => x.Value);//объединяем, чтоб остались нужные нам поля
 
                     // Changes are written to clones, so the groups returned by
                     // GetRequestMerdgeItems are not changed in place.
@@ -263,8 +263,8 @@ namespace DRADELIN.Base.Requests.Processor
             // A number counts as not existing only when neither full nor simple passport fields
             // are present (passportExist is null); a simple passport gives false, not null.
             result.Add("PassportNumber", str.CreateItem(passportReadonly, 
-                noExists: !passportExist.HasValue
-                , source: source, caption: "Номер паспорта"));
+                notExists: !passportExist.HasValue
+                , source: source, displayName: "Номер паспорта"));
 
             // Birth and issue places are added only for full passport data. When no passport is
             // found, the fullPassport flag decides instead.
@@ -273,40 +273,40 @@ namespace DRADELIN.Base.Requests.Processor
                 str = string.IsNullOrEmpty(passport?.Birthplace)
                 ? null
                 : passport.Birthplace;
-                result.Add("PassportBirthPlace", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Место рождения"));
+                result.Add("PassportBirthPlace", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Место рождения"));
 
                 str = string.IsNullOrEmpty(passport?.IssuedPlace)
                 ? null
                 :passport.IssuedPlace;
-                result.Add("PassportIssuePlace", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Место выдачи паспорта"));
+                result.Add("PassportIssuePlace", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Место выдачи паспорта"));
             }
 
             var regAddress = passport?.RegisterAddress != null && !passport.RegisterAddress.IsEmpty? passport.RegisterAddress : null;
-            result.Add("RegistryAddress", regAddress.CreateItem(addressReadonly, noExists: addressNotExists, source: source,
-                        caption: "Адрес регистрации"));
+            result.Add("RegistryAddress", regAddress.CreateItem(addressReadonly, notExists: addressNotExists, source: source,
+                        displayName: "Адрес регистрации"));
 
             // With no passport, all per-type keys are still added as nulls so that both sides of a
             // merge have the same keys.
             if (passport == null)
             {
                 str = null;
-                result.Add("PassportSeries", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Серия паспорта"));
-                result.Add("PassportIssueDate", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Дата выдачи паспорта"));
-                result.Add("PassportCitizenship", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Гражданство"));
+                result.Add("PassportSeries", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Серия паспорта"));
+                result.Add("PassportIssueDate", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Дата выдачи паспорта"));
+                result.Add("PassportCitizenship", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Гражданство"));
                 // The expiration date is always marked as existing, even when no passport field
                 // exists.
-                result.Add("PassportExpirationDate", str.CreateItem(passportReadonly, noExists: false, source: source, caption: "Дата окончания паспорта"));
+                result.Add("PassportExpirationDate", str.CreateItem(passportReadonly, notExists: false, source: source, displayName: "Дата окончания паспорта"));
                 // The subdivision code key exists only when full passport fields are present,
                 // matching the check in the PassportFull branch.
                 if (fullPassport)
                 {
-                    result.Add("PassportIssuePlaceNo", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source,  
-                        caption: "Код подразделения паспорта"));
+                    result.Add("PassportIssuePlaceNo", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source,  
+                        displayName: "Код подразделения паспорта"));
                 }
             }
             else if (passport is PassportFull)
@@ -315,34 +315,34 @@ namespace DRADELIN.Base.Requests.Processor
                 str = string.IsNullOrEmpty(fpass?.Series)
                     ? null
                     : fpass.Series;
-                result.Add("PassportSeries", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Серия паспорта"));
+                result.Add("PassportSeries", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Серия паспорта"));
                 // A date at or before MinSystemDate counts as unset and is sent as null. Dates are
                 // formatted with Config.DefaultDateFormat, which SetPassport parses back with the
                 // same format.
                 str = fpass == null || DateTime2.MinSystemDate >= fpass.IssuedDate
                     ? null
                     : fpass.IssuedDate.ToString(Base.Config.DefaultDateFormat);
-                result.Add("PassportIssueDate", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Дата выдачи паспорта"));
+                result.Add("PassportIssueDate", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Дата выдачи паспорта"));
                 if (fpass?.IsFullData == true)
                 {
                     str = string.IsNullOrEmpty(fpass?.IssuedPlaceNo)
                         ? null
                         : fpass.IssuedPlaceNo;
-                    result.Add("PassportIssuePlaceNo", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source,    
-                        caption: "Код подразделения паспорта"));
+                    result.Add("PassportIssuePlaceNo", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source,    
+                        displayName: "Код подразделения паспорта"));
                 }
                 // By this point passport is known to be non-null, so only IsEmpty decides whether
                 // citizenship is blanked.
                 str = passport == null || passport.IsEmpty
                     ? null
                     : fpass?.Citizenship;
-                result.Add("PassportCitizenship", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, caption: "Гражданство"));
+                result.Add("PassportCitizenship", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, displayName: "Гражданство"));
                 // A PassportFull has no expiration date, so the key is added with null to keep the
                 // key set uniform.
                 str = null;
-                result.Add("PassportExpirationDate", str.CreateItem(passportReadonly, noExists: false, source: source, caption: "Дата окончания паспорта"));
+                result.Add("PassportExpirationDate", str.CreateItem(passportReadonly, notExists: false, source: source, displayName: "Дата окончания паспорта"));
             }
             else if (passport is PassportResidence)
             {
@@ -350,20 +350,20 @@ namespace DRADELIN.Base.Requests.Processor
                 str = rpass == null || DateTime2.MinSystemDate >= rpass.ExpirationDate
                     ? null
                     : rpass.ExpirationDate.ToString(Base.Config.DefaultDateFormat);
-                result.Add("PassportExpirationDate", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Дата окончания паспорта"));
+                result.Add("PassportExpirationDate", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Дата окончания паспорта"));
                 str = string.IsNullOrEmpty(rpass?.Citizenship)
                     ? null
                     : rpass.Citizenship;
-                result.Add("PassportCitizenship", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Гражданство"));
+                result.Add("PassportCitizenship", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Гражданство"));
                 // For residence and foreign passports, the registry date is shown under the
                 // "PassportIssueDate" key; SetPassport writes that key back into RegistryDate.
                 str = rpass == null || DateTime2.MinSystemDate >= rpass.RegistryDate
                     ? null
                     : rpass.RegistryDate.ToString(Base.Config.DefaultDateFormat);
-                result.Add("PassportIssueDate", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Дата выдачи паспорта"));
+                result.Add("PassportIssueDate", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Дата выдачи паспорта"));
             }
             else if (passport is PassportForegin)
             {
@@ -371,18 +371,18 @@ namespace DRADELIN.Base.Requests.Processor
                 str = fpass == null || DateTime2.MinSystemDate >= fpass.ExpirationDate
                     ? null
                     : fpass.ExpirationDate.ToString(Base.Config.DefaultDateFormat);
-                result.Add("PassportExpirationDate", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Дата окончания паспорта"));
+                result.Add("PassportExpirationDate", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Дата окончания паспорта"));
                 str = string.IsNullOrEmpty(fpass?.Citizenship)
                     ? null
                     : fpass.Citizenship;
-                result.Add("PassportCitizenship", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Гражданство"));
+                result.Add("PassportCitizenship", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Гражданство"));
                 str = fpass == null || DateTime2.MinSystemDate >= fpass.RegistryDate
                     ? null
                     : fpass.RegistryDate.ToString(Base.Config.DefaultDateFormat);
-                result.Add("PassportIssueDate", str.CreateItem(passportReadonly, noExists: !passportExist.HasValue, source: source, 
-                    caption: "Дата выдачи паспорта"));
+                result.Add("PassportIssueDate", str.CreateItem(passportReadonly, notExists: !passportExist.HasValue, source: source, 
+                    displayName: "Дата выдачи паспорта"));
             }
 
             result.Add("Email", GetEmail(gs, currentUser, out readonlyF, out noExistsF).CreateItem(readonlyF, noExistsF, source, "Электронная почта"));

@@ -362,8 +362,8 @@ namespace DRADELIN.Base.Requests.Processor
 							FiledName = f.Title,
 							NewValue = f.Value,
 							OldValue = f.OldValue,
-							NewShortValue = f.IsComplex && f.ComplexValue is not null ? f.ComplexValue.ShortValue : f.Value, //по умочанию краткие значения такие же как и длинные
-							OldShortValue = f.IsComplex && f.OldComplexValue is not null ? f.OldComplexValue.ShortValue : f.OldValue
+							NewShortValue = f.IsComplex && f.ComplexValue is not null ? ((JsonObject)f.ComplexValue).ShortValue : f.Value, //по умочанию краткие значения такие же как и длинные
+							OldShortValue = f.IsComplex && f.OldComplexValue is not null ? ((JsonObject)f.OldComplexValue).ShortValue : f.OldValue
 						});
 					foreach (var f in group.Fields.Where(f => f.IsControl && (f.IsEstablished || f.IsChanged)))
 						controlFieldsChanges.Add(f.Title, f.Value);
@@ -392,7 +392,7 @@ namespace DRADELIN.Base.Requests.Processor
 						         group.GetFieldsByFieldType("security-statement-result").FirstOrDefault();
 						if (f is not null)
 						{
-							var grState = f.GetFieldGroupStateBySecurityStateString(); //группа читается с формы, т.ч. f.Value настоящее
+							var grState = Security.Utils.GetFieldGroupStateBySecurityStateString(f); //группа читается с формы, т.ч. f.Value настоящее
 							if (group.FieldGroupState != grState)
 								group.FieldGroupState = grState;
 						}
