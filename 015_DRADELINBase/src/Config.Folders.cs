@@ -63,7 +63,7 @@ namespace DRADELIN.Base
             exception += InitFolderConfig("Auto.Equipment", DRADELIN.Base.Auto.Equipment.Config.Init);
             if (!DRADELIN.Base.Telephony.LineNumbersManager.Init(out error))
                 exception += error + Environment.NewLine;
-            if (!DRADELIN.Base.Chat.ChatTemplates.ChatTemplatesConfig.Init(out error))
+            if (!DRADELIN.Base.Chat.ChatTemplates.Config.Init(out error))
                 exception += error + Environment.NewLine;
             if (!DRADELIN.Base.Bots.Telegram.Common.Config.BotConfig.Init(out error))
                 exception += error + Environment.NewLine;

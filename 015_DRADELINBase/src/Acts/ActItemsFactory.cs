@@ -262,9 +262,9 @@ namespace DRADELIN.Base.Acts
             // Modification dates are cut to whole days: from 05.03 10:30 means after midnight of
             // 05.03, and to 05.03 means up to and including midnight of 06.03.
             if (lastModificationFrom.HasValue)
-                filter = filter.Condition(DefFields.LastModificationTime, SearchSign.Greater, lastModificationFrom.Value.Date);
+                filter = filter.Condition(DbItemField.LastModification, SearchSign.Greater, lastModificationFrom.Value.Date);
             if (lastModificationTo.HasValue)
-                filter = filter.Condition(DefFields.LastModificationTime, SearchSign.LowerOrEqual, lastModificationTo.Value.Date.AddDays(1));
+                filter = filter.Condition(DbItemField.LastModification, SearchSign.LowerOrEqual, lastModificationTo.Value.Date.AddDays(1));
 
             return filter;
         }

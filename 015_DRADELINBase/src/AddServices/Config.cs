@@ -78,7 +78,7 @@ namespace DRADELIN.Base.AddServices
                     AddServicesBaseGroup.ParentId = 0;
                     (AddServicesBaseGroup as DbItem).Title = "Дополнительные услуги";
                     (AddServicesBaseGroup as DbItem).Alias = groupAlias;
-                    if ((AddServicesBaseGroup as TableBinding).InsertIdentity(t) == null)
+                    if ((AddServicesBaseGroup as Tortalor.KORM.TableBinding).InsertIdentity(t) == null)
                     {
                         AddServicesBaseGroup = null;
                     }

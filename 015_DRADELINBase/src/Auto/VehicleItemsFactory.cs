@@ -55,7 +55,7 @@ namespace DRADELIN.Base.Auto
 			subQuery.Condition(DbItemField.Title, SearchSign.LIKE, "%" + pattern + "%");
 			query.And(subQuery);
          }
-         return GetByFilter(query)?.ToList() ?? new List<AutoInfo>();
+         return GetByFilter(query, null)?.ToList() ?? new List<AutoInfo>();
       }
 
       public IEnumerable<AutoInfo> GetByIds(IEnumerable<long> ids, IDbTransaction transaction)

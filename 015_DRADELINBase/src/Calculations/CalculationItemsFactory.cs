@@ -605,7 +605,7 @@ namespace DRADELIN.Base.Calculations
 			List<long> operationsExchangeIds = null;
 			// Only the latest operation shift of the selected filials is used, and
 			// GetCalculationsFilter then ignores the date range.
-			if (currentOperationExchange) { operationsExchangeIds = new OperationsExchangeItemsFactory().GetLastOperationsExchangeItems(filialIds, OperationsExchangeTypes.Operations).Select(x => x.Id).ToList(); }
+			if (currentOperationExchange) { operationsExchangeIds = new OperationsExchangeItemsFactory().GetLastOperationsExchangeItems(filialIds, OperationsExchangeTypes.Operations, null).Select(x => x.Id).ToList(); }
 
 			var result = GetCalculationsFilter(direction, null
 				, dateBegin ?? DateTime2.MinSystemDate, dateEnd ?? DateTime2.MinSystemDate
@@ -694,14 +694,14 @@ namespace DRADELIN.Base.Calculations
 			}
 
 			// фильтруем по Legal-статусам
-			var clientLegalStatusIds = clientLegalStatuses?.NotNull().Select(s => (long)s.Value).ToList();
+			var clientLegalStatusIds = clientLegalStatuses?.NotNull().Select(s => (long)s).ToList();
 			if (clientLegalStatusIds != null && clientLegalStatusIds.Any())
 			{
 				DefaultTaskItemsFactory<CalculationInfo>.AppendFilter(filter, clientFilter, clientLegalStatusIds, Conditions.Equal, "ClientLegalStatus", new[] { "ClientLegalStatus" });
 			}
 
 			// фильтруем по статусам лояльности
-			var clientLoyaltyStatusIds = clientLoyaltyStatuses?.NotNull().Select(s => (long)s.Value).ToList();
+			var clientLoyaltyStatusIds = clientLoyaltyStatuses?.NotNull().Select(s => (long)s).ToList();
 			if (clientLoyaltyStatusIds != null && clientLoyaltyStatusIds.Any())
 			{
 				DefaultTaskItemsFactory<CalculationInfo>.AppendFilter(filter, clientFilter, clientLoyaltyStatusIds, Conditions.Equal, "ClientLoyaltyStatus", new[] { "ClientLoyaltyStatus" });

@@ -70,7 +70,7 @@ namespace DRADELIN.Base.Classes
                 }
                 else
                 {
-                    displayString = LANBEREX.Fields.Config.EmptyDefaultString;
+                    displayString = DRADELIN.Base.Config.EmptyDefaultString;
                 }
 
                 return displayString;

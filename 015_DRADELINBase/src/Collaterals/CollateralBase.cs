@@ -413,7 +413,7 @@ namespace DRADELIN.Base.Collaterals
             // With no contract, the branch becomes -1 and an empty name, matching the defaults of
             // FilialCode and FilialName.
             FilialCode = contract?.FilialId ?? -1;
-            FilialName = contract?.FilialId.GetFilialTitleFromBuffer() ?? "";
+            FilialName = (contract != null ? DRADELIN.Base.Filials.FilialsFactory.GetFilialTitleFromBuffer(contract.FilialId) : null) ?? "";
             // Both setters write the code and the name, so a null client or owner resets them to
             // -1 and null.
             Client = client;

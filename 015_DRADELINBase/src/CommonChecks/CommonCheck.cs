@@ -26,7 +26,7 @@ using DRADELIN.Services.Avtoteka.Models;
 using Newtonsoft.Json;
 using DRADELIN.Base.Services.AutoRu.Models;
 using DriverLicence = DRADELIN.Parser.Shared.DriverLicence;
-using CertInfo = DRADELIN.Parser.Shared.CertInfo;
+using CertInfo = DRADELIN.Base.Classes.CertInfo;
 
 namespace DRADELIN.Base.CommonChecks
 {

@@ -174,7 +174,7 @@ namespace DRADELIN.Base.TpsEvents
 
             // Null loyalty statuses are dropped before the cast, so a list such as [null, 2]
             // filters on 2 only, and a list of only nulls adds no condition.
-            var clientLoyaltyStatusesLongs = clientLoyaltyStatuses?.NotNull().Select(s => (long)s.Value).ToList();
+            var clientLoyaltyStatusesLongs = clientLoyaltyStatuses?.NotNull().Select(s => (long)s).ToList();
             if (clientLoyaltyStatusesLongs != null && clientLoyaltyStatusesLongs.Any())
             {
                 AppendFilter(myTaskFilter, queryString, clientLoyaltyStatusesLongs, Conditions.Equal, @"ClientLoyaltyStatusTypeLong", @"ClientLoyaltyStatusTypeLong");

@@ -173,6 +173,14 @@ namespace DRADELIN.Base.Common.MyTasks
             return item.Loaded ? Create(item) : null;
         }
 
+        /// <summary>
+        /// True when a row with that id exists.
+        /// </summary>
+        public bool CheckById(TId id, IDbTransaction transaction = null)
+        {
+            return new TItem().CheckById(id, transaction);
+        }
+
         public virtual async Task<TItem> GetByIdAsync(TId id, IDbTransaction transaction, CancellationToken ct)
         {
             return GetById(id, transaction);

@@ -411,7 +411,7 @@ namespace DRADELIN.Base.Common.TransferData
                 foreach (var propertyColumn in firstItem.PropertyColumns)
                 {
                     var propertyId = CoreValues
-                        .GetPropertyId(value: coreId, propertyName: propertyColumn.Property);
+                        .GetPropertyId(catalogId: coreId, propertyAlias: propertyColumn.Property);
 					// Missing properties are flagged on every item, so they are left out of both
 					// the column list and the row values.
 					if (propertyId <= 0)
@@ -552,7 +552,7 @@ namespace DRADELIN.Base.Common.TransferData
 
             // Ids are matched to items by position, which assumes OUTPUT returns them in the
             // VALUES order.
-            var ids = Libs.DB.Exec.GetIdsList($"DECLARE @InsertedIds TABLE (NewId INT); " +
+            var ids = OBBELOR.Libs.DB.Exec.GetIdsList($"DECLARE @InsertedIds TABLE (NewId INT); " +
                                               $"INSERT INTO {QuoteName(tableName)}" +
                                               $"({string.Join(",", columnNames.Select(QuoteName))}) " +
                                               $"OUTPUT INSERTED.Id INTO @InsertedIds " +
@@ -596,9 +596,9 @@ namespace DRADELIN.Base.Common.TransferData
                             // guarded here and throws or yields property_1_ with a non-positive
                             // id.
                             var propertyId = CoreValues
-                                .GetPropertyId(value: DtoUtils
+                                .GetPropertyId(catalogId: DtoUtils
                                     .RestoreLongValue(itemData.TableName.Split('_')[1]).Value,
-                                    propertyName: currentProperty.Property);
+                                    propertyAlias: currentProperty.Property);
                             propertyName = $"property_1_{propertyId}";
                         }
                         else
@@ -665,7 +665,7 @@ namespace DRADELIN.Base.Common.TransferData
                 if (string.IsNullOrEmpty(itemData.Error))
                 {
                     if (!justMarker && updateValues.Count > 0)
-                        Libs.DB.Exec.ExecuteNoQuery($"UPDATE {QuoteName(tableName)} " +
+                        OBBELOR.Libs.DB.Exec.ExecuteNoQuery($"UPDATE {QuoteName(tableName)} " +
                                                     $"SET {string.Join(",", updateValues)} " +
                                                     $"WHERE Id = {itemData.NewItemId}", (SqlTransaction)transaction);
                 }

@@ -602,7 +602,7 @@ namespace DRADELIN.Base.DocumentsNs.DocumentTemplates
 			// stored row.
 			IdField = clone.Id;
 			LoadedField = clone.Loaded;
-			SetAllValuesFrom(clone, needCacheChange: false, needLoad: true);
+			SetAllValuesFrom(clone, false, true, true);
 		}
 
 		public virtual T ConcreteData

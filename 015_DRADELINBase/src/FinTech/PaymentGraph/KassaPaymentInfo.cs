@@ -165,7 +165,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
                 // All three of CurrentGraph, GraphSettings and the NotSet state must hold. Without
                 // a graph the rule stays NotSet, and then every Recalculation* part comes out as
                 // zero.
-                if (_recalculationSumAccountingType == RecalculationSumAccountingType.NotSet && CurrentGraph != null && CurrentGraph.GraphSettings != null && !(CurrentGraph.GraphSettings.GraphType == PaymentGraphTypes.Flat && CurrentGraph.GraphSettings.AviableOverSaldoForSymmtricGraph)
+                if (_recalculationSumAccountingType == RecalculationSumAccountingType.None && CurrentGraph != null && CurrentGraph.GraphSettings != null && !(CurrentGraph.GraphSettings.GraphType == PaymentGraphTypes.Flat && CurrentGraph.GraphSettings.AviableOverSaldoForSymmtricGraph)
                     && (CurrentGraph.GraphSettings.GraphType == PaymentGraphTypes.Flat || CurrentGraph.GraphSettings.GraphType == PaymentGraphTypes.FlatGradient || CurrentGraph.GraphSettings.GraphType == PaymentGraphTypes.Concession || CurrentGraph.GraphSettings.GraphType == PaymentGraphTypes.ConcessionSaldo || CurrentGraph.GraphSettings.GraphType == PaymentGraphTypes.Gradient || CurrentGraph.GraphSettings.GraphType == PaymentGraphTypes.Symmetric || CurrentGraph.GraphSettings.GraphType == PaymentGraphTypes.SymmetricBack))
                 {
                     _recalculationSumAccountingType = RecalculationSumAccountingType.BaseSum;
@@ -1712,7 +1712,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
                 var res = true;
                 // Overpayments and short payments are classified on purpose, but they are still
                 // reported as not valid for posting.
-                if (CurrentPaymentType == FactPaymentTypes.NotSet
+                if (CurrentPaymentType == FactPaymentTypes.None
                     || CurrentPaymentType == FactPaymentTypes.Error
                     || CurrentPaymentType == FactPaymentTypes.OverPayment
                     || CurrentPaymentType == FactPaymentTypes.NotEnough)
