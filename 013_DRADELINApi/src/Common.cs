@@ -146,5 +146,19 @@ namespace DRADELIN.Api
 
         }
 
+
+        /// <summary>
+        /// вход пользователя по логину и паролю: отметка времени входа и его UID, пустая строка при неверных данных
+        /// </summary>
+        public string Login(string login, string password, System.Data.IDbTransaction transaction)
+        {
+            var user = User.GetUser(login, password);
+            if (user == null)
+                return "";
+            user.LastLoggined = DateTime.Now;
+            user.Update();
+            return user.UID.ToString();
+        }
+
     }
 }
