@@ -198,7 +198,7 @@ namespace DRADELIN.Base.Smses.Tasks
 
             List<SmsTask> resultList = new List<SmsTask>();
             IEnumerable<BaseDogovor> Contracts = await Task.Run(() => 
-                new ContractItemsFactory().GetByFilter(SmsHelper.ContractsQueryBuilderForSmsEvents(CommonPermitionLevels.Full,-1,null,"","",-1)), ct);
+                new ContractItemsFactory().GetByFilter(SmsHelper.ContractsQueryBuilderForSmsEvents(CommonPermitionLevels.Full,-1,null,"","",-1), null), ct);
 
             foreach (BaseDogovor contract in Contracts)
             {
@@ -282,7 +282,7 @@ namespace DRADELIN.Base.Smses.Tasks
 
             List<SmsTask> resultList = new List<SmsTask>();
             IEnumerable<BaseDogovor> Contracts = await Task.Run(() =>
-                new ContractItemsFactory().GetByFilter(SmsHelper.ContractsQueryBuilderForSmsEvents(CommonPermitionLevels.Full, -1, null, "", "", -1)), ct);
+                new ContractItemsFactory().GetByFilter(SmsHelper.ContractsQueryBuilderForSmsEvents(CommonPermitionLevels.Full, -1, null, "", "", -1), null), ct);
 
             foreach (BaseDogovor contract in Contracts)
             {

@@ -112,4 +112,83 @@ namespace DRADELIN.Base.Smses.Templates
 
     }
 
+    /// <summary>
+    /// Client notification settings: which contract and client events trigger a message, and the
+    /// reminders before the payment date and on overdue.
+    /// </summary>
+    public class ClientTemplateParams : TemplateParams
+    {
+        /// <summary>
+        /// Отправлять после заведения залога
+        /// </summary>
+        [JsonProperty("OnOpenDog")]
+        public bool OnOpenDog { get; set; } = false;
+
+        /// <summary>
+        /// Отправлять после продления залога
+        /// </summary>
+        [JsonProperty("OnProlongDog")]
+        public bool OnProlongDog { get; set; } = false;
+
+        /// <summary>
+        /// Отправлять после погашения залога
+        /// </summary>
+        [JsonProperty("OnCloseDog")]
+        public bool OnCloseDog { get; set; } = false;
+
+        /// <summary>
+        /// Отправлять после добавления клиента
+        /// </summary>
+        [JsonProperty("OnAddClient")]
+        public bool OnAddClient { get; set; } = false;
+
+        /// <summary>
+        /// Отправлять после блокировки клиента
+        /// </summary>
+        [JsonProperty("OnBlockClient")]
+        public bool OnBlockClient { get; set; } = false;
+
+        /// <summary>
+        /// Отправлять после создания заявки с сайта
+        /// </summary>
+        [JsonProperty("OnAR")]
+        public bool OnAR { get; set; } = false;
+
+        /// <summary>
+        /// Напоминать о дате платежа
+        /// </summary>
+        [JsonProperty("OnMemoryCloseDog")]
+        public bool OnMemoryCloseDog { get; set; } = false;
+
+        /// <summary>
+        /// Когда напоминать о дате платежа (код режима, см. SmsesAutoProcessor.GetSmses0)
+        /// </summary>
+        [JsonProperty("MemoryCloseDogDays")]
+        public int MemoryCloseDogDays { get; set; } = 0;
+
+        /// <summary>
+        /// Напоминать о просрочке каждый день
+        /// </summary>
+        [JsonProperty("OnMemoryOverdueDog")]
+        public bool OnMemoryOverdueDog { get; set; } = false;
+
+        /// <summary>
+        /// Сколько дней просрочки напоминать
+        /// </summary>
+        [JsonProperty("MemoryOverdueDogDays")]
+        public int MemoryOverdueDogDays { get; set; } = 0;
+
+        /// <summary>
+        /// Напоминать о просрочке один раз
+        /// </summary>
+        [JsonProperty("OnMemoryOverdueDogSingle")]
+        public bool OnMemoryOverdueDogSingle { get; set; } = false;
+
+        /// <summary>
+        /// На какой день просрочки напоминать один раз
+        /// </summary>
+        [JsonProperty("MemoryOverdueDogSingleDays")]
+        public int MemoryOverdueDogSingleDays { get; set; } = 0;
+    }
+
 }
