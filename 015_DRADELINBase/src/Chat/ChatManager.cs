@@ -870,7 +870,7 @@ namespace DRADELIN.Base.Chat
 				inputMessage = hookMessagesResult.statuses.FirstOrDefault();
 				// Only the first status in the batch is checked against the 3-day cutoff. If it is
 				// older, the whole batch is skipped, including newer statuses and all messages.
-				if (inputMessage != null && inputMessage.dateTime < DateTools.GetUTCTime(DateTime.Now.AddDays(-3.0)))
+				if (inputMessage != null && DRADELIN.Base.Common.Utils.DateTimes.DateTimeUtils.UnixToUniversalTime(TimeSpan.FromMilliseconds(inputMessage.dateTime)) < DateTools.GetUTCTime(DateTime.Now.AddDays(-3.0)))
 				{
 					return;
 				}
@@ -894,7 +894,7 @@ namespace DRADELIN.Base.Chat
 			inputMessage = hookMessagesResult.messages.FirstOrDefault();
 			// The age check uses only the first message. A stale first message drops the entire
 			// batch; later stale messages are still processed.
-			if (inputMessage != null && inputMessage.dateTime < DateTools.GetUTCTime(DateTime.Now.AddDays(-3.0)))
+			if (inputMessage != null && DRADELIN.Base.Common.Utils.DateTimes.DateTimeUtils.UnixToUniversalTime(TimeSpan.FromMilliseconds(inputMessage.dateTime)) < DateTools.GetUTCTime(DateTime.Now.AddDays(-3.0)))
 			{
 				return;
 			}

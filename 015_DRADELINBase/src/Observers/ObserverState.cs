@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using OBBELOR.Libs;
+using DRADELIN.Services.Geolink;
 
 namespace DRADELIN.Base.Observers
 {

@@ -19,6 +19,7 @@ using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Events;
 using DRADELIN.Services.TpsEventsCommon;
+using DRADELIN.Services.Geolink;
 
 namespace DRADELIN.Base.TpsEvents
 {

@@ -456,7 +456,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
                     var itm = request.DBItem;
                     if (itm != null)
                     {
-                        var client = request.GetClient(t);
+                        var client = request.Client;
                         if (client == null)
                         {
                             // SaveContactIfNeed may return null. The request then keeps no client
@@ -722,7 +722,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
             TransactionHelper.InTransaction(t =>
             {
                 var query = new Query(ConfigSettings.DefaultLanguage, 15) { ThrowExceptions = true, Transaction = t };
-                query.Condition("ClientObjectType", (int)ClientObjectTypes.Person).Condition((long)ClientInfo.ClientPropertyCodes.contractsListJson, SearchSign.Equal, 0);
+                query.Condition("ClientObjectType", (int)DRADELIN.Base.Model.Clients.ClientObjectTypes.Contractor).Condition((long)ClientInfo.ClientPropertyCodes.contractsListJson, SearchSign.Equal, 0);
                 var clients = ClientItemsFactory.GetClients(query);
                 foreach (var client in clients)
                 {
@@ -882,9 +882,9 @@ namespace DRADELIN.Base.DbMigrations.Clients
 
                 foreach (var check in comChecks)
                 {
-                    var licence = check.ClientDriverLicence;
+                    var licence = InputCheckData.ConvertTotalReportDataToDriverLicence(check.ClientDriverLicence);
                     ChangeDL(licence);
-                    check.ClientDriverLicence = licence;
+                    check.ClientDriverLicence = InputCheckData.ConvertDriverLicenceToTotalReportData(licence);
                     comChecksFactory.Modify(check, t);
                 }
             }, transaction);

@@ -1043,8 +1043,8 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 					await System.Threading.Tasks.Task.Run(() =>
 					{
 						ClientSession.Instance.NotificationManager.RemoveAllExpiredObjectAndEventTypeNotifications(
-							bindedClient, forceCheckByEndTime: false, 
-							eventType: NotificationEventTypes.ClientRecall, filials: null);
+							bindedClient, true, 
+							NotificationEventTypes.ClientRecall);
 					}, c);
 				}, ct);
 
@@ -1060,7 +1060,7 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 					await System.Threading.Tasks.Task.Run(() =>
 					{
 						ClientSession.Instance.NotificationManager.RemoveAllExpiredObjectAndEventTypeNotifications(
-							missedCall, forceCheckByEndTime: true, eventType: NotificationEventTypes.MissedCall, filials: null);
+							missedCall, true, NotificationEventTypes.MissedCall);
 					}, c);
 				}, ct);
 
