@@ -532,12 +532,22 @@ namespace DRADELIN.Base.Requests
         }
 
         /// <summary>
-        /// Set while the request waits to be sent to the external services.
+        /// Set while the request waits to be sent to the external services (Mango, Roistat,
+        /// SmartAnalytics); GetRequestsForExternalServices selects by it.
         /// </summary>
-        public bool NeedUploadedToExternalSystem2
+        public bool NeedUploadedToExternalSystem
         {
             get { return GetBoolPropertyValue("UploadedToExternalSystem"); }
             set { SetProperty("UploadedToExternalSystem", value); }
+        }
+
+        /// <summary>
+        /// Set while the request waits to be sent to Yandex.Metrika, which keeps its own flag.
+        /// </summary>
+        public bool NeedUploadedToExternalSystem2
+        {
+            get { return GetBoolPropertyValue("UploadedToExternalSystem2"); }
+            set { SetProperty("UploadedToExternalSystem2", value); }
         }
 
         #endregion
@@ -627,9 +637,29 @@ namespace DRADELIN.Base.Requests
         }
 
         /// <summary>
+        /// As InitBigDataItem(t), but the record is taken from bigDataBuffer (records by id, read
+        /// at once for many requests) when it is there, so no query is made for it.
+        /// </summary>
+        public void InitBigDataItem(IDbTransaction t, Dictionary<long, RequestBigDataItem> bigDataBuffer)
+        {
+            if (_bigDataItem == null && BigDataId > 0 && bigDataBuffer != null)
+                bigDataBuffer.TryGetValue(BigDataId, out _bigDataItem);
+            InitBigDataItem(t);
+        }
+
+        /// <summary>
         /// Writes the request_bigData record and links it to the request.
         /// </summary>
         public void UpdateBigData(IDbTransaction t)
+        {
+            UpdateBigData(t, true);
+        }
+
+        /// <summary>
+        /// Writes the request_bigData record and links it to the request; with updateRequest
+        /// false the new link is only set on the item, for a caller that saves the request itself.
+        /// </summary>
+        public void UpdateBigData(IDbTransaction t, bool updateRequest)
         {
             InitBigDataItem(t);
             _bigDataItem.OwnerId = ItemID;
@@ -637,7 +667,8 @@ namespace DRADELIN.Base.Requests
             if (BigDataId != _bigDataItem.Id)
             {
                 BigDataId = _bigDataItem.Id;
-                DBItem.Update(t);
+                if (updateRequest)
+                    DBItem.Update(t);
             }
         }
 
