@@ -924,7 +924,7 @@ namespace DRADELIN.Base.Calculations
 			filter.AdditionalFilter = string.Format("objectType = {0}", (int)BaseObjectTypes.Calculation);
 
 			// не выбираем откзанные
-			filter.AdditionalFilter += string.Format(" and calculationState <> {0}", (int)PaymentResultStates.Canceled);
+			filter.AdditionalFilter += string.Format(" and calculationState <> {0}", (int)PaymentResultStates.NotNeedPay);
 
 			// устанавливаем список партнеров
 			filter.AdditionalFilter += " and PartnerId in (" + string.Join(",", partnerIds) + ")";

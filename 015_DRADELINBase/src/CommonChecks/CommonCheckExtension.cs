@@ -34,7 +34,7 @@ namespace DRADELIN.Base.CommonChecks
                     Auto = instance.AutoData,
                     Loan = instance.LoanData,
                     Client = instance.ClientData,
-                    DriverLicence = instance.ClientDriverLicence,
+                    DriverLicence = InputCheckData.ConvertTotalReportDataToDriverLicence(instance.ClientDriverLicence),
                     Owner = instance.PrincipalData,
                 }.ToTotalReportData();
         }

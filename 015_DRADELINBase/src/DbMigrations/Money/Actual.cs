@@ -78,8 +78,8 @@ namespace DRADELIN.Base.DbMigrations.Money
                 // the SpisanoSo direction, e.g. -500 becomes 500.
                 var cmd =
                     new SqlCommand(
-                        $@"update a2_tasks set floatSumm = floatSumm*(-1), payDirection = {(int)PayDirections.SpisanoSo} where {
-                                $"objectType = {(int) ObjectTypes.Paying} and payDirection = {(int) Money.Transactions.TransactionPaymentType.Income} and floatSumm < 0"}",
+                        $@"update a2_tasks set floatSumm = floatSumm*(-1), payDirection = {(int)DRADELIN.Base.Money.MoneyDirection.Out} where {
+                                $"objectType = {(int) DRADELIN.Base.Money.PayTypes.Pay} and payDirection = {(int) DRADELIN.Base.Money.MoneyDirection.In} and floatSumm < 0"}",
                         (SqlConnection) t.Connection)
                     {
                         Transaction = (SqlTransaction) t
@@ -90,8 +90,8 @@ namespace DRADELIN.Base.DbMigrations.Money
                 // a positive sum, so no row is flipped twice.
                 cmd =
                     new SqlCommand(
-                        $@"update a2_tasks set floatSumm = floatSumm*(-1), payDirection = {(int) PayDirections.PostupilaTo} where {
-                                $"objectType = {(int) ObjectTypes.Paying} and payDirection = {(int) Money.Transactions.TransactionPaymentType.Outcome} and floatSumm < 0"}",
+                        $@"update a2_tasks set floatSumm = floatSumm*(-1), payDirection = {(int) DRADELIN.Base.Money.MoneyDirection.In} where {
+                                $"objectType = {(int) DRADELIN.Base.Money.PayTypes.Pay} and payDirection = {(int) DRADELIN.Base.Money.MoneyDirection.Out} and floatSumm < 0"}",
                         (SqlConnection) t.Connection)
                     {
                         Transaction = (SqlTransaction) t

@@ -34,7 +34,7 @@ namespace DRADELIN.Base.DBMigrations.Requests
                     {
                         // A missing client sets the legal status to Undefined, so the request is
                         // not picked again for that field.
-                        request.ClientLegalStatus = client?.LegalClientType ?? ClientLegalStatusTypes.Undefined;
+                        request.ClientLegalStatus = client?.LegalClientType ?? ClientLegalStatusTypes.None;
                         changed = true;
                     }
 

@@ -1234,7 +1234,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
                 {
                     // With the ByRecalSaldoDebt type the recalculated debt is stored on the first
                     // new item. Saldo rebuilding subtracts it there.
-                    if (recalculationGraph.Items.Count > 0 && KassaPayment.RecalculationSumAccountingType == RecalculationSumAccountingTypes.ByRecalSaldoDebt)
+                    if (recalculationGraph.Items.Count > 0 && KassaPayment.RecalculationSumAccountingType == RecalculationSumAccountingType.Saldo)
                         recalculationGraph.Items[0].RecalSaldoSum = KassaPayment.RecalculationSaldoSum;
 
                     //удаляем из result все платежи, которые не оплачены
@@ -1256,7 +1256,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
                     {
                         // For other accounting types, the percent still due is carried over from
                         // the old next payment onto the first rebuilt item.
-                        if(KassaPayment.RecalculationSumAccountingType != RecalculationSumAccountingTypes.ByRecalSaldoDebt)
+                        if(KassaPayment.RecalculationSumAccountingType != RecalculationSumAccountingType.Saldo)
                         {
                             var summPerc = nextPayment.ToPaymentPercentSum;
                             nextPayment = result.GetNextPayment(null);
@@ -1345,7 +1345,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
 
                     if (recalculationGraph != null && string.IsNullOrEmpty(error))
                     {
-                        if (recalculationGraph.Items.Count > 0 && KassaPayment.RecalculationSumAccountingType == RecalculationSumAccountingTypes.ByRecalSaldoDebt)
+                        if (recalculationGraph.Items.Count > 0 && KassaPayment.RecalculationSumAccountingType == RecalculationSumAccountingType.Saldo)
                             recalculationGraph.Items[0].RecalSaldoSum = KassaPayment.RecalculationSaldoSum;
 
                         //удаляем из result все платежи, которые не оплачены

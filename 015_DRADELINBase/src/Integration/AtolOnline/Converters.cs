@@ -57,8 +57,8 @@ namespace DRADELIN.Base.Integration.AtolOnline
 			switch (paymentType) {
 				case Money.MoneyTransferTypes.Cash:
 					return 0;
-				case Money.MoneyTransferTypes.Deposit:
-				case Money.MoneyTransferTypes.Remote:
+				case Money.MoneyTransferTypes.Bank:
+				case Money.MoneyTransferTypes.EMoney:
 					return 1;
 				default:
 					throw new Exception("указанный способ оплаты не поддерживается: " + paymentType.ToString());

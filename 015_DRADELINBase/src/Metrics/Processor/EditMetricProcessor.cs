@@ -108,7 +108,7 @@ namespace DRADELIN.Base.Metrics.Processor
                         AggregationKey = parms.AggregateColumn,
                         SqlFunction = parms.SqlFunction,
                     };
-                    metricData.FilterData = parms.Filter;
+                    metricData.FilterData = DRADELIN.Base.Common.Utils.Json.JsonExtension.Serialize(parms.Filter);
 
                     dataFactory.ModifyOrAdd(metricData, t);
 
@@ -118,8 +118,8 @@ namespace DRADELIN.Base.Metrics.Processor
                     widgetInfo.PeriodType = parms.PeriodType ?? TimeSpanPeriodType.TillNow;
                     widgetInfo.PeriodShiftSizeUnion = parms.PeriodShift ?? 0;
                     widgetInfo.CompareWithPrevPeriod = parms.CompareWithPrevious;
-                    widgetInfo.CompareDetailedSettings = parms.CompareGoodOrBad ?? DifferenceDetailedType.ForTrashhold;
-                    widgetInfo.DifferenceViewType = parms.CompareDiffViewType ?? DifferenceViewType.Common;
+                    widgetInfo.CompareDetailedSettings = parms.CompareGoodOrBad ?? DifferenceDetailedType.None;
+                    widgetInfo.DifferenceViewType = parms.CompareDiffViewType ?? DifferenceViewType.SimpleValue;
                     widgetInfo.MinMediumBorder = parms.ValueBorderCheck && parms.ValueBorderMin != null
                         ? parms.ValueBorderMin.Value
                         : decimal.MinValue;

@@ -237,7 +237,7 @@ namespace DRADELIN.Base.Metrics.Processor
 		        {
 			        Code = "Current",
 			        Value = currValue.Presentation,
-			        SystemColor = DataValueTypes.SystemColor,
+			        SystemColor = DataValueTypes.System,
 			        Detailing = currPresentationDetail,
 		        };
 
@@ -268,7 +268,7 @@ namespace DRADELIN.Base.Metrics.Processor
 			        widget.PreviousValue = new FieldViewDto
 			        {
 				        Code = "Previous",
-				        SystemColor = DataValueTypes.SystemColor,
+				        SystemColor = DataValueTypes.System,
 				        Detailing = prevPresentationDetail,
 			        };
 

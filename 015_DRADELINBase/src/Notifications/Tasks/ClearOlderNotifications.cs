@@ -99,7 +99,7 @@ namespace DRADELIN.Base.Notifications.Tasks
                 delete n
                 from notifications n 
                 inner join BusinessTask t on n.LinkedObjectCode = t.Id and n.LinkedObjectTypeSh = {(long)Common.BaseObjects.BaseObjectTypes.BusinessTask}
-                where t.TaskStatusLong in ({(long)BusinessTaskStatuses.Checked}, {(long)BusinessTaskStatuses.Finished})
+                where t.TaskStatusLong in ({(long)BusinessTaskStatuses.Canceled}, {(long)BusinessTaskStatuses.Finished})
                     and t.FinishDateTimeDt < DATEADD(DAY, -30, GETDATE()); 
                 select @@ROWCOUNT;
             ");

@@ -124,8 +124,19 @@ namespace OBBELOR.Libs.DB
         /// <summary>The first column of every row as numbers (NULL rows left out).</summary>
         public static List<long> GetIdsList(string sql, IDbTransaction transaction = null)
         {
+            return GetIdsList(sql, null, transaction);
+        }
+
+        /// <summary>As above, with the given parameters added to the command.</summary>
+        public static List<long> GetIdsList(string sql, IEnumerable<SqlParameter> parameters, IDbTransaction transaction = null)
+        {
             return Run(sql, transaction, cmd =>
             {
+                if (parameters != null)
+                {
+                    foreach (var parameter in parameters)
+                        cmd.Parameters.Add(parameter);
+                }
                 var result = new List<long>();
                 using (var reader = cmd.ExecuteReader())
                 {

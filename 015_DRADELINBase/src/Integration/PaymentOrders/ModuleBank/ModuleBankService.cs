@@ -230,16 +230,14 @@ namespace DRADELIN.Base.Integration.PaymentOrders.ModuleBank
                             DateTime.Now,
                             userTypes,
                             category.ItemID, null, -1, "system",
-                            PaymentNotes: vehicleFine.FineData.KoapText,
-                            Sum: Convert.ToDouble(payOrderItem.Summ),
-                            SummCurrency: 1,
-                            certificate: "",
+                            payDescription: vehicleFine.FineData.KoapText,
+                            sumNumber: Convert.ToDouble(payOrderItem.Summ),
+                            currencyid: 1,
+                            currencySymbol: "",
                             source: payOrderSource,
                             calculation.FilialId, company.ItemID,
                             true,
-                            opExchangeItem: opExchangeItem,
-                            isPaymentBonus: false,
-                            bonusSumm: 0, bonusSumm2: 0,
+                            operationExchange: opExchangeItem,
                             transaction: t);
 
                         if (!payOrderItem.Update(t)) { throw new Exception("Не получилось обновить платежную операцию"); }

@@ -20,8 +20,8 @@ namespace DRADELIN.Base.Modules.DtoFactory.CallAnalysis
             {
                 // Only these two providers get Analysis and CallResult; for Mango and any other
                 // provider both stay null and only the transcript is filled.
-                case CallAnalysisProviderTypes.Yamtel:
-                case CallAnalysisProviderTypes.Longterm:
+                case CallAnalysisProviderTypes.RechkaAI:
+                case CallAnalysisProviderTypes.XReCall:
                     
                     Analysis = new GroupViewDto
                     {

@@ -36,8 +36,8 @@ namespace DRADELIN.Base.Modules.DtoFactory.CallAnalysis
             {
                 // Only these providers get Analysis and CallResult; otherwise both are null while
                 // the rating fields below are still built.
-                case CallAnalysisProviderTypes.Yamtel:
-                case CallAnalysisProviderTypes.Longterm:
+                case CallAnalysisProviderTypes.RechkaAI:
+                case CallAnalysisProviderTypes.XReCall:
 
                     Analysis = new GroupViewDto
                     {

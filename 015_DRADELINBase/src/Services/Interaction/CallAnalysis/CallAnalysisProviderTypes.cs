@@ -6,6 +6,7 @@ namespace DRADELIN.Base.Services.Interaction.CallAnalysis
 		/// Starts at 1, so XReCall is 2 and a value of 0 matches no member.
 		/// </summary>
 		RechkaAI = 1,
-		XReCall
+		XReCall,
+		Mango
 	}
 }

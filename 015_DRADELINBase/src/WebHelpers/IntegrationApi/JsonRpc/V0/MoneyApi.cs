@@ -85,9 +85,9 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0
             if (String.IsNullOrEmpty(result.PromoCodeError)
                 && promoCodeTarget > -1 && promoCode.Target != promoCodeTarget)
             {
-                if (promoCodeTarget == ((int)TargetPromoCodeEnum.Client))
+                if (promoCodeTarget == ((int)DRADELIN.Base.Common.BaseObjects.BaseObjectTypes.Client))
                     result.PromoCodeError = "Промокод не подходит для применения к клиенту";
-                else if (promoCodeTarget == ((int)TargetPromoCodeEnum.Petition))
+                else if (promoCodeTarget == ((int)DRADELIN.Base.Common.BaseObjects.BaseObjectTypes.Request))
                     result.PromoCodeError = "Промокод не подходит для применения к заказу";
             }
 

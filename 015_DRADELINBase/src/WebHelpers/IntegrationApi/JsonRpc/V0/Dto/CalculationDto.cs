@@ -46,7 +46,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0.Dto
 
 		public string AmountTitle { get; set; } = "";    //наименование
 
-		public PaymentResultStates PaymentResultState { get; set; } = PaymentResultStates.None;  //состояние расчета после операции: полностью оплачен/частично оплачен/не оплачен
+		public PaymentResultStates PaymentResultState { get; set; } = PaymentResultStates.NotPayd;  //состояние расчета после операции: полностью оплачен/частично оплачен/не оплачен
 		/// <summary>
 		/// Sum is a double while Amount is a decimal, so the money values here can carry binary
 		/// rounding.

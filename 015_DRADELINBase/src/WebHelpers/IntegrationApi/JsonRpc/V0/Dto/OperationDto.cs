@@ -43,7 +43,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0.Dto
 
 		public string AmountTitle { get; set; } = "";    //наименование
 
-		public PaymentResultStates PaymentResultState { get; set; } = PaymentResultStates.None;  //состояние расчета после операции: полностью оплачен/частично оплачен/не оплачен
+		public PaymentResultStates PaymentResultState { get; set; } = PaymentResultStates.NotPayd;  //состояние расчета после операции: полностью оплачен/частично оплачен/не оплачен
 		public double ToPaymentSum { get; set; } = 0;  // не оплачено, попадает в расчеты
 
 		[JsonProperty("Calculations")]
