@@ -49,6 +49,125 @@ namespace DRADELIN.Base.Telephony
             return filter;
         }
 
+        /// <summary>
+        /// Фильтр звонков клиента clientId и/или звонков с номера или на номер number (очищенный),
+        /// созданных в промежутке dateFrom..dateTo; clientOrNumber - достаточно совпадения клиента
+        /// или номера, иначе нужны оба. Не заданные клиент и номер не ограничивают выборку.
+        /// </summary>
+        public MyTaskFilter GetFilterForItemsForClientOrNumber(long? clientId, string number, string sortField, Tortalor.Aquilon2.Core.SortModes sortMode,
+            DateTime? dateFrom, DateTime? dateTo, bool clientOrNumber, int? take, int? skip)
+        {
+            var filter = NewFilter;
+            var clientSb = new StringBuilder();
+            AppendFilter(filter, clientSb, 0 < clientId ? clientId : null, null, Conditions.Equal, "client", nameof(PhoneCall.ClientCode));
+            var numberSb = new StringBuilder();
+            AppendFilter(filter, numberSb, string.IsNullOrEmpty(number) ? null : number, null, Conditions.Equal, "number", nameof(PhoneCall.FromNumberClearing), nameof(PhoneCall.ToNumberClearing));
+            var sb = new StringBuilder();
+            if (0 < clientSb.Length && 0 < numberSb.Length)
+                sb.Append(" ((" + clientSb + ") " + (clientOrNumber ? "OR" : "AND") + " (" + numberSb + "))");
+            else
+                sb.Append(clientSb.ToString() + numberSb);
+            AppendFilter(filter, sb, dateFrom, null, Conditions.GreaterOrEqual, "dateFrom", nameof(PhoneCall.CreatedDateTimeDt));
+            AppendFilter(filter, sb, dateTo, null, Conditions.LessOrEqual, "dateTo", nameof(PhoneCall.CreatedDateTimeDt));
+            filter.AdditionalFilter = sb.ToString();
+            if (!string.IsNullOrEmpty(sortField))
+                filter.ApplySorting(new List<Tuple<string, int, int>> { Tuple.Create(sortField, Tortalor.Aquilon2.Core.SortModes.ASC == sortMode ? 1 : 0, 0) });
+            return filter.ApplyPaging(skip, take);
+        }
+
+        /// <summary>
+        /// Фильтр списка звонков по полям фильтра модуля телефонии (дата, направление, статусы
+        /// соединения, пропущенных, обработки и проверки, сотрудники, предметы разговора, ИИ,
+        /// длительность разговора, клиентские статусы); не заданное значение не ограничивает выборку.
+        /// user - коды сотрудников, которые вели звонок, callSubject - статус обработки звонка.
+        /// userIdForFiltering и userFilterField ограничивают выборку звонками этого пользователя по
+        /// указанному столбцу.
+        /// </summary>
+        public MyTaskFilter GetItemsFilter(DateTime? dateFrom, DateTime? dateTo, string textFilter, CallDirections? callDirection,
+            MissedCallStatuses? missedStatus, List<string> user, List<string> handlers, List<long> filials, CallConnectionStatus? state,
+            bool? moderatorFlag, CallProcessingStatus? callSubject, bool onlyAIProcessed, bool excludePreCreated,
+            TimeSpan? minTalkDuration, TimeSpan? maxTalkDuration, List<CallSubject?> subjects, long? clientCode,
+            IEnumerable<Contacts.ClientLegalStatusTypes?> clientLegalStatuses, IEnumerable<Contacts.ClientLoyaltyStatusTypes?> clientLoyaltyStatuses,
+            long userIdForFiltering, string userFilterField, string sortField, SortOrder? sortOrder, int? take)
+        {
+            var filter = NewFilter;
+            var sb = new StringBuilder();
+            AppendFilter(filter, sb, dateFrom, null, Conditions.GreaterOrEqual, "dateFrom", nameof(PhoneCall.CreatedDateTimeDt));
+            AppendFilter(filter, sb, dateTo, null, Conditions.LessOrEqual, "dateTo", nameof(PhoneCall.CreatedDateTimeDt));
+            AppendFilter(filter, sb, string.IsNullOrEmpty(textFilter) ? null : textFilter, null, Conditions.Like, "text",
+                nameof(PhoneCall.FromNumberClearing), nameof(PhoneCall.ToNumberClearing), nameof(PhoneCall.ClientName), nameof(PhoneCall.ContactName), nameof(PhoneCall.UserName));
+            AppendFilter(filter, sb, (short?)callDirection, null, Conditions.Equal, "direction", nameof(PhoneCall.CallDirectionSh));
+            AppendFilter(filter, sb, user?.Select(u => long.TryParse(u, out var id) ? id : (long?)null).Where(id => 0 < id).ToList(), Conditions.Equal, "user", nameof(PhoneCall.UserCode));
+            AppendFilter(filter, sb, handlers?.Select(u => long.TryParse(u, out var id) ? id : (long?)null).Where(id => 0 < id).ToList(), Conditions.Equal, "handler", nameof(PhoneCall.CallCompletionUserCode));
+            AppendFilter(filter, sb, filials?.Where(f => 0 < f).ToList(), Conditions.Equal, "filial", nameof(PhoneCall.FilialCode));
+            AppendFilter(filter, sb, moderatorFlag, null, Conditions.Equal, "moderatorFlag", nameof(PhoneCall.ModeratorFlag));
+            AppendFilter(filter, sb, onlyAIProcessed ? (short)0 : (short?)null, null, Conditions.Greater, "aiProcessed", nameof(PhoneCall.AnalysisCompleteSh));
+            AppendFilter(filter, sb, excludePreCreated ? (short)CallState.PreCreated : (short?)null, null, Conditions.NotEqual, "preCreated", nameof(PhoneCall.CallStateSh));
+            AppendFilter(filter, sb, (long?)minTalkDuration?.TotalMilliseconds, null, Conditions.GreaterOrEqual, "minTalk", nameof(PhoneCall.TalkDurationRedundancy));
+            AppendFilter(filter, sb, (long?)maxTalkDuration?.TotalMilliseconds, null, Conditions.LessOrEqual, "maxTalk", nameof(PhoneCall.TalkDurationRedundancy));
+            AppendFilter(filter, sb, subjects?.Where(x => x.HasValue).Select(x => (short)x.Value).ToList(), Conditions.Equal, "subject", nameof(PhoneCall.CallSubjectSh));
+            AppendFilter(filter, sb, 0 < clientCode ? clientCode : null, null, Conditions.Equal, "client", nameof(PhoneCall.ClientCode));
+            AppendFilter(filter, sb, clientLegalStatuses?.Where(x => x.HasValue).Select(x => (int)x.Value).ToList(), Conditions.Equal, "legal", nameof(PhoneCall.ClientLegalStatusInt));
+            AppendFilter(filter, sb, clientLoyaltyStatuses?.Where(x => x.HasValue).Select(x => (int)x.Value).ToList(), Conditions.Equal, "loyalty", nameof(PhoneCall.ClientLoyaltyStatusInt));
+            if (0 < userIdForFiltering && !string.IsNullOrEmpty(userFilterField))
+                AppendFilter(filter, sb, userIdForFiltering, null, Conditions.Equal, "userForFiltering", userFilterField);
+
+            // Состояния звонка те же, что у PhoneCall.ConnectionStatus и ProcessingStatus: не
+            // соединённый звонок, дошедший до появления, пропущен (входящий) или недозвон (исходящий).
+            const string notConnected = "(" + nameof(PhoneCall.ConnectedDateTimeDt) + " IS NULL AND " + nameof(PhoneCall.CallStateSh) + " >= @appeared)";
+            var conditions = new List<string>();
+            if (state.HasValue && CallConnectionStatus.Undefined != state.Value)
+            {
+                if (CallConnectionStatus.SuccessfulConnection == state.Value)
+                    conditions.Add("(NOT " + notConnected + ")");
+                else
+                    conditions.Add("(" + notConnected + " AND " + nameof(PhoneCall.CallDirectionSh) + " = " + (short)(CallConnectionStatus.MissedCall == state.Value ? CallDirections.In : CallDirections.Out) + ")");
+            }
+            if (callSubject.HasValue && CallProcessingStatus.Undefined != callSubject.Value)
+            {
+                if (CallProcessingStatus.Processed == callSubject.Value)
+                    conditions.Add("(" + nameof(PhoneCall.CallSubjectStr) + " <> '')");
+                else
+                    conditions.Add("((" + nameof(PhoneCall.CallSubjectStr) + " = '' OR " + nameof(PhoneCall.CallSubjectStr) + " IS NULL) AND NOT " + notConnected + ")");
+            }
+            // Статус пропущенного: никто не перезвонил, перезвонил клиент, перезвонил сотрудник
+            // вовремя или с опозданием (LongestRecallFlag).
+            if (missedStatus.HasValue && MissedCallStatuses.Undefined != missedStatus.Value)
+            {
+                var missed = "(" + notConnected + " AND " + nameof(PhoneCall.CallDirectionSh) + " = " + (short)CallDirections.In + ")";
+                switch (missedStatus.Value)
+                {
+                    case MissedCallStatuses.WithotRecall:
+                        conditions.Add("(" + missed + " AND " + nameof(PhoneCall.ReconnectCode) + " <= 0)");
+                        break;
+                    case MissedCallStatuses.CientRecall:
+                        conditions.Add("(" + missed + " AND " + nameof(PhoneCall.ReconnectCode) + " > 0 AND " + nameof(PhoneCall.CallbackCode) + " <= 0 AND " + nameof(PhoneCall.LongestRecallFlag) + " = 0)");
+                        break;
+                    case MissedCallStatuses.FastManagerRecall:
+                        conditions.Add("(" + missed + " AND " + nameof(PhoneCall.CallbackCode) + " > 0)");
+                        break;
+                    case MissedCallStatuses.LongestManagerRecall:
+                        conditions.Add("(" + missed + " AND " + nameof(PhoneCall.LongestRecallFlag) + " = 1)");
+                        break;
+                }
+            }
+            if (0 < conditions.Count)
+            {
+                filter.FilterParams.Add(new SqlParameter("@appeared", (short)CallState.Appeared));
+                foreach (var condition in conditions)
+                {
+                    if (0 < sb.Length)
+                        sb.Append(" AND");
+                    sb.Append(" " + condition);
+                }
+            }
+            filter.AdditionalFilter = sb.ToString();
+            if (!string.IsNullOrEmpty(sortField))
+                filter.ApplySorting(new List<Tuple<string, int, int>> { Tuple.Create(sortField, SortOrder.Descending == sortOrder ? 0 : 1, 0) });
+            filter.Take = take;
+            return filter;
+        }
+
         private IEnumerable<PhoneCall> Get(Action<MyTaskFilter, StringBuilder> conditions, int? take, bool lastFirst, IDbTransaction t)
         {
             var filter = NewFilter;

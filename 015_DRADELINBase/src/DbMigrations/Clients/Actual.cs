@@ -484,9 +484,8 @@ namespace DRADELIN.Base.DbMigrations.Clients
             TransactionHelper.InTransaction(t =>
             {
                 var factory = new Base.Telephony.PhoneCallsItemsFactory();
-                // The positional nulls are the filter arguments of GetItems. Their meaning depends
-                // on the order of its parameters, so check that order when changing any of them.
-                var phoneCallsList = factory.GetItems("CreatedDateTimeDt", SortOrder.Ascending, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, null, false, true, null, null, null, null, null, null, null, null, t);
+                // All calls, oldest first, with no other condition.
+                var phoneCallsList = factory.GetByFilter(factory.GetFilter("CreatedDateTimeDt", SortOrder.Ascending), t);
                 foreach (var phonecall in phoneCallsList)
                 {
                     ClientInfo client = phonecall.GetClient(t);
