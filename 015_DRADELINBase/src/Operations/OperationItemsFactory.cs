@@ -109,6 +109,85 @@ namespace DRADELIN.Base.Operations
         }
 
         /// <summary>
+        /// Проводит измененную операцию: сотрудник, дата учета, источник (если передан), филиал и компания
+        /// (если переданы, т.е. > 0), флаг проведения через кассу; суммы и основания ее платежей (для платежных
+        /// операций) или начислений (для остальных) берутся из moneyObjects по коду, дата, филиал, компания и
+        /// источник переносятся на них. Операция пересчитывается и сохраняется, возвращается перечитанной из базы.
+        /// </summary>
+        public Operation ChangeOperationParams(long userId, string userName, long operationId, List<MoneyHolder> moneyObjects,
+            SourceObject source, long filialId, long companyId, DateTime operationDate, bool needKassaProcessing, IDbTransaction t)
+        {
+            return TransactionHelper.InTransaction(tran =>
+            {
+                var operation = GetById(operationId, tran);
+                if (operation == null) throw new ObjectNotFoundException(BaseObjectTypes.Operation.ToString(), operationId.ToString());
+
+                operation.OwnerId = userId;
+                operation.OwnerTitle = userName ?? "";
+                operation.AccountingDate = operationDate;
+                operation.NeedKassaProcessing = needKassaProcessing;
+                var previousSourceCode = operation.SourceCode;
+                if (source != null) operation.SourceCode = source.Code;
+                if (filialId > 0)
+                {
+                    operation.FilialId = filialId;
+                    operation.FilialTitle = Filials.FilialsFactory.GetFilialTitleFromBuffer(filialId);
+                }
+                if (companyId > 0) operation.CompanyId = companyId;
+
+                bool needRecalc;
+                operation.OperationsExchangeId = new OperationsExchangeItemsFactory().GetCurrentOperationsExchange(operation.FilialId,
+                    OperationsExchangeTypes.Operations, operation.AccountingDate, false, tran, out needRecalc)?.Id ?? -1;
+
+                var changes = (moneyObjects ?? new List<MoneyHolder>()).ToDictionary(x => x.Id);
+                if (operation.IsPaymentOperation)
+                {
+                    foreach (var payment in operation.GetPayments(tran))
+                    {
+                        MoneyHolder change;
+                        if (changes.TryGetValue(payment.Id, out change))
+                        {
+                            payment.SetDirectionSum(payment.SourceTypeId, change.DirectionSum, payment.PartnerId, payment.PartnerName, payment.PartnerPercent);
+                            payment.MoneyDescription = change.MoneyDescription ?? "";
+                        }
+                        // источник меняется у платежей, проведенных по прежнему источнику операции
+                        if (source != null && payment.SourceTypeId == previousSourceCode)
+                            payment.SetPaymentSum(source.Code, payment.Sum, payment.PartnerId, payment.PartnerName, payment.PartnerPercent);
+                        payment.AccountingDate = operation.AccountingDate;
+                        payment.FilialId = operation.FilialId;
+                        payment.CompanyId = operation.CompanyId;
+                        payment.UpdatePayment(false, tran);
+                    }
+                }
+                else
+                {
+                    foreach (var calculation in operation.GetCalculations(tran))
+                    {
+                        MoneyHolder change;
+                        if (changes.TryGetValue(calculation.Id, out change))
+                        {
+                            calculation.Direction = MoneyHelpers.GetDirectionBySum(change.DirectionSum);
+                            calculation.SetCalculationSum(Math.Abs(change.DirectionSum), calculation.PartnerId, calculation.PartnerName, calculation.PartnerPercent);
+                            calculation.MoneyDescription = change.MoneyDescription ?? "";
+                        }
+                        calculation.AccountingDate = operation.AccountingDate;
+                        calculation.FilialId = operation.FilialId;
+                        calculation.CompanyId = operation.CompanyId;
+                        calculation.OperationsExchangeId = operation.OperationsExchangeId;
+                        if (!calculation.Update(tran)) throw new Exception("ошибка сохранения начисления " + calculation.Id);
+                    }
+                }
+
+                // пересчет суммы, направления и состояния по платежам/начислениям с сохранением операции
+                operation.RecalcOperation(tran);
+
+                var result = new Operation(operation.Id, tran);
+                if (!result.Loaded) throw new Exception("ошибка выборки измененной операции");
+                return result;
+            }, t);
+        }
+
+        /// <summary>
         /// Фильтр операций по направлению и датам учета (незаданные - не ограничивают)
         /// </summary>
         public TaskFilter GetOperationsFilter(MoneyDirection direction, DateTime dateBegin, DateTime dateEnd)

@@ -48,10 +48,10 @@ namespace DRADELIN.Base.Operations.Processor
                 {
                     // ReadyToModify is given both the stored accounting date and the new date from
                     // the form, so access is checked against the old and the new date.
-                    if (!profile.UserModuleManager.ReadyToModify(item, currentUser, item.AccountingDate, fields["dateOperation"].DateTimeValue.Value, out errorDescription))
+                    if (!AccessFactory.ReadyToModify(profile.UserModuleManager, item, currentUser, item.AccountingDate, fields["dateOperation"].DateTimeValue.Value, out errorDescription))
                         accessDenied = true;
                 }
-                else if (profile.UserModuleManager.GetDataAddingAccessLevel(BaseObjectTypes.Operation) == DataAddingAccessLevel.NoAccess)
+                else if (profile.UserModuleManager.GetDataAddingAccessLevel(BaseObjectTypes.Operation) == DRADELIN.Base.UserRoles.RoleModuleSettings.CommonPermitionLevels.None)
                     accessDenied = true;
            
                 if (accessDenied == true)

@@ -134,7 +134,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts
 
             if (!loadPaymentsAndCalculationsWithFastMethod)
             {
-                return new CalculationItemsFactory().GetCalculations(fromIds: toIds.ToArray(), fromIdsFilter: DateTime2.MinSystemDate, tillIdsFilter: DateTime2.MinSystemDate, tran: transaction);
+                return new CalculationItemsFactory().GetCalculations(DRADELIN.Base.Money.MoneyDirection.Undefined, dogIds: toIds.ToArray(), dateBegin: DateTime2.MinSystemDate, dateEnd: DateTime2.MinSystemDate, ownerId: -1, paysCategories: null, filialId: -1, page: 1, filterString: "", tran: transaction);
             }
             else
             {
