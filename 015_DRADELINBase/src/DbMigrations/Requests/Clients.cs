@@ -17,7 +17,7 @@ namespace DRADELIN.Base.DBMigrations.Requests
             {
                 var requestFactory = new RequestItemsFactory();
                 Query filter
-                    = requestFactory.CreateNewEmptyFilter().Condition(23L, SearchSign.Equal, (int)RequestTypes.Debters);
+                    = requestFactory.CreateNewEmptyFilter().Condition(23L, SearchSign.Greater, 0L);
                 // Picks debtor requests where either status is still None.
                 filter                    
                     .And(requestFactory.CreateNewEmptyFilter().Or().Condition("ClientLegalStatus", SearchSign.Equal, (long)ClientLegalStatusTypes.None).Condition("ClientLoyaltyStatus", SearchSign.Equal, (long)ClientLoyaltyStatusTypes.None));
@@ -34,7 +34,7 @@ namespace DRADELIN.Base.DBMigrations.Requests
                     {
                         // A missing client sets the legal status to Undefined, so the request is
                         // not picked again for that field.
-                        request.ClientLegalStatus = client?.LegalClientType ?? ClientLegalStatusTypes.None;
+                        request.ClientLegalStatus = client?.LegalClientType ?? ClientLegalStatusTypes.Person;
                         changed = true;
                     }
 
