@@ -8,6 +8,7 @@ using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Common.OldTasks;
+using DRADELIN.Base.BusinessTasks.View;
 
 namespace DRADELIN.Base.BusinessTasks
 {
@@ -87,6 +88,102 @@ namespace DRADELIN.Base.BusinessTasks
                 filter = filter.ApplyPaging(0, pageSize);
             }
             return await GetByFilterAsync(filter, transaction, ct);
+        }
+
+        /// <summary>
+        /// Фильтр списка задач по полям фильтра модуля задач: сроки и дата создания, привязка к
+        /// объекту, отношение пользователя userId к задаче (smartStates: автор, исполнитель,
+        /// возможный исполнитель по ролям roleIds), тип пользователя, текст (название, описание,
+        /// автор, исполнитель), статусы, просрочка, результат. excludeFinished - без завершённых и
+        /// отменённых, includeDrafts - вместе с задачами в статусе Формируется. Не заданное
+        /// значение не ограничивает выборку.
+        /// </summary>
+        public MyTaskFilter GetItemsFilter(int? take, string sortField, System.Data.SqlClient.SortOrder sortOrder,
+            System.DateTime? deadlineFrom, System.DateTime? deadlineTo, System.DateTime? createdFrom, System.DateTime? createdTo,
+            bool? linkedToObject, List<BusinessTaskSmartStates> smartStates, FilterUserTypeStatus? userType, long userId, List<string> roleIds,
+            string textFilter, List<BusinessTaskStatuses?> statuses, List<BusinessTaskOverdueStatus?> overdue,
+            List<BusinessTaskCompletionStatuses?> completionStatuses, System.DateTime? startDeadline, System.DateTime? finishDeadline,
+            BaseObjectTypes? objectType, long? objectCode, bool excludeFinished, bool includeDrafts, long? authorCode, long? executorCode)
+        {
+            var filter = NewFilter;
+            var sb = new StringBuilder();
+            AppendFilter(filter, sb, deadlineFrom, null, Conditions.GreaterOrEqual, "deadlineFrom", nameof(BusinessTask.DeadlineDateTimeDt));
+            AppendFilter(filter, sb, deadlineTo, null, Conditions.LessOrEqual, "deadlineTo", nameof(BusinessTask.DeadlineDateTimeDt));
+            AppendFilter(filter, sb, createdFrom, null, Conditions.GreaterOrEqual, "createdFrom", nameof(BusinessTask.CreationDateTimeDt));
+            AppendFilter(filter, sb, createdTo, null, Conditions.LessOrEqual, "createdTo", nameof(BusinessTask.CreationDateTimeDt));
+            AppendFilter(filter, sb, startDeadline, null, Conditions.GreaterOrEqual, "startDeadline", nameof(BusinessTask.AvaliabilityDateTimeDt));
+            AppendFilter(filter, sb, finishDeadline, null, Conditions.LessOrEqual, "finishDeadline", nameof(BusinessTask.ExpectedСompletionDateTimeDt));
+            AppendFilter(filter, sb, string.IsNullOrEmpty(textFilter) ? null : textFilter, null, Conditions.Like, "text",
+                nameof(BusinessTask.TaskName), nameof(BusinessTask.CommonDescription), nameof(BusinessTask.AuthorName), nameof(BusinessTask.ExecutorName));
+            AppendFilter(filter, sb, statuses?.Where(x => x.HasValue).Select(x => (long)x.Value).ToList(), Conditions.Equal, "status", nameof(BusinessTask.TaskStatusLong));
+            AppendFilter(filter, sb, completionStatuses?.Where(x => x.HasValue).Select(x => (long)x.Value).ToList(), Conditions.Equal, "completion", nameof(BusinessTask.CompletionStatusLong));
+            AppendFilter(filter, sb, (long?)objectType, null, Conditions.Equal, "objectType", nameof(BusinessTask.PrimaryObjectTypeLong), nameof(BusinessTask.SecondaryObjectTypeLong));
+            AppendFilter(filter, sb, objectCode, null, Conditions.Equal, "objectCode", nameof(BusinessTask.PrimaryObjectCode), nameof(BusinessTask.SecondaryObjectCode));
+            AppendFilter(filter, sb, authorCode, null, Conditions.Equal, "authorCode", nameof(BusinessTask.AuthorCode));
+            AppendFilter(filter, sb, executorCode, null, Conditions.Equal, "executorCode", nameof(BusinessTask.ExecutorCode));
+            if (excludeFinished)
+            {
+                AppendFilter(filter, sb, (long)BusinessTaskStatuses.Finished, null, Conditions.NotEqual, "finished", nameof(BusinessTask.TaskStatusLong));
+                AppendFilter(filter, sb, (long)BusinessTaskStatuses.Canceled, null, Conditions.NotEqual, "canceled", nameof(BusinessTask.TaskStatusLong));
+            }
+            if (!includeDrafts)
+                AppendFilter(filter, sb, (long)BusinessTaskStatuses.Build, null, Conditions.NotEqual, "draft", nameof(BusinessTask.TaskStatusLong));
+
+            var conditions = new List<string>();
+            if (linkedToObject.HasValue)
+                conditions.Add(linkedToObject.Value ? "(PrimaryObjectCode > 0 OR SecondaryObjectCode > 0)" : "(PrimaryObjectCode <= 0 AND SecondaryObjectCode <= 0)");
+
+            // Отношение пользователя к задаче; выбранные отношения объединяются через OR.
+            var states = new List<string>();
+            foreach (var state in (smartStates ?? new List<BusinessTaskSmartStates>()).Distinct())
+            {
+                if (BusinessTaskSmartStates.Author == state || BusinessTaskSmartStates.AllMyTasks == state || BusinessTaskSmartStates.PotentialExecutorAndAllMyTasks == state)
+                    states.Add("(AuthorCode = @smartUser)");
+                if (BusinessTaskSmartStates.Executor == state || BusinessTaskSmartStates.AllMyTasks == state || BusinessTaskSmartStates.PotentialExecutorAndAllMyTasks == state)
+                    states.Add("(ExecutorCode = @smartUser)");
+                if (BusinessTaskSmartStates.PotentialExecutor == state || BusinessTaskSmartStates.PotentialExecutorAndAllMyTasks == state)
+                {
+                    var potential = new StringBuilder();
+                    AppendPotentialConditions(filter, potential, userId, roleIds);
+                    states.Add("(" + potential + ")");
+                }
+            }
+            if (userType.HasValue)
+                conditions.Add(FilterUserTypeStatus.Creator == userType.Value ? "(AuthorCode = @smartUser)" : "(ExecutorCode = @smartUser)");
+            if (0 < states.Count)
+                conditions.Add("(" + string.Join(" OR ", states.Distinct()) + ")");
+            if (0 < states.Count || userType.HasValue)
+                filter.FilterParams.Add(new System.Data.SqlClient.SqlParameter("@smartUser", userId));
+
+            // Просрочка так же, как у BusinessTask.IsOverdueStart и IsOverdueFinish (даты в UTC,
+            // не заданная дата хранится как минимальная системная).
+            var overdueStates = overdue?.Where(x => x.HasValue && BusinessTaskOverdueStatus.None != x.Value).Select(x => x.Value).Distinct().ToList();
+            if (overdueStates != null && 0 < overdueStates.Count)
+            {
+                var started = "TaskStatusLong > " + (long)BusinessTaskStatuses.New;
+                var overdueConditions = new List<string>();
+                if (overdueStates.Contains(BusinessTaskOverdueStatus.Start))
+                    overdueConditions.Add("(" + started + " AND ExistStartDeadline = 1 AND AvaliabilityDateTimeDt > @overdueMin AND ((StartDateTimeDt <= @overdueMin AND AvaliabilityDateTimeDt < @overdueNow) OR (StartDateTimeDt > @overdueMin AND StartDateTimeDt > AvaliabilityDateTimeDt)))");
+                if (overdueStates.Contains(BusinessTaskOverdueStatus.Finish))
+                {
+                    var expected = nameof(BusinessTask.ExpectedСompletionDateTimeDt);
+                    overdueConditions.Add("(" + started + " AND " + expected + " > @overdueMin AND ((FinishDateTimeDt <= @overdueMin AND " + expected + " < @overdueNow) OR (FinishDateTimeDt > @overdueMin AND FinishDateTimeDt > " + expected + ")))");
+                }
+                filter.FilterParams.Add(new System.Data.SqlClient.SqlParameter("@overdueMin", OBBELOR.Libs.DateTime2.MinSystemDate));
+                filter.FilterParams.Add(new System.Data.SqlClient.SqlParameter("@overdueNow", System.DateTime.UtcNow));
+                conditions.Add("(" + string.Join(" OR ", overdueConditions) + ")");
+            }
+            foreach (var condition in conditions)
+            {
+                if (0 < sb.Length)
+                    sb.Append(" AND");
+                sb.Append(" " + condition);
+            }
+            filter.AdditionalFilter = sb.ToString();
+            if (!string.IsNullOrEmpty(sortField))
+                filter.ApplySorting(new List<System.Tuple<string, int, int>> { System.Tuple.Create(sortField, System.Data.SqlClient.SortOrder.Descending == sortOrder ? 0 : 1, 0) });
+            filter.Take = take;
+            return filter;
         }
 
         /// <summary>
