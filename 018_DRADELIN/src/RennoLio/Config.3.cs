@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DRADELIN.Base.Application.Objects;
 using DRADELIN.Base.Companies;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.FinTech.PaymentGraph;

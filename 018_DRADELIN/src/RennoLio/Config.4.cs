@@ -5,7 +5,6 @@ using DRADELIN.Base.FinTech.PaymentGraph;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Companies;
 using DRADELIN.Base.Contacts;
-using DRADELIN.Base.Configs;
 
 namespace RennoLio
 {

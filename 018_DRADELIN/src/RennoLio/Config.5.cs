@@ -1,5 +1,3 @@
-using BDFields.CommonUtils;
-using FieldsBuilder;
 using Newtonsoft.Json.Serialization;
 using System;
 using System.Collections.Generic;
@@ -8,19 +6,12 @@ using System.Drawing;
 using System.Linq;
 using System.Web;
 using DRADELIN.Base;
-using DRADELIN.Base.Common.Utils.CommonExtensions;
 using DRADELIN.Base.Common.Utils.Json;
-using DRADELIN.Base.Common.Utils.Log;
-using DRADELIN.Base.Common.Utils.Settings;
 using DRADELIN.Base.Flags;
-using DRADELIN.Base.Flags.Config;
-using DRADELIN.Base.TreeMenu;
+using static DRADELIN.Base.Flags.Config;
 using DRADELIN.Base.Utils;
 using DRADELIN.Common;
 using DRADELIN.Controls;
-using DRADELIN.Finmonitoring.Controls.Validation.Attribute;
-using DRADELIN.Finmonitoring.Finance.Controls.GridView;
-using DRADELIN.Utils;
 
 namespace RennoLio
 {

@@ -2,7 +2,7 @@ using Tortalor.Aquilon2.Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using DRADELIN.Base.Auto.CarTypes;
+using static DRADELIN.Base.Auto.CarTypes;
 
 namespace RennoLio
 {

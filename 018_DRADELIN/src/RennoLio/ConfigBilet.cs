@@ -1,15 +1,12 @@
 namespace RennoLio
 {
     using System;
-    using DRADELIN.Base.Catalogs;
     using DRADELIN.Base.Filials;
-    using DRADELIN.Base.Auto.CarTypes;
+    using static DRADELIN.Base.Auto.CarTypes;
     using DRADELIN.Base.AddServices;
     using DRADELIN.Base.Common.CoreLink;
     using System.Linq;
     using Tortalor.KORM;
-    using Tools;
-    using DRADELIN.Base.Dogovors.DocumentHelpers;
     using DRADELIN.Base.Dogovors;
     using System.Collections.Generic;
     using DRADELIN.Base.Auto;

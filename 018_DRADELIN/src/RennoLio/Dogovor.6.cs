@@ -3,49 +3,30 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-using A2.Globals;
 using OBBELOR.Libs;
 
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.DataAccessLayer.QueryBuilding;
 
-using RennoLio.Dictionaries;
 
-using BD.NBKI.NotaryPublic;
 
 using Newtonsoft.Json;
 
 using DRADELIN.Base;
 using DRADELIN.Base.Classes;
-using DRADELIN.Base.Classes.Contrahents;
-using DRADELIN.Base.Classes.KassaArticles;
-using DRADELIN.Base.Classes.KassaDocuments;
-using DRADELIN.Base.Classes.NotaryDocuments;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Common.Reporting;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Contracts;
 using DRADELIN.Base.Dictionaries;
-using DRADELIN.Base.Dictionaries.Cards;
-using DRADELIN.Base.Divisions;
 using DRADELIN.Base.Dogovors;
-using DRADELIN.Base.Exceptions;
-using DRADELIN.Base.Managers;
 using DRADELIN.Base.Observers;
-using DRADELIN.Base.Staff;
-using DRADELIN.Base.UIMessageQueue;
 using DRADELIN.Base.UtilsContainer;
-using DRADELIN.Base.VIP;
 using DRADELIN.Base.WPF.Utils.Annotations;
 
-using XL.Collection;
 using DRADELIN.Common.CircleCheck;
-using DRADELIN.Common.DeadLoan;
-using DRADELIN.Common.DocTemplates;
 using DRADELIN.Common.Tarifs;
+using DRADELIN.Common;
 
-using ConfigPersons = DRADELIN.Base.Config.Persons;
 
 namespace RennoLio
 {

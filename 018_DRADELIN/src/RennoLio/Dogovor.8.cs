@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.Linq;
-using DRADELIN.Base.Actions;
+using static DRADELIN.Base.Actions;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;

@@ -1,14 +1,11 @@
 using System;
 using System.Collections.Generic;
-using Tortalor.Aquilon2.Core.Utils;
+using static Tortalor.Aquilon2.Core.Utils;
 using Newtonsoft.Json;
 using DRADELIN.Base.Calculations;
-using DRADELIN.Base.Commerce;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.FinTech;
 using DRADELIN.Base.FinTech.PaymentGraph;
-using DRADELIN.Base.Keywords;
-using DRADELIN.Base.Keywords.Commerce;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.PaymentCategories;
 using DRADELIN.Base.Utils;

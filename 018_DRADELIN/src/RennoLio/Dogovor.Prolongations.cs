@@ -5,13 +5,12 @@ using System.Linq;
 using System.Xml;
 using OBBELOR.Libs;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.Utils;
+using static Tortalor.Aquilon2.Core.Utils;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Dogovors;
-using DRADELIN.Base.FinTech.PaymentLLC;
 using DRADELIN.Base.Utils;
 using Exception = System.Exception;
 

@@ -6,45 +6,26 @@ using System.Linq;
 
 using DRADELIN.Base;
 using DRADELIN.Base.Utils;
-using DRADELIN.Base.Diagnostics;
 using DRADELIN.Base.Common.Utils;
 using DRADELIN.Base.Common.Utils.Enumerable;
 using DRADELIN.Base.Contracts;
 using DRADELIN.Base.Companies;
-using DRADELIN.Base.Currencies;
 using DRADELIN.Base.Contacts;
-using DRADELIN.Base.ReportCategories;
 using DRADELIN.Base.UserRoles;
 using DRADELIN.Base.Documents;
 using DRADELIN.Base.Dogovors;
-using DRADELIN.Base.Dogovors.Records;
-using DRADELIN.Base.Dogovors.Records.Data;
 using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.Common.Metadata;
 using DRADELIN.Base.Filials;
-using DRADELIN.Base.Facilities;
 using DRADELIN.Finmonitoring;
 using DRADELIN.Common;
-using DRADELIN.Common.Contacts;
-using DRADELIN.Common.Dogovors;
-using DRADELIN.Common.Dogovors.Records;
-using DRADELIN.Common.Companies;
-using DRADELIN.Common.Schedules;
-using DRADELIN.Common.Calendar;
 using DRADELIN.Common.Contracts;
-using DRADELIN.Common.Documents;
-using DRADELIN.Common.Tasks;
-using DRADELIN.Common.Documents.Info;
-using DRADELIN.Base.Documents.Fields;
 using System.Collections;
 using System.Xml.Serialization;
 using OBBELOR.Libs.Text;
-using DRADELIN.Base.Contracts.Predpayment;
-using DRADELIN.Base.NumericTables;
 
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.Session;
 using DRADELIN.ARP.InterOp;
+using RoleModuleSettings = DRADELIN.Base.UserRoles.RoleModuleSettings;
 
 
 namespace RennoLio

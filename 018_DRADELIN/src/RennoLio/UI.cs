@@ -16,6 +16,7 @@ using DRADELIN.Base.Requests;
 using DRADELIN.Base.UserRoles;
 using DRADELIN.Base.FinTech.PaymentGraph;
 using DRADELIN.Base.Clients;
+using RoleModuleSettings = DRADELIN.Base.UserRoles.RoleModuleSettings;
 
 namespace RennoLio
 {

@@ -1,4 +1,4 @@
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using OBBELOR.Libs.Text;
 using System;
 using System.IO;

@@ -1,9 +1,8 @@
 namespace DRADELIN.Common
 {
     using Tortalor.Aquilon2.Core;
-    using Tortalor.Aquilon2.Reports;
     using RennoLio;
-    using RennoLio.Dogovor;
+    using static RennoLio.Dogovor;
     using Newtonsoft.Json;
     using Newtonsoft.Json.Linq;
     using System;
@@ -22,14 +21,11 @@ namespace DRADELIN.Common
     using DRADELIN.Base.Common.Utils.Exceptions;
     using DRADELIN.Base.Common.Utils.TaskManagment;
     using DRADELIN.Base.Dogovors;
-    using DRADELIN.Base.Employee;
     using DRADELIN.Base.UserLogs;
     using DRADELIN.Base.Utils;
     using DRADELIN.Common.Contracts;
-    using DRADELIN.Common.Contracts.ContractsHistory;
     using DRADELIN.Common.IntegrationApi.V100.Dto;
     using DRADELIN.Common.IntegrationApi.V100.Dto.Helpers;
-    using XL.Configurations;
 
     public class Utils
     {

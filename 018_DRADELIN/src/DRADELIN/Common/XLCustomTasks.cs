@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Device.Location;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
@@ -11,7 +10,7 @@ using Tortalor.KORM;
 using OBBELOR.Libs;
 using OBBELOR.Libs.Services.Tasks;
 using RennoLio;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Clients;
@@ -36,7 +35,6 @@ using DRADELIN.Base.Notifications;
 using DRADELIN.Base.Observers;
 using DRADELIN.Base.Requests;
 using DRADELIN.Base.UserLogs;
-using DRADELIN.Base.FinMonitoring;
 using DRADELIN.Base.Strategy;
 using DRADELIN.Base.Utils;
 using LANBEREX.Fields;
@@ -44,8 +42,6 @@ using DRADELIN.Common.CircleCheck;
 using DRADELIN.Common.Contracts;
 using DRADELIN.Common.Contracts.Processor;
 using DRADELIN.Base.Money.Processor;
-using DRADELIN.Common.Flags.Processor;
-using DRADELIN.Common.Payments.Processor;
 using DRADELIN.Services.DaData;
 using DRADELIN.Validator;
 using Config = RennoLio.Config;
@@ -54,6 +50,7 @@ using DRADELIN.Base.Money;
 using DRADELIN.Base.Sources;
 using DRADELIN.Finmonitoring;
 using DRADELIN.Finmonitoring.Classes;
+using Task = System.Threading.Tasks.Task;
 namespace DRADELIN.Common
 {
 	public class XLCustomTasks : ITask

@@ -3,20 +3,15 @@ using DRADELIN.Base;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Common;
 using DRADELIN.Base.Contracts;
-using DRADELIN.Base.Tasks.Pay;
 using DRADELIN.Base.Users;
-using DRADELIN.Base.FinMonitoring;
 using LANBEREX.Fields;
 using System;
 using Microsoft.VisualBasic;
 using DRADELIN.Base.Common.Core;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.Customers;
 using DRADELIN.Base.Documents;
 using DRADELIN.Base.Requests;
-using DRADELIN.Base.SearchService;
-using DRADELIN.Common.Utils;
-using XL.FinmonitoringCommon;
+using static DRADELIN.Common.Utils;
 using Tortalor.KORM;
 
 namespace DRADELIN.Common.Automate

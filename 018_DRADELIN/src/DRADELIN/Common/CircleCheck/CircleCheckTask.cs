@@ -1,13 +1,11 @@
 using OBBELOR.Libs;
 using OBBELOR.Libs.DB;
-using OBBELOR.Libs.Exceptions;
-using OBBELOR.Libs.Extensions;
 using OBBELOR.Libs.Services;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.BaseInfo;
+using static Tortalor.Aquilon2.Core.BaseInfo;
 using Tortalor.KORM;
 using RennoLio;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using Newtonsoft.Json;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Collaterals;
@@ -25,11 +23,6 @@ using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.RecordingAction;
 using DRADELIN.Base.UserLogs;
 using DRADELIN.Base.Utils;
-using DRADELIN.Controls.AZ.AZMainUI;
-using DRADELIN.Parser.Functions;
-using DRADELIN.Parser.PersonalParser.Gibdd;
-using DRADELIN.Parser.ParserApi.Gibdd;
-using DRADELIN.Parser.ParserApi.ReestrZalogov;
 using DRADELIN.Parser.Shared;
 using DRADELIN.Services.Telegram;
 using DRADELIN.Validator;
@@ -42,7 +35,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.IO;
 using DRADELIN.Base.Common.Utils.TaskManagment;
-using DRADELIN.Parser.ParserApi;
 using System.Text.RegularExpressions;
 
 namespace DRADELIN.Common.CircleCheck

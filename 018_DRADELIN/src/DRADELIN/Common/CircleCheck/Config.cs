@@ -1,9 +1,6 @@
 using OBBELOR.Libs;
-using DRADELIN.Base.Configuration;
 using System.Collections.Generic;
-using XLBase;
 using DRADELIN.Base;
-using DRADELIN.Base.Settings;
 using DRADELIN.Base.Common.Core;
 using Tortalor.KORM;
 using DRADELIN.Base.Common.Transactions;

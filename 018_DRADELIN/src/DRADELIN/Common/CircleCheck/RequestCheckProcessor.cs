@@ -1,5 +1,4 @@
 using DRADELIN.Base.Common.Utils.Exceptions;
-using XLBase;
 using DRADELIN.Base;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Classes;

@@ -1,5 +1,4 @@
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Core.DbAccess;
 
 using System;
 using System.Collections.Generic;

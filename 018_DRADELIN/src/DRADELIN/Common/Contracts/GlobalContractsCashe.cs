@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 
 namespace DRADELIN.Common.Contracts
 {

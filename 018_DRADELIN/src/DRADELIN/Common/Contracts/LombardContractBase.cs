@@ -1,4 +1,3 @@
-using LANBEREX.Fields.Template;
 
 using Tortalor.Aquilon2.Core;
 

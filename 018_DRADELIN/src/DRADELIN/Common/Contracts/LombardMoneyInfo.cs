@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-using LANBEREX.Fields.Template;
 
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts;
 using DRADELIN.Common.IntegrationApi.V100.Dto;

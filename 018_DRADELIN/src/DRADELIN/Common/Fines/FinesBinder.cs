@@ -2,9 +2,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using LANBEREX.Fields;
 using DRADELIN.Base.Classes;
-using DRADELIN.Base.Config;
-using DRADELIN.Base.Config.Collaterals;
-using DRADELIN.Base.Core;
+using static DRADELIN.Base.Config;
 using DRADELIN.Base.Services.Interaction.VehicleFines;
 using DRADELIN.Base.VehicleFines;
 

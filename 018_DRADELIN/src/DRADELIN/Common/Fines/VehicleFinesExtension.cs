@@ -3,7 +3,6 @@ using RennoLio;
 using DRADELIN.Base.Collaterals.Common;
 using DRADELIN.Base.Collaterals.Vehicle;
 using DRADELIN.Base.Common.Core;
-using DRADELIN.Base.Common.Logs;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.VehicleFines;
 

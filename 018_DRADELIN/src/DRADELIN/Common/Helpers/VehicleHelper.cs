@@ -1,5 +1,5 @@
 using RennoLio;
-using DRADELIN.Base.Config;
+using static DRADELIN.Base.Config;
 using DRADELIN.Base.Collaterals.Vehicle;
 
 namespace DRADELIN.Common.Helpers

@@ -3,7 +3,6 @@ using System.Data;
 using System.Linq;
 using Tortalor.Aquilon2.Core;
 using Tortalor.KORM;
-using DRADELIN.Base.BaseItems.CoreLink;
 using DRADELIN.Base.Common.Transactions;
 using Exception = System.Exception;
 

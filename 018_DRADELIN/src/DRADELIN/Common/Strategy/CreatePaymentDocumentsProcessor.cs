@@ -1,24 +1,17 @@
 using System;
 using System.Linq;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using Tortalor.Aquilon2.Core;
-using BD.Core;
 using DRADELIN.Base;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Sources;
 using DRADELIN.Base.Filials;
 using DRADELIN.Base.Operations;
-using DRADELIN.Base.Peoples;
 using DRADELIN.Base.Print;
 using DRADELIN.Base.Payments;
 using DRADELIN.Base.Products;
-using DRADELIN.Base.Persons;
 using DRADELIN.Base.Companies;
-using DRADELIN.Base.Inventory;
-using DRADELIN.Base.Operations.Extensions;
-using DRADELIN.Base.Versions;
-using DRADELIN.Base.Budget;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Dogovors;
@@ -27,13 +20,9 @@ using DRADELIN.Base.Documents;
 using DRADELIN.Base.Common.Core;
 using System.Collections.Generic;
 using System.Data;
-using DRADELIN.Base.CalculationTypes;
-using DRADELIN.Base.ForService;
 using DRADELIN.Base.Users;
-using DRADELIN.Controls.Grid.EdContainer;
 using DRADELIN.Controls.Utils;
 using DRADELIN.Base.Services;
-using DRADELIN.Base.TreeHelpers;
 
 namespace DRADELIN.Common.Strategy
 {

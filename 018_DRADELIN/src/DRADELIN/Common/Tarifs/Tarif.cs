@@ -1,11 +1,6 @@
 using System;
 using System.Data;
-using KORM;
-using KORM.Exceptions;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.Types;
-using LANBEREX.InterOp.ARP.Data;
-using LANBEREX.InterOp.ARP.Data.Types;
 using DRADELIN.Base;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.FinTech;

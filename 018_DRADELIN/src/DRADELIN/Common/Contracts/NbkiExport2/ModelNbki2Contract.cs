@@ -1,9 +1,8 @@
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using JetBrains.Annotations;
 using System;
 using System.Collections.Generic;
 using OBBELOR.Libs;
-using DRADELIN.Base.Clients.ClientPartners;
 using DRADELIN.Base.Calculations;
 
 namespace DRADELIN.Common.Contracts.NbkiExport2

@@ -1,27 +1,15 @@
 using OBBELOR.Libs;
 using DRADELIN.Base;
-using DRADELIN.Base.Common.Formats;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Contracts;
-using DRADELIN.Base.UserActions;
 using DRADELIN.Base.UserLogs;
-using DRADELIN.Base.WPF.Converters;
 using DRADELIN.Base.WPF.Utils;
-using DRADELIN.Controls.Dialogs;
-using DRADELIN.Controls.DynamicForm;
-using DRADELIN.Controls.ExcelGrid.ExcelGridRow;
-using DRADELIN.Controls.ExcelGrig;
-using XLUI.FilterControls;
-using XLUI.FilterControls.Alternative;
 using DRADELIN.Validator;
 using System;
-using System.Windows.Controls;
 using System.Windows.Threading;
-using DRADELIN.Common.Utils;
+using static DRADELIN.Common.Utils;
 using Tortalor.KORM;
-using KORM;
 using DRADELIN.Base.Common.Transactions;
-using DRADELIN.Base.UserMessages;
 using DateTime = System.DateTime;
 using Type = System.Type;
 

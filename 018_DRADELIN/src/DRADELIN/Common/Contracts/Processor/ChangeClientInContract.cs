@@ -17,10 +17,6 @@ namespace DRADELIN.Common.Contracts.Processor
     using DRADELIN.Base.Calculations;
     using DRADELIN.Base.UserLogs;
     using DRADELIN.Base.Events;
-    using DRADELIN.Base.Sale;
-    using DRADELIN.Base.Configuration;
-    using DRADELIN.Base.PaymentPlanning.SmartMoney;
-    using DRADELIN.Webservice.Send;
     using DRADELIN.Base.Money;
     using DRADELIN.Base.Common.BaseObjects;
     using DRADELIN.Base.Common.Transactions;

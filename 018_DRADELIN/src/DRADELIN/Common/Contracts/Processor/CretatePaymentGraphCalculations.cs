@@ -12,37 +12,22 @@ namespace DRADELIN.Common.Contracts.Processor
     using OBBELOR.Libs;
 
     using DRADELIN.Base.Dogovors;
-    using DRADELIN.Base.Configuration;
     using DRADELIN.Validator.Validation;
     using DRADELIN.Base.Common;
     using DRADELIN.Base.Filials;
     using DRADELIN.Base.FinTech.PaymentGraph;
     using DRADELIN.Base.Money;
     using DRADELIN.Base.Calculations;
-    using DRADELIN.Base.TDD;
-    using DRADELIN.Base.PriceGuarantees;
     using DRADELIN.Base.AddServices;
     using DRADELIN.Base.PaymentCategories;
-    using DRADELIN.Base.Bookkeeping;
-    using DRADELIN.Base.TKP;
     using DRADELIN.Base.Clients;
     using DRADELIN.Base.Payments;
-    using DRADELIN.Base.Payments.Categories;
-    using DRADELIN.Base.Currencies;
-    using DRADELIN.Base.CarPricesModule;
     using DRADELIN.Base.Operations;
-    using DRADELIN.Base.Tasks;
     using DRADELIN.Base.Flags;
-    using DRADELIN.Base.FinTech.Core;
     using DRADELIN.Base.Contacts;
     using DRADELIN.Base.UserLogs;
-    using DRADELIN.Base.Payments.SetOff;
-    using DRADELIN.Base.TaxPayments;
-    using DRADELIN.Base.ABH;
-    using DRADELIN.Base.PrivilegesModule;
     using DRADELIN.Base.Common.Transactions;
     using DRADELIN.Base.Utils;
-    using DRADELIN.Base.Dogovors.A2EventsAdapters;
 
     /// <summary>
     /// Records a payment against a contract: it runs the income calculation, rebuilds the expected

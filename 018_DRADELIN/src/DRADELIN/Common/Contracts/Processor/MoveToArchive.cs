@@ -5,7 +5,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using OBBELOR.Libs;
 using OBBELOR.Libs.Services.Tasks;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils.Exceptions;

@@ -3,7 +3,7 @@ using System.Data;
 using System.Linq;
 using OBBELOR.Libs;
 using Tortalor.Aquilon2.Core;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Clients;
@@ -23,7 +23,6 @@ using DRADELIN.Base.Sources;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Validation;
 using DRADELIN.Base.WPF.Utils.Annotations;
-using DRADELIN.Common.Events;
 using DRADELIN.Common.IntegrationApi.V100.Dto.Helpers;
 using DRADELIN.Validator.Validation;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base.Collaterals;
 using DRADELIN.Base.Collaterals.Common;
 using DRADELIN.Base.Collaterals.CollateralContractLinks;

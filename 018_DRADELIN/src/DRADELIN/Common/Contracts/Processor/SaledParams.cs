@@ -8,7 +8,6 @@ namespace DRADELIN.Common.Contracts.Processor
     using Tortalor.Aquilon2.Core;
     using OBBELOR.Libs;
     using DRADELIN.Base.Dogovors;
-    using DRADELIN.Base.TDD;
     using DRADELIN.Base.AddServices;
     using DRADELIN.Base.PaymentCategories;
     using DRADELIN.Base.Clients;
@@ -17,7 +16,6 @@ namespace DRADELIN.Common.Contracts.Processor
     using DRADELIN.Base.Common.Transactions;
     using DRADELIN.Base.Common.CoreLink;
     using DRADELIN.Base.Common.Core;
-    using DRADELIN.Base.HandHelds;
     using DRADELIN.Base.Calculations;
     using DRADELIN.Base.Operations;
     using DRADELIN.Base.Validation;

@@ -1,5 +1,5 @@
 using RennoLio;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using Tortalor.KORM;
 using DRADELIN.Base.AddServices;
 using DRADELIN.Base.Calculations;

@@ -1,5 +1,5 @@
 using RennoLio;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using Tortalor.KORM;
 using System.Data;
 using DRADELIN.Base.Calculations;
@@ -10,8 +10,6 @@ using DRADELIN.Base.Dogovors;
 using System;
 using DRADELIN.Validator.Validation;
 using System.Collections.Generic;
-using DRADELIN.Base.SmsParser;
-using JalletixLogging;
 using DRADELIN.Base.Modules.DtoFactory;
 
 namespace DRADELIN.Common.Contracts.Processor

@@ -4,8 +4,6 @@ using System.Data.SqlClient;
 using System.Linq;
 using OBBELOR.Libs.Services.Tasks;
 using Tortalor.Aquilon2.Core;
-using Tortalor.Aquilon2.DbAccess;
-using LANBEREX.Fields.Template;
 using DRADELIN.Base.AccountsReceivable;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.Core;

@@ -5,7 +5,6 @@ using System.Data;
 using Newtonsoft.Json;
 using DRADELIN.Base;
 using DRADELIN.Base.Observers;
-using DRADELIN.Base.Observers.Providers;
 using DRADELIN.Base.UserLogs;
 using DRADELIN.Base.Common.Transactions;
 namespace DRADELIN.Common.DbMigrations.Config

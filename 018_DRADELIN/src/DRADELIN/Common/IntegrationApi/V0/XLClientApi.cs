@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Tortalor.Aquilon2.Core;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.BaseObjects;

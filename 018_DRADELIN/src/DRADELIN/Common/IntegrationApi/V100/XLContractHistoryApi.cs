@@ -1,10 +1,7 @@
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.Parser.Parser.Data.DataNodes;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params;
-using DRADELIN.Common.Contracts.ContractsHistory.Processor;
-using DRADELIN.Validator.Helpers;
 using System;
 using System.Collections.Generic;
 

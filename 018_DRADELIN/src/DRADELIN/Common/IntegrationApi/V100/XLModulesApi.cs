@@ -29,7 +29,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
     using DRADELIN.Common.IntegrationApi.V100.XLContract;
     using OBBELOR.Libs;
     using Newtonsoft.Json;
-    using Reports;
+    using static Reports;
     
     /// <summary>
     /// Хост для web функций пакета модулей X-Leasing

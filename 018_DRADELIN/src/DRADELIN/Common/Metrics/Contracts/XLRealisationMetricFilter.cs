@@ -1,22 +1,19 @@
 using System.Collections.Generic;
 using System.Linq;
 using Tortalor.Aquilon2.Core;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Utils;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Documents;
-using DRADELIN.Base.Filials.Config;
+using static DRADELIN.Base.Filials.Config;
 using DRADELIN.Base.Metrics.Common;
 using DRADELIN.Base.Metrics.Contracts;
 using DRADELIN.Base.Metrics.ModuleMetrics;
-using DRADELIN.Base.Metrics.Models;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using DRADELIN.Base.Users;
 using DRADELIN.Common.IntegrationApi.V100.Dto.Helpers;
-using DRADELIN.Common.IntegrationApi.V100.Dto.Models;
-using DRADELIN.Base.Users.Contracts;
 using Math = System.Math;
 
 // ReSharper disable EmptyNamespace

@@ -1,5 +1,5 @@
 using OBBELOR.Libs;
-using RennoLio.Config;
+using static RennoLio.Config;
 using Tortalor.Aquilon2.Core;
 using System;
 using System.Collections.Generic;
@@ -12,12 +12,11 @@ using DRADELIN.Base.Flags;
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
-using DRADELIN.Base.Payments.Config;
+using static DRADELIN.Base.Payments.Config;
 using DRADELIN.Base.TableViewSettings;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
-using DRADELIN.Common.Contracts.ContractsHistory;
 using DRADELIN.Common.Modules.Contracts;
 
 namespace DRADELIN.Common.Modules.ContractHistory

@@ -1,8 +1,6 @@
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Users.Dto;
-using DRADELIN.Common.Contracts.ContractsHistory;
-using DRADELIN.Common.Interfaces.Rights;
 
 namespace DRADELIN.Common.Modules.ContractHistory
 {

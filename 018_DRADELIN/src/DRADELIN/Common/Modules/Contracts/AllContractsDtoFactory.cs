@@ -13,7 +13,7 @@ using DRADELIN.Base.FinTech.PaymentGraph;
 using DRADELIN.Base;
 using DRADELIN.Common.IntegrationApi.V100.Dto.Helpers;
 using OBBELOR.Libs;
-using RennoLio.Config;
+using static RennoLio.Config;
 using DRADELIN.Common.IntegrationApi.V100.Dto;
 
 namespace DRADELIN.Common.Modules.Contracts

@@ -1,4 +1,4 @@
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Users.Dto;
 

@@ -6,8 +6,8 @@ using System.Drawing;
 
 using OBBELOR.Libs;
 
-using RennoLio.Config;
-using RennoLio.Dogovor;
+using static RennoLio.Config;
+using static RennoLio.Dogovor;
 
 using Tortalor.Aquilon2.Core;
 

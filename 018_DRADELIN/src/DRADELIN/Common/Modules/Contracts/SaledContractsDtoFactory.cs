@@ -1,6 +1,6 @@
 using Tortalor.Aquilon2.Core;
 using OBBELOR.Libs;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using System;
 using System.Collections.Generic;
 using DRADELIN.Base.Common;

@@ -1,9 +1,9 @@
 using Tortalor.Aquilon2.Core;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using DRADELIN.Base.Config;
+using static DRADELIN.Base.Config;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;

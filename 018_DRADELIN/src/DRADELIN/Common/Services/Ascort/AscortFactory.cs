@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using OBBELOR.Libs;
 using OBBELOR.Libs.Text;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using Newtonsoft.Json;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Classes;
@@ -24,6 +24,7 @@ using DRADELIN.Base.Utils;
 using DRADELIN.Services.Ascort;
 using Config = DRADELIN.Base.Config;
 using PaymentGraphInfo = DRADELIN.Services.Ascort.PaymentGraphInfo;
+using PaymentObjectTypes = DRADELIN.Services.Ascort.PaymentObjectTypes;
 
 namespace DRADELIN.Common.Services.Ascort
 {

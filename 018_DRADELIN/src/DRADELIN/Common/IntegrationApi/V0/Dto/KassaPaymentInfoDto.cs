@@ -4,7 +4,6 @@ using System;
 using System.Collections.Generic;
 using OBBELOR.Libs;
 using DRADELIN.Base.FinTech.PaymentGraph;
-using RennoLio.Objects;
 
 #endregion
 

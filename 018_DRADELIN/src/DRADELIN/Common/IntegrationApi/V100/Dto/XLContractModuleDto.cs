@@ -5,13 +5,10 @@ using DRADELIN.Base;
 using DRADELIN.Base.AddServices;
 using DRADELIN.Base.Classes;
 using DRADELIN.Base.Collaterals;
-using DRADELIN.Base.Collections;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.FinTech.PaymentGraph;
-using DRADELIN.Base.ObservationObjects;
 using DRADELIN.Base.Observers;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts;
-using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Settings;
 
 namespace DRADELIN.Common.IntegrationApi.V100.Dto
 {

@@ -4,7 +4,6 @@ namespace DRADELIN.Common.IntegrationApi.V100.Requests
     using OBBELOR.Libs;
     using DRADELIN.Base.FinTech.PaymentGraph;
     using DRADELIN.Base.Money;
-    using DRADELIN.Base.Reference;
     using DRADELIN.Base.Operations;
 
     /// <summary>

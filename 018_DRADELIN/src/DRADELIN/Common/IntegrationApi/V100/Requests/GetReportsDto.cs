@@ -4,31 +4,21 @@ namespace DRADELIN.Common.IntegrationApi.V100.Requests
     using System.Collections.Generic;
     using OBBELOR.Libs;
     using Tortalor.Aquilon2.Core;
-    using UpLib.Serialization;
     using DRADELIN.Base;
     using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc;
     using DRADELIN.Base.Common.BaseObjects;
     using DRADELIN.Base.Contracts;
     using DRADELIN.Base.Documents;
     using DRADELIN.Base.FinTech.PaymentGraph;
-    using DRADELIN.Base.FinTech.PaymentGraph.PaymentCalculater;
     using DRADELIN.Base.Money;
-    using DRADELIN.Base.Reference;
     using DRADELIN.Base.Clients;
     using DRADELIN.Base.Dogovors;
-    using DRADELIN.Base.AdditionalAgreements;
-    using DRADELIN.Base.Finance;
     using DRADELIN.Base.Operations;
-    using DRADELIN.Base.Productions;
     using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts;
     using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Core;
-    using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Core.DTO;
-    using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Core.DTO.ClientDto;
-    using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Core.DTO.SubjectLeasing;
     using DRADELIN.Common.Contracts.Processor;
     using DRADELIN.Common.IntegrationApi.V100.Dto;
-    using DRADELIN.Common.Work.Processor;
-    using Reports;
+    using static Reports;
 
     /// <summary>
     /// Входные параметры для запроса получения отчетов от ЦУС

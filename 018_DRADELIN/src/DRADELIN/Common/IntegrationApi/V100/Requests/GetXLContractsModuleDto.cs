@@ -7,7 +7,6 @@ namespace DRADELIN.Common.IntegrationApi.V100.Requests
     using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100;
     using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts;
     using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Core;
-    using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Core.DTO;
     using DRADELIN.Base.Contracts;
     using DRADELIN.Common.Contracts;
     using DRADELIN.Common.IntegrationApi.V100.Dto;

@@ -3,7 +3,7 @@ using System.Linq;
 using OBBELOR.Libs;
 using RennoLio;
 using Newtonsoft.Json;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base.FinTech.PaymentGraph;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0.Dto;
 

@@ -2,10 +2,7 @@ using OBBELOR.Libs;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Collaterals;
 using DRADELIN.Base.Contacts;
-using DRADELIN.Base.Personal;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts;
-using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Settings;
-using DRADELIN.Base.WPF.Interfaces;
 
 namespace DRADELIN.Common.IntegrationApi.V100.Dto.Helpers
 {

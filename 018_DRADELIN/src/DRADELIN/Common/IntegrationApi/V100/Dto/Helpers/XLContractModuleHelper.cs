@@ -1,11 +1,10 @@
 using System.Linq;
 using OBBELOR.Libs;
-using RennoLio.Dogovor;
+using static RennoLio.Dogovor;
 using DRADELIN.Base;
-using DRADELIN.Base.Actions;
+using static DRADELIN.Base.Actions;
 using DRADELIN.Base.AddServices;
 using DRADELIN.Base.Clients;
-using DRADELIN.Base.Core;
 using DRADELIN.Base.FinTech.PaymentGraph;
 using DRADELIN.Base.Utils;
 using DRADELIN.Common.Contracts;
