@@ -30,7 +30,7 @@ namespace DRADELIN.Base.Analytics
                 return null;
             }
             var qr = new Query(BaseInfo.ConfigSettings.DefaultLanguage, Config.CatalogId);
-            qr.Condition(DbItemField.AutomaticId, templateContainerId);
+            qr.Condition(DbItemField.ID, templateContainerId);
             var gr = qr.QueryGroup(0);
             return gr == null ? null : new TemplateContainer(gr);
         }
@@ -121,7 +121,7 @@ namespace DRADELIN.Base.Analytics
             reportTemplate.Description = description;
             // Accumulation reports are computed once; all other types get one computed child
             // report per matching user.
-            if (reportTemplate.ReportType == PartReportTypes.Accumulation)
+            if (reportTemplate.ReportType == ReportTypes.Plain)
             {
                 reportTemplate.CalculateBeginValue(transaction);
                 reportTemplate.CalculateResult(globalVars, transaction);

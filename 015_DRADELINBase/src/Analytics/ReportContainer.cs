@@ -70,7 +70,7 @@ namespace DRADELIN.Base.Analytics
                 t.SetPeriod(Report.BeginDate, Report.EndDate);
                 // Simple reports and child reports are calculated in place; a top-level composite
                 // report only recalculates its children.
-                if (t.ReportType == ReportTypes.Simple || ParentReportId > 0)
+                if (t.ReportType == ReportTypes.Plain || ParentReportId > 0)
                 {
                     var oldVariables = Report.GetPlaneVariablesList();
                     foreach (var v in t.GetPlaneVariablesList())
@@ -131,14 +131,14 @@ namespace DRADELIN.Base.Analytics
 
         public long UserId
         {
-            get { return GetLongPropertyValue((long)ReportFieldTypes.UserId); }
-            set { SetProperty((long)ReportFieldTypes.UserId, value); }
+            get { return GetLongPropertyValue("UserId"); }
+            set { SetProperty("UserId", value); }
         }
 
         public string UserName
         {
-            get { return GetStringPropertyValue((long)ReportFieldTypes.UserName); }
-            set { SetProperty((long)ReportFieldTypes.UserName, value); }
+            get { return GetStringPropertyValue("UserName"); }
+            set { SetProperty("UserName", value); }
         }
 
         public DateTime BeginDate
