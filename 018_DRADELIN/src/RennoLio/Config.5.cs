@@ -12,6 +12,7 @@ using static DRADELIN.Base.Flags.Config;
 using DRADELIN.Base.Utils;
 using DRADELIN.Common;
 using DRADELIN.Controls;
+using CircleCheck = DRADELIN.Common.CircleCheck;
 
 namespace RennoLio
 {
