@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using Newtonsoft.Json;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Classes;
@@ -7,6 +8,7 @@ using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Spec.Classes;
+using DRADELIN.Services.TpsEventsCommon;
 
 namespace DRADELIN.Base.Auto
 {
@@ -136,5 +138,15 @@ namespace DRADELIN.Base.Auto
         public string Attr3 { get { return GetStringPropertyValue("Attr3"); } set { SetProperty("Attr3", value); } }
 
         public string Attr4 { get { return GetStringPropertyValue("Attr4"); } set { SetProperty("Attr4", value); } }
+
+        /// <summary>
+        /// The vehicle's id at each tracking provider, kept on the item as JSON; empty when none
+        /// is bound. Assign the changed map back to store it.
+        /// </summary>
+        public Dictionary<TpsEventProviders, string> TpsExternalIds
+        {
+            get { return GetStringPropertyValue("TpsExternalIds").Deserialize(new Dictionary<TpsEventProviders, string>()); }
+            set { SetProperty("TpsExternalIds", value == null ? "" : JsonConvert.SerializeObject(value)); }
+        }
     }
 }
