@@ -653,15 +653,15 @@ namespace RennoLio
                 {
                     // Each business line has its own rounding flag. Only the exact string "1"
                     // turns rounding on; empty, null or any other text means no rounding.
-                    case ActivitiesTypes.Lombard:
+                    case ActivitiesTypes.Unspecified:
                         isNeedRound = PaymentGraph_RoundResultPayment == "1";
                         break;
                     case ActivitiesTypes.Pawnshop:
                         isNeedRound = PaymentGraph_RoundResultPayment_Pawn == "1";
                         break;
-                    case ActivitiesTypes.Microzaim:
+                    case ActivitiesTypes.MFK:
                     // Microzaim and Microfinance share the same _MFO setting.
-                    case ActivitiesTypes.Microfinance:
+                    case ActivitiesTypes.MKK:
                         isNeedRound = PaymentGraph_RoundResultPayment_MFO == "1";
                         break;
                     case ActivitiesTypes.Rent:
@@ -706,11 +706,11 @@ namespace RennoLio
 
                 switch (activityType)
                 {
-                    case ActivitiesTypes.Lombard:
+                    case ActivitiesTypes.Unspecified:
 
                         // Individuals and clients with UNSET legal status use the base key. Every
                         // other legal status uses the _LG key.
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_LG, false);
@@ -719,17 +719,17 @@ namespace RennoLio
 
                     case ActivitiesTypes.Pawnshop:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Pawn, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Pawn_LG, false);
 
                         break;
 
-                    case ActivitiesTypes.Microzaim:
-                    case ActivitiesTypes.Microfinance:
+                    case ActivitiesTypes.MFK:
+                    case ActivitiesTypes.MKK:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_MFO, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_MFO_LG, false);
@@ -737,7 +737,7 @@ namespace RennoLio
                         break;
 
                     case ActivitiesTypes.Rent:
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Rent, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Rent_LG, false);
@@ -745,7 +745,7 @@ namespace RennoLio
 
                     case ActivitiesTypes.Leasing:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Leasing, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Leasing_LG, false);
@@ -756,7 +756,7 @@ namespace RennoLio
                     // individual and the _LG branch.
                     default:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_LG, false);
@@ -786,9 +786,9 @@ namespace RennoLio
 
                 switch (activityType)
                 {
-                    case ActivitiesTypes.Lombard:
+                    case ActivitiesTypes.Unspecified:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_LG, false);
@@ -797,17 +797,17 @@ namespace RennoLio
 
                     case ActivitiesTypes.Pawnshop:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Pawn, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Pawn_LG, false);
 
                         break;
 
-                    case ActivitiesTypes.Microzaim:
-                    case ActivitiesTypes.Microfinance:
+                    case ActivitiesTypes.MFK:
+                    case ActivitiesTypes.MKK:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_MFO, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_MFO_LG, false);
@@ -815,7 +815,7 @@ namespace RennoLio
                         break;
 
                     case ActivitiesTypes.Rent:
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Rent, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Rent_LG, false);
@@ -823,7 +823,7 @@ namespace RennoLio
 
                     case ActivitiesTypes.Leasing:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Leasing, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Leasing_LG, false);
@@ -832,7 +832,7 @@ namespace RennoLio
 
                     default:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_LG, false);
@@ -861,9 +861,9 @@ namespace RennoLio
 
                 switch (activityType)
                 {
-                    case ActivitiesTypes.Lombard:
+                    case ActivitiesTypes.Unspecified:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_LG, false);
@@ -872,17 +872,17 @@ namespace RennoLio
 
                     case ActivitiesTypes.Pawnshop:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Pawn, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Pawn_LG, false);
 
                         break;
 
-                    case ActivitiesTypes.Microzaim:
-                    case ActivitiesTypes.Microfinance:
+                    case ActivitiesTypes.MFK:
+                    case ActivitiesTypes.MKK:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_MFO, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_MFO_LG, false);
@@ -890,7 +890,7 @@ namespace RennoLio
                         break;
 
                     case ActivitiesTypes.Rent:
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Rent, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Rent_LG, false);
@@ -898,7 +898,7 @@ namespace RennoLio
 
                     case ActivitiesTypes.Leasing:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Leasing, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Leasing_LG, false);
@@ -907,7 +907,7 @@ namespace RennoLio
 
                     default:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second, false);
                         else
                             daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_LG, false);
@@ -935,14 +935,14 @@ namespace RennoLio
 
                 switch (companyActivityType)
                 {
-                    case ActivitiesTypes.Lombard:
+                    case ActivitiesTypes.Unspecified:
                         isNeedWait = PaymentGraph_DaysRecalForTotalClose == "1";
                         break;
                     case ActivitiesTypes.Pawnshop:
                         isNeedWait = PaymentGraph_DaysRecalForTotalClose_Pawn == "1";
                         break;
-                    case ActivitiesTypes.Microzaim:
-                    case ActivitiesTypes.Microfinance:
+                    case ActivitiesTypes.MFK:
+                    case ActivitiesTypes.MKK:
                         isNeedWait = PaymentGraph_DaysRecalForTotalClose_MFO == "1";
                         break;
                     case ActivitiesTypes.Rent:
@@ -975,11 +975,11 @@ namespace RennoLio
 
                 switch (activityType)
                 {
-                    case ActivitiesTypes.Lombard:
+                    case ActivitiesTypes.Unspecified:
 
                         // Individuals and clients with UNSET legal status use the base key. All
                         // other statuses use the _LG variant.
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             penySummType = PaymentGraph_PenySummType;
                         else
                             penySummType = PaymentGraph_PenySummType_LG;
@@ -988,7 +988,7 @@ namespace RennoLio
 
                     case ActivitiesTypes.Pawnshop:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             penySummType = PaymentGraph_PenySummType_Pawn;
                         else
                             penySummType = PaymentGraph_PenySummType_Pawn_LG;
@@ -996,10 +996,10 @@ namespace RennoLio
                         break;
 
                     // Microzaim and Microfinance share the _MFO settings.
-                    case ActivitiesTypes.Microzaim:
-                    case ActivitiesTypes.Microfinance:
+                    case ActivitiesTypes.MFK:
+                    case ActivitiesTypes.MKK:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             penySummType = PaymentGraph_PenySummType_MFO;
                         else
                             penySummType = PaymentGraph_PenySummType_MFO_LG;
@@ -1007,7 +1007,7 @@ namespace RennoLio
                         break;
 
                     case ActivitiesTypes.Rent:
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             penySummType = PaymentGraph_PenySummType_Rent;
                         else
                             penySummType = PaymentGraph_PenySummType_Rent_LG;
@@ -1015,7 +1015,7 @@ namespace RennoLio
 
                     case ActivitiesTypes.Leasing:
 
-                        if (clientLegalType == ClientLegalStatusTypes.Indivudual || clientLegalType == ClientLegalStatusTypes.UNSET)
+                        if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
                             penySummType = PaymentGraph_PenySummType_Leasing;
                         else
                             penySummType = PaymentGraph_PenySummType_Leasing_LG;
@@ -1039,14 +1039,14 @@ namespace RennoLio
 
                 switch (activityType)
                 {
-                    case ActivitiesTypes.Lombard:
+                    case ActivitiesTypes.Unspecified:
                         setValue = PaymentGraph_ChangePaymentDateToWorkingDay == "1";
                         break;
                     case ActivitiesTypes.Pawnshop:
                         setValue = PaymentGraph_ChangePaymentDateToWorkingDay_Pawn == "1";
                         break;
-                    case ActivitiesTypes.Microzaim:
-                    case ActivitiesTypes.Microfinance:
+                    case ActivitiesTypes.MFK:
+                    case ActivitiesTypes.MKK:
                         setValue = PaymentGraph_ChangePaymentDateToWorkingDay_MFO == "1";
                         break;
                     case ActivitiesTypes.Rent:

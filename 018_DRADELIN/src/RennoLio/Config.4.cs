@@ -1438,17 +1438,17 @@ namespace RennoLio
 					// status reads the _LG field, and those fields default to an empty string, so
 					// legal clients get whatever CommonTools.GetDecimal returns for empty text
 					// unless the _LG value is filled in.
-					case ActivitiesTypes.MainConfigs: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_LG ); break;
-					case ActivitiesTypes.Pawn: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Pawn ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Pawn_LG ); break;
+					case ActivitiesTypes.Unspecified: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_LG ); break;
+					case ActivitiesTypes.Pawnshop: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Pawn ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Pawn_LG ); break;
 					// MFO and MicroFinancing are two enum members that share one set of settings.
 					// A new activity type that should reuse the MFO rates has to be added to this
 					// case label as well.
-					case ActivitiesTypes.MFO: case ActivitiesTypes.MicroFinancing: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_MFO ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_MFO_LG ); break;
-					case ActivitiesTypes.Rent: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Rent ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Rent_LG ); break;
-					case ActivitiesTypes.Leasing: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Leasing ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Leasing_LG ); break;
+					case ActivitiesTypes.MFK: case ActivitiesTypes.MKK: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_MFO ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_MFO_LG ); break;
+					case ActivitiesTypes.Rent: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Rent ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Rent_LG ); break;
+					case ActivitiesTypes.Leasing: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Leasing ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Leasing_LG ); break;
 					// Unlisted activity types fall back to the general MainConfigs fields, so a
 					// new activity type silently uses the base rate until it gets its own case.
-					default: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_LG ); break;
+					default: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_LG ); break;
 				}
 
 				// A negative configured rate is clamped to zero so that penalty accrual never
@@ -1471,12 +1471,12 @@ namespace RennoLio
 				// private-client field, and every other status reads the _LG field.
 				switch ( activityType )
 				{
-					case ActivitiesTypes.MainConfigs: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_LG ); break;
-					case ActivitiesTypes.Pawn: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Pawn ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Pawn_LG ); break;
-					case ActivitiesTypes.MFO: case ActivitiesTypes.MicroFinancing: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_MFO ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_MFO_LG ); break;
-					case ActivitiesTypes.Rent: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Rent ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Rent_LG ); break;
-					case ActivitiesTypes.Leasing: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Leasing ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Leasing_LG ); break;
-					default: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_LG ); break;
+					case ActivitiesTypes.Unspecified: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_LG ); break;
+					case ActivitiesTypes.Pawnshop: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Pawn ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Pawn_LG ); break;
+					case ActivitiesTypes.MFK: case ActivitiesTypes.MKK: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_MFO ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_MFO_LG ); break;
+					case ActivitiesTypes.Rent: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Rent ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Rent_LG ); break;
+					case ActivitiesTypes.Leasing: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Leasing ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_Leasing_LG ); break;
+					default: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Second_LG ); break;
 				}
 
 				// The clamp matches the first-level getter so that all three penalty levels treat
@@ -1498,12 +1498,12 @@ namespace RennoLio
 				// one field.
 				switch ( activityType )
 				{
-					case ActivitiesTypes.MainConfigs: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_LG ); break;
-					case ActivitiesTypes.Pawn: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Pawn ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Pawn_LG ); break;
-					case ActivitiesTypes.MFO: case ActivitiesTypes.MicroFinancing: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_MFO ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_MFO_LG ); break;
-					case ActivitiesTypes.Rent: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Rent ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Rent_LG ); break;
-					case ActivitiesTypes.Leasing: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Leasing ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Leasing_LG ); break;
-					default: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Undefined ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_LG ); break;
+					case ActivitiesTypes.Unspecified: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_LG ); break;
+					case ActivitiesTypes.Pawnshop: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Pawn ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Pawn_LG ); break;
+					case ActivitiesTypes.MFK: case ActivitiesTypes.MKK: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_MFO ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_MFO_LG ); break;
+					case ActivitiesTypes.Rent: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Rent ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Rent_LG ); break;
+					case ActivitiesTypes.Leasing: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Leasing ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_Leasing_LG ); break;
+					default: if( ( clientLegalType == ClientLegalStatusTypes.None || clientLegalType== ClientLegalStatusTypes.Person ) ) result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third ); else result = CommonTools.GetDecimal( PaymentGraph_DaylyPenyPercent_Third_LG ); break;
 				}
 
 				// The clamp keeps the third level consistent with the other two; a negative
@@ -1526,11 +1526,11 @@ namespace RennoLio
 				{
 					// The comparison is an exact string match, so whitespace or a different case
 					// in the stored value reads as disabled.
-					case ActivitiesTypes.MainConfigs: result = PaymentGraph_PartPayment_Enable == "1"; break;
-					case ActivitiesTypes.Pawn: result = PaymentGraph_PartPayment_Enable_Pawn == "1"; break;
+					case ActivitiesTypes.Unspecified: result = PaymentGraph_PartPayment_Enable == "1"; break;
+					case ActivitiesTypes.Pawnshop: result = PaymentGraph_PartPayment_Enable_Pawn == "1"; break;
 					// MFO and MicroFinancing share the MFO switch, in the same way as in the
 					// penalty getters.
-					case ActivitiesTypes.MFO: case ActivitiesTypes.MicroFinancing: result = PaymentGraph_PartPayment_Enable_MFO == "1"; break;
+					case ActivitiesTypes.MFK: case ActivitiesTypes.MKK: result = PaymentGraph_PartPayment_Enable_MFO == "1"; break;
 					case ActivitiesTypes.Rent: result = PaymentGraph_PartPayment_Enable_Rent == "1"; break;
 					case ActivitiesTypes.Leasing: result = PaymentGraph_PartPayment_Enable_Leasing == "1"; break;
 					// Unknown activity types fall back to the base switch.
@@ -1555,9 +1555,9 @@ namespace RennoLio
 				{
 					// The base kopeck flag serves MainConfigs and every activity type without its
 					// own case.
-					case ActivitiesTypes.MainConfigs: result = PaymentGraph_CalculateWithKop == "1"; break;
-					case ActivitiesTypes.Pawn: result = PaymentGraph_CalculateWithKop_Pawn == "1"; break;
-					case ActivitiesTypes.MFO: case ActivitiesTypes.MicroFinancing: result = PaymentGraph_CalculateWithKop_MFO == "1"; break;
+					case ActivitiesTypes.Unspecified: result = PaymentGraph_CalculateWithKop == "1"; break;
+					case ActivitiesTypes.Pawnshop: result = PaymentGraph_CalculateWithKop_Pawn == "1"; break;
+					case ActivitiesTypes.MFK: case ActivitiesTypes.MKK: result = PaymentGraph_CalculateWithKop_MFO == "1"; break;
 					case ActivitiesTypes.Rent: result = PaymentGraph_CalculateWithKop_Rent == "1"; break;
 					case ActivitiesTypes.Leasing: result = PaymentGraph_CalculateWithKop_Leasing == "1"; break;
 					default: result = PaymentGraph_CalculateWithKop == "1"; break;
@@ -1578,9 +1578,9 @@ namespace RennoLio
 				switch ( companyActivityType )
 				{
 					// The base overdue-interest flag serves MainConfigs and unlisted types.
-					case ActivitiesTypes.MainConfigs: result = PaymentGraph_CalcOverduePercent == "1"; break;
-					case ActivitiesTypes.Pawn: result = PaymentGraph_CalcOverduePercent_Pawn == "1"; break;
-					case ActivitiesTypes.MFO: case ActivitiesTypes.MicroFinancing: result = PaymentGraph_CalcOverduePercent_MFO == "1"; break;
+					case ActivitiesTypes.Unspecified: result = PaymentGraph_CalcOverduePercent == "1"; break;
+					case ActivitiesTypes.Pawnshop: result = PaymentGraph_CalcOverduePercent_Pawn == "1"; break;
+					case ActivitiesTypes.MFK: case ActivitiesTypes.MKK: result = PaymentGraph_CalcOverduePercent_MFO == "1"; break;
 					case ActivitiesTypes.Rent: result = PaymentGraph_CalcOverduePercent_Rent == "1"; break;
 					case ActivitiesTypes.Leasing: result = PaymentGraph_CalcOverduePercent_Leasing == "1"; break;
 					default: result = PaymentGraph_CalcOverduePercent == "1"; break;

@@ -487,7 +487,7 @@ namespace RennoLio
                     // Percents is left empty.
                     if (DRADELIN.Base.Filials.Config.FilialsBuffer.Count > 0)
                     {
-                        foreach (DocumentsPack pack in DocumentUtils.GetAviablePacks(DogovorFamily.Zaim))
+                        foreach (DocumentsPack pack in DocumentUtils.GetAviablePacks(DogovorFamily.Loan))
                         {
                             var dtg = new DocumentTypeGroup(pack.Alias);
                             // Packs whose catalog group was not found are skipped, so lookups for

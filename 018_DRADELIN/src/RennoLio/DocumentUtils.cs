@@ -499,7 +499,7 @@ namespace RennoLio
                         break;
                     }
 
-                case DogovorFamily.Komissia:
+                case DogovorFamily.Commission:
                     {
                         // The commission pack is not gated by any setting. It is listed whenever
                         // the factory resolves the alias.

@@ -266,7 +266,7 @@ namespace RennoLio {
 
             public override DateTime GetClosedDate(DateTime currentOpenedDate) {
                 var result = DateTime2.MinSystemDate;
-                if (Family == DogovorFamily.Zaim) {
+                if (Family == DogovorFamily.Loan) {
                     //// 1. ищем последнюю запись в пролонгациях
                     if (ProlongationsInfo != null) {
                         // The loop does not break, so when several non-ban entries start on
@@ -328,7 +328,7 @@ namespace RennoLio {
                     // Without a tariff or a stored item the result is MinSystemDate. Families
                     // other than Zaim and Installment use the actual closing date.
                     if (Tarif != null && _item != null) {
-                        if (Family == DogovorFamily.Zaim || Family == DogovorFamily.Installment) {
+                        if (Family == DogovorFamily.Loan || Family == DogovorFamily.Installment) {
                             if (!IsPaymentGraphContract) {
                                 switch (State) {
                                     case DogovorState.Active:

@@ -150,7 +150,7 @@ namespace RennoLio
                             bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
 
                             // возвращаем к предыдущему графику
-                            if (bkd.Family != DogovorFamily.commission && bkd.CurrentPaymentGraph != null && !String.IsNullOrEmpty(this.prevData))
+                            if (bkd.Family != DogovorFamily.Commission && bkd.CurrentPaymentGraph != null && !String.IsNullOrEmpty(this.prevData))
                             {
                                 // A saved graph that does not parse aborts the rollback rather
                                 // than keeping the prolongated schedule.
@@ -341,13 +341,13 @@ namespace RennoLio
                             break;
                         case DogovorState.filling:
                         case DogovorState.refuse:
-                            if (bkd.Family == DogovorFamily.credit ||
-                                bkd.Family == DogovorFamily.commission)
+                            if (bkd.Family == DogovorFamily.Loan ||
+                                bkd.Family == DogovorFamily.Commission)
                             {
                                 // Undoing a commission prolongation restores the earlier
                                 // commission terms and sum from prevData and saves them at once.
                                 // Without prevData only the balance is recalculated.
-                                if (operationType == OperationTypes.Prolongation && bkd.Family == DogovorFamily.commission)
+                                if (operationType == OperationTypes.Prolongation && bkd.Family == DogovorFamily.Commission)
                                 {
                                     if (!String.IsNullOrEmpty(prevData))
                                     {

@@ -24,7 +24,7 @@ namespace RennoLio
                 // Private persons and sole proprietors share this branch; sole proprietors also
                 // get an ОГРНИП row. A client type that is neither this nor LegalOrganization
                 // leaves result and modelNbki2Contract untouched.
-                if (client.LegalClientType == Base.Contacts.ClientLegalStatusTypes.Individual || client.LegalClientType == Base.Contacts.ClientLegalStatusTypes.LegalIP)
+                if (client.LegalClientType == Base.Contacts.ClientLegalStatusTypes.Person || client.LegalClientType == Base.Contacts.ClientLegalStatusTypes.PersonIe)
                 {// Физ лицо
                     // This check runs before anything is added, so a client without a main
                     // document leaves result empty.
@@ -139,7 +139,7 @@ namespace RennoLio
                     result.Add("Документ", new KeyValuePair<string, Dictionary<string, string>>("ID01", dataDoc));
 
                     // Если ИП, то отдельная строка с ОГРНИП в блоке с документами клиента
-                    if (client.LegalClientType == Base.Contacts.ClientLegalStatusTypes.LegalIP)
+                    if (client.LegalClientType == Base.Contacts.ClientLegalStatusTypes.PersonIe)
                     {
                         var nbkiUdlIp = new Dictionary<string, string>();
                         nbkiUdlIp.Add("Тип ID (ID Type)", "33");
@@ -265,7 +265,7 @@ namespace RennoLio
                         result.Add("Адрес проживания", new KeyValuePair<string, Dictionary<string, string>>("AD02", address2));
                     }
                 }
-                else if (client.LegalClientType == Base.Contacts.ClientLegalStatusTypes.LegalOrganization)
+                else if (client.LegalClientType == Base.Contacts.ClientLegalStatusTypes.Company)
                 {// Юрлицо
                     // A company must have at least one phone; the first one becomes the PN01 block
                     // below.

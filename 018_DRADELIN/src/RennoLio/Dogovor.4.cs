@@ -103,7 +103,7 @@ namespace RennoLio
 
                 // Only individuals, legal entities and sole proprietors get any sections. For
                 // other client types, ContractOpen stays null and the check at 1182 throws.
-                if (client.LegalClientType == ClientLegalStatusTypes.Individual || client.LegalClientType == ClientLegalStatusTypes.LegalEntity || client.LegalClientType == ClientLegalStatusTypes.Ip)
+                if (client.LegalClientType == ClientLegalStatusTypes.Person || client.LegalClientType == ClientLegalStatusTypes.Company || client.LegalClientType == ClientLegalStatusTypes.PersonIe)
                 {
                     var moneyInfo = GetMoneyInfo() as LombardMoneyInfo;
 
@@ -373,7 +373,7 @@ namespace RennoLio
                             GeneratePAYMTCONDITIONSecionForNbki2(modelNbki2Contract.ContractOpen, firstGraphItem, lastGraphItem);
 
                             currentSumm = openPaymentGraph.BaseSummBalance;
-                            if (Family == DogovorFamily.Laese)
+                            if (Family == DogovorFamily.Lease)
                             {
                                 // For leasing, advances are added to the balance, less the first
                                 // advance payment. Example: 1,000,000 + 200,000 - 50,000 =
@@ -398,7 +398,7 @@ namespace RennoLio
                             modelNbki2Contract.ContractOpen.AmountOfPaymentsMadeOnPercent = 0;
                             modelNbki2Contract.ContractOpen.AmountOfPaymentsMadeOnOther = 0;
 
-                            if (Family == DogovorFamily.Laese)
+                            if (Family == DogovorFamily.Lease)
                             {
                                 modelNbki2Contract.LeasingActDate = LeasingActDate;
                             }
@@ -407,7 +407,7 @@ namespace RennoLio
                                 modelNbki2Contract.LeasingActDate = this.CreationDate;
                             }
 
-                            if (Family == DogovorFamily.Laese && LeasingAvansesSum > 0)
+                            if (Family == DogovorFamily.Lease && LeasingAvansesSum > 0)
                             {
                                 modelNbki2Contract.AvansesSum = LeasingAvansesSum;
                                 // Only advance payments made on or before the operation date count
@@ -1055,7 +1055,7 @@ namespace RennoLio
                     contractParamsOPSM.Add("Имя пользователя (Member Code)", NBKILogin);
                     contractParamsOPSM.Add("Номер счета (Account Number)", sscfUniqueId);
 
-                    if (client.LegalClientType == ClientLegalStatusTypes.LegalEntity || client.LegalClientType == ClientLegalStatusTypes.Ip)
+                    if (client.LegalClientType == ClientLegalStatusTypes.Company || client.LegalClientType == ClientLegalStatusTypes.PersonIe)
                     {
                         contractParamsOPSM.Add("Тип счёта (Account Type)", "04");
                         contractParamsOPSM.Add("Отношение к счёту (Account Relationship)", "9"); //9 - Другое
@@ -1102,7 +1102,7 @@ namespace RennoLio
 
                     var teoSum = Math.Round(paymentGraphInfo.GraphSettings.Summ, 0).ToString();
 
-                    if (Family == DogovorFamily.Laese)
+                    if (Family == DogovorFamily.Lease)
                     {
                         // For leasing, the contract amount is the purchase sum plus the
                         // installment payments of opened services, minus advances. Service amounts
@@ -1366,7 +1366,7 @@ namespace RennoLio
                 // the act date, not the settlement date.
                 if (!loadAllOperations)
                 {
-                    if (Family != DogovorFamily.Laese)
+                    if (Family != DogovorFamily.Lease)
                     {
                         if (modelNbki2Contract.ContractOpen.SettlementDate.Date < beginDate || modelNbki2Contract.ContractOpen.SettlementDate.Date > endDate)
                         {

@@ -767,7 +767,7 @@ namespace RennoLio
                             break;
 #if(!RD)
                         case DogovorState.HANDEDOVER:
-                            if (Family == DogovorFamily.PAWN)
+                            if (Family == DogovorFamily.Loan)
                             {
                                 if (CurrentPaymentGraph != null && CurrentPaymentGraph.KassaPayment != null)
                                     bRes = true;

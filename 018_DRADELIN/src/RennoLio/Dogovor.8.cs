@@ -140,7 +140,7 @@ namespace RennoLio
 
                             // When the option is "1", rent contracts use the Rent setting whatever
                             // activity type their company has.
-                            if (Family == DogovorFamily.Rent && Config.PlainLeasingSetRentCompanyDinamicalyForPaymentGraph == "1")
+                            if (Family == DogovorFamily.PlainLeasing && Config.PlainLeasingSetRentCompanyDinamicalyForPaymentGraph == "1")
                             {
                                 activiType = ActivitiesTypes.Rent;
                             }
@@ -150,11 +150,11 @@ namespace RennoLio
                                 case ActivitiesTypes.Leasing:
                                     result = Config.PaymentGraph.PaymentGraph_DontCalcPenyInOverduePeriodOnWeeknd_Leasing;
                                     break;
-                                case ActivitiesTypes.MFO:
-                                case ActivitiesTypes.MCC:
+                                case ActivitiesTypes.MFK:
+                                case ActivitiesTypes.MKK:
                                     result = Config.PaymentGraph.PaymentGraph_DontCalcPenyInOverduePeriodOnWeeknd_MFO;
                                     break;
-                                case ActivitiesTypes.Pawn:
+                                case ActivitiesTypes.Pawnshop:
                                     result = Config.PaymentGraph.PaymentGraph_DontCalcPenyInOverduePeriodOnWeeknd_Pawn;
                                     break;
                                 case ActivitiesTypes.Rent:
@@ -898,7 +898,7 @@ namespace RennoLio
                     // option "1".
                     if (result > 0)
                     {
-                        if (Family == DogovorFamily.Lombard || Family == DogovorFamily.Rent)
+                        if (Family == DogovorFamily.Loan || Family == DogovorFamily.PlainLeasing)
                         {
                             if (Config.SalonSaledZalogProfitType == "1")
                             {
@@ -990,7 +990,7 @@ namespace RennoLio
 
                     switch (this.Family)
                     {
-                        case DogovorFamily.Lombard:
+                        case DogovorFamily.Loan:
                             //выбираем кол-во дней просрочки
                             switch (State)
                             {
@@ -1006,7 +1006,7 @@ namespace RennoLio
                             }
                             break;
                         case DogovorFamily.Commission:
-                        case DogovorFamily.Buy:
+                        case DogovorFamily.Purchase:
                             if (this.SaledDateSt == DateTime2.MinSystemDate)
                             {
                                 countDays = Convert.ToInt32((DateTime.Now.Date - CreationDate.Date).TotalDays) + 1;

@@ -512,13 +512,13 @@ namespace RennoLio
                 // company activity and the client legal status.
                 if (numberDayPenyPercent_1 <= 0)
                 {
-                    ActivitiesTypes companyActivity = Company?.ActivitiType ?? ActivitiesTypes.NotSet;
+                    ActivitiesTypes companyActivity = Company?.ActivitiType ?? ActivitiesTypes.None;
                     // For this contract family the configuration can force the car-leasing
                     // activity, so the configured rates follow that activity instead of the
                     // company's own.
-                    if (Family == DogovorFamily.PlainLeasingSetRent && Config.PlainLeasingSetRentCompanyDinamicalyForPaymentGraph == "1")
+                    if (Family == DogovorFamily.PlainLeasing && Config.PlainLeasingSetRentCompanyDinamicalyForPaymentGraph == "1")
                     {
-                        companyActivity = ActivitiesTypes.LeasingCar;
+                        companyActivity = ActivitiesTypes.Leasing;
                     }
 
                     numberDayPenyPercent_1 = Config.PaymentGraph.GetPaymentGraph_DayNumberPeny(companyActivity, this.ClientLegalStatus);

@@ -94,7 +94,7 @@ namespace RennoLio
                 // full list, including zero or negative ids, is then passed to the condition.
                 if (filialIds.Count(fId => fId > 0) > 0)
                 {
-                    filter.Condition((long)DogovorItemFields.Property_FilialId, SearchSign.IsOneOf, filialIds);
+                    filter.Condition((long)DogovorItemFields.Property_FilialId, SearchSign.In, filialIds);
                 }
             }
 
@@ -105,7 +105,7 @@ namespace RennoLio
                 // ids are not, so duplicates could match the total by chance.
                 if (companyIds.Count(compId => compId > 0) != DRADELIN.Base.Companies.Config.CompaniesBuffer.Values.Count)
                 {
-                    filter.Condition("companyId", SearchSign.IsOneOf, companyIds);
+                    filter.Condition("companyId", SearchSign.In, companyIds);
                 }
             }
 
@@ -123,7 +123,7 @@ namespace RennoLio
             {
                 if (familys.Count(f => f != null) > 0)
                 {
-                    filter.Condition((long)DogovorItemFields.DocumentTemplateId, SearchSign.IsOneOf,
+                    filter.Condition((long)DogovorItemFields.DocumentTemplateId, SearchSign.In,
                         familys.Where(f => f != null).Select(f => f.Value.GetDogovorFamilyCode()));
                 }
             }
@@ -140,12 +140,12 @@ namespace RennoLio
                     // The trailing space makes the text match only a whole first word of the
                     // client name. For example "Ivanov" matches "Ivanov Petr" but not "Ivanova
                     // Anna".
-                    textFilter = textFilter.Or().Condition("fullClientFIO", SearchSign.Like, text.Trim() + " %");
-                    textFilter = textFilter.Condition((long)DogovorItemFields.DogovorStringNumber, SearchSign.Like, "%" + text.Trim() + "%");
+                    textFilter = textFilter.Or().Condition("fullClientFIO", SearchSign.LIKE, text.Trim() + " %");
+                    textFilter = textFilter.Condition((long)DogovorItemFields.DogovorStringNumber, SearchSign.LIKE, "%" + text.Trim() + "%");
                 }
                 else
                 {
-                    textFilter = textFilter.Condition(DbItemField.ID, SearchSign.Less, 0);
+                    textFilter = textFilter.Condition(DbItemField.ID, SearchSign.Lower, 0);
                 }
 
                 filter = filter.And(textFilter);
@@ -180,7 +180,7 @@ namespace RennoLio
                             // Matches a flag by its TemplateId inside the serialized JSON; the
                             // trailing comma keeps id 1 from matching 12.
                             string s = "%TemplateId\":" + flag + ",%";
-                            flagsFilter.Or().Condition("dogFlags", SearchSign.Like, s);
+                            flagsFilter.Or().Condition("dogFlags", SearchSign.LIKE, s);
                         }
                     }
 
@@ -191,7 +191,7 @@ namespace RennoLio
                 {
                     foreach (string flag in excludingFlags)
                     {
-                        filter.AndNot().Condition("dogFlags", SearchSign.Like, "%TemplateId\":" + flag + ",%");
+                        filter.AndNot().Condition("dogFlags", SearchSign.LIKE, "%TemplateId\":" + flag + ",%");
                     }
 
                     // Closes the chain of AndNot conditions so later conditions join with AND
@@ -215,7 +215,7 @@ namespace RennoLio
                         {
                             // Codes are stored pipe-delimited, so "|5|" matches code 5 but not 15.
                             string s = "%|" + flag + "|%";
-                            flagsFilter.Or().Condition("flagCodes", SearchSign.Like, s);
+                            flagsFilter.Or().Condition("flagCodes", SearchSign.LIKE, s);
                         }
                     }
 
@@ -227,7 +227,7 @@ namespace RennoLio
                 {
                     foreach (string flag in excludingFlags)
                     {
-                        filter.AndNot().Condition("flagCodes", SearchSign.Like, "%|" + flag + "|%");
+                        filter.AndNot().Condition("flagCodes", SearchSign.LIKE, "%|" + flag + "|%");
                     }
 
                     filter.And();
@@ -242,7 +242,7 @@ namespace RennoLio
 
             if (clientLegalStatusesID != null && clientLegalStatusesID.Any())
             {
-                filter = filter.Condition("ClientLegalStatus", SearchSign.IsOneOf, clientLegalStatusesID);
+                filter = filter.Condition("ClientLegalStatus", SearchSign.In, clientLegalStatusesID);
             }
 
             var clientLoyaltyStatusesId = clientLoyaltyStatuses != null
@@ -251,7 +251,7 @@ namespace RennoLio
 
             if (clientLoyaltyStatusesId != null && clientLoyaltyStatusesId.Any())
             {
-                filter = filter.Condition("ClientLoyaltyStatus", SearchSign.IsOneOf, clientLoyaltyStatusesId);
+                filter = filter.Condition("ClientLoyaltyStatus", SearchSign.In, clientLoyaltyStatusesId);
             }
 
             return filter;
@@ -290,8 +290,8 @@ namespace RennoLio
 
             // Only types above Active, with Graduated excluded. This depends on the numeric order
             // of DogovorTypes.
-            query.Condition(ItemProperty.DogovorType, SearchSign.More, (long)DogovorTypes.Active);
-            query.Condition(ItemProperty.DogovorType, SearchSign.IsNotOneOf, (long)DogovorTypes.Graduated);
+            query.Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Active);
+            query.Condition(ItemProperty.DogovorType, SearchSign.NotIn, (long)DogovorTypes.Graduated);
 
 
             // -1 means all branches. Any other value, including 0, is passed as the list and is
@@ -313,7 +313,7 @@ namespace RennoLio
             if (DRADELIN.Base.Dogovors.Config.CheckOnlyStringNumberFromContract == "1")
             {
                 Query dogovorIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract)
-                                            .Condition(ItemProperty.DogovorType, SearchSign.More, (long)DogovorTypes.Refused)
+                                            .Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Refused)
                                             .Condition("DogovorFullNumber", dogovorNumber);
 
                 if (!DRADELIN.Base.Dogovors.Config.DogovorNumber_IgnoreFilialForNumber)
@@ -323,7 +323,7 @@ namespace RennoLio
                 // duplicate.
                 if (currentDogovorId > 0)
                 {
-                    dogovorIndexQuery.Condition(DbItemField.ID, SearchSign.IsNotOneOf, currentDogovorId);
+                    dogovorIndexQuery.Condition(DbItemField.ID, SearchSign.NotIn, currentDogovorId);
                 }
                 if (dogovorIndexQuery.Count() > 0)
                     result = true;
@@ -332,12 +332,12 @@ namespace RennoLio
             {
                 Query dogovorIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract)
                     .Condition(ItemProperty.DogovorFilialId, filialId)                    
-                    .Condition(ItemProperty.DogovorType, SearchSign.More, (long)DogovorTypes.Refused)
+                    .Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Refused)
                     .Condition(ItemProperty.DogovorFamily, dogFamily.GetDogovorFamilyCode())
                     .Condition("DogovorFullNumber", dogovorNumber);
                 if (currentDogovorId > 0)
                 {
-                    dogovorIndexQuery.Condition(DbItemField.ID, SearchSign.IsNotOneOf, currentDogovorId);
+                    dogovorIndexQuery.Condition(DbItemField.ID, SearchSign.NotIn, currentDogovorId);
                 }
                 if (dogovorIndexQuery.Count() > 0)
                     result = true;
@@ -400,7 +400,7 @@ namespace RennoLio
                     // so branches of one company share the counter.
                     Query dogovorForTodayIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract);
                     dogovorForTodayIndexQuery.Condition(DbItemField.CreationDate, date.Date);
-                    dogovorForTodayIndexQuery.Condition(ItemProperty.DogovorType, SearchSign.More, (long)DogovorTypes.Refused);
+                    dogovorForTodayIndexQuery.Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Refused);
                     dogovorForTodayIndexQuery.Condition("companyId", comp.ItemID);
 
                     long dogovorForTodayCount = dogovorForTodayIndexQuery.Count();
@@ -428,7 +428,7 @@ namespace RennoLio
                 if (fil != null && comp != null)
                 {
                     Query dogovorForTodayIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract);                    
-                    dogovorForTodayIndexQuery.Condition(ItemProperty.DogovorType, SearchSign.More, (long)DogovorTypes.Refused);
+                    dogovorForTodayIndexQuery.Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Refused);
                     dogovorForTodayIndexQuery.Condition("companyId", comp.ItemID);
                     // Takes the highest stored DogovorIndex for the company across all dates and
                     // branches, so the counter never resets by month even though the month appears
@@ -476,7 +476,7 @@ namespace RennoLio
                 if (fil != null && comp != null)
                 {
                     Query dogovorForTodayIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract);
-                    dogovorForTodayIndexQuery.Condition(ItemProperty.DogovorType, SearchSign.More, (long)DogovorTypes.Refused);
+                    dogovorForTodayIndexQuery.Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Refused);
                     // Unlike the branch above, the counter here is per branch and per company.
                     dogovorForTodayIndexQuery.Condition(ItemProperty.DogovorFilialId, fil.ID);
                     dogovorForTodayIndexQuery.Condition("companyId", companyId);
@@ -498,7 +498,7 @@ namespace RennoLio
                     string theLastNumbers = OBBELOR.Libs.Text.Format.AppendZeroToNumber(maxDogovorNumber, 6);
                     // "01" is the default series; personal loans use their own series marker.
                     string docPack2 = "01";
-                    if (dogFamily == DogovorFamily.PersonalLoan)
+                    if (dogFamily == DogovorFamily.Loan)
                     {
                         docPack2 = "ПЛ";
                     }
@@ -552,7 +552,7 @@ namespace RennoLio
                             // so it works only while the number part keeps its six-digit zero
                             // padding.
                             Query dogovorIndexQuery = dogovorGenerator.GetQueryForNextDogovorIndex(filialId, dogFamily, docPack);
-                            dogovorIndexQuery.Condition("DogovorFullNumber", SearchSign.Like, Config.Bilet.ZaimBSOSeria + " №%");
+                            dogovorIndexQuery.Condition("DogovorFullNumber", SearchSign.LIKE, Config.Bilet.ZaimBSOSeria + " №%");
                             dogovorIndexQuery.OrderBy(fld.ID, SortModes.Descending);
                             // Runs inside the caller's transaction so the lookup sees uncommitted
                             // contracts from the same save.
@@ -624,7 +624,7 @@ namespace RennoLio
                         {
                             DogovorNumbersGenerator dogovorGenerator = new DogovorNumbersGenerator(new ContractItemsFactory());
                             Query dogovorIndexQuery = dogovorGenerator.GetQueryForNextDogovorIndex(filialId, dogFamily, docPack);
-                            dogovorIndexQuery.Condition("DogovorFullNumber", SearchSign.Like, Config.Bilet2.ZaimBSOSeria + " №%");
+                            dogovorIndexQuery.Condition("DogovorFullNumber", SearchSign.LIKE, Config.Bilet2.ZaimBSOSeria + " №%");
                             dogovorIndexQuery.OrderBy(fld.ID, SortModes.Descending);
                             dogovorIndexQuery.Transaction = tran;
                             dogovorIndexQuery.Top(1);
@@ -755,7 +755,7 @@ namespace RennoLio
                 // Natural persons and legal entities have separate settings.
                 if (docPackName == "dkpo" || docPackName == "dkpo_pts")
                 {
-                    if (clientLegalStatus == ClientLegalStatusTypes.PhysicalPerson)
+                    if (clientLegalStatus == ClientLegalStatusTypes.Person)
                     {
                         dayNumberPeny = Config.DKP.DKP_DayNumberPeny;
                     }
@@ -784,7 +784,7 @@ namespace RennoLio
 
                 if (docPackName == "dkpo" || docPackName == "dkpo_pts")
                 {
-                    if (clientLegalStatus == ClientLegalStatusTypes.PhysicalPerson)
+                    if (clientLegalStatus == ClientLegalStatusTypes.Person)
                     {
                         dayNumberPeny_second = Config.DKP.DKP_DayNumberPeny_Second;
                     }
@@ -812,7 +812,7 @@ namespace RennoLio
 
                 if (docPackName == "dkpo" || docPackName == "dkpo_pts")
                 {
-                    if (clientLegalStatus == ClientLegalStatusTypes.PhysicalPerson)
+                    if (clientLegalStatus == ClientLegalStatusTypes.Person)
                     {
                         daylyPercent_str = Config.DKP.DKP_DaylyPenyPercent;
                     }
@@ -840,7 +840,7 @@ namespace RennoLio
 
                 if (docPackName == "dkpo" || docPackName == "dkpo_pts")
                 {
-                    if (clientLegalStatus == ClientLegalStatusTypes.PhysicalPerson)
+                    if (clientLegalStatus == ClientLegalStatusTypes.Person)
                     {
                         daylyPercentSecond_str = Config.DKP.DKP_DaylyPenyPercent_Second;
                     }

@@ -33,7 +33,7 @@ namespace RennoLio
 			{
 				decimal result = 0m;
 				
-				if (Family == DogovorFamily.PawnLoans)
+				if (Family == DogovorFamily.Loan)
 				{
 					result = _paymentGraph.BaseSummBalance;
 				}

@@ -31,11 +31,11 @@ namespace RennoLio
                 DateTime? factPaymentDate = new DateTime?();
                 if (operationTime.HasValue)
                     factPaymentDate = new DateTime?(operationTime.Value.Date);
-                // With no company the activity type defaults to GoszZakupki. It selects the
+                // With no company the activity type defaults to Unspecified. It selects the
                 // per-activity config switches used below, such as day recalculation for total
                 // close and overdue interest.
-                ActivitiesTypes activitiesTypes = this.Company?.ActivitiType ?? ActivitiesTypes.GoszZakupki;
-                if (this.Family == DogovorFamily.Renting && Config.PlainLeasingSetRentCompanyDinamicalyForPaymentGraph == "1")
+                ActivitiesTypes activitiesTypes = this.Company?.ActivitiType ?? ActivitiesTypes.Unspecified;
+                if (this.Family == DogovorFamily.PlainLeasing && Config.PlainLeasingSetRentCompanyDinamicalyForPaymentGraph == "1")
                     activitiesTypes = ActivitiesTypes.Rent;
                 graph.GraphSettings.AviableOverSaldoForSymmtricGraph = Config.PaymentGraph.PaymentGraph_AviableOverSaldoForSymmtricGraph == "1";
                 List<KassaPaymentInfo> payments = new List<KassaPaymentInfo>();

@@ -77,7 +77,7 @@ namespace RennoLio
                 // yet committed by that transaction.
                 TransactionHelper.InTransaction(t => client = new ClientItemsFactory().GetById(ClientId, null), transaction);
 
-                if (client.LegalClientType == ClientLegalStatusTypes.Physical || client.LegalClientType == ClientLegalStatusTypes.LegalRU || client.LegalClientType == ClientLegalStatusTypes.LegalNotCIS)
+                if (client.LegalClientType == ClientLegalStatusTypes.Person || client.LegalClientType == ClientLegalStatusTypes.Legal || client.LegalClientType == ClientLegalStatusTypes.Company)
                 {
                     // The graph is built from non-payment operations up to accountDate. The export
                     // cannot continue without it, so a null graph throws rather than producing a

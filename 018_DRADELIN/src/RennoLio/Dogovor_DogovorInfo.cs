@@ -230,41 +230,41 @@ namespace RennoLio
             #region ОСНОВНЫЕ СВОЙСТВА
 
             /// <summary>
-            /// Unknown codes, including null, map to DogovorFamily.Unknown.
+            /// Unknown codes, including null, map to DogovorFamily.None.
             /// </summary>
             public override DogovorFamily Family
             {
                 get
                 {
-                    DogovorFamily aResult = DogovorFamily.Unknown;
+                    DogovorFamily aResult = DogovorFamily.None;
                     switch (FamilyCode)
                     {
                         case "plainLeasing":
-                            aResult = DogovorFamily.Leasing;
+                            aResult = DogovorFamily.PlainLeasing;
                             break;
 
                         case "zalog":
-                            aResult = DogovorFamily.Zaim;
+                            aResult = DogovorFamily.Loan;
                             break;
 
                         case "komissia":
-                            aResult = DogovorFamily.Komisiya;
+                            aResult = DogovorFamily.Commission;
                             break;
 
                         case "buyauto":
-                            aResult = DogovorFamily.BuyAuto;
+                            aResult = DogovorFamily.Purchase;
                             break;
 
                         case "prokat":
-                            aResult = DogovorFamily.Prokat;
+                            aResult = DogovorFamily.Lease;
                             break;
 
                         case "sale":
-                            aResult = DogovorFamily.Prodaja;
+                            aResult = DogovorFamily.Sale;
                             break;
 
                         case "inst":
-                            aResult = DogovorFamily.Consignment;
+                            aResult = DogovorFamily.Installment;
                             break;
                     }
 

@@ -167,7 +167,7 @@ namespace RennoLio
 
             switch (di.Family)
             {
-                case DogovorFamily.Zaim:
+                case DogovorFamily.Loan:
                 case DogovorFamily.TarifContract:
                 case DogovorFamily.ServicesContract:
                     // When the client is null the name falls back to "неизвестно". A banned client
@@ -399,7 +399,7 @@ namespace RennoLio
                         }
                     }
                     break;
-                case DogovorFamily.Komissia:
+                case DogovorFamily.Commission:
                     // The Komissia branch reads di.Client and not the client parameter, so here
                     // the parameter plays no part, and a null Client is not caught.
                     result.Add(new UIInfoData("client", "Комитент", di.Client.DisplayShortName));
@@ -459,7 +459,7 @@ namespace RennoLio
             int komissiaDayCount = 0;
             switch (di.Family)
             {
-                case DogovorFamily.Zaim:
+                case DogovorFamily.Loan:
                 case DogovorFamily.TarifContract:
                 case DogovorFamily.ServicesContract:
                     // The days text is filled in only for open, continued or overdue contracts,
@@ -511,7 +511,7 @@ namespace RennoLio
                         }
                     }
                     break;
-                case DogovorFamily.Komissia:
+                case DogovorFamily.Commission:
                     // If the setting is not a whole number, TryParse leaves komissiaDayCount at 0,
                     // so any positive day count turns red.
                     int.TryParse(Config.KomissiaDefaultDaysCount, out komissiaDayCount);
@@ -685,7 +685,7 @@ namespace RennoLio
                             result.Add(di.FactClosedDate.ToString("dd.MM.yyyy"));
                             // Only Zaim contracts show a tariff title. The other families fill the
                             // cell with "---" so the column stays in place.
-                            result.Add(di.Family == DogovorFamily.Zaim ? di.TarifTitleSt : "---");
+                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitleSt : "---");
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             result.Add(FormatText(di.CollateralField2 ?? "", format));
                             result.Add(di.StateString);
@@ -697,13 +697,13 @@ namespace RennoLio
                         case DeviceType.Phone_H:
                             result.Add(GetObjectLink(di, format));
                             result.Add(di.FactClosedDate.ToString("dd.MM.yyyy"));
-                            result.Add(di.Family == DogovorFamily.Zaim ? di.TarifTitleSt : "---");
+                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitleSt : "---");
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             break;
                         case DeviceType.Board_V:
                             result.Add(GetObjectLink(di, format));
                             result.Add(di.FactClosedDate.ToString("dd.MM.yyyy"));
-                            result.Add(di.Family == DogovorFamily.Zaim ? di.TarifTitleSt : "---");
+                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitleSt : "---");
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             result.Add(di.StateString);
                             break;
@@ -711,7 +711,7 @@ namespace RennoLio
                             result.Add(GetObjectLink(di, format));
                             result.Add(di.CreationDate.ToString("dd.MM.yyyy"));
                             result.Add(di.FactClosedDate.ToString("dd.MM.yyyy"));
-                            result.Add(di.Family == DogovorFamily.Zaim ? di.TarifTitleSt : "---");
+                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitleSt : "---");
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             result.Add(di.StateString);
                             break;
