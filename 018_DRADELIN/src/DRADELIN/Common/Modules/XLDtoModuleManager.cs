@@ -331,7 +331,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "История портфеля";
             module.Id = "ContractHistoryModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.ContractHistory;
+            module.BaseObjectType = BaseObjectTypes.ContractHistoryItem;
             moduleMetaData = GetModuleMetaData("ContractHistoryModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;

@@ -1,5 +1,6 @@
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Users.Dto;
+using DRADELIN.Common.Contracts.ContractsHistory;
 
 namespace DRADELIN.Common.Modules.ContractHistory
 {

@@ -17,6 +17,7 @@ using DRADELIN.Base.TableViewSettings;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
+using DRADELIN.Common.Contracts.ContractsHistory;
 using DRADELIN.Common.Modules.Contracts;
 
 namespace DRADELIN.Common.Modules.ContractHistory

@@ -1,6 +1,7 @@
 using DRADELIN.Base.Modules.DtoFactory;
 using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Users.Dto;
+using DRADELIN.Common.Contracts.ContractsHistory;
 
 namespace DRADELIN.Common.Modules.ContractHistory
 {
