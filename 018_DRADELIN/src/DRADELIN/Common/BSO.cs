@@ -251,7 +251,7 @@ namespace DRADELIN.Common
             if(!string.IsNullOrEmpty(number))
             {
                 // Substring match. The pattern carries explicit % wildcards.
-                query.Condition(DbItemField.Title, SearchSign.Contains, "%" + number + "%");
+                query.Condition(DbItemField.Title, SearchSign.LIKE, "%" + number + "%");
             }
             query.OrderBy(DbItemField.ID, SortModes.ASC);
             Dictionary<long, Item> items = query.QueryItems(_baseGroup.ID);

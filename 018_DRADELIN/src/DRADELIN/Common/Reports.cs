@@ -80,7 +80,7 @@ namespace DRADELIN.Common
                             // Ids gathered by SQL are reloaded as full items ordered by creation
                             // date. DogovorItems therefore follows the same ascending order as the
                             // query.
-                            var dogovors = new Tortalor.Aquilon2.Core.Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, 16).Condition(Tortalor.Aquilon2.Core.DbItemField.ID, Tortalor.Aquilon2.Core.SearchSign.Includes, dogIds.ToArray()).OrderBy(Tortalor.Aquilon2.Core.DbItemField.CreationDate).QueryItems().Values;
+                            var dogovors = new Tortalor.Aquilon2.Core.Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, 16).Condition(Tortalor.Aquilon2.Core.DbItemField.ID, Tortalor.Aquilon2.Core.SearchSign.In, dogIds.ToArray()).OrderBy(Tortalor.Aquilon2.Core.DbItemField.CreationDate).QueryItems().Values;
 
                             foreach (var di in dogovors)
                             {
@@ -823,8 +823,8 @@ namespace DRADELIN.Common
                 dt1 = DateTime.Now;
 
                 Tortalor.Aquilon2.Core.Query q = new Tortalor.Aquilon2.Core.Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, 16);
-                q.Condition(48L, Tortalor.Aquilon2.Core.SearchSign.Includes, new List<long>() { (int)DRADELIN.Base.Dogovors.DogovorState.SalePreparing, (int)DRADELIN.Base.Dogovors.DogovorState.Saled });
-                q.Condition(78L, Tortalor.Aquilon2.Core.SearchSign.LessOrEquals, EndDate);
+                q.Condition(48L, Tortalor.Aquilon2.Core.SearchSign.In, new List<long>() { (int)DRADELIN.Base.Dogovors.DogovorState.SalePreparing, (int)DRADELIN.Base.Dogovors.DogovorState.Saled });
+                q.Condition(78L, Tortalor.Aquilon2.Core.SearchSign.LowerOrEqual, EndDate);
                 if (FilialId > 0)
                 {
                     q.Condition(52L, FilialId);

@@ -118,12 +118,12 @@ namespace DRADELIN.Common
             // date part.
             DateTime accountDate = DateTime.Now;
             Query q = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, 16);
-            q.Condition(48L, SearchSign._IN, new List<long> { 8, 11, 18, 10 });
+            q.Condition(48L, SearchSign.In, new List<long> { 8, 11, 18, 10 });
             // Only contracts whose HistoryGetDate is on or before today are picked. Each one saved
             // in the transaction below gets HistoryGetDate set to now, so the filter
             // (HistoryGetDate <= today) still matches it on every later half-hour run this evening
             // unless that field is compared as a date elsewhere.
-            q.Condition("HistoryGetDate", SearchSign.LESS_OR_EQ, accountDate.Date);
+            q.Condition("HistoryGetDate", SearchSign.LowerOrEqual, accountDate.Date);
             q.OrderBy(DbItemField.CreationDate, SortModes.Asc);
 
             var contractsFactory = new ContractItemsFactory();
@@ -240,7 +240,7 @@ namespace DRADELIN.Common
         {
             UserLogManager.Instance.AddMessageLog(
               methodName,
-              UserActionType.Launch,
+              UserActionType.Start,
               String.Empty,
               String.Empty,
               String.Empty,
@@ -260,7 +260,7 @@ namespace DRADELIN.Common
             {
                 UserLogManager.Instance.AddMessageLog(
                   methodName,
-                  UserActionType.Success,
+                  UserActionType.Stop,
                   String.Empty,
                   String.Empty,
                   String.Empty,

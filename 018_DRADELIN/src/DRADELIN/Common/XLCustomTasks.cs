@@ -127,20 +127,20 @@ namespace DRADELIN.Common
 			Exception exception = null;
 			ExceptionsEater.TryCallDefault(() =>
 			{
-				var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, (long)A2ItemTypes.Request);
+				var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Request);
 				query.Condition("NeedCheckState", true);
 
-				var requestsItems = new RequestItemsFactory().GetByFilter(query) as IEnumerable<Request>;
+				var requestsItems = new RequestItemsFactory().GetByFilter(query, null) as IEnumerable<Request>;
 				var reqCount = requestsItems.Count();
 
 				if (reqCount > 0)
 				{
 					var processor = new RequestCheckProcessor();
 
-					UserLogManager.Instance.AddMessageLog("XLCustomTasks:CheckRequests", UserActionType.Debug, $"выбрано заявок: {reqCount}");
+					UserLogManager.Instance.AddMessageLog("XLCustomTasks:CheckRequests", UserActionType.Action, $"выбрано заявок: {reqCount}");
 
 					// Big data is loaded in one batch and looked up by id for each request.
-					var bigDatas = new RequestBigDataFactory().GetByIds(requestsItems.Select(x => x.BigDataId).ToList())?.ToDictionary(x => x.Id);
+					var bigDatas = new RequestBigDataFactory().GetByIds(requestsItems.Select(x => x.BigDataId).ToList(), null)?.ToDictionary(x => x.Id);
 
 					foreach (var requestsItem in requestsItems)
 					{
@@ -251,15 +251,15 @@ namespace DRADELIN.Common
 					// A configured day count of 0 or less falls back to 1.
 					if (daysCount <= 0) daysCount = 1;
 
-					var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, (long)A2ItemTypes.Contract)
-						.Condition(DogovorStateFieldId, SearchSign.CC_LT, (long)DogovorState.Archive)
-						.Condition(DogovorStateFieldId, SearchSign.NotEqual, (long)DogovorState.Archive2)
-						.Condition(DogovorStateFieldId, SearchSign.NotEqual, (long)DogovorState.Rejection);
+					var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract)
+						.Condition(DogovorStateFieldId, SearchSign.Lower, (long)DogovorState.Opened)
+						.Condition(DogovorStateFieldId, SearchSign.NotEqual, (long)DogovorState.ArchivedDogovor)
+						.Condition(DogovorStateFieldId, SearchSign.NotEqual, (long)DogovorState.Rejected);
 					// Only contracts whose last state change is older than daysCount days before
 					// today's date are picked.
-					query = query.Condition((DbItemField)DataFieldNames.StateDate, SearchSign.CC_LT, DateTime.Now.Date.AddDays(-1 * daysCount));
+					query = query.Condition(ContractItemsFactory.UpdateContractStateDateField, SearchSign.Lower, DateTime.Now.Date.AddDays(-1 * daysCount));
 
-					var items = new XLContractItemsFactory().GetIdsByFilter(query);
+					var items = new XLContractItemsFactory().GetIdsByFilter(query, out _);
 
 					foreach (var contractId in items)
 					{
@@ -301,11 +301,11 @@ namespace DRADELIN.Common
 					// value stay where they are. Contracts with no collateral are never moved.
 					var onlyWithVin = Config.AutomaticMoveToRejectedOnlyWithVINFromArchive == "1" ? true : false;
 
-					var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, (long)A2ItemTypes.Contract)
-						.Condition(DogovorStateFieldId, SearchSign.CC_LT, (long)DogovorState.Archive)
-						.Condition(DogovorStateFieldId, SearchSign.NotEqual, (long)DogovorState.Archive2)
-						.Condition(DogovorStateFieldId, SearchSign.NotEqual, (long)DogovorState.Rejection)
-						.Condition((DbItemField)DataFieldNames.StateDate, SearchSign.CC_LT, DateTime.Now.Date.AddDays(-1 * daysCount));
+					var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract)
+						.Condition(DogovorStateFieldId, SearchSign.Lower, (long)DogovorState.Opened)
+						.Condition(DogovorStateFieldId, SearchSign.NotEqual, (long)DogovorState.ArchivedDogovor)
+						.Condition(DogovorStateFieldId, SearchSign.NotEqual, (long)DogovorState.Rejected)
+						.Condition(ContractItemsFactory.UpdateContractStateDateField, SearchSign.Lower, DateTime.Now.Date.AddDays(-1 * daysCount));
 
 					var items = query.QueryItems();
 					string logText = "";
@@ -330,7 +330,7 @@ namespace DRADELIN.Common
 								}
 								if (b)
 								{
-									contract.State = DogovorState.Rejection;
+									contract.State = DogovorState.Rejected;
 
 									if (!contract.Update(t))
 										throw new Exception("Ошибка обновления статуса договора");
@@ -359,12 +359,12 @@ namespace DRADELIN.Common
 			{
 				if (Config.AutomaticMoveToSalon == "1")
 				{
-					var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, (long)A2ItemTypes.Contract);
+					var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract);
 					query = query.And(
 						new Query()
-							.Or().Condition(DogovorStateFieldId, (long)DogovorState.Archive)
-							.Or().Condition(DogovorStateFieldId, (long)DogovorState.Salon)
-							.Condition(DogovorStateFieldId, (long)DogovorState.Torgi)
+							.Or().Condition(DogovorStateFieldId, (long)DogovorState.Opened)
+							.Or().Condition(DogovorStateFieldId, (long)DogovorState.Extended)
+							.Condition(DogovorStateFieldId, (long)DogovorState.ExtendedOpened)
 					);
 					// Field 102 must be false for a contract to be moved.
 					query = query.Condition(102L, false);
@@ -389,7 +389,7 @@ namespace DRADELIN.Common
 								{
 									TransactionHelper.InTransaction((t =>
 									{
-										DRADELIN.Common.Contracts.Processor.MoveToRealisation.Execute(-1, "system", contract.ItemID, DateTime.Now, DogovorState.Realization, t);
+										DRADELIN.Common.Contracts.Processor.MoveToRealisation.Execute(-1, "system", contract.ItemID, DateTime.Now, DogovorState.Realisation, t);
 									}));
 								}, out exception))
 								{
@@ -428,12 +428,12 @@ namespace DRADELIN.Common
 		{
 			var factory = new ContractItemsFactory();
 			var dogovorFilter = factory.CreateNewFilter();
-			dogovorFilter = dogovorFilter.Condition(DogovorStateFieldId, SearchSign.In, new List<long> { (long)DogovorState.Archive, (long)DogovorState.Salon, (long)DogovorState.Torgi });
-			dogovorFilter = dogovorFilter.OrderBy((DbItemField)DataFieldNames.CreatingTime);
+			dogovorFilter = dogovorFilter.Condition(DogovorStateFieldId, SearchSign.In, new List<long> { (long)DogovorState.Opened, (long)DogovorState.Extended, (long)DogovorState.ExtendedOpened });
+			dogovorFilter = dogovorFilter.OrderBy(DbItemField.CreationDate);
 
-			var dogovors = factory.GetByFilter(dogovorFilter)?.ToList();
+			var dogovors = factory.GetByFilter(dogovorFilter, null)?.ToList();
 
-			var bigDatas = new ContractBigDataFactory().GetByIds(dogovors.Select(x => x.BigDataId).ToList())?.ToDictionary(x => x.Id);
+			var bigDatas = new ContractBigDataFactory().GetByIds(dogovors.Select(x => x.BigDataId).ToList(), null)?.ToDictionary(x => x.Id);
 
 			foreach (var dogovor in dogovors)
 			{
@@ -510,16 +510,16 @@ namespace DRADELIN.Common
 				var query = factory.CreateNewEmptyFilter();
 				query = query.Condition(DogovorStateFieldId, SearchSign.In, new List<long>
 				{
-					(long)DogovorState.Archive,
-					(long)DogovorState.Salon,
-					(long)DogovorState.Torgi,
-					(long)DogovorState.Realization
+					(long)DogovorState.Opened,
+					(long)DogovorState.Extended,
+					(long)DogovorState.ExtendedOpened,
+					(long)DogovorState.Realisation
 				});
 
 				var result = new List<ContractObservers>();
 				Dictionary<long, ContractObservers> listContractForUpdate = new Dictionary<long, ContractObservers>();
 				Dictionary<long, ContractObservers> listContractForNotification = new Dictionary<long, ContractObservers>();
-				foreach (var contract in factory.GetByFilter(query)?.Select(x => x as DogovorInfo).ToList())
+				foreach (var contract in factory.GetByFilter(query, null)?.Select(x => x as DogovorInfo).ToList())
 				{
 					var mainCollateral = contract.GetMainCollateral(null);
 					if (mainCollateral != null)
@@ -803,15 +803,15 @@ namespace DRADELIN.Common
 				Query getObserversQuery = contractFactory.CreateNewEmptyFilter() as Query;
 				getObserversQuery = getObserversQuery.Condition(DogovorStateFieldId, SearchSign.In, new List<long>
 				{
-					(long)DogovorState.Archive,
-					(long)DogovorState.Salon,
-					(long)DogovorState.Torgi,
-					(long)DogovorState.Realization
+					(long)DogovorState.Opened,
+					(long)DogovorState.Extended,
+					(long)DogovorState.ExtendedOpened,
+					(long)DogovorState.Realisation
 				});
 
 				var allObserversData = new List<ObserverData>();
 
-				foreach (var contract in contractFactory.GetByFilter(getObserversQuery)?.Select(x => x as DogovorInfo).ToList())
+				foreach (var contract in contractFactory.GetByFilter(getObserversQuery, null)?.Select(x => x as DogovorInfo).ToList())
 				{
 					var mainCollateral = contract.GetMainCollateral(null);
 
@@ -1016,15 +1016,15 @@ namespace DRADELIN.Common
 
 			ExceptionsEater.TryCallDefault(() =>
 			{
-				UserLogManager.Instance.AddMessageLog("XLCustomTasks:CreateAutoPaymentFromClientAccount", UserActionType.TaskStart);
+				UserLogManager.Instance.AddMessageLog("XLCustomTasks:CreateAutoPaymentFromClientAccount", UserActionType.Start);
 				
 				var factory = new ClientItemsFactory();
 
 				var filter = factory.CreateNewFilter();
 				// Only clients with a positive balance who have not been checked today. The date
 				// stamp below makes the loop run at most once per day for each client.
-				filter.Condition("ClientAccountBalanceSumSt", SearchSign.Great, 0);
-				filter.Condition("CheckClientAccountDate", SearchSign.CC_LT, DateTime.Now.Date);
+				filter.Condition("ClientAccountBalanceSumSt", SearchSign.Greater, 0);
+				filter.Condition("CheckClientAccountDate", SearchSign.Lower, DateTime.Now.Date);
 				
 				var allCount = 0;
 				var processCount = 0;
@@ -1130,7 +1130,7 @@ namespace DRADELIN.Common
 				}
 
 				// The parts of this message are joined without a separator between the first two.
-				UserLogManager.Instance.AddMessageLog("XLCustomTasks:CreateAutoPaymentFromClientAccount", UserActionType.TaskComplite, $"всего: {allCount}" + $"обработано: {processCount}" + $", успешно: {successCount}");
+				UserLogManager.Instance.AddMessageLog("XLCustomTasks:CreateAutoPaymentFromClientAccount", UserActionType.Stop, $"всего: {allCount}" + $"обработано: {processCount}" + $", успешно: {successCount}");
 				
 			}, out exception);
 
@@ -1147,15 +1147,15 @@ namespace DRADELIN.Common
 				var contractFactory = new XLContractItemsFactory() as XLContractItemsFactory;
 				var contractsFilter = contractFactory.CreateNewEmptyFilter();
 				contractsFilter = contractsFilter.Or();
-				contractsFilter = contractsFilter.Condition(DogovorStateFieldId, (long)DogovorState.Archive);
-				contractsFilter = contractsFilter.Condition(DogovorStateFieldId, (long)DogovorState.Salon);
-				contractsFilter = contractsFilter.Condition(DogovorStateFieldId, (long)DogovorState.Torgi);
-				contractsFilter = contractsFilter.Condition(DogovorStateFieldId, (long)DogovorState.Realization);
+				contractsFilter = contractsFilter.Condition(DogovorStateFieldId, (long)DogovorState.Opened);
+				contractsFilter = contractsFilter.Condition(DogovorStateFieldId, (long)DogovorState.Extended);
+				contractsFilter = contractsFilter.Condition(DogovorStateFieldId, (long)DogovorState.ExtendedOpened);
+				contractsFilter = contractsFilter.Condition(DogovorStateFieldId, (long)DogovorState.Realisation);
 
 				var query = contractFactory.CreateNewFilter();
-				query = query.Condition("UpdateContractStateDate", SearchSign.CC_LT, DateTime.Now.Date);
+				query = query.Condition("UpdateContractStateDate", SearchSign.Lower, DateTime.Now.Date);
 				query = query.And(contractsFilter);
-				query = query.OrderBy((DbItemField)DataFieldNames.CreatingTime);
+				query = query.OrderBy(DbItemField.CreationDate);
 
 				string sql;
 				var contractsIds = contractFactory.GetIdsByFilter(query, out sql).ToList();
@@ -1164,7 +1164,7 @@ namespace DRADELIN.Common
 				{
 					var contractIndex = 0;
 
-					UserLogManager.Instance.AddMessageLog("XLCustomTasks:ProcessContracts", UserActionType.TaskStart, contractsIds.Count.ToString());
+					UserLogManager.Instance.AddMessageLog("XLCustomTasks:ProcessContracts", UserActionType.Start, contractsIds.Count.ToString());
 
 					//используется для обработки общего графика
 
@@ -1426,7 +1426,7 @@ namespace DRADELIN.Common
 						}
 					}
 
-					UserLogManager.Instance.AddMessageLog("XLCustomTasks:ProcessContracts", UserActionType.TaskComplite, contractIndex.ToString());
+					UserLogManager.Instance.AddMessageLog("XLCustomTasks:ProcessContracts", UserActionType.Stop, contractIndex.ToString());
 				}
 
 			}, out exception);

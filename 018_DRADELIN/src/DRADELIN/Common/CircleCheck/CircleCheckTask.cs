@@ -46,8 +46,8 @@ namespace DRADELIN.Common.CircleCheck
             get 
             {
                 // The configured days use DayOfWeek numbering, where Sunday is 0, in UTC.
-                bool weekDayEquals = Config.Modules.CircleCheckConfig.Days.Contains((int)DateTime.UtcNow.DayOfWeek);
-                return base.CanRun && Config.Modules.CircleCheckConfig.Enabled && weekDayEquals;
+                bool weekDayEquals = RennoLio.Config.Modules.CircleCheckConfig.Days.Contains((int)DateTime.UtcNow.DayOfWeek);
+                return base.CanRun && RennoLio.Config.Modules.CircleCheckConfig.Enabled && weekDayEquals;
             }
         }
 
@@ -80,7 +80,7 @@ namespace DRADELIN.Common.CircleCheck
         {
             try
             {
-                UserLogManager.Instance?.AddMessageLog("CircleCheckTask:Run", UserActionType.Task);
+                UserLogManager.Instance?.AddMessageLog("CircleCheckTask:Run", UserActionType.Start);
                 Laucnhed = true;
                 // The launch time is set before the work starts, so a run that fails still waits
                 // an hour before the next one.
@@ -90,7 +90,7 @@ namespace DRADELIN.Common.CircleCheck
                     this.ProcessCheck();
                 }, ct);
 
-                UserLogManager.Instance?.AddMessageLog("CircleCheckTask:Run", UserActionType.TaskFinish);
+                UserLogManager.Instance?.AddMessageLog("CircleCheckTask:Run", UserActionType.Stop);
             }
             catch (Exception ex)
             {
@@ -133,7 +133,7 @@ namespace DRADELIN.Common.CircleCheck
             var parameters = new List<KeyValuePair<string, string>>();
             // The arbitration lookup takes the INN from the vin argument and only considers cases
             // from the given date onward.
-            if (checkType == VinInfoCheckType.KadArbitrService)
+            if (checkType == VinInfoCheckType.Arbitr)
             {
                 parameters.Add(new KeyValuePair<string, string>("inn", vin));
                 parameters.Add(new KeyValuePair<string, string>("DateFrom", contractOpenedDate.ToString(DRADELIN.Base.Config.DefaultDateFormat)));
@@ -147,12 +147,12 @@ namespace DRADELIN.Common.CircleCheck
             bool cacheData = false;
             string parserKey = "";
 
-            if (checkType == VinInfoCheckType.ReestrZalogovService || checkType == VinInfoCheckType.FedResursService || checkType == VinInfoCheckType.KadArbitrService)
+            if (checkType == VinInfoCheckType.ReestrZalogov || checkType == VinInfoCheckType.FedResurs || checkType == VinInfoCheckType.Arbitr)
             {
                 parserKey = "YOUR_REGISTRY_PARSER_KEY";
                 switch (checkType)
                 {
-                    case VinInfoCheckType.ReestrZalogovService:
+                    case VinInfoCheckType.ReestrZalogov:
                         {
                             CheckVin.ReestrZalogovVinResult res = CheckVin.ExecuteByVin(parserKey, parameters, ref error, ref cacheData, ref serviceUnavalable);
                             if (res != null && !res.ServerError)
@@ -165,7 +165,7 @@ namespace DRADELIN.Common.CircleCheck
                             }
                             break;
                         }
-                    case VinInfoCheckType.FedResursService:
+                    case VinInfoCheckType.FedResurs:
                         {
                             var cacheFlag = false;
                             var res = FedResursEncumbrance.Execute(parameters, "", ref error, ref cacheData, ref serviceUnavalable, ref cacheFlag);
@@ -179,7 +179,7 @@ namespace DRADELIN.Common.CircleCheck
                             }
                             break;
                         }
-                    case VinInfoCheckType.KadArbitrService:
+                    case VinInfoCheckType.Arbitr:
                         {
                             KadArbitr.KadArbitrResult res = KadArbitr.Execute(parserKey, parameters, ref error, ref cacheData, ref serviceUnavalable);
                             if (res != null && !res.ServerError)
@@ -200,7 +200,7 @@ namespace DRADELIN.Common.CircleCheck
                 DRADELIN.Parser.Gibdd.CheckVinInfo.GibddVinInfoResult resInner = null;
                 // The config chooses between two GIBDD parsers. Only the non-Gibdd3 path is
                 // governed by the provider quota checks in ProcessCheck and CheckContractsByQuery.
-                if (Config.Modules.CircleCheckConfig.UseGibdd3)
+                if (RennoLio.Config.Modules.CircleCheckConfig.UseGibdd3)
                 {
                     parserKey = "YOUR_GIBDD3_PARSER_KEY";
                     resInner = DRADELIN.Parser.PersonalParser.Gibdd.CheckVinInfo.Execute(parserKey, checkType, parameters, 1, ref error, ref cacheData,
@@ -214,10 +214,10 @@ namespace DRADELIN.Common.CircleCheck
                 }
                 
 
-                if (Config.Modules.CircleCheckConfig.DetailLogOn)
+                if (RennoLio.Config.Modules.CircleCheckConfig.DetailLogOn)
                 {
                     UserLogManager.Instance.AddMessageLog("CircleCheckTask:QueryLog:" + originalOKFlag + ":" + serviceUnavalable + ":" + queueFull,
-                                                          UserActionType.Update, checkType + ":" + vin + ":" + error, originalResponse);
+                                                          UserActionType.Change, checkType + ":" + vin + ":" + error, originalResponse);
                 }
 
                 if (resInner != null && !resInner.ServerError)
@@ -231,16 +231,16 @@ namespace DRADELIN.Common.CircleCheck
                     // result came from.
                     switch (checkType)
                     {
-                        case VinInfoCheckType.CommonInfo:
+                        case VinInfoCheckType.AutoHistory:
                             result.FunctionName = "vin.gibdd.ru";
                             break;
-                        case VinInfoCheckType.DtpInfo:
+                        case VinInfoCheckType.Dtp:
                             result.FunctionName = "vin_dtp.gibdd.ru";
                             break;
-                        case VinInfoCheckType.RestrictInfo:
+                        case VinInfoCheckType.Restrict:
                             result.FunctionName = "vin_restrict.gibdd.ru";
                             break;
-                        case VinInfoCheckType.WantedInfo:
+                        case VinInfoCheckType.Wanted:
                             result.FunctionName = "vin_wanted.gibdd.ru";
                             break;
                     }
@@ -527,7 +527,7 @@ namespace DRADELIN.Common.CircleCheck
                         }
 
                         //берем ограниченый период
-                        creationDate = creationDate.Date.AddDays(Config.Modules.CircleCheckConfig.ShitCreationDays);
+                        creationDate = creationDate.Date.AddDays(RennoLio.Config.Modules.CircleCheckConfig.ShitCreationDays);
 
                         List<OverRowData> secondLoanDataReestr = new List<OverRowData>();
 
@@ -551,7 +551,7 @@ namespace DRADELIN.Common.CircleCheck
                                     bool success = false;
                                     bool serviceUnavalableInner = false;
 
-                                    ownersResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.CommonInfo, vin,
+                                    ownersResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.AutoHistory, vin,
                                                                                out serviceUnavalableInner, out ownerResponse, out ownerError, out success, out _, logMessages);
 
                                     // A null result is treated as the service being unavailable,
@@ -574,7 +574,7 @@ namespace DRADELIN.Common.CircleCheck
                                         // flag for this check.
                                         Thread.Sleep(2000);
 
-                                        ownersResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.CommonInfo, vin,
+                                        ownersResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.AutoHistory, vin,
                                                                          out serviceUnavalableInner, out ownerResponse, out ownerError, out success, out _, logMessages);
 
                                         if (success)
@@ -602,7 +602,7 @@ namespace DRADELIN.Common.CircleCheck
                                     bool success = false;
                                     bool serviceUnavalableInner = false;
 
-                                    dtpResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.DtpInfo, vin,
+                                    dtpResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.Dtp, vin,
                                                                                out serviceUnavalableInner, out dtpResponse, out dtpError, out success, out _, logMessages);
 
                                     if (dtpResult == null)
@@ -620,7 +620,7 @@ namespace DRADELIN.Common.CircleCheck
                                     {
                                         Thread.Sleep(2000);
 
-                                        dtpResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.DtpInfo, vin,
+                                        dtpResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.Dtp, vin,
                                                                          out serviceUnavalableInner, out dtpResponse, out dtpError, out success, out _, logMessages);
 
                                         if (success)
@@ -646,7 +646,7 @@ namespace DRADELIN.Common.CircleCheck
                                     bool success = false;
                                     bool serviceUnavalableInner = false;
 
-                                    restrictResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.RestrictInfo, vin,
+                                    restrictResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.Restrict, vin,
                                                                                out serviceUnavalableInner, out restrictResponse, out restrictError, out success, out _, logMessages);
 
                                     if (restrictResult == null)
@@ -664,7 +664,7 @@ namespace DRADELIN.Common.CircleCheck
                                     {
                                         Thread.Sleep(2000);
 
-                                        restrictResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.RestrictInfo, vin,
+                                        restrictResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.Restrict, vin,
                                                                          out serviceUnavalableInner, out restrictResponse, out restrictError, out success, out _, logMessages);
 
                                         if (success)
@@ -690,7 +690,7 @@ namespace DRADELIN.Common.CircleCheck
                                     bool success = false;
                                     bool serviceUnavalableInner = false;
 
-                                    wantedResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.WantedInfo, vin,
+                                    wantedResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.Wanted, vin,
                                                                                out serviceUnavalableInner, out wantedResponse, out wantedError, out success, out _, logMessages);
 
                                     if (wantedResult == null)
@@ -708,7 +708,7 @@ namespace DRADELIN.Common.CircleCheck
                                     {
                                         Thread.Sleep(2000);
 
-                                        wantedResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.WantedInfo, vin,
+                                        wantedResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.Wanted, vin,
                                                                          out serviceUnavalableInner, out wantedResponse, out wantedError, out success, out _, logMessages);
 
                                         if (success)
@@ -730,7 +730,7 @@ namespace DRADELIN.Common.CircleCheck
                             // Arbitration cases are queried only when enabled in the config, when
                             // the contract is overdue, and when the client has an INN. The INN is
                             // then sent in place of the VIN.
-                            if (Config.CircleCheck_CheckArbitr == "1" && contract.OverdueDaysCount > 0)
+                            if (RennoLio.Config.CircleCheck_CheckArbitr == "1" && contract.OverdueDaysCount > 0)
                             {
                                 if (!correctionErrors || (correctionErrors && errors.ArbitrError == true))
                                 {
@@ -743,7 +743,7 @@ namespace DRADELIN.Common.CircleCheck
                                             bool success = false;
                                             bool serviceUnavalableInner = false;
 
-                                            arbitrResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.KadArbitrService, clientInn,
+                                            arbitrResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.Arbitr, clientInn,
                                                                                        out serviceUnavalableInner, out arbitrResponse, out arbitrError, out success, out _, logMessages);
 
                                             if (arbitrResult == null)
@@ -761,7 +761,7 @@ namespace DRADELIN.Common.CircleCheck
                                             {
                                                 Thread.Sleep(2000);
 
-                                                arbitrResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.KadArbitrService, clientInn,
+                                                arbitrResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.Arbitr, clientInn,
                                                                                  out serviceUnavalableInner, out arbitrResponse, out arbitrError, out success, out _, logMessages);
 
                                                 if (success)
@@ -922,7 +922,7 @@ namespace DRADELIN.Common.CircleCheck
 
                             // The pledge registry is checked for open contracts only when this
                             // config flag is on.
-                            if (Config.CheckClosedContractsNeedCheckOpened == "1")
+                            if (RennoLio.Config.CheckClosedContractsNeedCheckOpened == "1")
                             {
                                 CheckFedAndReestrZalogov(contract, vin, correctionErrors, errors, ref innerCountSuccess, ref countErrors, logMessages, results, info,
                                                          secondLoanDataReestr, secondLoanDataFed, out reestrZalogovFound, out fedResursFound);
@@ -947,7 +947,7 @@ namespace DRADELIN.Common.CircleCheck
                                     bool success = false;
                                     bool serviceUnavalableInner = false;
 
-                                    arbitrResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.KadArbitrService, clientInn,
+                                    arbitrResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.Arbitr, clientInn,
                                                                                 out serviceUnavalableInner, out arbitrResponse, out arbitrError, out success, out _, logMessages);
 
                                     // In this branch, only the provider's unavailable flag
@@ -962,7 +962,7 @@ namespace DRADELIN.Common.CircleCheck
                                     {
                                         Thread.Sleep(2000);
 
-                                        arbitrResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.KadArbitrService, clientInn,
+                                        arbitrResult = GetResult(contract.StringNumber, contract.ID, creationDate.Date, VinInfoCheckType.Arbitr, clientInn,
                                                                             out serviceUnavalableInner, out arbitrResponse, out arbitrError, out success, out _, logMessages);
 
                                         if (success)
@@ -993,7 +993,7 @@ namespace DRADELIN.Common.CircleCheck
                         {
                             //проверка второго открытого залога в закрытом/списанном договоре
                             //потенциальная проблема, результат может записаться после фиксации собственника и мы будем показывать лишний залог, решается ручной коррекцией.
-                            if (Config.CheckClosedContractsOnlyClosed == "1")
+                            if (RennoLio.Config.CheckClosedContractsOnlyClosed == "1")
                             {
                                 //проверка наличия второго залога
                                 var sql = "select count(id) from items_16 where id <> " + contract.ID + " and property_1_48 = 8 and property_1_7 = '" + vin.Replace("'", "''") + "'";
@@ -1020,7 +1020,7 @@ namespace DRADELIN.Common.CircleCheck
                                 //создается проверка
                                 var commonCheckFactory = new CommonCheckItemsFactory();
                                 var commonCheckItem = commonCheckFactory.Create();
-                                commonCheckItem.TotalReportCheckType = CheckTypes.ClickFine;
+                                commonCheckItem.TotalReportCheckType = CheckTypes.AutoExpress;
 
                                 commonCheckItem.TotalReportFieldsData = results;
 
@@ -1166,7 +1166,7 @@ namespace DRADELIN.Common.CircleCheck
 
                                 string logMessage = "prev:" + Environment.NewLine + prevVal + Environment.NewLine + "current:" + Environment.NewLine + currVal;
 
-                                UserLogManager.Instance.AddMessageLog("CircleCheck result log", UserActionType.Update, updatedContract.StringNumber + " (" + updatedContract.ID + ")", logMessage);
+                                UserLogManager.Instance.AddMessageLog("CircleCheck result log", UserActionType.Change, updatedContract.StringNumber + " (" + updatedContract.ID + ")", logMessage);
 
                                 updatedContract.SetCircleCheckInfo(info);
 
@@ -1182,14 +1182,14 @@ namespace DRADELIN.Common.CircleCheck
                                 innerIsUpdate = true;
 
                                 //отправка сообщения в телеграм
-                                if (Config.SendInfoCircleCheckToTelegram == "1")
+                                if (RennoLio.Config.SendInfoCircleCheckToTelegram == "1")
                                 {
                                     // The telegram message is sent only when
                                     // CircleCheckChangedDate moved during this save. Sending
                                     // failures are logged and never abort the transaction.
                                     if (curentLast.Date != updatedContract.CircleCheckChangedDate.Date)
                                     {
-                                        var tService = new TelegramService(Config.SendInfoCircleCheckToTelegram_BotName, Config.SendInfoCircleCheckToTelegram_BotKey, Config.SendInfoCircleCheckToTelegram_ChatId);
+                                        var tService = new TelegramService(RennoLio.Config.SendInfoCircleCheckToTelegram_BotName, RennoLio.Config.SendInfoCircleCheckToTelegram_BotKey, RennoLio.Config.SendInfoCircleCheckToTelegram_ChatId);
                                         if (tService.IsSettingsValid)
                                         {
                                             Exception error = null;
@@ -1288,9 +1288,9 @@ namespace DRADELIN.Common.CircleCheck
             
             ExceptionsEater.TryCallDefault(() =>
             {
-                if (Config.Modules.CircleCheckConfig.EnableDetailLog && !string.IsNullOrEmpty(Config.Modules.CircleCheckConfig.LogFolderPath) && logMessages != null && logMessages.Count > 0)
+                if (RennoLio.Config.Modules.CircleCheckConfig.EnableDetailLog && !string.IsNullOrEmpty(RennoLio.Config.Modules.CircleCheckConfig.LogFolderPath) && logMessages != null && logMessages.Count > 0)
                 {
-                    string folderPath = Config.Modules.CircleCheckConfig.LogFolderPath;
+                    string folderPath = RennoLio.Config.Modules.CircleCheckConfig.LogFolderPath;
                     string filePath = "\\circleCheck_" + DateTime.Now.Date.ToString("yyyy-dd-MM") + ".txt";
 
                     // The daily log file is opened in append mode with the 1251 encoding, and each
@@ -1326,7 +1326,7 @@ namespace DRADELIN.Common.CircleCheck
 
                         var item = new RecordingActionItem
                         {
-                            ActionType = ActionTypes.Unknown,
+                            ActionType = ActionTypes.None,
                             ChecksSubActionType = logGroup.Key,
                             TotalCount = okData.Count + errors.Count,
                             SuccessCount = okData.Count,
@@ -1383,7 +1383,7 @@ namespace DRADELIN.Common.CircleCheck
         {
             // The configured comma-separated keywords are normalised the same way as the row text:
             // trimmed, lowercased and with spaces removed. Empty items are dropped.
-            return Config.CheckClosedContractsExcludedKeywords.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim().ToLower().Replace(" ", "")).Where(x => string.IsNullOrEmpty(x) == false);
+            return RennoLio.Config.CheckClosedContractsExcludedKeywords.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(x => x.Trim().ToLower().Replace(" ", "")).Where(x => string.IsNullOrEmpty(x) == false);
         }
 
         public static List<OverRowData> ExcludeValues(List<OverRowData> secondLoanCompanies)
@@ -1427,7 +1427,7 @@ namespace DRADELIN.Common.CircleCheck
 
             Task t5 = null;
 
-            var isCheckReestr = Config.NeedCheckReestr == "1";
+            var isCheckReestr = RennoLio.Config.NeedCheckReestr == "1";
             if (isCheckReestr)
             {
                 if (!correctionErrors || (correctionErrors && errors.ReestrZalogovError == true))
@@ -1437,7 +1437,7 @@ namespace DRADELIN.Common.CircleCheck
                         // Registry lookups use this contract's own creation date, not the original
                         // parent's date computed by the caller.
                         reestrZalogovResult = GetResult(contract.StringNumber, contract.ID, contract.CreationDate.Date, 
-                                                        VinInfoCheckType.ReestrZalogovService, vin, 
+                                                        VinInfoCheckType.ReestrZalogov, vin, 
                                                         out requestError, out reestrZalogovResponse, out reestrZalogovError,
                                                         out requestSuccess, out _, logMessages);
                         if (requestSuccess)
@@ -1451,7 +1451,7 @@ namespace DRADELIN.Common.CircleCheck
                             Thread.Sleep(2000);
 
                             reestrZalogovResult = GetResult(contract.StringNumber, contract.ID, contract.CreationDate.Date, 
-                                                            VinInfoCheckType.ReestrZalogovService, vin,
+                                                            VinInfoCheckType.ReestrZalogov, vin,
                                                             out requestError, out reestrZalogovResponse, out reestrZalogovError,
                                                             out requestSuccess, out _, logMessages);
                             if (requestSuccess)
@@ -1480,7 +1480,7 @@ namespace DRADELIN.Common.CircleCheck
                     t6 = Task.Factory.StartNew(() =>
                     {
                         fedresursResult = GetResult(contract.StringNumber, contract.ID, contract.CreationDate.Date, 
-                                                    VinInfoCheckType.FedResursService, vin, 
+                                                    VinInfoCheckType.FedResurs, vin, 
                                                     out requestError, out fedresursResponse, out fedresursError,
                                                     out requestSuccess, out _, logMessages);
                         if (requestSuccess)
@@ -1494,7 +1494,7 @@ namespace DRADELIN.Common.CircleCheck
                             Thread.Sleep(2000);
 
                             fedresursResult = GetResult(contract.StringNumber, contract.ID, contract.CreationDate.Date, 
-                                                        VinInfoCheckType.FedResursService, vin, 
+                                                        VinInfoCheckType.FedResurs, vin, 
                                                         out requestError, out fedresursResponse, out fedresursError,
                                                         out requestSuccess, out _, logMessages);
                             if (requestSuccess)
@@ -1527,7 +1527,7 @@ namespace DRADELIN.Common.CircleCheck
             DateTime dateInitValue = DateTime2.MinSystemDate;
             // When the closing date is ignored, counting starts from 2000-01-01 for every state,
             // so all registry rows are in range.
-            if (Config.CheckClosedContractsIgnoreClosedDate == "1")
+            if (RennoLio.Config.CheckClosedContractsIgnoreClosedDate == "1")
             {
                 dateInitValue = new DateTime(2000, 1, 1);
             }
@@ -1649,14 +1649,14 @@ namespace DRADELIN.Common.CircleCheck
         /// </summary>
         public Query GetQuery()
         {
-            int days = CommonTools.GetInt(Config.CheckClosedContractsCountDays, 30);
+            int days = CommonTools.GetInt(RennoLio.Config.CheckClosedContractsCountDays, 30);
             // Zero or negative config values fall back to 30 days for closed contracts and 10 days
             // for rejected ones.
             if (days <= 0)
             {
                 days = 30;
             }
-            int daysRejected = CommonTools.GetInt(Config.CheckRejectedContractsCountDays, 10);
+            int daysRejected = CommonTools.GetInt(RennoLio.Config.CheckRejectedContractsCountDays, 10);
             if (daysRejected <= 0)
             {
                 daysRejected = 10;
@@ -1671,7 +1671,7 @@ namespace DRADELIN.Common.CircleCheck
             query.Condition(7L, SearchSign.NotEqual, "");
 
             //только с нужными типами договоров.
-            query.Condition(70L, SearchSign.Include, new List<string> { "zalog", "plainLeasing" });
+            query.Condition(70L, SearchSign.In, new List<string> { "zalog", "plainLeasing" });
 
             //договора в нужных состояниях + закрытые и отказанные за период.
 
@@ -1680,11 +1680,11 @@ namespace DRADELIN.Common.CircleCheck
             Query queryState = new Query(ConfigSettings.DefaultLanguage, 16L);
 
             queryState.Or();
-            queryState.Condition(48L, SearchSign.Include, inContractStates);
+            queryState.Condition(48L, SearchSign.In, inContractStates);
 
 
             //обработка закрытых договоров в закрытом месяце
-            if (Config.CheckClosedContractsEnable == "1")
+            if (RennoLio.Config.CheckClosedContractsEnable == "1")
             {
                 Query closedCondition = new Query(ConfigSettings.DefaultLanguage, 16L);
                 closedCondition.And();
@@ -1695,7 +1695,7 @@ namespace DRADELIN.Common.CircleCheck
             }
 
             //так же обрабатываем отказанные договора
-            if (Config.CheckClosedContractsEnable == "1")
+            if (RennoLio.Config.CheckClosedContractsEnable == "1")
             {
                 Query closedCondition = new Query(ConfigSettings.DefaultLanguage, 16L);
                 closedCondition.And();
@@ -1707,7 +1707,7 @@ namespace DRADELIN.Common.CircleCheck
 
             //таких договоров много, но при этом мы только проверяем и записываем информацию в договор о второй задолжности.
             // если запрос будет ошибочный - то он мог бы уничтожить данные в других основных полях -напр. owner_Changed
-            if (Config.CircleCheck_CheckSoldContracts == "1")
+            if (RennoLio.Config.CircleCheck_CheckSoldContracts == "1")
             {
                 Query soldCondition = new Query(ConfigSettings.DefaultLanguage, 16L);
                 soldCondition.And();
@@ -1721,9 +1721,9 @@ namespace DRADELIN.Common.CircleCheck
             query.And(queryState);
 
             // When contract types are configured, they narrow the selection further.
-            if (Config.Modules.CircleCheckConfig.ContractTypes != null && Config.Modules.CircleCheckConfig.ContractTypes.Count > 0)
+            if (RennoLio.Config.Modules.CircleCheckConfig.ContractTypes != null && RennoLio.Config.Modules.CircleCheckConfig.ContractTypes.Count > 0)
             {
-                query.Condition((DbItemField)(-3), SearchSign.Include, Config.Modules.CircleCheckConfig.ContractTypes);
+                query.Condition((DbItemField)(-3), SearchSign.In, RennoLio.Config.Modules.CircleCheckConfig.ContractTypes);
             }
 
             return query;
@@ -1737,13 +1737,13 @@ namespace DRADELIN.Common.CircleCheck
             string seCode = "CircleCheckTask:ProcessCheck" + (correctionErrors ? ":ERRORS" : "");
 
             //выбираем все необходимые договора по фильтру
-            List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(query).Cast<DogovorInfo>().ToList();
+            List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(query, null).Cast<DogovorInfo>().ToList();
             // Big data for all selected contracts is loaded in one request and then attached per
             // contract.
-            var bigData = new ContractBigDataFactory().GetByIds(contracts.Select(x => x.BigDataId).ToList());
+            var bigData = new ContractBigDataFactory().GetByIds(contracts.Select(x => x.BigDataId).ToList(), null);
             var bigDataDic = bigData?.ToDictionary(x => x.Id);
 
-            UserLogManager.Instance?.AddMessageLog(seCode, UserActionType.Update, "contracts selected: " + contracts.Count.ToString());
+            UserLogManager.Instance?.AddMessageLog(seCode, UserActionType.Change, "contracts selected: " + contracts.Count.ToString());
 
             int checkCountLimit = 10;
             int checkCount = 0;
@@ -1792,9 +1792,9 @@ namespace DRADELIN.Common.CircleCheck
                 // checkTodayInner starts from the day's stored counter and adds the successful
                 // requests made. Reaching the daily limit stops the pass even if some selected
                 // contracts are still unchecked.
-                if (checkTodayInner >= Config.Modules.CircleCheckConfig.DayLimit)
+                if (checkTodayInner >= RennoLio.Config.Modules.CircleCheckConfig.DayLimit)
                 {
-                    UserLogManager.Instance?.AddMessageLog(seCode, UserActionType.Update, "достигнут дневной лимит проверок");
+                    UserLogManager.Instance?.AddMessageLog(seCode, UserActionType.Change, "достигнут дневной лимит проверок");
                     break;
                 }
 
@@ -1804,9 +1804,9 @@ namespace DRADELIN.Common.CircleCheck
                 {
                     checkCunter = 0;
                     
-                    if (Config.Modules.CircleCheckConfig.UseGibdd3 == false && LimitFactory.CheckEnoughLimit("YOUR_GIBDD_PARSER_KEY", "gibdd", checkCountLimit * 4, 100) == false)
+                    if (RennoLio.Config.Modules.CircleCheckConfig.UseGibdd3 == false && LimitFactory.CheckEnoughLimit("YOUR_GIBDD_PARSER_KEY", "gibdd", checkCountLimit * 4, 100) == false)
                     {
-                        UserLogManager.Instance?.AddMessageLog(seCode, UserActionType.Update, "достигнут лимит проверок сервиса");
+                        UserLogManager.Instance?.AddMessageLog(seCode, UserActionType.Change, "достигнут лимит проверок сервиса");
                         break;
                     }
                 }
@@ -1825,7 +1825,7 @@ namespace DRADELIN.Common.CircleCheck
             if (checkCount > 0)
             {
                 // This summary is logged only when at least one contract was checked.
-                UserLogManager.Instance?.AddMessageLog(seCode, UserActionType.Update, String.Format("проверено: {0}; обновлено: {1}", checkCount, updateContractIds.Count),
+                UserLogManager.Instance?.AddMessageLog(seCode, UserActionType.Change, String.Format("проверено: {0}; обновлено: {1}", checkCount, updateContractIds.Count),
                                                        "проверенные: " + String.Join(",", contracts.Select(x => x.ID)) + "; обновленные: " + String.Join(",", updateContractIds));
             }
 
@@ -1854,20 +1854,20 @@ namespace DRADELIN.Common.CircleCheck
                 checkToday = CommonTools.GetLong(scheduleCounterValue, 0);
             }
 
-            if (checkToday >= Config.Modules.CircleCheckConfig.DayLimit)
+            if (checkToday >= RennoLio.Config.Modules.CircleCheckConfig.DayLimit)
             {
                 return;
             }
 
             //проверяем лимит
-            if (Config.Modules.CircleCheckConfig.UseGibdd3 == false && LimitFactory.CheckEnoughLimit("YOUR_GIBDD_PARSER_KEY", "gibdd", 40, 100) == false)
+            if (RennoLio.Config.Modules.CircleCheckConfig.UseGibdd3 == false && LimitFactory.CheckEnoughLimit("YOUR_GIBDD_PARSER_KEY", "gibdd", 40, 100) == false)
             {
                 return;
             }
 
             Query query = GetQuery();
             //проверяем договора, над которым проверка производилась 6-ю днями назад так, чтобы проверка проходила 1 раз в неделю
-            query.Condition("CircleCheckLastDate", SearchSign.Less, DateTime.Now.Date.AddDays(-6));
+            query.Condition("CircleCheckLastDate", SearchSign.Lower, DateTime.Now.Date.AddDays(-6));
 
             // Each pass takes at most 200 contracts.
             query.Top(200);
@@ -1878,7 +1878,7 @@ namespace DRADELIN.Common.CircleCheck
             // the amount already used.
             DbInfo.SetValue("AZ", checkKey, checkToday.ToString());
 
-            if (checkToday >= Config.Modules.CircleCheckConfig.DayLimit)
+            if (checkToday >= RennoLio.Config.Modules.CircleCheckConfig.DayLimit)
             {
                 return;
             }

@@ -196,7 +196,7 @@ namespace DRADELIN.Common.CircleCheck
                     // answered but no row was found, they get the "no information" text instead.
                     if ((reestrZalogovResult == null) ||
                         ((reestrZalogovResult != null) &&
-                         (reestrZalogovResult.ResultState == DataResultState.None)))
+                         (reestrZalogovResult.ResultState == DataResultState.Undefined)))
                     {
                         request.SecondLoanCompanies = "";
                         request.SecondLoanClient = "";
@@ -222,7 +222,7 @@ namespace DRADELIN.Common.CircleCheck
                     }
 
                     if (fedResult == null ||
-                        (fedResult != null && fedResult.ResultState == DataResultState.None))
+                        (fedResult != null && fedResult.ResultState == DataResultState.Undefined))
                     {
                         request.SecondLoanCompanies2 = "";
                         request.SecondLoanClient2 = "";
