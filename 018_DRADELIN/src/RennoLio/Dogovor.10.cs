@@ -331,7 +331,7 @@ namespace RennoLio {
                         if (Family == DogovorFamily.Loan || Family == DogovorFamily.Installment) {
                             if (!IsPaymentGraphContract) {
                                 switch (State) {
-                                    case DogovorState.Active:
+                                    case DogovorState.Opened:
                                     case DogovorState.Credited:
                                     case DogovorState.Closed:
                                     case DogovorState.Investing:

@@ -44,7 +44,7 @@ namespace RennoLio
                 {
                     switch (bkd.State)
                     {
-                        case DogovorState.closed:
+                        case DogovorState.Closed:
                             // вернуть закрытый договор в текущие
                             bkd.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
                             // -1 unlinks the closing manager. Property 78 goes back to the minimum
@@ -56,7 +56,7 @@ namespace RennoLio
                             // the restored status.
                             bkd.RecalcCurrentBalance(t, true, false);
                             break;
-                        case DogovorState.commisionClose:
+                        case DogovorState.KomissionClose:
                             // вернуть закрытый комиссионный договор в текущие
                             bkd.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
                             bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
@@ -64,7 +64,7 @@ namespace RennoLio
                             bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
                             bkd.RecalcCurrentBalance(t, true, false);
                             break;
-                        case DogovorState.saled:
+                        case DogovorState.Realisation:
                             bkd.DBItem.Properties[48].ObjectValue = (long)prevState; // переход к предыдущему статусу
                             bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
                             // Besides the status, the sale details recorded for the contract are
@@ -142,7 +142,7 @@ namespace RennoLio
 
                             bkd.RecalcCurrentBalance(t, true, false);
                             break;
-                        case DogovorState.prolongation:
+                        case DogovorState.Extended:
                             // вернуть продленный договор в текущие
                             bkd.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
                             bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
@@ -340,7 +340,7 @@ namespace RennoLio
                             bkd.RecalcCurrentBalance(t, true, false);
                             break;
                         case DogovorState.filling:
-                        case DogovorState.refuse:
+                        case DogovorState.Rejected:
                             if (bkd.Family == DogovorFamily.Loan ||
                                 bkd.Family == DogovorFamily.Commission)
                             {

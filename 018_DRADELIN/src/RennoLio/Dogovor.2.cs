@@ -1327,7 +1327,7 @@ namespace RennoLio
         // neither PARTLY_RETURN nor CLOSED; otherwise it runs to endDate. It still stops at
         // endDate either way, so the count never passes the requested date.
         var managerDate = endDate;
-        if (this.FactClosedDate > DateTime2.MinSystemDate && this.State != DogovorState.PARTLY_RETURN && this.State != DogovorState.CLOSED)
+        if (this.FactClosedDate > DateTime2.MinSystemDate && this.State != DogovorState.PARTLY_RETURN && this.State != DogovorState.Closed)
         {
           managerDate = this.FactClosedDate;
         }

@@ -755,8 +755,8 @@ namespace RennoLio
                     bool bRes = false;
                     switch (State)
                     {
-                        case DogovorState.INPROLONGATION:
-                        case DogovorState.ACTIVE:
+                        case DogovorState.Extended:
+                        case DogovorState.Opened:
                         case DogovorState.CARDPLEDGE:
                         case DogovorState.OUTSTANDING:
                         case DogovorState.CLOSING:
@@ -776,7 +776,7 @@ namespace RennoLio
                             }
                             break;
 #endif
-                        case DogovorState.SOLD:
+                        case DogovorState.Sold:
                             bRes = true;
                             break;
                         case DogovorState.WHS_ASTATE:

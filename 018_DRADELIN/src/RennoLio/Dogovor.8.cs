@@ -994,13 +994,13 @@ namespace RennoLio
                             //выбираем кол-во дней просрочки
                             switch (State)
                             {
-                                case DogovorState.Saled:
+                                case DogovorState.Realisation:
                                     // A car that is still unsold counts up to today. A realised
                                     // one counts up to its sale date, which needs CarSaleInfo to
                                     // be present.
                                     countDays = Convert.ToInt32((DateTime.Now.Date - FactClosedDate.Date).TotalDays) + 1;
                                     break;
-                                case DogovorState.Realised:
+                                case DogovorState.Sold:
                                     countDays = Convert.ToInt32((CarSaleInfo.SaledDate - FactClosedDate.Date).TotalDays) + 1;
                                     break;
                             }

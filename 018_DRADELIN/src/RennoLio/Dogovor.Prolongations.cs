@@ -104,7 +104,7 @@ namespace RennoLio
                             //Вообще не оплачен договор
                             case DogovorState.Registered:
                             case DogovorState.NotWork:
-                            case DogovorState.Saled:
+                            case DogovorState.Realisation:
                             case DogovorState.Free:
                                 result = true;
                                 break;
@@ -112,7 +112,7 @@ namespace RennoLio
                                 result = false;
                                 break; //Не оплачен, надо оплатить 
                             case DogovorState.NotCameBackBanned:
-                            case DogovorState.Prolonged:
+                            case DogovorState.Extended:
                                 // A ban counts as paid only when a real prolongation follows it
                                 // and property 102 is false.
                                 if (pi.IsBan)

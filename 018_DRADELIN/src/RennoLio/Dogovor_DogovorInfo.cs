@@ -41,7 +41,7 @@ namespace RennoLio
                 var newDogID = -1L;
                 // Only active, lawsuit (Isk) and overdue contracts can be extended. Every other
                 // state falls through to the status error below.
-                if (State == DogovorState.Active
+                if (State == DogovorState.Opened
                     || State == DogovorState.Isk
                     || State == DogovorState.Overdue)
                 {
@@ -97,7 +97,7 @@ namespace RennoLio
 
                             // The copy starts in Prolongation state, not in the parent's state, so
                             // it does not count as active until something else changes that state.
-                            copyItem.Properties[48].ObjectValue = (long)DogovorState.Prolongation;
+                            copyItem.Properties[48].ObjectValue = (long)DogovorState.Extended;
 
                             //назначаем свойство родителя
                             copyItem.Properties[111].ObjectValue = DBItem.ID;

@@ -299,11 +299,11 @@ namespace RennoLio
                             // 0 and only gets the additions made after the switch.
                             if (State != DRADELIN.Base.Dogovors.DogovorState.Expired
                                 && State != DRADELIN.Base.Dogovors.DogovorState.Custody 
-                                && State != DRADELIN.Base.Dogovors.DogovorState.Prolonged)
+                                && State != DRADELIN.Base.Dogovors.DogovorState.Extended)
                             {
                                 TotalBalanceSumSt = Decimal.MinusOne * (BalancePercentSumSt + BalanceBaseSumSt);
                             }
-                            else if(State == DRADELIN.Base.Dogovors.DogovorState.Realization)
+                            else if(State == DRADELIN.Base.Dogovors.DogovorState.Realisation)
                             {
                                 TotalBalanceSumSt = 0;
                             }
@@ -316,7 +316,7 @@ namespace RennoLio
                             if (State == DRADELIN.Base.Dogovors.DogovorState.OverdueCustody
                                 || State == DRADELIN.Base.Dogovors.DogovorState.OverdueExpired
                                 || State == DRADELIN.Base.Dogovors.DogovorState.OverdueProlonged
-                                || State == DRADELIN.Base.Dogovors.DogovorState.Realization
+                                || State == DRADELIN.Base.Dogovors.DogovorState.Realisation
                             )
                             {
                                 decimal calcBaseSum = 0;
@@ -417,7 +417,7 @@ namespace RennoLio
                 startTimeMethod = DateTime.Now;
                 // For PKU contracts, the showroom sum is also filled in the Custody state. For all
                 // other families it is filled only in Realization and Expired.
-                if (State == DRADELIN.Base.Dogovors.DogovorState.Realization
+                if (State == DRADELIN.Base.Dogovors.DogovorState.Realisation
                     || State == DRADELIN.Base.Dogovors.DogovorState.Expired
                     || (State == DRADELIN.Base.Dogovors.DogovorState.Custody && Family == DRADELIN.Base.Dogovors.DogovorFamily.PKU)
                 )

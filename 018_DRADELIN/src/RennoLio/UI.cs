@@ -319,7 +319,7 @@ namespace RennoLio
                     // yellow even when the value is hidden.
                     if (di.LoanPaymentDate < DateTime.Now.Date)
                     {
-                        if (di.State == DogovorState.Opened || di.State == DogovorState.Continued || di.State == DogovorState.Overdue || di.State == DogovorState.Expired)
+                        if (di.State == DogovorState.Opened || di.State == DogovorState.Extended || di.State == DogovorState.Overdue || di.State == DogovorState.Expired)
                         {
                             decimal cdebit = di.OperationBalanceSumSt;
                             if (cdebit != 0)
@@ -342,7 +342,7 @@ namespace RennoLio
                     decimal totalPays = di.PaydTotalSumSt;
                     if (totalPays == 0)
                     {
-                        if (di.DaysToPaymentSt <= 0 || di.State == DogovorState.Expired || di.State == DogovorState.Saled)
+                        if (di.DaysToPaymentSt <= 0 || di.State == DogovorState.Expired || di.State == DogovorState.Realisation)
                         {
                             uiColor = UIColor.Yellow;
                         }
@@ -358,7 +358,7 @@ namespace RennoLio
 
                     // The sale fields need both the sold state and a real sale date. A date at the
                     // minimum system date means no sale has been recorded.
-                    if (di.State == DogovorState.Saled && di.CarSaleInfo.SaledDate > DateTime2.MinSystemDate)
+                    if (di.State == DogovorState.Realisation && di.CarSaleInfo.SaledDate > DateTime2.MinSystemDate)
                     {
                         if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
                         {
@@ -466,7 +466,7 @@ namespace RennoLio
                     // and stays empty otherwise, so a non-negative count in any other state shows
                     // a blank value.
                     string sDaysToPayment = "";
-                    if (di.State == DogovorState.Opened || di.State == DogovorState.Continued || di.State == DogovorState.Overdue)
+                    if (di.State == DogovorState.Opened || di.State == DogovorState.Extended || di.State == DogovorState.Overdue)
                     {
                         sDaysToPayment = di.DaysToPaymentSt + " " + CommonTools.GetDaysCountString(di.DaysToPayment(), false);
                     }
