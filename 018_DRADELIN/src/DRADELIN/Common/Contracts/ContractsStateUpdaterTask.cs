@@ -37,7 +37,7 @@ namespace DRADELIN.Common.Contracts
                 // Contracts stamped with today's date are skipped, so a repeated run the same day
                 // does not process them again.
                 filter = filter.Condition(nameof(BaseDogovor.UpdateContractStateDate), SearchSign.NotEqual, DateTime.Now.Date);
-                filter = filter.Condition(ItemField.ItemId, SearchSign.More, lastContractId);
+                filter = filter.Condition(ItemField.ItemId, SearchSign.Greater, lastContractId);
                 filter = filter.And(realState);
                 filter = filter.OrderBy(ItemField.ItemId, SortModes.ASC);
                 filter = filter.ApplyPaging(0, count);

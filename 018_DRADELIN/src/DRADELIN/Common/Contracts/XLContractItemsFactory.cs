@@ -531,7 +531,7 @@ namespace DRADELIN.Common.Contracts
 				// or status -2.
 				if (currentContractStates.Count == 1 && currentContractStates.Count(x => x == "-1" || string.IsNullOrEmpty(x)) > 0)
 				{
-					logicalAndCondition = logicalAndCondition.Condition(48L, SearchSign.GreaterOrEquals, 8L)
+					logicalAndCondition = logicalAndCondition.Condition(48L, SearchSign.GreaterOrEqual, 8L)
 						.Condition(48L, SearchSign.Equals, -2L);
 				}
 				else
@@ -586,7 +586,7 @@ namespace DRADELIN.Common.Contracts
 			else
 			{
 				var logicalAndCondition = new Query().Or();
-				logicalAndCondition = logicalAndCondition.Condition(48L, SearchSign.GreaterOrEquals, 8L)
+				logicalAndCondition = logicalAndCondition.Condition(48L, SearchSign.GreaterOrEqual, 8L)
 						.Condition(48L, SearchSign.Equals, -2L);
 
 				filter.And(logicalAndCondition);
@@ -620,12 +620,12 @@ namespace DRADELIN.Common.Contracts
 					// Dates are compared as half-open day ranges. Example: an end date of 10 March
 					// gives "earlier than 11 March 00:00", so the whole end day is included
 					// whatever its time.
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.GreaterOrEquals, dateOpenBegin.Value.Date);
+					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
 				}
 
 				if (dateOpenEnd.HasValue)
 				{
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.Less, dateOpenEnd.Value.Date.AddDays(1));
+					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
 				}
 
 				filter.And(openDateQuery);
@@ -637,12 +637,12 @@ namespace DRADELIN.Common.Contracts
 
 			if (dateClosedBegin.HasValue)
 			{
-				filter.Condition(78L, SearchSign.GreaterOrEquals, dateClosedBegin.Value.Date);
+				filter.Condition(78L, SearchSign.GreaterOrEqual, dateClosedBegin.Value.Date);
 			}
 
 			if (dateClosedEnd.HasValue)
 			{
-				filter.Condition(78L, SearchSign.Less, dateClosedEnd.Value.Date.AddDays(1));
+				filter.Condition(78L, SearchSign.Lower, dateClosedEnd.Value.Date.AddDays(1));
 			}
 
 			#endregion Создание фильтра по дате и условию закрытых договоров
@@ -651,16 +651,16 @@ namespace DRADELIN.Common.Contracts
 			{
 				// Overdue contracts have negative days to payment. Example: from 5 and to 30 gives
 				// values between -30 and -5 inclusive. A bound of zero or less is not applied.
-				filter.Condition("DaysToPaymentSt", SearchSign.Less, 0);
+				filter.Condition("DaysToPaymentSt", SearchSign.Lower, 0);
 
 				if (overdueDaysFrom > 0)
 				{
-					filter.Condition("DaysToPaymentSt", SearchSign.LessOrEquals, -1 * overdueDaysFrom);
+					filter.Condition("DaysToPaymentSt", SearchSign.LowerOrEqual, -1 * overdueDaysFrom);
 				}
 
 				if (overdueDaysTo > 0)
 				{
-					filter.Condition("DaysToPaymentSt", SearchSign.GreaterOrEquals, -1 * overdueDaysTo);
+					filter.Condition("DaysToPaymentSt", SearchSign.GreaterOrEqual, -1 * overdueDaysTo);
 				}
 			}
 
@@ -673,7 +673,7 @@ namespace DRADELIN.Common.Contracts
 					// Investor IDs are stored as a pipe-delimited string, so each ID is matched
 					// together with its surrounding pipes. This keeps ID 1 from matching 12, and
 					// it requires the stored value to have pipes at both ends.
-					investorQuery.Or().Condition("InvestorIds", SearchSign.Like, $"%|{investor}|%");
+					investorQuery.Or().Condition("InvestorIds", SearchSign.LIKE, $"%|{investor}|%");
 				}
 				filter.And(investorQuery);
 			}
@@ -723,22 +723,22 @@ namespace DRADELIN.Common.Contracts
 
 			if (dateOpenBegin.HasValue)
 			{
-				filter.Condition(-4L, SearchSign.GreaterOrEquals, dateOpenBegin.Value.Date);
+				filter.Condition(-4L, SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
 			}
 
 			if (dateOpenEnd.HasValue)
 			{
-				filter.Condition(-4L, SearchSign.Less, dateOpenEnd.Value.Date.AddDays(1));
+				filter.Condition(-4L, SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
 			}
 
 			if (dateSaleBegin.HasValue)
 			{
-				filter.Condition("SaledDateSt", SearchSign.GreaterOrEquals, dateSaleBegin.Value.Date);
+				filter.Condition("SaledDateSt", SearchSign.GreaterOrEqual, dateSaleBegin.Value.Date);
 			}
 
 			if (dateSaleEnd.HasValue)
 			{
-				filter.Condition("SaledDateSt", SearchSign.Less, dateSaleEnd.Value.Date.AddDays(1));
+				filter.Condition("SaledDateSt", SearchSign.Lower, dateSaleEnd.Value.Date.AddDays(1));
 			}
 
 			#endregion Условия по дате
@@ -767,7 +767,7 @@ namespace DRADELIN.Common.Contracts
 
 				if (dateCircleCheckFrom.HasValue)
 				{
-					filter.Condition("CircleCheckChangedDate", SearchSign.GreaterOrEquals, dateCircleCheckFrom.Value.Date);
+					filter.Condition("CircleCheckChangedDate", SearchSign.GreaterOrEqual, dateCircleCheckFrom.Value.Date);
 				}
 			}
 
@@ -793,12 +793,12 @@ namespace DRADELIN.Common.Contracts
 
 				if (dateOpenBegin.HasValue)
 				{
-					openDateQuery.Condition(-4L, SearchSign.GreaterOrEquals, dateOpenBegin.Value.Date);
+					openDateQuery.Condition(-4L, SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
 				}
 
 				if (dateOpenEnd.HasValue)
 				{
-					openDateQuery.Condition(-4L, SearchSign.Less, dateOpenEnd.Value.Date.AddDays(1));
+					openDateQuery.Condition(-4L, SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
 				}
 
 				filter.And(openDateQuery);
@@ -848,22 +848,22 @@ namespace DRADELIN.Common.Contracts
 
 				if (dateCircleCheckFrom.HasValue)
 				{
-					filter.Condition("CircleCheckChangedDate", SearchSign.GreaterOrEquals, dateCircleCheckFrom.Value.Date);
+					filter.Condition("CircleCheckChangedDate", SearchSign.GreaterOrEqual, dateCircleCheckFrom.Value.Date);
 				}
 			}
 
 			if (isOverdueContracts == true)
 			{
-				filter.Condition("DaysToPaymentSt", SearchSign.Less, 0);
+				filter.Condition("DaysToPaymentSt", SearchSign.Lower, 0);
 
 				if (overdueDaysFrom > 0)
 				{
-					filter.Condition("DaysToPaymentSt", SearchSign.LessOrEquals, -1 * overdueDaysFrom);
+					filter.Condition("DaysToPaymentSt", SearchSign.LowerOrEqual, -1 * overdueDaysFrom);
 				}
 
 				if (overdueDaysTo > 0)
 				{
-					filter.Condition("DaysToPaymentSt", SearchSign.GreaterOrEquals, -1 * overdueDaysTo);
+					filter.Condition("DaysToPaymentSt", SearchSign.GreaterOrEqual, -1 * overdueDaysTo);
 				}
 			}
 
@@ -877,12 +877,12 @@ namespace DRADELIN.Common.Contracts
 
 				if (dateOpenBegin.HasValue)
 				{
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.GreaterOrEquals, dateOpenBegin.Value.Date);
+					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
 				}
 
 				if (dateOpenEnd.HasValue)
 				{
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.Less, dateOpenEnd.Value.Date.AddDays(1));
+					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
 				}
 
 				filter.And(openDateQuery);
@@ -894,12 +894,12 @@ namespace DRADELIN.Common.Contracts
 
 				if (datePaymentBegin.HasValue)
 				{
-					payDateQry.Condition("PaymentDateSt", SearchSign.GreaterOrEquals, datePaymentBegin.Value.Date);
+					payDateQry.Condition("PaymentDateSt", SearchSign.GreaterOrEqual, datePaymentBegin.Value.Date);
 				}
 
 				if (datePaymentEnd.HasValue)
 				{
-					payDateQry.Condition("PaymentDateSt", SearchSign.Less, datePaymentEnd.Value.Date.AddDays(1));
+					payDateQry.Condition("PaymentDateSt", SearchSign.Lower, datePaymentEnd.Value.Date.AddDays(1));
 				}
 
 				filter.And(payDateQry);
@@ -914,12 +914,12 @@ namespace DRADELIN.Common.Contracts
 				// The balance bounds are applied with the sign flipped. Example: start 1000 and
 				// end 5000 keep balances from -5000 to -1000, so the start value limits the stored
 				// value from above.
-				filter.Condition("OperationBalanceSumSt", SearchSign.LessOrEquals, txtBalanceStart.Value * -1);
+				filter.Condition("OperationBalanceSumSt", SearchSign.LowerOrEqual, txtBalanceStart.Value * -1);
 			}
 
 			if (txtBalanceEnd != null)
 			{
-				filter.Condition("OperationBalanceSumSt", SearchSign.GreaterOrEquals, txtBalanceEnd.Value * -1);
+				filter.Condition("OperationBalanceSumSt", SearchSign.GreaterOrEqual, txtBalanceEnd.Value * -1);
 			}
 
 			return filter;
@@ -941,7 +941,7 @@ namespace DRADELIN.Common.Contracts
 			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
 
 			filter.And(new Query().Or().Condition(48L, 8L).Condition(48L, 11L).Condition(48L, 18L));
-			filter.Condition(70L, SearchSign.NotEquals, "plainLeasing");
+			filter.Condition(70L, SearchSign.NotEqual, "plainLeasing");
 
 			filter = Dogovor.AddConditionsToQuery(filter,
 				currentUser.GetModuleFunctionsAccessLevel("CurrentContractsModule"),
@@ -961,7 +961,7 @@ namespace DRADELIN.Common.Contracts
 
 				if (dateCircleCheckFrom.HasValue)
 				{
-					filter.Condition("CircleCheckChangedDate", SearchSign.GreaterOrEquals, dateCircleCheckFrom.Value.Date);
+					filter.Condition("CircleCheckChangedDate", SearchSign.GreaterOrEqual, dateCircleCheckFrom.Value.Date);
 				}
 			}
 
@@ -973,7 +973,7 @@ namespace DRADELIN.Common.Contracts
 			{
 				// Observer timestamps are compared after conversion to UTC and truncation to the
 				// day. Other date filters in this file use the local date.
-				filter.Condition("ObserverStateLastChangeTime", SearchSign.GreaterOrEquals,
+				filter.Condition("ObserverStateLastChangeTime", SearchSign.GreaterOrEqual,
 					dateObserversDateFrom.Value.ToUniversalTime().Date);
 			}
 
@@ -1013,14 +1013,14 @@ namespace DRADELIN.Common.Contracts
 					// where the off time was never set.
 					filter.Condition("ObserverOffStateLastChangeTime", SearchSign.Greater, OBBELOR.Libs.DateTime2.MinSystemDate);
 
-					filter.Condition("ObserverOffStateLastChangeTime", SearchSign.Less,
+					filter.Condition("ObserverOffStateLastChangeTime", SearchSign.Lower,
 						DateTime.Now.ToUniversalTime().AddHours(-8));
 					break;
 
 				case 8:
 					filter.Condition("ObserverOffStateLastChangeTime", SearchSign.Greater, OBBELOR.Libs.DateTime2.MinSystemDate);
 
-					filter.Condition("ObserverOffStateLastChangeTime", SearchSign.Less,
+					filter.Condition("ObserverOffStateLastChangeTime", SearchSign.Lower,
 						DateTime.Now.ToUniversalTime().AddHours(-24));
 					break;
 			}
@@ -1031,28 +1031,28 @@ namespace DRADELIN.Common.Contracts
 
 			if (dateObserversChangeStateOn.HasValue)
 			{
-				filter.Condition("ObserverOnStateLastChangeTime", SearchSign.GreaterOrEquals,
+				filter.Condition("ObserverOnStateLastChangeTime", SearchSign.GreaterOrEqual,
 					dateObserversChangeStateOn.Value.ToUniversalTime().Date);
 			}
 
 			if (dateObserversChangeStateOff.HasValue)
 			{
-				filter.Condition("ObserverOffStateLastChangeTime", SearchSign.GreaterOrEquals,
+				filter.Condition("ObserverOffStateLastChangeTime", SearchSign.GreaterOrEqual,
 					dateObserversChangeStateOff.Value.ToUniversalTime().Date);
 			}
 
 			if (isOverdueContracts)
 			{
-				filter.Condition("DaysToPaymentSt", SearchSign.Less, 0);
+				filter.Condition("DaysToPaymentSt", SearchSign.Lower, 0);
 
 				if (overdueDaysFrom > 0)
 				{
-					filter.Condition("DaysToPaymentSt", SearchSign.LessOrEquals, -1 * overdueDaysFrom);
+					filter.Condition("DaysToPaymentSt", SearchSign.LowerOrEqual, -1 * overdueDaysFrom);
 				}
 
 				if (overdueDaysTo > 0)
 				{
-					filter.Condition("DaysToPaymentSt", SearchSign.GreaterOrEquals, -1 * overdueDaysTo);
+					filter.Condition("DaysToPaymentSt", SearchSign.GreaterOrEqual, -1 * overdueDaysTo);
 				}
 			}
 			if (contractTypes != null && contractTypes.Count > 0)
@@ -1066,12 +1066,12 @@ namespace DRADELIN.Common.Contracts
 
 				if (dateOpenBegin.HasValue)
 				{
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.GreaterOrEquals, dateOpenBegin.Value.Date);
+					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
 				}
 
 				if (dateOpenEnd.HasValue)
 				{
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.Less, dateOpenEnd.Value.Date.AddDays(1));
+					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
 				}
 
 				filter.And(openDateQuery);
@@ -1083,12 +1083,12 @@ namespace DRADELIN.Common.Contracts
 
 				if (datePaymentBegin.HasValue)
 				{
-					payDateQry.Condition("PaymentDateSt", SearchSign.GreaterOrEquals, datePaymentBegin.Value.Date);
+					payDateQry.Condition("PaymentDateSt", SearchSign.GreaterOrEqual, datePaymentBegin.Value.Date);
 				}
 
 				if (datePaymentEnd.HasValue)
 				{
-					payDateQry.Condition("PaymentDateSt", SearchSign.Less, datePaymentEnd.Value.Date.AddDays(1));
+					payDateQry.Condition("PaymentDateSt", SearchSign.Lower, datePaymentEnd.Value.Date.AddDays(1));
 				}
 
 				filter.And(payDateQry);
@@ -1117,12 +1117,12 @@ namespace DRADELIN.Common.Contracts
 
 			if (txtBalanceStart != null)
 			{
-				filter.Condition("OperationBalanceSumSt", SearchSign.LessOrEquals, txtBalanceStart.Value*-1);
+				filter.Condition("OperationBalanceSumSt", SearchSign.LowerOrEqual, txtBalanceStart.Value*-1);
 			}
 
 			if (txtBalanceEnd != null)
 			{
-				filter.Condition("OperationBalanceSumSt", SearchSign.GreaterOrEquals, txtBalanceEnd.Value*-1);
+				filter.Condition("OperationBalanceSumSt", SearchSign.GreaterOrEqual, txtBalanceEnd.Value*-1);
 			}
 
 			if (investorIds != null && investorIds.Count() > 0)
@@ -1130,7 +1130,7 @@ namespace DRADELIN.Common.Contracts
 				var investorQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
 				foreach (var investor in investorIds)
 				{
-					investorQuery.Or().Condition("InvestorIds", SearchSign.Like, $"%|{investor}|%");
+					investorQuery.Or().Condition("InvestorIds", SearchSign.LIKE, $"%|{investor}|%");
 				}
 				filter.And(investorQuery);
 			}
@@ -1164,7 +1164,7 @@ namespace DRADELIN.Common.Contracts
 		  // field 111.
 		  filter.Condition(48L,
 		                   SearchSign.In, new List<long>() {-4, 7, 6});
-		  filter.Condition(111L, SearchSign.LessOrEquals, 0);
+		  filter.Condition(111L, SearchSign.LowerOrEqual, 0);
 
 			filter = Dogovor.AddConditionsToQuery(filter,
 				currentUser.GetModuleFunctionsAccessLevel("ArchiveContractsModule"),
@@ -1185,12 +1185,12 @@ namespace DRADELIN.Common.Contracts
 
 				if (dateOpenBegin.HasValue)
 				{
-					filter1.Condition(-4L, SearchSign.GreaterOrEquals, dateOpenBegin.Value.Date);
+					filter1.Condition(-4L, SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
 				}
 
 				if (dateOpenEnd.HasValue)
 				{
-					filter1.Condition(-4L, SearchSign.Less, dateOpenEnd.Value.Date.AddDays(1));
+					filter1.Condition(-4L, SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
 				}
 
 				filter.And(filter1);
@@ -1242,12 +1242,12 @@ namespace DRADELIN.Common.Contracts
 
 				if (dateClosedBegin.HasValue)
 				{
-					filter1.Condition(78L, SearchSign.GreaterOrEquals, dateClosedBegin.Value.Date);
+					filter1.Condition(78L, SearchSign.GreaterOrEqual, dateClosedBegin.Value.Date);
 				}
 
 				if (dateClosedEnd.HasValue)
 				{
-					filter1.Condition(78L, SearchSign.Less, dateClosedEnd.Value.Date.AddDays(1));
+					filter1.Condition(78L, SearchSign.Lower, dateClosedEnd.Value.Date.AddDays(1));
 				}
 
 				filter.And(filter1);
@@ -1263,7 +1263,7 @@ namespace DRADELIN.Common.Contracts
 				var investorQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
 				foreach (var investor in investorIds)
 				{
-					investorQuery.Or().Condition("InvestorIds", SearchSign.Like, $"%|{investor}|%");
+					investorQuery.Or().Condition("InvestorIds", SearchSign.LIKE, $"%|{investor}|%");
 				}
 				filter.And(investorQuery);
 			}
@@ -1530,28 +1530,28 @@ namespace DRADELIN.Common.Contracts
 
 			isfl.Or()
 				// Фио заемщика
-				.Condition("fullClientFIO", SearchSign.Like, s)
-				.Condition(133L, SearchSign.Like, s)
-				.Condition(97L, SearchSign.Like, s)
-				.Condition(85L, SearchSign.Like, s)
-				.Condition(7L, SearchSign.Like, s)
-				.Condition(15L, SearchSign.Like, s)
+				.Condition("fullClientFIO", SearchSign.LIKE, s)
+				.Condition(133L, SearchSign.LIKE, s)
+				.Condition(97L, SearchSign.LIKE, s)
+				.Condition(85L, SearchSign.LIKE, s)
+				.Condition(7L, SearchSign.LIKE, s)
+				.Condition(15L, SearchSign.LIKE, s)
 				// Примечание
-				.Condition("Annotation", SearchSign.Like, s)
-				.Condition("CBRFUUID", SearchSign.Like, s)
+				.Condition("Annotation", SearchSign.LIKE, s)
+				.Condition("CBRFUUID", SearchSign.LIKE, s)
 				// Различные дополнительно поля
-				.Condition("CustomAttribute1", SearchSign.Like, s)
-				.Condition("CustomAttribute2", SearchSign.Like, s)
-				.Condition("CustomAttribute3", SearchSign.Like, s)
-				.Condition("CustomAttribute4", SearchSign.Like, s)
-				.Condition("CustomAttribute5", SearchSign.Like, s)
-				.Condition("CustomAttribute6", SearchSign.Like, s)
-				.Condition("CustomAttribute7", SearchSign.Like, s)
-				.Condition("CustomAttribute8", SearchSign.Like, s)
-				.Condition("CustomAttribute9", SearchSign.Like, s)
-				.Condition("CustomAttribute10", SearchSign.Like, s)
+				.Condition("CustomAttribute1", SearchSign.LIKE, s)
+				.Condition("CustomAttribute2", SearchSign.LIKE, s)
+				.Condition("CustomAttribute3", SearchSign.LIKE, s)
+				.Condition("CustomAttribute4", SearchSign.LIKE, s)
+				.Condition("CustomAttribute5", SearchSign.LIKE, s)
+				.Condition("CustomAttribute6", SearchSign.LIKE, s)
+				.Condition("CustomAttribute7", SearchSign.LIKE, s)
+				.Condition("CustomAttribute8", SearchSign.LIKE, s)
+				.Condition("CustomAttribute9", SearchSign.LIKE, s)
+				.Condition("CustomAttribute10", SearchSign.LIKE, s)
 				// Паттерн для поиска по залогам
-				.Condition("CollateralSearchPattern", SearchSign.Like, s);
+				.Condition("CollateralSearchPattern", SearchSign.LIKE, s);
 
 			// Вычисление VIN
 			long vin = CommonTools.GetLong(text, true);
@@ -1589,7 +1589,7 @@ namespace DRADELIN.Common.Contracts
 				foreach (string m1 in s1)
 				{
 					// Поиск по марке авто
-					isfl.Or().Condition(85L, SearchSign.Like, "%" + m1 + "%");
+					isfl.Or().Condition(85L, SearchSign.LIKE, "%" + m1 + "%");
 				}
 			}
 
@@ -1634,9 +1634,9 @@ namespace DRADELIN.Common.Contracts
 			// opened on or before the date, and its close date is either unset (the minimum system
 			// date) or later than the date.
 			var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage)
-				.Condition(48L, SearchSign.GreaterOrEquals, 8L) // Только открытые договора
-				.Condition(48L, SearchSign.NotEquals, 30L)
-				.Condition(unchecked((DbItemField)-4), SearchSign.LessOrEquals, rightIntervalDate);
+				.Condition(48L, SearchSign.GreaterOrEqual, 8L) // Только открытые договора
+				.Condition(48L, SearchSign.NotEqual, 30L)
+				.Condition(unchecked((DbItemField)-4), SearchSign.LowerOrEqual, rightIntervalDate);
 
 			// An empty family code means no family condition, so contracts of every family are
 			// returned.
@@ -1672,7 +1672,7 @@ namespace DRADELIN.Common.Contracts
 				query.Condition(11L, clientId);
 			}
 
-			query.OrderBy(unchecked((DbItemField)(-4)), SortModes.Asc);
+			query.OrderBy(unchecked((DbItemField)(-4)), SortModes.ASC);
 
 			// Runs in the caller's transaction when one is given; the result is sorted by open
 			// date, oldest first.

@@ -11,7 +11,7 @@ namespace DRADELIN.Common.Modules.ContractHistory
         /// base constructor.
         /// </summary>
         public ContextViewContractHistoryDto(HistoryItem item, UserProfileDto userProfile)
-         : base(item, DtoObjectViewType.ContextView, userProfile)
+         : base(item, DtoObjectViewType.ContexView, userProfile)
         {
         }
     }

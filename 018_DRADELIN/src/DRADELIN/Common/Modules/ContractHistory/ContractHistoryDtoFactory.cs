@@ -46,13 +46,13 @@ namespace DRADELIN.Common.Modules.ContractHistory
 
             switch (dtoViewType)
             {
-                case DtoObjectViewType.Context:
+                case DtoObjectViewType.ContexView:
                     dto = new ContextViewContractHistoryDto(hi, userProfile);
                     break;
-                case DtoObjectViewType.Primary:
+                case DtoObjectViewType.PrimaryView:
                     dto = new PrimaryContractHistoryDto(hi, userProfile);
                     break;
-                case DtoObjectViewType.Lite:
+                case DtoObjectViewType.LiteView:
                     dto = new LiteViewContractHistoryDto(hi, userProfile);
                     break;
             }
@@ -110,7 +110,7 @@ namespace DRADELIN.Common.Modules.ContractHistory
             fieldDto = new FilterFieldDto
             {
                 FieldTitle = "Пакет документов",
-                FieldType = FilterFieldTypes.DropDown,
+                FieldType = FilterFieldTypes.Combobox,
                 FieldId = "ddlCurrentContractsState",
                 Values = new List<FilterFieldValueDto>()
             };
@@ -134,7 +134,7 @@ namespace DRADELIN.Common.Modules.ContractHistory
         /// breaks the default sort.
         /// </summary>
         public override string DefaultSortColumn { get { return "DF5F52EA-7482-46BE-8E34-B5CFCE210F82"; } }
-        public override SortModes DefaultSortDirection { get { return SortModes.Desc; } }
+        public override SortModes DefaultSortDirection { get { return SortModes.DESC; } }
         /// <summary>
         /// Each column is keyed by its id string; RenderTableRow fills cells by the same ids, and
         /// stored table settings are likely tied to them, so ids must not change. Columns with
@@ -265,7 +265,7 @@ namespace DRADELIN.Common.Modules.ContractHistory
 
             cell = new TableCellDto();
             cell.ColumnId = "DF5F52EA-7482-46BE-8E34-B5CFCE210F82";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // Both the date text and the highlight use AccountDate; the default back colour is set
             // first so that only rows dated yesterday differ.
             cell.Value = cc.AccountDate.ToString(DRADELIN.Base.Config.DefaultDateFormat);
@@ -278,7 +278,7 @@ namespace DRADELIN.Common.Modules.ContractHistory
             //------
             cell = new TableCellDto();
             cell.ColumnId = "2E4E0173-5227-41B9-8958-02CA7A391F29";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // Filial and Company may be null; the null-conditional leaves the cell value null
             // instead of throwing.
             cell.Value = cc.Filial?.Title;
@@ -288,49 +288,49 @@ namespace DRADELIN.Common.Modules.ContractHistory
             // This cell is keyed to the "Регион" column, yet carries the company name, the same
             // value as the next cell.
             cell.ColumnId = "E45F257B-6CED-41B3-96E2-8ABC236EADE6";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.Company?.CompanyName;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "A6885429-9246-4647-A201-3B73DCCC3664";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.Company?.CompanyName;
             row.Cells.Add(cell);
             //------
             cell = new TableCellDto();
             cell.ColumnId = "39B5A5EB-5C5F-4EF3-B2A1-2F0F30DC16C3";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.ContractId.ToString();
             row.Cells.Add(cell);
             //------
             cell = new TableCellDto();
             cell.ColumnId = "7944B977-ABA2-4B91-B474-45F503DE3470";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.ContractNumber;
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "D9869B60-DA1E-42B1-85C9-80B0770F7379";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.PackTitle;
             row.Cells.Add(cell);
             //------
             cell = new TableCellDto();
             cell.ColumnId = "806F42DB-EA4F-406E-A421-391D856468B2";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.FamilyCode;
             row.Cells.Add(cell);
             //------
             cell = new TableCellDto();
             cell.ColumnId = "66B90649-C5F5-4A9E-919F-F13B950368A5";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CreationDate.ToString(DRADELIN.Base.Config.DefaultDateFormat);
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "680EEB11-8D85-438B-9C39-B71C3C5125EE";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // DateTime2.MinSystemDate marks a missing payment date, shown as an empty cell rather
             // than as that date.
             cell.Value = cc.PaymentDateSt == DateTime2.MinSystemDate
@@ -340,7 +340,7 @@ namespace DRADELIN.Common.Modules.ContractHistory
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "d1d13548-c3fb-4756-a1ed-97d1d18282c0";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // Concatenating with an empty string turns the value into text and gives an empty
             // string when it is null.
             cell.Value = cc.DaysToPaymentSt + "";
@@ -354,44 +354,44 @@ namespace DRADELIN.Common.Modules.ContractHistory
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "28af8098-24c0-43e2-8a35-3bf33266a7e8";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // Graph type titles can be overridden through the custom names from configuration.
             cell.Value = cc.PaymentGraphType.GetPaymentGraphTypeTitleByType(RennoLio.Config.PaymentGraph.CustomNames);
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "14520a3e-9a94-4fac-b9fb-73c1979c8233";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.PercentDiscount + "";
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "c034f757-c31f-4bf0-a7e5-a1216001ba16";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.FullCloseMinMonth + "";
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "fc1a7cdc-1c9e-429a-b527-f9650ff16c43";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CountOpenedDaysSt + "";
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "534D553B-9897-41AF-95F8-D8F4A0EF7902";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.ContractClientId.ToString();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "C4FFF40D-0FB0-44F2-835E-736093C39495";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.ContractClientName;
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "7A1F60AE-4E2C-4A73-825B-D56E9D2DA7B0";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // All sums go through FormatSumm so money columns share one display format.
             cell.Value = cc.OriginalContractSumSt.FormatSumm();
             row.Cells.Add(cell);
@@ -400,91 +400,91 @@ namespace DRADELIN.Common.Modules.ContractHistory
             // This cell belongs to the "Оценка" column and holds the assessed collateral cost,
             // while GetColumns maps that column to OriginalContractSumSt.
             cell.ColumnId = "8dfc46ef-b1e8-4812-b3e8-df285a015ba9";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CollateralAssessedCost.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "4f852b52-f53c-4bd6-a65e-9e0cee351d0b";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.OriginalPercentSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "4ad646f5-fb6e-4386-b8b0-5f2d84884b51";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.TotalSumByGraphSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "646f20aa-193c-4a39-bbff-842e64c65d3e";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.BaseSumByGraphSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "79949787-d3b1-402b-82cf-bd4b923779ef";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.PercentSumByGraphSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "bb4678b9-c179-41e0-9e45-2bb6385d3255";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CurrentToPaymentTotalSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "2ab691c7-4b72-4d06-a342-99c95a19059a";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CurrentToPaymentBaseAndPercentSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "9c9f59cb-c005-4c8d-999d-0b1d79f881f0";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CurrentToPaymentBaseSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "2686362e-14ce-4415-99b8-c402b9d19860";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CurrentToPaymentPercentSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "b77fd477-79b5-4f30-8798-208360ea1f05";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CurrentToPaymentPenySumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "783df20d-517b-47e1-a211-9ee404fe5a58";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CurrentToPaymentAdditionalServicesSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "586704ac-e596-4abe-825a-71e3cd8959b9";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.BalanceBaseSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "4054e43d-684d-4fdc-a34d-da273834480a";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.BaseSumReserved.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "d60d4dfc-a481-4836-bc8d-a383a5abf06a";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.TotalBalanceSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "cefb7f2b-d2a2-4afb-ab72-19016e17b3af";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // Only dates later than MinSystemDate are shown; MinSystemDate itself and anything
             // earlier mean no payment yet and give an empty cell.
             cell.Value = cc.LastPaymentDateTime > DateTime2.MinSystemDate
@@ -494,109 +494,109 @@ namespace DRADELIN.Common.Modules.ContractHistory
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "b1d80f42-3cf3-4ff9-8013-b7f90956acd2";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.TotalCloseSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "14286c35-a92c-4736-bb29-ae5d16805a67";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.OperationBalanceSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "3c243606-ab69-466a-8082-82f9440ccd4c";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CurrentCalculationsDebitSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "8d3c3003-cf1d-41a0-a18a-dcc2b7035dc2";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.DebitTotalSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "30f7d434-bae1-46ae-8f3e-453f5564dd31";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.DebitBaseSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "f7e260c6-2cfa-4a38-ba59-6ef67a6a9e1d";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.DebitPercentSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "886bf30d-b884-4523-be0c-b9ecb7e00bb7";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.DebitPenySumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "67b96d0b-4b46-417d-9f41-f561a76547f1";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.DebitAdditionalServicesSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "56377127-39c7-4dd0-abd4-1692cafa8e5d";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.PaydBaseSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "0144bc94-fd13-4ec6-bd64-fad6587916a5";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.PaydPercentSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "d9344c60-68eb-46ed-9724-be52b0238a5d";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.PaydPenySumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "9eeca953-95dd-4e5f-877b-74ea7a899ca5";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.PaydFineSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "2cc1c5ad-f9b5-49c6-9a81-f6ab45e1a91d";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.PaydAddServicesSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "e08810bb-374f-4bab-a1b7-ccdd109c4c5f";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.PaydTotalSumSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "efd4d6a0-d0a2-4ea4-836c-097558843357";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.ProfitInSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "8a7be655-ec4d-44dd-a38c-5eea1751096f";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.ProfitOutSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "391775d5-18f1-4152-b035-12a1e449705d";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.TotalProfitSt.FormatSumm();
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "f6a99f3e-9c51-4e3b-a2a0-d304d2b0358f";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // The flag is inverted for display: an empty attorney shows "Нет", any other shows
             // "Да".
             cell.Value = cc.IsEmptyAttorney ? "Нет" : "Да";
@@ -604,19 +604,19 @@ namespace DRADELIN.Common.Modules.ContractHistory
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "cfa1a5a1-3634-41d5-9fbc-cde1778c6a07";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.TarifLen + "";
             row.Cells.Add(cell);
             //--
             cell = new TableCellDto();
             cell.ColumnId = "73a8142a-fb0d-48fd-bcc2-f01a4272a5c6";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.TotalMonths + "";
             row.Cells.Add(cell);
             //------
             cell = new TableCellDto();
             cell.ColumnId = "20BD3833-1ED6-4F13-AEE6-F3244AE10762";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // "F2" always gives two decimals, for example 12.5 becomes "12.50", with the decimal
             // separator of the current culture.
             cell.Value = cc.TarifPercent.ToString("F2");
@@ -624,7 +624,7 @@ namespace DRADELIN.Common.Modules.ContractHistory
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "F0D6E22D-B698-4F24-BBF8-798FD8F4CAB4";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CollateralField2;
             row.Cells.Add(cell);
             //-------
@@ -632,127 +632,127 @@ namespace DRADELIN.Common.Modules.ContractHistory
             // "Атрибут 2" is filled from CollateralField3 and "Атрибут 3" from CollateralField1,
             // matching the field names in GetColumns.
             cell.ColumnId = "0F3F821C-C794-4E75-BE00-018364CEE263";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CollateralField3;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "14650536-c7b5-46fd-9d49-aae1d8554439";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CollateralField1;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "0ec5eba8-b985-4de0-a5b5-340a2dfcc0d1";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CollateralField6;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "5d78654c-87d2-4955-ae74-11b35ca01aad";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CollateralField7;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "2b532fb7-071c-498a-a5e2-f46b065b19c5";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.SubAttr1;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "0d286291-9c2d-4a92-b59f-3fdbebe4085e";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.SubAttr2;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "22f73c18-698f-4096-8f0a-bf82982f113b";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.SubAttr3;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "34E0F62E-60D4-482A-A7D9-52A8B0847517"; // Доп атрибут - значение "CustomAttribute1"
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomAttribute1;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "D0F23A91-1E28-4DA2-A6FC-B410E6D7B576"; // Доп атрибут - значение "CustomAttribute2"
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomAttribute2;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "36709D2B-F358-4F9C-8E82-17E1AD7FFE40"; // Доп атрибут - "CustomAttribute3"
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomAttribute3;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "D6AE0F8F-F0FA-4DF5-A7F3-BAADC8A7FD0D"; // Доп атрибут - значение "CustomAttribute4"
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomAttribute4;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "B5D5DD3A-6B2B-4939-A90B-7389C95B4680"; // Доп атрибут - значение "CustomAttribute5"
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomAttribute5;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "F28A13EB-8E0B-4448-A045-4827C4F3BCB1"; // Доп атрибут - значение "CustomAttribute6"
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomAttribute6;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "E053D0A5-7A75-4DA9-83C7-286906953FCC"; // Доп атрибут - значение "CustomAttribute7"
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomAttribute7;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "AA17AD02-0892-4A52-84A0-43A54FF17E9D"; // Доп атрибут - значение "CustomAttribute8"
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomAttribute8;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "4FEE7B7D-1C60-4DFC-B2FF-46C79DF078FE"; // Доп атрибут - значение "CustomAttribute9"
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomAttribute9;
             row.Cells.Add(cell);
             //-------
             cell = new TableCellDto();
             cell.ColumnId = "B6963968-8D4D-4D84-8CF9-CF147C07DB06"; // Доп атрибут - значение "CustomAttribute10"
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomAttribute10;
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "5fcaa75d-80a1-4bde-98ca-696a03fac311";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomCode1;
             row.Cells.Add(cell);
             //доп. код контракта
             cell = new TableCellDto();
             cell.ColumnId = "b37f6c9f-8a00-4f86-b3d1-d279fa53350f";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.CustomCode2;
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "16df57b4-b57c-4f1b-be57-63082854b109";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = cc.ContractSource;
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();
             cell.ColumnId = "71CD97E0-D3DC-479B-8F1D-48480875A8AB";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // The state is shown through ToString, so the enum member name appears rather than a
             // localized title.
             cell.Value = cc.ContractState.ToString();

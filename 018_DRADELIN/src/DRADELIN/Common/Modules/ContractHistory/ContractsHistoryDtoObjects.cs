@@ -17,7 +17,7 @@ namespace DRADELIN.Common.Modules.ContractHistory
         /// <param name="item">Запись.</param>
         /// <param name="userProfile"></param>
         public LiteViewContractHistoryDto(HistoryItem item, UserProfileDto userProfile)
-            : base(item, DtoObjectViewType.Lite, userProfile)
+            : base(item, DtoObjectViewType.LiteView, userProfile)
         {
         }
 
@@ -34,7 +34,7 @@ namespace DRADELIN.Common.Modules.ContractHistory
         /// <param name="item">Запись.</param>
         /// <param name="userProfile"></param>
         public PrimaryContractHistoryDto(HistoryItem item, UserProfileDto userProfile)
-            : base(item, DtoObjectViewType.Primary, userProfile)
+            : base(item, DtoObjectViewType.PrimaryView, userProfile)
         {
         }
     }

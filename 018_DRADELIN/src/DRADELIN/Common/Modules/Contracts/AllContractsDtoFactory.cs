@@ -150,7 +150,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
         public override Tortalor.Aquilon2.Core.SortModes DefaultSortDirection
         {
-            get { return Tortalor.Aquilon2.Core.SortModes.Descending; }
+            get { return Tortalor.Aquilon2.Core.SortModes.DESC; }
         }
 
         /// <summary>
@@ -279,20 +279,20 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "EC712B69-618C-427F-8A11-6BF2662CBC0F";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractDto.PackTitle;
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "66B90649-C5F5-4A9E-919F-F13B950368A5";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The open date is always shown, formatted with the configured default date format.
             cell.Value = contractDto.CreationDate.ToString(Config.DefaultDateFormat);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "282B859D-822D-46C4-8C58-6DBE8073A7ED";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // DateTime2.MinSystemDate serves as the "no date" marker. A contract without a fact
             // close date shows "---". The other date cells in this row show an empty string
             // instead.
@@ -301,7 +301,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "680EEB11-8D85-438B-9C39-B71C3C5125EE";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // This compares with == rather than >, unlike the other date cells. Only the exact
             // marker value is blanked here.
             cell.Value = contractDto.PaymentDateSt == DateTime2.MinSystemDate ? "" : contractDto.PaymentDateSt.ToString(Config.DefaultDateFormat);
@@ -309,7 +309,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "D342CC31-A85E-42FC-B6F6-944620E12F35";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // During a ban period the days-to-payment cell is left empty. Otherwise it shows the
             // number plus a word form from GetDaysCountString, for example "3 " followed by the
             // day word.
@@ -330,19 +330,19 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "138975a1-1381-4d9c-bea3-816423c819b8";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractDto.OverdueDaysCountSt.ToString();
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "F8659BBE-05BD-484E-A7FA-0521434129DB";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractDto.TarifTitleSt;
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "28af8098-24c0-43e2-8a35-3bf33266a7e8";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The graph type title is resolved against PaymentGraph.CustomNames, so configured
             // custom names take precedence in the displayed text.
             cell.Value = Utils.GetPaymentGraphTypeTitleByType(contractDto.PaymentGraphType, PaymentGraph.CustomNames);
@@ -350,7 +350,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "ec9e879d-5a7c-4a33-aa1a-e9c7e67e1b0c";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // Graph values of zero or below are shown as empty rather than "0.00". Positive values
             // use two decimals, for example 12.5 becomes "12.50".
             cell.Value = contractDto.PaymentGraphVal1St > 0 ? contractDto.PaymentGraphVal1St.ToString("F2") : "";
@@ -358,43 +358,43 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "97f381f3-8cd4-43dc-93bd-ea481e04d3df";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractDto.PaymentGraphVal2St > 0 ? contractDto.PaymentGraphVal2St.ToString("F2") : "";
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "14520a3e-9a94-4fac-b9fb-73c1979c8233";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractDto.PercentDiscount.ToString();
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "c034f757-c31f-4bf0-a7e5-a1216001ba16";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractDto.FullCloseMinMonth.ToString();
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "fc1a7cdc-1c9e-429a-b527-f9650ff16c43";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractDto.CountOpenedDaysSt.ToString();
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "61661ee7-0f42-49da-828b-911af58250d6";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractDto.ClientId.ToString();
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "C4FFF40D-0FB0-44F2-835E-736093C39495";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractDto.ClientFIO;
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "6B23E8AC-16C3-4794-A371-3981143EE159";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The phone goes through RenderPhone with the caller's personal-data access level, so
             // what appears depends on that level.
             cell.Value = RenderPhone(personalDataAccessLevel, contractDto.MainPhone);
@@ -402,7 +402,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "7A1F60AE-4E2C-4A73-825B-D56E9D2DA7B0";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // Money cells go through CommonTools.FormatSumm so every sum column shares one display
             // format.
             cell.Value = CommonTools.FormatSumm(contractDto.OriginalContractSumSt);
@@ -410,67 +410,67 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "E1AD7D90-9A82-429C-858E-BD7EEEEF0332";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.InvestedSumm);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "8dfc46ef-b1e8-4812-b3e8-df285a015ba9";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.CollateralAssessedCost);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "4f852b52-f53c-4bd6-a65e-9e0cee351d0b";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.OriginalPercentSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "bb4678b9-c179-41e0-9e45-2bb6385d3255";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.CurrentToPaymentTotalSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "2ab691c7-4b72-4d06-a342-99c95a19059a";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.CurrentToPaymentBaseAndPercentSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "9c9f59cb-c005-4c8d-999d-0b1d79f881f0";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.CurrentToPaymentBaseSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "2686362e-14ce-4415-99b8-c402b9d19860";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.CurrentToPaymentBaseSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "b77fd477-79b5-4f30-8798-208360ea1f05";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.CurrentToPaymentPenySumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "783df20d-517b-47e1-a211-9ee404fe5a58";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.CurrentToPaymentAdditionalServicesSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "586704ac-e596-4abe-825a-71e3cd8959b9";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.BalanceBaseSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "d60d4dfc-a481-4836-bc8d-a383a5abf06a";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.TotalBalanceSumSt);
             result.Cells.Add(cell);
 
@@ -478,7 +478,7 @@ namespace DRADELIN.Common.Modules.Contracts
             // the date equals the MinSystemDate marker.
             cell = new TableCellDto();
             cell.ColumnId = "cefb7f2b-d2a2-4afb-ab72-19016e17b3af";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractDto.LastPaymentDateTime > DateTime2.MinSystemDate
                             ? contractDto.LastPaymentDateTime.ToString(Config.DefaultDateFormat)
                             : "";
@@ -486,139 +486,139 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "b1d80f42-3cf3-4ff9-8013-b7f90956acd2";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.TotalCloseSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "14286c35-a92c-4736-bb29-ae5d16805a67";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.OperationBalanceSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "3c243606-ab69-466a-8082-82f9440ccd4c";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.CurrentCalculationsDebitSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "8d3c3003-cf1d-41a0-a18a-dcc2b7035dc2";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.DebitTotalSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "30f7d434-bae1-46ae-8f3e-453f5564dd31";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.DebitBaseSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "f7e260c6-2cfa-4a38-ba59-6ef67a6a9e1d";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.DebitPercentSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "886bf30d-b884-4523-be0c-b9ecb7e00bb7";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.DebitPenySumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "67b96d0b-4b46-417d-9f41-f561a76547f1";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.DebitAdditionalServicesSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "56377127-39c7-4dd0-abd4-1692cafa8e5d";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.PaydBaseSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "0144bc94-fd13-4ec6-bd64-fad6587916a5";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.PaydPercentSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "d9344c60-68eb-46ed-9724-be52b0238a5d";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.PaydPenySumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "9eeca953-95dd-4e5f-877b-74ea7a899ca5";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.PaydFineSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "2cc1c5ad-f9b5-49c6-9a81-f6ab45e1a91d";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.PaydAddServicesSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "e08810bb-374f-4bab-a1b7-ccdd109c4c5f";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.PaydTotalSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "efd4d6a0-d0a2-4ea4-836c-097558843357";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.ProfitInSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "8a7be655-ec4d-44dd-a38c-5eea1751096f";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.ProfitOutSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "391775d5-18f1-4152-b035-12a1e449705d";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.TotalProfitSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "ca849c12-5ed9-4a86-952e-7d7d4d96e97d";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.LeasingDKPSum);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "c88830f0-c27d-4ac5-9890-81e792cb2f83";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.LeasingAvansesSum);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "45fc3f9a-8647-4ab3-a705-987d89977343";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.LeasingAvansesFirstPay);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "52bbe87b-9ea9-4a78-96bb-b7d07a6dcc82";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.LeasingDkpFormedSum);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "29f2830c-a36e-4253-a44e-97d591f4a08b";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.LeasingMarketSum);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "bcd3065d-0261-41ec-9870-6c31da37bf7c";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The month count is turned into a string before FormatSumm, so the string overload of
             // the formatter is used here.
             cell.Value = CommonTools.FormatSumm(contractDto.LeasingAvansesCountMonth.ToString());
@@ -626,14 +626,14 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "105febb1-1900-4cdd-ae5b-4379ebf72cee";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractDto.LeasingActDate > DateTime2.MinSystemDate
                 ? contractDto.LeasingActDate.ToString(Config.DefaultDateFormat) : "";
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "3175e31a-86df-4a01-b20d-3d6a3dc1c957";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The financing amount is likewise passed to FormatSumm as a string.
             cell.Value = CommonTools.FormatSumm(contractDto.LeasingAmountOfFinancing.ToString());
             result.Cells.Add(cell);
@@ -642,7 +642,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "0450cb60-d2da-4064-a63d-b684a36a7bb0";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The date the contract moved to realisation is blank when it still equals the
             // MinSystemDate marker.
             cell.Value = contractDto.MoveToRealisationDateSt > DateTime2.MinSystemDate ?
@@ -651,19 +651,19 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "dbfed119-588d-465a-a60d-fbb96363ed1f";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.InSalonSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "8DF64940-F8C4-421B-802D-DDE96FBC4327";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.PreSaleSummSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "D88660AE-CFDF-46B9-B891-BC0B0C0D5EAB";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The sale date is blank for unsold contracts, detected through the MinSystemDate
             // marker.
             cell.Value = contractDto.SaledDateSt > DateTime2.MinSystemDate
@@ -673,32 +673,32 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "8CF6A197-2656-489D-AFDF-A8B6D39577F1";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.SaleSummSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "47BE2AA1-6792-4A89-A0ED-1D51D4656999";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The "Продан.Доход" cell is filled from SaleIncomeSt.
             cell.Value = CommonTools.FormatSumm(contractDto.SaleIncomeSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "26e2a65d-e959-4861-a9bb-a590c03bac5d";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.AutoExpensesSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "4e55e533-bee0-41b6-90d2-cbf62ee09cb8";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractDto.OtherExpensesSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "04c7a1b8-038e-4326-87eb-9ef82749a5bf";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // Sale profit is shown only for contracts in DogovorState.Sealed. Every other state
             // shows a formatted zero, regardless of what SaleProfitSt holds.
             cell.Value = CommonTools.FormatSumm(contractDto.State == DogovorState.Sealed
@@ -708,7 +708,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "09d93b1b-101b-4d35-a4b8-4194772f4f0e";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The total profit under "Продан.Прибыль.Д" follows the same rule: the real value only
             // when Sealed, zero otherwise. The earlier "Прибыль" cell shows TotalProfitSt for
             // every state.
@@ -719,7 +719,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "8908b10e-2f9e-4a29-9fee-ac49a39d9dd3";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The repledge date is blank when no repledge date is set, detected through the
             // MinSystemDate marker.
             cell.Value = contractDto.SecondLoanDate > DateTime2.MinSystemDate ?
@@ -728,14 +728,14 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "8f83f5ea-ec50-493c-a8dc-8ec83a0c74e5";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The repledge companies value is placed into the cell as it comes from the contract.
             cell.Value = contractDto.SecondLoanCompanies;
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "6e26e142-80fc-46d9-9116-1d3735147737";
-            cell.CellType = TableCellTypes.InnerLink;
+            cell.CellType = TableCellTypes.Text;
             // The debt-load (ПДН) value is multiplied by 100 before formatting, which turns a
             // fraction into a percentage figure. For example, 0.45 is shown as 45.
             cell.Value = CommonTools.FormatSumm(contractDto.ClientPdnValue*100);

@@ -119,7 +119,7 @@ namespace DRADELIN.Common.Modules.Contracts
         {
             get
             {
-                return SortModes.Desc;
+                return SortModes.DESC;
             }
         }
 

@@ -54,7 +54,7 @@ namespace DRADELIN.Common.Modules.Contracts
             // Both pickers start disabled with an empty default, so the closing-date range filters
             // nothing until it is turned on.
             subFilter.Disabled = true;
-            subFilter.FieldType = FilterFieldTypes.DateTimePicker;
+            subFilter.FieldType = FilterFieldTypes.Date;
             subFilter.DefaultValue = "";
             filter.SubItems.Add(subFilter);
 
@@ -62,7 +62,7 @@ namespace DRADELIN.Common.Modules.Contracts
             subFilter.FieldTitle = "по дату";
             subFilter.FieldId = "dateClosedEnd";
             subFilter.Disabled = true;
-            subFilter.FieldType = FilterFieldTypes.DateTimePicker;
+            subFilter.FieldType = FilterFieldTypes.Date;
             subFilter.DefaultValue = "";
             filter.SubItems.Add(subFilter);
 
@@ -96,7 +96,7 @@ namespace DRADELIN.Common.Modules.Contracts
             // unchecked.
             filter = new FilterFieldDto();
             filter.FieldTitle = "Перезалог после закрытия";
-            filter.FieldType = Base.Modules.DtoFactory.Classes.Filters.FilterFieldTypes.CheckBoxEditor;
+            filter.FieldType = Base.Modules.DtoFactory.Classes.Filters.FilterFieldTypes.CheckBox;
             filter.FieldId = "chbIsSecondLoad";
             filter.DefaultValue = "0";
             retVal.PrimaryFields.Add(filter);
@@ -201,13 +201,13 @@ namespace DRADELIN.Common.Modules.Contracts
 
             info = new TableCellDto();
             info.ColumnId = "AA60C5CF-4B67-4A66-939B-A11F7CB2050E";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.CreationDate.ToString(DRADELIN.Base.Config.DefaultDateFormat));
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "282B859D-822D-46C4-8C58-6DBE8073A7ED";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             // Dates at or below DateTime2.MinSystemDate count as not set, and the cell shows "---"
             // instead of a meaningless minimum date.
             info.Value = (objToRender.FactClosedDate > DateTime2.MinSystemDate ? objToRender.FactClosedDate.ToString(DRADELIN.Base.Config.DefaultDateFormat) : "---");
@@ -215,38 +215,38 @@ namespace DRADELIN.Common.Modules.Contracts
 
             info = new TableCellDto();
             info.ColumnId = "fc1a7cdc-1c9e-429a-b527-f9650ff16c43";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = objToRender.CountOpenedDaysSt.ToString();
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "0ED714DD-0AF9-4980-A263-566EDDD0CA20";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             // The tariff has meaning only for the Credit family; every other family shows "---".
             info.Value = objToRender.Family == DogovorFamily.Credit ? objToRender.TarifTitleSt : "---";
             retVal.Cells.Add(info);
             
             info = new TableCellDto();
             info.ColumnId = "14520a3e-9a94-4fac-b9fb-73c1979c8233";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = objToRender.PercentDiscount.ToString();
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "c034f757-c31f-4bf0-a7e5-a1216001ba16";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = objToRender.FullCloseMinMonth.ToString();
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "5E268FC3-3A1E-44D9-92D8-05A8FC1DAF79";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.ClientFIO);
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "6B23E8AC-16C3-4794-A371-3981143EE159";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             // The phone goes through RenderPhone with the caller's personal data access level
             // rather than being copied out as is, so the level decides what is shown. The column
             // is hidden by default.
@@ -255,104 +255,104 @@ namespace DRADELIN.Common.Modules.Contracts
 
             info = new TableCellDto();
             info.ColumnId = "2FF8D93E-FC23-4F6C-9115-786C1A0F8D2C";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.OriginalContractSumSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "E1AD7D90-9A82-429C-858E-BD7EEEEF0332";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.InvestedSumm.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "8dfc46ef-b1e8-4812-b3e8-df285a015ba9";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.CollateralAssessedCost.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "4b12f3b0-dc86-496e-81e1-d7d19d89552a";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.OriginalPercentSumSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "9254c0eb-01ee-4b40-affd-7207559ffacf";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.BalanceBaseSumSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "4508e86d-44da-4103-85b6-9dc21e4f9da7";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.PaydBaseSumSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "a94c171e-c85c-4c28-9ecf-5aa4da57e731";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.PaydPercentSumSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "9de7162a-2506-4a16-8102-b1d069bef56b";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.PaydPenySumSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "ae86d085-a447-4422-b6e3-c077b1bf8588";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.PaydFineSumSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "ada7292f-6b9f-48ff-be1b-acc7e17f9a24";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.PaydAddServicesSumSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "a3821f62-0809-4aaf-a038-e99a1440d6aa";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.PaydTotalSumSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "6f803cfc-6fb3-4aad-9c1b-7483b24f20f6";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.ProfitInSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "b0096fc6-edf0-4f17-aba0-f673c75e627d";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.ProfitOutSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "3536671e-da76-4c8b-b764-01e81ef0f886";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.TotalProfitSt.FormatSumm());
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "f17a05b6-a06c-42fc-b4b1-3f48bce5e80b";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             // Unlike the closing date, an unset re-pledge date gives an empty cell, not "---".
             info.Value = (objToRender.SecondLoanDate > DateTime2.MinSystemDate ? objToRender.SecondLoanDate.ToString(DRADELIN.Base.Config.DefaultDateFormat) : "");
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "d86bcc03-b4c2-4e9f-a5bb-4013ae84ed59";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             info.Value = (objToRender.SecondLoanCompanies);
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "bcd3065d-0261-41ec-9870-6c31da37bf7c";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             // The month count is turned into a string before FormatSumm, so it goes through the
             // same formatting as the money columns.
             info.Value = (objToRender.LeasingAvansesCountMonth.ToString().FormatSumm());
@@ -360,14 +360,14 @@ namespace DRADELIN.Common.Modules.Contracts
 
             info = new TableCellDto();
             info.ColumnId = "105febb1-1900-4cdd-ae5b-4379ebf72cee";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             // An unset act date gives an empty cell, as with the re-pledge date.
             info.Value = (objToRender.LeasingActDate > DateTime2.MinSystemDate ? objToRender.LeasingActDate.ToString(DRADELIN.Base.Config.DefaultDateFormat) : "");
             retVal.Cells.Add(info);
 
             info = new TableCellDto();
             info.ColumnId = "3175e31a-86df-4a01-b20d-3d6a3dc1c957";
-            info.CellType = TableCellTypes.TextInformation;
+            info.CellType = TableCellTypes.Text;
             // The financing amount is also turned into a string before FormatSumm.
             info.Value = (objToRender.LeasingAmountOfFinancing.ToString().FormatSumm());
             retVal.Cells.Add(info);

@@ -53,7 +53,7 @@ namespace DRADELIN.Common.Modules.Contracts
             var dogovorInfo = item as DogovorInfo;
             switch (dtoViewType)
             {
-                case DtoObjectViewType.ContextView:
+                case DtoObjectViewType.ContexView:
                     baseObjectObject = new ContextViewContractDto(dogovorInfo, userProfile);
                     break;
                 case DtoObjectViewType.PrimaryView:
@@ -453,7 +453,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "CB77E5B3-BBA0-4ABD-B184-827DAB1E89ED",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.Filial.Title
             };
 
@@ -462,7 +462,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "52d492ec-f09c-483f-8440-b0a90d9a8912",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.Filial.FilialRegionName
             };
 
@@ -471,7 +471,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "c5798769-00f5-457a-97e4-1ae8c7c10438",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CompanyName
             };
 
@@ -480,7 +480,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "2928AC43-ED0A-4459-BD28-7CC6EABD894A",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.StringNumber
             };
 
@@ -492,7 +492,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "AD000FB1-29A6-4B7F-AA4B-E7A109A1861D",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.FeedBackReminderTime > DateTime2.MinSystemDate && contractModule.FeedBackReminderTime.ToLocalTime() < DateTime2.MaxSystemDate
                 && contractModule.FeedBackReminderTime != DateTime2.MaxSystemDate
                     ? CommonTools.GetSmartTimeString(contractModule.FeedBackReminderTime.ToLocalTime())
@@ -514,7 +514,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "806F42DB-EA4F-406E-A421-391D856468B2",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.FamilyTitle
             };
 
@@ -537,7 +537,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "EC712B69-618C-427F-8A11-6BF2662CBC0F",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.PackTitle
             };
 
@@ -545,7 +545,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "15803072-8D79-484E-9111-D157C653264F",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CollateralType == CollateralTypes.None ? "" : contractModule.CollateralType.ToBaseViewRepresentation()
             };
             tableRow.Cells.Add(tableCell);
@@ -642,7 +642,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.CircleCheck,
-                CellType = TableCellTypes.Html,
+                CellType = TableCellTypes.Text,
                 Value = RenderCirlceCheck(contractModule.CircleCheckInfo_Codes, contractModule.CircleCheckInfo_StopFlag),
             };
             tableRow.Cells.Add(tableCell);
@@ -650,7 +650,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.CircleCheckDelta,
-                CellType = TableCellTypes.Html,
+                CellType = TableCellTypes.Text,
                 Value = RenderCirlceCheck(contractModule.CircleCheckInfoDelta_Codes, contractModule.CircleCheckInfoDelta_StopFlag),
             };
             tableRow.Cells.Add(tableCell);
@@ -660,7 +660,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.CircleCheckChangedDateTime,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CircleCheckChangedDate > DateTime2.MinSystemDate
                     ? contractModule.CircleCheckChangedDate.ToString(Config.DefaultDateFormat)
                     : ""
@@ -670,7 +670,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.CircleCheckLastDateTime,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CircleCheckLastDate > DateTime2.MinSystemDate
                     ? contractModule.CircleCheckLastDate.ToString(Config.DefaultDateFormat)
                     : ""
@@ -680,7 +680,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.EndContractDatePlanned,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.EndContractDateSt.ToString(Config.DefaultDateFormat)
             };
             // This date is formatted without the MinSystemDate check used by its neighbours.
@@ -689,7 +689,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ContractRejectDate,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ContractRejectDate > DateTime2.MinSystemDate
                     ? contractModule.ContractRejectDate.ToString(Config.DefaultDateFormat)
                     : ""
@@ -699,7 +699,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ContractCarExludeDate,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ContractCarExludeDate > DateTime2.MinSystemDate
                     ? contractModule.ContractCarExludeDate.ToString(Config.DefaultDateFormat)
                     : ""
@@ -708,7 +708,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ContractCourtBeginDate,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ContractCourtBeginDate > DateTime2.MinSystemDate
                     ? contractModule.ContractCourtBeginDate.ToString(Config.DefaultDateFormat)
                     : ""
@@ -718,7 +718,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.CbCode,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CBRFUniqueId
             };
             tableRow.Cells.Add(tableCell);
@@ -727,7 +727,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.LastChangeTimeBeforeActualizationContract,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.LastChangeTimeBeforeActualizationContract > DateTime2.MinSystemDate
                     ? contractModule.LastChangeTimeBeforeActualizationContract.ToString(Config.DefaultTimeMediumFormat)
                     : ""
@@ -737,7 +737,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.IsEmptyAttorney,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.IsEmptyAttorney ? "Нет" : "Да",
             };
             tableRow.Cells.Add(tableCell);
@@ -746,7 +746,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ProductList,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ProductInfo.ToString()
             };
 
@@ -754,7 +754,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.TarifLen,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.TarifLen.ToString()
             };
 
@@ -763,7 +763,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.TotalMonth,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.TarifLen.ToString()
             };
 
@@ -772,7 +772,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ParentId,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ParentContractId.ToString()
             };
 
@@ -781,7 +781,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.PropertyOwner,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.PropertyOwnerFio
             };
 
@@ -789,7 +789,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.GuarantorsList,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.Guarantors != null ? String.Join(", ", contractModule.Guarantors) : ""
             };
 
@@ -798,7 +798,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.TotalMonthsLong,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.TotalMonths.ToString()
             };
 
@@ -809,7 +809,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.TarifPercent,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.TarifPercent.ToString("F2")
             };
 
@@ -818,7 +818,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.DiscountRate,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.DiscountRate.ToString("F2")
             };
 
@@ -827,7 +827,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.DRCurrentActivBeginSum,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.DRCurrentActivBeginSumSt.ToString("F2")
             };
 
@@ -836,7 +836,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.DRCurrentActivEndSum,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.DRCurrentActivEndSumSt.ToString("F2")
             };
 
@@ -845,7 +845,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.DRCurrentPercentProfitSum,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.DRCurrentPercentProfitSumSt.ToString("F2")
             };
 
@@ -854,7 +854,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "F0D6E22D-B698-4F24-BBF8-798FD8F4CAB4",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CollateralField2
             };
             tableRow.Cells.Add(tableCell);
@@ -862,7 +862,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "0F3F821C-C794-4E75-BE00-018364CEE263",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CollateralField3
             };
             tableRow.Cells.Add(tableCell);
@@ -870,7 +870,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "14650536-c7b5-46fd-9d49-aae1d8554439",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CollateralField1
             };
             tableRow.Cells.Add(tableCell);
@@ -878,7 +878,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "0ec5eba8-b985-4de0-a5b5-340a2dfcc0d1",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CollateralField6
             };
             tableRow.Cells.Add(tableCell);
@@ -886,7 +886,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "5d78654c-87d2-4955-ae74-11b35ca01aad",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CollateralField7
             };
             tableRow.Cells.Add(tableCell);
@@ -894,7 +894,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "cfec4939-9ea7-4b97-9969-77275b1bc148",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CollateralField8
             };
             tableRow.Cells.Add(tableCell);
@@ -902,7 +902,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "2b532fb7-071c-498a-a5e2-f46b065b19c5",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.SubAttr1
             };
             tableRow.Cells.Add(tableCell);
@@ -910,21 +910,21 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "0d286291-9c2d-4a92-b59f-3fdbebe4085e",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.SubAttr2
             };
             tableRow.Cells.Add(tableCell);
             tableCell = new TableCellDto
             {
                 ColumnId = "22f73c18-698f-4096-8f0a-bf82982f113b",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.SubAttr3
             };
             tableRow.Cells.Add(tableCell);
             tableCell = new TableCellDto
             {
                 ColumnId = "34E0F62E-60D4-482A-A7D9-52A8B0847517",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CustomAttribute1
             };
             tableRow.Cells.Add(tableCell);
@@ -932,7 +932,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "D0F23A91-1E28-4DA2-A6FC-B410E6D7B576",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CustomAttribute2
             };
             tableRow.Cells.Add(tableCell);
@@ -940,7 +940,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "36709D2B-F358-4F9C-8E82-17E1AD7FFE40",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CustomAttribute3
             };
             tableRow.Cells.Add(tableCell);
@@ -948,7 +948,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "D6AE0F8F-F0FA-4DF5-A7F3-BAADC8A7FD0D",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CustomAttribute4
             };
             tableRow.Cells.Add(tableCell);
@@ -956,7 +956,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "B5D5DD3A-6B2B-4939-A90B-7389C95B4680",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CustomAttribute5
             };
             tableRow.Cells.Add(tableCell);
@@ -964,7 +964,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "F28A13EB-8E0B-4448-A045-4827C4F3BCB1",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CustomAttribute6
             };
             tableRow.Cells.Add(tableCell);
@@ -972,7 +972,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "E053D0A5-7A75-4DA9-83C7-286906953FCC",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CustomAttribute7
             };
             tableRow.Cells.Add(tableCell);
@@ -980,7 +980,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "AA17AD02-0892-4A52-84A0-43A54FF17E9D",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CustomAttribute8
             };
             tableRow.Cells.Add(tableCell);
@@ -988,7 +988,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "4FEE7B7D-1C60-4DFC-B2FF-46C79DF078FE",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CustomAttribute9
             };
             tableRow.Cells.Add(tableCell);
@@ -996,7 +996,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "B6963968-8D4D-4D84-8CF9-CF147C07DB06",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.CustomAttribute10
             };
             tableRow.Cells.Add(tableCell);         
@@ -1004,7 +1004,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.OpenedContractManager,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.OpenedContractManagerName
             };
 
@@ -1013,7 +1013,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.SignOpenContractManager,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.SignOpenContractManagerName
             };
 
@@ -1021,7 +1021,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.KPIManager1,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.KPIManagerName_1
 
             };
@@ -1029,7 +1029,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.KPIManager2,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.KPIManagerName_2
             };
             tableRow.Cells.Add(tableCell);
@@ -1037,7 +1037,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.KPIManager3,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.KPIManagerName_3
             };
 
@@ -1047,7 +1047,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = "16df57b4-b57c-4f1b-be57-63082854b109",
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ContractSource
             };
             tableRow.Cells.Add(tableCell);
@@ -1055,7 +1055,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.WorkingState,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.RequestWorkingState,
             };
 
@@ -1064,7 +1064,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.RefuseState,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.RequestRefuseState,
             };
             tableRow.Cells.Add(tableCell);
@@ -1072,7 +1072,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.State,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.StateString
             };
 
@@ -1083,7 +1083,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.FlagsContract,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = RenderFlags(currentUser, FlagUtilTypes.RequestsModule, contractModule.Flags, out userFlags),
             };
             tableRow.Cells.Add(tableCell);
@@ -1097,7 +1097,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientLegalStatus,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ClientLegalStatus.ToBaseViewRepresentation()
             };
 
@@ -1105,7 +1105,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientLoyalStatus,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ClientLoyaltyStatus.ToBaseViewRepresentation()
             };
 
@@ -1114,7 +1114,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientGender,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ClientGender.ToBaseViewRepresentation()
             };
 
@@ -1123,7 +1123,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientBirthday,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ClientBirthday.ToString(Config.DefaultDateFormat)
             };
             tableRow.Cells.Add(tableCell);
@@ -1132,7 +1132,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientINN,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
                     contractModule.ClientDto?.Inn ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
@@ -1141,7 +1141,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientDocument,
-                CellType = TableCellTypes.Link,
+                CellType = TableCellTypes.Passport,
                 Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
                     contractModule.ClientDto?.SeriesNumberPassport ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
@@ -1150,7 +1150,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientPassport,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
                     contractModule.ClientDto?.PassportMainData ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
@@ -1160,7 +1160,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientPasportRegAddress,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
                     contractModule.ClientDto?.RegistrationAddress ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
@@ -1170,7 +1170,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientRegisterCity,
-                CellType = TableCellTypes.LongText,
+                CellType = TableCellTypes.Text,
                 Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
                     contractModule.ClientDto?.RegistrationCity ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
@@ -1180,7 +1180,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientPasportLeavingAddress,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
                     contractModule.ClientDto?.LeavingAddress ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
@@ -1190,7 +1190,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientLeavingCity,
-                CellType = TableCellTypes.LongText,
+                CellType = TableCellTypes.Text,
                 Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
                     contractModule.ClientDto?.LeavingCity ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
@@ -1200,7 +1200,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientBirthdayPlace,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
                 contractModule.ClientDto?.BirthdayPlace ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
@@ -1211,7 +1211,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientAge,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = (DateTime.Now.Year - contractModule.ClientBirthday.Year).ToString(),
             };
 
@@ -1221,7 +1221,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientAccount,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ClientDto == null ? ""
                     : (contractModule.ClientDto?.ClientAccountBalanceSumSt ?? 0M).FormatSumm()
             };
@@ -1231,7 +1231,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.EventTapeZeroLevel,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.LastEventTapeCommentText.ToString()
             };
 
@@ -1240,7 +1240,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.EventTapeZeroLevelType,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.LastEventTapeCommentText.ToString()
             };
 
@@ -1249,7 +1249,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.Observer,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = RenderObserverValue(contractModule)
             };
 
@@ -1258,7 +1258,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ObserverList,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ObserverListIdentifiers
             };
 
@@ -1268,7 +1268,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ObserverLastActiveTime,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ObserverLastActiveTime > DateTime2.MinSystemDate
                 ? contractModule.ObserverLastActiveTime.ToLocalTime().ToString(Config.DefaultTimeMediumFormat)
                     : ""
@@ -1279,7 +1279,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ObserverStateLastChangeTime,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ObserverStateLastChangeTime > DateTime2.MinSystemDate
                 ? contractModule.ObserverStateLastChangeTime.ToLocalTime().ToString(Config.DefaultDateFormat)
                     : ""
@@ -1289,7 +1289,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ObserverOnStateLastChangeTime,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ObserverOnStateLastChangeTime > DateTime2.MinSystemDate
                 ? contractModule.ObserverOnStateLastChangeTime.ToLocalTime().ToString(Config.DefaultDateFormat)
                     : ""
@@ -1300,7 +1300,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ObserverOffStateLastChangeTime,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ObserverOffStateLastChangeTime > DateTime2.MinSystemDate
                 ? contractModule.ObserverOffStateLastChangeTime.ToLocalTime().ToString(Config.DefaultDateFormat)
                     : ""
@@ -1310,7 +1310,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.OutOfUsingTerritory,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
              };
             // Each territory state maps to a fixed label and AlterColors background. Any value not
             // listed gets an empty label on the Disabled colour.
@@ -1346,21 +1346,21 @@ namespace DRADELIN.Common.Modules.Contracts
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.AccountsReceivableId,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.AccountsReceivableId > 0 ? "Да" : "Нет"
             };
             tableRow.Cells.Add(tableCell);
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.ContractCurrentPaymentSt,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.ContractCurrentPaymentSt.ToString("F2")
             };
             tableRow.Cells.Add(tableCell);
             tableCell = new TableCellDto
             {
                 ColumnId = DogovorIndividualSettingsKeys.UpdateContractStateDate,
-                CellType = TableCellTypes.String,
+                CellType = TableCellTypes.Text,
                 Value = contractModule.UpdateContractStateDate > DateTime2.MinSystemDate
                     ? contractModule.UpdateContractStateDate.ToString(Config.DefaultDateFormat)
                     : ""
@@ -1418,7 +1418,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 FieldTitle = fieldTitle,
                 FieldId = fieldId,
-                FieldType = FilterFieldTypes.ComboBox
+                FieldType = FilterFieldTypes.Combobox
             };
             GetContractDocTypeValues(field, addKomissia, addBuyauto);
 

@@ -15,7 +15,7 @@ namespace DRADELIN.Common.Modules.Contracts
         /// Always builds the contract in read mode, so callers choose only the record and the user
         /// profile.
         /// </summary>
-        public ContextViewContractDto(DogovorInfo item, UserProfileDto userProfile) : base(item, DtoObjectViewType.Read, userProfile)
+        public ContextViewContractDto(DogovorInfo item, UserProfileDto userProfile) : base(item, DtoObjectViewType.ContexView, userProfile)
         {
         }
     }

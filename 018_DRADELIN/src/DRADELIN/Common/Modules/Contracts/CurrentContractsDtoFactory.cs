@@ -66,10 +66,10 @@ namespace DRADELIN.Common.Modules.Contracts
             // still show up because the list is the same object held by the result.
             res.PrimaryFields.Add(tmpRes);
             //Дата оплаты с
-            tmpChild = new FilterFieldDto() { FieldTitle = "с", FieldId = "datePaymentBegin", Disabled = true, FieldType = FilterFieldTypes.typeDate, DefaultValue = "" };
+            tmpChild = new FilterFieldDto() { FieldTitle = "с", FieldId = "datePaymentBegin", Disabled = true, FieldType = FilterFieldTypes.Date, DefaultValue = "" };
             tmpRes.SubItems.Add(tmpChild);
             //Дата оплаты по
-            tmpChild = new FilterFieldDto() { FieldTitle = "по", FieldId = "datePaymentEnd", Disabled = true, FieldType = FilterFieldTypes.typeDate, DefaultValue = "" };
+            tmpChild = new FilterFieldDto() { FieldTitle = "по", FieldId = "datePaymentEnd", Disabled = true, FieldType = FilterFieldTypes.Date, DefaultValue = "" };
             tmpRes.SubItems.Add(tmpChild);
 
             //Флаги    
@@ -81,22 +81,22 @@ namespace DRADELIN.Common.Modules.Contracts
             res.PrimaryFields.Add(tmpRes);
 
             //Просрочка по оплате
-            tmpRes = new FilterFieldDto() { FieldTitle = "Просрочка по оплате", FieldType = FilterFieldTypes.typeCheckBox, FieldId = "chbIsOverdueContracts", DefaultValue = "0" };
+            tmpRes = new FilterFieldDto() { FieldTitle = "Просрочка по оплате", FieldType = FilterFieldTypes.CheckBox, FieldId = "chbIsOverdueContracts", DefaultValue = "0" };
             res.PrimaryFields.Add(tmpRes);
             //Поле Просрочка от до в одном subItems
             tmpRes = new FilterFieldDto() { FieldTitle = "", FieldId = "subField-txtOverdueDaysFrom-txtOverdueDaysTo", SubItems = new List<FilterFieldDto>() };
             res.PrimaryFields.Add(tmpRes);
             //Просрочка от
-            tmpChild = new FilterFieldDto() { FieldTitle = "от", FieldType = FilterFieldTypes.typeText, FieldId = "txtOverdueDaysFrom", DefaultValue = "" };
+            tmpChild = new FilterFieldDto() { FieldTitle = "от", FieldType = FilterFieldTypes.Text, FieldId = "txtOverdueDaysFrom", DefaultValue = "" };
             tmpRes.SubItems.Add(tmpChild);
             //Просрочка до
-            tmpChild = new FilterFieldDto() { FieldTitle = "до", FieldType = FilterFieldTypes.typeText, FieldId = "txtOverdueDaysTo", DefaultValue = "" };
+            tmpChild = new FilterFieldDto() { FieldTitle = "до", FieldType = FilterFieldTypes.Text, FieldId = "txtOverdueDaysTo", DefaultValue = "" };
             tmpRes.SubItems.Add(tmpChild);
             //Долг от
-            tmpRes = new FilterFieldDto() { FieldTitle = "Долг от", FieldType = FilterFieldTypes.typeText, FieldId = "txtBalanceStart", DefaultValue = "" };
+            tmpRes = new FilterFieldDto() { FieldTitle = "Долг от", FieldType = FilterFieldTypes.Text, FieldId = "txtBalanceStart", DefaultValue = "" };
             res.PrimaryFields.Add(tmpRes);
             //Долг до
-            tmpRes = new FilterFieldDto() { FieldTitle = "Долг до", FieldType = FilterFieldTypes.typeText, FieldId = "txtBalanceEnd", DefaultValue = "" };
+            tmpRes = new FilterFieldDto() { FieldTitle = "Долг до", FieldType = FilterFieldTypes.Text, FieldId = "txtBalanceEnd", DefaultValue = "" };
             res.PrimaryFields.Add(tmpRes);
 
             //Сотрудник
@@ -113,17 +113,17 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpRes = new FilterFieldDto() { FieldTitle = "Дата открытия", FieldId = "subField-dateOpenBegin-dateOpenEnd", SubItems = new List<FilterFieldDto>() };
             res.SecondaryFields.Add(tmpRes);
             //Дата откр с
-            tmpChild = new FilterFieldDto() { FieldTitle = "с", FieldId = "dateOpenBegin", Disabled = true, FieldType = FilterFieldTypes.typeDate, DefaultValue = "" };
+            tmpChild = new FilterFieldDto() { FieldTitle = "с", FieldId = "dateOpenBegin", Disabled = true, FieldType = FilterFieldTypes.Date, DefaultValue = "" };
             tmpRes.SubItems.Add(tmpChild);
             //Дата откр по
-            tmpChild = new FilterFieldDto() { FieldTitle = "по", FieldId = "dateOpenEnd", Disabled = true, FieldType = FilterFieldTypes.typeDate, DefaultValue = "" };
+            tmpChild = new FilterFieldDto() { FieldTitle = "по", FieldId = "dateOpenEnd", Disabled = true, FieldType = FilterFieldTypes.Date, DefaultValue = "" };
             tmpRes.SubItems.Add(tmpChild);
 
             //Мониторинг
-            tmpRes = new FilterFieldDto() { FieldTitle = "Мониторинг", FieldType = FilterFieldTypes.typeCheckBox, FieldId = "chbCircleCheckFlag", DefaultValue = "0" };
+            tmpRes = new FilterFieldDto() { FieldTitle = "Мониторинг", FieldType = FilterFieldTypes.CheckBox, FieldId = "chbCircleCheckFlag", DefaultValue = "0" };
             res.SecondaryFields.Add(tmpRes);
             //Мониторинг с даты
-            tmpRes = new FilterFieldDto() { FieldTitle = "с даты", FieldType = FilterFieldTypes.typeDate, FieldId = "dateCircleCheckFrom", DefaultValue = "" };
+            tmpRes = new FilterFieldDto() { FieldTitle = "с даты", FieldType = FilterFieldTypes.Date, FieldId = "dateCircleCheckFrom", DefaultValue = "" };
             res.SecondaryFields.Add(tmpRes);
 
             //Типы пакетов документов
@@ -139,14 +139,14 @@ namespace DRADELIN.Common.Modules.Contracts
             res.SecondaryFields.Add(tmpRes);
 
             //Изменения маяков
-            tmpRes = new FilterFieldDto() { FieldTitle = "Изменения маяков", FieldType = FilterFieldTypes.typeDate, FieldId = "dateObjserversDateFrom", DefaultValue = "" };
+            tmpRes = new FilterFieldDto() { FieldTitle = "Изменения маяков", FieldType = FilterFieldTypes.Date, FieldId = "dateObjserversDateFrom", DefaultValue = "" };
             res.SecondaryFields.Add(tmpRes);
 
             //Статус маяков
             tmpRes = new FilterFieldDto()
             {
                 FieldTitle = "Статус маяков",
-                FieldType = FilterFieldTypes.typeCombo,
+                FieldType = FilterFieldTypes.Combobox,
                 FieldId = "ddlObserverState",
                 Values = new List<FilterFieldValueDto>()
                 {
@@ -164,16 +164,16 @@ namespace DRADELIN.Common.Modules.Contracts
             };
             res.SecondaryFields.Add(tmpRes);
             //Дата включения маяка
-            tmpRes = new FilterFieldDto() { FieldTitle = "Маяк Включен с даты", FieldType = FilterFieldTypes.typeDate, FieldId = "dateObserversChangeStateOn", DefaultValue = "" };
+            tmpRes = new FilterFieldDto() { FieldTitle = "Маяк Включен с даты", FieldType = FilterFieldTypes.Date, FieldId = "dateObserversChangeStateOn", DefaultValue = "" };
             res.SecondaryFields.Add(tmpRes);
             //Дата выключения маяка
-            tmpRes = new FilterFieldDto() { FieldTitle = "Маяк Выключен с даты", FieldType = FilterFieldTypes.typeDate, FieldId = "dateObserversChangeStateOff", DefaultValue = "" };
+            tmpRes = new FilterFieldDto() { FieldTitle = "Маяк Выключен с даты", FieldType = FilterFieldTypes.Date, FieldId = "dateObserversChangeStateOff", DefaultValue = "" };
             res.SecondaryFields.Add(tmpRes);
             //Выезд ТС за зоны
             tmpRes = new FilterFieldDto()
             {
                 FieldTitle = "Выезд ТС за зону",
-                FieldType = FilterFieldTypes.typeMultySelect,
+                FieldType = FilterFieldTypes.CheckedList,
                 FieldId = "ddlOutOfUsingTerritory",
                 Values = new List<FilterFieldValueDto>()
                 {
@@ -189,7 +189,7 @@ namespace DRADELIN.Common.Modules.Contracts
             res.SecondaryFields.Add(tmpRes);
 
             //Открытые дела
-            tmpRes = new FilterFieldDto() { FieldTitle = "Открытые дела", FieldType = FilterFieldTypes.typeCheckBox, FieldId = "chbIsOpenAccountsReceivable", DefaultValue = "0" };
+            tmpRes = new FilterFieldDto() { FieldTitle = "Открытые дела", FieldType = FilterFieldTypes.CheckBox, FieldId = "chbIsOpenAccountsReceivable", DefaultValue = "0" };
             res.SecondaryFields.Add(tmpRes);
 
             //соц фильтры, Инвестор - Партнер
@@ -208,7 +208,7 @@ namespace DRADELIN.Common.Modules.Contracts
             get
             {
                 // Used when no sort is chosen: NumberDesc.
-                return SortModes.NumberDesc;
+                return SortModes.DESC;
             }
         }
         
@@ -334,7 +334,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "8e24a393-5b5b-4049-bfa8-755a8c5d6a08",
-                CellType = TableCellTypes.link,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.InternalCode
             };
             res.Cells.Add(tmpCell);
@@ -342,7 +342,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "66B90649-C5F5-4A9E-919F-F13B950368A5",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.CreationDate.ToString(Config.DefaultDateFormat)
             };
             res.Cells.Add(tmpCell);
@@ -351,7 +351,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "680EEB11-8D85-438B-9C39-B71C3C5125EE",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.PaymentDateSt == DateTime2.MinSystemDate ? "" : currentContract.PaymentDateSt.ToString(Config.DefaultDateFormat),
             };
             res.Cells.Add(tmpCell);
@@ -359,7 +359,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "D342CC31-A85E-42FC-B6F6-944620E12F35",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.IsBanPeriod ? "" : currentContract.DaysToPaymentSt + " " + CommonTools.GetDaysCountString(currentContract.DaysToPaymentSt)
             };
             res.Cells.Add(tmpCell);
@@ -367,7 +367,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "138975a1-1381-4d9c-bea3-816423c819b8",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.OverdueDaysCountSt.ToString()
             };
             res.Cells.Add(tmpCell);
@@ -375,7 +375,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "F8659BBE-05BD-484E-A7FA-0521434129DB",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.TarifTitleSt
             };
             res.Cells.Add(tmpCell);
@@ -383,7 +383,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "28af8098-24c0-43e2-8a35-3bf33266a7e8",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = DRADELIN.Base.FinTech.PaymentGraph.Utils.GetPaymentGraphTypeTitleByType(currentContract.PaymentGraphType, RennoLio.Config.PaymentGraph.CustomNames)
             };
             res.Cells.Add(tmpCell);
@@ -391,7 +391,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "ec9e879d-5a7c-4a33-aa1a-e9c7e67e1b0c",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.PaymentGraphVal1St > 0 ? currentContract.PaymentGraphVal1St.ToString("F2") : ""
             };
             res.Cells.Add(tmpCell);
@@ -399,7 +399,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "97f381f3-8cd4-43dc-93bd-ea481e04d3df",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.PaymentGraphVal2St > 0 ? currentContract.PaymentGraphVal2St.ToString("F2") : ""
             };
             res.Cells.Add(tmpCell);
@@ -407,7 +407,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "14520a3e-9a94-4fac-b9fb-73c1979c8233",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.PercentDiscount.ToString()
             };
             res.Cells.Add(tmpCell);
@@ -415,7 +415,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "c034f757-c31f-4bf0-a7e5-a1216001ba16",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.FullCloseMinMonth.ToString()
             };
             res.Cells.Add(tmpCell);
@@ -423,7 +423,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "fc1a7cdc-1c9e-429a-b527-f9650ff16c43",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.CountOpenedDaysSt.ToString()
             };
             res.Cells.Add(tmpCell);
@@ -431,7 +431,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "C4FFF40D-0FB0-44F2-835E-736093C39495",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.ClientFIO
             };
             res.Cells.Add(tmpCell);
@@ -439,7 +439,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "6B23E8AC-16C3-4794-A371-3981143EE159",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = RenderPhone(personalDataAccessLevel, currentContract.MainPhone)
             };
             res.Cells.Add(tmpCell);
@@ -447,7 +447,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "4a6b77be-88bf-44bf-872f-3f01cb21950b",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.ClientPdnValue * 100)
             };
             res.Cells.Add(tmpCell);
@@ -455,7 +455,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "7A1F60AE-4E2C-4A73-825B-D56E9D2DA7B0",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.OriginalContractSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -463,7 +463,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "E1AD7D90-9A82-429C-858E-BD7EEEEF0332",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.InvestedSumm)
             };
             res.Cells.Add(tmpCell);
@@ -471,7 +471,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "8dfc46ef-b1e8-4812-b3e8-df285a015ba9",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.CollateralAssessedCost)
             };
             res.Cells.Add(tmpCell);
@@ -479,7 +479,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "4f852b52-f53c-4bd6-a65e-9e0cee351d0b",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.OriginalPercentSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -487,7 +487,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "4ad646f5-fb6e-4386-b8b0-5f2d84884b51",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.TotalSumByGraphSt)
             };
             res.Cells.Add(tmpCell);
@@ -495,7 +495,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "646f20aa-193c-4a39-bbff-842e64c65d3e",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.BaseSumByGraphSt)
             };
             res.Cells.Add(tmpCell);
@@ -503,7 +503,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "79949787-d3b1-402b-82cf-bd4b923779ef",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.PercentSumByGraphSt)
             };
             res.Cells.Add(tmpCell);
@@ -511,7 +511,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "bb4678b9-c179-41e0-9e45-2bb6385d3255",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.CurrentToPaymentTotalSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -519,7 +519,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "2ab691c7-4b72-4d06-a342-99c95a19059a",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.CurrentToPaymentBaseAndPercentSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -527,7 +527,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "9c9f59cb-c005-4c8d-999d-0b1d79f881f0",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.CurrentToPaymentBaseSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -535,7 +535,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "2686362e-14ce-4415-99b8-c402b9d19860",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.CurrentToPaymentPercentSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -543,7 +543,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "b77fd477-79b5-4f30-8798-208360ea1f05",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.CurrentToPaymentPenySumSt)
             };
             res.Cells.Add(tmpCell);
@@ -551,7 +551,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "783df20d-517b-47e1-a211-9ee404fe5a58",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.CurrentToPaymentAdditionalServicesSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -559,7 +559,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "586704ac-e596-4abe-825a-71e3cd8959b9",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.BalanceBaseSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -567,7 +567,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "b5f338e5-4936-4787-9bdc-27e02ca30c3b",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.DepositSummSt)
             };
             res.Cells.Add(tmpCell);
@@ -575,7 +575,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "df75fced-1de0-4a51-b646-ff4b0d361b7c",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.DepositBalanceSt)
             };
             res.Cells.Add(tmpCell);
@@ -583,7 +583,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "4054e43d-684d-4fdc-a34d-da273834480a",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.BaseSumReserved)
             };
             res.Cells.Add(tmpCell);
@@ -591,7 +591,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "d60d4dfc-a481-4836-bc8d-a383a5abf06a",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.TotalBalanceSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -599,7 +599,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "cefb7f2b-d2a2-4afb-ab72-19016e17b3af",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = currentContract.LastPaymentDateTime > DateTime2.MinSystemDate ? currentContract.LastPaymentDateTime.ToString(Config.DefaultDateFormat) : ""
             };
             res.Cells.Add(tmpCell);
@@ -607,7 +607,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "b1d80f42-3cf3-4ff9-8013-b7f90956acd2",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.TotalCloseSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -615,7 +615,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "14286c35-a92c-4736-bb29-ae5d16805a67",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.OperationBalanceSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -623,7 +623,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "3c243606-ab69-466a-8082-82f9440ccd4c",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.CurrentCalculationsDebitSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -631,7 +631,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "8d3c3003-cf1d-41a0-a18a-dcc2b7035dc2",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.DebitTotalSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -639,7 +639,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "30f7d434-bae1-46ae-8f3e-453f5564dd31",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.DebitBaseSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -647,7 +647,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "f7e260c6-2cfa-4a38-ba59-6ef67a6a9e1d",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.DebitPercentSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -655,7 +655,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "886bf30d-b884-4523-be0c-b9ecb7e00bb7",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.DebitPenySumSt)
             };
             res.Cells.Add(tmpCell);
@@ -663,7 +663,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "67b96d0b-4b46-417d-9f41-f561a76547f1",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.DebitAdditionalServicesSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -671,7 +671,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "56377127-39c7-4dd0-abd4-1692cafa8e5d",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.PaydBaseSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -679,7 +679,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "d9344c60-68eb-46ed-9724-be52b0238a5d",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.PaydPenySumSt)
             };
             res.Cells.Add(tmpCell);
@@ -687,7 +687,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "9eeca953-95dd-4e5f-877b-74ea7a899ca5",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.PaydFineSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -695,7 +695,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "2cc1c5ad-f9b5-49c6-9a81-f6ab45e1a91d",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.PaydAddServicesSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -703,7 +703,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "e08810bb-374f-4bab-a1b7-ccdd109c4c5f",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.PaydTotalSumSt)
             };
             res.Cells.Add(tmpCell);
@@ -711,7 +711,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "efd4d6a0-d0a2-4ea4-836c-097558843357",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.ProfitInSt)
             };
             res.Cells.Add(tmpCell);
@@ -719,7 +719,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "8a7be655-ec4d-44dd-a38c-5eea1751096f",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.ProfitOutSt)
             };
             res.Cells.Add(tmpCell);
@@ -727,7 +727,7 @@ namespace DRADELIN.Common.Modules.Contracts
             tmpCell = new TableCellDto()
             {
                 ColumnId = "391775d5-18f1-4152-b035-12a1e449705d",
-                CellType = TableCellTypes.text,
+                CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.TotalProfitSt)
             };
             res.Cells.Add(tmpCell);

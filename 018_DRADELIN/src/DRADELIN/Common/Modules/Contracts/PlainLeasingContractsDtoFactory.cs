@@ -65,14 +65,14 @@ namespace DRADELIN.Common.Modules.Contracts
             // Both date sub-fields start disabled with an empty default, so a new filter does not
             // restrict by opening date.
             subField1.Disabled      = true;
-            subField1.FieldType     = FilterFieldTypes.DateTime;
+            subField1.FieldType     = FilterFieldTypes.Date;
             subField1.DefaultValue  = "";
             field1.SubItems.Add(subField1);
             subField1               = new FilterFieldDto();
             subField1.FieldTitle    = "по";
             subField1.FieldId       = "dateOpenEnd";
             subField1.Disabled      = true;
-            subField1.FieldType     = FilterFieldTypes.DateTime;
+            subField1.FieldType     = FilterFieldTypes.Date;
             subField1.DefaultValue  = "";
             field1.SubItems.Add(subField1);
 
@@ -89,14 +89,14 @@ namespace DRADELIN.Common.Modules.Contracts
             subField1.FieldTitle    = "с";
             subField1.FieldId       = "datePaymentBegin";
             subField1.Disabled      = true;
-            subField1.FieldType     = FilterFieldTypes.DateTime;
+            subField1.FieldType     = FilterFieldTypes.Date;
             subField1.DefaultValue  = "";
             field1.SubItems.Add(subField1);
             subField1               = new FilterFieldDto();
             subField1.FieldTitle    = "по";
             subField1.FieldId       = "datePaymentEnd";
             subField1.Disabled      = true;
-            subField1.FieldType     = FilterFieldTypes.DateTime;
+            subField1.FieldType     = FilterFieldTypes.Date;
             subField1.DefaultValue  = "";
             field1.SubItems.Add(subField1);
 
@@ -117,7 +117,7 @@ namespace DRADELIN.Common.Modules.Contracts
             subField1.FieldTitle    = "";
             subField1.FieldId       = "chbIsOverdueContracts";
             subField1.Disabled      = true;
-            subField1.FieldType     = FilterFieldTypes.BoolCheckBox;
+            subField1.FieldType     = FilterFieldTypes.CheckBox;
             // "0" leaves the overdue checkbox unticked by default. The numeric bounds below start
             // empty.
             subField1.DefaultValue  = "0";
@@ -126,21 +126,21 @@ namespace DRADELIN.Common.Modules.Contracts
             subField1.FieldTitle    = "от";
             subField1.FieldId       = "txtOverdueDaysFrom";
             subField1.Disabled      = true;
-            subField1.FieldType     = FilterFieldTypes.Numeric;
+            subField1.FieldType     = FilterFieldTypes.Text;
             subField1.DefaultValue  = "";
             field1.SubItems.Add(subField1);
             subField1               = new FilterFieldDto();
             subField1.FieldTitle    = "до дней";
             subField1.FieldId       = "txtOverdueDaysTo";
             subField1.Disabled      = true;
-            subField1.FieldType     = FilterFieldTypes.Numeric;
+            subField1.FieldType     = FilterFieldTypes.Text;
             subField1.DefaultValue  = "";
             field1.SubItems.Add(subField1);
 
             // Мониторинг
             field1                  = new FilterFieldDto();
             field1.FieldTitle       = "События мониторинга";
-            field1.FieldType        = FilterFieldTypes.BoolCheckBox;
+            field1.FieldType        = FilterFieldTypes.CheckBox;
             field1.FieldId          = "chbCircleCheckFlag";
             // "0" leaves the monitoring checkbox unticked by default.
             field1.DefaultValue     = "0";
@@ -148,7 +148,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             field1                  = new FilterFieldDto();
             field1.FieldTitle       = "Изменения с даты";
-            field1.FieldType        = FilterFieldTypes.BoolCheckBox;
+            field1.FieldType        = FilterFieldTypes.CheckBox;
             field1.FieldId          = "dateCircleCheckFrom";
             field1.DefaultValue     = "";
             filterDto.PrimaryFields.Add(field1);
@@ -178,7 +178,7 @@ namespace DRADELIN.Common.Modules.Contracts
             // Дебиторка
             field1                  = new FilterFieldDto();
             field1.FieldTitle       = "Долг от";
-            field1.FieldType        = FilterFieldTypes.Numeric;
+            field1.FieldType        = FilterFieldTypes.Text;
             // The two debt bounds are separate numeric fields with empty defaults, so either can
             // be left unset on its own.
             field1.FieldId          = "txtBalanceStart";
@@ -187,7 +187,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             field1                  = new FilterFieldDto();
             field1.FieldTitle       = "Долг до";
-            field1.FieldType        = FilterFieldTypes.Numeric;
+            field1.FieldType        = FilterFieldTypes.Text;
             field1.FieldId          = "txtBalanceEnd";
             field1.DefaultValue     = "";
             filterDto.PrimaryFields.Add(field1);
@@ -303,7 +303,7 @@ namespace DRADELIN.Common.Modules.Contracts
             // Each cell is tied to its column by this id string, which must stay identical to the
             // id given in GetColumns. A cell whose id matches no column has nowhere to be placed.
             cell.ColumnId = "CB77E5B3-BBA0-4ABD-B184-827DAB1E89ED";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             // This reads Title through contractModel.Filial, so it relies on the contract model
             // carrying a branch object.
             cell.Value = contractModel.Filial.Title;
@@ -312,14 +312,14 @@ namespace DRADELIN.Common.Modules.Contracts
             // Номер
             cell = new TableCellDto();
             cell.ColumnId = "2928AC43-ED0A-4459-BD28-7CC6EABD894A";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractModel.StringNumber;
             objInformation.Cells.Add(cell);
 
             // Обратная связь
             cell = new TableCellDto();
             cell.ColumnId = "AD000FB1-29A6-4B7F-AA4B-E7A109A1861D";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             // The reminder text appears only when the time is later than the system minimum,
             // earlier than the system maximum after conversion to local time, and not exactly the
             // system maximum. Otherwise the cell is empty. Both bounds act as "no reminder set"
@@ -335,21 +335,21 @@ namespace DRADELIN.Common.Modules.Contracts
             // Код
             cell = new TableCellDto();
             cell.ColumnId = "8e24a393-5b5b-4049-bfa8-755a8c5d6a08";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractModel.InternalCode;
             objInformation.Cells.Add(cell);
 
             // Пакет документов
             cell = new TableCellDto();
             cell.ColumnId = "EC712B69-618C-427F-8A11-6BF2662CBC0F";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractModel.PackTitle;
             objInformation.Cells.Add(cell);
 
             // Открыт
             cell = new TableCellDto();
             cell.ColumnId = "66B90649-C5F5-4A9E-919F-F13B950368A5";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             // The opening date is always formatted. There is no empty-date check here, unlike the
             // payment date below.
             cell.Value = contractModel.CreationDate.ToString(Base.Config.DefaultDateFormat);
@@ -358,7 +358,7 @@ namespace DRADELIN.Common.Modules.Contracts
             // Оплата
             cell = new TableCellDto();
             cell.ColumnId = "680EEB11-8D85-438B-9C39-B71C3C5125EE";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             // A payment date equal to the system minimum date is shown as an empty cell rather
             // than as that minimum date.
             cell.Value = contractModel.PaymentDateSt == DateTime2.MinSystemDate ? "" : contractModel.PaymentDateSt.ToString(Base.Config.DefaultDateFormat);
@@ -367,7 +367,7 @@ namespace DRADELIN.Common.Modules.Contracts
             // До оплаты
             cell = new TableCellDto();
             cell.ColumnId = "D342CC31-A85E-42FC-B6F6-944620E12F35";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             // During a ban period the cell is empty. Otherwise it holds the day count and a day
             // word chosen for that count by CommonTools.GetDaysCountString.
             cell.Value = !contractModel.IsBanPeriod ? (contractModel.DaysToPaymentSt + " " + CommonTools.GetDaysCountString(contractModel.DaysToPaymentSt)) : "";
@@ -384,14 +384,14 @@ namespace DRADELIN.Common.Modules.Contracts
             // Тариф
             cell = new TableCellDto();
             cell.ColumnId = "F8659BBE-05BD-484E-A7FA-0521434129DB";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractModel.TarifTitleSt;
             objInformation.Cells.Add(cell);
 
             // ПДП
             cell = new TableCellDto();
             cell.ColumnId = "c034f757-c31f-4bf0-a7e5-a1216001ba16";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             // FullCloseMinMonth is written as plain text without sum formatting, as is the day
             // count below.
             cell.Value = contractModel.FullCloseMinMonth.ToString();
@@ -400,21 +400,21 @@ namespace DRADELIN.Common.Modules.Contracts
             // Дней
             cell = new TableCellDto();
             cell.ColumnId = "fc1a7cdc-1c9e-429a-b527-f9650ff16c43";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractModel.CountOpenedDaysSt.ToString();
             objInformation.Cells.Add(cell);
 
             // Клиент
             cell = new TableCellDto();
             cell.ColumnId = "C4FFF40D-0FB0-44F2-835E-736093C39495";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = contractModel.ClientFIO;
             objInformation.Cells.Add(cell);
 
             // Телефон
             cell = new TableCellDto();
             cell.ColumnId = "6B23E8AC-16C3-4794-A371-3981143EE159";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             // The phone is rendered through the caller's personal-data access level rather than
             // copied straight from the model.
             cell.Value = RenderPhone(personalDataAccessLevel, contractModel.MainPhone);
@@ -423,7 +423,7 @@ namespace DRADELIN.Common.Modules.Contracts
             // Займ
             cell = new TableCellDto();
             cell.ColumnId = "7A1F60AE-4E2C-4A73-825B-D56E9D2DA7B0";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             // Money columns from here down go through CommonTools.FormatSumm, so they all share
             // one number format.
             cell.Value = CommonTools.FormatSumm(contractModel.OriginalContractSumSt);
@@ -432,238 +432,238 @@ namespace DRADELIN.Common.Modules.Contracts
             // Инвест.Сумма
             cell = new TableCellDto();
             cell.ColumnId = "E1AD7D90-9A82-429C-858E-BD7EEEEF0332";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.InvestedSumm);
             objInformation.Cells.Add(cell);
 
             // Оценка
             cell = new TableCellDto();
             cell.ColumnId = "8dfc46ef-b1e8-4812-b3e8-df285a015ba9";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.CollateralAssessedCost);
             objInformation.Cells.Add(cell);
 
             // Проценты
             cell = new TableCellDto();
             cell.ColumnId = "4f852b52-f53c-4bd6-a65e-9e0cee351d0b";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.OriginalPercentSumSt);
             objInformation.Cells.Add(cell);
 
             // Нач.Всего
             cell = new TableCellDto();
             cell.ColumnId = "bb4678b9-c179-41e0-9e45-2bb6385d3255";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.CurrentToPaymentTotalSumSt);
             objInformation.Cells.Add(cell);
 
             // Нач.Т+П
             cell = new TableCellDto();
             cell.ColumnId = "2ab691c7-4b72-4d06-a342-99c95a19059a";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.CurrentToPaymentBaseAndPercentSumSt);
             objInformation.Cells.Add(cell);
 
             // Нач.Тело
             cell = new TableCellDto();
             cell.ColumnId = "9c9f59cb-c005-4c8d-999d-0b1d79f881f0";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.CurrentToPaymentBaseSumSt);
             objInformation.Cells.Add(cell);
 
             // Нач.Проценты
             cell = new TableCellDto();
             cell.ColumnId = "2686362e-14ce-4415-99b8-c402b9d19860";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.CurrentToPaymentPercentSumSt);
             objInformation.Cells.Add(cell);
 
             // Нач.Пени
             cell = new TableCellDto();
             cell.ColumnId = "b77fd477-79b5-4f30-8798-208360ea1f05";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.CurrentToPaymentPenySumSt);
             objInformation.Cells.Add(cell);
 
             // Нач.Услуги
             cell = new TableCellDto();
             cell.ColumnId = "783df20d-517b-47e1-a211-9ee404fe5a58";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.CurrentToPaymentAdditionalServicesSumSt);
             objInformation.Cells.Add(cell);
 
             // Сальдо
             cell = new TableCellDto();
             cell.ColumnId = "586704ac-e596-4abe-825a-71e3cd8959b9";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.BalanceBaseSumSt);
             objInformation.Cells.Add(cell);
 
             // Баланс
             cell = new TableCellDto();
             cell.ColumnId = "d60d4dfc-a481-4836-bc8d-a383a5abf06a";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.TotalBalanceSumSt);
             objInformation.Cells.Add(cell);
 
             // Закрытие
             cell = new TableCellDto();
             cell.ColumnId = "b1d80f42-3cf3-4ff9-8013-b7f90956acd2";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.TotalCloseSumSt);
             objInformation.Cells.Add(cell);
 
             // Долг
             cell = new TableCellDto();
             cell.ColumnId = "14286c35-a92c-4736-bb29-ae5d16805a67";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.OperationBalanceSumSt);
             objInformation.Cells.Add(cell);
 
             // Долг.Оплата
             cell = new TableCellDto();
             cell.ColumnId = "3c243606-ab69-466a-8082-82f9440ccd4c";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.CurrentCalculationsDebitSumSt);
             objInformation.Cells.Add(cell);
 
             // Долг.Начислен
             cell = new TableCellDto();
             cell.ColumnId = "8d3c3003-cf1d-41a0-a18a-dcc2b7035dc2";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.DebitTotalSumSt);
             objInformation.Cells.Add(cell);
 
             // Долг.Н.Тело
             cell = new TableCellDto();
             cell.ColumnId = "30f7d434-bae1-46ae-8f3e-453f5564dd31";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.DebitBaseSumSt);
             objInformation.Cells.Add(cell);
 
             // Долг.Н.Проценты
             cell = new TableCellDto();
             cell.ColumnId = "f7e260c6-2cfa-4a38-ba59-6ef67a6a9e1d";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.DebitPercentSumSt);
             objInformation.Cells.Add(cell);
 
             // Долг.Н.Пени
             cell = new TableCellDto();
             cell.ColumnId = "886bf30d-b884-4523-be0c-b9ecb7e00bb7";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.DebitPenySumSt);
             objInformation.Cells.Add(cell);
 
             // Долг.Н.Услуги
             cell = new TableCellDto();
             cell.ColumnId = "67b96d0b-4b46-417d-9f41-f561a76547f1";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.DebitAdditionalServicesSumSt);
             objInformation.Cells.Add(cell);
 
             // Тело.О
             cell = new TableCellDto();
             cell.ColumnId = "56377127-39c7-4dd0-abd4-1692cafa8e5d";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.PaydBaseSumSt);
             objInformation.Cells.Add(cell);
 
             // Проценты.О
             cell = new TableCellDto();
             cell.ColumnId = "0144bc94-fd13-4ec6-bd64-fad6587916a5";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.PaydPercentSumSt);
             objInformation.Cells.Add(cell);
 
             // Пени.О
             cell = new TableCellDto();
             cell.ColumnId = "d9344c60-68eb-46ed-9724-be52b0238a5d";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.PaydPenySumSt);
             objInformation.Cells.Add(cell);
 
             // Штрафы.О
             cell = new TableCellDto();
             cell.ColumnId = "9eeca953-95dd-4e5f-877b-74ea7a899ca5";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.PaydFineSumSt);
             objInformation.Cells.Add(cell);
 
             // Услуги.О
             cell = new TableCellDto();
             cell.ColumnId = "2cc1c5ad-f9b5-49c6-9a81-f6ab45e1a91d";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.PaydAddServicesSumSt);
             objInformation.Cells.Add(cell);
 
             // Всего.О
             cell = new TableCellDto();
             cell.ColumnId = "e08810bb-374f-4bab-a1b7-ccdd109c4c5f";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.PaydTotalSumSt);
             objInformation.Cells.Add(cell);
 
             // Доход
             cell = new TableCellDto();
             cell.ColumnId = "efd4d6a0-d0a2-4ea4-836c-097558843357";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.ProfitInSt);
             objInformation.Cells.Add(cell);
 
             // Расход
             cell = new TableCellDto();
             cell.ColumnId = "8a7be655-ec4d-44dd-a38c-5eea1751096f";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.ProfitOutSt);
             objInformation.Cells.Add(cell);
 
             // Прибыль
             cell = new TableCellDto();
             cell.ColumnId = "391775d5-18f1-4152-b035-12a1e449705d";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.TotalProfitSt);
             objInformation.Cells.Add(cell);
 
             // Цена покупки
             cell = new TableCellDto();
             cell.ColumnId = "ca849c12-5ed9-4a86-952e-7d7d4d96e97d";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.LeasingDKPSum);
             objInformation.Cells.Add(cell);
 
             // Аванс
             cell = new TableCellDto();
             cell.ColumnId = "c88830f0-c27d-4ac5-9890-81e792cb2f83";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.LeasingAvansesSum);
             objInformation.Cells.Add(cell);
 
             // Первый платеж аванса
             cell = new TableCellDto();
             cell.ColumnId = "45fc3f9a-8647-4ab3-a705-987d89977343";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.LeasingAvansesFirstPay);
             objInformation.Cells.Add(cell);
 
             // Сформированная стоимость
             cell = new TableCellDto();
             cell.ColumnId = "52bbe87b-9ea9-4a78-96bb-b7d07a6dcc82";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.LeasingDkpFormedSum);
             objInformation.Cells.Add(cell);
 
             // Текущая рыночная цена
             cell = new TableCellDto();
             cell.ColumnId = "29f2830c-a36e-4253-a44e-97d591f4a08b";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(contractModel.LeasingMarketSum);
             objInformation.Cells.Add(cell);
 
             // Покупатель предмета залога
             cell = new TableCellDto();
             cell.ColumnId = "19d93b1b-101b-4d35-a4b8-4194772f4f0e";
-            cell.CellType = TableCellTypes.Basic;
+            cell.CellType = TableCellTypes.Text;
             // The buyer name is copied as it is, without formatting or personal-data masking.
             cell.Value = contractModel.RealisationClientFio;
             objInformation.Cells.Add(cell);
@@ -693,7 +693,7 @@ namespace DRADELIN.Common.Modules.Contracts
         public override SortModes DefaultSortDirection
         {
             // With the default sort column above, the newest opening dates come first.
-            get { return SortModes.Descending; }
+            get { return SortModes.DESC; }
         }
 
         #endregion

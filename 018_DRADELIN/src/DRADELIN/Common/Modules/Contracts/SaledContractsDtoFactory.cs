@@ -65,14 +65,14 @@ namespace  DRADELIN.Common.Modules.Contracts
             // Both range ends start disabled and with an empty default, so no opening-date bound
             // applies until the user enables one.
             dtoTemp.Disabled = true;
-            dtoTemp.FieldType = FilterFieldTypes.DateTime;
+            dtoTemp.FieldType = FilterFieldTypes.Date;
             dtoTemp.DefaultValue = "";
             dtoUserFilialsCB.SubItems.Add(dtoTemp);
             dtoTemp = new FilterFieldDto();
             dtoTemp.FieldTitle = "по";
             dtoTemp.FieldId = "dateOpenEnd";
             dtoTemp.Disabled = true;
-            dtoTemp.FieldType = FilterFieldTypes.DateTime;
+            dtoTemp.FieldType = FilterFieldTypes.Date;
             dtoTemp.DefaultValue = "";
             dtoUserFilialsCB.SubItems.Add(dtoTemp);
 
@@ -86,14 +86,14 @@ namespace  DRADELIN.Common.Modules.Contracts
             dtoTemp.FieldId = "dateSaleBegin";
             // Same rule as the opening-date range: both sale-date bounds start disabled and empty.
             dtoTemp.Disabled = true;
-            dtoTemp.FieldType = FilterFieldTypes.DateTime;
+            dtoTemp.FieldType = FilterFieldTypes.Date;
             dtoTemp.DefaultValue = "";
             dtoUserFilialsCB.SubItems.Add(dtoTemp);
             dtoTemp = new FilterFieldDto();
             dtoTemp.FieldTitle = "по";
             dtoTemp.FieldId = "dateSaleEnd";
             dtoTemp.Disabled = true;
-            dtoTemp.FieldType = FilterFieldTypes.DateTime;
+            dtoTemp.FieldType = FilterFieldTypes.Date;
             dtoTemp.DefaultValue = "";
             dtoUserFilialsCB.SubItems.Add(dtoTemp);
 
@@ -145,7 +145,7 @@ namespace  DRADELIN.Common.Modules.Contracts
         {
             get
             {
-                return SortModes.Desc;
+                return SortModes.DESC;
             }
         }
 

@@ -105,7 +105,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             field = new FilterFieldDto();
             field.FieldTitle = "События мониторинга";
-            field.FieldType = FilterFieldTypes.Checkbox;
+            field.FieldType = FilterFieldTypes.CheckBox;
             field.FieldId = "chbCircleCheckFlag";
             // The monitoring-events checkbox starts unchecked ("0").
             field.DefaultValue = "0";
@@ -173,7 +173,7 @@ namespace DRADELIN.Common.Modules.Contracts
         {
             // Combined with the default sort column, contracts moved to sale most recently come
             // first.
-            get { return SortModes.Desc; }
+            get { return SortModes.DESC; }
         }
 
         public override List<ColumnSettings> GetColumns()
@@ -240,7 +240,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "317F0DB9-432F-40AB-84BB-83F5840ABDFA";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // Dates are rendered with the configured default format, so every date column in the
             // list looks the same.
             cell.Value = dto.CreationDate.ToString(Config.DefaultDateFormat);
@@ -248,31 +248,31 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "0450cb60-d2da-4064-a63d-b684a36a7bb0";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = dto.MoveToRealisationDateSt.ToString(Config.DefaultDateFormat);
             row.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "ea7298d3-100d-4a33-a85e-c27f6d2be9ad";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = dto.ClientFIO;
             row.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "5497A4BD-86E5-4255-A8E1-D330CCB4E5F7";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(dto.BalanceBaseSumSt);
             row.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "dbfed119-588d-465a-a60d-fbb96363ed1f";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(dto.InSalonSumSt);
             row.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "D342CC31-A85E-42FC-B6F6-944620E12F35";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // During the ban period the cell stays empty. Otherwise the day count is followed by a
             // day word chosen for that number, for example 5 followed by its matching word form.
             cell.Value = (dto.IsBanPeriod) ? "" : (dto.DaysToPaymentSt + " " + CommonTools.GetDaysCountString(dto.DaysToPaymentSt));
@@ -280,13 +280,13 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "8dfc46ef-b1e8-4812-b3e8-df285a015ba9";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(dto.CollateralAssessedCost);
             row.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "8DF64940-F8C4-421B-802D-DDE96FBC4327";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(dto.PreSaleSummSt);
             // Double.Epsilon is the smallest positive double, so only a valuation of exactly zero
             // (or negative zero) is painted black on pink. A valuation of 0.01 keeps the default
@@ -300,43 +300,43 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "8CF6A197-2656-489D-AFDF-A8B6D39577F1";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(dto.SaleSummSt);
             row.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "544ca223-1a80-49e3-9e0b-a223f1b4091f";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(dto.ProfitInSt);
             row.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "d385f052-dbe4-4b63-ac04-7f93f3d583f4";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(dto.ProfitOutSt);
             row.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "ca711fda-01ce-41bb-8d2b-d6899118d816";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(dto.TotalProfitSt);
             row.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "ca711fda-01ce-41bb-8d2b-d6899118d816";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = CommonTools.FormatSumm(dto.TotalProfitSt);
             row.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "19d93b1b-101b-4d35-a4b8-4194772f4f0e";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = dto.RealisationClientFio;
             row.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "bcd3065d-0261-41ec-9870-6c31da37bf7c";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // The month count is turned into a string before formatting, because FormatSumm is
             // given text here.
             cell.Value = CommonTools.FormatSumm(dto.LeasingAvansesCountMonth.ToString());
@@ -344,7 +344,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "105febb1-1900-4cdd-ae5b-4379ebf72cee";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // Leasing act dates not later than MinSystemDate are treated as unset and shown blank
             // instead of a placeholder date.
             cell.Value = dto.LeasingActDate > DateTime2.MinSystemDate ? dto.LeasingActDate.ToString(Config.DefaultDateFormat) : "";
@@ -352,7 +352,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             cell = new TableCellDto();
             cell.ColumnId = "3175e31a-86df-4a01-b20d-3d6a3dc1c957";
-            cell.CellType = TableCellTypes.String;
+            cell.CellType = TableCellTypes.Text;
             // The financing amount is also converted to a string before being passed to
             // FormatSumm.
             cell.Value = CommonTools.FormatSumm(dto.LeasingAmountOfFinancing.ToString());
