@@ -71,7 +71,7 @@ namespace DRADELIN.Common.Strategy
                 // lists both forms for this reason; a new id must be added in both forms or it
                 // gets no number.
                 if (source.AdditionalInfo.SourceType != MoneyTransferTypes.Cash
-                    && source.AdditionalInfo.SourceType != MoneyTransferTypes.CashLess)
+                    && source.AdditionalInfo.SourceType != MoneyTransferTypes.Bank)
                 {
                     if (_args1 != null)
                         _args1.DocumentId = _args1.DocumentId * 100;
@@ -102,13 +102,13 @@ namespace DRADELIN.Common.Strategy
                     _args4 = null;
                 }
                 start = DateTime.Now;
-                payOrderStartNo = new OperationItemsFactory().GetCurrentPayOrderNumber(_dog.CompanyId, MoneyDirection.Pay, source, transaction);
+                payOrderStartNo = (int)new OperationItemsFactory().GetCurrentPayOrderNumber(_dog.CompanyId, MoneyDirection.In, source, transaction);
                 if (isLogDebug)
                     debugLog += "InitPrintArgs-GetCurrentPayOrderNumber: " +
                                 (DateTime.Now - start).TotalSeconds + Environment.NewLine;
 
                 start = DateTime.Now;
-                cashOrderStartNo = new OperationItemsFactory().GetCurrentPayOrderNumber(_dog.CompanyId, MoneyDirection.Cash, source, transaction);
+                cashOrderStartNo = (int)new OperationItemsFactory().GetCurrentPayOrderNumber(_dog.CompanyId, MoneyDirection.Out, source, transaction);
                 if (isLogDebug)
                     debugLog += "InitPrintArgs-GetCurrentPayOrderNumber2: " +
                                 (DateTime.Now - start).TotalSeconds + Environment.NewLine;
@@ -437,10 +437,10 @@ namespace DRADELIN.Common.Strategy
             {
                 switch (direction)
                 {
-                    case MoneyDirection.Pay:
+                    case MoneyDirection.In:
                         args = new PrintArgs(995, "Приходный ордер", null);
                         break;
-                    case MoneyDirection.Cash:
+                    case MoneyDirection.Out:
                         args = new PrintArgs(996, "Расходный ордер", null);
                         break;
                 }
@@ -449,7 +449,7 @@ namespace DRADELIN.Common.Strategy
                 // 99500.
                 if (args != null
                     && source.AdditionalInfo.SourceType != MoneyTransferTypes.Cash
-                    && source.AdditionalInfo.SourceType != MoneyTransferTypes.CashLess)
+                    && source.AdditionalInfo.SourceType != MoneyTransferTypes.Bank)
                 {
                     args.DocumentId = args.DocumentId * 100;
                 }
@@ -552,7 +552,7 @@ namespace DRADELIN.Common.Strategy
 
             _args1 = null;
 
-            if (_paymentOperation.Direction == MoneyDirection.Pay)
+            if (_paymentOperation.Direction == MoneyDirection.In)
             {
                 _args1 = new PrintArgs(997); //ПКО
                 _args1.DocumentTitle = "ПКО";

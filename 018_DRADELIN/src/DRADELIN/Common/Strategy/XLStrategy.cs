@@ -65,6 +65,7 @@ using Config = DRADELIN.Base.Config;
 using Companies = DRADELIN.Base.Companies;
 using Filials = DRADELIN.Base.Filials;
 using Flags = DRADELIN.Base.Flags;
+using Field = LANBEREX.Fields.Field;
 namespace DRADELIN.Common.Strategy;
 
 public static class XLStrategy
@@ -183,7 +184,7 @@ public static class XLStrategy
 				var filial = Filials.Config.FilialsBuffer.Values.FirstOrDefault(x => x.City.ToLower().Trim() == citystr);
 				if (filial != null)
 				{
-					UserLogManager.Instance.AddMessageLog("установлен филиал по городу", UserActionType.ContractEvent, request.SessionId + ":" + citystr + ":" + filial.Title);
+					UserLogManager.Instance.AddMessageLog("установлен филиал по городу", UserActionType.Action, request.SessionId + ":" + citystr + ":" + filial.Title);
 					request.FilialId = filial.ID;
 				}
 			}
@@ -193,7 +194,7 @@ public static class XLStrategy
 				var filial = Filials.Config.FilialsBuffer[request.FilialId];
 				if (filial.Title.ToLower().Contains("москва") || filial.ID == 100)//Все заявки с партнерских источников независимо от филиала должны иметь равномерное рапределение по Московским филиалам
 				{
-					UserLogManager.Instance.AddMessageLog("запущен алгоритм для города Москва", UserActionType.ContractEvent, request.SessionId.ToString());
+					UserLogManager.Instance.AddMessageLog("запущен алгоритм для города Москва", UserActionType.Action, request.SessionId.ToString());
 
 					var forceSourcesWithoutRandom = new List<string> { "Партнер Север".ToLower(), "Партнер Юг".ToLower(), "Взаимно".ToLower(), "ЕЭК".ToLower() };
 					if (forceSourcesWithoutRandom.Contains(request.Source.ToLower()))
@@ -262,20 +263,20 @@ public static class XLStrategy
 	public static List<DocumentsPack> GetContractTypes(bool returnOnlyActivePacks)
 	{
 		var result = new List<DocumentsPack>();
-		result.AddRange(DocumentUtils.GetAviablePacks(DogovorFamily.LeaseContract));
-		result.AddRange(DocumentUtils.GetAviablePacks(DogovorFamily.CommissionContract));
-		result.AddRange(DocumentUtils.GetAviablePacks(DogovorFamily.CreditContractPledge));
+		result.AddRange(DocumentUtils.GetAviablePacks(DogovorFamily.Lease));
+		result.AddRange(DocumentUtils.GetAviablePacks(DogovorFamily.Commission));
+		result.AddRange(DocumentUtils.GetAviablePacks(DogovorFamily.Loan));
 		return result;
 	}
 
 	public static ClientLoyaltyStatusTypes ContractsClientLoyaltyStatusStrategy(ClientInfo client)
 	{
 		if (client.CountContracts > 2)
-			return ClientLoyaltyStatusTypes.LongLoyalty;
+			return ClientLoyaltyStatusTypes.RegularClient;
 		if (client.CountContracts > 1)
-			return ClientLoyaltyStatusTypes.Loyalty;
+			return ClientLoyaltyStatusTypes.RepeatClient;
 		if (client.CountContracts > 0)
-			return ClientLoyaltyStatusTypes.PrevLoyalty;
+			return ClientLoyaltyStatusTypes.NewClient;
 
 		return ClientLoyaltyStatusTypes.NewClient;
 	}
@@ -348,7 +349,7 @@ public static class XLStrategy
                     from items_14
                     where property_1_23 = {clientId}
 	                    and property_1_{dealTypeProperty} > 0
-                        and property_1_34 <> {(int)RequestState.Finished}
+                        and property_1_34 <> {(int)RequestState.Closed}
                     order by property_1_8 desc";
 
 		var lastRequestId = OBBELOR.Libs.DB.Exec.ExecuteScalar(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.ConnectionString, sql);
@@ -356,7 +357,7 @@ public static class XLStrategy
 		var baseObjPropertyId = CoreValues.GetPropertyId(16, "BaseDogovorId");
 
 		// Получаем активные договоры клиента
-		var statusesToSelect = new long[] { (int)DogovorState.Reserved, (int)DogovorState.Booked, (int)DogovorState.Active, (int)DogovorState.Penalty, (int)DogovorState.ExtraTime, (int)DogovorState.Collateral };
+		var statusesToSelect = new long[] { (int)DogovorState.Reserved, (int)DogovorState.ReadyToSign, (int)DogovorState.Opened, (int)DogovorState.ExtendedOpened, (int)DogovorState.Extended, (int)DogovorState.Realisation };
 		var allContractsSql =
 			$@"
                 select top 1 id
@@ -379,15 +380,15 @@ public static class XLStrategy
 			new ContractItemsFactory()
 				.CreateNewFilter()
 				.Condition(11L, clientId)
-				.Condition(48L, SearchSign.GE, (long)DogovorState.Booked);
+				.Condition(48L, SearchSign.GreaterOrEqual, (long)DogovorState.ReadyToSign);
 
 		if (!loadParentContracts)
 		{
 			filter = filter
-				.Condition(48L, SearchSign.NE, (long)DogovorState.SaledFromArhiv);
+				.Condition(48L, SearchSign.NotEqual, (long)DogovorState.ExtendedClosed);
 		}
 
-		filter = filter.Condition("BaseDogovorId", SearchSign.ET, 0);
+		filter = filter.Condition("BaseDogovorId", SearchSign.Equal, 0);
 
 		// Применяем сортировку
 		if (!string.IsNullOrEmpty(orderProperty) && orderDirection != null)
@@ -395,7 +396,7 @@ public static class XLStrategy
 			filter = BaseObjectHelper.ApplySortingCommon(filter,
 					new List<Tuple<string,/* propertyCode*/ int,/* orderDirection*/ int /* sortNumber*/>>
 					{
-						new Tuple<string, int, int>(orderProperty, orderDirection == SortModes.Asceding ? 1 : 0, -1)
+						new Tuple<string, int, int>(orderProperty, orderDirection == SortModes.ASC ? 1 : 0, -1)
 					})
 				as Query;
 		}
@@ -450,8 +451,8 @@ public static class XLStrategy
 		if (currentContracts != null && currentContracts.Count > 0)
 		{
 			result = currentContracts
-					.Where(x => x.Family == DogovorFamily.LeaseContract
-						&& (x.State == DogovorState.Prolonged || x.State == DogovorState.Penalty || x.State == DogovorState.Stock))
+					.Where(x => x.Family == DogovorFamily.Lease
+						&& (x.State == DogovorState.Extended || x.State == DogovorState.ExtendedOpened || x.State == DogovorState.Realisation))
 					.ToList();
 		}
 
@@ -474,7 +475,7 @@ public static class XLStrategy
 		TransactionHelper.InTransaction(t =>
 		{
 			var baseObject = new XLContractItemsFactory().GetById(contractId, t);
-			if (baseObject.State == DogovorState.Active
+			if (baseObject.State == DogovorState.Opened
 				&& baseObject.IsPaymentGraphContract
 				&& baseObject.CurrentPaymentGraph != null
 				&& PaymentGraph.FullCloseContractAviableFlagCode > 0)
@@ -592,17 +593,17 @@ public static class XLStrategy
 				switch (additionalInfoType)
 				{
 					case 1:
-						currentPayment = gp.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.Fact); //больший платеж
+						currentPayment = gp.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.ByGraph); //больший платеж
 						if (currentPayment == null)
-							currentPayment = gp.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.Partial); //частичный платеж
+							currentPayment = gp.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.PartPay); //частичный платеж
 
 						break;
 
 					case 2:
-						currentPayment = gp.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.Partial); //частичный платеж
+						currentPayment = gp.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.PartPay); //частичный платеж
 						if (currentPayment == null)
 						{
-							currentPayment = gp.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.Fact); //больший платеж
+							currentPayment = gp.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.ByGraph); //больший платеж
 						}
 						break;
 
@@ -622,15 +623,15 @@ public static class XLStrategy
 					contract.Company?.NDS ?? 0,
 					PaymentGraph.PaymentGraph_CalcNDSUpper == "1");
 
-				if (currentPayment.CurrentPaymentType == FactPaymentTypes.Another ||
+				if (currentPayment.CurrentPaymentType == FactPaymentTypes.Error ||
 					currentPayment.CurrentPaymentType == FactPaymentTypes.None ||
-					currentPayment.CurrentPaymentType == FactPaymentTypes.Excess)
+					currentPayment.CurrentPaymentType == FactPaymentTypes.OverPayment)
 				{
 					throw new Exception("не удалось разнести сумму платежа в графике");
 				}
 
 				var calculation = CretatePaymentGraphCalculations.Execute(-1, "system", -1, filial.ID, DateTime.Now,
-					ActualPaymentSourceTypes.PaymentGraph, contract.ID,
+					ActualPaymentSourceTypes.PayRightNow, contract.ID,
 					currentPayment, "", false, transaction, out _).GetCalculations(transaction);
 
 				result = calculation;
@@ -684,8 +685,8 @@ public static class XLStrategy
                 select id, property_1_48 status, CreationDate, property_1_{contractNumberPropertyId} baseObjectName
                 from items_16
                 where property_1_11 = {clientId}
-	                and property_1_48 > {(int)DogovorState.Booked}
-	                and property_1_48 <> {(int)DogovorState.SaledFromArhiv}
+	                and property_1_48 > {(int)DogovorState.ReadyToSign}
+	                and property_1_48 <> {(int)DogovorState.ExtendedClosed}
 	                and property_1_{contractBaseObjectPropertyId} <= 0";
 
 		return sql;
@@ -806,12 +807,12 @@ public static class XLStrategy
 		switch (dogovor.Family)
 		{
 			//для автолизинга и автоломбарда
-			case DogovorFamily.LeaseContract:
-			case DogovorFamily.CreditContract:
-			case DogovorFamily.CreditContractCar:
+			case DogovorFamily.Lease:
+			case DogovorFamily.Installment:
+			case DogovorFamily.PlainLeasing:
 				var dayValue = "";
 				//добавляем периоды для активных и просроченных договоров
-				if (dogovor.State == DogovorState.Active || dogovor.State == DogovorState.ExtraTime || dogovor.State == DogovorState.Collateral)
+				if (dogovor.State == DogovorState.Opened || dogovor.State == DogovorState.Extended || dogovor.State == DogovorState.Realisation)
 				{
 					dayValue = dogovor.DaysToPaymentSt + " " + CommonTools.GetDaysCountString(dogovor.DaysToPayment());
 				}
@@ -844,7 +845,7 @@ public static class XLStrategy
 					f = new FieldViewDto { Code = "closedDate", Title = "Дата закрытия", Value = dogovor.ClosedDate.ToString(Config.DefaultDateFormat) };
 					result.Add(f);
 
-					if (dogovor.State == DogovorState.Saled || dogovor.State == DogovorState.SaledFromArhiv)
+					if (dogovor.State == DogovorState.Sold || dogovor.State == DogovorState.ExtendedClosed)
 					{
 						f = new FieldViewDto { Code = "factClosedDate", Title = "Фактическое закрытие", Value = dogovor.FactClosedDate.ToString(Config.DefaultDateFormat) };
 					}
@@ -854,7 +855,7 @@ public static class XLStrategy
 					}
 					result.Add(f);
 
-					if (dogovor.State == DogovorState.Saled || dogovor.State == DogovorState.SaledFromArhiv)
+					if (dogovor.State == DogovorState.Sold || dogovor.State == DogovorState.ExtendedClosed)
 					{
 						f = new FieldViewDto { Code = "saledDate", Title = "Дата продажи", Value = dogovor.CarSaleInfo.SaledDate.ToString(Config.DefaultDateFormat) };
 						result.Add(f);
@@ -867,7 +868,7 @@ public static class XLStrategy
 				}
 				break;
 
-			case DogovorFamily.CommissionContract:
+			case DogovorFamily.Commission:
 				f = new FieldViewDto { Code = "daysInSalon", Title = "Дней в салоне", Value = dogovor.SalonCountDays + " " + CommonTools.GetDaysCountString(dogovor.SalonCountDays) };
 				if (!int.TryParse(KomissiaDefaultDaysCount, out int countToSignalize))
 				{
@@ -893,7 +894,7 @@ public static class XLStrategy
 				}
 				break;
 
-			case DogovorFamily.CreditContractPledge:
+			case DogovorFamily.Loan:
 				f = new FieldViewDto { Code = "daysInSalon", Title = "Дней в салоне", Value = dogovor.SalonCountDays + " " + CommonTools.GetDaysCountString(dogovor.SalonCountDays) };
 				result.Add(f);
 

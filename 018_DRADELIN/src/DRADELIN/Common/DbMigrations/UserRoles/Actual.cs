@@ -80,7 +80,7 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
                     // lookup below throws KeyNotFoundException if a module name is not among the
                     // ids.
                     Dictionary<string, RoleModuleSetting> settings = CreateSettingsDefault(roleId, settingsFactory, moduleIds).ToDictionary((s) => s.ModuleId, (s) => s); ;
-                    role.AllFilialsAccessLevel = CommonPermitionLevels.PermittedForAll;
+                    role.AllFilialsAccessLevel = CommonPermitionLevels.Full;
                     role.NotificationsManagmentPermitted = false;
                     role.AllModulesAccessPermitted = false;
                     role.SettingsManagmentPermitted = false;
@@ -88,62 +88,62 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
 
                     // Every setting starts at PermittedForNoOne. Only the modules listed here are
                     // raised, and all other modules stay closed for this role.
-                    SetAllPermitions(settings["CurrentContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["ClosedContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["ArchiveContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["SalonContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["SaledContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["RequestsModule"], CommonPermitionLevels.PermittedForUserGroup);
-                    SetAllPermitions(settings["TelephonyModule"], CommonPermitionLevels.PermittedForUserGroup);
+                    SetAllPermitions(settings["CurrentContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["ClosedContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["ArchiveContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["SalonContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["SaledContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["RequestsModule"], CommonPermitionLevels.Basiс);
+                    SetAllPermitions(settings["TelephonyModule"], CommonPermitionLevels.Basiс);
 
                     // Module-by-module levels are set here because the manager gets different
                     // levels per permission kind. Reading and adding are allowed for all,
                     // modification and drop only within the filial, and the rest stays closed.
-                    settings["MoneyMoveModule"].DataReadingAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["MoneyMoveModule"].DataAddingAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["MoneyMoveModule"].ModuleFunctionsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["MoneyMoveModule"].DataModificationAccessLevel = CommonPermitionLevels.PermittedForFilial;
-                    settings["MoneyMoveModule"].DataDropAccessLevel = CommonPermitionLevels.PermittedForFilial;
-                    settings["MoneyMoveModule"].DataOutloadingAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["MoneyMoveModule"].PersonalDataAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["MoneyMoveModule"].FinancialDataAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["MoneyMoveModule"].DataReportsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["MoneyMoveModule"].FlagsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
+                    settings["MoneyMoveModule"].DataReadingAccessLevel = CommonPermitionLevels.Full;
+                    settings["MoneyMoveModule"].DataAddingAccessLevel = CommonPermitionLevels.Full;
+                    settings["MoneyMoveModule"].ModuleFunctionsAccessLevel = CommonPermitionLevels.None;
+                    settings["MoneyMoveModule"].DataModificationAccessLevel = CommonPermitionLevels.Extended;
+                    settings["MoneyMoveModule"].DataDropAccessLevel = CommonPermitionLevels.Extended;
+                    settings["MoneyMoveModule"].DataOutloadingAccessLevel = CommonPermitionLevels.None;
+                    settings["MoneyMoveModule"].PersonalDataAccessLevel = CommonPermitionLevels.None;
+                    settings["MoneyMoveModule"].FinancialDataAccessLevel = CommonPermitionLevels.None;
+                    settings["MoneyMoveModule"].DataReportsAccessLevel = CommonPermitionLevels.None;
+                    settings["MoneyMoveModule"].FlagsAccessLevel = CommonPermitionLevels.None;
 
                     // The manager's modification and drop levels differ between modules:
                     // PermittedForFilial for MoneyMoveModule but PermittedForAll here.
-                    settings["AccruedPaysModule"].DataReadingAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["AccruedPaysModule"].DataAddingAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["AccruedPaysModule"].ModuleFunctionsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["AccruedPaysModule"].DataModificationAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["AccruedPaysModule"].DataDropAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["AccruedPaysModule"].DataOutloadingAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["AccruedPaysModule"].PersonalDataAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["AccruedPaysModule"].FinancialDataAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["AccruedPaysModule"].DataReportsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["AccruedPaysModule"].FlagsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
+                    settings["AccruedPaysModule"].DataReadingAccessLevel = CommonPermitionLevels.Full;
+                    settings["AccruedPaysModule"].DataAddingAccessLevel = CommonPermitionLevels.Full;
+                    settings["AccruedPaysModule"].ModuleFunctionsAccessLevel = CommonPermitionLevels.None;
+                    settings["AccruedPaysModule"].DataModificationAccessLevel = CommonPermitionLevels.Full;
+                    settings["AccruedPaysModule"].DataDropAccessLevel = CommonPermitionLevels.Full;
+                    settings["AccruedPaysModule"].DataOutloadingAccessLevel = CommonPermitionLevels.None;
+                    settings["AccruedPaysModule"].PersonalDataAccessLevel = CommonPermitionLevels.None;
+                    settings["AccruedPaysModule"].FinancialDataAccessLevel = CommonPermitionLevels.None;
+                    settings["AccruedPaysModule"].DataReportsAccessLevel = CommonPermitionLevels.None;
+                    settings["AccruedPaysModule"].FlagsAccessLevel = CommonPermitionLevels.None;
 
-                    settings["OperationsModule"].DataReadingAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["OperationsModule"].DataAddingAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["OperationsModule"].ModuleFunctionsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["OperationsModule"].DataModificationAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["OperationsModule"].DataDropAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["OperationsModule"].DataOutloadingAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["OperationsModule"].PersonalDataAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["OperationsModule"].FinancialDataAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["OperationsModule"].DataReportsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["OperationsModule"].FlagsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
+                    settings["OperationsModule"].DataReadingAccessLevel = CommonPermitionLevels.Full;
+                    settings["OperationsModule"].DataAddingAccessLevel = CommonPermitionLevels.Full;
+                    settings["OperationsModule"].ModuleFunctionsAccessLevel = CommonPermitionLevels.None;
+                    settings["OperationsModule"].DataModificationAccessLevel = CommonPermitionLevels.Full;
+                    settings["OperationsModule"].DataDropAccessLevel = CommonPermitionLevels.Full;
+                    settings["OperationsModule"].DataOutloadingAccessLevel = CommonPermitionLevels.None;
+                    settings["OperationsModule"].PersonalDataAccessLevel = CommonPermitionLevels.None;
+                    settings["OperationsModule"].FinancialDataAccessLevel = CommonPermitionLevels.None;
+                    settings["OperationsModule"].DataReportsAccessLevel = CommonPermitionLevels.None;
+                    settings["OperationsModule"].FlagsAccessLevel = CommonPermitionLevels.None;
 
-                    settings["ClientsModule"].DataReadingAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["ClientsModule"].DataAddingAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["ClientsModule"].ModuleFunctionsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["ClientsModule"].DataModificationAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["ClientsModule"].DataDropAccessLevel = CommonPermitionLevels.PermittedForAll;
-                    settings["ClientsModule"].DataOutloadingAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["ClientsModule"].PersonalDataAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["ClientsModule"].FinancialDataAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["ClientsModule"].DataReportsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
-                    settings["ClientsModule"].FlagsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
+                    settings["ClientsModule"].DataReadingAccessLevel = CommonPermitionLevels.Full;
+                    settings["ClientsModule"].DataAddingAccessLevel = CommonPermitionLevels.Full;
+                    settings["ClientsModule"].ModuleFunctionsAccessLevel = CommonPermitionLevels.None;
+                    settings["ClientsModule"].DataModificationAccessLevel = CommonPermitionLevels.Full;
+                    settings["ClientsModule"].DataDropAccessLevel = CommonPermitionLevels.Full;
+                    settings["ClientsModule"].DataOutloadingAccessLevel = CommonPermitionLevels.None;
+                    settings["ClientsModule"].PersonalDataAccessLevel = CommonPermitionLevels.None;
+                    settings["ClientsModule"].FinancialDataAccessLevel = CommonPermitionLevels.None;
+                    settings["ClientsModule"].DataReportsAccessLevel = CommonPermitionLevels.None;
+                    settings["ClientsModule"].FlagsAccessLevel = CommonPermitionLevels.None;
 
                     role.RoleName = "Менеджер";
                     role.CommonDescription = role.RoleName + "(создана автоматически)";
@@ -163,28 +163,28 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
                     role = rolesFactory.Create();
                     role.SetId(roleId);
                     Dictionary<string, RoleModuleSetting> settings = CreateSettingsDefault(roleId, settingsFactory, moduleIds).ToDictionary((s) => s.ModuleId, (s) => s); ;
-                    role.AllFilialsAccessLevel = CommonPermitionLevels.PermittedForAll;
+                    role.AllFilialsAccessLevel = CommonPermitionLevels.Full;
                     role.NotificationsManagmentPermitted = true;
                     role.AllModulesAccessPermitted = false;
                     role.SettingsManagmentPermitted = false;
                     role.UsersManagmentPermitted = false;
 
-                    SetAllPermitions(settings["CurrentContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["ClosedContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["ArchiveContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["SalonContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["SaledContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["RequestsModule"], CommonPermitionLevels.PermittedForUserGroup);
+                    SetAllPermitions(settings["CurrentContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["ClosedContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["ArchiveContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["SalonContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["SaledContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["RequestsModule"], CommonPermitionLevels.Basiс);
                     // Unlike the plain manager, this role sees clients, operations and money moves
                     // only at the owner level.
-                    SetAllPermitions(settings["ClientsModule"], CommonPermitionLevels.PermittedForOwner);
-                    SetAllPermitions(settings["TelephonyModule"], CommonPermitionLevels.PermittedForUserGroup);
-                    SetAllPermitions(settings["OperationsModule"], CommonPermitionLevels.PermittedForOwner);
-                    SetAllPermitions(settings["MoneyMoveModule"], CommonPermitionLevels.PermittedForOwner);
-                    SetAllPermitions(settings["AccountsOperationsControlModule"], CommonPermitionLevels.PermittedForUserGroup);
+                    SetAllPermitions(settings["ClientsModule"], CommonPermitionLevels.Minimal);
+                    SetAllPermitions(settings["TelephonyModule"], CommonPermitionLevels.Basiс);
+                    SetAllPermitions(settings["OperationsModule"], CommonPermitionLevels.Minimal);
+                    SetAllPermitions(settings["MoneyMoveModule"], CommonPermitionLevels.Minimal);
+                    SetAllPermitions(settings["AccountsOperationsControlModule"], CommonPermitionLevels.Basiс);
                     // OldWebInterfaceModuleId must be one of the module ids, or the indexer
                     // throws.
-                    SetAllPermitions(settings["OldWebInterfaceModuleId"], CommonPermitionLevels.PermittedForUserAndSubUsers);
+                    SetAllPermitions(settings["OldWebInterfaceModuleId"], CommonPermitionLevels.Limited);
 
                     role.RoleName = "Старший менеджер";
                     role.CommonDescription = role.RoleName + "(создана автоматически)";
@@ -204,7 +204,7 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
                     Dictionary<string, RoleModuleSetting> settings = CreateSettingsDefault(roleId, settingsFactory, moduleIds).ToDictionary((s) => s.ModuleId, (s) => s); ;
                     // The admin's filial access is PermittedForUserGroup, narrower than the
                     // PermittedForAll given to most other roles.
-                    role.AllFilialsAccessLevel = CommonPermitionLevels.PermittedForUserGroup;
+                    role.AllFilialsAccessLevel = CommonPermitionLevels.Basiс;
                     role.NotificationsManagmentPermitted = true;
                     role.AllModulesAccessPermitted = false;
                     role.SettingsManagmentPermitted = true;
@@ -213,10 +213,10 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
                     // Order matters here. All modules are first raised to PermittedForUserGroup,
                     // and the two lines below then close selected modules again. Reversing the
                     // order would reopen those modules.
-                    SetAllPermitions(settings.Values, CommonPermitionLevels.PermittedForUserGroup);
+                    SetAllPermitions(settings.Values, CommonPermitionLevels.Basiс);
 
-                    SetAllPermitions(settings["CollateralModule"], CommonPermitionLevels.PermittedForNoOne);
-                    SetAllPermitions(settings["BusinessTasksModule"], CommonPermitionLevels.PermittedForNoOne);
+                    SetAllPermitions(settings["CollateralModule"], CommonPermitionLevels.None);
+                    SetAllPermitions(settings["BusinessTasksModule"], CommonPermitionLevels.None);
 
                     role.RoleName = "Администратор";
                     role.CommonDescription = role.RoleName + "(создана автоматически)";
@@ -234,7 +234,7 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
                     role = rolesFactory.Create();
                     role.SetId(roleId);
                     Dictionary<string, RoleModuleSetting> settings = CreateSettingsDefault(roleId, settingsFactory, moduleIds).ToDictionary((s) => s.ModuleId, (s) => s); ;
-                    role.AllFilialsAccessLevel = CommonPermitionLevels.PermittedForAll;
+                    role.AllFilialsAccessLevel = CommonPermitionLevels.Full;
                     role.NotificationsManagmentPermitted = false;
                     role.AllModulesAccessPermitted = false;
                     role.SettingsManagmentPermitted = false;
@@ -242,9 +242,9 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
 
                     // The technician sees current contracts only at the owner level but salon and
                     // sold contracts for all.
-                    SetAllPermitions(settings["CurrentContractsModule"], CommonPermitionLevels.PermittedForOwner);
-                    SetAllPermitions(settings["SalonContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["SaledContractsModule"], CommonPermitionLevels.PermittedForAll);
+                    SetAllPermitions(settings["CurrentContractsModule"], CommonPermitionLevels.Minimal);
+                    SetAllPermitions(settings["SalonContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["SaledContractsModule"], CommonPermitionLevels.Full);
 
                     role.RoleName = "Техник";
                     role.CommonDescription = role.RoleName + "(создана автоматически)";
@@ -262,7 +262,7 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
                     role = rolesFactory.Create();
                     role.SetId(roleId);
                     Dictionary<string, RoleModuleSetting> settings = CreateSettingsDefault(roleId, settingsFactory, moduleIds).ToDictionary((s) => s.ModuleId, (s) => s); ;
-                    role.AllFilialsAccessLevel = CommonPermitionLevels.PermittedForAll;
+                    role.AllFilialsAccessLevel = CommonPermitionLevels.Full;
                     role.NotificationsManagmentPermitted = false;
                     role.AllModulesAccessPermitted = false;
                     role.SettingsManagmentPermitted = false;
@@ -270,7 +270,7 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
 
                     // The cashier gets only the accounts-operations module. Every other module
                     // keeps the PermittedForNoOne default.
-                    SetAllPermitions(settings["AccountsOperationsControlModule"], CommonPermitionLevels.PermittedForUserGroup);
+                    SetAllPermitions(settings["AccountsOperationsControlModule"], CommonPermitionLevels.Basiс);
 
                     role.RoleName = "Кассир";
                     role.CommonDescription = role.RoleName + "(создана автоматически)";
@@ -290,23 +290,23 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
                     Dictionary<string, RoleModuleSetting> settings = CreateSettingsDefault(roleId, settingsFactory, moduleIds).ToDictionary((s) => s.ModuleId, (s) => s); ;
                     // This block grants the same module levels as the senior manager, except that
                     // OldWebInterfaceModuleId is not raised.
-                    role.AllFilialsAccessLevel = CommonPermitionLevels.PermittedForAll;
+                    role.AllFilialsAccessLevel = CommonPermitionLevels.Full;
                     role.NotificationsManagmentPermitted = true;
                     role.AllModulesAccessPermitted = false;
                     role.SettingsManagmentPermitted = false;
                     role.UsersManagmentPermitted = false;
 
-                    SetAllPermitions(settings["CurrentContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["ClosedContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["ArchiveContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["SalonContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["SaledContractsModule"], CommonPermitionLevels.PermittedForAll);
-                    SetAllPermitions(settings["RequestsModule"], CommonPermitionLevels.PermittedForUserGroup);
-                    SetAllPermitions(settings["ClientsModule"], CommonPermitionLevels.PermittedForOwner);
-                    SetAllPermitions(settings["TelephonyModule"], CommonPermitionLevels.PermittedForUserGroup);
-                    SetAllPermitions(settings["OperationsModule"], CommonPermitionLevels.PermittedForOwner);
-                    SetAllPermitions(settings["MoneyMoveModule"], CommonPermitionLevels.PermittedForOwner);
-                    SetAllPermitions(settings["AccountsOperationsControlModule"], CommonPermitionLevels.PermittedForUserGroup);
+                    SetAllPermitions(settings["CurrentContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["ClosedContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["ArchiveContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["SalonContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["SaledContractsModule"], CommonPermitionLevels.Full);
+                    SetAllPermitions(settings["RequestsModule"], CommonPermitionLevels.Basiс);
+                    SetAllPermitions(settings["ClientsModule"], CommonPermitionLevels.Minimal);
+                    SetAllPermitions(settings["TelephonyModule"], CommonPermitionLevels.Basiс);
+                    SetAllPermitions(settings["OperationsModule"], CommonPermitionLevels.Minimal);
+                    SetAllPermitions(settings["MoneyMoveModule"], CommonPermitionLevels.Minimal);
+                    SetAllPermitions(settings["AccountsOperationsControlModule"], CommonPermitionLevels.Basiс);
 
                     role.RoleName = "Сотрудник СБ";
                     role.CommonDescription = role.RoleName + "(создана автоматически)";
@@ -327,7 +327,7 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
                     Dictionary<string, RoleModuleSetting> settings = CreateSettingsDefault(roleId, settingsFactory, moduleIds).ToDictionary((s) => s.ModuleId, (s) => s); ;
                     // The partner has no filial access, and no module is raised, so every setting
                     // stays PermittedForNoOne.
-                    role.AllFilialsAccessLevel = CommonPermitionLevels.PermittedForNoOne;
+                    role.AllFilialsAccessLevel = CommonPermitionLevels.None;
                     role.NotificationsManagmentPermitted = false;
                     role.AllModulesAccessPermitted = false;
                     role.SettingsManagmentPermitted = false;
@@ -465,7 +465,7 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
         /// level. The level defaults to PermittedForNoOne.
         /// </summary>
         private static RoleModuleSetting CreateSettingsDefault(string roleId, RoleModuleSettingItemsFactory factory, string moduleId,
-            CommonPermitionLevels defaultLevel = CommonPermitionLevels.PermittedForNoOne)
+            CommonPermitionLevels defaultLevel = CommonPermitionLevels.None)
         {
             // Null or empty ids are rejected up front, so no setting with a blank role or module
             // key is created.

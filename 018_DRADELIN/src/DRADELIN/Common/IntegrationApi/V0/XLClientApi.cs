@@ -36,7 +36,7 @@ namespace DRADELIN.Common.IntegrationApi.V0
             // an empty sequence instead of null.
             outputDto.Contracts =
                 StrategyHelper.Instance.GetActualClientsContractsStrategy(domClient.ID, false, (-4).ToString(),
-                    SortModes.Desc, null)?.OfType<DogovorInfo>()?.Select(x => x.ToDto()) ?? Enumerable.Empty<ContractDto>();
+                    SortModes.DESC, null)?.OfType<DogovorInfo>()?.Select(x => x.ToDto()) ?? Enumerable.Empty<ContractDto>();
 
             return outputDto;
         }

@@ -36,7 +36,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ContractId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
             var contract = global::DRADELIN.Common.Contracts.Processor.MoveToRealisation.Execute
@@ -67,11 +67,11 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
-            var profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser);
-            var level = profile.UserModuleManager.GetDataDropAccessLevel(BaseObjectTypes.Dogovor);
+            var profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
+            var level = profile.UserModuleManager.GetDataDropAccessLevel(BaseObjectTypes.Contract);
             if ((int)level < 30000)
             {
                 throw new Exception("У вас недостаточно прав для совершения операции");
@@ -90,8 +90,8 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 );
             });
 
-            UserLogManager.Instance.AddLogAction(UserEventTypes.Objects,
-                                                 UserActionType.DeleteObject,
+            UserLogManager.Instance.AddLogAction(UserEventTypes.UserAction,
+                                                 UserActionType.Delete,
                                                  "Перемещение договора в архив " + contract.StringNumber,
                                                  null,
                                                  "", ((DataElement)parameters.CurrentUser).ID, parameters.CurrentUser.FIO,
@@ -119,11 +119,11 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
-            var profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser);
-            var level = profile.UserModuleManager.GetDataDropAccessLevel(BaseObjectTypes.Dogovor);
+            var profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
+            var level = profile.UserModuleManager.GetDataDropAccessLevel(BaseObjectTypes.Contract);
             if ((int)level < 30000)
             {
                 throw new Exception("У вас недостаточно прав для совершения операции");
@@ -140,8 +140,8 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 );
             });
 
-            UserLogManager.Instance.AddLogAction(UserEventTypes.Objects,
-                                                 UserActionType.RemoveObject,
+            UserLogManager.Instance.AddLogAction(UserEventTypes.UserAction,
+                                                 UserActionType.Delete,
                                                  "Удаление договора "+contract.StringNumber,
 
                                                  null, "",
@@ -170,7 +170,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
             var validateResponse = Validate(parameters);
@@ -181,7 +181,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
             (
                 ((DataElement)parameters.CurrentUser).ID, parameters.CurrentUser.FIO,
                 parameters.ObjectId,
-                validateResponse.Results["ClientId"].LongValue.Value
+                validateResponse.Results["ClientId"].LongValue.Value, null
             );
 
             if (global::DRADELIN.Base.Security.Config.OptimizeListQuery == "1")
@@ -204,7 +204,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
             var validateResponse = Validate(parameters);
@@ -242,7 +242,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
             
             BaseDogovor contract = SaledParams.Clean
@@ -270,7 +270,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
             var validateResponse = Validate(parameters);
@@ -327,7 +327,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
             var validateResponse = Validate(parameters);
@@ -366,7 +366,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
             var validateResponse = Validate(parameters);
@@ -398,7 +398,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
             var validateResponse = Validate(parameters);
@@ -431,7 +431,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
             var validateResponse = Validate(parameters);
@@ -462,7 +462,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
             var validateResponse = Validate(parameters);
@@ -492,7 +492,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (parameters.ObjectId <= 0)
             {
-                throw new InteractionApiException(ErrorCodes.BadRequest, "код договора должен быть > 0");
+                throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
             var validateResponse = Validate(parameters);

@@ -30,6 +30,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
     using OBBELOR.Libs;
     using Newtonsoft.Json;
     using static Reports;
+    using static RennoLio.Dogovor;
     
     /// <summary>
     /// Хост для web функций пакета модулей X-Leasing
@@ -61,8 +62,8 @@ namespace DRADELIN.Common.IntegrationApi.V100
                         performanceLog += "GetDataReadingAccessLevel: " + (DateTime.Now - startTime).TotalSeconds + Environment.NewLine;
                     }
                     startTime = DateTime.Now;
-                    if (readPermitLevels >= CommonPermitionLevels.OnlySpecial
-                        && readPermitLevels <= CommonPermitionLevels.Departament)
+                    if (readPermitLevels >= CommonPermitionLevels.Minimal
+                        && readPermitLevels <= CommonPermitionLevels.Extended)
                     {
                         var kpiQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, query.CatalogID);
                         kpiQuery.Or();
@@ -231,7 +232,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
             }
             if (enablePerfomanceLog)
             {
-                UserLogManager.Instance.AddMessageLog("производительность операций", UserActionType.Имп_Экспорт, "GetContracts", performanceLog, "", (DateTime.Now - beginOpTime).TotalSeconds.ToString());
+                UserLogManager.Instance.AddMessageLog("производительность операций", UserActionType.Action, "GetContracts", performanceLog, "", (DateTime.Now - beginOpTime).TotalSeconds.ToString());
             }
             return new GetXLContractsModuleResponceDto
             {
@@ -285,7 +286,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
             var jres = JsonConvert.SerializeObject(res, DRADELIN.Base.Config.JsonDateFormatSettings);
             timeLog += "result size: " + ((jres.Length * 2) / 1024) + "Kb" + Environment.NewLine;
             timeLog += "Serialization: " + (DateTime.Now - startTime).TotalSeconds + Environment.NewLine;
-            UserLogManager.Instance.AddMessageLog("производительность операций", UserActionType.Имп_Экспорт, "GetReportsSRV", timeLog, "", (DateTime.Now - beginOpTime).TotalSeconds.ToString());
+            UserLogManager.Instance.AddMessageLog("производительность операций", UserActionType.Action, "GetReportsSRV", timeLog, "", (DateTime.Now - beginOpTime).TotalSeconds.ToString());
             return res;
         }
 
@@ -306,10 +307,9 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 parameters.PaymentInfo,
                 parameters.OperationComment,
                 parameters.SetFullCloseAviableFlag,
-                paymentId: null,
-                performanceLog: out performanceLog,
-                paymentGraphFactoryLog: enablePerfomanceLog,
-                contractItems: null);
+                transaction: null,
+                timeLog: out performanceLog,
+                needTimeLog: enablePerfomanceLog);
 
             performanceLog = "input params: " + Environment.NewLine + JsonConvert.SerializeObject(parameters, DRADELIN.Base.Config.JsonDateFormatSettings) + Environment.NewLine + performanceLog;
             var startTime = DateTime.Now;
@@ -323,7 +323,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
             {
                 UserLogManager.Instance.AddMessageLog(
                     "производительность операций",
-                    UserActionType.Имп_Экспорт,
+                    UserActionType.Action,
                     "CretatePaymentGraphCalculations",
                     performanceLog,
                     "",

@@ -139,7 +139,7 @@ namespace DRADELIN.Common.Metrics.Contracts
             // An empty list is passed when no restriction applies; users at administrator level or
             // above are never limited to their own branches.
             List<long> filialIds = new List<long>();
-            if (viewOnlyUserFilials == true && User.AllFilialsAccessLevel() < CommonPermitionLevels.Administrators)
+            if (viewOnlyUserFilials == true && User.AllFilialsAccessLevel() < CommonPermitionLevels.Full)
                 filialIds = User.GetAviableFilialsIds();
 
             // Company restriction is always applied, whatever the branch setting.
@@ -148,7 +148,7 @@ namespace DRADELIN.Common.Metrics.Contracts
 
             // The remaining filters (loyalty, legal status, flags, excluded flags) are delegated;
             // null lists come straight from missing filter values.
-            query = Dogovor.AddConditionsToQuery(query, CommonPermitionLevels.Administrators,
+            query = Dogovor.AddConditionsToQuery(query, CommonPermitionLevels.Full,
                 filialIds, companyIds,
                 "", "", null, -1, loyalityLevels, clientLegalStatuses, flags, excludedFlags);
 

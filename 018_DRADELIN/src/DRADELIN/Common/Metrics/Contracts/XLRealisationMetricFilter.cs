@@ -49,7 +49,7 @@ namespace DRADELIN.Common.Metrics.Contracts
             var filialIds = new List<long>();
             // Branch limit applies only when the option is set and the user cannot view all
             // branches.
-            if (viewOnlyUserFilials == true && User.AllFilialsAccessLevel() < CommonPermitionLevels.ViewerAll)
+            if (viewOnlyUserFilials == true && User.AllFilialsAccessLevel() < CommonPermitionLevels.Full)
                 filialIds = User.GetAviableFilialsIds();
 
             // Computed but not passed on below.
@@ -57,7 +57,7 @@ namespace DRADELIN.Common.Metrics.Contracts
 
             // Companies are passed as null here, so no company restriction is requested, unlike
             // the sold contracts filter.
-            query = query.AddConditionsToQuery(CommonPermitionLevels.ViewerAll, filialIds, null, flags: flags, excludedFlags: excludedFlags, clientLegalStatuses: clientLegalStatuses, clientLoyalityLevels: clientLoyalityLevels);
+            query = query.AddConditionsToQuery(CommonPermitionLevels.Full, filialIds, null, flags: flags, excludedFlags: excludedFlags, clientLegalStatuses: clientLegalStatuses, clientLoyalityLevels: clientLoyalityLevels);
 
             return query;
         }

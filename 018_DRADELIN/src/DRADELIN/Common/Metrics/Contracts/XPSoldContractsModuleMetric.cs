@@ -252,14 +252,14 @@ namespace DRADELIN.Common.Metrics.Contracts
             var filialIds = new List<long>();
             // Restricts to the user's own branches only when asked and when the user lacks
             // view-all rights on branches.
-            if (viewOnlyUserFilials == true && User.AllFilialsAccessLevel() < CommonPermitionLevels.ViewerAll)
+            if (viewOnlyUserFilials == true && User.AllFilialsAccessLevel() < CommonPermitionLevels.Full)
                 filialIds = User.GetAviableFilialsIds();
 
             var companyIds = User.GetUserAviableCompanies().Select(x => x.ItemID).ToList();
 
             // Unlike the realisation filter, this passes the user's company ids, so results are
             // limited to companies available to the user.
-            query = query.AddConditionsToQuery(CommonPermitionLevels.ViewerAll, filialIds, companyIds, flags: flags, excludedFlags: excludedFlags, clientLegalStatuses: clientLegalStatuses, clientLoyalityLevels: clientLoyalityLevels);
+            query = query.AddConditionsToQuery(CommonPermitionLevels.Full, filialIds, companyIds, flags: flags, excludedFlags: excludedFlags, clientLegalStatuses: clientLegalStatuses, clientLoyalityLevels: clientLoyalityLevels);
 
             return query;
         }

@@ -50,19 +50,19 @@ namespace DRADELIN.Common.Services.Ascort
             {
                 switch (collateral.CollateralType)
                 {
-                    case CollateralTypes.Vehicle:
+                    case CollateralTypes.Auto:
                         msgData.PawnObjectType = "Движимое имущество";
                         break;
-                    case CollateralTypes.HomeAppliances:
+                    case CollateralTypes.Electronics:
                         msgData.PawnObjectType = "Электроника и бытовая техника";
                         break;
-                    case CollateralTypes.Jewelry:
+                    case CollateralTypes.Jewelery:
                         msgData.PawnObjectType = "Ювелирные украшения";
                         break;
                     case CollateralTypes.Other:
                         msgData.PawnObjectType = "Прочее";
                         break;
-                    case CollateralTypes.RealEstate:
+                    case CollateralTypes.Realty:
                         msgData.PawnObjectType = "Недвижимость";
                         break;
                     case CollateralTypes.Watch:
@@ -269,7 +269,7 @@ namespace DRADELIN.Common.Services.Ascort
             paymentGraph.TrueInterestCost = primaryContract.Tarif.PSK;
             paymentGraph.PaymentTable = new List<DRADELIN.Services.Ascort.PyamentGraphItem>();
 
-            if (currentOperation.OperationType == OperationTypes.Creation)
+            if (currentOperation.OperationType == OperationTypes.OpenContract)
             {
                 paymentGraph.IsPrimary = true;
                 PyamentGraphItem paymentRow = new PyamentGraphItem();
@@ -332,7 +332,7 @@ namespace DRADELIN.Common.Services.Ascort
 			paymentGraph.TrueInterestCost = primaryContract.Tarif.PSK;
 			paymentGraph.PaymentTable = new List<DRADELIN.Services.Ascort.PyamentGraphItem>();
 
-			if (currentOperation.OperationType == OperationTypes.Creation)
+			if (currentOperation.OperationType == OperationTypes.OpenContract)
 			{
 				string currentData = currentOperation.CurrentData;
 				// The schedule JSON may sit in the big-data store when the operation row has none.
@@ -441,7 +441,7 @@ namespace DRADELIN.Common.Services.Ascort
             msgData.Date = primaryContract.CreationDate.ToString(AscortDateFormat);
             msgData.Amount = Convert.ToDouble(primaryContract.OriginalContractSumSt);
             msgData.InterestRate = primaryContract.Tarif.YearPercent;
-            msgData.Vehicle = primaryContract.CollateralType == CollateralTypes.Vehicle ? true : false;
+            msgData.Vehicle = primaryContract.CollateralType == CollateralTypes.Auto ? true : false;
             // Leverage defaults to 0 and the product type to annuity when there is no opened
             // schedule.
             var tempParamLeverage = openedGraph?.Pdn?.ResultPdn ?? 0;
@@ -449,13 +449,13 @@ namespace DRADELIN.Common.Services.Ascort
             string graphType = openedGraph?.GraphSettings?.GraphType.ToString() ?? "";
             if (string.IsNullOrEmpty(graphType))
             {
-                graphType = PaymentGraphTypes.AnnuityPayments.ToString();
+                graphType = PaymentGraphTypes.Annuitet.ToString();
             }
             msgData.BeginDate = primaryContract.CreationDate.ToString(AscortDateFormat);
             msgData.EndDate = GetOriginalClosedDate(primaryContract).ToString(AscortDateFormat);
             msgData.FinancialProduct = graphType;
             msgData.LoanMethod = "Remote";
-            msgData.RussianResident = client.PassportType == PassportType.Russian;
+            msgData.RussianResident = client.PassportType == PassportType.Rf;
             msgData.ExternalAccrualCalc = true;
             return msgData;
         }
@@ -567,7 +567,7 @@ namespace DRADELIN.Common.Services.Ascort
                 switch (client.LegalClientType)
                 {
                     case ClientLegalStatusTypes.Individual:
-                    case ClientLegalStatusTypes.PrivateSpecialist:
+                    case ClientLegalStatusTypes.Person:
                         {
                             msgData = new ClientPersonalObject();
                             ClientPersonalObject clientData = msgData as ClientPersonalObject;
@@ -651,7 +651,7 @@ namespace DRADELIN.Common.Services.Ascort
                                 citizenShip = citizenShip.Trim();
                                 // The country is found by substring, so the first list entry whose
                                 // name contains the cut name wins.
-                                var tempCountryInfo = VirtualDictItemListFactory.GetListByType(VirtualDictItemListFactory.AvailableLists.CitizenshipList)
+                                var tempCountryInfo = VirtualDictItemListFactory.GetListByType(VirtualDictItemListFactory.AvailableLists.OksmList)
                                     .FirstOrDefault(x => x.Name.ToLower().Contains(citizenShip));
                                 if (tempCountryInfo != null)
                                 {
@@ -659,12 +659,12 @@ namespace DRADELIN.Common.Services.Ascort
                                 }
                             }
                             clientData.CitizenCountryCode = tempCode;
-                            if (client.LegalClientType == ClientLegalStatusTypes.PrivateSpecialist)
+                            if (client.LegalClientType == ClientLegalStatusTypes.Person)
                             {
                                 clientData.IndividualBusinessman = true;
                             }
 
-                            if (client.PassportType == PassportType.Russian)
+                            if (client.PassportType == PassportType.Rf)
                             {
                                 clientData.IdDocType = "21";
                                 PassportFull tempPassport = client.MainPassport as PassportFull;
@@ -687,7 +687,7 @@ namespace DRADELIN.Common.Services.Ascort
                                 clientData.IdDocIssueDate = client.PasspostResidence?.RegistryDate.ToString(AscortDateFormat) ?? "";
                                 clientData.IdDocIssueDepartment = client.PasspostResidence?.IssuedPlace ?? "";
                             }
-                            else if (client.PassportType == PassportType.Foreign)
+                            else if (client.PassportType == PassportType.Foregin)
                             {
                                 clientData.IdDocType = "91";
                                 clientData.IdDocIssueDate = client.PasspostForegin?.RegistryDate.ToString(AscortDateFormat) ?? "";
@@ -697,7 +697,7 @@ namespace DRADELIN.Common.Services.Ascort
                             msgData = clientData;
                             break;
                         }
-                    case ClientLegalStatusTypes.Organization:
+                    case ClientLegalStatusTypes.Legal:
                         {
                             ClientOrg clientData = new ClientOrg();
                             clientData.ID = client.ItemID.ToString();
@@ -1216,7 +1216,7 @@ namespace DRADELIN.Common.Services.Ascort
             // If an opening or a top-up falls after prevPeriodEnd and on or before the old
             // contract's actual closing day, the earlier accrual is not subtracted, and the full
             // accrued sum is sent instead of a difference.
-            if (newContract.GetContractOperations().Where(x => x.Id != operation.Id && x.AccountingDate >= prevPeriodEnd.AddDays(1) && x.AccountingDate < prevContract.FactClosedDate.Date.AddDays(1) && (x.OperationType == OperationTypes.Creation || x.OperationType == OperationTypes.PrePayment)).Count() > 0)
+            if (newContract.GetContractOperations(false).Where(x => x.Id != operation.Id && x.AccountingDate >= prevPeriodEnd.AddDays(1) && x.AccountingDate < prevContract.FactClosedDate.Date.AddDays(1) && (x.OperationType == OperationTypes.OpenContract || x.OperationType == OperationTypes.ContractPrepayment)).Count() > 0)
             {
                 realPrevPeriodEnd = DateTime2.MinSystemDate;
             }
@@ -1249,7 +1249,7 @@ namespace DRADELIN.Common.Services.Ascort
             // с основной суммы долга
             // с процентов c прошлого периода (Первого)
             List<PaymentMsg> msgOldACPaymentList = new List<PaymentMsg>();
-            foreach (PaymentObject oldACPayment in GetPaymentObjects(operation, primaryContract, prevContract, PaymentObjectTypes.Simple
+            foreach (PaymentObject oldACPayment in GetPaymentObjects(operation, primaryContract, prevContract, PaymentObjectTypes.StandartPayemnt
                 , out var forgivenessList))
             {
                 PaymentMsg msgOldCalculationPay = new PaymentMsg();
@@ -1496,7 +1496,7 @@ namespace DRADELIN.Common.Services.Ascort
 			List<PaymentMsg> msgOldACPaymentList = new List<PaymentMsg>();
 			List<ForgivenessMsg> msgForgivness = new List<ForgivenessMsg>();
 			List<ForgivenessObject> forgivessObjectList = null;
-			foreach (PaymentObject oldACPayment in GetPaymentObjects(operation, primaryContract, primaryContract, PaymentObjectTypes.Simple
+			foreach (PaymentObject oldACPayment in GetPaymentObjects(operation, primaryContract, primaryContract, PaymentObjectTypes.StandartPayemnt
 				, out forgivessObjectList))
 			{
 				// Principal and interest payments are dated to the start of the new prolongation.
@@ -1711,7 +1711,7 @@ namespace DRADELIN.Common.Services.Ascort
             {
                 if(source.AdditionalInfo != null)
                 {
-                    if(source.AdditionalInfo.SourceType != MoneyTransferTypes.NotUsed)
+                    if(source.AdditionalInfo.SourceType != MoneyTransferTypes.None)
                     {
                         tempTransType = source.AdditionalInfo.SourceType;
                     }
@@ -1742,7 +1742,7 @@ namespace DRADELIN.Common.Services.Ascort
             DogovorInfo primaryContract, PaymentObjectTypes objectType)
         {
             List<PaymentObject> msgData = new List<PaymentObject>();
-            var tempPay = operation.GetPayments();
+            var tempPay = operation.GetPayments(null);
             var percentSum = tempPay.Where(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay).PaymentsSum();
             var summSum = tempPay.Where(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay).PaymentsSum();
             var penySum = tempPay.Where(x=>x.CategoryId == PaysStandartCategories.DogovorPeny).PaymentsSum();
@@ -1752,13 +1752,13 @@ namespace DRADELIN.Common.Services.Ascort
                 // Same objectType switch as below, with no default branch.
                 switch (objectType)
                 {
-                    case PaymentObjectTypes.Simple:
+                    case PaymentObjectTypes.StandartPayemnt:
                         tempResult = new PaymentObject();
                         break;
-                    case PaymentObjectTypes.FullWithPercent:
+                    case PaymentObjectTypes.FullPayment:
                         tempResult = new FullPaymentObject();
                         break;
-                    case PaymentObjectTypes.FullEarlyAfterCalc:
+                    case PaymentObjectTypes.EarlyFullPayment:
                         tempResult = new FullEarlyPaymentObject();
                         break;
                 }
@@ -1777,13 +1777,13 @@ namespace DRADELIN.Common.Services.Ascort
             {
                 switch (objectType)
                 {
-                    case PaymentObjectTypes.Simple:
+                    case PaymentObjectTypes.StandartPayemnt:
                         tempResult = new PaymentObject();
                         break;
-                    case PaymentObjectTypes.FullWithPercent:
+                    case PaymentObjectTypes.FullPayment:
                         tempResult = new FullPaymentObject();
                         break;
-                    case PaymentObjectTypes.FullEarlyAfterCalc:
+                    case PaymentObjectTypes.EarlyFullPayment:
                         tempResult = new FullEarlyPaymentObject();
                         break;
                 }
@@ -1802,13 +1802,13 @@ namespace DRADELIN.Common.Services.Ascort
             {
                 switch (objectType)
                 {
-                    case PaymentObjectTypes.Simple:
+                    case PaymentObjectTypes.StandartPayemnt:
                         tempResult = new PaymentObject();
                         break;
-                    case PaymentObjectTypes.FullWithPercent:
+                    case PaymentObjectTypes.FullPayment:
                         tempResult = new FullPaymentObject();
                         break;
-                    case PaymentObjectTypes.FullEarlyAfterCalc:
+                    case PaymentObjectTypes.EarlyFullPayment:
                         tempResult = new FullEarlyPaymentObject();
                         break;
                 }
@@ -1835,7 +1835,7 @@ namespace DRADELIN.Common.Services.Ascort
             forgivenessList = new List<ForgivenessObject>();
             ForgivenessObject tempForgivnObject = null;
             List<PaymentObject> msgData = new List<PaymentObject>();
-            var tempCalcs = operation.GetCalculations();
+            var tempCalcs = operation.GetCalculations(null);
             var percentSum = tempCalcs.Where(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay)
                 .CalculationsSum();
             var summSum = tempCalcs.Where(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay)
@@ -1846,14 +1846,14 @@ namespace DRADELIN.Common.Services.Ascort
                 double priorSaleSum = 0;
                 foreach (CalculationInfo calc in tempCalcs.Where(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay))
                 {
-                    foreach (PayTask pay in calc.GetPayments())
+                    foreach (PayTask pay in calc.GetPayments(null))
                     {
                         // Only payments of this source type whose payment operation also holds a
                         // client bonus payment of the same sum are treated as bonus-covered.
                         if (pay.SourceTypeId == 101)
                         {
                             var tempOperation = new OperationItemsFactory().GetById(pay.PaymentOperationId);
-                            var tempRelatedCalcSum = tempOperation.GetPayments().Where(x => x.CategoryId == DRADELIN.Base.PaymentCategories.Config.PaysCategoryClientBonus
+                            var tempRelatedCalcSum = tempOperation.GetPayments(null).Where(x => x.CategoryId == DRADELIN.Base.PaymentCategories.Config.PaysCategoryClientBonus
                                  && x.Sum == pay.Sum).Count();
                             if(tempRelatedCalcSum > 0)
                             {
@@ -1888,13 +1888,13 @@ namespace DRADELIN.Common.Services.Ascort
                     // or from the previous block.
                     switch (objectType)
                     {
-                        case PaymentObjectTypes.Simple:
+                        case PaymentObjectTypes.StandartPayemnt:
                             tempResult = new PaymentObject();
                             break;
-                        case PaymentObjectTypes.FullWithPercent:
+                        case PaymentObjectTypes.FullPayment:
                             tempResult = new FullPaymentObject();
                             break;
-                        case PaymentObjectTypes.FullEarlyAfterCalc:
+                        case PaymentObjectTypes.EarlyFullPayment:
                             tempResult = new FullEarlyPaymentObject();
                             break;
                     }
@@ -1914,13 +1914,13 @@ namespace DRADELIN.Common.Services.Ascort
             {
                 switch (objectType)
                 {
-                    case PaymentObjectTypes.Simple:
+                    case PaymentObjectTypes.StandartPayemnt:
                         tempResult = new PaymentObject();
                         break;
-                    case PaymentObjectTypes.FullWithPercent:
+                    case PaymentObjectTypes.FullPayment:
                         tempResult = new FullPaymentObject();
                         break;
-                    case PaymentObjectTypes.FullEarlyAfterCalc:
+                    case PaymentObjectTypes.EarlyFullPayment:
                         tempResult = new FullEarlyPaymentObject();
                         break;
                 }
@@ -1942,7 +1942,7 @@ namespace DRADELIN.Common.Services.Ascort
                 double priorSaleSum = 0;
                 foreach (var calc in tempCalcs.Where(x => x.CategoryId == DRADELIN.Base.PaymentCategories.Config.PaysCategoryAddServices))
                 {
-                    foreach (PayTask pay in calc.GetPayments())
+                    foreach (PayTask pay in calc.GetPayments(null))
                     {
                         // For the extension fee every payment of this source type counts as bonus,
                         // with no cross-check of the payment operation.
@@ -2032,7 +2032,7 @@ namespace DRADELIN.Common.Services.Ascort
 			// 0.05. сумма %, начисленных как штраф
 			double zz_overduePercentSumm = Math.Round((zz_percentSumPrimary + zz_zaimSum) * ((0.2 / tempCountDaysInYear) * tempCountDays_5), 2);
 			// 0.06. прочие расходы - выплаты из таблицы автопогашений
-			var zz_otherExpensesSum = primaryContract.GetLombardMoneyInfo().AutoExpenses.PaymentsSum();
+			var zz_otherExpensesSum = primaryContract.GetLombardMoneyInfo(null).AutoExpenses.PaymentsSum();
 			// 0.07. резервный фонд
 			double zz_additSumm = 0;
 			// 0.08.423 Долг заемщика по кредиту, предоставленному для проведения расчетов 
@@ -2161,7 +2161,7 @@ namespace DRADELIN.Common.Services.Ascort
 			DateTime realPrevPeriodEnd = prevPeriodEnd;
 			// Same rule as for extension: any opening or top-up after prevPeriodEnd up to the sale
 			// day makes the accrual be sent in full.
-			if (contract.GetContractOperations().Where(x => x.Id != operation.Id && x.AccountingDate >= prevPeriodEnd.AddDays(1) && x.AccountingDate < operation.AccountingDate.Date.AddDays(1) && (x.OperationType == OperationTypes.Creation || x.OperationType == OperationTypes.PrePayment)).Count() > 0)
+			if (contract.GetContractOperations(false).Where(x => x.Id != operation.Id && x.AccountingDate >= prevPeriodEnd.AddDays(1) && x.AccountingDate < operation.AccountingDate.Date.AddDays(1) && (x.OperationType == OperationTypes.OpenContract || x.OperationType == OperationTypes.ContractPrepayment)).Count() > 0)
 			{
 				realPrevPeriodEnd = DateTime2.MinSystemDate;
 			}
@@ -2251,7 +2251,7 @@ namespace DRADELIN.Common.Services.Ascort
 			tempPawnObj.ID = "loan_" + primaryContract.ID;
 			// The transfer operation is only checked for presence here; principal comes from the
 			// caller.
-			var tempTransferObj = contract.GetContractOperations(true).FirstOrDefault(x => x.OperationType == OperationTypes.TransferToRealisation);
+			var tempTransferObj = contract.GetContractOperations(true).FirstOrDefault(x => x.OperationType == OperationTypes.MoveToRealisation);
 			if (tempTransferObj == null)
 			{
 				throw new Exception("не найдена операция перевода в реализацию");
@@ -2308,7 +2308,7 @@ namespace DRADELIN.Common.Services.Ascort
 				out tempPercent, out tempAdditPercent, out tempPeny);
 			double summTotalPercent = tempPercent + tempAdditPercent + tempPeny;
 			var tempTransferObj = contract.GetContractOperations(true)
-				.FirstOrDefault(x => x.OperationType == OperationTypes.TransferToRealisation);
+				.FirstOrDefault(x => x.OperationType == OperationTypes.MoveToRealisation);
 			if (tempTransferObj == null)
 			{
 				throw new Exception("не найдена операция перевода в реализацию");
@@ -2350,7 +2350,7 @@ namespace DRADELIN.Common.Services.Ascort
             }
             
             int msgID = 1;
-			foreach (PaymentObject tempPaymentObj2 in GetPaymentObjectsForPaymentOperation(operation, primaryContract, PaymentObjectTypes.Simple))
+			foreach (PaymentObject tempPaymentObj2 in GetPaymentObjectsForPaymentOperation(operation, primaryContract, PaymentObjectTypes.StandartPayemnt))
             {
                 var tempMsgPayment2 = new PaymentMsg();
                 tempMsgPayment2.MsgID = msgID;
@@ -2426,7 +2426,7 @@ namespace DRADELIN.Common.Services.Ascort
             // В результате выдается одна сумма
             DateTime realPrevPeriodEnd = prevPeriodEnd;
             // Same rule up to the actual closing day of the contract.
-            if (contract.GetContractOperations().Where(x => x.Id != operation.Id && x.AccountingDate >= prevPeriodEnd.AddDays(1) && x.AccountingDate < contract.FactClosedDate.Date.AddDays(1) && (x.OperationType == OperationTypes.Creation || x.OperationType == OperationTypes.PrePayment)).Count() > 0)
+            if (contract.GetContractOperations(false).Where(x => x.Id != operation.Id && x.AccountingDate >= prevPeriodEnd.AddDays(1) && x.AccountingDate < contract.FactClosedDate.Date.AddDays(1) && (x.OperationType == OperationTypes.OpenContract || x.OperationType == OperationTypes.ContractPrepayment)).Count() > 0)
             {
                 realPrevPeriodEnd = DateTime2.MinSystemDate;
             }
@@ -2469,7 +2469,7 @@ namespace DRADELIN.Common.Services.Ascort
             // full payment.
             if (contract.FactClosedDate >= originalClosedDate)
             {
-                foreach (PaymentObject tempFPObject in GetPaymentObjects(operation, primaryContract, contract, PaymentObjectTypes.FullWithPercent
+                foreach (PaymentObject tempFPObject in GetPaymentObjects(operation, primaryContract, contract, PaymentObjectTypes.FullPayment
 					, out var forgivessObjectList))
                 {
                     msgFullPayRepDef = new FullPaymentMsg();
@@ -2491,7 +2491,7 @@ namespace DRADELIN.Common.Services.Ascort
             }
             else
             {
-                foreach (PaymentObject tempFPEObject in GetPaymentObjects(operation, primaryContract, contract, PaymentObjectTypes.FullEarlyAfterCalc
+                foreach (PaymentObject tempFPEObject in GetPaymentObjects(operation, primaryContract, contract, PaymentObjectTypes.EarlyFullPayment
 					, out var forgivessObjectList))
                 {
                     msgFullPayAfterCalc = new FullEarlyPaymentMsg();
@@ -2589,7 +2589,7 @@ namespace DRADELIN.Common.Services.Ascort
 			List<ForgivenessObject> forgivessObjectList = null;
 			if (contract.FactClosedDate >= originalClosedDate)
 			{
-				foreach (PaymentObject tempFPObject in GetPaymentObjects(operation, primaryContract, contract, PaymentObjectTypes.FullWithPercent
+				foreach (PaymentObject tempFPObject in GetPaymentObjects(operation, primaryContract, contract, PaymentObjectTypes.FullPayment
 					, out forgivessObjectList))
 				{
 					// Principal and interest rows are dated to the planned closing date, not the
@@ -2617,7 +2617,7 @@ namespace DRADELIN.Common.Services.Ascort
 			}
 			else
 			{
-				foreach (PaymentObject tempFPEObject in GetPaymentObjects(operation, primaryContract, contract, PaymentObjectTypes.FullEarlyAfterCalc
+				foreach (PaymentObject tempFPEObject in GetPaymentObjects(operation, primaryContract, contract, PaymentObjectTypes.EarlyFullPayment
 					, out forgivessObjectList))
 				{
 					if (tempFPEObject.Accrual == "тело" || tempFPEObject.Accrual == "проценты")
@@ -2686,7 +2686,7 @@ namespace DRADELIN.Common.Services.Ascort
             DogovorInfo primaryContract)
         {
             List<FullPaymentObject> msgData = new List<FullPaymentObject>();
-            var tempCalcs = operation.GetCalculations();
+            var tempCalcs = operation.GetCalculations(null);
             var percentSum = tempCalcs.Where(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay)
                 .CalculationsSum();
             var summSum = tempCalcs.Where(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay)
@@ -2760,7 +2760,7 @@ namespace DRADELIN.Common.Services.Ascort
             logMessages = new List<AscortLog>();
             
             // Opening balances are only built from an opening operation.
-            if(openingOperation.OperationType != OperationTypes.Creation)
+            if(openingOperation.OperationType != OperationTypes.OpenContract)
             {
                 throw new Exception("для выгрузки остатков необходима операция типа Открытие договора, код договора: " + contract.StringNumber);
             }
@@ -3476,9 +3476,9 @@ namespace DRADELIN.Common.Services.Ascort
 			double tempSum = 0;
 			switch (currentOperation.OperationType)
 			{
-				case OperationTypes.Creation:
-					var tempCalc = currentOperation.GetCalculations().FirstOrDefault(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay
-						&& x.Direction == MoneyDirection.Debit);
+				case OperationTypes.OpenContract:
+					var tempCalc = currentOperation.GetCalculations(null).FirstOrDefault(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay
+						&& x.Direction == MoneyDirection.Out);
 					if(tempCalc == null)
 					{
 						// An opening without a debit principal calculation stops export.
@@ -3486,7 +3486,7 @@ namespace DRADELIN.Common.Services.Ascort
 					}
 					tempSum = tempCalc.Sum;
 					break;
-				case OperationTypes.PrePayment:
+				case OperationTypes.ContractPrepayment:
                     List<CalculationInfo> tempCalcList = null;
                     if(withCurrentOperationCalculations)
                     {
@@ -3657,19 +3657,19 @@ namespace DRADELIN.Common.Services.Ascort
             {
                 switch (collateral.CollateralType)
                 {
-                    case CollateralTypes.Vehicle:
+                    case CollateralTypes.Auto:
                         msgData.PawnType = "Движимое имущество";
                         break;
-                    case CollateralTypes.HomeAppliances:
+                    case CollateralTypes.Electronics:
                         msgData.PawnType = "Электроника и бытовая техника";
                         break;
-                    case CollateralTypes.Jewelry:
+                    case CollateralTypes.Jewelery:
                         msgData.PawnType = "Ювелирные украшения";
                         break;
                     case CollateralTypes.Other:
                         msgData.PawnType = "Прочее";
                         break;
-                    case CollateralTypes.RealEstate:
+                    case CollateralTypes.Realty:
                         msgData.PawnType = "Недвижимость";
                         break;
                     case CollateralTypes.Watch:

@@ -22,6 +22,7 @@ using System.Threading.Tasks;
 using System.Threading;
 using System.Web;
 using System.Net;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Common.Services.OKB
 {
@@ -186,7 +187,7 @@ namespace DRADELIN.Common.Services.OKB
 
 			// The income calculations of the reporting operation are split into principal and
 			// interest payments. Their sum is written twice, in two adjacent fields.
-			var percents = operation.GetCalculations().Where(x => x.Direction == MoneyDirection.Income);
+			var percents = operation.GetCalculations(null).Where(x => x.Direction == MoneyDirection.In);
 			var percentPay = percents.Where(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay).CalculationsSum();
 			var summPercPay = percents.Where(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay).CalculationsSum();
 			Fields.Add(new OKBField(OKBFieldType.Decimal, percentPay + summPercPay, 15, 2));
@@ -225,7 +226,7 @@ namespace DRADELIN.Common.Services.OKB
 			Fields.Add(new OKBField(OKBFieldType.Numeric, "", 15));
 			Fields.Add(new OKBField(OKBFieldType.Numeric, (int)Math.Round(graph.BaseSummBalance), 15));
 
-			var percents = operation.GetCalculations().Where(x => x.Direction == MoneyDirection.Income);
+			var percents = operation.GetCalculations(null).Where(x => x.Direction == MoneyDirection.In);
 			var percentPay = percents.Where(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay).CalculationsSum();
 			var summPercPay = percents.Where(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay).CalculationsSum();
 			Fields.Add(new OKBField(OKBFieldType.Decimal, percentPay + summPercPay, 15, 2));
@@ -281,17 +282,17 @@ namespace DRADELIN.Common.Services.OKB
 			{
 				switch (client.LegalClientType)
 				{
-					case ClientLegalStatusTypes.Public:
-					case ClientLegalStatusTypes.Sole:
+					case ClientLegalStatusTypes.Person:
+					case ClientLegalStatusTypes.Individual:
 						Fields.Add(new OKBField(OKBFieldType.String, client.FirstName, 100));
-						Fields.Add(new OKBField(OKBFieldType.String, client.MiddleName, 100));
-						Fields.Add(new OKBField(OKBFieldType.String, client.LastName, 150));
+						Fields.Add(new OKBField(OKBFieldType.String, client.FIO?.MiddleName, 100));
+						Fields.Add(new OKBField(OKBFieldType.String, client.FIO?.LastName, 150));
 						Fields.Add(new OKBField(OKBFieldType.String, null, 100));
 						Fields.Add(new OKBField(OKBFieldType.String, null, 100));
 
 						// An undefined gender is sent as "9". Otherwise the enum's numeric value
 						// is sent.
-						Fields.Add(new OKBField(OKBFieldType.String, client.Sex == Gender.Неопределен ? "9" : $"{(int)client.Sex}", 1));
+						Fields.Add(new OKBField(OKBFieldType.String, client.Sex == Gender.Unknown ? "9" : $"{(int)client.Sex}", 1));
 						Fields.Add(new OKBField(OKBFieldType.Date, client.Birthday, 1));
 						// Unlike the other passport fields, this one is not null-guarded. A client
 						// without a passport throws here.
@@ -408,7 +409,7 @@ namespace DRADELIN.Common.Services.OKB
         {
             switch (companyType)
             {
-                case ActivitiesTypes.MFOAndBanks:
+                case ActivitiesTypes.MFK: case ActivitiesTypes.MKK: case ActivitiesTypes.Bank:
                     return "01";
                 case ActivitiesTypes.Provider:
                     return "41";
@@ -508,7 +509,7 @@ namespace DRADELIN.Common.Services.OKB
                 // Индикатор типа заявителя (01 – первый заявитель)
                 new OKBField(OKBFieldType.String, "01", 2).ToXMLField(doc, "applicantType", "a", "n"),
                 // Пол (Мужской - 1; женский - 2; не определен - 9)
-                new OKBField(OKBFieldType.String, client.ClientFio.Gender == Gender.Неопределен ? "9" : $"{(int)client.ClientFio.Gender}", 1).ToXMLField(doc, "sex", "a", "n"),
+                new OKBField(OKBFieldType.String, client.ClientFio.Gender == Gender.Unknown ? "9" : $"{(int)client.ClientFio.Gender}", 1).ToXMLField(doc, "sex", "a", "n"),
                 // Гражданство
                 new OKBField(OKBFieldType.String, ((Passport)client.Passport).Citizenship, 2).ToXMLField(doc, "nationality", "a", "n"),
                 // Имя Физического лица

@@ -208,7 +208,7 @@ namespace DRADELIN.Common.IntegrationApi.V0.Dto
 		/// Способ переноса суммы перераспределения  проводок текущей операции в операции, расположенные перед текущей.
 		/// </summary>
 		public RecalculationSumAccountingType RecalculationSumAccountingType { get; set; } =
-			RecalculationSumAccountingType.Undefined;
+			RecalculationSumAccountingType.None;
 		#endregion
 		/// <summary>
 		/// The initializer defaults only hold when ToDto does not overwrite them; the lists and
