@@ -45,7 +45,7 @@ namespace RennoLio {
                             // contract created on or before the cut-off date and one of the two
                             // parts activity types. When all hold, the remaining loan body
                             // replaces the sum of overdue payments.
-                            if (Config.RegKey == "4e490332-2b13-4228-8df6-f0ff1f8cb524") {
+                            if (DRADELIN.Base.Config.RegKey == "4e490332-2b13-4228-8df6-f0ff1f8cb524") {
                                 if (contractCreationDate <= new DateTime(2022, 05, 18)) {
                                     if (companyActivityType == ActivitiesTypes.PartsOnlyRetail || companyActivityType == ActivitiesTypes.PartsAndCarsCommission) {
                                         resultSumm = BalanceBaseSumSt;

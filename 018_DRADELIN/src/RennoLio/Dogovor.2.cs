@@ -116,7 +116,7 @@ namespace RennoLio
         // Any end date not after MinSystemDate is shown as an open-ended term.
         if (beforeDate > DateTime2.MinSystemDate)
         {
-          ret = beforeDate.ToString(Config.DefaultDateFormat);
+          ret = beforeDate.ToString(DRADELIN.Base.Config.DefaultDateFormat);
         }
         else
         {
@@ -672,14 +672,14 @@ namespace RennoLio
           // are not saved until the list is assigned back through the setter.
           if (_saleAdditionalServices == null)
           {
-            _saleAdditionalServices = SaleAdditionalServicesJson?.Deserialize<List<DRADELIN.Base.AddServices.ServicePriceItem>>(Config.JsonDateFormatSettings) ?? new List<DRADELIN.Base.AddServices.ServicePriceItem>();
+            _saleAdditionalServices = SaleAdditionalServicesJson?.Deserialize<List<DRADELIN.Base.AddServices.ServicePriceItem>>(DRADELIN.Base.Config.JsonDateFormatSettings) ?? new List<DRADELIN.Base.AddServices.ServicePriceItem>();
           }
           return _saleAdditionalServices;
         }
         set
         {
           _saleAdditionalServices = value;
-          SaleAdditionalServicesJson = this._saleAdditionalServices.Serialize<List<DRADELIN.Base.AddServices.ServicePriceItem>>(Config.JsonDateFormatSettings);
+          SaleAdditionalServicesJson = this._saleAdditionalServices.Serialize<List<DRADELIN.Base.AddServices.ServicePriceItem>>(DRADELIN.Base.Config.JsonDateFormatSettings);
         }
       }
 
@@ -1259,7 +1259,7 @@ namespace RennoLio
               // The cache is filled only once, so later changes to the stored JSON are not seen by
               // this instance. Assigning through the setter stores the JSON but leaves the cached
               // object as it was.
-              this._commisionContractValues = JsonConvert.DeserializeObject(commissionValuesStr, typeof(CommissionContractInfo), Config.JsonDateFormatSettings) as CommissionContractInfo;
+              this._commisionContractValues = JsonConvert.DeserializeObject(commissionValuesStr, typeof(CommissionContractInfo), DRADELIN.Base.Config.JsonDateFormatSettings) as CommissionContractInfo;
             }
           }
 
@@ -1274,7 +1274,7 @@ namespace RennoLio
             SetProperty("CommisionValues", "");
             return;
           }
-          SetProperty("CommisionValues", JsonConvert.SerializeObject(value, Config.JsonDateFormatSettings));
+          SetProperty("CommisionValues", JsonConvert.SerializeObject(value, DRADELIN.Base.Config.JsonDateFormatSettings));
         }
       }
 

@@ -632,7 +632,7 @@ namespace RennoLio
                             // object. A JSON literal null yields null here, and the getter then
                             // throws rather than caching null, so each later read retries the
                             // deserialization.
-                            _contractOtherFields = JsonConvert.DeserializeObject(ContractOtherFieldsString, typeof(Dogovor.XLContractOtherFields), Config.JsonDateFormatSettings) as Dogovor.XLContractOtherFields;
+                            _contractOtherFields = JsonConvert.DeserializeObject(ContractOtherFieldsString, typeof(Dogovor.XLContractOtherFields), DRADELIN.Base.Config.JsonDateFormatSettings) as Dogovor.XLContractOtherFields;
                             if (_contractOtherFields == null)
                                 throw new Exception("не удалось десериализовать поле ContractOtherFields");
                         }

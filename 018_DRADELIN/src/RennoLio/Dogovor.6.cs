@@ -45,7 +45,7 @@ namespace RennoLio
                 var json = "";
                 if (otherFields != null)
                 {
-                    json = JsonConvert.SerializeObject(otherFields, Config.JsonDateFormatSettings);
+                    json = JsonConvert.SerializeObject(otherFields, DRADELIN.Base.Config.JsonDateFormatSettings);
                 }
 
                 ContractOtherFieldsString = json;
@@ -101,7 +101,7 @@ namespace RennoLio
                     {
                         if (!string.IsNullOrEmpty(value))
                         {
-                            _observerStates = JsonConvert.DeserializeObject(value, typeof(List<ObserverState>), Config.JsonDateFormatSettings)
+                            _observerStates = JsonConvert.DeserializeObject(value, typeof(List<ObserverState>), DRADELIN.Base.Config.JsonDateFormatSettings)
                                                      as List<ObserverState>;
                         }
                         else
@@ -121,7 +121,7 @@ namespace RennoLio
 
                 if (states != null && states.Count > 0)
                 {
-                    json = JsonConvert.SerializeObject(states, Config.JsonDateFormatSettings);
+                    json = JsonConvert.SerializeObject(states, DRADELIN.Base.Config.JsonDateFormatSettings);
 
                     ObserverLastActiveTime = states.Max(x => x.LastActiveTime);
 

@@ -5,6 +5,7 @@ using DRADELIN.Base;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Utils;
+using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Operations;
 using DRADELIN.Base.Print;

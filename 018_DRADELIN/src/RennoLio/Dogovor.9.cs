@@ -436,7 +436,7 @@ namespace RennoLio
                                     CalculatedOverdueDaysCount = countPenyDays,
                                     InputSumms = inputSumms,
                                     PenyPeriods = penyPeriods,
-                                    PaymentTitle = "Просроченный период " + opl.PaymentDate.ToString(Config.DefaultDateFormat)
+                                    PaymentTitle = "Просроченный период " + opl.PaymentDate.ToString(DRADELIN.Base.Config.DefaultDateFormat)
                                 };
                                 // The payment gets copies of the items, so later changes to the
                                 // payment do not touch the schedule items.
@@ -641,7 +641,7 @@ namespace RennoLio
                         continue;
                     }
 
-                    var tmp = JsonConvert.DeserializeObject(use, typeof(PaymentGraphInfo), Config.JsonDateFormatSettings) as PaymentGraphInfo;
+                    var tmp = JsonConvert.DeserializeObject(use, typeof(PaymentGraphInfo), DRADELIN.Base.Config.JsonDateFormatSettings) as PaymentGraphInfo;
                     if (tmp == null)
                     {
                         continue;

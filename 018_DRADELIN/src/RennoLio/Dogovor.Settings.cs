@@ -24,19 +24,19 @@ namespace RennoLio
                 {
                     case "dkpo":
                     case "dkpo_pts":
-                        result = DRADELIN.Base.Config.DKP.DKP_MinDogovorPayType;
+                        result = Config.DKP.DKP_MinDogovorPayType;
                         break;
                     case "zalog":
                     case "zalog_pts":
-                        result = DRADELIN.Base.Config.Zalog.Zalog_MinDogovorPayType;
+                        result = Config.Zalog.Zalog_MinDogovorPayType;
                         break;
                     case "bilet":
                     case "bilet_pts":
-                        result = DRADELIN.Base.Config.Bilet.Bilet_MinDogovorPayType;
+                        result = Config.Bilet.Bilet_MinDogovorPayType;
                         break;
                     case "bilet2":
                     case "bilet2_pts":
-                        result = DRADELIN.Base.Config.Bilet2.Bilet_MinDogovorPayType;
+                        result = Config.Bilet2.Bilet_MinDogovorPayType;
                         break;
                 }
                 return result;
@@ -56,19 +56,19 @@ namespace RennoLio
                 {
                     case "dkpo":
                     case "dkpo_pts":
-                        result = DRADELIN.Base.Config.DKP.DKP_MinDogovorPay;
+                        result = Config.DKP.DKP_MinDogovorPay;
                         break;
                     case "zalog":
                     case "zalog_pts":
-                        result = DRADELIN.Base.Config.Zalog.Zalog_MinDogovorPay;
+                        result = Config.Zalog.Zalog_MinDogovorPay;
                         break;
                     case "bilet":
                     case "bilet_pts":
-                        result = DRADELIN.Base.Config.Bilet.Bilet_MinDogovorPay;
+                        result = Config.Bilet.Bilet_MinDogovorPay;
                         break;
                     case "bilet2":
                     case "bilet2_pts":
-                        result = DRADELIN.Base.Config.Bilet2.Bilet_MinDogovorPay;
+                        result = Config.Bilet2.Bilet_MinDogovorPay;
                         break;
                 }
                 return result;
@@ -85,19 +85,19 @@ namespace RennoLio
                 {
                     case "dkpo":
                     case "dkpo_pts":
-                        result = DRADELIN.Base.Config.DKP.DKP_PreferentialPeriodDayPercent;
+                        result = Config.DKP.DKP_PreferentialPeriodDayPercent;
                         break;
                     case "zalog":
                     case "zalog_pts":
-                        result = DRADELIN.Base.Config.Zalog.Zalog_PreferentialPeriodDayPercent;
+                        result = Config.Zalog.Zalog_PreferentialPeriodDayPercent;
                         break;
                     case "bilet":
                     case "bilet_pts":
-                        result = DRADELIN.Base.Config.Bilet.Bilet_PreferentialPeriodDayPercent;
+                        result = Config.Bilet.Bilet_PreferentialPeriodDayPercent;
                         break;
                     case "bilet2":
                     case "bilet2_pts":
-                        result = DRADELIN.Base.Config.Bilet2.Bilet_PreferentialPeriodDayPercent;
+                        result = Config.Bilet2.Bilet_PreferentialPeriodDayPercent;
                         break;
                 }
                 return result;
@@ -112,19 +112,19 @@ namespace RennoLio
                 {
                     case "dkpo":
                     case "dkpo_pts":
-                        result = DRADELIN.Base.Config.DKP.DKP_DayPercentAutoCalcAccuracy;
+                        result = Config.DKP.DKP_DayPercentAutoCalcAccuracy;
                         break;
                     case "zalog":
                     case "zalog_pts":
-                        result = DRADELIN.Base.Config.Zalog.Zalog_DayPercentAutoCalcAccuracy;
+                        result = Config.Zalog.Zalog_DayPercentAutoCalcAccuracy;
                         break;
                     case "bilet":
                     case "bilet_pts":
-                        result = DRADELIN.Base.Config.Bilet.Bilet_DayPercentAutoCalcAccuracy;
+                        result = Config.Bilet.Bilet_DayPercentAutoCalcAccuracy;
                         break;
                     case "bilet2":
                     case "bilet2_pts":
-                        result = DRADELIN.Base.Config.Bilet2.Bilet_DayPercentAutoCalcAccuracy;
+                        result = Config.Bilet2.Bilet_DayPercentAutoCalcAccuracy;
                         break;
                 }
                 return result;
@@ -141,19 +141,19 @@ namespace RennoLio
                 {
                     case "dkpo":
                     case "dkpo_pts":
-                        result = DRADELIN.Base.Config.DKP.DKP_DayPercentAutoCalc;
+                        result = Config.DKP.DKP_DayPercentAutoCalc;
                         break;
                     case "zalog":
                     case "zalog_pts":
-                        result = DRADELIN.Base.Config.Zalog.Zalog_DayPercentAutoCalc;
+                        result = Config.Zalog.Zalog_DayPercentAutoCalc;
                         break;
                     case "bilet":
                     case "bilet_pts":
-                        result = DRADELIN.Base.Config.Bilet.Bilet_DayPercentAutoCalc;
+                        result = Config.Bilet.Bilet_DayPercentAutoCalc;
                         break;
                     case "bilet2":
                     case "bilet2_pts":
-                        result = DRADELIN.Base.Config.Bilet2.Bilet_DayPercentAutoCalc;
+                        result = Config.Bilet2.Bilet_DayPercentAutoCalc;
                         break;
                 }
                 return result;
@@ -169,19 +169,19 @@ namespace RennoLio
                 {
                     case "dkpo":
                     case "dkpo_pts":
-                        result = DRADELIN.Base.Config.DKP.DKP_UseDayPercent;
+                        result = Config.DKP.DKP_UseDayPercent;
                         break;
                     case "zalog":
                     case "zalog_pts":
-                        result = DRADELIN.Base.Config.Zalog.Zalog_UseDayPercent;
+                        result = Config.Zalog.Zalog_UseDayPercent;
                         break;
                     case "bilet":
                     case "bilet_pts":
-                        result = DRADELIN.Base.Config.Bilet.Bilet_UseDayPercent;
+                        result = Config.Bilet.Bilet_UseDayPercent;
                         break;
                     case "bilet2":
                     case "bilet2_pts":
-                        result = DRADELIN.Base.Config.Bilet2.Bilet_UseDayPercent;
+                        result = Config.Bilet2.Bilet_UseDayPercent;
                         break;
                 }
                 return result;
@@ -196,19 +196,19 @@ namespace RennoLio
                 {
                     case "dkpo":
                     case "dkpo_pts":
-                        result = DRADELIN.Base.Config.DKP.DKP_ProlongationPay;
+                        result = Config.DKP.DKP_ProlongationPay;
                         break;
                     case "zalog":
                     case "zalog_pts":
-                        result = DRADELIN.Base.Config.Zalog.Zalog_ProlongationPay;
+                        result = Config.Zalog.Zalog_ProlongationPay;
                         break;
                     case "bilet":
                     case "bilet_pts":
-                        result = DRADELIN.Base.Config.Bilet.Bilet_ProlongationPay;
+                        result = Config.Bilet.Bilet_ProlongationPay;
                         break;
                     case "bilet2":
                     case "bilet2_pts":
-                        result = DRADELIN.Base.Config.Bilet2.Bilet_ProlongationPay;
+                        result = Config.Bilet2.Bilet_ProlongationPay;
                         break;
                 }
                 // Parses the config string, returning 0 when it is empty or the pack name is
@@ -225,19 +225,19 @@ namespace RennoLio
                 {
                     case "dkpo":
                     case "dkpo_pts":
-                        result = DRADELIN.Base.Config.DKP.DKP_ProlongationPayType;
+                        result = Config.DKP.DKP_ProlongationPayType;
                         break;
                     case "zalog":
                     case "zalog_pts":
-                        result = DRADELIN.Base.Config.Zalog.Zalog_ProlongationPayType;
+                        result = Config.Zalog.Zalog_ProlongationPayType;
                         break;
                     case "bilet":
                     case "bilet_pts":
-                        result = DRADELIN.Base.Config.Bilet.Bilet_ProlongationPayType;
+                        result = Config.Bilet.Bilet_ProlongationPayType;
                         break;
                     case "bilet2":
                     case "bilet2_pts":
-                        result = DRADELIN.Base.Config.Bilet2.Bilet_ProlongationPayType;
+                        result = Config.Bilet2.Bilet_ProlongationPayType;
                         break;
                 }
                 return result;
