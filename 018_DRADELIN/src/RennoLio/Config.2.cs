@@ -484,57 +484,57 @@ namespace RennoLio
                     #endregion
                     DRADELIN.Base.Config.ContractSimpleInfoType = typeof(DRADELIN.Common.Contracts.ContractSimpleInfo);
                     // Для совместимости со старым
-                    DictionariesConfig.AddDictIfNotExist("Виды прочих предметов залога", SpeciesOtherCollateralDictCode);
+                    DictionariesConfig.AddDictIfNotExist("Виды прочих предметов залога", SpeciesOtherCollateralDictCode, true);
                     #region Специфичные справочники (по видам залога)
 
                     //БЫТОВАЯ ТЕХНИКА
-                    var dictInfo = DictionariesConfig.AddDictIfNotExist("Виды бытовой техники", SpeciesElectronicsCollateralDictCode);
+                    var dictInfo = DictionariesConfig.AddDictIfNotExist("Виды бытовой техники", SpeciesElectronicsCollateralDictCode, true);
                     // AddValueIfNotExists keeps re-runs from duplicating entries. The number is
                     // the value's order within the list.
-                    dictInfo.AddValueIfNotExists("Сотовый телефон", "cellphone", 1);
-                    dictInfo.AddValueIfNotExists("Ноутбук", "notebook", 2);
+                    dictInfo.AddValueIfNotExists("Сотовый телефон", "cellphone", 1, "");
+                    dictInfo.AddValueIfNotExists("Ноутбук", "notebook", 2, "");
 
                     //ЧАСЫ
-                    dictInfo = DictionariesConfig.AddDictIfNotExist("Виды часов", SpeciesWatchCollateralDictCode);
-                    dictInfo.AddValueIfNotExists("Мужские часы", "menwatch", 1);
-                    dictInfo.AddValueIfNotExists("Женские часы", "womanwatch", 2);
+                    dictInfo = DictionariesConfig.AddDictIfNotExist("Виды часов", SpeciesWatchCollateralDictCode, true);
+                    dictInfo.AddValueIfNotExists("Мужские часы", "menwatch", 1, "");
+                    dictInfo.AddValueIfNotExists("Женские часы", "womanwatch", 2, "");
 
                     //ЮВЕЛИРНЫЕ УКРАШЕНИЯ
-                    dictInfo = DictionariesConfig.AddDictIfNotExist("Виды ювелирных украшений", JeweleryTypesDictCode);
-                    dictInfo.AddValueIfNotExists("Кольцо", "ring", 1);
-                    dictInfo.AddValueIfNotExists("Кольцо с камнем", "ringstone", 2);
-                    dictInfo.AddValueIfNotExists("Серьги", "earrings", 3);
-                    dictInfo.AddValueIfNotExists("Серьги с камнем", "earringsstone", 4);
-                    dictInfo.AddValueIfNotExists("Браслет", "bracelet", 5);
-                    dictInfo.AddValueIfNotExists("Цепочка", "chain", 6);
+                    dictInfo = DictionariesConfig.AddDictIfNotExist("Виды ювелирных украшений", JeweleryTypesDictCode, true);
+                    dictInfo.AddValueIfNotExists("Кольцо", "ring", 1, "");
+                    dictInfo.AddValueIfNotExists("Кольцо с камнем", "ringstone", 2, "");
+                    dictInfo.AddValueIfNotExists("Серьги", "earrings", 3, "");
+                    dictInfo.AddValueIfNotExists("Серьги с камнем", "earringsstone", 4, "");
+                    dictInfo.AddValueIfNotExists("Браслет", "bracelet", 5, "");
+                    dictInfo.AddValueIfNotExists("Цепочка", "chain", 6, "");
 
                     //Недвижимость
-                    dictInfo = DictionariesConfig.AddDictIfNotExist("Вид недвижимости", RealtyNameCollateralDictCode);
-                    dictInfo.AddValueIfNotExists("Квартира", "flat", 1);
-                    dictInfo.AddValueIfNotExists("Дом", "house", 2);
-                    dictInfo.AddValueIfNotExists("Апартаменты", "apartment", 3);
-                    dictInfo.AddValueIfNotExists("Помещение", "placement", 4);
-                    dictInfo.AddValueIfNotExists("Участок", "area", 5);
+                    dictInfo = DictionariesConfig.AddDictIfNotExist("Вид недвижимости", RealtyNameCollateralDictCode, true);
+                    dictInfo.AddValueIfNotExists("Квартира", "flat", 1, "");
+                    dictInfo.AddValueIfNotExists("Дом", "house", 2, "");
+                    dictInfo.AddValueIfNotExists("Апартаменты", "apartment", 3, "");
+                    dictInfo.AddValueIfNotExists("Помещение", "placement", 4, "");
+                    dictInfo.AddValueIfNotExists("Участок", "area", 5, "");
 
                     //НАЗНАЧЕНИЕ НЕДВИЖИМОСТИ
-                    dictInfo = DictionariesConfig.AddDictIfNotExist("Назначение недвижимости", RealtyUsageTypeCollateralDictCode);
-                    dictInfo.AddValueIfNotExists("Жилое", "livingquarters", 1);
-                    dictInfo.AddValueIfNotExists("Нежилое", "nonresidentialpremises", 2);
-                    dictInfo.AddValueIfNotExists("Коммерческое", "commercialrealestate", 3);
+                    dictInfo = DictionariesConfig.AddDictIfNotExist("Назначение недвижимости", RealtyUsageTypeCollateralDictCode, true);
+                    dictInfo.AddValueIfNotExists("Жилое", "livingquarters", 1, "");
+                    dictInfo.AddValueIfNotExists("Нежилое", "nonresidentialpremises", 2, "");
+                    dictInfo.AddValueIfNotExists("Коммерческое", "commercialrealestate", 3, "");
 
                     //ПРАВО СОБСТВЕННОСТИ
-                    dictInfo = DictionariesConfig.AddDictIfNotExist("Право собственности", RealtyPropertyRightsCollateralDictCode);
-                    dictInfo.AddValueIfNotExists("Купля-продажа", "deal", 1);
-                    dictInfo.AddValueIfNotExists("Дарение", "present", 2);
-                    dictInfo.AddValueIfNotExists("Мена", "exchange", 3);
-                    dictInfo.AddValueIfNotExists("Наследование", "heritage", 4);
-                    dictInfo.AddValueIfNotExists("Приватизация", "privatization", 5);
+                    dictInfo = DictionariesConfig.AddDictIfNotExist("Право собственности", RealtyPropertyRightsCollateralDictCode, true);
+                    dictInfo.AddValueIfNotExists("Купля-продажа", "deal", 1, "");
+                    dictInfo.AddValueIfNotExists("Дарение", "present", 2, "");
+                    dictInfo.AddValueIfNotExists("Мена", "exchange", 3, "");
+                    dictInfo.AddValueIfNotExists("Наследование", "heritage", 4, "");
+                    dictInfo.AddValueIfNotExists("Приватизация", "privatization", 5, "");
 
                     //ТИП ВЛАДЕНИЯ
-                    dictInfo = DictionariesConfig.AddDictIfNotExist("Тип владения", RealtyTypeOfOwnershipCollateralDictCode);
-                    dictInfo.AddValueIfNotExists("Индивидуальное", "individual", 1);
-                    dictInfo.AddValueIfNotExists("Долевое", "share", 2);
-                    dictInfo.AddValueIfNotExists("Совместное", "joint", 3);
+                    dictInfo = DictionariesConfig.AddDictIfNotExist("Тип владения", RealtyTypeOfOwnershipCollateralDictCode, true);
+                    dictInfo.AddValueIfNotExists("Индивидуальное", "individual", 1, "");
+                    dictInfo.AddValueIfNotExists("Долевое", "share", 2, "");
+                    dictInfo.AddValueIfNotExists("Совместное", "joint", 3, "");
 
                     #endregion
 

@@ -563,7 +563,7 @@ namespace RennoLio
 
                     // The payoff amount comes from a separate row of type ClosedTotalSumm. When
                     // that row is absent, resTotalCloseSum stays zero.
-                    payment = ss.Where(x => x.PaymentType == DRADELIN.Base.FinTech.PaymentGraph.FactPaymentTypes.ClosedTotalSumm).FirstOrDefault();
+                    payment = ss.Where(x => x.PaymentType == DRADELIN.Base.FinTech.PaymentGraph.FactPaymentTypes.TotalClose).FirstOrDefault();
                     if (payment != null)
                     {
                         // The payoff is the row's calculated total plus its recalculation amount.

@@ -448,11 +448,11 @@ namespace RennoLio
                                 payment.ResultSaldo = tmpPaymnets.Last().Saldo;
                                 if (payment.ResultSaldo == 0)
                                 {
-                                    payment.PaymentType = FactPaymentTypes.Close;
+                                    payment.PaymentType = FactPaymentTypes.TotalClose;
                                 }
                                 else
                                 {
-                                    payment.PaymentType = FactPaymentTypes.GraphPayment;
+                                    payment.PaymentType = FactPaymentTypes.ByGraph;
                                 }
                                 payment.OverdueItems.AddRange(tmpList.Select(x => x.Clone() as PaymentGraphItem).ToList());
 

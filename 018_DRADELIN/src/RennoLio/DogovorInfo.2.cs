@@ -111,9 +111,9 @@ namespace RennoLio
                             // A zero resulting saldo means this payment closes the contract, so it
                             // is treated as an additional payment rather than a regular one.
                             if (kassaPaymentInfo.ResultSaldo == 0M)
-                                kassaPaymentInfo.PaymentType = FactPaymentTypes.AdditionalPayment;
+                                kassaPaymentInfo.PaymentType = FactPaymentTypes.TotalClose;
                             else
-                                kassaPaymentInfo.PaymentType = FactPaymentTypes.CurrentPeriodPayment;
+                                kassaPaymentInfo.PaymentType = FactPaymentTypes.ByGraph;
                             kassaPaymentInfo.PaymentTitle = "Оплатить текущий период";
                             if (nextPayment != null)
                             {
@@ -129,7 +129,7 @@ namespace RennoLio
                                     nextPeriodPayment.PaymentItems.Add(nextPayment);
                                     nextPeriodPayment.ResultSaldo = nextPayment.Saldo;
                                     if (nextPeriodPayment.ResultSaldo == 0M)
-                                        nextPeriodPayment.PaymentType = FactPaymentTypes.AdditionalPayment;
+                                        nextPeriodPayment.PaymentType = FactPaymentTypes.TotalClose;
                                     payments.Add(nextPeriodPayment);
                                 }
                                 else
@@ -141,17 +141,17 @@ namespace RennoLio
                                     correctionPayment.PaymentDate = factPaymentDate ?? DateTime.Now.Date;
                                     correctionPayment.ResultSaldo = graph.NearestPayment == null ? 0M : graph.NearestPayment.Saldo + graph.NearestPayment.ToPaymentBaseSum;
                                     correctionPayment.PaymentTitle = "Корректирующая оплата";
-                                    correctionPayment.PaymentType = FactPaymentTypes.CorrectionPayment;
+                                    correctionPayment.PaymentType = FactPaymentTypes.PayCorrection;
                                     payments.Add(correctionPayment);
                                 }
                                 // Full closure starts from the furthest option that does not
                                 // already close the contract.
                                 if (nextPeriodPayment != null)
                                 {
-                                    if (nextPeriodPayment.PaymentType != FactPaymentTypes.AdditionalPayment)
+                                    if (nextPeriodPayment.PaymentType != FactPaymentTypes.TotalClose)
                                         totalClosePayment = nextPeriodPayment.Clone();
                                 }
-                                else if (kassaPaymentInfo != null && kassaPaymentInfo.PaymentType != FactPaymentTypes.AdditionalPayment)
+                                else if (kassaPaymentInfo != null && kassaPaymentInfo.PaymentType != FactPaymentTypes.TotalClose)
                                     totalClosePayment = kassaPaymentInfo.Clone();
                                 if (totalClosePayment != null && !withotCalculateTotalClose)
                                 {
@@ -168,7 +168,7 @@ namespace RennoLio
                                     // allows it.
                                     if (graph.GraphSettings.FullCloseMinMonth <= 1 || totalClosePeiod >= graph.GraphSettings.FullCloseMinMonth + pdpShift)
                                     {
-                                        totalClosePayment.PaymentType = FactPaymentTypes.AdditionalPayment;
+                                        totalClosePayment.PaymentType = FactPaymentTypes.TotalClose;
                                         totalClosePayment.PaymentTitle = "Полное закрытие";
                                         // The remaining balance is taken from the contract's
                                         // balance at the operation time, not from the graph. The
@@ -225,7 +225,7 @@ namespace RennoLio
                                         if (fullClosePaymentMinMonth != null)
                                         {
                                             totalClosePayment = new KassaPaymentInfo();
-                                            totalClosePayment.PaymentType = FactPaymentTypes.AdditionalPayment;
+                                            totalClosePayment.PaymentType = FactPaymentTypes.TotalClose;
                                             totalClosePayment.PaymentTitle = "Полное закрытие";
                                             // The loop takes FullCloseMinMonth - 2 leading items,
                                             // or FullCloseMinMonth - 1 with PDP+1. Items already
@@ -269,13 +269,13 @@ namespace RennoLio
                                     PaymentDate = factPaymentDate ?? DateTime.Now.Date,
                                     ResultSaldo = graph.NearestPayment == null ? 0M : graph.NearestPayment.Saldo + graph.NearestPayment.ToPaymentBaseSum,
                                     PaymentTitle = "Корректирующая оплата",
-                                    PaymentType = FactPaymentTypes.CorrectionPayment
+                                    PaymentType = FactPaymentTypes.PayCorrection
                                 });
                                 if (graph.GraphSettings.IsContantSaldoGraph)
                                 {
                                     totalClosePayment = kassaPaymentInfo.Clone();
                                     totalClosePayment.PaymentTitle = "Полное закрытие";
-                                    totalClosePayment.PaymentType = FactPaymentTypes.AdditionalPayment;
+                                    totalClosePayment.PaymentType = FactPaymentTypes.TotalClose;
                                     int usedDays = lastRequiredPayment.CountDays - (requiredPaymentsByDate.Sum(x => x.CountDays) - countUsedDays);
                                     if (Config.PaymentGraph.GetPaymentGraph_DaysRecalForTotalClose(activitiesTypes) && usedDays < lastRequiredPayment.CountDays)
                                     {
@@ -322,7 +322,7 @@ namespace RennoLio
                                         nextPeriodSum = Math.Round(nextPeriodSum, 0);
                                     kassaPaymentInfo.NextPeriodDaylyPaymentSum = nextPeriodSum;
                                     paymentSum += nextPeriodSum;
-                                    kassaPaymentInfo.PaymentType = FactPaymentTypes.CurrentPeriodPaymentWithPercents;
+                                    kassaPaymentInfo.PaymentType = FactPaymentTypes.DaylyPay;
                                     kassaPaymentInfo.DaylyPaymentSum = paymentSum;
                                     kassaPaymentInfo.PaymentItems = requiredPaymentsByDate.Select(x => x).ToList();
                                     kassaPaymentInfo.PaymentItems.Add(nextPayment);
@@ -331,7 +331,7 @@ namespace RennoLio
                                     overduePayment.PaymentTitle = "Оплатить просроченный период";
                                     overduePayment.PaymentItems = requiredPaymentsByDate.Select(x => x).ToList();
                                     overduePayment.ResultSaldo = graph.LastPayment.Saldo;
-                                    overduePayment.PaymentType = FactPaymentTypes.CurrentPeriodPayment;
+                                    overduePayment.PaymentType = FactPaymentTypes.ByGraph;
                                     // The overdue-period option is placed first. With an empty
                                     // list Insert(0) would also work, so both paths give the same
                                     // order.
@@ -342,12 +342,12 @@ namespace RennoLio
                                     nextPeriodPayment = new KassaPaymentInfo();
                                     nextPeriodPayment.PaymentItems = requiredPaymentsByDate.Select(x => x).ToList();
                                     nextPeriodPayment.PaymentItems.Add(nextPayment);
-                                    nextPeriodPayment.PaymentType = FactPaymentTypes.CurrentPeriodPayment;
+                                    nextPeriodPayment.PaymentType = FactPaymentTypes.ByGraph;
                                 }
                                 else
                                 {
                                     paymentSum = requiredPaymentsByDate.Sum(x => x.TotalSumm);
-                                    kassaPaymentInfo.PaymentType = FactPaymentTypes.CurrentPeriodPayment;
+                                    kassaPaymentInfo.PaymentType = FactPaymentTypes.ByGraph;
                                 }
                             }
                             else if (countUsedDays == requiredPaymentsByDate.Sum(x => x.CountDays))
@@ -355,7 +355,7 @@ namespace RennoLio
                                 // The used days exactly match the due items, so only their
                                 // outstanding interest is charged.
                                 paymentSum = requiredPaymentsByDate.Sum(x => x.ToPaymentPercentSum);
-                                kassaPaymentInfo.PaymentType = FactPaymentTypes.CurrentPeriodPayment;
+                                kassaPaymentInfo.PaymentType = FactPaymentTypes.ByGraph;
                             }
                             else
                             {
@@ -375,17 +375,17 @@ namespace RennoLio
                                         if (!graph.GraphSettings.CalculateWithKop)
                                             daylySum = Math.Round(daylySum, 0);
                                         paymentSum = daylySum;
-                                        kassaPaymentInfo.PaymentType = FactPaymentTypes.CurrentPeriodPaymentWithPercents;
+                                        kassaPaymentInfo.PaymentType = FactPaymentTypes.DaylyPay;
                                         kassaPaymentInfo.DaylyPaymentSum = daylySum - firstRequiredPayment.PaydPercentSum;
                                         kassaPaymentInfo.PaymentTitle = "Оплатить на дату операции";
                                         nextPeriodPayment = new KassaPaymentInfo();
-                                        nextPeriodPayment.PaymentType = FactPaymentTypes.CurrentPeriodPayment;
+                                        nextPeriodPayment.PaymentType = FactPaymentTypes.ByGraph;
                                         nextPeriodPayment.PaymentItems = requiredPaymentsByDate;
                                     }
                                     else
                                     {
                                         paymentSum = requiredPaymentsByDate.Sum(x => x.ToPaymentPercentSum);
-                                        kassaPaymentInfo.PaymentType = FactPaymentTypes.CurrentPeriodPayment;
+                                        kassaPaymentInfo.PaymentType = FactPaymentTypes.ByGraph;
                                         kassaPaymentInfo.PaymentTitle = "Оплатить следующий период";
                                     }
                                 }
@@ -409,7 +409,7 @@ namespace RennoLio
                                     nextPeriodPayment.PaymentTitle = "Оплатить текущий период";
                                 }
                                 totalClosePayment = kassaPaymentInfo.Clone();
-                                totalClosePayment.PaymentType = FactPaymentTypes.AdditionalPayment;
+                                totalClosePayment.PaymentType = FactPaymentTypes.TotalClose;
                                 totalClosePayment.RecalculationSumm = totalClosePayment.ResultSaldo;
                                 totalClosePayment.PaymentTitle = "Полное закрытие";
                                 // With no used days the closure's daily sum is -1, or else the
@@ -435,7 +435,7 @@ namespace RennoLio
                                     correctionPayment.ResultSaldo = kassaPaymentInfo.ResultSaldo;
                                     correctionPayment.InputSumms = new SummInfo();
                                     correctionPayment.PaymentTitle = "Корректирующая оплата";
-                                    correctionPayment.PaymentType = FactPaymentTypes.CorrectionPayment;
+                                    correctionPayment.PaymentType = FactPaymentTypes.PayCorrection;
                                     payments.Insert(0, correctionPayment);
                                 }
                             }
@@ -496,14 +496,14 @@ namespace RennoLio
                     correctionPayment.PaymentDate = factPaymentDate ?? DateTime.Now.Date;
                     correctionPayment.InputSumms = summInfo;
                     correctionPayment.PaymentTitle = "Корректирующая оплата";
-                    correctionPayment.PaymentType = FactPaymentTypes.CorrectionPayment;
+                    correctionPayment.PaymentType = FactPaymentTypes.PayCorrection;
                     payments.Add(correctionPayment);
                 }
                 foreach (KassaPaymentInfo payment in payments)
                 {
                     // Full-closure (additional) payments get no recalculation accounting. All
                     // others use the configured type.
-                    if (payment.PaymentType != FactPaymentTypes.AdditionalPayment)
+                    if (payment.PaymentType != FactPaymentTypes.TotalClose)
                         payment.RecalculationSumAccountingType = Config.PaymentGraph.RecalculationSumAccountingType;
                     else
                         payment.RecalculationSumAccountingType = RecalculationSumAccountingType.None;

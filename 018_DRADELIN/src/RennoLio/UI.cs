@@ -628,7 +628,7 @@ namespace RennoLio
                             } else {
                                 result.Add("штраф до " + di.BanPeriodDate.ToString("dd.MM.yyyy"));
                             }
-                            result.Add(di.TarifTitleSt);
+                            result.Add(di.TarifTitle);
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             result.Add(FormatText(di.CollateralField2 ?? "", format));
                             result.Add(di.StateString);
@@ -648,7 +648,7 @@ namespace RennoLio
                             } else {
                                 result.Add("штраф до " + di.BanPeriodDate.ToString("dd.MM.yyyy"));
                             }
-                            result.Add(di.TarifTitleSt);
+                            result.Add(di.TarifTitle);
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             break;
                         case DeviceType.Board_V:
@@ -658,7 +658,7 @@ namespace RennoLio
                             } else {
                                 result.Add("штраф до " + di.BanPeriodDate.ToString("dd.MM.yyyy"));
                             }
-                            result.Add(di.TarifTitleSt);
+                            result.Add(di.TarifTitle);
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             result.Add(di.StateString);
                             break;
@@ -670,7 +670,7 @@ namespace RennoLio
                             } else {
                                 result.Add("штраф до " + di.BanPeriodDate.ToString("dd.MM.yyyy"));
                             }
-                            result.Add(di.TarifTitleSt);
+                            result.Add(di.TarifTitle);
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             result.Add(di.StateString);
                             break;
@@ -685,7 +685,7 @@ namespace RennoLio
                             result.Add(di.FactClosedDate.ToString("dd.MM.yyyy"));
                             // Only Zaim contracts show a tariff title. The other families fill the
                             // cell with "---" so the column stays in place.
-                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitleSt : "---");
+                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitle : "---");
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             result.Add(FormatText(di.CollateralField2 ?? "", format));
                             result.Add(di.StateString);
@@ -697,13 +697,13 @@ namespace RennoLio
                         case DeviceType.Phone_H:
                             result.Add(GetObjectLink(di, format));
                             result.Add(di.FactClosedDate.ToString("dd.MM.yyyy"));
-                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitleSt : "---");
+                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitle : "---");
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             break;
                         case DeviceType.Board_V:
                             result.Add(GetObjectLink(di, format));
                             result.Add(di.FactClosedDate.ToString("dd.MM.yyyy"));
-                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitleSt : "---");
+                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitle : "---");
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             result.Add(di.StateString);
                             break;
@@ -711,7 +711,7 @@ namespace RennoLio
                             result.Add(GetObjectLink(di, format));
                             result.Add(di.CreationDate.ToString("dd.MM.yyyy"));
                             result.Add(di.FactClosedDate.ToString("dd.MM.yyyy"));
-                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitleSt : "---");
+                            result.Add(di.Family == DogovorFamily.Loan ? di.TarifTitle : "---");
                             result.Add(CommonTools.FormatSumm(di.ContractSum));
                             result.Add(di.StateString);
                             break;
