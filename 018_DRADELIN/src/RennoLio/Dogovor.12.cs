@@ -107,7 +107,7 @@ namespace RennoLio
                                 {
                                     bkd.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
                                 }
-                                if (this.operationType == OperationTypes.Prolongation && Config.EnableSaveSummaryPaymentGraph == "1")
+                                if (this.operationType == OperationTypes.ExtendContract && Config.EnableSaveSummaryPaymentGraph == "1")
                                 {
                                     try
                                     {
@@ -347,7 +347,7 @@ namespace RennoLio
                                 // Undoing a commission prolongation restores the earlier
                                 // commission terms and sum from prevData and saves them at once.
                                 // Without prevData only the balance is recalculated.
-                                if (operationType == OperationTypes.Prolongation && bkd.Family == DogovorFamily.Commission)
+                                if (operationType == OperationTypes.ExtendContract && bkd.Family == DogovorFamily.Commission)
                                 {
                                     if (!String.IsNullOrEmpty(prevData))
                                     {

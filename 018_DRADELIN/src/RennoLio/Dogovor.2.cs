@@ -1413,7 +1413,7 @@ namespace RennoLio
           // list reused across calls stays marked.
           this.ProlongationsInfo.PList.ForEach(x => x.IsProcessed = false);
           info = new SimpleOperationInfo();
-          info.OperationType = OperationTypes.GIVING;
+          info.OperationType = OperationTypes.OpenContract;
           info.DaylySum = 0;
           info.Date = this.CreationDate;
 
@@ -1437,7 +1437,7 @@ namespace RennoLio
           {
             info = new SimpleOperationInfo();
             info.Date = current;
-            info.OperationType = OperationTypes.PAY_PERCENTS;
+            info.OperationType = OperationTypes.PeriodPay;
             info.DaylySum = dayToDayPercent;
             sum += dayToDayPercent;
 
@@ -1447,7 +1447,7 @@ namespace RennoLio
             while (prolongation != null)
             {
               prolongation.IsProcessed = true;
-              info.OperationType = OperationTypes.PROLONGATION;
+              info.OperationType = OperationTypes.ExtendContract;
               // A prolongation row takes all interest accrued since the last prolongation or
               // return, and the running sum is then reset to 0. When there are several
               // prolongations on one day, the later ones get a sum of 0.
@@ -1484,7 +1484,7 @@ namespace RennoLio
               }
 
               // Загружаем операцию
-              var operation = contractOperations.FirstOrDefault(x => x.AccountingDate.Date == current && x.OperationType == OperationTypes.PROLONGATION && !x.IsProcessed);
+              var operation = contractOperations.FirstOrDefault(x => x.AccountingDate.Date == current && x.OperationType == OperationTypes.ExtendContract && !x.IsProcessed);
               if (operation != null)
               {
                 operation.IsProcessed = true;
@@ -1499,7 +1499,7 @@ namespace RennoLio
             // accrued sum. This overrides a PROLONGATION type set on the same day.
             if (current == this.FactClosedDate)
             {
-              info.OperationType = OperationTypes.RETURN_FINAL;
+              info.OperationType = OperationTypes.CloseContract;
               info.OperationSum = sum;
               sum = 0;
             }

@@ -215,7 +215,7 @@ namespace RennoLio
                     }
                     else
                     {
-                        defaultOperation = sortedOperations.FirstOrDefault(o => o.OperationType == DRADELIN.Base.Operations.OperationTypes.Default);
+                        defaultOperation = sortedOperations.FirstOrDefault(o => o.OperationType == DRADELIN.Base.Operations.OperationTypes.Defolt);
                     }
 
                     decimal currentSumm = 0;

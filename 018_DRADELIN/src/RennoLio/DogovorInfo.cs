@@ -53,7 +53,7 @@ namespace RennoLio
                 // operation. For the primary and prolong-limit types the latest earlier
                 // DogovorSpravka is used instead. For any other type dogovorOperation stays null
                 // and is passed to GetAccountRecord as null.
-                if (operation.OperationType == OperationTypes.DogovorSpravka || operation.OperationType == OperationTypes.DogovorClose)
+                if (operation.OperationType == OperationTypes.DogovorSpravka || operation.OperationType == OperationTypes.CloseContract)
                 {
                     dogovorOperation = operation;
                 }
@@ -86,11 +86,11 @@ namespace RennoLio
                     if (currentGraph == null)
                         throw new Exception("не удалось получить график платежей из текущей операции");
                     //платеж по траншу
-                    var dogovorTrancheOperation = sortedOperations.FirstOrDefault(x => x.OperationType == OperationTypes.DogovorOpen && x.AccountingDate <= operation.AccountingDate);
+                    var dogovorTrancheOperation = sortedOperations.FirstOrDefault(x => x.OperationType == OperationTypes.OpenContract && x.AccountingDate <= operation.AccountingDate);
                     var dogovorTrancheOperations = new List<Operation>();
                     // An opening operation being exported always uses itself, even when an earlier
                     // opening exists.
-                    if (operation.OperationType == OperationTypes.DogovorOpen)
+                    if (operation.OperationType == OperationTypes.OpenContract)
                     {
                         dogovorTrancheOperation = operation;
                     }
@@ -99,8 +99,8 @@ namespace RennoLio
                         dogovorTrancheOperations = dogovorTrancheOperation.GetAllRelatedOperations();
                     }
                     //закрытие договора
-                    var closeDogovorOperation = sortedOperations.FirstOrDefault(x => x.OperationType == OperationTypes.DogovorClose && x.AccountingDate <= operation.AccountingDate);
-                    if (operation.OperationType == OperationTypes.DogovorClose)
+                    var closeDogovorOperation = sortedOperations.FirstOrDefault(x => x.OperationType == OperationTypes.CloseContract && x.AccountingDate <= operation.AccountingDate);
+                    if (operation.OperationType == OperationTypes.CloseContract)
                     {
                         closeDogovorOperation = operation;
                     }

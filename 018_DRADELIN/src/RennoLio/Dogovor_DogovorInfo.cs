@@ -928,7 +928,7 @@ namespace RennoLio
 
                     string BSOString = "";
                     // Promo discounts are worked out on interest plus grace interest only.
-                    actionsDiscountSumm = CalcActionsSumm(isProlongation ? OperationTypes.Prolongation : OperationTypes.Closed, percentSumm + legalPeriodPercentSumm, out BSOString);
+                    actionsDiscountSumm = CalcActionsSumm(isProlongation ? OperationTypes.ExtendContract : OperationTypes.CloseContract, percentSumm + legalPeriodPercentSumm, out BSOString);
 
                     // Total = contract sum + interest + grace interest, then services and penalty
                     // are added and discounts subtracted below.
