@@ -35,6 +35,19 @@ namespace RennoLio
         {
             internal sealed partial class io
             {
+                private readonly DogovorInfo bkd;
+                private readonly DogovorState prevState;
+                private readonly string prevData;
+                private readonly OperationTypes operationType;
+
+                internal io(DogovorInfo bkd, DogovorState prevState, string prevData, OperationTypes operationType)
+                {
+                    this.bkd = bkd;
+                    this.prevState = prevState;
+                    this.prevData = prevData;
+                    this.operationType = operationType;
+                }
+
                 /// <summary>
                 /// Undoes the last operation on bkd by state: every branch writes through
                 /// transaction t, and any exception aborts the rollback before the request
