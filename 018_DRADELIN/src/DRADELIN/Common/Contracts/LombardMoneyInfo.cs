@@ -12,6 +12,7 @@ using DRADELIN.Base.FinTech.PaymentGraph;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Payments;
 using DRADELIN.Base.PaymentCategories;
+using Config = DRADELIN.Base.PaymentCategories.Config;
 
 namespace DRADELIN.Common.Contracts
 {

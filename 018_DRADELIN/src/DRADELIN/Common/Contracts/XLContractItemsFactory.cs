@@ -519,7 +519,7 @@ namespace DRADELIN.Common.Contracts
 
 			#region Create new filter
 
-			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			filter.And();
 
 			if (currentContractStates != null)
@@ -613,7 +613,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (dateOpenEnd.HasValue || dateOpenBegin.HasValue)
 			{
-				var openDateQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var openDateQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 				if (dateOpenBegin.HasValue)
 				{
@@ -667,7 +667,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (investorIds != null && investorIds.Count() > 0)
 			{
-				var investorQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var investorQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				foreach (var investor in investorIds)
 				{
 					// Investor IDs are stored as a pipe-delimited string, so each ID is matched
@@ -680,7 +680,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (contractPartners != null && contractPartners.Count() > 0)
 			{
-				var partnerQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var partnerQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				foreach (var partner in contractPartners)
 				{
 					partnerQuery.Or().Condition("PartnerNameForPartnerDealSt", partner);
@@ -701,7 +701,7 @@ namespace DRADELIN.Common.Contracts
 
 			var dogovorCodeStatus = contractType ?? "";
 
-			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 			filter.Condition(48L, 13L);
 
@@ -757,7 +757,7 @@ namespace DRADELIN.Common.Contracts
 
 			var dogovorCodeStatus = contractType ?? "";
 
-			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 			filter.Condition(48L, 10L);
 
@@ -789,7 +789,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (dateOpenEnd.HasValue || dateOpenBegin.HasValue)
 			{
-				var openDateQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var openDateQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 				if (dateOpenBegin.HasValue)
 				{
@@ -825,7 +825,7 @@ namespace DRADELIN.Common.Contracts
 
 			var dogovorCodeStatus = contractType ?? "";
 
-			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 			filter.And(new Query().Or().Condition(48L, 8L).Condition(48L, 11L).Condition(48L, 18L));
 			filter.Condition(70L, SearchSign.Equals, "plainLeasing");
@@ -873,7 +873,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (dateOpenBegin.HasValue || dateOpenEnd.HasValue)
 			{
-				var openDateQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var openDateQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 				if (dateOpenBegin.HasValue)
 				{
@@ -890,7 +890,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (datePaymentBegin.HasValue || datePaymentEnd.HasValue)
 			{
-				var payDateQry = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var payDateQry = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 				if (datePaymentBegin.HasValue)
 				{
@@ -938,7 +938,7 @@ namespace DRADELIN.Common.Contracts
 		{
 			#region Create new filter and function
 
-			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 			filter.And(new Query().Or().Condition(48L, 8L).Condition(48L, 11L).Condition(48L, 18L));
 			filter.Condition(70L, SearchSign.NotEqual, "plainLeasing");
@@ -1062,7 +1062,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (dateOpenBegin.HasValue || dateOpenEnd.HasValue)
 			{
-				var openDateQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var openDateQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 				if (dateOpenBegin.HasValue)
 				{
@@ -1079,7 +1079,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (datePaymentBegin.HasValue || datePaymentEnd.HasValue)
 			{
-				var payDateQry = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var payDateQry = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 				if (datePaymentBegin.HasValue)
 				{
@@ -1127,7 +1127,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (investorIds != null && investorIds.Count() > 0)
 			{
-				var investorQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var investorQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				foreach (var investor in investorIds)
 				{
 					investorQuery.Or().Condition("InvestorIds", SearchSign.LIKE, $"%|{investor}|%");
@@ -1137,7 +1137,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (contractPartners != null && contractPartners.Count() > 0)
 			{
-				var partnerQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var partnerQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				foreach (var partner in contractPartners)
 				{
 					partnerQuery.Or().Condition("PartnerNameForPartnerDealSt", partner);
@@ -1159,7 +1159,7 @@ namespace DRADELIN.Common.Contracts
 
 			var dogovorCodeStatus = contractType ?? "";
 
-		  var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+		  var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 		  // Archive contracts are those with status -4, 7 or 6 and a value of zero or less in
 		  // field 111.
 		  filter.Condition(48L,
@@ -1181,7 +1181,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (dateOpenEnd.HasValue || dateOpenBegin.HasValue)
 			{
-				var filter1 = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var filter1 = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 				if (dateOpenBegin.HasValue)
 				{
@@ -1214,7 +1214,7 @@ namespace DRADELIN.Common.Contracts
 
 			var dogovorCodeStatus = contractType ?? "";
 
-			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 			filter.And(new Query().Or().Condition(48L,
 							   20L).Condition(48L, 19L).Condition(48L, 9L).Condition(48L, 17L));
@@ -1238,7 +1238,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (dateClosedEnd.HasValue || dateClosedBegin.HasValue)
 			{
-				var filter1 = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var filter1 = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 				if (dateClosedBegin.HasValue)
 				{
@@ -1260,7 +1260,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (investorIds != null && investorIds.Count() > 0)
 			{
-				var investorQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var investorQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				foreach (var investor in investorIds)
 				{
 					investorQuery.Or().Condition("InvestorIds", SearchSign.LIKE, $"%|{investor}|%");
@@ -1270,7 +1270,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (contractPartners != null && contractPartners.Count() > 0)
 			{
-				var partnerQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+				var partnerQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				foreach (var partner in contractPartners)
 				{
 					partnerQuery.Or().Condition("PartnerNameForPartnerDealSt", partner);
@@ -1633,7 +1633,7 @@ namespace DRADELIN.Common.Contracts
 			// A contract is open on a date when its status is 8 or higher but not 30, it was
 			// opened on or before the date, and its close date is either unset (the minimum system
 			// date) or later than the date.
-			var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage)
+			var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst)
 				.Condition(48L, SearchSign.GreaterOrEqual, 8L) // Только открытые договора
 				.Condition(48L, SearchSign.NotEqual, 30L)
 				.Condition(unchecked((DbItemField)-4), SearchSign.LowerOrEqual, rightIntervalDate);
@@ -1645,7 +1645,7 @@ namespace DRADELIN.Common.Contracts
 				query = query.Condition(70L, dogovorCode);
 			}
 
-			var dateLogicalOrQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage);
+			var dateLogicalOrQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			dateLogicalOrQuery.Or();
 			dateLogicalOrQuery.Condition(78L, SearchSign.Equals, OBBELOR.Libs.DateTime2.MinSystemDate);
 			dateLogicalOrQuery.Condition(78L, SearchSign.Greater, rightIntervalDate);

@@ -47,7 +47,7 @@ namespace DRADELIN.Common.Modules
                 var type = baseObject.BaseObjectType;
                 switch (type)
                 {
-                    case BaseObjectTypes.Dogovor:
+                    case BaseObjectTypes.Contract:
                         var doc = baseObject as DogovorInfo;
                         // The "<" test depends on the numeric order of DogovorState, so every
                         // state declared before Signing is archived. Reordering or inserting enum
@@ -182,7 +182,7 @@ namespace DRADELIN.Common.Modules
                     case BaseObjectTypes.Client:
                         color = "#1A8FF2";
                         break;
-                    case BaseObjectTypes.Dogovor:
+                    case BaseObjectTypes.Contract:
                         color = "#66AA61";
                         break;
                     case BaseObjectTypes.Request:
@@ -263,7 +263,7 @@ namespace DRADELIN.Common.Modules
             module.PrimaryColor = "#66AA61";
             module.Id = "CurrentContractsModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.Dogovor;
+            module.BaseObjectType = BaseObjectTypes.Contract;
             // Only CurrentContractsModule is flagged as the base-type module for contracts; the
             // other contract modules set the flag to false explicitly.
             module.UseAsBaseTypeModule = true;
@@ -281,7 +281,7 @@ namespace DRADELIN.Common.Modules
                 module.Title = "Прямой лизинг";
                 module.Id = "PlainLeasingContractsModule";
                 module.IsTableModule = true;
-                module.BaseObjectType = BaseObjectTypes.Dogovor;
+                module.BaseObjectType = BaseObjectTypes.Contract;
                 module.UseAsBaseTypeModule = false;
                 moduleMetaData = GetModuleMetaData("PlainLeasingContractsModule");
                 module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
@@ -295,7 +295,7 @@ namespace DRADELIN.Common.Modules
             module.PrimaryColor = "#B86FE4";
             module.Id = "ClosedContractsModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.Dogovor;
+            module.BaseObjectType = BaseObjectTypes.Contract;
             module.UseAsBaseTypeModule = false;
             moduleMetaData = GetModuleMetaData("ClosedContractsModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
@@ -307,7 +307,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Архив";
             module.Id = "ArchiveContractsModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.Dogovor;
+            module.BaseObjectType = BaseObjectTypes.Contract;
             module.UseAsBaseTypeModule = false;
             moduleMetaData = GetModuleMetaData("ArchiveContractsModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
@@ -319,7 +319,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Реестр договоров";
             module.Id = "AllContractsModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.Dogovor;
+            module.BaseObjectType = BaseObjectTypes.Contract;
             module.UseAsBaseTypeModule = false;
             moduleMetaData = GetModuleMetaData("AllContractsModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
@@ -367,7 +367,7 @@ namespace DRADELIN.Common.Modules
             module.PrimaryColor = "#D53536";
             module.Id = "SalonContractsModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.Dogovor;
+            module.BaseObjectType = BaseObjectTypes.Contract;
             moduleMetaData = GetModuleMetaData("SalonContractsModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;
@@ -380,7 +380,7 @@ namespace DRADELIN.Common.Modules
             module.PrimaryColor = "#D53536";
             module.Id = "SaledContractsModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.Dogovor;
+            module.BaseObjectType = BaseObjectTypes.Contract;
             moduleMetaData = GetModuleMetaData("SaledContractsModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;
@@ -399,7 +399,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Комплексные проверки";
             module.Id = "CommonCheckModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.JournalRecordCompositeEvent;
+            module.BaseObjectType = BaseObjectTypes.CommonCheck;
             moduleMetaData = GetModuleMetaData("CommonCheckModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;
@@ -410,7 +410,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "TPS EVENTS";
             module.Id = "TpsEventsModuleId";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.JournalRecordCompositeEvent;
+            module.BaseObjectType = BaseObjectTypes.TpsEvent;
             moduleMetaData = GetModuleMetaData("TpsEventsModuleId");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;

@@ -113,7 +113,7 @@ namespace DRADELIN.Common.Contracts.Processor
                 
 
                 Exception innerException;
-                var evnt = EventsFactory.AddEvent(0, BaseObjectTypes.Dogovor, contract.ItemID, EventSlaveObjectType.None, "", userId, userName, 
+                var evnt = EventsFactory.AddEvent(0, BaseObjectTypes.Contract, contract.ItemID, EventSlaveObjectType.None, "", userId, userName, 
                     "изменение клиента в договоре", "Было: " + oldClient.DisplayName + " (" + oldClient.ID + "), стало: " + newClient.DisplayName + " (" + newClient.ID + ")", 
                     DateTime.Now, out innerException, true, t);
 

@@ -15,6 +15,7 @@ using DRADELIN.Common.IntegrationApi.V100.Dto.Helpers;
 using OBBELOR.Libs;
 using static RennoLio.Config;
 using DRADELIN.Common.IntegrationApi.V100.Dto;
+using Config = DRADELIN.Base.Config;
 
 namespace DRADELIN.Common.Modules.Contracts
 {
@@ -125,10 +126,10 @@ namespace DRADELIN.Common.Modules.Contracts
 
             // Legal status and loyalty level filter on the client (BaseObjectTypes.Person), not on
             // the contract itself.
-            field = GetClientLegalTypeMultySelect("ddlClientLegalType", "Юридический статус", BaseObjectTypes.Person, currentValues);
+            field = GetClientLegalTypeMultySelect("ddlClientLegalType", "Юридический статус", BaseObjectTypes.Client, currentValues);
             filter.SecondaryFields.Add(field);
 
-            field = GetClientLoyaltyStatusMultySelect("ddlClientLoyaltyStatus", "Уровень лояльности", BaseObjectTypes.Person, currentValues);
+            field = GetClientLoyaltyStatusMultySelect("ddlClientLoyaltyStatus", "Уровень лояльности", BaseObjectTypes.Client, currentValues);
             filter.SecondaryFields.Add(field);
 
             field = GetInvestorMultySelect("ddlInvestor", "Инвестор");

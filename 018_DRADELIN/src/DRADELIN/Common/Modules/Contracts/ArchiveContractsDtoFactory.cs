@@ -82,11 +82,11 @@ namespace DRADELIN.Common.Modules.Contracts
 
             result.PrimaryFields.Add(ff);
 
-            ff = GetClientLegalTypeMultySelect("ddlClientLegalType", "Юридический статус", BaseObjectTypes.Person, currentValues);
+            ff = GetClientLegalTypeMultySelect("ddlClientLegalType", "Юридический статус", BaseObjectTypes.Client, currentValues);
 
             result.PrimaryFields.Add(ff);
 
-            ff = GetClientLoyaltyStatusMultySelect("ddlClientLoyaltyStatus", "Уровень лояльности", BaseObjectTypes.Person, currentValues);
+            ff = GetClientLoyaltyStatusMultySelect("ddlClientLoyaltyStatus", "Уровень лояльности", BaseObjectTypes.Client, currentValues);
 
             result.PrimaryFields.Add(ff);
 

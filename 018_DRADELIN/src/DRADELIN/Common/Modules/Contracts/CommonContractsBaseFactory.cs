@@ -27,6 +27,7 @@ using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Utils;
 using DRADELIN.Common.IntegrationApi.V100.Dto;
 using DRADELIN.Common.IntegrationApi.V100.Dto.Helpers;
+using Config = DRADELIN.Base.Config;
 using DRADELIN.Controls.Colors;
 
 namespace DRADELIN.Common.Modules.Contracts

@@ -24,6 +24,7 @@ using DRADELIN.Base.Utils;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100;
 using DRADELIN.Common.IntegrationApi.V100.Dto;
 using DRADELIN.Common.IntegrationApi.V100.Dto.Helpers;
+using Config = DRADELIN.Base.Config;
 
 namespace DRADELIN.Common.Modules.Contracts
 {

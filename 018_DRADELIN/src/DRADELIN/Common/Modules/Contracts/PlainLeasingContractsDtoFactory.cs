@@ -160,15 +160,15 @@ namespace DRADELIN.Common.Modules.Contracts
             filterDto.PrimaryFields.Add(field1);
 
             // Флаги
-            field1 = GetFlagsMultySelect("ddlFlags", "Флаги", BaseObjectTypes.User, currentValues, false);
+            field1 = GetFlagsMultySelect("ddlFlags", "Флаги", BaseObjectTypes.UserProxy, currentValues, false);
             filterDto.PrimaryFields.Add(field1);
             // This uses the same object type as the including list, so the two selects offer the
             // same flags. Only the final argument switches the meaning to excluding.
-            field1 = GetFlagsMultySelect("ctrlExcludingFlags", "Исключающие флаги", BaseObjectTypes.User, currentValues, true);
+            field1 = GetFlagsMultySelect("ctrlExcludingFlags", "Исключающие флаги", BaseObjectTypes.UserProxy, currentValues, true);
             filterDto.PrimaryFields.Add(field1);
 
             // Сотрудники ответственные за договор
-            field1 = GetUserMultySelect("ddlUsers", "Сотрудник", BaseObjectTypes.User, currentValues);
+            field1 = GetUserMultySelect("ddlUsers", "Сотрудник", BaseObjectTypes.UserProxy, currentValues);
             filterDto.PrimaryFields.Add(field1);
 
             // Роли ответственных

@@ -105,19 +105,19 @@ namespace  DRADELIN.Common.Modules.Contracts
 
             // The legal-status and loyalty selectors read their current selection from
             // currentValues and are built for client objects, not contracts.
-            dtoUserFilialsCB = GetClientLegalTypeMultySelect("ddlClientLegalType", "Юридический статус", BaseObjectTypes.CLIENT, currentValues);
+            dtoUserFilialsCB = GetClientLegalTypeMultySelect("ddlClientLegalType", "Юридический статус", BaseObjectTypes.Client, currentValues);
             result.PrimaryFields.Add(dtoUserFilialsCB);
 
-            dtoUserFilialsCB = GetClientLoyaltyStatusMultySelect("ddlClientLoyaltyStatus", "Уровень лояльности", BaseObjectTypes.CLIENT, currentValues);
+            dtoUserFilialsCB = GetClientLoyaltyStatusMultySelect("ddlClientLoyaltyStatus", "Уровень лояльности", BaseObjectTypes.Client, currentValues);
             result.PrimaryFields.Add(dtoUserFilialsCB);
 
 
             // The including and excluding flag selectors come from the same helper. Only the ids
             // and the last argument differ: false here, true for the excluding set.
-            dtoUserFilialsCB = GetFlagsMultySelect("ddlFlags", "Флаги", BaseObjectTypes.CONTRACT, currentValues, false);
+            dtoUserFilialsCB = GetFlagsMultySelect("ddlFlags", "Флаги", BaseObjectTypes.Contract, currentValues, false);
             result.PrimaryFields.Add(dtoUserFilialsCB);
 
-            dtoUserFilialsCB = GetFlagsMultySelect("ctrlExcludingFlags", "Исключающие флаги", BaseObjectTypes.CONTRACT, currentValues, true);
+            dtoUserFilialsCB = GetFlagsMultySelect("ctrlExcludingFlags", "Исключающие флаги", BaseObjectTypes.Contract, currentValues, true);
             result.PrimaryFields.Add(dtoUserFilialsCB);
 
 

@@ -191,21 +191,21 @@ namespace DRADELIN.Common.Modules.Contracts
             listRet.AddRange(new List<ColumnSettings>
             {
                 new ColumnSettings("317F0DB9-432F-40AB-84BB-83F5840ABDFA", "Открыт", 100, true, (-4L).ToString()),
-                new ColumnSettings("0450cb60-d2da-4064-a63d-b684a36a7bb0", "В продаже", 100, true, nameof(XL49ContractClient.ColumnId.MoveToRealisationDateSt)),
+                new ColumnSettings("0450cb60-d2da-4064-a63d-b684a36a7bb0", "В продаже", 100, true, nameof(ColumnIds.MoveToRealisationDateSt)),
                 new ColumnSettings("ea7298d3-100d-4a33-a85e-c27f6d2be9ad","Клиент",  250, true, "fullClientFIO"),
                 
-                new ColumnSettings("5497A4BD-86E5-4255-A8E1-D330CCB4E5F7","Сальдо", 70, true, nameof(XL49ContractClient.ColumnId.BalanceBaseSumSt)),
-                new ColumnSettings("dbfed119-588d-465a-a60d-fbb96363ed1f", "Вход", 70, true, nameof(XL49ContractClient.ColumnId.InSalonSumSt)),
-                new ColumnSettings("D342CC31-A85E-42FC-B6F6-944620E12F35", "До оплаты",100, true, nameof(XL49ContractClient.ColumnId.DaysToPaymentSt)),
+                new ColumnSettings("5497A4BD-86E5-4255-A8E1-D330CCB4E5F7","Сальдо", 70, true, nameof(ColumnIds.BalanceBaseSumSt)),
+                new ColumnSettings("dbfed119-588d-465a-a60d-fbb96363ed1f", "Вход", 70, true, nameof(ColumnIds.InSalonSumSt)),
+                new ColumnSettings("D342CC31-A85E-42FC-B6F6-944620E12F35", "До оплаты",100, true, nameof(ColumnIds.DaysToPaymentSt)),
                 new ColumnSettings("8dfc46ef-b1e8-4812-b3e8-df285a015ba9", "Оценка залога", 70, true, "CollateralAssessedCost"){IsUsage = false},
-                new ColumnSettings("8DF64940-F8C4-421B-802D-DDE96FBC4327","Оценка" , 70, true, nameof(XL49ContractClient.ColumnId.PreSaleSummSt)),
-                new ColumnSettings("544ca223-1a80-49e3-9e0b-a223f1b4091f", "Доход", 70, true, nameof(XL49ContractClient.ColumnId.ProfitInSt)){IsUsage = false},
-                new ColumnSettings("d385f052-dbe4-4b63-ac04-7f93f3d583f4", "Расход", 70, true, nameof(XL49ContractClient.ColumnId.ProfitOutSt)){IsUsage = false},
-                new ColumnSettings("ca711fda-01ce-41bb-8d2b-d6899118d816", "Прибыль", 70, true, nameof(XL49ContractClient.ColumnId.TotalProfitSt)){IsUsage = false},
-                new ColumnSettings("19d93b1b-101b-4d35-a4b8-4194772f4f0e", "Покупатель предмета залога", 250, true, nameof(XL49ContractClient.ColumnId.RealisationClientFio)){IsUsage = false},
-                new ColumnSettings("bcd3065d-0261-41ec-9870-6c31da37bf7c", "ПЛ.Рассрочка.Мес", 120, true, nameof(XL49ContractClient.ColumnId.LeasingAvansesCountMonth)){IsUsage = false},
-                new ColumnSettings("105febb1-1900-4cdd-ae5b-4379ebf72cee", "ПЛ.Дата акта", 100, true, nameof(XL49ContractClient.ColumnId.LeasingActDate)){IsUsage = false},
-                new ColumnSettings("3175e31a-86df-4a01-b20d-3d6a3dc1c957","ПЛ.Сумма финансирования", 150, true, nameof(XL49ContractClient.ColumnId.LeasingAmountOfFinancing)){IsUsage = false},
+                new ColumnSettings("8DF64940-F8C4-421B-802D-DDE96FBC4327","Оценка" , 70, true, nameof(ColumnIds.PreSaleSummSt)),
+                new ColumnSettings("544ca223-1a80-49e3-9e0b-a223f1b4091f", "Доход", 70, true, nameof(ColumnIds.ProfitInSt)){IsUsage = false},
+                new ColumnSettings("d385f052-dbe4-4b63-ac04-7f93f3d583f4", "Расход", 70, true, nameof(ColumnIds.ProfitOutSt)){IsUsage = false},
+                new ColumnSettings("ca711fda-01ce-41bb-8d2b-d6899118d816", "Прибыль", 70, true, nameof(ColumnIds.TotalProfitSt)){IsUsage = false},
+                new ColumnSettings("19d93b1b-101b-4d35-a4b8-4194772f4f0e", "Покупатель предмета залога", 250, true, nameof(ColumnIds.RealisationClientFio)){IsUsage = false},
+                new ColumnSettings("bcd3065d-0261-41ec-9870-6c31da37bf7c", "ПЛ.Рассрочка.Мес", 120, true, nameof(ColumnIds.LeasingAvansesCountMonth)){IsUsage = false},
+                new ColumnSettings("105febb1-1900-4cdd-ae5b-4379ebf72cee", "ПЛ.Дата акта", 100, true, nameof(ColumnIds.LeasingActDate)){IsUsage = false},
+                new ColumnSettings("3175e31a-86df-4a01-b20d-3d6a3dc1c957","ПЛ.Сумма финансирования", 150, true, nameof(ColumnIds.LeasingAmountOfFinancing)){IsUsage = false},
 
             });
 
