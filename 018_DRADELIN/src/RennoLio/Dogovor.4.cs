@@ -93,7 +93,7 @@ namespace RennoLio
                 // This placeholder date is written where no last payment date applies.
                 string filledIndefinite = "19000102";
 
-                ClientInfo client = null;
+                DRADELIN.Base.Clients.ClientInfo client = null;
 
                 // The client is read inside the caller's transaction when one is given.
                 TransactionHelper.InTransaction(tr =>

@@ -131,7 +131,7 @@ namespace RennoLio
             // Users at Common level or below get a narrow text search: surname prefix or number
             // fragment. With empty text they get an impossible ID < 0 condition, so they see
             // nothing until they type a search.
-            if (accessLevel <= RoleModuleSettings.CommonPermitionLevels.Common)
+            if (accessLevel <= RoleModuleSettings.CommonPermitionLevels.Basiс)
             {
                 Query textFilter = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract);
 
@@ -553,7 +553,7 @@ namespace RennoLio
                             // padding.
                             Query dogovorIndexQuery = dogovorGenerator.GetQueryForNextDogovorIndex(filialId, dogFamily, docPack);
                             dogovorIndexQuery.Condition("DogovorFullNumber", SearchSign.LIKE, Config.Bilet.ZaimBSOSeria + " №%");
-                            dogovorIndexQuery.OrderBy(fld.ID, SortModes.Descending);
+                            dogovorIndexQuery.OrderBy(fld.ID, SortModes.DESC);
                             // Runs inside the caller's transaction so the lookup sees uncommitted
                             // contracts from the same save.
                             dogovorIndexQuery.Transaction = tran;
@@ -625,7 +625,7 @@ namespace RennoLio
                             DogovorNumbersGenerator dogovorGenerator = new DogovorNumbersGenerator(new ContractItemsFactory());
                             Query dogovorIndexQuery = dogovorGenerator.GetQueryForNextDogovorIndex(filialId, dogFamily, docPack);
                             dogovorIndexQuery.Condition("DogovorFullNumber", SearchSign.LIKE, Config.Bilet2.ZaimBSOSeria + " №%");
-                            dogovorIndexQuery.OrderBy(fld.ID, SortModes.Descending);
+                            dogovorIndexQuery.OrderBy(fld.ID, SortModes.DESC);
                             dogovorIndexQuery.Transaction = tran;
                             dogovorIndexQuery.Top(1);
                             Item maxDogovorItem = dogovorIndexQuery.QueryItem();

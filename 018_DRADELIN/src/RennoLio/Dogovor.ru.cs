@@ -60,7 +60,7 @@ namespace RennoLio
 					// rounded to cents and negated.
 					var baseSumClientForgiveCalculationsSum = Math.Round(lombardMoneyInfo.ClientCalculations
 						.Where(x => x.CategoryId == DRADELIN.Base.PaymentCategories.PaysStandartCategories.DogovorBaseSummPay
-						            && x.Direction == DRADELIN.Base.Money.MoneyDirection.Output
+						            && x.Direction == DRADELIN.Base.Money.MoneyDirection.Out
 						            && x.AccountingDate < endCalculationDate).Sum(x => x.ToPaymentSum), 2) * -1;
 					
 					// Without backTimeCalculations the current balance is used, and only the

@@ -488,16 +488,16 @@ namespace RennoLio
                         }
                         else if (payment.CategoryId == PaysStandartCategories.DogovorPercentPay) // проценты
                         {
-                            if (payment.Direction == MoneyDirection.Income)
+                            if (payment.Direction == MoneyDirection.In)
                                 nbkiOperation.SumOfLastPaymentPercent += (decimal)payment.Sum;
-                            else if (payment.Direction == MoneyDirection.Outcome)
+                            else if (payment.Direction == MoneyDirection.Out)
                                 nbkiOperation.SumOfLastPaymentPercent -= (decimal)payment.Sum;
                         }
                         else if (payment.CategoryId != DRADELIN.Base.PaymentCategories.Config.PaysCategoryClientsDeposit) // остальное
                         {
-                            if (payment.Direction == MoneyDirection.Income)
+                            if (payment.Direction == MoneyDirection.In)
                                 nbkiOperation.SumOfLastPaymentOther += (decimal)payment.Sum;
-                            else if (payment.Direction == MoneyDirection.Outcome)
+                            else if (payment.Direction == MoneyDirection.Out)
                                 nbkiOperation.SumOfLastPaymentOther -= (decimal)payment.Sum;
                         }
                     }

@@ -67,7 +67,7 @@ namespace RennoLio
                     // percent payment or an incoming base-sum payment. Otherwise the latest
                     // earlier DogovorSpravka is used, as for the primary types.
                     var calcs = operation.GetCalculations(null);
-                    if (calcs.FirstOrDefault(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay) != null || calcs.FirstOrDefault(x => x.Direction == MoneyDirection.PayIn && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay) != null)
+                    if (calcs.FirstOrDefault(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay) != null || calcs.FirstOrDefault(x => x.Direction == MoneyDirection.In && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay) != null)
                         dogovorOperation = operation;
                     else
                         dogovorOperation = allOperations.FirstOrDefault(x => x.OperationType == OperationTypes.DogovorSpravka && x.AccountingDate <= accountDate);
@@ -199,7 +199,7 @@ namespace RennoLio
                     // The total disbursed sum is the sum of outgoing base-sum payments to a client
                     // up to the end of accountDate. The sign is flipped to make it positive,
                     // because outgoing payments sum as negative.
-                    var sum = -1 * dogovorSumInfo.AllPayments.Where(x => x.Direction == MoneyDirection.PayOut && x.AccountingDate < accountDate.Date.AddDays(1) && x.PaymentClientId > 0 && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay).PaymentsSum(); //всего сумма выдачи
+                    var sum = -1 * dogovorSumInfo.AllPayments.Where(x => x.Direction == MoneyDirection.Out && x.AccountingDate < accountDate.Date.AddDays(1) && x.PaymentClientId > 0 && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay).PaymentsSum(); //всего сумма выдачи
 
 
                     // Both sums are rounded to whole units. For example, an amount of 15000.50

@@ -189,10 +189,10 @@ namespace RennoLio
                             result.Add(new UIInfoData(
                                 "days",
                                 "Период договора",
-                                CommonTools.GetPeriodLengthString(di.Tarif.CountPeriods, PayPeriodType.Days, 0, false),
+                                CommonTools.GetPeriodLengthString(di.Tarif.CountPeriods, PayPeriodType.Day, 0, false),
                                 UIColor.Default));
 
-                            if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
+                            if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
                             {
                                 result.Add(new UIInfoData("zaimSumm", "Сумма договора", CommonTools.FormatSumm(di.ContractSum)));
                             }
@@ -206,10 +206,10 @@ namespace RennoLio
                             result.Add(new UIInfoData(
                                 "days",
                                 "Период займа",
-                                CommonTools.GetPeriodLengthString(di.Tarif.CountPeriods, PayPeriodType.Days, 0, false),
+                                CommonTools.GetPeriodLengthString(di.Tarif.CountPeriods, PayPeriodType.Day, 0, false),
                                 UIColor.Default));
 
-                            if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
+                            if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
                             {
                                 result.Add(new UIInfoData("zaimSumm", "Сумма займа", CommonTools.FormatSumm(di.ContractSum)));
                             }
@@ -223,7 +223,7 @@ namespace RennoLio
                         // the end payment and the daily payment, joined by a comma.
                         if (di.UseDayPercent == "1")
                         {
-                            if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
+                            if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
                             {
                                 result.Add(new UIInfoData(
                                     "percent",
@@ -245,7 +245,7 @@ namespace RennoLio
                         }
                         else
                         {
-                            if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
+                            if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
                             {
                                 result.Add(new UIInfoData("percent", "Процент за период", di.Tarif.PeriodPercent + "%"));
                                 result.Add(new UIInfoData("penySumm", "Платеж по договору", CommonTools.FormatSumm(di.EndPaymentsSumm)));
@@ -279,7 +279,7 @@ namespace RennoLio
                                 CommonTools.GetPeriodLengthString(di.CurrentPaymentGraph.GraphSettings.CountPeriods, di.CurrentPaymentGraph.GraphSettings.PeriodType, di.CurrentPaymentGraph.GraphSettings.IntervalLength, false),
                                 UIColor.Default));
 
-                            if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
+                            if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
                             {
                                 result.Add(new UIInfoData("zaimSumm", "Сумма займа", CommonTools.FormatSumm(di.ContractSum)));
                             }
@@ -289,7 +289,7 @@ namespace RennoLio
                             }
                         }
 
-                        if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
+                        if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
                         {
                             result.Add(new UIInfoData("percent", "Процент", di.CurrentPaymentGraph.GraphSettings.PeriodPercentForView + "%, " + di.CurrentPaymentGraph.GraphSettings.DayPercentString + "%"));
                         }
@@ -304,7 +304,7 @@ namespace RennoLio
                         if (di.CurrentPaymentGraph.NearestPayment != null) {
                             paymentSumm = di.CurrentPaymentGraph.NearestPayment.TotalSumm;
                         }
-                        if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
+                        if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
                         {
                             result.Add(new UIInfoData("paymentGraph", "Текущий платеж", CommonTools.GetSummString(paymentSumm)));
                         }
@@ -324,7 +324,7 @@ namespace RennoLio
                             decimal cdebit = di.OperationBalanceSumSt;
                             if (cdebit != 0)
                             {
-                                if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
+                                if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
                                 {
                                     result.Add(new UIInfoData("currentDebit", "Задолженность", CommonTools.GetSummString(cdebit), UIColor.Yellow));
                                 }
@@ -347,7 +347,7 @@ namespace RennoLio
                             uiColor = UIColor.Yellow;
                         }
                     }
-                    if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
+                    if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
                     {
                         result.Add(new UIInfoData("totalPays", "Сумма платежей", CommonTools.FormatSumm(totalPays), uiColor));
                     }
@@ -360,7 +360,7 @@ namespace RennoLio
                     // minimum system date means no sale has been recorded.
                     if (di.State == DogovorState.Realisation && di.CarSaleInfo.SaledDate > DateTime2.MinSystemDate)
                     {
-                        if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
+                        if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
                         {
                             result.Add(new UIInfoData("saleCost", "Сумма продажи", CommonTools.FormatSumm(di.CarSaleInfo.SaleSumm)));
                         }
@@ -380,7 +380,7 @@ namespace RennoLio
                         {
                             uiColor = UIColor.Red;
                         }
-                        if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Level100)
+                        if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
                         {
                             result.Add(new UIInfoData("saleProfit", "Доход от реализации", CommonTools.FormatSumm(di.SaleIncomeSt), uiColor));
                         }
