@@ -276,12 +276,12 @@ namespace DRADELIN.Common
             {
                 case ChbTypes.FedResurs:
                     return FedResurs();
-                case ChbTypes.FedresursStop:
+                case ChbTypes.FedResursStop:
                     return FedresursStop();
-                case ChbTypes.FedresursChange:
+                case ChbTypes.FedResursChange:
                     return FedresursChange();
                 // The FinMonitoring_102 format is rendered with the 1.1 client layout.
-                case ChbTypes.FinMonitoring_102:
+                case ChbTypes.FinMonitoring_1_1:
                     return FinMonitoring_1_1();
                 case ChbTypes.FinMonitoring_1_2:
                     return FinMonitoring_1_2();
@@ -289,9 +289,9 @@ namespace DRADELIN.Common
                     return FinMonitoring_1_4();
                 case ChbTypes.FinMonitoring_2_0:
                     return FinMonitoring_2_0();
-                case ChbTypes.ReestrZalogov:
+                case ChbTypes.ReestrZalogovReg:
                     return ReestrZalogovReg();
-                case ChbTypes.ReestrZalogovUnreg:
+                case ChbTypes.ReestrZalogovUnReg:
                     return ReestrZalogovUnReg();
                 default:
                     throw new Exception($"Данный формат не поддерживается: {TemplateFormat}");
@@ -330,7 +330,7 @@ namespace DRADELIN.Common
             if (tags.ContainsKey("%договор.клиент.ИНН%"))
                 tags["%договор.клиент.ИНН%"] = XmlText(Contract.Client.INN);
             if (tags.ContainsKey("%договор.клиент.GUID%"))
-                tags["%договор.клиент.GUID%"] = Contract.Client.GUIDCode.ToString();
+                tags["%договор.клиент.GUID%"] = Contract.Client.UniqueId.ToString();
 
             if (tags.ContainsKey("%договор.компания.краткое_название%"))
                 tags["%договор.компания.краткое_название%"] = XmlText(Contract.Company.CompanyShortName);
@@ -396,14 +396,14 @@ namespace DRADELIN.Common
                 // Cancelled and expired contracts are reported as terminated for non-performance.
                 // Every other state, including states that are not closed, is reported as full
                 // repayment.
-                var reason = (Contract.State == DogovorState.DogovorState_Cancelled || Contract.State == DogovorState.DogovorState_Expired) ? "Прекращение договора в одностороннем порядке, за неисполнение обязательств по договору" : "Полная оплата по договору";
+                var reason = (Contract.State == DogovorState.Terminated || Contract.State == DogovorState.Defolt) ? "Прекращение договора в одностороннем порядке, за неисполнение обязательств по договору" : "Полная оплата по договору";
                 tags["%договор.причина_прекращения%"] = reason;
             }
             if (tags.ContainsKey("%договор.дата_прекращения%"))
             {
                 // For a contract ended by one side, the actual close date is used; otherwise the
                 // planned close date is used.
-                var date = (Contract.State == DogovorState.DogovorState_SolitarilyEnded ? Contract.FactClosedDate : Contract.ClosedDate).ToString("yyyy-MM-dd");
+                var date = (Contract.State == DogovorState.Terminated ? Contract.FactClosedDate : Contract.ClosedDate).ToString("yyyy-MM-dd");
                 tags["%договор.дата_прекращения%"] = date;
             }
 
@@ -700,7 +700,7 @@ namespace DRADELIN.Common
                                 <Type>Person</Type>
                                 <Fio>{XmlText(Contract.Client.DisplayName)}</Fio>
                                 <Inn>{XmlText(Contract.Client.INN)}</Inn>
-                                <Guid>{Contract.Client.GUIDCode.ToString()}</Guid>
+                                <Guid>{Contract.Client.UniqueId.ToString()}</Guid>
                             </MessageParticipant>
                         </Lessees>
                         ";
@@ -712,7 +712,7 @@ namespace DRADELIN.Common
                                 <FullName>{XmlText(Contract.Client.DisplayName)}</FullName>
                                 <Inn>{XmlText(Contract.Client.INN)}</Inn>
                                 <Ogrn>{XmlText(Contract.Client.CompanyOgrn)}</Ogrn>
-                                <Guid>{Contract.Client.GUIDCode.ToString()}</Guid>
+                                <Guid>{Contract.Client.UniqueId.ToString()}</Guid>
                             </MessageParticipant>
                         </Lessees>
                         ";
@@ -733,12 +733,12 @@ namespace DRADELIN.Common
 
                 // Only individuals produce a pledgor block. For a company owner an empty string is
                 // returned.
-                if (owner.ClientLegalStatus == ClientLegalStatusTypes.Person || owner.ClientLegalStatus == ClientLegalStatusTypes.PrivatePerson)
+                if (owner.ClientLegalStatus == ClientLegalStatusTypes.Person || owner.ClientLegalStatus == ClientLegalStatusTypes.Person)
                 {
                     string passportBlock = "";
                     // Only a Russian passport adds an identity document block; other document
                     // types leave it out.
-                    if (owner.PassportType == PassportType.PassportRF)
+                    if (owner.PassportType == PassportType.Rf)
                     {
                         passportBlock = $@"
                         <PersonDocument>
@@ -984,7 +984,7 @@ namespace DRADELIN.Common
                     }
                 }
             }
-            else if (Contract.Client.LegalClientType == ClientLegalStatusTypes.PrivatePerson)
+            else if (Contract.Client.LegalClientType == ClientLegalStatusTypes.Person)
             {
                 throw new Exception("формирование для индивидуального предпринимателя временно не поддерживается");
             }
@@ -1188,6 +1188,30 @@ namespace DRADELIN.Common
         #endregion
 
         #region Пользовательские табы
+
+        /// <summary>
+        /// Табы пользователя, который делает выгрузку (пустые, если пользователь не передан)
+        /// </summary>
+        private Dictionary<string, string> UserTags()
+        {
+            var possibleTags = new[]
+            {
+                "%пользователь.фамилия%",
+                "%пользователь.имя%",
+                "%пользователь.логин%"
+            };
+
+            var tags = FindTagsInText(possibleTags);
+
+            if (tags.ContainsKey("%пользователь.фамилия%"))
+                tags["%пользователь.фамилия%"] = XmlText(User?.LastName);
+            if (tags.ContainsKey("%пользователь.имя%"))
+                tags["%пользователь.имя%"] = XmlText(User?.FistName);
+            if (tags.ContainsKey("%пользователь.логин%"))
+                tags["%пользователь.логин%"] = XmlText(User?.Login);
+
+            return tags;
+        }
 
         /// <summary>
         /// Пользовательские табы

@@ -175,7 +175,7 @@ namespace DRADELIN.Common
             args3 = null;
             args4 = null;
 
-            if (state == DogovorState.DealClosed) //Закрытие сделки
+            if (state == DogovorState.Closed) //Закрытие сделки
             {
                 args1 = new PrintArgs(998);
                 args1.Date = DateTime.Now.Date;
@@ -185,7 +185,7 @@ namespace DRADELIN.Common
                 args1.Text1 = "На основании договора " + note;
                 args1.ClientId = di.ClientId;
                 args1.DocumentTitle = "РКО - сумма сделки";
-                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.ClientBalanceFlow, MoneyDirection.Credit);
+                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.ClientBalanceFlow, MoneyDirection.Out);
                 args1.DogovorId = di.ID;
                 args1.DogovorStringNumber = di.StringNumber;
             }
@@ -198,27 +198,27 @@ namespace DRADELIN.Common
                 args1.Text1 = "На основании договора " + note;
                 args1.ClientId = di.ClientId;
                 args1.DocumentTitle = "ПКО - сумма сделки";
-                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.KomissiaBill, MoneyDirection.Debit);
+                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.KomissiaBill, MoneyDirection.In);
                 args1.DogovorId = di.ID;
                 args1.DogovorStringNumber = di.StringNumber;
             }
-            else if (state == DogovorState.ClosedTransition) //Переход сделки на состояние закрытой
+            else if (state == DogovorState.KomissionClose) //Переход сделки на состояние закрытой
             {
                 // For any family other than ComissionSale, this state produces no orders.
-                if (di.Family == DogovorFamily.ComissionSale) {
+                if (di.Family == DogovorFamily.Commission) {
                     args1 = new PrintArgs(998);
                     args1.Date = DateTime.Now.Date;
                     args1.Summ = Math.Abs(opCalcs.CalculationsSum());
                     args1.Text1 = "На основании договора " + note;
                     args1.ClientId = di.ClientId;
                     args1.DocumentTitle = "РКО - сумма сделки";
-                    args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.BuyCar, MoneyDirection.Credit);
+                    args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.BuyCar, MoneyDirection.Out);
                     args1.PaymentCategories = PaysStandartCategories.BuyCar.ToString();
                     args1.DogovorId = di.ID;
                     args1.DogovorStringNumber = di.StringNumber;
                 }
             }
-            else if (state == DogovorState.Saled) //Печать продажи по продаже ТС
+            else if (state == DogovorState.Realisation) //Печать продажи по продаже ТС
             {
                 args1 = new PrintArgs(997);
                 double sumForKO = di.CarSaleInfo.SaleSumm;
@@ -246,7 +246,7 @@ namespace DRADELIN.Common
 
                 args1.ClientId = di.CarSaleInfo.ClientId;
                 args1.DocumentTitle = "ПКО - сумма сделки";
-                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.Saled, MoneyDirection.Debit);
+                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.Saled, MoneyDirection.In);
                 args1.PaymentCategories = PaysStandartCategories.Saled.ToString();
                 args1.DogovorId = di.ID;
                 args1.DogovorStringNumber = di.StringNumber;
@@ -314,7 +314,7 @@ namespace DRADELIN.Common
                             }
 
                             args1.ClientId = di.ClientId;
-                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                             args1.PaymentCategories = PaysStandartCategories.DogovorPercentPay.ToString();
                             args1.DogovorId = di.ID;
                             args1.DogovorStringNumber = di.StringNumber;
@@ -351,7 +351,7 @@ namespace DRADELIN.Common
                             }
 
                             args4.ClientId = di.ClientId;
-                            args4.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                            args4.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                             args4.PaymentCategories = DRADELIN.Base.PaymentCategories.Config.PaysCategoryAddServices.ToString();
                             args4.DogovorId = di.ID;
                             args4.DogovorStringNumber = di.StringNumber;
@@ -390,7 +390,7 @@ namespace DRADELIN.Common
                             }
 
                             args1.ClientId = di.ClientId;
-                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                             args1.PaymentCategories = PaysStandartCategories.DogovorPercentPay.ToString();
                             args1.DogovorId = di.ID;
                             args1.DogovorStringNumber = di.StringNumber;
@@ -428,7 +428,7 @@ namespace DRADELIN.Common
                         }
 
                         args2.ClientId = di.ClientId;
-                        args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Debit);
+                        args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.In);
                         args2.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                         args2.DogovorId = di.ID;
                         args2.DogovorStringNumber = di.StringNumber;
@@ -470,7 +470,7 @@ namespace DRADELIN.Common
                             }
                             args1.ClientId = di.ClientId;
                             args1.DocumentTitle = "ПКО - платеж по договору";
-                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Debit);
+                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.In);
                             args1.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                             args1.DogovorId = di.ID;
                             args1.DogovorStringNumber = di.StringNumber;
@@ -507,7 +507,7 @@ namespace DRADELIN.Common
                             }
 
                             args4.ClientId = di.ClientId;
-                            args4.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                            args4.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                             args4.PaymentCategories = DRADELIN.Base.PaymentCategories.Config.PaysCategoryAddServices.ToString();
                             args4.DogovorId = di.ID;
                             args4.DogovorStringNumber = di.StringNumber;
@@ -545,7 +545,7 @@ namespace DRADELIN.Common
 
                             args1.ClientId = di.ClientId;
                             args1.DocumentTitle = "ПКО - платеж по договору";
-                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Debit);
+                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.In);
                             args1.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                             args1.DogovorId = di.ID;
                             args1.DogovorStringNumber = di.StringNumber;
@@ -570,7 +570,7 @@ namespace DRADELIN.Common
                     args1.Text1 = "Платеж по договору " + note;
                     args1.ClientId = di.ClientId;
                     args1.DocumentTitle = "ПКО - платеж по договору";
-                    args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Debit);
+                    args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.In);
                     args1.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                     args1.DogovorId = di.ID;
                     args1.DogovorStringNumber = di.StringNumber;
@@ -583,7 +583,7 @@ namespace DRADELIN.Common
                     {
                         // operation is dereferenced here, so the Opened state for Commission
                         // contracts with a graph requires a non-null operation.
-                        if (operation.OperationType == OperationTypes.CreateDogovor)
+                        if (operation.OperationType == OperationTypes.OpenContract)
                         {
                             args1 = new PrintArgs(998);
                             args1.Text1 = RennoLio.Config.KO2.KO2ZaimOsn;
@@ -600,7 +600,7 @@ namespace DRADELIN.Common
                            
                             args1.Date = DateTime.Now.Date;
                             args1.ClientId = di.ClientId;
-                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Credit);
+                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Out);
                             args1.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                             args1.DogovorId = di.ID;
                             args1.DogovorStringNumber = di.StringNumber;
@@ -625,7 +625,7 @@ namespace DRADELIN.Common
 
                             args1.DocumentTitle = "РКО - сумма займа";
                         }
-                        else if (operation.OperationType == OperationTypes.PaymentClient)
+                        else if (operation.OperationType == OperationTypes.Payment)
                         {
                             double opSum = 0;
 
@@ -651,7 +651,7 @@ namespace DRADELIN.Common
                                 args1.Summ = Math.Abs(opSum);
                                 args1.Date = DateTime.Now.Date;
                                 args1.ClientId = di.ClientId;
-                                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Credit);
+                                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Out);
                                 args1.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                                 args1.DogovorId = di.ID;
                                 args1.DogovorStringNumber = di.StringNumber;
@@ -696,7 +696,7 @@ namespace DRADELIN.Common
                                 args2.Text1 = "Платеж по договору " + note;
                                 args2.ClientId = di.ClientId;
                                 args2.DocumentTitle = "ПКО - платеж по договору";
-                                args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Debit);
+                                args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.In);
                                 args2.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                                 args2.DogovorId = di.ID;
                                 args2.DogovorStringNumber = di.StringNumber;
@@ -718,7 +718,7 @@ namespace DRADELIN.Common
                             args1.Text1 = "Платеж по договору " + note;
                             args1.ClientId = di.ClientId;
                             args1.DocumentTitle = "ПКО - платеж по договору";
-                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Debit);
+                            args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.In);
                             args1.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                             args1.DogovorId = di.ID;
                             args1.DogovorStringNumber = di.StringNumber;
@@ -741,7 +741,7 @@ namespace DRADELIN.Common
 
                         args1.Date = DateTime.Now.Date;
                         args1.ClientId = di.ClientId;
-                        args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Credit);
+                        args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Out);
                         args1.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                         args1.DogovorId = di.ID;
                         args1.DogovorStringNumber = di.StringNumber;
@@ -767,7 +767,7 @@ namespace DRADELIN.Common
                         args1.DocumentTitle = "РКО - сумма займа";
                     }
                 }
-                else if (di.Family == DogovorFamily.CarBuy) {
+                else if (di.Family == DogovorFamily.Purchase) {
                     // For a CarBuy advance, the amount is paymentOperation.Sum. It is 0 when there
                     // is no payment operation.
                     args1 = new PrintArgs(997);
@@ -795,7 +795,7 @@ namespace DRADELIN.Common
                     args1.DocumentTitle = "ПКО - авансовый платеж";
                 }
             }
-            else if (state == DogovorState.Prolongated) //Продление
+            else if (state == DogovorState.Extended) //Продление
             {
                 double curSumm = 0;
                 double paymentBill, paymentBillRate, paymentBillDebt, paymentTotal, paymentTotalRate;
@@ -882,7 +882,7 @@ namespace DRADELIN.Common
 
                         args1.ClientId = di.ClientId;
                         args1.DocumentTitle = "ПКО - платеж по договору";
-                        args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                        args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                         args1.PaymentCategories = PaysStandartCategories.DogovorPercentPay.ToString();
                         args1.DogovorId = di.ID;
                         args1.DogovorStringNumber = di.StringNumber;
@@ -907,7 +907,7 @@ namespace DRADELIN.Common
                             }
 
                             args4.ClientId = di.ClientId;
-                            args4.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                            args4.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                             args4.PaymentCategories = DRADELIN.Base.PaymentCategories.Config.PaysCategoryAddServices.ToString();
                             args4.DogovorId = di.ID;
                             args4.DogovorStringNumber = di.StringNumber;
@@ -944,7 +944,7 @@ namespace DRADELIN.Common
 
                         args1.ClientId = di.ClientId;
                         args1.DocumentTitle = "ПКО - платеж по договору";
-                        args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                        args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                         args1.PaymentCategories = PaysStandartCategories.DogovorPercentPay.ToString();
                         args1.DogovorId = di.ID;
                         args1.DogovorStringNumber = di.StringNumber;
@@ -984,7 +984,7 @@ namespace DRADELIN.Common
                             }
 
                             args2.ClientId = di.ClientId;
-                            args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Debit);
+                            args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.In);
                             args2.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                             args2.DogovorId = di.ID;
                             args2.DogovorStringNumber = di.StringNumber;
@@ -997,7 +997,7 @@ namespace DRADELIN.Common
                             args2.Summ = Math.Abs(curSumm);
                             args2.Date = DateTime.Now.Date;
                             args2.ClientId = di.ClientId;
-                            args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Credit);
+                            args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Out);
                             args2.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                             args2.DogovorId = di.ID;
                             args2.DogovorStringNumber = di.StringNumber;
@@ -1056,7 +1056,7 @@ namespace DRADELIN.Common
 
                     args1.ClientId = di.ClientId;
                     args1.DocumentTitle = "ПКО - платеж по договору";
-                    args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                    args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                     args1.PaymentCategories = PaysStandartCategories.DogovorPercentPay.ToString();
                     args1.DogovorId = di.ID;
                     args1.DogovorStringNumber = di.StringNumber;
@@ -1115,7 +1115,7 @@ namespace DRADELIN.Common
                     args1.ClientId = di.ClientId;
 
                     args1.DocumentTitle = "ПКО - платеж по договору";
-                    args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                    args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                     args1.PaymentCategories = PaysStandartCategories.DogovorPercentPay.ToString();
                     args1.DogovorId = di.ID;
                     args1.DogovorStringNumber = di.StringNumber;
@@ -1152,7 +1152,7 @@ namespace DRADELIN.Common
                     }
 
                     args4.ClientId = di.ClientId;
-                    args4.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                    args4.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                     args4.PaymentCategories = DRADELIN.Base.PaymentCategories.Config.PaysCategoryAddServices.ToString();
                     args4.DogovorId = di.ID;
                     args4.DogovorStringNumber = di.StringNumber;
@@ -1191,7 +1191,7 @@ namespace DRADELIN.Common
                     args1.ClientId = di.ClientId;
 
                     args1.DocumentTitle = "ПКО - платеж по договору";
-                    args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                    args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                     args1.PaymentCategories = PaysStandartCategories.DogovorPercentPay.ToString();
                     args1.DogovorId = di.ID;
                     args1.DogovorStringNumber = di.StringNumber;
@@ -1227,7 +1227,7 @@ namespace DRADELIN.Common
                     }
 
                     args2.ClientId = di.ClientId;
-                    args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Debit);
+                    args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.In);
                     args2.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                     args2.DogovorId = di.ID;
                     args2.DogovorStringNumber = di.StringNumber;
@@ -1268,7 +1268,7 @@ namespace DRADELIN.Common
                     }
 
                     args3.ClientId = child.ClientId;
-                    args3.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Credit);
+                    args3.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Out);
                     args3.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                     args3.DogovorId = child.ID;
                     args3.DogovorStringNumber = child.StringNumber;
@@ -1323,7 +1323,7 @@ namespace DRADELIN.Common
                 args1.ClientId = di.ClientId;
 
                 args1.DocumentTitle = "ПКО - платеж по договору";
-                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.Debit);
+                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorPercentPay, MoneyDirection.In);
                 args1.PaymentCategories = PaysStandartCategories.DogovorPercentPay.ToString();
                 // The payment order is tied to the parent contract, even though the client is
                 // taken from the current one.
@@ -1355,7 +1355,7 @@ namespace DRADELIN.Common
                     }
 
                     args2.ClientId = di.ClientId;
-                    args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Debit);
+                    args2.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.In);
                     args2.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                     args2.DogovorId = parent.ID;
                     args2.DogovorStringNumber = parent.StringNumber;
@@ -1387,13 +1387,13 @@ namespace DRADELIN.Common
                     }
 
                     args3.ClientId = di.ClientId;
-                    args3.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Credit);
+                    args3.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Out);
                     args3.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                     args3.DogovorId = di.ID;
                     args3.DogovorStringNumber = di.StringNumber;
                 }
             }
-            else if (di.Family == DogovorFamily.CarBuy)
+            else if (di.Family == DogovorFamily.Purchase)
             {
                 args1 = new PrintArgs(998);
                 args1.Text1 = "Покупка транспортного средства по договору №" + di.StringNumber;

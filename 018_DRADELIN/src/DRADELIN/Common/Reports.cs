@@ -49,7 +49,7 @@ namespace DRADELIN.Common
                         string sqlQuery = "select ID 'dogId', description_1 'docPack', property_1_" + autoTypeProp + " 'autoType', property_1_" + numberProp + " 'dogNumber', " +
                                           "creationDate 'openedDate', property_1_52 'filialId', property_1_" + clientProp + " 'clientFio', property_1_72 'dogSumm', " +
                                           "property_1_71 'percent', property_1_" + dayPercentProp + " 'dayPercent', property_1_81 'countDays' from items_16" +
-                                          " where property_1_48 >= " + (int)DRADELIN.Base.Dogovors.DogovorState.Approved + " and property_1_70 = 'zalog' " +
+                                          " where property_1_48 >= " + (int)DRADELIN.Base.Dogovors.DogovorState.ReadyToSign + " and property_1_70 = 'zalog' " +
                                           "and DATEADD(dd, DATEDIFF(dd, 0, creationDate), 0)  <= @date and (property_1_78 = '1900.01.01' or DATEADD(dd, DATEDIFF(dd, 0, property_1_78), 0) >= @date)";
 
                         if (FilialId > 0)
@@ -510,7 +510,7 @@ namespace DRADELIN.Common
 
                 Dictionary<string, List<RennoLio.Dogovor.DogovorInfo>> conractsByTypes = new Dictionary<string, List<RennoLio.Dogovor.DogovorInfo>>();
 
-                movingPayments = (new DRADELIN.Base.Payments.PaymentItemsFactory()).GetPaysAll(DRADELIN.Base.Money.MoneyDirection.All, null, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, -1, -1, null, null, 1, "", null, -1, -1, null, FilialId).Where(x => x.ProfitType == DRADELIN.Base.Money.ProfitTypes.Move).ToList();
+                movingPayments = (new DRADELIN.Base.Payments.PaymentItemsFactory()).GetPaysAll(DRADELIN.Base.Money.MoneyDirection.Undefined, null, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, -1, -1, null, null, 1, "", null, -1, -1, null, FilialId).Where(x => x.ProfitType == DRADELIN.Base.Money.ProfitTypes.None).ToList();
                 #endregion
 
                 // TimeLog gathers elapsed seconds for each step; dt2 keeps the start time for the
@@ -533,14 +533,14 @@ namespace DRADELIN.Common
                 // at or around the period; cars awaiting sale or preparing for sale; and cars sold
                 // in the period. @endDatePlusDay makes the upper bounds half-open, so times during
                 // EndDate are included.
-                string query = string.Format("select id from items_16 where property_1_48 >= {0} ", (int)DRADELIN.Base.Dogovors.DogovorState.Approved) + fId + " and (" +
-                    string.Format("(property_1_102 = 0 and property_1_48 in ({0},{1},{2}))", (int)DRADELIN.Base.Dogovors.DogovorState.Closed, (int)DRADELIN.Base.Dogovors.DogovorState.ClosedBefore, (int)DRADELIN.Base.Dogovors.DogovorState.ClientRequestClose) + " or " +
+                string query = string.Format("select id from items_16 where property_1_48 >= {0} ", (int)DRADELIN.Base.Dogovors.DogovorState.ReadyToSign) + fId + " and (" +
+                    string.Format("(property_1_102 = 0 and property_1_48 in ({0},{1},{2}))", (int)DRADELIN.Base.Dogovors.DogovorState.Closed, (int)DRADELIN.Base.Dogovors.DogovorState.Terminated, (int)DRADELIN.Base.Dogovors.DogovorState.Terminated) + " or " +
                     "((property_1_70 = 'zalog' or property_1_70 = 'plainLeasing') and property_1_111 <= 0 and CreationDate >= @beginDate and CreationDate < @endDatePlusDay) or " +
                 "" + string.Format("((property_1_70 = 'zalog' or property_1_70 = 'plainLeasing') and property_1_48 = {0} and property_1_78 >= @beginDate and property_1_78 < @endDatePlusDay)", (int)DRADELIN.Base.Dogovors.DogovorState.Extended) + " or " +
                     "((property_1_70 = 'zalog' or property_1_70 = 'plainLeasing') and ((property_1_57 <= @endDate and (property_1_78 = @minDate or property_1_78 > @endDate)) or (property_1_57 >= @beginDate and property_1_57 <= @endDate and property_1_111 = 0) or (property_1_78 > @minDate and property_1_78 >= @beginDate and property_1_78 < @endDatePlusDay ))) or " +
                     "" + string.Format("((property_1_70 = 'zalog' or property_1_70 = 'plainLeasing' or property_1_70 = 'buyauto') and ( (property_1_48 = {0} and property_1_{1} > @endDate and property_1_78 <= @endDate) or ((property_1_48 = {2} and property_1_78 <= @endDate and CreationDate <= @endDate))))",
-                                        (int)DRADELIN.Base.Dogovors.DogovorState.ClosedWaitingForTO, actualDogovorsProp, (int)DRADELIN.Base.Dogovors.DogovorState.SalePreparing) + " or " +
-                    "" + string.Format("(property_1_{0} > @beginDate and property_1_{1} < @endDatePlusDay and property_1_48 in ({2}, {3} ))", actualDogovorsProp, actualDogovorsProp, (int)DRADELIN.Base.Dogovors.DogovorState.Saled, (int)DRADELIN.Base.Dogovors.DogovorState.Sold) +
+                                        (int)DRADELIN.Base.Dogovors.DogovorState.Realisation, actualDogovorsProp, (int)DRADELIN.Base.Dogovors.DogovorState.Realisation) + " or " +
+                    "" + string.Format("(property_1_{0} > @beginDate and property_1_{1} < @endDatePlusDay and property_1_48 in ({2}, {3} ))", actualDogovorsProp, actualDogovorsProp, (int)DRADELIN.Base.Dogovors.DogovorState.Realisation, (int)DRADELIN.Base.Dogovors.DogovorState.Sold) +
                     ")";
 
 
@@ -632,7 +632,7 @@ namespace DRADELIN.Common
                     if (_allDogs.ContainsKey(payment.FirstSlaveObjectId))
                     {
                         RennoLio.Dogovor.DogovorInfo _currentDogovorInfo = new RennoLio.Dogovor.DogovorInfo(_allDogs[payment.FirstSlaveObjectId]);
-                        if (_currentDogovorInfo.Family == DRADELIN.Base.Dogovors.DogovorFamily.Zaem || _currentDogovorInfo.Family == DRADELIN.Base.Dogovors.DogovorFamily.Deponit)
+                        if (_currentDogovorInfo.Family == DRADELIN.Base.Dogovors.DogovorFamily.Loan || _currentDogovorInfo.Family == DRADELIN.Base.Dogovors.DogovorFamily.PlainLeasing)
                         {
                             var paymentAccountingDate = payment.AccountingDate;
 
@@ -763,7 +763,7 @@ namespace DRADELIN.Common
                 TimeLog += "_zaymCountInPeriod: " + (DateTime.Now - dt1).TotalSeconds + System.Environment.NewLine;
                 dt1 = DateTime.Now;
 
-                var basePays = (new DRADELIN.Base.Payments.PaymentItemsFactory()).GetPaysAll(DRADELIN.Base.Money.MoneyDirection.All, null, OBBELOR.Libs.DateTime2.MinSystemDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, -1, -1, new List<long>() { DRADELIN.Base.PaymentCategories.PaysStandartCategories.DogovorBaseSummPay }, null, 1, "", null, -1, -1, null, FilialId);
+                var basePays = (new DRADELIN.Base.Payments.PaymentItemsFactory()).GetPaysAll(DRADELIN.Base.Money.MoneyDirection.Undefined, null, OBBELOR.Libs.DateTime2.MinSystemDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, -1, -1, new List<long>() { DRADELIN.Base.PaymentCategories.PaysStandartCategories.DogovorBaseSummPay }, null, 1, "", null, -1, -1, null, FilialId);
 
                 if (DRADELIN.Base.Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
                 {
@@ -773,7 +773,7 @@ namespace DRADELIN.Common
                 TimeLog += "basePays, count: " + basePays.Count + " - " + (DateTime.Now - dt1).TotalSeconds + System.Environment.NewLine;
                 dt1 = DateTime.Now;
 
-                var salonPayments = (new DRADELIN.Base.Payments.PaymentItemsFactory()).GetPaysAll(DRADELIN.Base.Money.MoneyDirection.All, null, OBBELOR.Libs.DateTime2.MinSystemDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, -1, -1, new List<long>() { DRADELIN.Base.PaymentCategories.Config.PaysCategoryCarPay }, null, 1, "", null, -1, -1, null, FilialId);
+                var salonPayments = (new DRADELIN.Base.Payments.PaymentItemsFactory()).GetPaysAll(DRADELIN.Base.Money.MoneyDirection.Undefined, null, OBBELOR.Libs.DateTime2.MinSystemDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, -1, -1, new List<long>() { DRADELIN.Base.PaymentCategories.Config.PaysCategoryCarPay }, null, 1, "", null, -1, -1, null, FilialId);
 
                 if (DRADELIN.Base.Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
                 {
@@ -823,7 +823,7 @@ namespace DRADELIN.Common
                 dt1 = DateTime.Now;
 
                 Tortalor.Aquilon2.Core.Query q = new Tortalor.Aquilon2.Core.Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, 16);
-                q.Condition(48L, Tortalor.Aquilon2.Core.SearchSign.In, new List<long>() { (int)DRADELIN.Base.Dogovors.DogovorState.SalePreparing, (int)DRADELIN.Base.Dogovors.DogovorState.Saled });
+                q.Condition(48L, Tortalor.Aquilon2.Core.SearchSign.In, new List<long>() { (int)DRADELIN.Base.Dogovors.DogovorState.Realisation, (int)DRADELIN.Base.Dogovors.DogovorState.Realisation });
                 q.Condition(78L, Tortalor.Aquilon2.Core.SearchSign.LowerOrEqual, EndDate);
                 if (FilialId > 0)
                 {
@@ -888,13 +888,13 @@ namespace DRADELIN.Common
 
                     try
                     {
-                        if (dog.StateNumber >= (int)DRADELIN.Base.Dogovors.DogovorState.Approved)
+                        if (dog.StateNumber >= (int)DRADELIN.Base.Dogovors.DogovorState.ReadyToSign)
                         {
                             #region Закрытие на период
                             // Forecast income is collected only for closed, closed-early or
                             // client-requested-close contracts where boolean property 102 is
                             // false.
-                            if (dog.State == DRADELIN.Base.Dogovors.DogovorState.Closed || dog.State == DRADELIN.Base.Dogovors.DogovorState.ClosedBefore || dog.State == DRADELIN.Base.Dogovors.DogovorState.ClientRequestClose)
+                            if (dog.State == DRADELIN.Base.Dogovors.DogovorState.Closed || dog.State == DRADELIN.Base.Dogovors.DogovorState.Terminated || dog.State == DRADELIN.Base.Dogovors.DogovorState.Terminated)
                             {
                                 if (!((Tortalor.Aquilon2.Core.BooleanProperty)dog.DBItem.Properties[102]).TypedValue)
                                 {
@@ -1017,7 +1017,7 @@ namespace DRADELIN.Common
                             #endregion
 
                             //Кол-во открытых договоров
-                            if (dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Zaem || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Deponit)
+                            if (dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Loan || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.PlainLeasing)
                             {
                                 // Only root contracts created within the period are counted as
                                 // opened. A contract with a parent is a continuation, not a new
@@ -1048,7 +1048,7 @@ namespace DRADELIN.Common
                             }
 
                             //Кол-во закрытых договоров
-                            if (dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Zaem || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Deponit)
+                            if (dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Loan || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.PlainLeasing)
                             {
                                 // A loan counts as closed in the period when it is in Extended
                                 // state with its actual close date inside the period.
@@ -1114,7 +1114,7 @@ namespace DRADELIN.Common
                                 }
                             }
 
-                            if (dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Zaem || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Deponit)
+                            if (dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Loan || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.PlainLeasing)
                             {
                                 // A loan is active at EndDate when it started by then and has
                                 // either no close date yet (minimum system date) or closes after
@@ -1172,7 +1172,7 @@ namespace DRADELIN.Common
                                     {
                                         ManagerData.AppendManagersData(Managers, dog.ClosedDogovorManager, ManagerData.ActionType.Close);
                                     }
-                                    else if (dog.State == DRADELIN.Base.Dogovors.DogovorState.ProlongationExclusion)
+                                    else if (dog.State == DRADELIN.Base.Dogovors.DogovorState.ExtendedClosed)
                                     {
                                         ManagerData.AppendManagersData(Managers, dog.ClosedDogovorManager, ManagerData.ActionType.Prolong);
                                     }
@@ -1183,9 +1183,9 @@ namespace DRADELIN.Common
                             // sold but the sale date is after EndDate, or if it is still preparing
                             // for sale after closing and being created by EndDate. Only loan,
                             // deposit and car families add their showroom value.
-                            if (dog.State == DRADELIN.Base.Dogovors.DogovorState.Saled && dog.CarSaleInfo.SaledDate > EndDate && dog.FactClosedDate.Date <= EndDate || (dog.State == DRADELIN.Base.Dogovors.DogovorState.SalePreparing && dog.FactClosedDate <= EndDate && dog.CreationDate.Date <= EndDate))
+                            if (dog.State == DRADELIN.Base.Dogovors.DogovorState.Realisation && dog.CarSaleInfo.SaledDate > EndDate && dog.FactClosedDate.Date <= EndDate || (dog.State == DRADELIN.Base.Dogovors.DogovorState.Realisation && dog.FactClosedDate <= EndDate && dog.CreationDate.Date <= EndDate))
                             {
-                                if (dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Zaem || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Deponit || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Car)
+                                if (dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Loan || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.PlainLeasing || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Purchase)
                                 {
                                     TotalSalon += Convert.ToInt64(dog.InSalonSumSt);
                                     AppendSalonContracts(salonContracts, dog);
@@ -1203,7 +1203,7 @@ namespace DRADELIN.Common
                             // deposit and car families.
                             if ((dog.CarSaleInfo.SaledDate >= BeginDate) && (dog.CarSaleInfo.SaledDate) < EndDate.AddDays(1))
                             {
-                                if (dog.State == DRADELIN.Base.Dogovors.DogovorState.Saled || dog.State == DRADELIN.Base.Dogovors.DogovorState.Sold)
+                                if (dog.State == DRADELIN.Base.Dogovors.DogovorState.Realisation || dog.State == DRADELIN.Base.Dogovors.DogovorState.Sold)
                                 {
                                     ManagerData.AppendManagersData(Managers, dog.CarSaleInfo.SaledManager, ManagerData.ActionType.Sale);
 
@@ -1212,7 +1212,7 @@ namespace DRADELIN.Common
 
                                     AppendSalonContracts(salonContracts, dog);
 
-                                    if (dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Zaem || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Deponit || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Car)
+                                    if (dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Loan || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.PlainLeasing || dog.Family == DRADELIN.Base.Dogovors.DogovorFamily.Purchase)
                                     {
                                         SaledInSumm += Convert.ToInt64(dog.InSalonSumSt);
                                     }
@@ -1279,7 +1279,7 @@ namespace DRADELIN.Common
 
                 DRADELIN.Base.Payments.PaymentItemsFactory paymentFactory = new DRADELIN.Base.Payments.PaymentItemsFactory();
 
-                var expenseFilter = paymentFactory.GetPaysFilter(DRADELIN.Base.Money.MoneyDirection.All, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, default(DRADELIN.Base.Common.BaseObjects.BaseObjectTypes), -1, null, null, null, FilialId <= 0 ? null : new List<long>() { FilialId }, null, "", null, null, null, -1, -1, null, null, null, new List<DRADELIN.Base.Money.ProfitTypes?>() { DRADELIN.Base.Money.ProfitTypes.Expense }, null, -1, "");
+                var expenseFilter = paymentFactory.GetPaysFilter(DRADELIN.Base.Money.MoneyDirection.Undefined, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, default(DRADELIN.Base.Common.BaseObjects.BaseObjectTypes), -1, null, null, null, FilialId <= 0 ? null : new List<long>() { FilialId }, null, "", null, null, null, -1, -1, null, null, null, new List<DRADELIN.Base.Money.ProfitTypes?>() { DRADELIN.Base.Money.ProfitTypes.Expense }, null, -1, "");
                 List<DRADELIN.Base.Payments.PayTask> paysExp = paymentFactory.GetByFilter(expenseFilter).ToList();
 
                 if (DRADELIN.Base.Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
@@ -1317,7 +1317,7 @@ namespace DRADELIN.Common
 
                 #region Получим все приходные операции
 
-                var profitFilter = paymentFactory.GetPaysFilter(DRADELIN.Base.Money.MoneyDirection.All, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, default(DRADELIN.Base.Common.BaseObjects.BaseObjectTypes), -1, null, null, null, FilialId <= 0 ? null : new List<long>() { FilialId }, null, "", null, null, null, -1, -1, null, null, null, new List<DRADELIN.Base.Money.ProfitTypes?>() { DRADELIN.Base.Money.ProfitTypes.Profit }, null, -1, "");
+                var profitFilter = paymentFactory.GetPaysFilter(DRADELIN.Base.Money.MoneyDirection.Undefined, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, default(DRADELIN.Base.Common.BaseObjects.BaseObjectTypes), -1, null, null, null, FilialId <= 0 ? null : new List<long>() { FilialId }, null, "", null, null, null, -1, -1, null, null, null, new List<DRADELIN.Base.Money.ProfitTypes?>() { DRADELIN.Base.Money.ProfitTypes.Profit }, null, -1, "");
                 List<DRADELIN.Base.Payments.PayTask> paysIn = paymentFactory.GetByFilter(profitFilter).ToList();
                 // Sale income is removed here because RealizationProfit is added separately in
                 // TotalProfit; keeping it would count it twice.
@@ -1340,7 +1340,7 @@ namespace DRADELIN.Common
                 {
                     var bal = new DRADELIN.Base.Sources.SourceBalance(source, new List<long>() { FilialId }, new List<long>() { CompanyId },
                         EndDate);
-                    bal.LoadData();
+                    bal.LoadData(null);
                     TotalOstatok += bal.TotalBalance;
                 }
 
@@ -1564,7 +1564,7 @@ namespace DRADELIN.Common
             {
                 DRADELIN.Base.Payments.PaymentItemsFactory paymentFactory = new DRADELIN.Base.Payments.PaymentItemsFactory();
                 // A null result is skipped, leaving the sum and the per-type entries unchanged.
-                List<DRADELIN.Base.Payments.PayTask> pays = paymentFactory.GetPaysAll(DRADELIN.Base.Money.MoneyDirection.All, -1, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, -1, -1, categoryId, FilialId);
+                List<DRADELIN.Base.Payments.PayTask> pays = paymentFactory.GetPaysAll(DRADELIN.Base.Money.MoneyDirection.Undefined, -1, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, -1, -1, categoryId, FilialId);
                 if (pays != null)
                 {
                     CalculateSumForList(allPayments, pays, true, groupped, ref currentSum);

@@ -124,7 +124,7 @@ namespace DRADELIN.Common
             // (HistoryGetDate <= today) still matches it on every later half-hour run this evening
             // unless that field is compared as a date elsewhere.
             q.Condition("HistoryGetDate", SearchSign.LowerOrEqual, accountDate.Date);
-            q.OrderBy(DbItemField.CreationDate, SortModes.Asc);
+            q.OrderBy(DbItemField.CreationDate, SortModes.ASC);
 
             var contractsFactory = new ContractItemsFactory();
             var contracts = contractsFactory.GetByFilter(q).Cast<DogovorInfo>().ToList();

@@ -140,7 +140,7 @@ namespace DRADELIN.Common
 					UserLogManager.Instance.AddMessageLog("XLCustomTasks:CheckRequests", UserActionType.Action, $"выбрано заявок: {reqCount}");
 
 					// Big data is loaded in one batch and looked up by id for each request.
-					var bigDatas = new RequestBigDataFactory().GetByIds(requestsItems.Select(x => x.BigDataId).ToList(), null)?.ToDictionary(x => x.Id);
+					var bigDatas = new RequestBigDataFactory().GetByIds(requestsItems.Select(x => x.BigDataId).ToList(), null);
 
 					foreach (var requestsItem in requestsItems)
 					{
@@ -208,8 +208,8 @@ namespace DRADELIN.Common
 						{
 							var catalogTypes = new List<RosFinCatalogType>();
 							catalogTypes.Add(RosFinCatalogType.Terror);
-							catalogTypes.Add(RosFinCatalogType.RosFin);
-							catalogTypes.Add(RosFinCatalogType.Failed);
+							catalogTypes.Add(RosFinCatalogType.MoneyBlock);
+							catalogTypes.Add(RosFinCatalogType.Weapon);
 
 							foreach (var catalog in catalogTypes)
 							{
@@ -324,7 +324,7 @@ namespace DRADELIN.Common
 								{
 									b = false;
 								}
-								if (contract.CollateralType == CollateralTypes.No)
+								if (contract.CollateralType == CollateralTypes.None)
 								{
 									b = false;
 								}
@@ -551,17 +551,17 @@ namespace DRADELIN.Common
 						// keeps its last known territory, marked as "last location".
 						if (observerAuto.OState == null)
 						{
-							observerAuto.ObserverLocation.ObserverLocationUsingTerritory = ObserverLocationUsingTerritory.NotSend;
+							observerAuto.ObserverLocation.ObserverLocationUsingTerritory = ObserverLocationUsingTerritory.Inappropriate;
 						}
-						else if (observerAuto.OState != null && observerAuto.OState.State != ObserverHealthStates.WorkingOn)
+						else if (observerAuto.OState != null && observerAuto.OState.State != ObserverHealthStates.Enable)
 						{
-							if (observerAuto.ObserverLocation.ObserverLocationUsingTerritory == ObserverLocationUsingTerritory.InNotifyTerritory)
+							if (observerAuto.ObserverLocation.ObserverLocationUsingTerritory == ObserverLocationUsingTerritory.Inside)
 							{
-								observerAuto.ObserverLocation.ObserverLocationUsingTerritory = ObserverLocationUsingTerritory.LastLocationInNotifyTerritory;
+								observerAuto.ObserverLocation.ObserverLocationUsingTerritory = ObserverLocationUsingTerritory.LastTimeInside;
 							}
-							else if (observerAuto.ObserverLocation.ObserverLocationUsingTerritory == ObserverLocationUsingTerritory.OutOfNotifyTerritory)
+							else if (observerAuto.ObserverLocation.ObserverLocationUsingTerritory == ObserverLocationUsingTerritory.Outside)
 							{
-								observerAuto.ObserverLocation.ObserverLocationUsingTerritory = ObserverLocationUsingTerritory.LastLocationOutOfNotifyTerritory;
+								observerAuto.ObserverLocation.ObserverLocationUsingTerritory = ObserverLocationUsingTerritory.LastTimeOutside;
 							}
 						}
 						else
@@ -587,21 +587,21 @@ namespace DRADELIN.Common
 								UserLogManager.Instance.AddErrorLog(
 									"XLCustomTasks:CheckObserversLocation", new Exception(errorText));
 								if (observerAuto.ObserverLocation.ObserverLocationUsingTerritory ==
-									ObserverLocationUsingTerritory.InNotifyTerritory)
+									ObserverLocationUsingTerritory.Inside)
 								{
 									observerAuto.ObserverLocation.ObserverLocationUsingTerritory =
-										ObserverLocationUsingTerritory.LastLocationInNotifyTerritory;
+										ObserverLocationUsingTerritory.LastTimeInside;
 								}
 								else if (observerAuto.ObserverLocation.ObserverLocationUsingTerritory ==
-										 ObserverLocationUsingTerritory.OutOfNotifyTerritory)
+										 ObserverLocationUsingTerritory.Outside)
 								{
 									observerAuto.ObserverLocation.ObserverLocationUsingTerritory =
-										ObserverLocationUsingTerritory.LastLocationOutOfNotifyTerritory;
+										ObserverLocationUsingTerritory.LastTimeOutside;
 								}
 								else
 								{
 									observerAuto.ObserverLocation.ObserverLocationUsingTerritory =
-										ObserverLocationUsingTerritory.NotSend;
+										ObserverLocationUsingTerritory.Inappropriate;
 								}
 
 								observerAuto.ObserverLocation.LastTimeCheckLocation =
@@ -617,12 +617,12 @@ namespace DRADELIN.Common
 									observerAuto.ObserverLocation.CurrentCodeOkato))
 								{
 									observerAuto.ObserverLocation.ObserverLocationUsingTerritory =
-										ObserverLocationUsingTerritory.InNotifyTerritory;
+										ObserverLocationUsingTerritory.Inside;
 								}
 								else
 								{
 									observerAuto.ObserverLocation.ObserverLocationUsingTerritory =
-										ObserverLocationUsingTerritory.OutOfNotifyTerritory;
+										ObserverLocationUsingTerritory.Outside;
 								}
 							}
 						}
@@ -632,45 +632,45 @@ namespace DRADELIN.Common
 					bool isContractChange = false;
 					// The contract status is the first match in this order: out, in, last-out,
 					// last-in, not-sent. Any tracker out of territory wins.
-					if (observerStatusUsingTerritories.Count(x => x.Key == ObserverLocationUsingTerritory.OutOfNotifyTerritory) > 0)
+					if (observerStatusUsingTerritories.Count(x => x.Key == ObserverLocationUsingTerritory.Outside) > 0)
 					{
 						// A notification is sent only on the change into OutOfNotifyTerritory, so
 						// a car that stays out does not trigger it again.
-						if (contractObservers.Contract.OutOfUsingTerritory == ObserverLocationUsingTerritory.InNotifyTerritory
-							|| contractObservers.Contract.OutOfUsingTerritory == ObserverLocationUsingTerritory.LastLocationInNotifyTerritory
-							|| contractObservers.Contract.OutOfUsingTerritory == ObserverLocationUsingTerritory.NotSend)
+						if (contractObservers.Contract.OutOfUsingTerritory == ObserverLocationUsingTerritory.Inside
+							|| contractObservers.Contract.OutOfUsingTerritory == ObserverLocationUsingTerritory.LastTimeInside
+							|| contractObservers.Contract.OutOfUsingTerritory == ObserverLocationUsingTerritory.Inappropriate)
 						{
 							AddAuoToDictionaryForOperation(ref listContractForNotification, contractObservers);
 						}
 
-						contractObservers.Contract.OutOfUsingTerritory = ObserverLocationUsingTerritory.OutOfNotifyTerritory;
+						contractObservers.Contract.OutOfUsingTerritory = ObserverLocationUsingTerritory.Outside;
 						isContractChange = true;
 					}
 
 					if (observerStatusUsingTerritories.Count(x =>
-						x.Key == ObserverLocationUsingTerritory.InNotifyTerritory) > 0 && !isContractChange)
+						x.Key == ObserverLocationUsingTerritory.Inside) > 0 && !isContractChange)
 					{
-						contractObservers.Contract.OutOfUsingTerritory = ObserverLocationUsingTerritory.InNotifyTerritory;
+						contractObservers.Contract.OutOfUsingTerritory = ObserverLocationUsingTerritory.Inside;
 						isContractChange = true;
 					}
 
-					if (observerStatusUsingTerritories.Count(x => x.Key == ObserverLocationUsingTerritory.LastLocationOutOfNotifyTerritory) > 0 && !isContractChange)
+					if (observerStatusUsingTerritories.Count(x => x.Key == ObserverLocationUsingTerritory.LastTimeOutside) > 0 && !isContractChange)
 					{
-						contractObservers.Contract.OutOfUsingTerritory = ObserverLocationUsingTerritory.LastLocationOutOfNotifyTerritory;
-						isContractChange = true;
-					}
-
-					if (observerStatusUsingTerritories.Count(x =>
-						x.Key == ObserverLocationUsingTerritory.LastLocationInNotifyTerritory) > 0 && !isContractChange)
-					{
-						contractObservers.Contract.OutOfUsingTerritory = ObserverLocationUsingTerritory.LastLocationInNotifyTerritory;
+						contractObservers.Contract.OutOfUsingTerritory = ObserverLocationUsingTerritory.LastTimeOutside;
 						isContractChange = true;
 					}
 
 					if (observerStatusUsingTerritories.Count(x =>
-						x.Key == ObserverLocationUsingTerritory.NotSend) > 0 && !isContractChange)
+						x.Key == ObserverLocationUsingTerritory.LastTimeInside) > 0 && !isContractChange)
 					{
-						contractObservers.Contract.OutOfUsingTerritory = ObserverLocationUsingTerritory.NotSend;
+						contractObservers.Contract.OutOfUsingTerritory = ObserverLocationUsingTerritory.LastTimeInside;
+						isContractChange = true;
+					}
+
+					if (observerStatusUsingTerritories.Count(x =>
+						x.Key == ObserverLocationUsingTerritory.Inappropriate) > 0 && !isContractChange)
+					{
+						contractObservers.Contract.OutOfUsingTerritory = ObserverLocationUsingTerritory.Inappropriate;
 					}
 
 					AddAuoToDictionaryForOperation(ref listContractForUpdate, contractObservers);
@@ -738,7 +738,7 @@ namespace DRADELIN.Common
 							null,
 							TpsEventsConfig.Instance.ProcessorRoleIds.ToList(),
 							DateTime.UtcNow,
-							NotificationEventTypes.InterfaceEventsOtherEvents
+							NotificationEventTypes.Common
 							);
 					}, out var te);
 
@@ -908,7 +908,7 @@ namespace DRADELIN.Common
 										}
 
 										if (contractToUpdate.ObserverStates.Count(x =>
-												x.StateChanged && x.State == ObserverHealthStates.WorkingOn) > 0)
+												x.StateChanged && x.State == ObserverHealthStates.Enable) > 0)
 										{
 											contractToUpdate.ObserverOnStateLastChangeTime =
 												DateTime.Now.ToUniversalTime();
@@ -932,30 +932,30 @@ namespace DRADELIN.Common
 										}
 
 										var onCount = contractToUpdate.ObserverStates.Count(x =>
-											x.State == ObserverHealthStates.WorkingOn);
+											x.State == ObserverHealthStates.Enable);
 										var offCount = contractToUpdate.ObserverStates.Count(x =>
 											x.State == ObserverHealthStates.Disable);
 										var noSupportCount = contractToUpdate.ObserverStates.Count(x =>
-											x.State == ObserverHealthStates.NoSupport);
+											x.State == ObserverHealthStates.Unknown);
 
 										// AllWorkingOn, AllDisable and AllNoSupport need every
 										// state to match. Any mix gives Mixed.
 										if (onCount == contractToUpdate.ObserverStates.Count)
 										{
-											contractToUpdate.ObserverTotalState = ObserverTotalStates.AllWorkingOn;
+											contractToUpdate.ObserverTotalState = ObserverTotalStates.AllOn;
 										}
 
 										else if (offCount == contractToUpdate.ObserverStates.Count)
 										{
-											contractToUpdate.ObserverTotalState = ObserverTotalStates.AllDisable;
+											contractToUpdate.ObserverTotalState = ObserverTotalStates.AllOff;
 										}
 										else if (noSupportCount == contractToUpdate.ObserverStates.Count)
 										{
-											contractToUpdate.ObserverTotalState = ObserverTotalStates.AllNoSupport;
+											contractToUpdate.ObserverTotalState = ObserverTotalStates.AllUnknown;
 										}
 										else
 										{
-											contractToUpdate.ObserverTotalState = ObserverTotalStates.Mixed;
+											contractToUpdate.ObserverTotalState = ObserverTotalStates.Different;
 										}
 
 										contractToUpdate.ObserverExistsOnState = onCount > 0;
@@ -1057,7 +1057,7 @@ namespace DRADELIN.Common
 											//получим платеж
 											var kassaPayment = contract.GetPaymentsForGraph(
 												contract.CurrentPaymentGraph, DateTime.Now,
-												false, t).FirstOrDefault(x => x.PaymentType == FactPaymentTypes.Payment);
+												false, t).FirstOrDefault(x => x.PaymentType == FactPaymentTypes.ByGraph);
 											
 											if (kassaPayment == null)
 												throw new Exception("не удалось найти платеж для разнесения бОльшей суммы");
@@ -1078,9 +1078,9 @@ namespace DRADELIN.Common
 											// Results that are partial, outside the graph or an
 											// overpayment abort this contract's transaction. Then
 											// no operation is created for it.
-											if (kassaPayment.CurrentPaymentType == FactPaymentTypes.ParticalNotEnough 
-											|| kassaPayment.CurrentPaymentType == FactPaymentTypes.NoInGraph
-											|| kassaPayment.CurrentPaymentType == FactPaymentTypes.ParticalOverpayment)
+											if (kassaPayment.CurrentPaymentType == FactPaymentTypes.NotEnough 
+											|| kassaPayment.CurrentPaymentType == FactPaymentTypes.Error
+											|| kassaPayment.CurrentPaymentType == FactPaymentTypes.OverPayment)
 												throw new Exception("не удалось разнести сумму платежа в графике");
 
 											var protection = "";
@@ -1094,7 +1094,7 @@ namespace DRADELIN.Common
 											innerSumms.Add(
 												new InnerSumInfo()
 												{
-													SourceType = InnerSourceTypes.InnerSumm,
+													SourceType = InnerSourceTypes.ClientAccount,
 													FlowSum = (double) clientAccountSum
 												});
 
@@ -1253,7 +1253,7 @@ namespace DRADELIN.Common
 										var client = new ClientItemsFactory().GetById(contract.ClientId, t);
 										
 										var opFactory = new OperationItemsFactory();
-										var operation = opFactory.AddOperation(-1, "system", DateTime.Now, MoneyDirection.Exchange, null, OperationTypes.ChangeSummaryPaymentGraph, contract.FilialId,
+										var operation = opFactory.AddOperation(-1, "system", DateTime.Now, MoneyDirection.Internal, null, OperationTypes.ChangeContract, contract.FilialId,
 											contract.Filial.Title, contract.CompanyId, -1, contract.ID, contract.ID, contract.StringNumber, contract.FamilyCode, contract.ContractTypeName,
 											client, 0, "Изменение графика платежей " + contract.StringNumber, "автоматическое продление договора", 8, "", "", bigData.Id, false, null, false, "", t);
 										

@@ -26,7 +26,8 @@ namespace DRADELIN.Common.Helpers
             if (instance == null)
                 return "";
             // A missing date is printed as MinSystemDate rather than left empty.
-            return ((System.DateTime?)instance.Date ?? DateTime2.MinSystemDate).ToShortQutedRusString();
+            var date = (System.DateTime?)instance.Date ?? DateTime2.MinSystemDate;
+            return "«" + date.ToString("dd") + "» " + DateTime2.GetMonthTitle(date, true) + " " + date.Year + " г.";
         }
 
         public static string GetFullDogovorString1(this AttorneyLetter instance, 
@@ -43,7 +44,7 @@ namespace DRADELIN.Common.Helpers
             .Replace("%seriesPassport%", client.Passpost.Series)
             .Replace("%nameIssuedPassport%", client.Passpost.IssuedPlace)
             .Replace("%dayIssuedPassport%", client.Passpost.IssuedDate.ToString("dd"))
-            .Replace("%monthIssuedPassport%", client.Passpost.IssuedDate.GetMonthTitle(true))
+            .Replace("%monthIssuedPassport%", DateTime2.GetMonthTitle(client.Passpost.IssuedDate, true))
             .Replace("%yearIssuedPassport%", client.Passpost.IssuedDate.Year.ToString());
       }
 

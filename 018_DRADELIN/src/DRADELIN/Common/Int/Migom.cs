@@ -27,6 +27,8 @@ using DRADELIN.Base.Common.Core;
 using DRADELIN.Base.Services;
 using DRADELIN.Base.Classes;
 using System.Data.SqlClient;
+using Passport = DRADELIN.Validator.Passport;
+using Fio = DRADELIN.Base.Classes.Fio;
 
 namespace DRADELIN.Common.Int
 {
@@ -523,7 +525,7 @@ namespace DRADELIN.Common.Int
                     ResultAblative = migomClient.lastName + " " + migomClient.firstName + " " + migomClient.middleName,
                     Source = migomClient.lastName + " " + migomClient.firstName + " " + migomClient.middleName,
                     Gender = (migomClient.gender == 0) ? Gender.Male : Gender.Female,
-                    RecognitionResult = RecognitionResult.EtaloneRecognition
+                    RecognitionResult = RecognitionResult.Success
                 };
                 ClientInfo.SetFioToCoreItem(coreItem, fio);
                 // The result is non-null only after a successful save; when tran is null, the
@@ -829,11 +831,11 @@ namespace DRADELIN.Common.Int
                     // other operation type sends an empty orderType.
                     switch (operation.OperationType)
                     {
-                        case OperationTypes.Rko:
+                        case OperationTypes.OpenContract:
                             type = "rko";
                             break;
-                        case OperationTypes.Pko:
-                        case OperationTypes.DogovorPegas:
+                        case OperationTypes.Payment:
+                        case OperationTypes.CloseContract:
                             type = "pko";
                             break;
                     }
@@ -904,7 +906,7 @@ namespace DRADELIN.Common.Int
                     var document = new MigomDocument();
                     // Document type codes: 9 is a payout, 4 is a bill or penalty, 3 is interest,
                     // and 2 is principal. Pegas adds principal on top of the Pko lines.
-                    if (operation.OperationType == OperationTypes.Rko)
+                    if (operation.OperationType == OperationTypes.OpenContract)
                     {
                         orderParams.orderType = "rko";
 
@@ -914,7 +916,7 @@ namespace DRADELIN.Common.Int
                         document.description = calcRko.MoneyDescription;
                         orderParams.docs.Add(document);
                     }
-                    else if (operation.OperationType == OperationTypes.Pko)
+                    else if (operation.OperationType == OperationTypes.Payment)
                     {
                         orderParams.orderType = "pko";
 
@@ -935,7 +937,7 @@ namespace DRADELIN.Common.Int
 
 
                     }
-                    else if (operation.OperationType == OperationTypes.DogovorPegas)
+                    else if (operation.OperationType == OperationTypes.CloseContract)
                     {
                         orderParams.orderType = "pko";
 
@@ -988,17 +990,17 @@ namespace DRADELIN.Common.Int
                                 // arguments. Pegas fills two of them; arg3 is never set here.
                                 switch (operation.OperationType)
                                 {
-                                    case OperationTypes.Rko:
+                                    case OperationTypes.OpenContract:
                                         arg1.StringDocumentNumber = orders.result.DM_CassOrderNum;
                                         result = true;
 
                                         break;
-                                    case OperationTypes.Pko:
+                                    case OperationTypes.Payment:
                                         arg1.StringDocumentNumber = orders.result.DM_CassOrderNumPP;
                                         result = true;
 
                                         break;
-                                    case OperationTypes.DogovorPegas:
+                                    case OperationTypes.CloseContract:
                                         arg1.StringDocumentNumber = orders.result.DM_CassOrderNumPP;
                                         arg2.StringDocumentNumber = orders.result.DM_CassOrderNumPO;
 

@@ -12,7 +12,7 @@ namespace DRADELIN.Common.Operations
 			// every other operation type returns null.
 			switch (operation.OperationType)
 			{
-				case OperationTypes.KILocalLatePayment:
+				case OperationTypes.LatePayment:
 					result = LatePaymentInfo.RestoreFromJson(operation.AdditionalInfo);
 					break;
 			}

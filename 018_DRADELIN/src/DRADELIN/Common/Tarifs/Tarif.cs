@@ -483,17 +483,17 @@ namespace DRADELIN.Common.Tarifs
         {
             get
             {
-                PayPeriodType periodType = PayPeriodType.Day_1;
+                PayPeriodType periodType = PayPeriodType.Day;
 
                 // A schedule always makes the period type Manipulate. Otherwise it is always
                 // Day_1.
                 if (_paymentGraph != null)
                 {
-                    periodType = PayPeriodType.Manipulate;
+                    periodType = PayPeriodType.Interval;
                 }
                 else
                 {
-                    periodType = PayPeriodType.Day_1;
+                    periodType = PayPeriodType.Day;
                 }
                 return periodType;
             }
@@ -579,7 +579,7 @@ namespace DRADELIN.Common.Tarifs
                             }
                             else
                             {
-                                if (this.PeriodType == PayPeriodType.Day_1 && this.CountPeriods > 0)
+                                if (this.PeriodType == PayPeriodType.Day && this.CountPeriods > 0)
                                 {
                                     minSum = Math.Round(this.PeriodPercent / this.CountPeriods, 2) * minSum;
                                 }
@@ -613,7 +613,7 @@ namespace DRADELIN.Common.Tarifs
                             }
                             else
                             {
-                                if (this.PeriodType == PayPeriodType.Day_1 && this.CountPeriods > 0)
+                                if (this.PeriodType == PayPeriodType.Day && this.CountPeriods > 0)
                                 {
                                     minSum = Math.Round(this.PeriodPercent / this.CountPeriods, 2) * minSum;
                                 }
