@@ -71,18 +71,18 @@ namespace DRADELIN.Common.LK
 
                 // The payment list is calculated as of the time the processor was created; later
                 // properties reuse that snapshot.
-                var payments = _contract.GetPaymentsForGraph(_contract.CurrentPaymentGraph, _calculationDate, false);
+                var payments = _contract.GetPaymentsForGraph(_contract.CurrentPaymentGraph, _calculationDate, false, null);
 
                 switch (_paymentType)
                 {
                     // Type 1 prefers the standard (overdue) payment; when there is none it falls
                     // back to the bank payment and switches the type to 2 to match.
                     case 1:
-                        _payment = payments.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.Standart);
+                        _payment = payments.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.ByGraph);
 
                         if (_payment == null)
                         {
-                            _payment = payments.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.BankPayment);
+                            _payment = payments.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.PartPay);
 
                             if (_payment != null)
                             {
@@ -94,11 +94,11 @@ namespace DRADELIN.Common.LK
                     // Type 2 prefers the bank payment and falls back to the standard one without
                     // changing the type.
                     case 2:
-                        _payment = payments.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.BankPayment);
+                        _payment = payments.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.PartPay);
 
                         if (_payment == null)
                         {
-                            _payment = payments.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.Standart);
+                            _payment = payments.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.ByGraph);
                         }
 
                         break;

@@ -24,7 +24,7 @@ namespace DRADELIN.Common.LK
             {
                 if (_lkFieldsConfigGroup == null)
                 {
-                    _lkFieldsConfigGroup = new Query(ConfigSettings.DefaultLanguage, 17)
+                    _lkFieldsConfigGroup = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17)
                         .Condition(DbItemField.Alias, GroupAlias)
                         .QueryGroup();
                 }

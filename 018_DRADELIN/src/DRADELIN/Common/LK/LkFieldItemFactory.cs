@@ -37,7 +37,7 @@ namespace DRADELIN.Common.LK
                     // Results are ordered by the Order field, so the list comes back in display
                     // order rather than by ID.
                     var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, CatalogId)
-                        .OrderBy((DbItemField)(int)LkFieldsFields.Order);
+                        .OrderBy(DbItemField.SortIndex);
                     query.Transaction = t;
                     // If the group has no items the result is an empty list, never null.
                     result = query.QueryItems(LkConfig.LkFieldsConfigGroup.ID).Values
@@ -66,7 +66,7 @@ namespace DRADELIN.Common.LK
                     query.Transaction = t;
                     // Matches on the core ItemID column; when nothing matches, null is returned
                     // instead of an exception.
-                    var item = query.Condition((DbItemField)(int) AQ_CoreItemsFields.ItemID, SearchSign.Equal, id)
+                    var item = query.Condition(DbItemField.ID, SearchSign.Equal, id)
                         .QueryItem(LkConfig.LkFieldsConfigGroup.ID);
                     if (item != null)
                     {

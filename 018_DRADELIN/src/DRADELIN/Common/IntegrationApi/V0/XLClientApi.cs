@@ -30,7 +30,7 @@ namespace DRADELIN.Common.IntegrationApi.V0
         {
             var outputDto = new GetClientContractsOutputDto();
 
-            var domClient = parameters.GetDomClient();
+            var domClient = global::DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0.Helpers.GetDomClient(parameters);
 
             // "-4" and descending sort are passed to the strategy unchanged; a null result gives
             // an empty sequence instead of null.
@@ -44,7 +44,7 @@ namespace DRADELIN.Common.IntegrationApi.V0
         public BaseObjectResponse CreateCurrentCalculationsByGraph(SimpleObjectInputDto parameters)
         {
 
-            var client = parameters.GetDomClient();
+            var client = global::DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0.Helpers.GetDomClient(parameters);
 
             if (client == null)
             {
@@ -78,7 +78,7 @@ namespace DRADELIN.Common.IntegrationApi.V0
                     throw new Exception("Авторизованный пользователь не является клиентом по договору");
                 }
 
-                var paymentInfo = contract.GetPaymentsForGraph(contract.CurrentPaymentGraph).FirstOrDefault(x => x.PaymentType == paymentType);
+                var paymentInfo = contract.GetPaymentsForGraph(contract.CurrentPaymentGraph, null, false, t).FirstOrDefault(x => x.PaymentType == paymentType);
 
 
                 var paymentMessage =

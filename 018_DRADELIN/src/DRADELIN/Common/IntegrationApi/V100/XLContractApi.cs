@@ -21,6 +21,7 @@ using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params;
 using DRADELIN.Common.Contracts.Processor;
 using DRADELIN.Finmonitoring;
 using DRADELIN.Validator.Validation;
+using Config = DRADELIN.Base.Config;
 
 namespace DRADELIN.Common.IntegrationApi.V100
 {
@@ -96,7 +97,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                                                  null,
                                                  "", ((DataElement)parameters.CurrentUser).ID, parameters.CurrentUser.FIO,
                                                  "дата: " + contract.CreationDate.ToString(Config.DefaultDateFormat) + Environment.NewLine +
-                                                 "клиент: " + contract.ClientFIO + Environment.NewLine
+                                                 "клиент: " + contract.ClientFIO + Environment.NewLine, "", ""
                                                 );
 
             if (global::DRADELIN.Base.Security.Config.OptimizeListQuery == "1")
@@ -147,7 +148,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                                                  null, "",
                                                  ((DataElement)parameters.CurrentUser).ID, parameters.CurrentUser.FIO,
                                                  "дата: " + contract.CreationDate.ToString(Config.DefaultDateFormat) + Environment.NewLine +
-                                                 "клиент: " + contract.ClientFIO + Environment.NewLine
+                                                 "клиент: " + contract.ClientFIO + Environment.NewLine, "", ""
                                                 );
 
             if (global::DRADELIN.Base.Security.Config.OptimizeListQuery == "1")

@@ -86,13 +86,13 @@ namespace DRADELIN.Common.Metrics.Contracts
             // MinSystemDate means "not set", so a bound is only applied when a date was actually
             // supplied.
             if ((commonFilterData != null) && (commonFilterData.GetOrDefault(ContractOpenedDateBeginMnemonic) != null))
-                dateBegin = GetDate(commonFilterData != null ? commonFilterData.GetOrDefault(ContractOpenedDateBeginMnemonic) : null);
+                dateBegin = DRADELIN.Base.Utils.CommonTools.GetDate(commonFilterData != null ? commonFilterData.GetOrDefault(ContractOpenedDateBeginMnemonic) : null);
             DateTime dateEnd = DateTime2.MinSystemDate;
             if ((commonFilterData != null) && (commonFilterData.GetOrDefault(ContractOpenedDateEndMnemonic) != null))
-                dateEnd = GetDate(commonFilterData != null ? commonFilterData.GetOrDefault(ContractOpenedDateEndMnemonic) : null);
+                dateEnd = DRADELIN.Base.Utils.CommonTools.GetDate(commonFilterData != null ? commonFilterData.GetOrDefault(ContractOpenedDateEndMnemonic) : null);
 
             // пишем запрос
-            var query = new Query(ConfigSettings.DefaultLanguage, 16);
+            var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 16);
 
             // только рабочие договора
             query.And(new Query().Or()
@@ -104,13 +104,13 @@ namespace DRADELIN.Common.Metrics.Contracts
             if (dateBegin > DateTime2.MinSystemDate || dateEnd > DateTime2.MinSystemDate)
             {
                 // Each bound is added on its own, so a range may be open at either end.
-                var conditionDates = new Query(ConfigSettings.DefaultLanguage, 16);
+                var conditionDates = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 16);
                 if (dateBegin > DateTime2.MinSystemDate)
-                    conditionDates.Condition(DbItemField.Date, SearchSign.MoreOrEqual, dateBegin.Date);
+                    conditionDates.Condition(DbItemField.CreationDate, SearchSign.GreaterOrEqual, dateBegin.Date);
                 // The end date is inclusive: for an end of 10.03 the condition is Date < 11.03
                 // 00:00, which keeps contracts opened at any time on 10.03.
                 if(dateEnd > DateTime2.MinSystemDate)
-                    conditionDates.Condition(DbItemField.Date, SearchSign.Less, dateEnd.Date.AddDays(1));
+                    conditionDates.Condition(DbItemField.CreationDate, SearchSign.Lower, dateEnd.Date.AddDays(1));
                 query.And(conditionDates);
             }
 
@@ -119,21 +119,21 @@ namespace DRADELIN.Common.Metrics.Contracts
             {
                 // A negative DaysToPaymentSt marks an overdue contract, so overdue days are stored
                 // as the negated value.
-                query.Condition("DaysToPaymentSt", SearchSign.Less, 0);
+                query.Condition("DaysToPaymentSt", SearchSign.Lower, 0);
 
                 // минимальное кол-во дней просрочки
                 long daysMin = overdueBalanceDaysFrom.HasValue ? overdueBalanceDaysFrom.Value : 0;
                 // A zero or negative minimum adds nothing beyond the overdue check; for a minimum
                 // of 5 the condition is DaysToPaymentSt <= -5.
                 if(daysMin > 0)
-                    query.Condition("DaysToPaymentSt", SearchSign.LessOrEqual, -1 * daysMin);
+                    query.Condition("DaysToPaymentSt", SearchSign.LowerOrEqual, -1 * daysMin);
 
                 // максимальное кол-во дней просрочки
                 daysMin = overdueBalanceDaysTo.HasValue ? overdueBalanceDaysTo.Value : 0;
                 // The same variable is reused for the maximum; for a maximum of 30 the condition
                 // is DaysToPaymentSt >= -30, so min 5 and max 30 keep values from -30 to -5.
                 if(daysMin > 0)
-                    query.Condition("DaysToPaymentSt", SearchSign.MoreOrEqual, -1 * daysMin);
+                    query.Condition("DaysToPaymentSt", SearchSign.GreaterOrEqual, -1 * daysMin);
             }
             
             // An empty list is passed when no restriction applies; users at administrator level or

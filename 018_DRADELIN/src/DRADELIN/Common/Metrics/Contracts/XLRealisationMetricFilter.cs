@@ -5,6 +5,7 @@ using static RennoLio.Dogovor;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Utils;
+using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Documents;
 using static DRADELIN.Base.Filials.Config;
@@ -57,7 +58,7 @@ namespace DRADELIN.Common.Metrics.Contracts
 
             // Companies are passed as null here, so no company restriction is requested, unlike
             // the sold contracts filter.
-            query = query.AddConditionsToQuery(CommonPermitionLevels.Full, filialIds, null, flags: flags, excludedFlags: excludedFlags, clientLegalStatuses: clientLegalStatuses, clientLoyalityLevels: clientLoyalityLevels);
+            query = AddConditionsToQuery(query, CommonPermitionLevels.Full, filialIds, null, "", "", null, -1, clientLoyalityLevels, clientLegalStatuses, flags, excludedFlags);
 
             return query;
         }

@@ -7,6 +7,7 @@ using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.Core;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Utils;
+using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Documents;
 using DRADELIN.Base.Dogovors;
@@ -101,12 +102,12 @@ namespace DRADELIN.Common.Metrics.Contracts
         /// </summary>
         public override Dictionary<string, string> MapMetricFilterToModuleFilter => new Dictionary<string, string>
         {
-            {nameof(XLSoldContractsMetricFilter.ClientLegalStatuses), "ddlClientLegalType"},
-            {nameof(XLSoldContractsMetricFilter.ClientLoyalityLevels), "ddlClientLoyaltyStatus"},
+            {XLSoldContractsMetricFilter.ClientLegalStatusesMnemonic, "ddlClientLegalType"},
+            {XLSoldContractsMetricFilter.ClientLoyalityLevelsMnemonic, "ddlClientLoyaltyStatus"},
 
-            {nameof(XLSoldContractsMetricFilter.Flags), "ddlFlags"},
-            {nameof(XLSoldContractsMetricFilter.ExcludedFlags), "ctrlExcludingFlags"},
-            {nameof(XLSoldContractsMetricFilter.ViewOnlyUserFilials), ""},
+            {XLSoldContractsMetricFilter.FlagsMnemonic, "ddlFlags"},
+            {XLSoldContractsMetricFilter.ExcludedFlagsMnemonic, "ctrlExcludingFlags"},
+            {XLSoldContractsMetricFilter.ViewOnlyUserFilialsMnemonic, ""},
         };
 
         #region Константы для идентификации колонок
@@ -259,7 +260,7 @@ namespace DRADELIN.Common.Metrics.Contracts
 
             // Unlike the realisation filter, this passes the user's company ids, so results are
             // limited to companies available to the user.
-            query = query.AddConditionsToQuery(CommonPermitionLevels.Full, filialIds, companyIds, flags: flags, excludedFlags: excludedFlags, clientLegalStatuses: clientLegalStatuses, clientLoyalityLevels: clientLoyalityLevels);
+            query = AddConditionsToQuery(query, CommonPermitionLevels.Full, filialIds, companyIds, "", "", null, -1, clientLoyalityLevels, clientLegalStatuses, flags, excludedFlags);
 
             return query;
         }

@@ -81,7 +81,7 @@ namespace DRADELIN.Common.IntegrationApi.V0.Dto.Helpers
 			// Payments are computed as of today's local date, so the result for the same contract
 			// changes from day to day.
 			var currentPayments = instance.CurrentPaymentGraph != null
-				? instance.GetPaymentsForGraph(instance.CurrentPaymentGraph, DateTime.Now.Date)
+				? instance.GetPaymentsForGraph(instance.CurrentPaymentGraph, DateTime.Now.Date, false, null)
 				: null;
 
 			if (currentPayments != null)

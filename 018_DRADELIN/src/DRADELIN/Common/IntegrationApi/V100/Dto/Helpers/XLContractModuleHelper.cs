@@ -7,6 +7,7 @@ using DRADELIN.Base.AddServices;
 using DRADELIN.Base.Clients;
 using DRADELIN.Base.FinTech.PaymentGraph;
 using DRADELIN.Base.Utils;
+using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Common.Contracts;
 using DRADELIN.Base.Contracts;
 using DRADELIN.Base.Dogovors;
@@ -90,7 +91,7 @@ namespace DRADELIN.Common.IntegrationApi.V100.Dto.Helpers
             DebitPenySumSt = instance.DebitPenySumSt,
             DebitPercentSumSt = instance.DebitPercentSumSt,
             DebitTotalSumSt = instance.DebitTotalSumSt * -1,
-            DogovorActions = instance.DogovorActions.Select(a => new ActionInfo(a)),
+            DogovorActions = instance.DogovorActions.Select(a => new DRADELIN.Base.ActionInfo(a)),
             SaleIncomeSt = instance.SaleIncomeSt,
             SaleProfitSt = instance.SaleProfitSt,
             AutoExpensesSt = instance.AutoExpensesSt,
