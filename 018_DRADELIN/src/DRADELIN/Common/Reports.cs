@@ -602,7 +602,7 @@ namespace DRADELIN.Common
                 dt1 = DateTime.Now;
                 Dictionary<long, Tortalor.Aquilon2.Core.Item> _allDogs = new Dictionary<long, Tortalor.Aquilon2.Core.Item>();
 
-                foreach (var baseDogovor in new DRADELIN.Base.Dogovors.ContractItemsFactory().GetByIds(ids.Values.ToList()))
+                foreach (var baseDogovor in new DRADELIN.Base.Dogovors.ContractItemsFactory().GetByIds(ids.Values.ToList(), null))
                 {
                     _allDogs.Add(baseDogovor.ID, baseDogovor.DBItem);
                 }
@@ -1279,7 +1279,7 @@ namespace DRADELIN.Common
 
                 DRADELIN.Base.Payments.PaymentItemsFactory paymentFactory = new DRADELIN.Base.Payments.PaymentItemsFactory();
 
-                var expenseFilter = paymentFactory.GetPaysFilter(DRADELIN.Base.Money.MoneyDirection.Undefined, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, default(DRADELIN.Base.Common.BaseObjects.BaseObjectTypes), -1, null, null, null, FilialId <= 0 ? null : new List<long>() { FilialId }, null, "", null, null, null, -1, -1, null, null, null, new List<DRADELIN.Base.Money.ProfitTypes?>() { DRADELIN.Base.Money.ProfitTypes.Expense }, null, -1, "");
+                var expenseFilter = paymentFactory.GetPaysFilter(DRADELIN.Base.Money.MoneyDirection.Undefined, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, default(DRADELIN.Base.Common.BaseObjects.BaseObjectTypes), -1, null, null, FilialId <= 0 ? null : new List<long>() { FilialId }, null, null, null, "", null, -1, -1, null, null, null, new List<DRADELIN.Base.Money.ProfitTypes?>() { DRADELIN.Base.Money.ProfitTypes.Expense }, null, -1, "");
                 List<DRADELIN.Base.Payments.PayTask> paysExp = paymentFactory.GetByFilter(expenseFilter).ToList();
 
                 if (DRADELIN.Base.Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
@@ -1317,7 +1317,7 @@ namespace DRADELIN.Common
 
                 #region Получим все приходные операции
 
-                var profitFilter = paymentFactory.GetPaysFilter(DRADELIN.Base.Money.MoneyDirection.Undefined, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, default(DRADELIN.Base.Common.BaseObjects.BaseObjectTypes), -1, null, null, null, FilialId <= 0 ? null : new List<long>() { FilialId }, null, "", null, null, null, -1, -1, null, null, null, new List<DRADELIN.Base.Money.ProfitTypes?>() { DRADELIN.Base.Money.ProfitTypes.Profit }, null, -1, "");
+                var profitFilter = paymentFactory.GetPaysFilter(DRADELIN.Base.Money.MoneyDirection.Undefined, BeginDate, EndDate, OBBELOR.Libs.Services.Tasks.TaskStates.Enable, null, default(DRADELIN.Base.Common.BaseObjects.BaseObjectTypes), -1, null, null, FilialId <= 0 ? null : new List<long>() { FilialId }, null, null, null, "", null, -1, -1, null, null, null, new List<DRADELIN.Base.Money.ProfitTypes?>() { DRADELIN.Base.Money.ProfitTypes.Profit }, null, -1, "");
                 List<DRADELIN.Base.Payments.PayTask> paysIn = paymentFactory.GetByFilter(profitFilter).ToList();
                 // Sale income is removed here because RealizationProfit is added separately in
                 // TotalProfit; keeping it would count it twice.

@@ -24,6 +24,7 @@ namespace DRADELIN.Common
     using DRADELIN.Base.UserLogs;
     using DRADELIN.Base.Utils;
     using DRADELIN.Common.Contracts;
+    using DRADELIN.Common.Contracts.ContractsHistory;
     using DRADELIN.Common.IntegrationApi.V100.Dto;
     using DRADELIN.Common.IntegrationApi.V100.Dto.Helpers;
 
@@ -127,7 +128,7 @@ namespace DRADELIN.Common
             q.OrderBy(DbItemField.CreationDate, SortModes.ASC);
 
             var contractsFactory = new ContractItemsFactory();
-            var contracts = contractsFactory.GetByFilter(q).Cast<DogovorInfo>().ToList();
+            var contracts = contractsFactory.GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 
             HistoryItemsFactory hisoryFactory = new HistoryItemsFactory();
             foreach (var contract in contracts)
