@@ -52,22 +52,22 @@ namespace DRADELIN.Common.Modules
                         // The "<" test depends on the numeric order of DogovorState, so every
                         // state declared before Signing is archived. Reordering or inserting enum
                         // members moves contracts between modules.
-                        if (doc.State < DogovorState.Signing)
+                        if (doc.State < DogovorState.Opened)
                             moduleId = "ArchiveContractsModule";
                         else
-                        if (doc.State == DogovorState.Signing ||
-                                 doc.State == DogovorState.ExecutionWaiting ||
-                                 doc.State == DogovorState.WaitForPDPayment
+                        if (doc.State == DogovorState.Opened ||
+                                 doc.State == DogovorState.Extended ||
+                                 doc.State == DogovorState.ExtendedOpened
                                  )
                             moduleId = "CurrentContractsModule";
                         else
                             if (doc.State == DogovorState.Closed)
                                 moduleId = "ClosedContractsModule";
                         else
-                                if (doc.State == DogovorState.ReadyToSale)
+                                if (doc.State == DogovorState.Realisation)
                                 moduleId = "SalonContractsModule";
                         else
-                            if (doc.State == DogovorState.Realized)
+                            if (doc.State == DogovorState.Sold)
                                 moduleId = "SaledContractsModule";
                         else
                                 moduleId = "AllContractsModule";
@@ -146,7 +146,7 @@ namespace DRADELIN.Common.Modules
             // to them by the key "OksmList".
             ModulesConfiguration.VirtualDictionaries = new Dictionary<string, List<VirtualDictItem>>()
             {
-                {"OksmList", VirtualDictItemListFactory.GetListByType(VirtualDictItemListFactory.AvailableLists.Oksm)}
+                {"OksmList", VirtualDictItemListFactory.GetListByType(VirtualDictItemListFactory.AvailableLists.OksmList)}
             };
             // Maps the numeric value of each CardType to its enum name so the client can show card
             // types without a stored dictionary.
@@ -239,7 +239,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Все задачи";
             module.Id = "BusinessTasksModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.Tasks;
+            module.BaseObjectType = BaseObjectTypes.BusinessTask;
             // Table modules take their sort column, direction and columns from metadata stored
             // under the same id as module.Id. The two strings must match.
             moduleMetaData = GetModuleMetaData("BusinessTasksModule");
@@ -421,7 +421,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Журнал Событий";
             module.Id = "UserLogModuleId";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.LogRecord;
+            module.BaseObjectType = BaseObjectTypes.UserLog;
             moduleMetaData = GetModuleMetaData("UserLogModuleId");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;
@@ -477,7 +477,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Телефония";
             module.Id = "TelephonyModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.TelephonyLog;
+            module.BaseObjectType = BaseObjectTypes.Call;
             moduleMetaData = GetModuleMetaData("TelephonyModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;
@@ -516,7 +516,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Диалоги";
             module.Id = "ChatDialogsModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.WhatsappDialog;
+            module.BaseObjectType = BaseObjectTypes.ChatDialog;
             moduleMetaData = GetModuleMetaData("ChatDialogsModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;
@@ -556,7 +556,7 @@ namespace DRADELIN.Common.Modules
             module.Id = "AccountsOperationsControlModule";
             // The cash desk is not a table module, so it has no metadata lookup and no columns.
             module.IsTableModule = false;
-            module.BaseObjectType = BaseObjectTypes.Accounting;
+            module.BaseObjectType = BaseObjectTypes.Operation;
             // When the cash point is disabled, the cash desk is hidden from the menu but kept in
             // AllModules, the same as the optional CRM modules.
             if (!DRADELIN.Base.Money.Config.DisableCashPoint)
@@ -594,7 +594,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Кассовая книга";
             module.Id = "MoneyMoveModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.MoneyMove;
+            module.BaseObjectType = BaseObjectTypes.Payment;
             moduleMetaData = GetModuleMetaData("MoneyMoveModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;
@@ -605,7 +605,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Начисления";
             module.Id = "AccruedPaysModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.Debt;
+            module.BaseObjectType = BaseObjectTypes.Calculation;
             moduleMetaData = GetModuleMetaData("AccruedPaysModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;
@@ -627,7 +627,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Смены";
             module.Id = "OperationsExchangesModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.Exchange;
+            module.BaseObjectType = BaseObjectTypes.OperationsExchange;
             moduleMetaData = GetModuleMetaData("OperationsExchangesModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;
@@ -648,7 +648,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Остатки";
             module.Id = "WarehouseBalanceModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.BalanceRecord;
+            module.BaseObjectType = BaseObjectTypes.WarehouseBalance;
             moduleMetaData = GetModuleMetaData("WarehouseBalanceModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;
@@ -682,7 +682,7 @@ namespace DRADELIN.Common.Modules
             module.Title = "Делопроизводства";
             module.Id = "AccountsReceivableModule";
             module.IsTableModule = true;
-            module.BaseObjectType = BaseObjectTypes.Document;
+            module.BaseObjectType = BaseObjectTypes.AccountsReceivable;
             moduleMetaData = GetModuleMetaData("AccountsReceivableModule");
             module.DefaultSortColumn = moduleMetaData.DefaultSortedColumn;
             module.DefaultSortDirection = moduleMetaData.DefaultSortedDirection;

@@ -356,7 +356,7 @@ namespace DRADELIN.Common.Modules.ContractHistory
             cell.ColumnId = "28af8098-24c0-43e2-8a35-3bf33266a7e8";
             cell.CellType = TableCellTypes.Text;
             // Graph type titles can be overridden through the custom names from configuration.
-            cell.Value = cc.PaymentGraphType.GetPaymentGraphTypeTitleByType(RennoLio.Config.PaymentGraph.CustomNames);
+            cell.Value = DRADELIN.Base.FinTech.PaymentGraph.Utils.GetPaymentGraphTypeTitleByType(cc.PaymentGraphType, RennoLio.Config.PaymentGraph.CustomNames);
             row.Cells.Add(cell);
             //-----
             cell = new TableCellDto();

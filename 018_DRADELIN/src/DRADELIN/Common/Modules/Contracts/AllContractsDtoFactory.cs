@@ -346,7 +346,7 @@ namespace DRADELIN.Common.Modules.Contracts
             cell.CellType = TableCellTypes.Text;
             // The graph type title is resolved against PaymentGraph.CustomNames, so configured
             // custom names take precedence in the displayed text.
-            cell.Value = Utils.GetPaymentGraphTypeTitleByType(contractDto.PaymentGraphType, PaymentGraph.CustomNames);
+            cell.Value = DRADELIN.Base.FinTech.PaymentGraph.Utils.GetPaymentGraphTypeTitleByType(contractDto.PaymentGraphType, PaymentGraph.CustomNames);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
@@ -700,9 +700,9 @@ namespace DRADELIN.Common.Modules.Contracts
             cell = new TableCellDto();
             cell.ColumnId = "04c7a1b8-038e-4326-87eb-9ef82749a5bf";
             cell.CellType = TableCellTypes.Text;
-            // Sale profit is shown only for contracts in DogovorState.Sealed. Every other state
+            // Sale profit is shown only for contracts in DogovorState.Sold. Every other state
             // shows a formatted zero, regardless of what SaleProfitSt holds.
-            cell.Value = CommonTools.FormatSumm(contractDto.State == DogovorState.Sealed
+            cell.Value = CommonTools.FormatSumm(contractDto.State == DogovorState.Sold
                                                     ? contractDto.SaleProfitSt
                                                     : 0);
             result.Cells.Add(cell);
@@ -713,7 +713,7 @@ namespace DRADELIN.Common.Modules.Contracts
             // The total profit under "Продан.Прибыль.Д" follows the same rule: the real value only
             // when Sealed, zero otherwise. The earlier "Прибыль" cell shows TotalProfitSt for
             // every state.
-            cell.Value = CommonTools.FormatSumm(contractDto.State == DogovorState.Sealed
+            cell.Value = CommonTools.FormatSumm(contractDto.State == DogovorState.Sold
                                                             ? contractDto.TotalProfitSt
                                                             : 0);
             result.Cells.Add(cell);

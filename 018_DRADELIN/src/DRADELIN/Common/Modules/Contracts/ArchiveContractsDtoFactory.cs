@@ -194,7 +194,7 @@ namespace DRADELIN.Common.Modules.Contracts
             currentCellViewDto.CellType = TableCellTypes.Text;
             // The tariff is shown only for contracts of the Car family; every other family gets
             // "---" whatever TarifTitleSt holds.
-            currentCellViewDto.Value = contractDto.Family == DogovorFamily.Car ? contractDto.TarifTitleSt : "---";
+            currentCellViewDto.Value = contractDto.Family == DogovorFamily.Loan ? contractDto.TarifTitleSt : "---";
             result.Cells.Add(currentCellViewDto);
 
             //Клиент

@@ -223,7 +223,7 @@ namespace DRADELIN.Common.Modules.Contracts
             info.ColumnId = "0ED714DD-0AF9-4980-A263-566EDDD0CA20";
             info.CellType = TableCellTypes.Text;
             // The tariff has meaning only for the Credit family; every other family shows "---".
-            info.Value = objToRender.Family == DogovorFamily.Credit ? objToRender.TarifTitleSt : "---";
+            info.Value = objToRender.Family == DogovorFamily.Loan ? objToRender.TarifTitleSt : "---";
             retVal.Cells.Add(info);
             
             info = new TableCellDto();

@@ -1085,7 +1085,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 ColumnId = DogovorIndividualSettingsKeys.FlagsContract,
                 CellType = TableCellTypes.Text,
-                Value = RenderFlags(currentUser, FlagUtilTypes.RequestsModule, contractModule.Flags, out userFlags),
+                Value = RenderFlags(currentUser, "RequestsModule", contractModule.Flags, out userFlags),
             };
             tableRow.Cells.Add(tableCell);
 
@@ -1134,7 +1134,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientINN,
                 CellType = TableCellTypes.Text,
-                Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
+                Value = RenderPersonalData(personalDataAccessLevel, PersonalDataOpenLevel,
                     contractModule.ClientDto?.Inn ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
 
@@ -1143,7 +1143,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientDocument,
                 CellType = TableCellTypes.Passport,
-                Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
+                Value = RenderPersonalData(personalDataAccessLevel, PersonalDataOpenLevel,
                     contractModule.ClientDto?.SeriesNumberPassport ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
             tableRow.Cells.Add(tableCell);
@@ -1152,7 +1152,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientPassport,
                 CellType = TableCellTypes.Text,
-                Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
+                Value = RenderPersonalData(personalDataAccessLevel, PersonalDataOpenLevel,
                     contractModule.ClientDto?.PassportMainData ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
 
@@ -1162,7 +1162,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientPasportRegAddress,
                 CellType = TableCellTypes.Text,
-                Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
+                Value = RenderPersonalData(personalDataAccessLevel, PersonalDataOpenLevel,
                     contractModule.ClientDto?.RegistrationAddress ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
 
@@ -1172,7 +1172,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientRegisterCity,
                 CellType = TableCellTypes.Text,
-                Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
+                Value = RenderPersonalData(personalDataAccessLevel, PersonalDataOpenLevel,
                     contractModule.ClientDto?.RegistrationCity ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
 
@@ -1182,7 +1182,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientPasportLeavingAddress,
                 CellType = TableCellTypes.Text,
-                Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
+                Value = RenderPersonalData(personalDataAccessLevel, PersonalDataOpenLevel,
                     contractModule.ClientDto?.LeavingAddress ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
 
@@ -1192,7 +1192,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientLeavingCity,
                 CellType = TableCellTypes.Text,
-                Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
+                Value = RenderPersonalData(personalDataAccessLevel, PersonalDataOpenLevel,
                     contractModule.ClientDto?.LeavingCity ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
 
@@ -1202,7 +1202,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 ColumnId = DogovorIndividualSettingsKeys.ClientBirthdayPlace,
                 CellType = TableCellTypes.Text,
-                Value = RenderPersonalData(personalDataAccessLevel, CommonPermitionLevels.RequestsModuleClientData,
+                Value = RenderPersonalData(personalDataAccessLevel, PersonalDataOpenLevel,
                 contractModule.ClientDto?.BirthdayPlace ?? PersonalDataUtils.NoReadAccessNotificationsHtml)
             };
 
@@ -1317,23 +1317,23 @@ namespace DRADELIN.Common.Modules.Contracts
             // listed gets an empty label on the Disabled colour.
             switch (contractModule.OutOfUsingTerritory)
             {
-                case ObserverLocationUsingTerritory.InUsingTerritory:
+                case ObserverLocationUsingTerritory.Inside:
                     tableCell.Value = "В зоне";
                     tableCell.BackColor = AlterColors.Success.ConvertColorToHex();
                     break;
-                case ObserverLocationUsingTerritory.WasInUsingTerritory:
+                case ObserverLocationUsingTerritory.LastTimeInside:
                     tableCell.Value = "Был в зоне";
                     tableCell.BackColor = AlterColors.CurrentItem.ConvertColorToHex();
                     break;
-                case ObserverLocationUsingTerritory.OutOfUsingTeritory:
+                case ObserverLocationUsingTerritory.Outside:
                     tableCell.Value = "За зоной";
                     tableCell.BackColor = AlterColors.Danger.ConvertColorToHex();
                     break;
-                case ObserverLocationUsingTerritory.WasOutOfUsingTeritory:
+                case ObserverLocationUsingTerritory.LastTimeOutside:
                     tableCell.Value = "Был за зоной";
                     tableCell.BackColor = AlterColors.Warning.ConvertColorToHex();
                     break;
-                case ObserverLocationUsingTerritory.Undefined:
+                case ObserverLocationUsingTerritory.Inappropriate:
                     tableCell.Value = "Неизвестно";
                     tableCell.BackColor = AlterColors.Normal.ConvertColorToHex();
                     break;
@@ -1489,8 +1489,8 @@ namespace DRADELIN.Common.Modules.Contracts
             // representation. The order of the entries is the order shown to the user.
             field.Values.Add(new FilterFieldValueDto
             {
-                Value = ((int)DogovorFamily.AutoLombard).ToString(),
-                Title = ((DogovorFamily)DogovorFamily.AutoLombard).ToBaseViewRepresentation()
+                Value = ((int)DogovorFamily.Loan).ToString(),
+                Title = ((DogovorFamily)DogovorFamily.Loan).ToBaseViewRepresentation()
             });
             field.Values.Add(new FilterFieldValueDto
             {
@@ -1504,8 +1504,8 @@ namespace DRADELIN.Common.Modules.Contracts
             });
             field.Values.Add(new FilterFieldValueDto
             {
-                Value = ((int)DogovorFamily.KpWithIndecs).ToString(),
-                Title = ((DogovorFamily)DogovorFamily.KpWithIndecs).ToBaseViewRepresentation()
+                Value = ((int)DogovorFamily.Purchase).ToString(),
+                Title = ((DogovorFamily)DogovorFamily.Purchase).ToBaseViewRepresentation()
             });
             field.Values.Add(new FilterFieldValueDto
             {
@@ -1514,8 +1514,8 @@ namespace DRADELIN.Common.Modules.Contracts
             });            
             field.Values.Add(new FilterFieldValueDto
             {
-                Value = ((int)DogovorFamily.BezZalogArenda).ToString(),
-                Title = ((DogovorFamily)DogovorFamily.BezZalogArenda).ToBaseViewRepresentation()
+                Value = ((int)DogovorFamily.Lease).ToString(),
+                Title = ((DogovorFamily)DogovorFamily.Lease).ToBaseViewRepresentation()
             });
             // The default "-1" selects the "Неважно" entry added first.
             field.DefaultValue = "-1";

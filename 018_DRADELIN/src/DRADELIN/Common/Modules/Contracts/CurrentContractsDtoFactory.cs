@@ -182,8 +182,8 @@ namespace DRADELIN.Common.Modules.Contracts
                     new FilterFieldValueDto(){ Value = ((long) ObserverLocationUsingTerritory.MultySigmaAlert).ToString(), Title = ObserverLocationUsingTerritory.MultySigmaAlert.ToBaseViewRepresentation() },
                     new FilterFieldValueDto(){ Value = ((long) ObserverLocationUsingTerritory.SigmaAlert).ToString(), Title = ObserverLocationUsingTerritory.SigmaAlert.ToBaseViewRepresentation() },
                     new FilterFieldValueDto(){ Value = ((long) ObserverLocationUsingTerritory.MultyOutsideUsingTerritory).ToString(), Title = ObserverLocationUsingTerritory.MultyOutsideUsingTerritory.ToBaseViewRepresentation() },
-                    new FilterFieldValueDto(){ Value = ((long) ObserverLocationUsingTerritory.OutsideUsingTerritory).ToString(), Title = ObserverLocationUsingTerritory.OutsideUsingTerritory.ToBaseViewRepresentation() },
-                    new FilterFieldValueDto(){ Value = ((long) ObserverLocationUsingTerritory.InWork).ToString(), Title = ObserverLocationUsingTerritory.InWork.ToBaseViewRepresentation() }
+                    new FilterFieldValueDto(){ Value = ((long) ObserverLocationUsingTerritory.Outside).ToString(), Title = ObserverLocationUsingTerritory.Outside.ToBaseViewRepresentation() },
+                    new FilterFieldValueDto(){ Value = ((long) ObserverLocationUsingTerritory.Inside).ToString(), Title = ObserverLocationUsingTerritory.Inside.ToBaseViewRepresentation() }
                 },
                 DefaultValue = "-1"
             };

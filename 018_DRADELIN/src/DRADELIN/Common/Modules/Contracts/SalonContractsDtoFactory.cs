@@ -16,6 +16,7 @@ using OBBELOR.Libs;
 using DRADELIN.Base.TableViewSettings;
 using DRADELIN.Base.Common.BaseObjects;
 using DRADELIN.Base.Common.BaseObjects.Contracts;
+using Config = DRADELIN.Base.Config;
 
 namespace DRADELIN.Common.Modules.Contracts
 {
