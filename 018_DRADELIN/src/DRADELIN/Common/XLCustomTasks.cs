@@ -768,8 +768,8 @@ namespace DRADELIN.Common
 
 				var lon2 = Convert.ToDouble(observerAuto.OState.Longitude);
 				var lat2 = Convert.ToDouble(observerAuto.OState.Latitude);
-				var sCoord = new GeoCoordinate(lat1, lon1);
-				var eCoord = new GeoCoordinate(lat2, lon2);
+				var sCoord = new System.Device.Location.GeoCoordinate(lat1, lon1);
+				var eCoord = new System.Device.Location.GeoCoordinate(lat2, lon2);
 				return sCoord.GetDistanceTo(eCoord);
 			}
 			return 0;
