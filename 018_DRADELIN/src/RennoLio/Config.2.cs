@@ -620,7 +620,7 @@ namespace RennoLio
                     // string.
                     if (!DRADELIN.Base.Config.InitConfigurationValue("AviableCollateralTypesValue",
                                                                out AviableCollateralTypesValue,
-                                                               ((int)CollateralType.Realty).ToString(), out errors))
+                                                               ((int)DRADELIN.Base.Collaterals.CollateralTypes.Realty).ToString(), out errors))
                     {
                         exception += errors + "\r\n";
                     }

@@ -49,12 +49,12 @@ namespace RennoLio
             case CommisionClosedPeriodType.CustomDate:
               // The CustomDate length is counted in whole months from OpenedDate to
               // FixedClosedDate (through BeforeDate). Other period types produce an empty string.
-              ret = DRADELIN.Base.Utils.CommonTools.GetPeriodLengthString(DRADELIN.Base.Utils.CommonTools.MonthDifference(this.OpenedDate, this.BeforeDate));
+              ret = DRADELIN.Base.Utils.CommonTools.GetPeriodLengthString(DRADELIN.Base.Utils.CommonTools.MonthDifference(this.OpenedDate, this.BeforeDate), DRADELIN.Base.FinTech.PaymentGraph.PayPeriodType.Month, 0);
               break;
 
             // месяцы, указанные при редактировании договора
             case CommisionClosedPeriodType.Month:
-              ret = DRADELIN.Base.Utils.CommonTools.GetPeriodLengthString(this.CountMonth);
+              ret = DRADELIN.Base.Utils.CommonTools.GetPeriodLengthString(this.CountMonth, DRADELIN.Base.FinTech.PaymentGraph.PayPeriodType.Month, 0);
               break;
 
             case CommisionClosedPeriodType.TermLess:

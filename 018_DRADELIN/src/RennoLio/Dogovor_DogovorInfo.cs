@@ -975,18 +975,18 @@ namespace RennoLio
                     // false.
                     switch (ContractTypeName)
                     {
-                        case Constants.ContractsType.DKP_o:
+                        case "dkpo":
                             result = Config.DKP.DKP_FirstProlongOrCloseWithContractCountDays == "1";
                             break;
-                        case Constants.ContractsType.DKP_o_PTS:
+                        case "dkpo_pts":
                             result = Config.DKP.DKP_FirstProlongOrCloseWithContractCountDays_PTS == "1";
                             break;
-                        case Constants.ContractsType.zalog:
-                        case Constants.ContractsType.zalog_pts:
-                        case Constants.ContractsType.bilet:
-                        case Constants.ContractsType.bilet_pts:
-                        case Constants.ContractsType.bilet2:
-                        case Constants.ContractsType.bilet2_pts:
+                        case "zalog":
+                        case "zalog_pts":
+                        case "bilet":
+                        case "bilet_pts":
+                        case "bilet2":
+                        case "bilet2_pts":
                             result = false;
                             break;
                     }
