@@ -532,7 +532,7 @@ namespace DRADELIN.Common.Contracts
 				if (currentContractStates.Count == 1 && currentContractStates.Count(x => x == "-1" || string.IsNullOrEmpty(x)) > 0)
 				{
 					logicalAndCondition = logicalAndCondition.Condition(48L, SearchSign.GreaterOrEqual, 8L)
-						.Condition(48L, SearchSign.Equals, -2L);
+						.Condition(48L, SearchSign.Equal, -2L);
 				}
 				else
 				{
@@ -587,7 +587,7 @@ namespace DRADELIN.Common.Contracts
 			{
 				var logicalAndCondition = new Query().Or();
 				logicalAndCondition = logicalAndCondition.Condition(48L, SearchSign.GreaterOrEqual, 8L)
-						.Condition(48L, SearchSign.Equals, -2L);
+						.Condition(48L, SearchSign.Equal, -2L);
 
 				filter.And(logicalAndCondition);
 			}
@@ -828,7 +828,7 @@ namespace DRADELIN.Common.Contracts
 			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 			filter.And(new Query().Or().Condition(48L, 8L).Condition(48L, 11L).Condition(48L, 18L));
-			filter.Condition(70L, SearchSign.Equals, "plainLeasing");
+			filter.Condition(70L, SearchSign.Equal, "plainLeasing");
 
 			filter = Dogovor.AddConditionsToQuery(filter,
 				currentUser.GetModuleFunctionsAccessLevel("PlainLeasingContractsModule"),
@@ -979,24 +979,24 @@ namespace DRADELIN.Common.Contracts
 
 			// Undetermined means no total-state condition is added. Codes 5 to 8 add their own
 			// conditions instead and keep it Undetermined. Any other code adds nothing.
-			var obsStateCase = ObserverTotalStates.Undetermined;
+			var obsStateCase = ObserverTotalStates.None;
 
 			switch (observerState)
 			{
 				case 1:
-					obsStateCase = ObserverTotalStates.Normal;
+					obsStateCase = ObserverTotalStates.AllOn;
 					break;
 
 				case 2:
-					obsStateCase = ObserverTotalStates.Warning;
+					obsStateCase = ObserverTotalStates.AllOff;
 					break;
 
 				case 3:
-					obsStateCase = ObserverTotalStates.Problem;
+					obsStateCase = ObserverTotalStates.AllUnknown;
 					break;
 
 				case 4:
-					obsStateCase = ObserverTotalStates.Dispatched;
+					obsStateCase = ObserverTotalStates.Different;
 					break;
 
 				case 5:
@@ -1024,7 +1024,7 @@ namespace DRADELIN.Common.Contracts
 						DateTime.Now.ToUniversalTime().AddHours(-24));
 					break;
 			}
-			if (obsStateCase != ObserverTotalStates.Undetermined)
+			if (obsStateCase != ObserverTotalStates.None)
 			{
 				filter.Condition("ObserverTotalState", (long)obsStateCase);
 			}
@@ -1636,7 +1636,7 @@ namespace DRADELIN.Common.Contracts
 			var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst)
 				.Condition(48L, SearchSign.GreaterOrEqual, 8L) // Только открытые договора
 				.Condition(48L, SearchSign.NotEqual, 30L)
-				.Condition(unchecked((DbItemField)-4), SearchSign.LowerOrEqual, rightIntervalDate);
+				.Condition(unchecked((DbItemField)(-4)), SearchSign.LowerOrEqual, rightIntervalDate);
 
 			// An empty family code means no family condition, so contracts of every family are
 			// returned.
@@ -1647,7 +1647,7 @@ namespace DRADELIN.Common.Contracts
 
 			var dateLogicalOrQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			dateLogicalOrQuery.Or();
-			dateLogicalOrQuery.Condition(78L, SearchSign.Equals, OBBELOR.Libs.DateTime2.MinSystemDate);
+			dateLogicalOrQuery.Condition(78L, SearchSign.Equal, OBBELOR.Libs.DateTime2.MinSystemDate);
 			dateLogicalOrQuery.Condition(78L, SearchSign.Greater, rightIntervalDate);
 
 			query.And(dateLogicalOrQuery);
