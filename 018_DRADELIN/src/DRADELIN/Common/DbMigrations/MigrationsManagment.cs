@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using DRADELIN.Base.DbMigrations;
 using DRADELIN.Base.Utils;
+using DRADELIN.Base.Common.Utils.Json;
 
 namespace DRADELIN.Common.DbMigrations
 {
@@ -265,7 +266,7 @@ namespace DRADELIN.Common.DbMigrations
 				"XL.Base.DbMigrations.Money.Actual.SetClientLegalTypeAndClientLoyaltyStatusInMoneyObjects"));
 			MigrationLManager.Instance.Register(new CoreMigration(DRADELIN.Base.DbMigrations.PhoneCalls.Actual.SetClientLegalStatusAndLoyaltyStatus,
 				"XL.Base.DbMigrations.PhoneCalls.Actual.SetClientLegalStatusAndLoyaltyStatus"));
-			MigrationLManager.Instance.Register(new CoreMigration(DRADELIN.Base.DbMigrations.Clients.Phones.IntroducePhonesRedundancy,
+			MigrationLManager.Instance.Register(new CoreMigration(DRADELIN.Base.DBMigrations.Clients.Redundancy.IntroducePhonesRedundancy,
 				"XL.Base.DbMigrations.Clients.Phones.IntroducePhonesRedundancy"));
 			MigrationLManager.Instance.Register(new CoreMigration(DRADELIN.Base.DBMigrations.Clients.Redundancy.IntroducePhonesRedundancy,
 				"XL.Base.DBMigrations.Clients.Redundancy.IntroducePhonesRedundancy"));

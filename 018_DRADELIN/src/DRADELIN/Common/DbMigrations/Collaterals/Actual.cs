@@ -28,6 +28,7 @@ using DRADELIN.Base.Common.Utils.String;
 using DRADELIN.Base.WPF.Utils.Annotations;
 using DRADELIN.Images.Dom;
 using DRADELIN.Spec.Classes;
+using Tortalor.Aquilon2.Core;
 
 namespace DRADELIN.Common.DbMigrations.Collaterals
 {			
@@ -189,7 +190,7 @@ namespace DRADELIN.Common.DbMigrations.Collaterals
 
 			ConcreteVehicleData car = new ConcreteVehicleData()
 			{
-				DistanceType = item.GetItemPropertyLong(XDogovorColumns.DistanceType) == (long)DistanceTypes.km ? DistanceTypes.km : DistanceTypes.mi,
+				DistanceType = item.GetItemPropertyLong(XDogovorColumns.DistanceType) == (long)DistanceTypes.Kilometers ? DistanceTypes.Kilometers : DistanceTypes.MIles,
 				FuelCount = item.GetItemPropertyString("fuelCount") ?? "",
 				KeysCount = keysCount,
 				DisableDescription = item.GetItemPropertyString(CommonBaseDogovorColumns.DisableDescription) ?? "",

@@ -61,7 +61,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		/// </summary>
 		public static void FixSaledContractNumberNew(IDbTransaction transaction = null)
 		{
-			long saledContractNumberPropId = CoreValues.GetPropertyId(DbObjectTypes.CONTRACT, "RealisationContractNumber");
+			long saledContractNumberPropId = CoreValues.GetPropertyId(ContractItemsFactory.TableIdConst, "RealisationContractNumber");
 			TransactionHelper.InTransaction((t) =>
 				{
 					// Copies the value of property_1_36 into the property resolved as
@@ -70,7 +70,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 					// held.
 					SqlCommand cmd = new SqlCommand("update items_16 set "
 						+ "property_1_" + saledContractNumberPropId + " = property_1_36 "
-						+ "where property_1_48 in (" + (int)DogovorState.Sold + ", " + (int)DogovorState.Saled + ")", t.Connection as SqlConnection);
+						+ "where property_1_48 in (" + (int)DogovorState.Sold + ", " + (int)DogovorState.Sold + ")", t.Connection as SqlConnection);
 					// The command runs on the connection of the given transaction, so it must also
 					// be enlisted in it, or SqlClient rejects the command.
 					cmd.Transaction = t as SqlTransaction;
@@ -90,7 +90,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 					// has to go first for the copied value to carry through.
 					SqlCommand cmd = new SqlCommand("update items_16 set "
 						+ "property_1_36 = property_1_118 "
-						+ "where property_1_48 in (" + (int)DogovorState.Sold + ", " + (int)DogovorState.Saled + ")", t.Connection as SqlConnection);
+						+ "where property_1_48 in (" + (int)DogovorState.Sold + ", " + (int)DogovorState.Sold + ")", t.Connection as SqlConnection);
 					cmd.Transaction = t as SqlTransaction;
 					cmd.ExecuteNonQuery();
 				}, transaction);
@@ -198,7 +198,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 						string description;
 						// Each missing system service is registered before any contract refers to
 						// it. A failure throws, which abandons the whole transaction.
-						if (!RennoLio.Config.AddServices.AddSystemService(item.Value, "settings_CustomServices_" + item.Key, false, 0, AddCalculationEventTypes.CalculateTariffInProlongation, false, "", out description))
+						if (!RennoLio.Config.AddServices.AddSystemService(item.Value, "settings_CustomServices_" + item.Key, false, 0, AddCalculationEventTypes.Prolong, false, "", out description))
 						{
 							throw new Exception("не удалось добавить доп. услугу settings_CustomServices_" + item.Key);
 						}
@@ -216,7 +216,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 						DogovorInfo di = fac.GetById(item.Key, t);
 						// A fresh list of price items is built for every contract, because the
 						// BasePrice and Count set below change these objects.
-						var sortedAddSevices = DRADELIN.Base.AddServices.Config.GetSortedAddSeviceList().Select(s => s.GetPriceItem()).ToList();
+						var sortedAddSevices = DRADELIN.Base.AddServices.Config.GetSortedAddSeviceList(false, null).Select(s => s.GetPriceItem()).ToList();
 						di.OpenedServicesList = new List<ServicePriceItem>();
 						foreach (var service in item.Value)
 						{
@@ -312,8 +312,8 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			// The property id for the "paymentGraph" column is not checked. If it came back as 0
 			// or less, the SQL would name a column that does not exist and fail.
-			long propId = CoreValues.GetPropertyId(DbObjectTypes.CONTRACT, "IsPaymentGraphContractSt");
-			long paymentGraphPropIp = CoreValues.GetPropertyId(DbObjectTypes.CONTRACT, "paymentGraph");
+			long propId = CoreValues.GetPropertyId(ContractItemsFactory.TableIdConst, "IsPaymentGraphContractSt");
+			long paymentGraphPropIp = CoreValues.GetPropertyId(ContractItemsFactory.TableIdConst, "paymentGraph");
 			if (propId <= 0) throw new Exception("не удалось получить код свойства IsPaymentGraphContractSt");
 			// Marks every contract that has a non-empty payment graph as a graph contract.
 			// Contracts with an empty graph are left as they are and are not reset to 0.
@@ -324,11 +324,11 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 
 		public static void InitClientDefoltFlag(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DbItemClasses.CONTRACT);
-			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.InCollection, new List<long> { (long)DogovorState.Undef, (long)DogovorState.Saled, (long)DogovorState.Sold });
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.In, new List<long> { (long)DogovorState.None, (long)DogovorState.Sold, (long)DogovorState.Sold });
 			// Collects the clients of pledge (Zalog) contracts in the Undef, Saled or Sold states.
 			// The same client can appear once for each contract it has.
-			List<long> clientIds = new ContractItemsFactory().GetByFilter(q, transaction).Select(x => x as DogovorInfo).ToList().Where(x => x.Family == DogovorFamily.Zalog).Select(x => x.ClientId).ToList();
+			List<long> clientIds = new ContractItemsFactory().GetByFilter(q, transaction).Select(x => x as DogovorInfo).ToList().Where(x => x.Family == DogovorFamily.Loan).Select(x => x.ClientId).ToList();
 			foreach (var c in new ClientItemsFactory().GetByIds(clientIds, transaction))
 			{
 				// Recomputes the client's derived fields and saves them. A failed save throws and
@@ -343,7 +343,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		/// </summary>
 		public static void InitLastChangeTimeBeforeActualizationContract(IDbTransaction transaction = null)
 		{
-			long propId = CoreValues.GetPropertyId(DbObjectTypes.CONTRACT, "LastChangeTimeBeforeActualizationContract");
+			long propId = CoreValues.GetPropertyId(ContractItemsFactory.TableIdConst, "LastChangeTimeBeforeActualizationContract");
 			if (propId <= 0) throw new Exception("не удалось получить код свойства LastChangeTimeBeforeActualizationContract");
 			// Takes the creation time of the contract's operation with systemid = 1. If a contract
 			// has several such operations, the value comes from one of them with no set order.
@@ -356,11 +356,11 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		/// </summary>
 		public static void InitLastPeriodDateByGraphSt(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DbItemClasses.CONTRACT);
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Equal, (long)DogovorState.Opened);
 			// The contracts are read without the transaction. All of their operations are then
 			// loaded in a single batch and matched in memory.
-			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList();
+			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 			List<Operation> operations = new OperationItemsFactory().GetByContractsIdsList(contracts.Select(x => x.ID).ToList(), null, transaction);
 			foreach (var contract in contracts)
 			{
@@ -375,7 +375,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 					{
 						// Fallback: goes through the JSON graph stored in prolongation and
 						// month-close operations until it finds one with a closed period.
-						foreach (var op in operations.Where(x => x.DogovorIdBegin == contract.ID && (x.OperationType == OperationTypes.ProlongationPaymentsMonth || x.OperationType == OperationTypes.PaymentMonthClose)))
+						foreach (var op in operations.Where(x => x.DogovorIdBegin == contract.ID && (x.OperationType == OperationTypes.ExtendContract || x.OperationType == OperationTypes.PeriodPay)))
 						{
 							if (!string.IsNullOrEmpty(op.CurrentData))
 							{
@@ -411,10 +411,10 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			int succesCount = 0;
 			List<long> ids = new List<long>();
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
-			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.InCollection, new List<long> { (long)DogovorState.Opened, (long)DogovorState.Prolongation, (long)DogovorState.Problemed });
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.In, new List<long> { (long)DogovorState.Opened, (long)DogovorState.Extended, (long)DogovorState.ExtendedOpened });
 
-			foreach (var contract in (new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList()))
+			foreach (var contract in (new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList()))
 			{
 				ids.Add(contract.ClientId);
 			}
@@ -434,7 +434,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 					string error = "";
 					// Sends one DaData "clean" request per client, so the run time grows with the
 					// number of clients.
-					var resultAddress = DRADELIN.Services.DaData.Api.ExecuteSingleRequest(client.Passpost.RegisterAddress.DisplayAddress, DRADELIN.Services.DaData.Api.OperationTypes.Clean, typeof(Address), out error, null, null);
+					var resultAddress = DRADELIN.Services.DaData.Api.ExecuteSingleRequest(client.Passpost.RegisterAddress.DisplayAddress, DRADELIN.Services.DaData.Api.OperationTypes.Clean, typeof(DRADELIN.Base.Classes.Address), out error, null, null);
 					if (resultAddress == null || !string.IsNullOrEmpty(error))
 					{
 						UserLogManager.Instance.AddErrorLog("FixRegAddress", "ошибка распознавания адреса клиента: " + client.ID, "ошибка: " + error, "", false);
@@ -442,7 +442,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 					else
 					{
 						//заполняем регион
-						var addr = resultAddress as Address;
+						var addr = resultAddress as DRADELIN.Base.Classes.Address;
 						// A result with an empty qc is not applied. Only those results are counted
 						// toward succesCount.
 						if (addr != null && addr.qc != "")
@@ -459,7 +459,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 				}
 			}
 
-			UserLogManager.Instance.AddMessageLog("FixRegAddressForOpenedContracts", UserActionType.Update, "обновлено адресов: " + succesCount);
+			UserLogManager.Instance.AddMessageLog("FixRegAddressForOpenedContracts", UserActionType.Change, "обновлено адресов: " + succesCount);
 		}
 
 		/// <summary>
@@ -467,9 +467,9 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		/// </summary>
 		public static void FixContractHistory(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
-			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.InCollection, new List<long> { (long)DogovorState.Opened, (long)DogovorState.Prolongation, (long)DogovorState.Problemed });
-			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList();
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.In, new List<long> { (long)DogovorState.Opened, (long)DogovorState.Extended, (long)DogovorState.ExtendedOpened });
+			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 
 
 			int count = 0;
@@ -531,9 +531,9 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		/// </summary>
 		public static void FixCurrentGraphInOperaions(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Equal, (long)DogovorState.Opened);
-			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList();
+			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 
 			int count = 0;
 			foreach (var contract in contracts)
@@ -543,12 +543,12 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 				{
 					// Takes the graph-related operations of an open graph contract in accounting
 					// order, newest last.
-					var operations = contract.GetContractOperations(true, transaction).Where(x => x.OperationType == OperationTypes.ProlongationPaymentsMonth || x.OperationType == OperationTypes.ProlongationSalePayments || x.OperationType == OperationTypes.PaymentMonthAutoClose).ToList();
+					var operations = contract.GetContractOperations(true, transaction).Where(x => x.OperationType == OperationTypes.ExtendContract || x.OperationType == OperationTypes.ExtendContract || x.OperationType == OperationTypes.PeriodPay).ToList();
 					operations = operations.OrderBy(x => x.AccountingDate).ToList();
 					if (operations.Count > 0)
 					{
 						var opNext = operations.Last();
-						if (opNext.OperationType == OperationTypes.ProlongationPaymentsMonth || opNext.OperationType == OperationTypes.PaymentMonthAutoClose)
+						if (opNext.OperationType == OperationTypes.ExtendContract || opNext.OperationType == OperationTypes.PeriodPay)
 						{
 							// The newest operation gets the contract's current graph, because its
 							// state after the operation is today's graph.
@@ -564,7 +564,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 						for (int i = operations.Count - 2; i >= 0; i--)
 						{
 							var opPrev = operations[i];
-							if (opPrev.OperationType == OperationTypes.ProlongationPaymentsMonth || opPrev.OperationType == OperationTypes.PaymentMonthAutoClose || opPrev.OperationType == OperationTypes.ProlongationSalePayments)
+							if (opPrev.OperationType == OperationTypes.ExtendContract || opPrev.OperationType == OperationTypes.PeriodPay || opPrev.OperationType == OperationTypes.ExtendContract)
 							{
 								if (opPrev.CurrentData == "")
 								{
@@ -584,9 +584,9 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 
 		public static void InitContractField6AndField7(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Equal, (long)DogovorState.Opened);
-			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList();
+			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 
 			var links = new CollateralContractLinkItemsFactory().GetAll();
 			var collaterals = new CollateralItemsFactory().GetAll();
@@ -638,14 +638,14 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 
 		public static void InitContractField8AndGraphParams(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			// Only contracts in states below Opened whose graph values and field 8 are still empty
 			// are selected.
-			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Less, (long)DogovorState.Opened);
+			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Lower, (long)DogovorState.Opened);
 			q.Condition("PaymentGraphVal1St", 0);
 			q.Condition("PaymentGraphVal2St", 0);
 			q.Condition("CollateralField8", "");
-			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList();
+			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 
 			var links = new CollateralContractLinkItemsFactory().GetAll();
 			var collaterals = new CollateralItemsFactory().GetAll();
@@ -701,9 +701,9 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 
 		public static void InitLastPaymentDate(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
-			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.InCollection, new List<long> { (long)DogovorState.Opened, (long)DogovorState.Prolongation, (long)DogovorState.Problemed });
-			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList();
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.In, new List<long> { (long)DogovorState.Opened, (long)DogovorState.Extended, (long)DogovorState.ExtendedOpened });
+			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 
 			int fail = 0;
 			int success = 0;
@@ -734,10 +734,10 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 
 		public static void InitCollateralSearchPattern(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			q.Condition(ContractItemsFactory.ProductFamily, "zalog");
-			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.InCollection, new List<long> { (long)DogovorState.Opened, (long)DogovorState.Problemed, (long)DogovorState.Prolongation, (long)DogovorState.Saled });
-			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList();
+			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.In, new List<long> { (long)DogovorState.Opened, (long)DogovorState.ExtendedOpened, (long)DogovorState.Extended, (long)DogovorState.Sold });
+			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 
 			int success = 0;
 			int fail = 0;
@@ -767,10 +767,10 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 
 		public static void SetPaymentGraphType(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			q.Condition("paymentGraph", SearchSign.NotEqual, "");
 			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Equal, (long)DogovorState.Opened);
-			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList();
+			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 
 			int success = 0;
 			int fail = 0;
@@ -781,7 +781,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 				ExceptionsEater.TryCallDefault(() =>
 				{
 					// A contract without a current graph is set to Undef.
-					contract.PaymentGraphType = (contract.CurrentPaymentGraph != null ? contract.CurrentPaymentGraph.GraphSettings.GraphType : PaymentGraphTypes.Undef);
+					contract.PaymentGraphType = (contract.CurrentPaymentGraph != null ? contract.CurrentPaymentGraph.GraphSettings.GraphType : PaymentGraphTypes.Unknown);
 					contract.Update(transaction, null);
 
 				}, out ex);
@@ -796,8 +796,8 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		/// </summary>
 		public static void FixLegalStatus(IDbTransaction transaction = null)
 		{
-			long contractClientLegalStatusPropertyId = CoreValues.GetPropertyId(DbObjectTypes.CONTRACT, "ClientLegalStatus");
-			long contractClientLoyaltyStatusPropertyId = CoreValues.GetPropertyId(DbObjectTypes.CONTRACT, "ClientLoyaltyStatus");
+			long contractClientLegalStatusPropertyId = CoreValues.GetPropertyId(ContractItemsFactory.TableIdConst, "ClientLegalStatus");
+			long contractClientLoyaltyStatusPropertyId = CoreValues.GetPropertyId(ContractItemsFactory.TableIdConst, "ClientLoyaltyStatus");
 			long clientClietntLegalTypePropertyId = CoreValues.GetPropertyId(15, "ClietntLegalType");
 			long clientContractsCountClientTypePropertyId = CoreValues.GetPropertyId(15, "ContractsCountClientType");
 
@@ -821,9 +821,9 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		/// </summary>
 		public static void InitOriginalPercent(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			q.Condition(ContractItemsFactory.ProductFamily, "zalog");
-			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList();
+			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 
 			int success = 0;
 			int fail = 0;
@@ -850,10 +850,10 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		/// </summary>
 		public static void InitCountOpenedDays(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			q.Condition(ContractItemsFactory.ProductFamily, "zalog");
 			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Equal, (long)DogovorState.Opened);
-			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList();
+			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 
 			int success = 0;
 			int fail = 0;
@@ -877,10 +877,10 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		/// </summary>
 		public static void InitCollateralType(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			q.Condition(ContractItemsFactory.ProductFamily, "zalog");
 			q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Equal, (long)DogovorState.Opened);
-			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q).Cast<DogovorInfo>().ToList();
+			List<DogovorInfo> contracts = new ContractItemsFactory().GetByFilter(q, null).Cast<DogovorInfo>().ToList();
 
 			int success = 0;
 			int fail = 0;
@@ -895,7 +895,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 						var collateral = contract.GetMainCollateral(t);
 						// With no main collateral, the contract gets type Undef and an assessed
 						// cost of 0.
-						contract.CollateralType = (collateral == null ? CollateralTypes.Undef : collateral.CollateralType);
+						contract.CollateralType = (collateral == null ? CollateralTypes.None : collateral.CollateralType);
 						contract.CollateralAssessedCost = Convert.ToDecimal(collateral == null ? 0 : collateral.EvaluationValue);
 						if (!contract.Update(t, null)) throw new Exception("ошибка обновления договора");
 					}, transaction);
@@ -912,13 +912,13 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		}
 		public static void InitCurrentToPaymentSum(IDbTransaction transaction = null)
 		{
-			Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+			Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 			// Only contracts whose state-update date is earlier than today are selected. Each one
 			// is stamped with today's date and recalculated, so a second run on the same day
 			// selects nothing.
-			q.Condition(ContractItemsFactory.UpdateContractStateDateField, SearchSign.Less, DateTime.Now.Date);
-			q = q.OrderBy(DbItemField.ID, SortModes.Asc);
-			var list = new ContractItemsFactory().GetByFilter(q).ToList();
+			q.Condition(ContractItemsFactory.UpdateContractStateDateField, SearchSign.Lower, DateTime.Now.Date);
+			q = q.OrderBy(DbItemField.ID, SortModes.ASC);
+			var list = new ContractItemsFactory().GetByFilter(q, null).ToList();
 			if (list.Count > 0)
 			{
 				int count = 0;
@@ -947,7 +947,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 			{
-				Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+				Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				q.Condition(ContractItemsFactory.ProductFamily, "zalog");
 				q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Equal, (long)DogovorState.Opened);
 				var contracts = new ContractItemsFactory().GetByFilter(q, t).Cast<DogovorInfo>().ToList();
@@ -968,11 +968,11 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 			{
-				Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+				Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				q.And(new Query()
 					.Or().Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Opened)
-					.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Prolongation)
-					.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Problemed));
+					.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Extended)
+					.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.ExtendedOpened));
 				var contracts = new ContractItemsFactory().GetByFilter(q, t).Cast<DogovorInfo>().ToList();
 				foreach (var contract in contracts)
 				{
@@ -996,11 +996,11 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 			{
-				Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+				Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				q.And(new Query()
 					.Or().Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Opened)
-					.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Prolongation)
-					.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Problemed));
+					.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Extended)
+					.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.ExtendedOpened));
 				var contracts = new ContractItemsFactory().GetByFilter(q, t).Cast<DogovorInfo>().ToList();
 				foreach (var contract in contracts)
 				{
@@ -1029,7 +1029,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 			{
-				Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+				Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				q.Condition("BaseDogovorId", SearchSign.Greater, 0);
 				var contracts = new ContractItemsFactory().GetByFilter(q, t).Cast<DogovorInfo>().ToList();
 				foreach (var contract in contracts)
@@ -1061,9 +1061,9 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 			{
-				Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+				Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				q.And(new Query()
-					.Or().Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Saled)
+					.Or().Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Sold)
 					.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Sold));
 				var contracts = new ContractItemsFactory().GetByFilter(q, t).Cast<DogovorInfo>().ToList();
 				foreach (var contract in contracts)
@@ -1077,15 +1077,15 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 			{
-				Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+				Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 				q.Condition(ContractItemsFactory.ProductFamily, "zalog");
 				q.And(new Query()
-					.Or().Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Saled)
+					.Or().Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Sold)
 					.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Sold));
 				var contracts = new ContractItemsFactory().GetByFilter(q, t).Cast<DogovorInfo>().ToList();
 				foreach (var contract in contracts)
 				{
-					var op = contract.GetContractOperations(true, t).FirstOrDefault(x => x.OperationType == OperationTypes.CarSaled);
+					var op = contract.GetContractOperations(true, t).FirstOrDefault(x => x.OperationType == OperationTypes.SaleProperty);
 					if (op != null)
 					{
 						// Works out the state the contract had before the car sale. The default is
@@ -1097,12 +1097,12 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 						{
 							if(contract.ParentContractId > 0)
 							{
-								newPrevState = DogovorState.Problemed;
+								newPrevState = DogovorState.ExtendedOpened;
 							} else if (contract.ProlongationsInfo != null)
 							{
 								if (contract.ProlongationsInfo.PList.Count(x => x.IsBan == false) > 0)
 								{
-									newPrevState = DogovorState.Prolongation;
+									newPrevState = DogovorState.Extended;
 								}
 							}
 						}
@@ -1122,8 +1122,8 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 				{
-					Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
-					q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.InCollection, new List<long> { (long)DogovorState.Saled, (long)DogovorState.Sold });
+					Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+					q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.In, new List<long> { (long)DogovorState.Sold, (long)DogovorState.Sold });
 					var contracts = new ContractItemsFactory().GetByFilter(q, t).Cast<DogovorInfo>().ToList();
 					foreach (var contract in contracts)
 					{
@@ -1137,8 +1137,8 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 				{
-					Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
-					q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Equal, (long)DogovorState.Saled);
+					Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+					q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Equal, (long)DogovorState.Sold);
 					q.Condition(ContractItemsFactory.ProductFamily, SearchSign.Equal, "zalog");
 					var contracts = new ContractItemsFactory().GetByFilter(q, t).Cast<DogovorInfo>().ToList();
 					foreach (var contract in contracts)
@@ -1158,8 +1158,8 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 			{
-				Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
-				q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.InCollection, new List<long> { (long)DogovorState.Sold, (long)DogovorState.Saled, (long)DogovorState.Undef });
+				Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+				q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.In, new List<long> { (long)DogovorState.Sold, (long)DogovorState.Sold, (long)DogovorState.None });
 				var contracts = new ContractItemsFactory().GetByFilter(q, t).Cast<DogovorInfo>().ToList();
 				foreach (var contract in contracts)
 				{
@@ -1232,7 +1232,7 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 							// fractional part.
 							contract.OriginalContractSumSt = (decimal)((contract.DBItem.Properties[72]) as IntegerProperty).TypedValue;
 						}
-						if (contract.Family == DogovorFamily.Zalog)
+						if (contract.Family == DogovorFamily.Loan)
 						{
 							contract.OriginalPercentSumSt = Math.Round((decimal)contract.EndPaymentsSumm, 2); //Примечание: Пишет итоговую сумму процентов по договору.
 						}
@@ -1273,8 +1273,8 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 				{
-					Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
-					q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.InCollection, new List<long> { (long)DogovorState.Opened, (long)DogovorState.Prolongation, (long)DogovorState.Problemed });
+					Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+					q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.In, new List<long> { (long)DogovorState.Opened, (long)DogovorState.Extended, (long)DogovorState.ExtendedOpened });
 					var contracts = new ContractItemsFactory().GetByFilter(q, t).Cast<DogovorInfo>().ToList();
 					foreach (var contract in contracts)
 					{
@@ -1296,9 +1296,9 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 				{
-					Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
-					var contractStates = new List<long> { (long)DogovorState.Opened, (long)DogovorState.Prolongation, (long)DogovorState.Problemed };
-					q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.InCollection, contractStates);
+					Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+					var contractStates = new List<long> { (long)DogovorState.Opened, (long)DogovorState.Extended, (long)DogovorState.ExtendedOpened };
+					q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.In, contractStates);
 
 					// When the setting is not "1", only contracts with the cash-desk display flag
 					// set to false are taken.
@@ -1335,11 +1335,11 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 				{
-					Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
+					Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 					q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.Equal, (long)DogovorState.Opened);
 					// The filter compares CBRFUUID as less than the empty string. Each selected
 					// contract gets a fresh generated UUID.
-					q.Condition("CBRFUUID", SearchSign.Less, string.Empty);
+					q.Condition("CBRFUUID", SearchSign.Lower, string.Empty);
 					var contracts = new ContractItemsFactory().GetByFilter(q, t).Select(x => x as DogovorInfo).ToList();
 					foreach (var contract in contracts)
 					{
@@ -1356,9 +1356,9 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			TransactionHelper.InTransaction((t) =>
 				{
-					Query q = new Query(ConfigSettings.DefaultLanguage, DRADELIN.Base.DbItemClasses.CONTRACT);
-					var contractStates = new List<long> { (long)DogovorState.Opened, (long)DogovorState.Prolongation, (long)DogovorState.Problemed };
-					q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.InCollection, contractStates);
+					Query q = new Query(ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+					var contractStates = new List<long> { (long)DogovorState.Opened, (long)DogovorState.Extended, (long)DogovorState.ExtendedOpened };
+					q.Condition(ContractItemsFactory.ContractCurrentState, SearchSign.In, contractStates);
 					var contracts = new ContractItemsFactory().GetByFilter(q, t).Select(x => x as DogovorInfo).ToList();
 					foreach (var contract in contracts)
 					{

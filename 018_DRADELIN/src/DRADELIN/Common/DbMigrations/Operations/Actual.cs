@@ -54,7 +54,7 @@ namespace DRADELIN.Common.DbMigrations.Operations
         {
             TransactionHelper.InTransaction(t =>
             {
-                var operations = TaskFactory.GetTasksByPages(new OperationItemsFactory().GetOperationsFilter(default(MoneyDirection), DateTime2.MinSystemDate, DateTime2.MinSystemDate, null, null, null, null, null, null, null, null), typeof(Operation), (SqlTransaction)t).Cast<Operation>().ToList();
+                var operations = TaskFactory.GetTasksByPages(new OperationItemsFactory().GetOperationsFilter(default(MoneyDirection), DateTime2.MinSystemDate, DateTime2.MinSystemDate), typeof(Operation), (SqlTransaction)t).Cast<Operation>().ToList();
 
                 foreach (var operation in operations)
                 {
@@ -73,9 +73,9 @@ namespace DRADELIN.Common.DbMigrations.Operations
                                 // For a sale, the client is the buyer of the vehicle, not the
                                 // contract holder; the contract must be in the sold-to-third-party
                                 // state and name a buyer, otherwise the whole run fails.
-                                if (operation.OperationType == OperationTypes.DogovorSale)
+                                if (operation.OperationType == OperationTypes.SaleProperty)
                                 {
-                                    if (dogovor.State == DogovorState.SaledToThirdPerson)
+                                    if (dogovor.State == DogovorState.Sold)
                                     {
                                         if (dogovor.CarSaleInfo.ClientId > 0)
                                         {
@@ -135,7 +135,7 @@ namespace DRADELIN.Common.DbMigrations.Operations
                 // contract.
                 foreach (var payment in new PaymentItemsFactory().GetAll(t))
                 {
-                    if (payment.FirstSlaveObjectId > 0 && payment.FirstSlaveObjectType == BaseObjectTypes.Dogovor &&
+                    if (payment.FirstSlaveObjectId > 0 && payment.FirstSlaveObjectType == BaseObjectTypes.Contract &&
                         payment.PaymentClientId <= 0 && payment.CategoryId == PaysStandartCategories.DogovorBaseSummPay &&
                         payment.MoneyDescription != "Списание кредитного тела")
                     {
@@ -182,7 +182,7 @@ where docNumber > 0 and p.objectid_1 = @categoryId and d.id is not null";
                 // per operation.
                 var clients = new ClientItemsFactory().GetAll(t).ToList();
 
-                var operations = TaskFactory.GetTasksByPages(new OperationItemsFactory().GetOperationsFilter(default(MoneyDirection), DateTime2.MinSystemDate, DateTime2.MinSystemDate, null, null, null, null, null, null, null, null), typeof(Operation), (SqlTransaction)t).Cast<Operation>().ToList();
+                var operations = TaskFactory.GetTasksByPages(new OperationItemsFactory().GetOperationsFilter(default(MoneyDirection), DateTime2.MinSystemDate, DateTime2.MinSystemDate), typeof(Operation), (SqlTransaction)t).Cast<Operation>().ToList();
 
                 int count = 0;
                 foreach (var operation in operations)
@@ -241,7 +241,7 @@ where docNumber > 0 and p.objectid_1 = @categoryId and d.id is not null";
                                 // The new operation is dated one minute before the original, and
                                 // its direction follows the sign of the other payments' total:
                                 // income when positive, expense otherwise.
-                                Operation dopOperation = new OperationItemsFactory().AddOperation(operation.OwnerId, operation.OwnerTitle, operation.AccountingDate.AddMinutes(-1), directionOtherPaysSum > 0 ? MoneyDirection.Приход : MoneyDirection.Расход, null, operation.OperationType, operation.FilialId, operation.FilialTitle, operation.CompanyId, operation.DocumentsUserId, operation.DogovorIdBegin, operation.DogovorIdEnd, operation.DogovorNumbers, operation.ContractFamilyTypeCode, operation.ContractDocPackTypeCode, client, directionOtherPaysSum, "", "", operation.DogovorPreviousState, operation.PreviousData, operation.CurrentData, -1, true, null, false, "", t);
+                                Operation dopOperation = new OperationItemsFactory().AddOperation(operation.OwnerId, operation.OwnerTitle, operation.AccountingDate.AddMinutes(-1), directionOtherPaysSum > 0 ? MoneyDirection.In : MoneyDirection.Out, null, operation.OperationType, operation.FilialId, operation.FilialTitle, operation.CompanyId, operation.DocumentsUserId, operation.DogovorIdBegin, operation.DogovorIdEnd, operation.DogovorNumbers, operation.ContractFamilyTypeCode, operation.ContractDocPackTypeCode, client, directionOtherPaysSum, "", "", operation.DogovorPreviousState, operation.PreviousData, operation.CurrentData, -1, true, null, false, "", t);
 
                                 dopOperation.CreationTime = dopOperation.AccountingDate;
 
@@ -274,8 +274,8 @@ where docNumber > 0 and p.objectid_1 = @categoryId and d.id is not null";
                                 // Other.
                                 operation.PreviousData = "";
                                 operation.CurrentData = "";
-                                operation.DogovorPreviousState = (int)DogovorState.New;
-                                operation.OperationType = OperationTypes.Other;
+                                operation.DogovorPreviousState = (int)DogovorState.None;
+                                operation.OperationType = OperationTypes.None;
                                 // When the deposit and other totals cancel out to zero, the
                                 // operation is marked with the Asterisc source.
                                 if (directionOtherPaysSum + directionDepositSummOperation == 0)

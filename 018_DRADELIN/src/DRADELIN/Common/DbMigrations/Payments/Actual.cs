@@ -47,7 +47,7 @@ namespace DRADELIN.Common.DbMigrations.Payments
 
                     foreach (var payment in pays)
                     {
-                        if(payment.FirstSlaveObjectId > 0 && payment.FirstSlaveObjectType == BaseObjectTypes.Dogovor)
+                        if(payment.FirstSlaveObjectId > 0 && payment.FirstSlaveObjectType == BaseObjectTypes.Contract)
                         {
                             var contract = contracts.FirstOrDefault(x => x.ItemID == payment.FirstSlaveObjectId);
 
