@@ -544,98 +544,98 @@ namespace RennoLio
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_Differ_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Дифференцированный,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Differ,
                         Title = PaymentGrpah_Type_Differ_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_Annuitet_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Аннуитетный,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Annuitet,
                         Title = PaymentGrpah_Type_Annuitet_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_AnnuitetByPeriod_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.АннуитетныйПоПериодам,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.AnnuitetByPeriod,
                         Title = PaymentGrpah_Type_AnnuitetByPeriod_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_OnlyPercent_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.ТолькоПроценты,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.OnlyPercentsPerMonth,
                         Title = PaymentGrpah_Type_OnlyPercent_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_Graph360_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Графика360,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Graph360,
                         Title = PaymentGrpah_Type_Graph360_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_OnlyPercentWithRuble_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.ТолькоПроцентыСРублевымОстатком,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.OnlyPercentsPerMonthWithRuble,
                         Title = PaymentGrpah_Type_OnlyPercentWithRuble_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_OnlyPercentPerDays_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.ТолькоПроцентыПоДням,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.OnlyPercentsPerDays,
                         Title = PaymentGrpah_Type_OnlyPercentPerDays_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_Flat_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Плоский,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Flat,
                         Title = PaymentGrpah_Type_Flat_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_FlatGradient_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.ПлоскийГрадиентный,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.FlatGradient,
                         Title = PaymentGrpah_Type_FlatGradient_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_Symmetric_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Симметричный,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Symmetric,
                         Title = PaymentGrpah_Type_Symmetric_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_SymmetricBack_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.СимметричныйОбратный,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.SymmetricBack,
                         Title = PaymentGrpah_Type_SymmetricBack_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_Concession_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Послабление,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Concession,
                         Title = PaymentGrpah_Type_Concession_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_Gradient_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Градиентный,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Gradient,
                         Title = PaymentGrpah_Type_Gradient_Alias
                     });
 
                 if (!string.IsNullOrEmpty(PaymentGrpah_Type_ConcessionSaldo_Alias))
                     _customNames.Add(new DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypesView()
                     {
-                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.ПослабленияПоОстатку,
+                        GraphType = DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.ConcessionSaldo,
                         Title = PaymentGrpah_Type_ConcessionSaldo_Alias
                     });
             }

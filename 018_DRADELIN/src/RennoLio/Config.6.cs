@@ -257,17 +257,17 @@ namespace RennoLio
                     {
                         CarTypeGroup tempCarTypeGroup = null;
 
-                        tempCarTypeGroup = new CarTypeGroup(DocumentType, CarType.A, FilialCoreGroup, FilialId);
-                        PercentValues.Add(CarType.A, tempCarTypeGroup);
+                        tempCarTypeGroup = new CarTypeGroup(DocumentType, CarType.Car, FilialCoreGroup, FilialId);
+                        PercentValues.Add(CarType.Car, tempCarTypeGroup);
 
-                        tempCarTypeGroup = new CarTypeGroup(DocumentType, CarType.B, FilialCoreGroup, FilialId);
-                        PercentValues.Add(CarType.B, tempCarTypeGroup);
+                        tempCarTypeGroup = new CarTypeGroup(DocumentType, CarType.Truck, FilialCoreGroup, FilialId);
+                        PercentValues.Add(CarType.Truck, tempCarTypeGroup);
 
-                        tempCarTypeGroup = new CarTypeGroup(DocumentType, CarType.C, FilialCoreGroup, FilialId);
-                        PercentValues.Add(CarType.C, tempCarTypeGroup);
+                        tempCarTypeGroup = new CarTypeGroup(DocumentType, CarType.ConstructionEquipment, FilialCoreGroup, FilialId);
+                        PercentValues.Add(CarType.ConstructionEquipment, tempCarTypeGroup);
 
-                        tempCarTypeGroup = new CarTypeGroup(DocumentType, CarType.D, FilialCoreGroup, FilialId);
-                        PercentValues.Add(CarType.D, tempCarTypeGroup);
+                        tempCarTypeGroup = new CarTypeGroup(DocumentType, CarType.Moto, FilialCoreGroup, FilialId);
+                        PercentValues.Add(CarType.Moto, tempCarTypeGroup);
                     }
                 }
 

@@ -936,7 +936,7 @@ namespace RennoLio {
                 get {
                     // Only the Active global state counts as open; every other global state is
                     // closed here.
-                    if (GlobalState != DogovorGlobalState.Active)
+                    if (GlobalState != DogovorGlobalState.OpenedDogovor)
                         return false;
                     return true;
                 }

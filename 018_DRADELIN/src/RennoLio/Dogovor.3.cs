@@ -60,11 +60,11 @@ namespace RennoLio
                         // any other main document type stops the export.
                         switch (client.MainPassport.DocumentType)
                         {
-                            case Base.Classes.PassportType.ResidenceCard:
+                            case Base.Classes.PassportType.Residence:
                                 typeIDCode = "999";
                                 docName = "Вид на жительство";
                                 break;
-                            case Base.Classes.PassportType.ForeignPassport:
+                            case Base.Classes.PassportType.Foregin:
                                 typeIDCode = "31";
                                 break;
                             default:
@@ -121,10 +121,10 @@ namespace RennoLio
                     // any other type leaves the field empty.
                     switch (mainDoc.DocumentType)
                     {
-                        case Base.Classes.PassportType.ResidenceCard:
+                        case Base.Classes.PassportType.Residence:
                             validDate = client.PasspostResidence?.ExpirationDate;
                             break;
-                        case Base.Classes.PassportType.ForeignPassport:
+                        case Base.Classes.PassportType.Foregin:
                             validDate = client.PasspostForegin?.ExpirationDate;
                             break;
                         default:

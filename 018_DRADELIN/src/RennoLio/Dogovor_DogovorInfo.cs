@@ -75,7 +75,7 @@ namespace RennoLio
                         // копируем договор
                         var copyItem = (Item)DBItem.Copy(0, tran);
                         //  выбираем нашу новую копию
-                        copyItem.Select(LoadingType.Table, tran);
+                        copyItem.Select(LoadingType.Full, tran);
                         // A copy that failed to get an id is reported as a copy error, and
                         // newDogID stays -1.
                         if (copyItem.ID > 0)

@@ -64,7 +64,7 @@ namespace RennoLio
                     if (this.FirstPaymentManagerId != firstPayment.OwnerId)
                     {
                         startTimeMethod = DateTime.Now;
-                        UpdateContractUser(DRADELIN.Base.Contracts.ContractUserTypes.FirstPaymentManager, firstPayment.OwnerId, firstPayment.OwnerTitle, false, tran);
+                        UpdateContractUser(DRADELIN.Base.Contracts.ContractUserTypes.FirstPayment, firstPayment.OwnerId, firstPayment.OwnerTitle, false, tran);
                         if (needTimeLog)
                             timeLog += "UpdateContractUser: " + (DateTime.Now - startTimeMethod).TotalSeconds + Environment.NewLine;
                     }
@@ -76,7 +76,7 @@ namespace RennoLio
                     if (FirstPaymentManagerId != -1)
                     {
                         startTimeMethod = DateTime.Now;
-                        UpdateContractUser(DRADELIN.Base.Contracts.ContractUserTypes.FirstPaymentManager, -1, "", false, tran);
+                        UpdateContractUser(DRADELIN.Base.Contracts.ContractUserTypes.FirstPayment, -1, "", false, tran);
                         if (needTimeLog)
                             timeLog += "UpdateContractUser2: " + (DateTime.Now - startTimeMethod).TotalSeconds + Environment.NewLine;
                     }
@@ -213,7 +213,7 @@ namespace RennoLio
                                                 -1 * Math.Round(
                                                     moneyInfo.ClientCalculations.Where(x =>
                                                         x.CategoryId == DRADELIN.Base.PaymentCategories.PaysStandartCategories.DogovorBaseSummPay
-                                                        && x.Direction == DRADELIN.Base.Money.MoneyDirection.Credit).Sum(x => x.ToPaymentSum), 2);
+                                                        && x.Direction == DRADELIN.Base.Money.MoneyDirection.In).Sum(x => x.ToPaymentSum), 2);
 
                                             BalanceBaseSumSt = Decimal.MinusOne * (Convert.ToDecimal(moneyInfo.BalanceBaseSum - baseSum));
                                             if (needTimeLog)
