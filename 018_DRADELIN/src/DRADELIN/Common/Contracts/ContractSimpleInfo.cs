@@ -20,7 +20,7 @@ namespace DRADELIN.Common.Contracts
     {
         public const string ClassDescriptionConst = "Условия договора";
 
-        public override ObjectWarningState WarningState => ObjectWarningState.None;
+        public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
         public string DocumentPackNameAlias { get; set; } = "";
 
@@ -119,7 +119,7 @@ namespace DRADELIN.Common.Contracts
                     if (PeriodType.HasValue)
                     {
                         str.Append(", ");
-                        var periodLengthStr = CommonTools.GetPeriodLengthString(PeriodLength, PeriodType.Value);
+                        var periodLengthStr = CommonTools.GetPeriodLengthString(PeriodLength, PeriodType.Value, 0);
                         str.Append(periodLengthStr);
                     }
                 }

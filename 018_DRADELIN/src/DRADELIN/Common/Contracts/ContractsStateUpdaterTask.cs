@@ -29,17 +29,17 @@ namespace DRADELIN.Common.Contracts
                 var factory = new ContractItemsFactory();
                 var realState = factory.CreateNewEmptyFilter();
                 realState = realState.Or();
-                realState = realState.Condition(Dogovor.DogovorState, (long)DogovorState.Opened);
-                realState = realState.Condition(Dogovor.DogovorState, (long)DogovorState.OverdueOnDebt);
-                realState = realState.Condition(Dogovor.DogovorState, (long)DogovorState.OverdueOnPercents);
-                realState = realState.Condition(Dogovor.DogovorState, (long)DogovorState.Restructed);
+                realState = realState.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Opened);
+                realState = realState.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.OverdueOnDebt);
+                realState = realState.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.OverdueOnPercents);
+                realState = realState.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Restructed);
                 var filter = factory.CreateNewFilter();
                 // Contracts stamped with today's date are skipped, so a repeated run the same day
                 // does not process them again.
                 filter = filter.Condition(nameof(BaseDogovor.UpdateContractStateDate), SearchSign.NotEqual, DateTime.Now.Date);
-                filter = filter.Condition(ItemField.ItemId, SearchSign.Greater, lastContractId);
+                filter = filter.Condition(DbItemField.ID, SearchSign.Greater, lastContractId);
                 filter = filter.And(realState);
-                filter = filter.OrderBy(ItemField.ItemId, SortModes.ASC);
+                filter = filter.OrderBy(DbItemField.ID, SortModes.ASC);
                 filter = filter.ApplyPaging(0, count);
                 try
                 {

@@ -34,7 +34,7 @@ namespace DRADELIN.Common.Contracts
         /// <summary>
         /// Другие расходы
         /// </summary>
-        public List<PayTask> OtherExpenses => AllPayments.Where(x => x.CategoryId != Config.PaysCategoryCarPay && x.CategoryId != Config.PaysCategoryClientsDebtCancellation && x.ProfitType == ProfitTypes.Losses).ToList();
+        public List<PayTask> OtherExpenses => AllPayments.Where(x => x.CategoryId != Config.PaysCategoryCarPay && x.CategoryId != Config.PaysCategoryClientsDebtCancellation && x.ProfitType == ProfitTypes.Expense).ToList();
 
         /// <summary>
         /// Сумма тех. задолженности клиента на задолженность по займу
@@ -43,7 +43,7 @@ namespace DRADELIN.Common.Contracts
         /// <summary>
         /// Фактически оплачено задолженности по займу
         /// </summary>
-        public double PaydBaseSum => Math.Round(ClientPaymentsWithotAccountPayments.Where(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay && x.Direction == MoneyDirection.Oncoming).Sum(x => x.Sum), 2);
+        public double PaydBaseSum => Math.Round(ClientPaymentsWithotAccountPayments.Where(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay && x.Direction == MoneyDirection.In).Sum(x => x.Sum), 2);
         /// <summary>
         /// Фактические процентов по займу
         /// </summary>
@@ -67,7 +67,7 @@ namespace DRADELIN.Common.Contracts
         /// <summary>
         /// Фактически всего оплачено (Без тех задолженности)
         /// </summary>
-        public double PaydTotalSum => ClientPaymentsWithotAccountPayments.Where(x => x.CategoryId != PaysStandartCategories.DogovorBaseSummPay).PaymentsSum() + Math.Round(ClientPaymentsWithotAccountPayments.Where(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay && x.Direction == MoneyDirection.Oncoming).Sum(x => x.Sum), 2);
+        public double PaydTotalSum => ClientPaymentsWithotAccountPayments.Where(x => x.CategoryId != PaysStandartCategories.DogovorBaseSummPay).PaymentsSum() + Math.Round(ClientPaymentsWithotAccountPayments.Where(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay && x.Direction == MoneyDirection.In).Sum(x => x.Sum), 2);
         #region WorkStatistics
 
         /// <summary>
@@ -91,7 +91,7 @@ namespace DRADELIN.Common.Contracts
                     {
                         // ToList takes a copy first, so removing items from retVal during the loop
                         // is allowed.
-                        foreach (var item in retVal.Where(x => x.Direction == MoneyDirection.Outgoing && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay).ToList())
+                        foreach (var item in retVal.Where(x => x.Direction == MoneyDirection.Out && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay).ToList())
                         {
                             retVal.Remove(item);
                         }

@@ -78,7 +78,7 @@ namespace DRADELIN.Common.Contracts.Processor
 
                 // Birthday and gender are copied only for the two person-like legal statuses;
                 // other clients get the minimum system date and Gender.Undefined.
-                if (newClient.ClientLegalStatus == ClientLegalStatusTypes.NaturalPerson || newClient.ClientLegalStatus == ClientLegalStatusTypes.Em)
+                if (newClient.ClientLegalStatus == ClientLegalStatusTypes.Person || newClient.ClientLegalStatus == ClientLegalStatusTypes.Individual)
                 {
                     contract.ClientBirthday = newClient.Birthday.Date;
                     contract.ClientGender = newClient.Sex;
@@ -86,7 +86,7 @@ namespace DRADELIN.Common.Contracts.Processor
                 else
                 {
                     contract.ClientBirthday = zUtils.DateTime2.MinSystemDate;
-                    contract.ClientGender = DRADELIN.Base.Classes.Gender.Undefined;
+                    contract.ClientGender = DRADELIN.Base.Classes.Gender.Unknown;
                 }
 
                 // The contract keeps its own copies of the client's name and first phone, so these
@@ -134,7 +134,7 @@ namespace DRADELIN.Common.Contracts.Processor
 
                 // The user log uses the safe variant; its error comes back in innerExpt and is not
                 // checked, so a failure there does not cancel the change.
-                UserLogManager.Instance.AddLogActionSafe(UserEventTypes.TortalorSite, UserActionType.EditNested, "изменение клиента в договоре", contract, "",
+                UserLogManager.Instance.AddLogActionSafe(UserEventTypes.UserAction, UserActionType.Change, "изменение клиента в договоре", contract, "",
                     userId, userName, oldClient.DisplayName + " (" + oldClient.ID + ")", newClient.DisplayName + " (" + newClient.ID + ")", "", out innerExpt, t);
 
             }, transaction);

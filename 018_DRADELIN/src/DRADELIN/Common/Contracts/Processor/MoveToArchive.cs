@@ -81,7 +81,7 @@ namespace DRADELIN.Common.Contracts.Processor
 					new ContractItemsFactory().GetById(item2.ID, transaction)?.DeleteContract(transaction, deleteChildContracts: false);
 				}
 			}
-			dogovorInfo.State = DogovorState.Archive;
+			dogovorInfo.State = DogovorState.ArchivedDogovor;
 			if (!dogovorInfo.Update(transaction))
 			{
 				throw new Exception("ошибка сохранения договора");
@@ -119,21 +119,21 @@ namespace DRADELIN.Common.Contracts.Processor
 			// Payment operations are cancelled first, newest first, before the rest. The list is
 			// re-read afterwards so that operations already cancelled are not touched a second
 			// time.
-			foreach (Operation item in from x in contract.GetContractOperations(withoutCancel: true, transaction)
+			foreach (Operation item in from x in contract.GetContractOperations(withotParentContracts: true, transaction)
 			where x.IsPaymentOperation
 			orderby x.Id descending
 			select x)
 			{
-				item.CancelOperation(transaction, correction: true, forgot: false);
+				item.CancelOperation(transaction, aviableAnywayCancel: true, ignoreOperationGroupId: false);
 			}
-			foreach (Operation item2 in from x in contract.GetContractOperations(withoutCancel: true, transaction)
+			foreach (Operation item2 in from x in contract.GetContractOperations(withotParentContracts: true, transaction)
 			orderby x.Id descending
 			select x)
 			{
-				item2.CancelOperation(transaction, correction: true, forgot: false);
+				item2.CancelOperation(transaction, aviableAnywayCancel: true, ignoreOperationGroupId: false);
 			}
 			// Payments are deleted only after all operations are cancelled.
-			List<PayTask> allContractPayments = contract.GetAllContractPayments(withoutCancel: true, transaction, true);
+			List<PayTask> allContractPayments = contract.GetAllContractPayments(withotParentContracts: true, transaction, true);
 			foreach (PayTask item3 in allContractPayments)
 			{
 				item3.DeletePayment(transaction);

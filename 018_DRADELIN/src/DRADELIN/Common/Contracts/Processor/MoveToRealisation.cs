@@ -41,7 +41,7 @@ namespace DRADELIN.Common.Contracts.Processor
 			{
 				// Only step2 and Owned are accepted, so the switch on newContractState further
 				// down always sets an operation type.
-				if (newContractState != DogovorState.step2 && newContractState != DogovorState.Owned)
+				if (newContractState != DogovorState.Realisation && newContractState != DogovorState.Defolt)
 				{
 					throw new Exception("недопустимое значение нового статуса договора при переводе договора в дефолтное состояние. Допускаются только значения 'реализация' и 'дефолт'.");
 				}
@@ -54,14 +54,14 @@ namespace DRADELIN.Common.Contracts.Processor
 				// The state before the change is saved and passed to the operation, which lets the
 				// move be reversed later.
 				DogovorState state = contract.State;
-				LombardMoneyInfo lombardMoneyInfo = new LombardMoneyInfo(XLContractModuleHelper.ToModuleDto(contract), contract.ClientId, publicFunctions: false, t);
+				LombardMoneyInfo lombardMoneyInfo = new LombardMoneyInfo(XLContractModuleHelper.ToModuleDto(contract), contract.ClientId, withotParentContracts: false, t);
 				Item item = null;
 				switch (RennoLio.Config.MoveToSalonType)
 				{
 				case "0":
 					// In mode "0", sale closes the original contract and creates a copy of it. The
 					// copy holds the sale price and is linked back through linkedDogIdForClosed.
-					if (newContractState == DogovorState.step2)
+					if (newContractState == DogovorState.Realisation)
 					{
 						// Rounded end-of-payments sum; it is used only by sum type "0".
 						long num2 = Convert.ToInt64(Math.Round(contract.EndPaymentsSumm, 0));
@@ -77,7 +77,7 @@ namespace DRADELIN.Common.Contracts.Processor
 						{
 							throw new Exception("ошибка сохранения оригинального договора");
 						}
-						item = contract.DBItem.CopyCoreItem(t);
+						item = contract.DBItem.Copy(contract.DBItem.GroupId, t);
 						switch (RennoLio.Config.MoveSalonMoneySummType)
 						{
 						case "0":
@@ -102,7 +102,7 @@ namespace DRADELIN.Common.Contracts.Processor
 							{
 								// Adds a percentage of the contract sum. With a sum of 10000 and a
 								// value of 5, this adds 500, subject to the helper's rounding.
-								num5 += ((double)num3).GetPercentSumWithRound(value);
+								num5 += CommonTools.GetPercentSumWithRound((double)num3, value);
 							}
 							break;
 						}
@@ -126,7 +126,7 @@ namespace DRADELIN.Common.Contracts.Processor
 					}
 					else
 					{
-						if (newContractState != DogovorState.Owned)
+						if (newContractState != DogovorState.Defolt)
 						{
 							throw new Exception("недопустимый статус договора для проведения дефолта при опции создания нового договора");
 						}
@@ -147,7 +147,7 @@ namespace DRADELIN.Common.Contracts.Processor
 					contract.DBItem.Properties[102L].ObjectValue = false;
 					contract.DBItem.Properties[78L].ObjectValue = realisationDate.Date;
 					contract.DBItem.Properties[48L].ObjectValue = newContractState;
-					if (newContractState == DogovorState.step2)
+					if (newContractState == DogovorState.Realisation)
 					{
 						contract.MoveToRealisationDateSt = realisationDate.Date;
 						contract.DBItem.Properties[132L].ObjectValue = true;
@@ -168,7 +168,7 @@ namespace DRADELIN.Common.Contracts.Processor
 				// family it stays 0.
 				switch (contract.Family)
 				{
-				case DogovorFamily.ImuschestvennyiZaem:
+				case DogovorFamily.Loan:
 					Math.Round(lombardMoneyInfo.ClientCalculations.Where((CalculationInfo x) => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay && x.Direction == MoneyDirection.Out).Sum((CalculationInfo x) => x.ToPaymentSum), 2);
 					num = lombardMoneyInfo.BalanceBaseSum;
 					break;
@@ -182,14 +182,14 @@ namespace DRADELIN.Common.Contracts.Processor
 				long num6 = 0L;
 				switch (newContractState)
 				{
-				case DogovorState.step2:
-					operationTypes = OperationTypes.SettingOffLoanDebt;
+				case DogovorState.Realisation:
+					operationTypes = OperationTypes.MoveToRealisation;
 					text2 = "Перевод в реализацию договора ";
 					text3 = "Списание кредитного тела по договору ";
 					num6 = DRADELIN.Base.PaymentCategories.Config.PaysCategoryClientsDebtCancellation;
 					break;
-				case DogovorState.Owned:
-					operationTypes = OperationTypes.Default;
+				case DogovorState.Defolt:
+					operationTypes = OperationTypes.Defolt;
 					text2 = "Дефолт договора ";
 					text3 = "Дефолт по договору ";
 					num6 = DRADELIN.Base.PaymentCategories.Config.PaysCategoryDefolt;
@@ -205,11 +205,11 @@ namespace DRADELIN.Common.Contracts.Processor
 				operationBigDataFactory.Add(operationBigDataItem, t);
 				// The operation's second object id is the new copy when one was created, and the
 				// original contract otherwise.
-				Operation operation = new OperationItemsFactory().AddOperation(userId, userName, realisationDate, MoneyDirection.None, SourcesManager.InnerSource, operationTypes, contract.FilialId, DRADELIN.Base.Filials.Config.FilialsBuffer[contract.FilialId].Title, contract.CompanyId, userId, contract.ItemID, (item != null) ? item.ID : contract.ItemID, contract.StringNumber, contract.FamilyCode, contract.ContractTypeName, null, 0.0, text2 + contract.StringNumber, "", (int)state, "", "", operationBigDataItem.Id, forgetForUser: false, null, forCollateral: false, "", t);
+				Operation operation = new OperationItemsFactory().AddOperation(userId, userName, realisationDate, MoneyDirection.Undefined, SourcesManager.InnerSource, operationTypes, contract.FilialId, DRADELIN.Base.Filials.Config.FilialsBuffer[contract.FilialId].Title, contract.CompanyId, userId, contract.ItemID, (item != null) ? item.ID : contract.ItemID, contract.StringNumber, contract.FamilyCode, contract.ContractTypeName, null, 0.0, text2 + contract.StringNumber, "", (int)state, "", "", operationBigDataItem.Id, isContinueOperation: false, null, mustBeExported: false, "", t);
 				// The incoming base-sum payment and the outgoing write-off payment use the same
 				// absolute amount, so they offset each other within the one operation.
-				new PaymentItemsFactory().AddPayment(MoneyDirection.In, "", contract, null, null, realisationDate.Date.AddHours(12.0), contract?.GetUserTypes(t), PaysStandartCategories.DogovorBaseSummPay, "", userId, userName, "Списание кредитного тела по договору " + contract.StringNumber, Math.Abs(num), 0L, "", SourcesManager.InnerSource, contract.FilialId, contract.CompanyId, verify: false, null, noPrintInCheck: false, (operation.Id), 0L, t);
-				new PaymentItemsFactory().AddPayment(MoneyDirection.Out, "", contract, null, null, realisationDate.Date.AddHours(12.0), contract?.GetUserTypes(t), num6, "", userId, userName, text3 + contract.StringNumber, Math.Abs(num), 0L, "", SourcesManager.InnerSource, contract.FilialId, contract.CompanyId, verify: false, null, noPrintInCheck: false, (operation.Id), 0L, t);
+				new PaymentItemsFactory().AddPayment(MoneyDirection.In, "", contract, null, null, realisationDate.Date.AddHours(12.0), contract?.GetUserTypes(t), PaysStandartCategories.DogovorBaseSummPay, "", userId, userName, "Списание кредитного тела по договору " + contract.StringNumber, Math.Abs(num), 0L, "", SourcesManager.InnerSource, contract.FilialId, contract.CompanyId, saveOperationExchange: false, null, cashOnline: false, (operation.Id), 0L, t);
+				new PaymentItemsFactory().AddPayment(MoneyDirection.Out, "", contract, null, null, realisationDate.Date.AddHours(12.0), contract?.GetUserTypes(t), num6, "", userId, userName, text3 + contract.StringNumber, Math.Abs(num), 0L, "", SourcesManager.InnerSource, contract.FilialId, contract.CompanyId, saveOperationExchange: false, null, cashOnline: false, (operation.Id), 0L, t);
 				// Marking the operation as a payment operation lets the archive's first
 				// cancellation pass treat it as one.
 				operation.СonsiderAsPaymentOperation = true;

@@ -66,24 +66,24 @@ namespace DRADELIN.Common.Contracts.Processor
 			// SettingOffLoanDebt and a default cancels Default.
 			switch (dogovorInfo2.State)
 			{
-			case DogovorState.step2:
-				operationType = OperationTypes.SettingOffLoanDebt;
+			case DogovorState.Realisation:
+				operationType = OperationTypes.MoveToRealisation;
 				break;
-			case DogovorState.Owned:
-				operationType = OperationTypes.Default;
+			case DogovorState.Defolt:
+				operationType = OperationTypes.Defolt;
 				break;
 			default:
 				throw new Exception("договор имеет некорректный статус для возвращения в займ: " + dogovorInfo2.StateString);
 			}
 			// Takes the first matching operation that is not cancelled, in the order the contract
 			// returns them.
-			BaseOperation baseOperation = dogovorInfo2.GetContractOperations(withoutCancel: true, transaction).Where((BaseOperation x) => x.OperationType == operationType).FirstOrDefault();
+			BaseOperation baseOperation = dogovorInfo2.GetContractOperations(withotParentContracts: true, transaction).Where((BaseOperation x) => x.OperationType == operationType).FirstOrDefault();
 			if (baseOperation == null)
 			{
 				throw new Exception("операция для отмены не найдена");
 			}
 			// The cancel uses correction false, unlike the archive path, which passes true.
-			baseOperation.CancelOperation(transaction, correction: false, forgot: false);
+			baseOperation.CancelOperation(transaction, aviableAnywayCancel: false, ignoreOperationGroupId: false);
 		}
 	}
 }

@@ -163,7 +163,7 @@ namespace DRADELIN.Common.Contracts.Processor
                 // save with no changes leaves no record.
                 if (oldValue != newValue)
                 {
-                    UserLogManager.Instance.AddLogAction(UserEventTypes.ActionByUser, UserActionType.Edit, $"Изменение договора {dogovor.StringNumber}", null,  "", currentUser.ID, currentUser.FIO, oldValue, newValue, "", t);
+                    UserLogManager.Instance.AddLogAction(UserEventTypes.UserAction, UserActionType.Change, $"Изменение договора {dogovor.StringNumber}", null,  "", currentUser.ID, currentUser.FIO, oldValue, newValue, "", t);
                 }
 
                 return dogovor;
