@@ -109,7 +109,7 @@ namespace DRADELIN.Base.Smses
                         throw new SimpleErrorMessageException("не указан логин и/или пароль для подключения к ibatele.com");
                     }
 
-                    return ProvidersFactory.CreateSmsAeroProvider(config.SmsIbateleLogin, config.SmsIbatelePassword)
+                    return ProvidersFactory.CreateIbateleProvider(config.SmsIbateleLogin, config.SmsIbatelePassword)
                         .SendSms(phone, message, sender);
                 
                 // Any provider type not listed above, including an unset one, throws.
