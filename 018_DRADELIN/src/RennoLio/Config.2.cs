@@ -661,8 +661,8 @@ namespace RennoLio
                     }
 
                     // Инициализация флагов контрактов и соответствующих настроек
-                    Config.PaymentGraph.SetExpiredFlagForContractFlagCode = DRADELIN.Base.Flags.Config.CheckSystemFlag("Договор требует продления", "Договор требует продления", "#C0C0C0", BaseObjectTypes.Contract);
-                    Config.PaymentGraph.FullCloseContractAviableFlagCode = DRADELIN.Base.Flags.Config.CheckSystemFlag("Доступно полное закрытие", "Доступно полное закрытие", "#C0C0C0", BaseObjectTypes.Contract);
+                    Config.PaymentGraph.SetExpiredFlagForContractFlagCode = DRADELIN.Base.Flags.Config.CheckSystemFlag("Договор требует продления", "Договор требует продления", "#C0C0C0", BaseObjectTypes.Contract, null);
+                    Config.PaymentGraph.FullCloseContractAviableFlagCode = DRADELIN.Base.Flags.Config.CheckSystemFlag("Доступно полное закрытие", "Доступно полное закрытие", "#C0C0C0", BaseObjectTypes.Contract, null);
 
                     if (!DRADELIN.Base.Config.InitConfigurationValue("PaymentGraph_NeedSetExpiredFlagForContract", out Config.PaymentGraph.PaymentGraph_NeedSetExpiredFlagForContract, "0", out errors))
                     {

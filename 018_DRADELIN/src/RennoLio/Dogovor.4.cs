@@ -105,7 +105,7 @@ namespace RennoLio
                 // other client types, ContractOpen stays null and the check at 1182 throws.
                 if (client.LegalClientType == ClientLegalStatusTypes.Person || client.LegalClientType == ClientLegalStatusTypes.Company || client.LegalClientType == ClientLegalStatusTypes.PersonIe)
                 {
-                    var moneyInfo = GetMoneyInfo() as LombardMoneyInfo;
+                    var moneyInfo = GetMoneyInfo(transaction) as LombardMoneyInfo;
 
                     //формируем график на дату операции
                     var paymentGraphInfo = PaymentGraphInfo.BuildCurrentPaymentGraph(this, accountDate, allOperations, bigDataProvider: bigDataItemsBuffer);

@@ -105,7 +105,7 @@ namespace RennoLio
                     {"Серия документа", document["Номер серии (Series Number)"]?.Trim() ?? ""},
                     {"Номер документа", document["Номер документа  (ID Number)"]?.Trim() ?? ""},
                     {"Дата выдачи документа", resultIssueDate > DateTime2.MinSystemDate ? resultIssueDate.ToShortDateString() : ""},
-                    {"Кем выдан документ", (document["Кем выдан (Issue Authority)"]?.Trim() ?? "").ReSpace()},
+                    {"Кем выдан документ", ClearAndReplace.ReSpace(document["Кем выдан (Issue Authority)"]?.Trim() ?? "")},
                     {"Код подразделения", document["Код подразделения (Series Number)"]?.Trim() ?? ""},
                     {"Дата окончания срока действия документа", resultRemoveDate > DateTime2.MinSystemDate ? resultRemoveDate.ToShortDateString() : ""},
                 };

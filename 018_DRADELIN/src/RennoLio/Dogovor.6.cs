@@ -20,6 +20,7 @@ using DRADELIN.Base.Contracts;
 using DRADELIN.Base.Dictionaries;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Observers;
+using DRADELIN.Base.Utils;
 using DRADELIN.Base.UtilsContainer;
 using DRADELIN.Base.WPF.Utils.Annotations;
 

@@ -22,8 +22,8 @@ namespace RennoLio
             public override List<KassaPaymentInfo> GetPaymentsForGraph(
               PaymentGraphInfo graph,
               DateTime? operationTime,
-              bool withotCalculateTotalClose,
-              System.Data.IDbTransaction transaction,
+              bool withotCalculateTotalClose = false,
+              System.Data.IDbTransaction transaction = null,
               bool backTimeCalc = false)
             {
                 // Only the date part of the operation time is used. When no time is given it stays

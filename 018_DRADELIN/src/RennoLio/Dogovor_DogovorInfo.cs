@@ -47,14 +47,14 @@ namespace RennoLio
                 {
                     // The contract counts as registry-backed only when it has an attorney letter
                     // with a non-empty registry number. That flag goes into number generation.
-                    var isFedResDog = this.AttorneyLetter != null && !this.AttorneyLetter.RegistryNumber.IsNullOrEmpty();
+                    var isFedResDog = this.AttorneyLetter != null && !string.IsNullOrEmpty(this.AttorneyLetter.RegistryNumber);
                     // The index is taken before the copy is made. If a later step fails, an index
                     // has already been consumed.
                     var nextDogIndex = new DogovorNumbersGenerator(new ContractItemsFactory()).GetNextDogovorIndex(FilialId, CompanyId, Family, ContractTypeName);
                     var dogNumber = GetNextDogovorNumber(this.FilialId, this.CompanyId, System.DateTime.Now.Date, this.Family, DBItem.Description, CollateralField1, this.Client?.IsCitizenshipRF ?? false, isFedResDog, DBItem.ID, tran);
                     // An empty number is fatal only for ticket-type contracts that use the blank
                     // registry. Every other type carries on and stores the empty number.
-                    if (dogNumber.IsNullOrEmpty())
+                    if (string.IsNullOrEmpty(dogNumber))
                     {
                         // Because && binds tighter than ||, this is (bilet types AND Bilet
                         // registry on) OR (bilet2 types AND Bilet2 registry on).
