@@ -109,9 +109,8 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V0
         /// </summary>
         public static List<string> GetVoidValidationProcessors()
         {
-            // Names use the "Class.Method" form; only GetPromocodeInfo is listed, so
-            // ApplyPromoCode still requires authorization.
-            return new List<string>() { "MoneyApi.GetPromocodeInfo" };
+            // Both are registered in version 0 without a validation processor: ApplyPromoCode checks its own input.
+            return new List<string>() { "MoneyApi.GetPromocodeInfo", nameof(ApplyPromoCode) };
         }
     }
 }
