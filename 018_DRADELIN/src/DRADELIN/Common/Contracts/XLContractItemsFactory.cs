@@ -24,6 +24,11 @@ namespace DRADELIN.Common.Contracts
 	public class XLContractItemsFactory : ContractItemsFactory, IContractItemsFactory
 	{
 		/// <summary>
+		/// Свойство договора с ценами доп. услуг (DogovorInfo.XLAddServices, JSON).
+		/// </summary>
+		public const string AddServicesField = "XLContractAddServices";
+
+		/// <summary>
 		/// Первоначально создает экземпляр договора.
 		/// </summary>
 		/// <param name="item">Экземпляр договора из БД.</param>
