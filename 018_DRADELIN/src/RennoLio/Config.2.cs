@@ -3487,7 +3487,7 @@ namespace RennoLio
                     // code, so repeated start-ups do not create duplicates.
                     if (addServices.Count((x) => x.Code == "settings_RegisterReestrZalogov") == 0)
                     {
-                        if (!Config.AddServices.AddSystemService("Регистрация в реестре залогов", "settings_RegisterReestrZalogov", true, 2000, AddCalculationEventTypes.Manual, false, "", out errors))
+                        if (!Config.AddServices.AddSystemService("Регистрация в реестре залогов", "settings_RegisterReestrZalogov", true, 2000, AddCalculationEventTypes.None, false, "", out errors))
                         {
                             exception += errors + Environment.NewLine;
                         }
@@ -3516,7 +3516,7 @@ namespace RennoLio
                     // спец. справочники в задачах
                     DictionariesConfig.AddSpecificTaskDictionaries(new Dictionary<BaseObjectTypes, Tuple<string, string>>()
                     {
-                        {BaseObjectTypes.CollateralObject, new Tuple<string, string>( "Задачи по предметам залога", "user_dicts_tasks_on_the_collateral")}
+                        {BaseObjectTypes.Collateral, new Tuple<string, string>( "Задачи по предметам залога", "user_dicts_tasks_on_the_collateral")}
                     });
                     
                     // A column change failure is recorded, and the remaining setup still runs.

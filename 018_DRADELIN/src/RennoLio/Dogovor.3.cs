@@ -89,7 +89,7 @@ namespace RennoLio
                         // The country name is matched case-insensitively against the country-code
                         // dictionary, and the first match wins. Only the client's value is
                         // trimmed, so a dictionary name with extra spaces never matches.
-                        var citizenshipFromDict = DRADELIN.Base.Dictionaries.VirtualDictionaries.VirtualDictItemListFactory.GetListByType(DRADELIN.Base.Dictionaries.VirtualDictionaries.VirtualDictItemListFactory.AvailableLists.countryCode).FirstOrDefault(x => x.Name.ToLower() == client.MainPassport.Citizenship.ToLower().Trim());
+                        var citizenshipFromDict = DRADELIN.Base.Dictionaries.VirtualDictionaries.VirtualDictItemListFactory.GetListByType(DRADELIN.Base.Dictionaries.VirtualDictionaries.VirtualDictItemListFactory.AvailableLists.OksmList).FirstOrDefault(x => x.Name.ToLower() == client.MainPassport.Citizenship.ToLower().Trim());
                         if (citizenshipFromDict == null)
                             throw new Exception("значение справочника ОКСМ для гражданства '" + client.MainPassport.Citizenship + "' не задан");
                         citizenshipCode = citizenshipFromDict.Code;

@@ -72,7 +72,7 @@ namespace RennoLio
                     // An additional agreement with a LeasingCost1 or LeasingCost3 calculation is
                     // treated as closing the contract in fact. It then serves as the last payment,
                     // and the PA01 payment section is produced for it.
-                    var currOp = calculationsBuffer.Where(c => c.OperationId == operation.Id);
+                    var currOp = calculationsBuffer.Where(c => c.CalculationOperationId == operation.Id);
                     if (currOp.FirstOrDefault(c => c.Type == CalculationTypes.LeasingCost1) != null ||
                         currOp.FirstOrDefault(c => c.Type == CalculationTypes.LeasingCost3) != null)
                     {
@@ -230,7 +230,7 @@ namespace RennoLio
                     // local clock, so the result depends on when the export runs.
                     var payments = sortedOperations.Where(o => o.OperationType.ToString().StartsWith("Pay") &&
                                                         o.OperationType != DRADELIN.Base.Operations.OperationTypes.PayOneSum &&
-                                                        o.AccountingDate.Date >= DateTime.Now.DimAsEmpty(DateTools.DimConstEnum.DayStart, DateTools.DimBehaviorEnum.BeginningDate))
+                                                        o.AccountingDate.Date >= DateTime.Now.Date)
                                                 .ToList();
 
                     List<Operation> paymentsOperations = new List<Operation>();
@@ -413,7 +413,7 @@ namespace RennoLio
                                 // Only advance payments made on or before the operation date count
                                 // toward the opening record. If there are none, the last and
                                 // all-payments sums are reported as zero.
-                                var avansPayments = GetAllContractPayments(true, null, true).Where(x => x.CreateDate.Date <= accountDate.Date);
+                                var avansPayments = GetAllContractPayments(true, null, true).Where(x => x.CreationTime.Date <= accountDate.Date);
                                 var avansPaymentsSum = (decimal)avansPayments.PaymentsSum();
                                 if (avansPaymentsSum > 0)
                                 {
@@ -421,7 +421,7 @@ namespace RennoLio
                                     modelNbki2Contract.ContractOpen.SumOfLastPaymentMainDebt = avansPaymentsSum;
                                     modelNbki2Contract.ContractOpen.SumOfAllPayments = avansPaymentsSum;
                                     modelNbki2Contract.ContractOpen.AmountOfPaymentsMadeOnPrincipalDebt = avansPaymentsSum;
-                                    modelNbki2Contract.ContractOpen.DateOfLastPayment = avansPayments.Max(x => x.CreateDate);
+                                    modelNbki2Contract.ContractOpen.DateOfLastPayment = avansPayments.Max(x => x.CreationTime);
                                     lastPayDate = modelNbki2Contract.ContractOpen.DateOfLastPayment;
                                     mainDebtSum = modelNbki2Contract.ContractOpen.SumOfLastPaymentMainDebt.Value;
                                 }
@@ -573,7 +573,7 @@ namespace RennoLio
                                     var calculations = new List<CalculationInfo>();
                                     if (oper.OperationType != OperationTypes.RestructureContractWithByingBackCollateral)
                                     {
-                                        calculations = calculationsBuffer.Where(c => c.OperationId == oper.Id).ToList();
+                                        calculations = calculationsBuffer.Where(c => c.CalculationOperationId == oper.Id).ToList();
                                     }
 
                                     // This compares each item's date with the full accounting
@@ -833,7 +833,7 @@ namespace RennoLio
                         contractPayment.OperationHeaderDate = closeOperation.AccountingDate;
                         modelNbki2Contract.ContractPayments.Add(contractPayment);
 
-                        var calculations = calculationsBuffer.Where(c => c.OperationId == closeOperation.Id);
+                        var calculations = calculationsBuffer.Where(c => c.CalculationOperationId == closeOperation.Id);
                         contractPayment.DateOfLastPayment = closeOperation.AccountingDate;
 
                         mainDebtSum = (decimal)calculations.Where(c => c.Type.ToString().StartsWith("Leasing")).CalculationsSum();
@@ -1029,7 +1029,7 @@ namespace RennoLio
                     {
                         var paymentSectionOPSM = new Dictionary<string, string>();
 
-                        var calculations2 = calculationsBuffer.Where(c => c.OperationId == operation.Id);
+                        var calculations2 = calculationsBuffer.Where(c => c.CalculationOperationId == operation.Id);
                         var sum = calculations2.Where(c => c.Type != CalculationTypes.PaymentCost && !c.Type.IsPeny()).CalculationsSum();
                         var sum2 = calculations2.Where(c => c.Type.IsPeny()).CalculationsSum();
 
@@ -1042,7 +1042,7 @@ namespace RennoLio
                         paymentSectionOPSM.Add("Дата платежа (Payment Date)", (operation.AccountingDate).ToString(dateFormat));
                         paymentSectionOPSM.Add("Объем платежа (Payment Volume)", "F");
 
-                        var totalCurrentPayments = moneyInfo.ClientPayments.Where(x => x.CreateDate <= operation.AccountingDate.Date).PaymentsSum();
+                        var totalCurrentPayments = moneyInfo.ClientPayments.Where(x => x.CreationTime <= operation.AccountingDate.Date).PaymentsSum();
 
                         paymentSectionOPSM.Add("Суммарный размер фактических платежей за 24 календарных месяца за исключением просроченных платежей сроком свыше 30 дней (24m Payment Amount except 30 + Past Due)", Math.Round(totalCurrentPayments, 0).ToString());
 
@@ -1125,7 +1125,7 @@ namespace RennoLio
                     }
                     else
                     {
-                        var totalCurrentPayments = moneyInfo.ClientPayments.Where(x => x.CreateDate <= operation.AccountingDate.Date).PaymentsSum();
+                        var totalCurrentPayments = moneyInfo.ClientPayments.Where(x => x.CreationTime <= operation.AccountingDate.Date).PaymentsSum();
                         contractParamsOPSM.Add("Баланс (Balance)", ToNbkiSum(totalCurrentPayments));
                         // This filter uses the contract's own AccountingDate member, not the
                         // exported operation's date. The same applies at 982.
@@ -1225,9 +1225,7 @@ namespace RennoLio
                     switch (CollateralType)
                     {
                         case CollateralTypes.Auto: contractParamsOPSM.Add("Код залога (Collateral Code)", "01"); break;
-                        case CollateralTypes.Realty1:
-                        case CollateralTypes.Realty2:
-                        case CollateralTypes.Realty3: contractParamsOPSM.Add("Код залога (Collateral Code)", "16"); break;
+                        case CollateralTypes.Realty: contractParamsOPSM.Add("Код залога (Collateral Code)", "16"); break;
                         case CollateralTypes.None: contractParamsOPSM.Add("Код залога (Collateral Code)", "20"); break;
                         case CollateralTypes.Other: contractParamsOPSM.Add("Код залога (Collateral Code)", "11"); break;
                         default: contractParamsOPSM.Add("Код залога (Collateral Code)", "20"); break;
@@ -1320,7 +1318,7 @@ namespace RennoLio
                         else
                         {
                             // сумма платежей за период
-                            var totalCurrentPayments2 = -1 * moneyInfo.AllPayments.Where(x => x.CreateDate < operation.AccountingDate && x.CreateDate >= lastPaymentDate).PaymentsSum();
+                            var totalCurrentPayments2 = -1 * moneyInfo.AllPayments.Where(x => x.CreationTime < operation.AccountingDate && x.CreationTime >= lastPaymentDate).PaymentsSum();
                             sum3 = paymentGraphInfoLast.Items.Sum(f => f.XBaseSum);
                             contractParamsOPSM.Add("Срочная задолженность по основному долгу на дату последнего платежа (Principal amount outstanding as of last payment date)", Math.Round(totalCurrentPayments2, 0).ToString());
                             contractParamsOPSM.Add("Срочная задолженность по процентам на дату последнего платежа (Interest amount outstanding as of last payment date)", Math.Round(Convert.ToDouble(sum3), 0).ToString());

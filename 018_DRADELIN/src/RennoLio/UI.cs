@@ -582,7 +582,7 @@ namespace RennoLio
                             // An unknown branch id gives an empty cell rather than leaving it out,
                             // so the columns stay aligned when getFilial is set.
                             if (getFilial) result.Add(DRADELIN.Base.Filials.Config.FilialsBuffer.ContainsKey(request.FilialId) ? DRADELIN.Base.Filials.Config.FilialsBuffer[request.FilialId].Title : "");
-                            if (getState) result.Add(request.StateString);
+                            if (getState) result.Add(request.WorkingStateTitle);
                             break;
                         case DeviceType.Board_V:
                             result.Add("<a href='javascript:$DRADELIN.Requests.showRequestInfo(" + request.ItemID + ");'>" + HttpUtility.HtmlEncode(request.RequestStringNumber) + "</a>");
@@ -595,12 +595,12 @@ namespace RennoLio
                                 result.Add("---");
                             }
                             if (getFilial) result.Add(DRADELIN.Base.Filials.Config.FilialsBuffer.ContainsKey(request.FilialId) ? DRADELIN.Base.Filials.Config.FilialsBuffer[request.FilialId].Title : "");
-                            if (getState) result.Add(request.StateString);
+                            if (getState) result.Add(request.WorkingStateTitle);
                             break;
                         case DeviceType.Phone_V:
                             result.Add("<a href='javascript:$DRADELIN.Requests.showRequestInfo(" + request.ItemID + ");'>" + HttpUtility.HtmlEncode(request.RequestStringNumber) + "</a>");
                             if (getFilial) result.Add(DRADELIN.Base.Filials.Config.FilialsBuffer.ContainsKey(request.FilialId) ? DRADELIN.Base.Filials.Config.FilialsBuffer[request.FilialId].Title : "");
-                            if (getState) result.Add(request.StateString);
+                            if (getState) result.Add(request.WorkingStateTitle);
                             break;
                         case DeviceType.Phone_H:
                             result.Add("<a href='javascript:$DRADELIN.Requests.showRequestInfo(" + request.ItemID + ");'>" + HttpUtility.HtmlEncode(request.RequestStringNumber) + "</a>");
@@ -612,7 +612,7 @@ namespace RennoLio
                                 result.Add("---");
                             }
                             if (getFilial) result.Add(DRADELIN.Base.Filials.Config.FilialsBuffer.ContainsKey(request.FilialId) ? DRADELIN.Base.Filials.Config.FilialsBuffer[request.FilialId].Title : "");
-                            if (getState) result.Add(request.StateString);
+                            if (getState) result.Add(request.WorkingStateTitle);
                             break;
                     }
                     break;
