@@ -207,6 +207,102 @@ namespace RennoLio
             }
 
             /// <summary>
+            /// Сумма договора при открытии (до изменений графика)
+            /// </summary>
+            public decimal OriginalContractSumSt
+            {
+                get
+                {
+                    return GetDecimalPropertyValue(nameof(OriginalContractSumSt));
+                }
+
+                set
+                {
+                    SetProperty(nameof(OriginalContractSumSt), value);
+                }
+            }
+
+            /// <summary>
+            /// Сумма депозита по договору
+            /// </summary>
+            public double DepositSummSt
+            {
+                get
+                {
+                    return GetDoublePropertyValue(nameof(DepositSummSt));
+                }
+
+                set
+                {
+                    SetProperty(nameof(DepositSummSt), value);
+                }
+            }
+
+            /// <summary>
+            /// Остаток депозита по договору
+            /// </summary>
+            public double DepositBalanceSt
+            {
+                get
+                {
+                    return GetDoublePropertyValue(nameof(DepositBalanceSt));
+                }
+
+                set
+                {
+                    SetProperty(nameof(DepositBalanceSt), value);
+                }
+            }
+
+            /// <summary>
+            /// Состояние депозита по договору
+            /// </summary>
+            public DRADELIN.Base.Money.DepositStates DepositStateSt
+            {
+                get
+                {
+                    return (DRADELIN.Base.Money.DepositStates)GetLongPropertyValue(nameof(DepositStateSt));
+                }
+
+                set
+                {
+                    SetProperty(nameof(DepositStateSt), (long)value);
+                }
+            }
+
+            /// <summary>
+            /// Доход по договору
+            /// </summary>
+            public decimal ProfitInSt
+            {
+                get
+                {
+                    return GetDecimalPropertyValue(nameof(ProfitInSt));
+                }
+
+                set
+                {
+                    SetProperty(nameof(ProfitInSt), value);
+                }
+            }
+
+            /// <summary>
+            /// Упущенный доход: доход за вычетом комиссий по партнерской сделке
+            /// </summary>
+            public decimal LostIncomeSt
+            {
+                get
+                {
+                    return GetDecimalPropertyValue(nameof(LostIncomeSt));
+                }
+
+                set
+                {
+                    SetProperty(nameof(LostIncomeSt), value);
+                }
+            }
+
+            /// <summary>
             /// ##11: остаток задолженности по процентам на дату запроса
             /// </summary>
             public decimal BalancePercentSumSt
