@@ -816,7 +816,7 @@ namespace RennoLio {
                                 // when it is 0 or less does the tariff payment apply, raised to
                                 // the contract's own MinPay.
                                 if ((_item.AliasProperties["paymentSumm"] as DoubleProperty).TypedValue > 0) {
-                                    result = Utils.GetRoundedSum((_item.AliasProperties["paymentSumm"] as DoubleProperty).TypedValue);
+                                    result = DRADELIN.Common.Utils.GetRoundedSum((_item.AliasProperties["paymentSumm"] as DoubleProperty).TypedValue);
                                 } else {
                                     result = Tarif.DogovorPeriodPay;
                                     if (result < MinPay) {
@@ -853,7 +853,7 @@ namespace RennoLio {
                         // general sum rounding.
                         result = Math.Round(minPaySumm, 2);
                     }
-                    result = Utils.GetRoundedSum(result);
+                    result = DRADELIN.Common.Utils.GetRoundedSum(result);
                     return result;
                 }
             }

@@ -108,7 +108,7 @@ namespace RennoLio
                     var moneyInfo = GetMoneyInfo(transaction) as LombardMoneyInfo;
 
                     //формируем график на дату операции
-                    var paymentGraphInfo = PaymentGraphInfo.BuildCurrentPaymentGraph(this, accountDate, allOperations, bigDataProvider: bigDataItemsBuffer);
+                    var paymentGraphInfo = PaymentGraphInfo.BuildCurrentPaymentGraph(this, accountDate, allOperations, transaction, bigDataItemsBuffer);
                     if (paymentGraphInfo == null)
                         throw new Exception("не удалось получить график платежей из текущей операции");
 

@@ -39,7 +39,7 @@ namespace RennoLio
 				}
 				else
 				{
-                    LombardMoneyInfo lombardMoneyInfo = new LombardMoneyInfo(DRADELIN.Common.IntegrationApi.V100.Dto.Helpers.XLContractModuleHelper.ToModuleDto(this), ClientId, transaction: transaction);
+                    LombardMoneyInfo lombardMoneyInfo = new LombardMoneyInfo(DRADELIN.Common.IntegrationApi.V100.Dto.Helpers.XLContractModuleHelper.ToModuleDto(this), ClientId, false, transaction);
 					
 					DateTime endCalculationDate = DateTime.MaxValue;
 
