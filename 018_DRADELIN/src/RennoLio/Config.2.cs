@@ -553,7 +553,7 @@ namespace RennoLio
 
                     #region StrategyHelper
 
-                    StrategyHelper.Instance.PhoneCallBindingStrategyByCollections = DRADELIN.Common.Strategy.XLStrategy.PhoneCallBindingStrategy;
+                    StrategyHelper.Instance.PhoneCallBindingStrategyByCollections = DRADELIN.Base.Strategy.DefaultStrategy.PhoneCallBindingStrategy;
 
                     StrategyHelper.Instance.ContractsClientLoyaltyStatusStrategy = DRADELIN.Common.Strategy.XLStrategy.ContractsClientLoyaltyStatusStrategy;
                     StrategyHelper.Instance.GetContractTypes = DRADELIN.Common.Strategy.XLStrategy.GetContractTypes;
