@@ -621,7 +621,7 @@ namespace RennoLio
                 List<PenyDayInfo> penyDays = new List<PenyDayInfo>();
                 List<KeyValuePair<DateTime, PaymentGraphInfo>> penyDates = new List<KeyValuePair<DateTime, PaymentGraphInfo>>();
 
-                var operations = GetContractOperations(false).Where(x => x.OperationType == OperationTypes.ДатаНачалаДоговора
+                var operations = GetContractOperations(false).Where(x => x.OperationType == OperationTypes.OpenContract
                 || x.OperationType == OperationTypes.ДатаСозданияСудебногоПриказа || x.OperationType == OperationTypes.ДатаСозданияРасписки
                 || x.OperationType == OperationTypes.РасчетПени).OrderBy(x => x.AccountingDate).ToList();
 
