@@ -35,7 +35,7 @@ namespace RennoLio
 				
 				if (Family == DogovorFamily.Loan)
 				{
-					result = _paymentGraph.BaseSummBalance;
+					result = CurrentPaymentGraph.BaseSummBalance;
 				}
 				else
 				{
