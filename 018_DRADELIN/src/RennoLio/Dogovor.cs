@@ -94,7 +94,7 @@ namespace RennoLio
                 // full list, including zero or negative ids, is then passed to the condition.
                 if (filialIds.Count(fId => fId > 0) > 0)
                 {
-                    filter.Condition((long)DogovorItemFields.Property_FilialId, SearchSign.In, filialIds);
+                    filter.Condition(DogovorFields.FILIAL, SearchSign.In, filialIds);
                 }
             }
 
@@ -111,7 +111,7 @@ namespace RennoLio
 
             if (clientId > 0)
             {
-                filter.Condition((long)DogovorItemFields.Property_ClientID, clientId);
+                filter.Condition((long)WellKnownContractTableFields.ClientId, clientId);
             }
 
             if (!string.IsNullOrEmpty(dogovorPackAlias))
@@ -123,7 +123,7 @@ namespace RennoLio
             {
                 if (familys.Count(f => f != null) > 0)
                 {
-                    filter.Condition((long)DogovorItemFields.DocumentTemplateId, SearchSign.In,
+                    filter.Condition(DogovorFields.FAMILY, SearchSign.In,
                         familys.Where(f => f != null).Select(f => f.Value.GetDogovorFamilyCode()));
                 }
             }
@@ -141,7 +141,7 @@ namespace RennoLio
                     // client name. For example "Ivanov" matches "Ivanov Petr" but not "Ivanova
                     // Anna".
                     textFilter = textFilter.Or().Condition("fullClientFIO", SearchSign.LIKE, text.Trim() + " %");
-                    textFilter = textFilter.Condition((long)DogovorItemFields.DogovorStringNumber, SearchSign.LIKE, "%" + text.Trim() + "%");
+                    textFilter = textFilter.Condition((long)WellKnownContractTableFields.StringNumber, SearchSign.LIKE, "%" + text.Trim() + "%");
                 }
                 else
                 {
@@ -271,9 +271,9 @@ namespace RennoLio
             
             // выбираем активные или на стадии ДКП
             query.And(new Query()
-                                  .Or().Condition(ItemProperty.DogovorType, (long)DogovorTypes.Active)
-                                  .Or().Condition(ItemProperty.DogovorType, (long)DogovorTypes.DkpSaled)
-                                  .Condition(ItemProperty.DogovorType, (long)DogovorTypes.LeftSecondMarketUnpaid));
+                                  .Or().Condition(DogovorFields.STATES, (long)DogovorTypes.Active)
+                                  .Or().Condition(DogovorFields.STATES, (long)DogovorTypes.DkpSaled)
+                                  .Condition(DogovorFields.STATES, (long)DogovorTypes.LeftSecondMarketUnpaid));
 
             //возвращаем доп. условия
             return AddConditionsToQuery(query, accessLevel, filialId > 0 ? new List<long> { filialId } : aviableUserFilials, null, text, dogovorPackAlias, null, clientId, 
@@ -290,8 +290,8 @@ namespace RennoLio
 
             // Only types above Active, with Graduated excluded. This depends on the numeric order
             // of DogovorTypes.
-            query.Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Active);
-            query.Condition(ItemProperty.DogovorType, SearchSign.NotIn, (long)DogovorTypes.Graduated);
+            query.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Active);
+            query.Condition(DogovorFields.STATES, SearchSign.NotIn, (long)DogovorTypes.Graduated);
 
 
             // -1 means all branches. Any other value, including 0, is passed as the list and is
@@ -313,11 +313,11 @@ namespace RennoLio
             if (DRADELIN.Base.Dogovors.Config.CheckOnlyStringNumberFromContract == "1")
             {
                 Query dogovorIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract)
-                                            .Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Refused)
+                                            .Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Refused)
                                             .Condition("DogovorFullNumber", dogovorNumber);
 
                 if (!DRADELIN.Base.Dogovors.Config.DogovorNumber_IgnoreFilialForNumber)
-                    dogovorIndexQuery = dogovorIndexQuery.Condition(ItemProperty.DogovorFilialId, filialId);
+                    dogovorIndexQuery = dogovorIndexQuery.Condition(DogovorFields.FILIAL, filialId);
 
                 // The contract being edited is excluded, so saving it again does not count as a
                 // duplicate.
@@ -331,9 +331,9 @@ namespace RennoLio
             else if (docPack == "bilet" || docPack == "bilet_pts" || docPack == "bilet2" || docPack == "bilet2_pts")
             {
                 Query dogovorIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract)
-                    .Condition(ItemProperty.DogovorFilialId, filialId)                    
-                    .Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Refused)
-                    .Condition(ItemProperty.DogovorFamily, dogFamily.GetDogovorFamilyCode())
+                    .Condition(DogovorFields.FILIAL, filialId)                    
+                    .Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Refused)
+                    .Condition(DogovorFields.FAMILY, dogFamily.GetDogovorFamilyCode())
                     .Condition("DogovorFullNumber", dogovorNumber);
                 if (currentDogovorId > 0)
                 {
@@ -400,7 +400,7 @@ namespace RennoLio
                     // so branches of one company share the counter.
                     Query dogovorForTodayIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract);
                     dogovorForTodayIndexQuery.Condition(DbItemField.CreationDate, date.Date);
-                    dogovorForTodayIndexQuery.Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Refused);
+                    dogovorForTodayIndexQuery.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Refused);
                     dogovorForTodayIndexQuery.Condition("companyId", comp.ItemID);
 
                     long dogovorForTodayCount = dogovorForTodayIndexQuery.Count();
@@ -428,7 +428,7 @@ namespace RennoLio
                 if (fil != null && comp != null)
                 {
                     Query dogovorForTodayIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract);                    
-                    dogovorForTodayIndexQuery.Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Refused);
+                    dogovorForTodayIndexQuery.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Refused);
                     dogovorForTodayIndexQuery.Condition("companyId", comp.ItemID);
                     // Takes the highest stored DogovorIndex for the company across all dates and
                     // branches, so the counter never resets by month even though the month appears
@@ -476,9 +476,9 @@ namespace RennoLio
                 if (fil != null && comp != null)
                 {
                     Query dogovorForTodayIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract);
-                    dogovorForTodayIndexQuery.Condition(ItemProperty.DogovorType, SearchSign.Greater, (long)DogovorTypes.Refused);
+                    dogovorForTodayIndexQuery.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Refused);
                     // Unlike the branch above, the counter here is per branch and per company.
-                    dogovorForTodayIndexQuery.Condition(ItemProperty.DogovorFilialId, fil.ID);
+                    dogovorForTodayIndexQuery.Condition(DogovorFields.FILIAL, fil.ID);
                     dogovorForTodayIndexQuery.Condition("companyId", companyId);
                     dogovorForTodayIndexQuery.Max("DogovorIndex");
 
