@@ -87,7 +87,8 @@ namespace DRADELIN.Common.IntegrationApi.V0
 
                 // The operation is created in the same transaction as the ownership check, so a
                 // failure here rolls back both.
-                operation = CreateCalculatePoPaymentGraphOperation(contract, null, null, false, t, true, optionalMessage: paymentMessage);
+                operation = global::DRADELIN.Common.Contracts.Processor.CretatePaymentGraphCalculations.Execute(-1, "system", contract.FilialId, -1, DateTime.Now,
+                    DRADELIN.Base.Money.ActualPaymentSourceTypes.PayRightNow, contract.ID, paymentInfo, paymentMessage, false, t, out _);
 
             }, null);
 

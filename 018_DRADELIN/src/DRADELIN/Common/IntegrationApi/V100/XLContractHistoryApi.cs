@@ -2,6 +2,7 @@ using static RennoLio.Dogovor;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params;
+using DRADELIN.Common.Contracts.ContractsHistory.Processor;
 using System;
 using System.Collections.Generic;
 
