@@ -437,9 +437,9 @@ namespace DRADELIN.Common
                 tags["%договор.начальная_компания_лизингодатель%"] = $@"      
                     <MessageCompanyWithGuid>
                         <Type>Company</Type>
-                        <FullName>{XmlText(Contract.CompanyData.CompanyShortName)}</FullName>
-                        <Inn>{XmlText(Contract.CompanyData.INN)}</Inn>
-                        <Ogrn>{XmlText(Contract.CompanyData.OGRN)}</Ogrn>
+                        <FullName>{XmlText(Contract.Company.CompanyShortName)}</FullName>
+                        <Inn>{XmlText(Contract.Company.INN)}</Inn>
+                        <Ogrn>{XmlText(Contract.Company.OGRN)}</Ogrn>
                         <Guid>{Guid.NewGuid()}</Guid>
                     </MessageCompanyWithGuid>
                     ";
@@ -454,23 +454,23 @@ namespace DRADELIN.Common
         {
             // A company name starting with "ИП " is treated as an individual entrepreneur. The
             // prefix is stripped to get the full name, and the OGRN is sent as the Ogrnip.
-            if (Contract.CompanyData.CompanyName.StartsWith("ИП "))
+            if (Contract.Company.CompanyName.StartsWith("ИП "))
             {
                 return $@"
                     <PublisherInfo xsi:type=""PublisherInfoIndividualEntrepreneur"">
-	                    <Fio>{XmlText(Contract.CompanyData.CompanyName.Replace("ИП ", "").Trim())}</Fio>
-	                    <INN>{XmlText(Contract.CompanyData.INN)}</INN>
-	                    <Ogrnip>{XmlText(Contract.CompanyData.OGRN)}</Ogrnip>
+	                    <Fio>{XmlText(Contract.Company.CompanyName.Replace("ИП ", "").Trim())}</Fio>
+	                    <INN>{XmlText(Contract.Company.INN)}</INN>
+	                    <Ogrnip>{XmlText(Contract.Company.OGRN)}</Ogrnip>
                     </PublisherInfo>
                 ";
             }else
             {
                 return $@"
                     <PublisherInfo xsi:type=""PublisherInfoCompany"">
-	                    <FullName>{XmlText(Contract.CompanyData.CompanyShortName)}</FullName>
-	                    <INN>{XmlText(Contract.CompanyData.INN)}</INN>
-	                    <Ogrn>{XmlText(Contract.CompanyData.OGRN)}</Ogrn>
-	                    <EgrulAddress>{XmlText(Contract.CompanyData.LegalAddress)}</EgrulAddress>
+	                    <FullName>{XmlText(Contract.Company.CompanyShortName)}</FullName>
+	                    <INN>{XmlText(Contract.Company.INN)}</INN>
+	                    <Ogrn>{XmlText(Contract.Company.OGRN)}</Ogrn>
+	                    <EgrulAddress>{XmlText(Contract.Company.LegalAddress)}</EgrulAddress>
                     </PublisherInfo>
                 ";
             }
@@ -480,16 +480,16 @@ namespace DRADELIN.Common
         {
             // The stored Fedresurs GUID is used when it is present. Otherwise a random GUID is
             // generated on each call, so the value is not stable between exports.
-            var guid = string.IsNullOrEmpty(Contract.CompanyData.FedresursGuidCode) ? Guid.NewGuid().ToString() : Contract.CompanyData.FedresursGuidCode;
+            var guid = string.IsNullOrEmpty(Contract.Company.FedresursGuidCode) ? Guid.NewGuid().ToString() : Contract.Company.FedresursGuidCode;
 
-            if (Contract.CompanyData.CompanyName.StartsWith("ИП "))
+            if (Contract.Company.CompanyName.StartsWith("ИП "))
             {
                 return $@"      
 	                <MessageParticipant xsi:type=""MessageIndividualEntrepreneurWithGuid"">
 		                <Type>IndividualEntrepreneur</Type>
-		                <Fio>{XmlText(Contract.CompanyData.CompanyName.Replace("ИП ", "").Trim())}</Fio>
-		                <Ogrnip>{XmlText(Contract.CompanyData.OGRN)}</Ogrnip>
-		                <Inn>{XmlText(Contract.CompanyData.INN)}</Inn>
+		                <Fio>{XmlText(Contract.Company.CompanyName.Replace("ИП ", "").Trim())}</Fio>
+		                <Ogrnip>{XmlText(Contract.Company.OGRN)}</Ogrnip>
+		                <Inn>{XmlText(Contract.Company.INN)}</Inn>
 		                <Guid>{XmlText(guid)}</Guid>
 	                </MessageParticipant>
                 ";
@@ -499,9 +499,9 @@ namespace DRADELIN.Common
                 return $@"
 	                <MessageParticipant xsi:type=""MessageCompanyWithGuid"">
 		                <Type>Company</Type>
-		                <FullName>{XmlText(Contract.CompanyData.CompanyShortName)}</FullName>
-		                <Inn>{XmlText(Contract.CompanyData.INN)}</Inn>
-		                <Ogrn>{XmlText(Contract.CompanyData.OGRN)}</Ogrn>
+		                <FullName>{XmlText(Contract.Company.CompanyShortName)}</FullName>
+		                <Inn>{XmlText(Contract.Company.INN)}</Inn>
+		                <Ogrn>{XmlText(Contract.Company.OGRN)}</Ogrn>
 		                <Guid>{XmlText(guid)}</Guid>
 	                </MessageParticipant>
                 ";

@@ -1160,7 +1160,7 @@ namespace DRADELIN.Common
                                 // whose actual start is in the period.
                                 if (dog.FactCreationDate >= BeginDate && dog.FactCreationDate <= EndDate && dog.ParentContractId == 0)
                                 {
-                                    ManagerData.AppendManagersData(Managers, dog.OpenedDogovorManager, ManagerData.ActionType.Open);
+                                    ManagerData.AppendManagersData(Managers, dog.GetContractUser("OpenManagerId", true), ManagerData.ActionType.Open);
                                 }
 
                                 // A close in the period is credited as Close for Extended
@@ -1170,11 +1170,11 @@ namespace DRADELIN.Common
                                 {
                                     if (dog.State == DRADELIN.Base.Dogovors.DogovorState.Extended)
                                     {
-                                        ManagerData.AppendManagersData(Managers, dog.ClosedDogovorManager, ManagerData.ActionType.Close);
+                                        ManagerData.AppendManagersData(Managers, dog.GetContractUser("closedDogovorManager", true), ManagerData.ActionType.Close);
                                     }
                                     else if (dog.State == DRADELIN.Base.Dogovors.DogovorState.ExtendedClosed)
                                     {
-                                        ManagerData.AppendManagersData(Managers, dog.ClosedDogovorManager, ManagerData.ActionType.Prolong);
+                                        ManagerData.AppendManagersData(Managers, dog.GetContractUser("closedDogovorManager", true), ManagerData.ActionType.Prolong);
                                     }
                                 }
                             }

@@ -150,7 +150,7 @@ namespace DRADELIN.Common
                     ContractClientName = contract.ClientFIO,
                     PaymentDateSt = contract.PaymentDateSt,
                     DaysToPaymentSt = contract.DaysToPaymentSt,
-                    PaymentGraphType = contract.PaymentGraphType,
+                    PaymentGraphType = contract.CurrentPaymentGraph?.GraphSettings?.GraphType ?? DRADELIN.Base.FinTech.PaymentGraph.PaymentGraphTypes.Unknown,
                     PercentDiscount = contract.PercentDiscount,
                     FullCloseMinMonth = contract.FullCloseMinMonth,
                     CountOpenedDaysSt = contract.CountOpenedDaysSt,

@@ -1025,7 +1025,7 @@ namespace DRADELIN.Common.CircleCheck
                                 commonCheckItem.TotalReportFieldsData = results;
 
                                 commonCheckItem.PersonalDataProcessorCode = contract.CompanyId;
-                                commonCheckItem.PersonalDataProcessorName = contract.CompanyData?.CompanyShortName ?? "";
+                                commonCheckItem.PersonalDataProcessorName = contract.Company?.CompanyShortName ?? "";
 
                                 commonCheckItem.FilialCode = contract.FilialId;
                                 commonCheckItem.FilialName = contract.Filial?.Title;
