@@ -189,7 +189,7 @@ namespace RennoLio
                 {
                     // The column name is built from the catalog ID of the BaseDogovorId alias
                     // property, so the SQL follows whatever column that alias maps to.
-                    long baseDogProp = Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage.ID][(long)BusinessUnits.Dogovor].AliasProperties["BaseDogovorId"].ID;
+                    long baseDogProp = Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage.ID][(long)Tortalor.Aquilon2.Core.ItemTypes.Contract].AliasProperties["BaseDogovorId"].ID;
                     SqlCommand cmd = new SqlCommand("delete from items_16 where property_1_" + baseDogProp + " = @baseId", tran.Connection);
                     cmd.Transaction = tran;
                     cmd.Parameters.AddWithValue("@baseId", this.ID);
@@ -318,7 +318,7 @@ namespace RennoLio
                 errorText = "";
                 if (this._item != null)
                 {
-                    long baseDogProp = Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage.ID][(long)BusinessUnits.Dogovor].AliasProperties["BaseDogovorId"].ID;
+                    long baseDogProp = Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage.ID][(long)Tortalor.Aquilon2.Core.ItemTypes.Contract].AliasProperties["BaseDogovorId"].ID;
                     bool error = false;
                     // 06.07.2020 Перевод залогов и микрозаймов на две схемы разделения договоров
                     if (this.ContractTypeName == "zalog" || this.ContractTypeName == "zalog_pts")
@@ -383,7 +383,7 @@ namespace RennoLio
                                         // fixing contract takes the next number.
                                         subDog1.Properties[133].ObjectValue = subDog1.Properties[133].StringValue + "-1";
                                         // Выставляем для договора залога признак главного в схеме
-                                        long mainInSubDocsId = Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage.ID][(long)BusinessUnits.Dogovor].AliasProperties["IsMainInSubDocs"].ID;
+                                        long mainInSubDocsId = Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage.ID][(long)Tortalor.Aquilon2.Core.ItemTypes.Contract].AliasProperties["IsMainInSubDocs"].ID;
                                         subDog1.Properties[mainInSubDocsId].ObjectValue = true;
 
                                         if (!subDog1.Update(tran))
