@@ -1,0 +1,51 @@
+using System;
+using System.Collections.Generic;
+using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100;
+using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Server;
+using Xunit;
+using BaseConfig = DRADELIN.Base.Config;
+using StoredSettings = DRADELIN.Base.ConfigurationManagment.ConfigurationManager;
+
+namespace Back.Tests.Base.Core12
+{
+    /// <summary>
+    /// Settings from the application's appSettings (server variables) and from the loaded config keys.
+    /// </summary>
+    public class SettingsTests
+    {
+        [Fact]
+        public void ServerVariablesAreReadFromAppSettingsForASignedInUserOnly()
+        {
+            // any signed-in user will do; one built without the user catalog (it sits in the database)
+            var user = (Tortalor.Aquilon2.Core.User)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Tortalor.Aquilon2.Core.User));
+            var input = new GetServerVarsInputDto { CurrentUser = user, Keys = { "TimeZoneInfo", "noSuchKey", "TimeZoneInfo", "noSuchKey" } };
+
+            var vars = new ServerApi().GetServerVars(input);
+
+            Assert.Equal(2, vars.Count);
+            Assert.Equal(TimeZoneInfo.Local.Id, vars["TimeZoneInfo"]);
+            Assert.Null(vars["noSuchKey"]);
+            input.CurrentUser = null;
+            Assert.Throws<UnauthorizedAccessException>(() => new ServerApi().GetServerVars(input));
+        }
+
+        [Fact]
+        public void StoredSettingIsTakenFromTheLoadedKeys()
+        {
+            var keys = StoredSettings.DbInfoKeys;
+            try
+            {
+                StoredSettings.DbInfoKeys = new Dictionary<string, string> { { "AZ_programRegion", "77" } };
+
+                Assert.True(BaseConfig.InitConfigurationValue("programRegion", out var value, "0", out var error));
+                Assert.Equal("77", value);
+                Assert.Equal("", error);
+                Assert.Null(BaseConfig.GetConfigurationValue("regKey"));
+            }
+            finally
+            {
+                StoredSettings.DbInfoKeys = keys;
+            }
+        }
+    }
+}
