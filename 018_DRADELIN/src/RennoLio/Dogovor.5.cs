@@ -612,6 +612,16 @@ namespace RennoLio
                 return resultData;
             }
 
+            /// <summary>
+            /// The contract's other fields as stored: JSON of XLContractOtherFields in the
+            /// "ContractOtherFields" property (as a request keeps "RequestOtherFields").
+            /// </summary>
+            public string ContractOtherFieldsString
+            {
+                get { return GetStringPropertyValue("ContractOtherFields"); }
+                set { SetProperty("ContractOtherFields", value); }
+            }
+
             public Dogovor.XLContractOtherFields ContractOtherFields
             {
                 get
