@@ -1002,7 +1002,7 @@ namespace DRADELIN.Common.Services.Ascort
             DogovorInfo primaryContract = null;
             if(contract.ParentContractId > 0)
             {
-                var parentsContracts = contract.GetParentsContracts();
+                var parentsContracts = contract.ParentContractsIds.Select(x => new ContractItemsFactory().GetById(x, null));
                 var tempContract = parentsContracts.LastOrDefault();
                 if (tempContract != null)
                 {
@@ -1190,7 +1190,7 @@ namespace DRADELIN.Common.Services.Ascort
             DogovorInfo primaryContract = null;
             if (newContract.ParentContractId > 0)
             {
-                var parentsContracts = newContract.GetParentsContracts();
+                var parentsContracts = newContract.ParentContractsIds.Select(x => new ContractItemsFactory().GetById(x, null));
                 var tempContract = parentsContracts.LastOrDefault();
                 if (tempContract != null)
                 {
@@ -1996,7 +1996,7 @@ namespace DRADELIN.Common.Services.Ascort
 			DogovorInfo primaryContract = null;
 			if (contract.ParentContractId > 0)
 			{
-				var parentsContracts = contract.GetParentsContracts();
+				var parentsContracts = contract.ParentContractsIds.Select(x => new ContractItemsFactory().GetById(x, null));
 				var tempContract = parentsContracts.LastOrDefault();
 				if (tempContract != null)
 				{
@@ -2136,7 +2136,7 @@ namespace DRADELIN.Common.Services.Ascort
 			DogovorInfo primaryContract = null;
 			if (contract.ParentContractId > 0)
 			{
-				var parentsContracts = contract.GetParentsContracts();
+				var parentsContracts = contract.ParentContractsIds.Select(x => new ContractItemsFactory().GetById(x, null));
 				var tempContract = parentsContracts.LastOrDefault();
 				if (tempContract != null)
 				{
@@ -2404,7 +2404,7 @@ namespace DRADELIN.Common.Services.Ascort
             DogovorInfo primaryContract = null;
             if (contract.ParentContractId > 0)
             {
-                var parentsContracts = contract.GetParentsContracts();
+                var parentsContracts = contract.ParentContractsIds.Select(x => new ContractItemsFactory().GetById(x, null));
                 var tempContract = parentsContracts.LastOrDefault();
                 if (tempContract != null)
                 {
@@ -2523,7 +2523,7 @@ namespace DRADELIN.Common.Services.Ascort
             DogovorInfo primaryContract = null;
             if (contract.ParentContractId > 0)
             {
-                var parentsContracts = contract.GetParentsContracts();
+                var parentsContracts = contract.ParentContractsIds.Select(x => new ContractItemsFactory().GetById(x, null));
                 var tempContract = parentsContracts.LastOrDefault();
                 if (tempContract != null)
                 {
@@ -2769,7 +2769,7 @@ namespace DRADELIN.Common.Services.Ascort
             DogovorInfo primaryContract = null;
             if (contract.ParentContractId > 0)
             {
-                var parentsContracts = contract.GetParentsContracts();
+                var parentsContracts = contract.ParentContractsIds.Select(x => new ContractItemsFactory().GetById(x, null));
                 var tempContract = parentsContracts.LastOrDefault();
                 if (tempContract != null)
                 {
@@ -3112,7 +3112,7 @@ namespace DRADELIN.Common.Services.Ascort
             DogovorInfo primaryContract = null;
             if (contract.ParentContractId > 0)
             {
-                var parentsContracts = contract.GetParentsContracts();
+                var parentsContracts = contract.ParentContractsIds.Select(x => new ContractItemsFactory().GetById(x, null));
                 var tempContract = parentsContracts.LastOrDefault();
                 if (tempContract != null)
                 {
@@ -3175,7 +3175,7 @@ namespace DRADELIN.Common.Services.Ascort
             DogovorInfo primaryContract = null;
             if (contract.ParentContractId > 0)
             {
-                var parentsContracts = contract.GetParentsContracts();
+                var parentsContracts = contract.ParentContractsIds.Select(x => new ContractItemsFactory().GetById(x, null));
                 var tempContract = parentsContracts.LastOrDefault();
                 if (tempContract != null)
                 {

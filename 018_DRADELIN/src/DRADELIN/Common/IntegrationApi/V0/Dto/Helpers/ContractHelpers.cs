@@ -35,7 +35,7 @@ namespace DRADELIN.Common.IntegrationApi.V0.Dto.Helpers
 				ContractId = instance.ItemID,
 				ClientId = instance.ClientId,
 				CreationDate = instance.CreationDate > DateTime2.MinSystemDate ? instance.CreationDate : (DateTime?)null,
-				CreateContractManagerName = instance.OpenedDogovorManager?.FIO,
+				CreateContractManagerName = instance.GetContractUser("OpenManagerId", true)?.FIO,
 				FilialTitle = instance.Filial.Title,
 				FilialId = instance.Filial.ID,
 				CompanyId = instance.CompanyId,

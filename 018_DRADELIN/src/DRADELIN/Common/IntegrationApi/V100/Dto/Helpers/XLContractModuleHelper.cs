@@ -177,13 +177,13 @@ namespace DRADELIN.Common.IntegrationApi.V100.Dto.Helpers
             Annotation = instance.Annotation,
 
             // Dogovor People
-            OpenedContractManagerName = instance.OpenedDogovorManager?.FIO ?? "",
+            OpenedContractManagerName = instance.GetContractUser("OpenManagerId", true)?.FIO ?? "",
             SignOpenContractManagerName = instance.ContractSignUser?.FIO ?? "",
 
             //KPI managers
-            KPIManagerName_1 = instance.KPIManager?.FIO,
-            KPIManagerName_2 = instance.KPIManager_2?.FIO,
-            KPIManagerName_3 = instance.KPIManager_3?.FIO,
+            KPIManagerName_1 = instance.GetContractUser("KPIManagerId", true)?.FIO,
+            KPIManagerName_2 = instance.GetContractUser("KPIManagerId_2", true)?.FIO,
+            KPIManagerName_3 = instance.GetContractUser("KPIManagerId_3", true)?.FIO,
 
 
             ContractSource = instance.ContractSource,
