@@ -46,7 +46,7 @@ namespace DRADELIN.Common.IntegrationApi.V0.Dto.Helpers
 				ClosedDate = instance.ClosedDate > DateTime2.MinSystemDate ? instance.ClosedDate : (DateTime?)null,
 				PaymentDate = instance.PaymentDateSt > DateTime2.MinSystemDate ? instance.PaymentDateSt : (DateTime?)null,
 				DaysToPayment = instance.DaysToPaymentSt,
-				TarifTitle = instance.TarifTitleSt,
+				TarifTitle = instance.TarifTitle,
 				OriginalContractSum = instance.OriginalContractSumSt,
 				OriginalPercentSum = instance.OriginalPercentSumSt,
 				BalanceBaseSum = instance.BalanceBaseSumSt,

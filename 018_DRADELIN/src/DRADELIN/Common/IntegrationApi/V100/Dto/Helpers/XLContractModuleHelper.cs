@@ -84,7 +84,7 @@ namespace DRADELIN.Common.IntegrationApi.V100.Dto.Helpers
             CollateralField8 = instance.CollateralField8,
             CurrentCalculationsDebitSumSt = instance.CurrentCalculationsDebitSumSt,
             DaysToPaymentSt = instance.DaysToPaymentSt,
-            OverdueDaysCountSt = instance.OverdueDaysCountSt,
+            OverdueDaysCountSt = instance.OverdueDaysCount,
             LostIncomeSt = instance.LostIncomeSt,
             DebitAdditionalServicesSumSt = instance.DebitAdditionalServicesSumSt,
             DebitBaseSumSt = instance.DebitBaseSumSt,
@@ -132,7 +132,7 @@ namespace DRADELIN.Common.IntegrationApi.V100.Dto.Helpers
             SaleSummSt = instance.SaleSummSt,
             SaledDateSt = instance.SaledDateSt,
             StateString = instance.StateString,
-            TarifTitleSt = instance.TarifTitleSt,
+            TarifTitleSt = instance.TarifTitle,
 
             PaymentGraphType = instance.PaymentGraphType,
             PaymentGraphVal1St = instance.PaymentGraphVal1St,
