@@ -22,7 +22,7 @@ namespace DRADELIN.Base.Integration
 		private int _errorDelayHours = 3;
 		private int _launchDelayHours = 3;
 
-		protected RoistatSyncProcessorTask(Func<CancellationToken, Task> action) : base(action)
+		public RoistatSyncProcessorTask(Func<CancellationToken, Task> action) : base(action)
 		{
 		}
 
