@@ -35,6 +35,18 @@ namespace DRADELIN.Base.Auto
                {
                   return "В зоне";
                }
+            case ObserverLocationUsingTerritory.SigmaAlert:
+               {
+                  return "Тревога маяка";
+               }
+            case ObserverLocationUsingTerritory.MultySigmaAlert:
+               {
+                  return "Повторные тревоги маяка";
+               }
+            case ObserverLocationUsingTerritory.MultyOutsideUsingTerritory:
+               {
+                  return "Повторные выезды за зону";
+               }
          }
          // Values without a case, including any added to the enum later, show as an empty string
          // rather than throwing.

@@ -15,7 +15,8 @@ namespace DRADELIN.Base.Companies
         Rent = 4,
         Leasing = 5,
         Bank = 6,
-        Broker = 7
+        Broker = 7,
+        Provider = 8
     }
 
     /// <summary>Системы налогообложения</summary>

@@ -26,6 +26,12 @@ namespace DRADELIN.Base.Dogovors
 					return "Реализация";
 				case DogovorFamily.Installment:
 					return "Договор рассрочки";
+				case DogovorFamily.Registration:
+					return "Регистрация залога";
+				case DogovorFamily.Invest:
+					return "Инвестиционный договор";
+				case DogovorFamily.KpNoIndecs:
+					return "Покупка без индексации";
 				default:
 					return "Неважно";
 

@@ -37,6 +37,18 @@ namespace DRADELIN.Base.Dogovors
         /// <summary>Чистый лизинг</summary> 
         /// 
         /// <remarks>Мы отдаём машину на конечный срок, и когда срок закончился - предоставляется выкуп (однако, выкуп мы отдаём уже обычной лизинговой компании)</remarks>
-        PlainLeasing = 9  
+        PlainLeasing = 9,
+
+        /// <summary>Займ только с регистрацией залога</summary>
+        Registration = 10,
+
+        /// <summary>Инвестиционный договор</summary>
+        Invest = 11,
+
+        /// <summary>Покупка без индексации</summary>
+        KpNoIndecs = 12,
+
+        /// <summary>Валютный депозит</summary>
+        ValutniyDepozit = 13
     }
 }

@@ -93,7 +93,10 @@ namespace DRADELIN.Base.Dogovors
         Terminated = 30,
 
         /// <summary>Договор на момент создания</summary>
-        Defolt = 50
+        Defolt = 50,
+
+        /// <summary>Счёт комиссии банка подтверждён</summary>
+        KomissiaBillConfirmed = 51
 
     }
 }

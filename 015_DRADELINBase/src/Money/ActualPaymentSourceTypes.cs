@@ -10,5 +10,6 @@ namespace DRADELIN.Base.Money
 		CashPoint = 1,
 		PayRightNow = 2,
 		PayLater = 3,
+		AutomatedPaymentFromClientAccounts = 4,
 	}
 }

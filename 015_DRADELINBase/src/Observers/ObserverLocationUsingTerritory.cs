@@ -28,6 +28,21 @@ namespace DRADELIN.Base.Observers
         /// <summary>
         /// В зоне
         /// </summary>
-        Inside = 4
+        Inside = 4,
+
+        /// <summary>
+        /// Тревога маяка
+        /// </summary>
+        SigmaAlert = 5,
+
+        /// <summary>
+        /// Повторные тревоги маяка
+        /// </summary>
+        MultySigmaAlert = 6,
+
+        /// <summary>
+        /// Повторные выезды за зону
+        /// </summary>
+        MultyOutsideUsingTerritory = 7
     }
 }

@@ -94,5 +94,13 @@ namespace DRADELIN.Base.Operations
 		/// </summary>
 		LatePayment = 100,
 		GroupOperation = 110,
+		/// <summary>
+		/// Оплата, поступившая из банка
+		/// </summary>
+		PaymentFromBank = 120,
+		/// <summary>
+		/// Возврат транспортного средства
+		/// </summary>
+		ReturnVehicle = 130,
 	}
 }

@@ -602,6 +602,28 @@ namespace DRADELIN.Base.Payments
 		}
 
 		/// <summary>
+		/// Остаток всех источников на дату по филиалу и юр. лицу; в kassaOstatok - остаток источников-касс,
+		/// в bankOstatok - остаток источников-расчетных счетов.
+		/// </summary>
+		public double GetOstatokSumm(DateTime date, long filialId, long companyId, out double kassaOstatok, out double bankOstatok)
+		{
+			kassaOstatok = 0d;
+			bankOstatok = 0d;
+			var total = 0d;
+			foreach (var source in SourcesManager.SourcesBuffer.Values)
+			{
+				string sqlText;
+				var balance = GetBalance(date, new List<long> { filialId }, new List<long> { companyId }, source, MoneyDirection.Undefined, -1, null, null, out sqlText);
+				total += balance;
+				if (source.AdditionalInfo.SourceType == MoneyTransferTypes.Cash) { kassaOstatok += balance; }
+				else if (source.AdditionalInfo.SourceType == MoneyTransferTypes.Bank) { bankOstatok += balance; }
+			}
+			kassaOstatok = Math.Round(kassaOstatok, 2);
+			bankOstatok = Math.Round(bankOstatok, 2);
+			return Math.Round(total, 2);
+		}
+
+		/// <summary>
 		/// Выполняет запрос суммы; пустая сумма (нет строк) - 0
 		/// </summary>
 		public double GetSumm(IDbTransaction transaction, string sql, List<SqlParameter> parameters)

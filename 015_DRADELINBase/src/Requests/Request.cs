@@ -13,6 +13,7 @@ using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Utils.Enums;
 using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Contacts;
+using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Events;
 using DRADELIN.Base.Flags;
 using DRADELIN.Base.Requests.View;
@@ -550,6 +551,16 @@ namespace DRADELIN.Base.Requests
             set { SetProperty("UploadedToExternalSystem2", value); }
         }
 
+        /// <summary>
+        /// Set while the request waits for the automatic pledge-registry check; the check task
+        /// selects by it and clears it.
+        /// </summary>
+        public bool NeedCheckState
+        {
+            get { return GetBoolPropertyValue("NeedCheckState"); }
+            set { SetProperty("NeedCheckState", value); }
+        }
+
         #endregion
 
         #region Deal
@@ -612,6 +623,21 @@ namespace DRADELIN.Base.Requests
         public string CustomField1 { get { return GetStringPropertyValue("CustomField1"); } set { SetProperty("CustomField1", value); } }
 
         public string CustomFieldRedactor1 { get { return GetStringPropertyValue("CustomFieldRedactor1"); } set { SetProperty("CustomFieldRedactor1", value); } }
+
+        /// <summary>
+        /// Links the request to the contract and takes the deal sum, date and contract number from
+        /// it (as DbMigrations.Requests.Actual.InitDealDateAndSum does), then saves the request.
+        /// </summary>
+        public void ChangeContractLink(long contractId, IDbTransaction t)
+        {
+            var dogovor = new ContractItemsFactory().GetById(contractId, t);
+            DogovorId = contractId;
+            DealSum = (decimal)dogovor.ContractSum;
+            DealDate = dogovor.StartContractDateTime;
+            ContractStringNumber = dogovor.StringNumber;
+            if (!Update(t))
+                throw new Exception($"ошибка обновления: {DBItem.ID}");
+        }
 
         #endregion
 
@@ -697,6 +723,15 @@ namespace DRADELIN.Base.Requests
             SummaryFields = steps?.SummaryFields ?? new List<Field>();
             var step = steps?.CurrentStep;
             CurrentSalesStep = step == null ? null : new SimpleOrderedField { Order = step.Order, State = step.FieldGroupState, Title = step.Title };
+        }
+
+        /// <summary>
+        /// Puts the check statistics JSON into the request_bigData record (saved by UpdateBigData).
+        /// </summary>
+        public void SetCheckInfo(string json)
+        {
+            InitBigDataItem(null);
+            _bigDataItem.CheckInfo = json;
         }
 
         public List<Field> SummaryFields

@@ -316,7 +316,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
                         var phoneParseNeed = false;
                         try
                         {
-                            if (JsonConvert.DeserializeObject<Phones>(itm.Properties[(long)ClientInfo.ClientPropertyCodes.phones].StringValue) == null)
+                            if (JsonConvert.DeserializeObject<Classes.Phones>(itm.Properties[(long)ClientInfo.ClientPropertyCodes.phones].StringValue) == null)
                                 phoneParseNeed = true;
                         }
                         catch (JsonException)
@@ -329,7 +329,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
                             var phonesArray = itm.Properties[(long)ClientInfo.ClientPropertyCodes.phone].StringValue.Split(new[] { ',', ';', '|', ':', '.' }, StringSplitOptions.RemoveEmptyEntries)
                                 .Concat(itm.Properties[(long)ClientInfo.ClientPropertyCodes.phone2].StringValue.Split(new[] { ',', ';', '|', ':', '.' }, StringSplitOptions.RemoveEmptyEntries));
 
-                            var phones = new Phones();
+                            var phones = new Classes.Phones();
                             var counter = 0;
 
                             // ToList makes the Select run only once, so each number gets a single
@@ -388,7 +388,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
                         var phoneParseNeed = false;
                         try
                         {
-                            if (JsonConvert.DeserializeObject<Phones>(itm.Properties[(long)ClientInfo.ClientPropertyCodes.phones].StringValue) == null)
+                            if (JsonConvert.DeserializeObject<Classes.Phones>(itm.Properties[(long)ClientInfo.ClientPropertyCodes.phones].StringValue) == null)
                                 phoneParseNeed = true;
                         }
                         catch (JsonException)
@@ -399,7 +399,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
                             var phoneList = itm.Properties[(long)ClientInfo.ClientPropertyCodes.phone].StringValue.Split(new[] { ',', ';', '|', ':', '.' }, StringSplitOptions.RemoveEmptyEntries)
                                 .Concat(itm.Properties[(long)ClientInfo.ClientPropertyCodes.phone2].StringValue.Split(new[] { ',', ';', '|', ':', '.' }, StringSplitOptions.RemoveEmptyEntries));
 
-                            var phones = new Phones();
+                            var phones = new Classes.Phones();
                             var counter = 0;
                             // AddRange keeps every entry, duplicates included, unlike the filtered
                             // loop in UpdatePhones.
@@ -491,7 +491,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
                     ClientInfo client = phonecall.GetClient(t);
                     if (client == null)
                     {
-                        var phones = new Phones();
+                        var phones = new Classes.Phones();
                         // The external number comes back as a pair. Item2 is used below as the
                         // international flag.
                         var phone = phonecall.GetExternalNumber();
@@ -1057,7 +1057,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
                         c++;
                     }
                 }
-                Config.SetConfigurationValue("TypesAgreement", JsonConvert.SerializeObject(agrObjs, Config.JsonDateFormatSettings));
+                Base.Config.SetConfigurationValue("TypesAgreement", JsonConvert.SerializeObject(agrObjs, Base.Config.JsonDateFormatSettings));
             }, transaction);
         }
 
@@ -1096,7 +1096,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
                 {
                     // Rows whose JSON cannot be read are skipped and keep their empty value, so a
                     // later run picks them up again.
-                    var phones = item.Value.Deserialize<Phones>();
+                    var phones = item.Value.Deserialize<Classes.Phones>();
                     if (phones != null)
                     {
                         using (var cmdUpdate = new SqlCommand(sqlUpdate, t.Connection as SqlConnection) { Transaction = t as SqlTransaction })
@@ -1161,7 +1161,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
 
                 foreach (var item in items)
                 {
-                    var phones = item.Value.Deserialize<Phones>();
+                    var phones = item.Value.Deserialize<Classes.Phones>();
                     if (phones != null)
                     {
                         using (var cmdUpdate = new SqlCommand(sqlUpdate, t.Connection as SqlConnection) { Transaction = t as SqlTransaction })

@@ -52,6 +52,9 @@ namespace DRADELIN.Base.WebHelpers.Requests
 
         public string PledgeItem { get; set; } = "";
 
+        /// <summary> Desired sum, written into the "желаемая-сумма" sales-step field </summary>
+        public string ClientSum { get; set; } = "";
+
         public string Utm_source { get; set; } = "";
 
         public string Utm_medium { get; set; } = "";

@@ -30,9 +30,8 @@ namespace DRADELIN.Common.Contracts
                 var realState = factory.CreateNewEmptyFilter();
                 realState = realState.Or();
                 realState = realState.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Opened);
-                realState = realState.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.OverdueOnDebt);
-                realState = realState.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.OverdueOnPercents);
-                realState = realState.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Restructed);
+                realState = realState.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.Extended);
+                realState = realState.Condition(ContractItemsFactory.ContractCurrentState, (long)DogovorState.ExtendedOpened);
                 var filter = factory.CreateNewFilter();
                 // Contracts stamped with today's date are skipped, so a repeated run the same day
                 // does not process them again.

@@ -274,7 +274,7 @@ namespace DRADELIN.Common.DbMigrations
 				"XL.Base.DbMigrations.Contracts.Actual.UpdateClientsTypes"));
 			MigrationLManager.Instance.Register(new CoreMigration(DRADELIN.Base.DBMigrations.Requests.Phones.IntroducePhonesRedundancy,
 				"XL.Base.DBMigrations.Requests.Phones.IntroducePhonesRedundancy"));
-			MigrationLManager.Instance.Register(new CoreMigration(DRADELIN.Base.DbMigrations.Config.Actual.UpdateSummaryInfoStructure,
+			MigrationLManager.Instance.Register(new CoreMigration(DRADELIN.Base.DbMigrations.Requests.Actual.InitSummaryInfoCodesList,
 				"XL.Base.DbMigrations.Config.Actual.UpdateSummaryInfoStructure"));
 			MigrationLManager.Instance.Register(new CoreMigration(DRADELIN.Base.DbMigrations.Clients.Phones.RetryFixInternationalPhones,
 				"XL.Base.DbMigrations.Clients.Phones.RetryFixInternationalPhones"));
