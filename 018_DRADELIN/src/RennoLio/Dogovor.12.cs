@@ -139,7 +139,7 @@ namespace RennoLio
                                 }
                                 // Drops the cached graph so the next read parses the paymentGraph
                                 // property just written.
-                                bkd._paymentGraph = null;
+                                bkd.CurrentPaymentGraph = JsonConvert.DeserializeObject(bkd.DBItem.AliasProperties["paymentGraph"].StringValue, typeof(PaymentGraphInfo), DRADELIN.Base.Config.JsonDateFormatSettings) as PaymentGraphInfo;
                             }
                             // если остался договор не в состоянии "2-действителен",где платежей нет,только кт
                             else
@@ -172,7 +172,7 @@ namespace RennoLio
                                 {
                                     restorePgi.KassaPayment = null;
                                     bkd.DBItem.AliasProperties["paymentGraph"].ObjectValue = restorePgi.Json;
-                                    bkd._paymentGraph = null;
+                                    bkd.CurrentPaymentGraph = JsonConvert.DeserializeObject(bkd.DBItem.AliasProperties["paymentGraph"].StringValue, typeof(PaymentGraphInfo), DRADELIN.Base.Config.JsonDateFormatSettings) as PaymentGraphInfo;
                                 }
                                 else
                                     throw new SimpleErrorMessageException("ошибка восстановления предыдущего графика");
