@@ -58,7 +58,7 @@ namespace DRADELIN.Common.Contracts.Processor
 			// parent are deleted.
 			if (dogovorInfo.ParentContractId > 0)
 			{
-				List<DogovorInfo> list2 = (from x in dogovorInfo.ParentContracts
+				List<DogovorInfo> list2 = (from x in dogovorInfo.ParentContractsIds.Select(id => new ContractItemsFactory().GetById(id, transaction))
 				select x as DogovorInfo into x
 				orderby x.ItemID descending
 				select x).ToList();
@@ -78,7 +78,7 @@ namespace DRADELIN.Common.Contracts.Processor
 				{
 					// The contract is re-read before deletion, and one that is already gone is
 					// skipped.
-					new ContractItemsFactory().GetById(item2.ID, transaction)?.DeleteContract(transaction, deleteChildContracts: false);
+					(new ContractItemsFactory().GetById(item2.ID, transaction) as DogovorInfo)?.DeleteContract(transaction, deleteChildContracts: false);
 				}
 			}
 			dogovorInfo.State = DogovorState.ArchivedDogovor;

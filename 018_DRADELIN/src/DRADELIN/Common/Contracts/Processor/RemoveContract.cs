@@ -58,10 +58,15 @@ namespace DRADELIN.Common.Contracts.Processor
 			{
 				throw new Exception("ошибка выборки договора");
 			}
-			if (dogovorInfo.RequestId > 0)
+			Request linkedRequest = new RequestItemsFactory().GetLinkedRequest(dogovorInfo.ID, transaction);
+			if (linkedRequest != null)
 			{
 				// Clears the request's link so that it does not point at a deleted contract.
-				new RequestItemsFactory().GetById(dogovorInfo.RequestId, transaction).ChangeContractLink(null, transaction);
+				linkedRequest.DogovorId = 0;
+				if (!linkedRequest.Update(transaction))
+				{
+					throw new Exception("ошибка обновления заявки: " + linkedRequest.DBItem.ID);
+				}
 			}
 			foreach (CollateralBase item2 in list)
 			{
