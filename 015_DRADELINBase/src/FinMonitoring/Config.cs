@@ -8,6 +8,18 @@ namespace DRADELIN.Base.FinMonitoring
     public class Config
     {
         /// <summary>
+        /// Adds the missing per-list date settings with an empty default.
+        /// </summary>
+        public static bool Init(out string exception)
+        {
+            exception = "";
+            foreach (RosFinCatalogType catalog in System.Enum.GetValues(typeof(RosFinCatalogType)))
+                if (!Base.Config.InitConfigurationValue("modules_Fin_LastReestrDate_" + catalog, out string _, "", out exception))
+                    return false;
+            return true;
+        }
+
+        /// <summary>
         /// Stores, as a setting per list, the date (dd.MM.yyyy) of the latest published
         /// Rosfinmonitoring list the daily task fetched.
         /// </summary>
