@@ -3,16 +3,24 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
+using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Calculations;
+using DRADELIN.Base.AddServices;
 using DRADELIN.Base.Clients;
+using DRADELIN.Base.Collaterals;
+using DRADELIN.Base.Common.BaseObjects.Contracts;
 using DRADELIN.Base.Common.Core;
+using DRADELIN.Base.Contracts;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Contacts;
+using DRADELIN.Base.Documents;
 using DRADELIN.Base.Dogovors;
+using DRADELIN.Base.Events;
 using DRADELIN.Base.FinTech.PaymentGraph;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Operations;
 using DRADELIN.Base.PaymentCategories;
+using DRADELIN.Base.Requests;
 using DRADELIN.Base.Payments;
 using DRADELIN.Base.Services;
 using DRADELIN.Common.Contracts;
@@ -23,7 +31,7 @@ namespace RennoLio
 {
     public partial class Dogovor
     {
-        public partial class DogovorInfo : BaseDogovor
+        public partial class DogovorInfo : BaseDogovor, IEventTapeHolder_1
         {
             /// <summary>
             /// Builds the bureau export lines for this contract: one account record, then, when
@@ -276,6 +284,491 @@ namespace RennoLio
                 modelNbki2Contract.ClientProhibitionType = Client.NbkiClientProhibitionType;
                 return dictionary;
             }
+
+            #region Большие данные договора (contract_bigData)
+
+            private ContractBigDataItem _bigDataItem;
+
+            /// <summary>
+            /// Set when the contract_bigData record was changed and has to be written by
+            /// UpdateBigData.
+            /// </summary>
+            private bool _needUpdateBigData;
+
+            /// <summary>
+            /// Id of the contract_bigData record of the contract; 0 or less while there is none.
+            /// </summary>
+            public long BigDataId
+            {
+                get { return GetLongPropertyValue("BigDataId"); }
+                set { SetProperty("BigDataId", value); }
+            }
+
+            /// <summary>
+            /// Reads the linked contract_bigData record (from buffer when it is there, so no query
+            /// is made for it), or makes a new one owned by this contract when there is none yet
+            /// (it is written by UpdateBigData).
+            /// </summary>
+            public void InitBigDataItem(IDbTransaction transaction = null, Dictionary<long, ContractBigDataItem> buffer = null)
+            {
+                if (_bigDataItem != null) return;
+                if (BigDataId > 0 && buffer != null)
+                    buffer.TryGetValue(BigDataId, out _bigDataItem);
+                if (_bigDataItem == null && BigDataId > 0)
+                    _bigDataItem = new ContractBigDataFactory().GetById(BigDataId, transaction);
+                if (_bigDataItem == null)
+                    _bigDataItem = new ContractBigDataItem { OwnerId = ItemID };
+            }
+
+            /// <summary>
+            /// Writes the changed contract_bigData record and links it to the contract (BigDataId)
+            /// without saving the contract: the caller saves it right after.
+            /// </summary>
+            public void UpdateBigData(IDbTransaction transaction)
+            {
+                if (!_needUpdateBigData) return;
+                InitBigDataItem(transaction);
+                _bigDataItem.OwnerId = ItemID;
+                new ContractBigDataFactory().ModifyOrAdd(_bigDataItem, transaction);
+                if (BigDataId != _bigDataItem.Id)
+                    BigDataId = _bigDataItem.Id;
+                _needUpdateBigData = false;
+            }
+
+            #endregion
+
+            #region Залог, скопированный на договор
+
+            /// <summary>
+            /// Type of the main collateral of the contract.
+            /// </summary>
+            public CollateralTypes CollateralType
+            {
+                get { return (CollateralTypes)GetLongPropertyValue(nameof(CollateralType)); }
+                set { SetProperty(nameof(CollateralType), (long)value); }
+            }
+
+            public string CollateralField1
+            {
+                get { return GetStringPropertyValue(nameof(CollateralField1)); }
+                set { SetProperty(nameof(CollateralField1), value); }
+            }
+
+            public string CollateralField2
+            {
+                get { return GetStringPropertyValue(nameof(CollateralField2)); }
+                set { SetProperty(nameof(CollateralField2), value); }
+            }
+
+            public string CollateralField3
+            {
+                get { return GetStringPropertyValue(nameof(CollateralField3)); }
+                set { SetProperty(nameof(CollateralField3), value); }
+            }
+
+            public string CollateralField4
+            {
+                get { return GetStringPropertyValue(nameof(CollateralField4)); }
+                set { SetProperty(nameof(CollateralField4), value); }
+            }
+
+            /// <summary>
+            /// The number field of the collateral (the car type of a vehicle).
+            /// </summary>
+            public long CollateralField5
+            {
+                get { return GetLongPropertyValue(nameof(CollateralField5)); }
+                set { SetProperty(nameof(CollateralField5), value); }
+            }
+
+            public string CollateralField6
+            {
+                get { return GetStringPropertyValue(nameof(CollateralField6)); }
+                set { SetProperty(nameof(CollateralField6), value); }
+            }
+
+            public string CollateralField7
+            {
+                get { return GetStringPropertyValue(nameof(CollateralField7)); }
+                set { SetProperty(nameof(CollateralField7), value); }
+            }
+
+            public string CollateralField8
+            {
+                get { return GetStringPropertyValue(nameof(CollateralField8)); }
+                set { SetProperty(nameof(CollateralField8), value); }
+            }
+
+            /// <summary>
+            /// Copies the type and the main fields of the collateral onto the contract, without
+            /// saving the contract.
+            /// </summary>
+            public void FixCollateralRedundancy(CollateralBase collateral)
+            {
+                CollateralType = collateral.CollateralType;
+                CollateralField1 = collateral.MainField1;
+                CollateralField2 = collateral.MainField2;
+                CollateralField3 = collateral.MainField3;
+                CollateralField4 = collateral.MainField4;
+                CollateralField5 = collateral.MainField5;
+                CollateralField6 = collateral.MainField6;
+                CollateralField7 = collateral.MainField7;
+                CollateralField8 = collateral.MainField8;
+            }
+
+            /// <summary>
+            /// Joined identifiers of the observers of the vehicle collateral.
+            /// </summary>
+            public string ObserverListIdentifiers
+            {
+                get { return GetStringPropertyValue(nameof(ObserverListIdentifiers)); }
+                set { SetProperty(nameof(ObserverListIdentifiers), value); }
+            }
+
+            /// <summary>
+            /// OKATO codes of the usage territory (alias UsingTerritoryCodes, comma separated).
+            /// </summary>
+            public List<long> UsingTerritoryOkato
+            {
+                get
+                {
+                    return (GetStringPropertyValue("UsingTerritoryCodes") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                        .Select(x => long.TryParse(x.Trim(), out var code) ? code : -1)
+                        .Where(code => code > 0)
+                        .ToList();
+                }
+            }
+
+            #endregion
+
+            #region Главный и подчиненные договоры
+
+            /// <summary>
+            /// The contract whose collaterals this contract uses; 0 or less for none.
+            /// </summary>
+            public long MasterContractId
+            {
+                get { return GetLongPropertyValue(nameof(MasterContractId)); }
+                set { SetProperty(nameof(MasterContractId), value); }
+            }
+
+            public BaseDogovor GetMasterContract(IDbTransaction transaction = null)
+            {
+                return MasterContractId > 0 ? new ContractItemsFactory().GetById(MasterContractId, transaction) : null;
+            }
+
+            [JsonIgnore]
+            public BaseDogovor MasterContract => GetMasterContract();
+
+            /// <summary>
+            /// The sub-contracts of the scheme made by CreateSubDocs: the contracts whose
+            /// BaseDogovorId is this contract and whose state is the placeholder -5
+            /// (AdditionalDogovor).
+            /// </summary>
+            public List<BaseDogovor> GetSubContracts(IDbTransaction transaction = null)
+            {
+                var factory = new ContractItemsFactory();
+                var filter = factory.CreateNewFilter()
+                    .Condition("BaseDogovorId", ID)
+                    .Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.Equal, (long)DogovorState.AdditionalDogovor);
+                return factory.GetByFilter(filter, transaction).ToList();
+            }
+
+            private List<BaseDogovor> _subContracts;
+
+            /// <summary>
+            /// The sub-contracts, read once.
+            /// </summary>
+            [JsonIgnore]
+            public List<BaseDogovor> SubContracts => _subContracts ?? (_subContracts = GetSubContracts());
+
+            public bool IsUsingSubContracts => SubContracts.Count > 0;
+
+            /// <summary>
+            /// Set by CreateSubDocs on the pledge sub-contract, the main one of the scheme.
+            /// </summary>
+            public bool IsMainInSubDocs => GetBoolPropertyValue(nameof(IsMainInSubDocs));
+
+            /// <summary>
+            /// The pledge sub-contract, marked IsMainInSubDocs by CreateSubDocs; null when there is
+            /// none.
+            /// </summary>
+            [JsonIgnore]
+            public BaseDogovor PrimarySubContract => SubContracts.FirstOrDefault(x => (x as DogovorInfo)?.IsMainInSubDocs == true);
+
+            /// <summary>
+            /// The microloan and fixing sub-contracts (all but the primary one).
+            /// </summary>
+            [JsonIgnore]
+            public List<BaseDogovor> SecondarySubContracts => SubContracts.Where(x => (x as DogovorInfo)?.IsMainInSubDocs != true).ToList();
+
+            /// <summary>
+            /// The contracts that prolong this one (BaseDogovorId is this contract), the
+            /// sub-contracts of the scheme left out.
+            /// </summary>
+            public IEnumerable<BaseDogovor> GetChildrenContracts(IDbTransaction transaction = null)
+            {
+                var factory = new ContractItemsFactory();
+                var filter = factory.CreateNewFilter()
+                    .Condition("BaseDogovorId", ID)
+                    .Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.NotEqual, (long)DogovorState.AdditionalDogovor);
+                return factory.GetByFilter(filter, transaction).ToList();
+            }
+
+            /// <summary>
+            /// The contract that prolongs this one; null when there is none.
+            /// </summary>
+            public BaseDogovor GetChildContract(IDbTransaction transaction = null)
+            {
+                return GetChildrenContracts(transaction).FirstOrDefault();
+            }
+
+            /// <summary>
+            /// Deletes the contract item and, with deleteChildContracts, first the contracts linked
+            /// to it by BaseDogovorId (its sub-contracts and the contracts that prolong it).
+            /// </summary>
+            public void DeleteContract(IDbTransaction transaction, bool deleteChildContracts)
+            {
+                if (deleteChildContracts)
+                {
+                    foreach (DogovorInfo child in GetSubContracts(transaction).Concat(GetChildrenContracts(transaction)))
+                    {
+                        child.DeleteContract(transaction, true);
+                    }
+                }
+                if (!DBItem.Delete(transaction))
+                    throw new Exception("ошибка удаления договора " + StringNumber);
+            }
+
+            /// <summary>
+            /// The parent contracts of the chain (ParentContractsIds).
+            /// </summary>
+            [JsonIgnore]
+            public List<BaseDogovor> ParentContracts => new ContractItemsFactory().GetByIds(ParentContractsIds, null).ToList();
+
+            #endregion
+
+            #region Хранимые поля договора
+
+            /// <summary>
+            /// The title of the document pack of the contract (ContractTypeName is its alias).
+            /// </summary>
+            public string PackTitle => DocumentsFactory.GetPackByAlias(ContractTypeName)?.Title ?? "";
+
+            /// <summary>
+            /// Source of the contract.
+            /// </summary>
+            public string ContractSource
+            {
+                get { return GetStringPropertyValue(nameof(ContractSource)); }
+                set { SetProperty(nameof(ContractSource), value); }
+            }
+
+            /// <summary>
+            /// Расход по договору
+            /// </summary>
+            public decimal ProfitOutSt
+            {
+                get { return GetDecimalPropertyValue(nameof(ProfitOutSt)); }
+                set { SetProperty(nameof(ProfitOutSt), value); }
+            }
+
+            /// <summary>
+            /// Graph type of the current payment graph (GraphSettings.GraphType).
+            /// </summary>
+            public PaymentGraphTypes PaymentGraphType
+            {
+                get { return (PaymentGraphTypes)GetLongPropertyValue(nameof(PaymentGraphType)); }
+                set { SetProperty(nameof(PaymentGraphType), (long)value); }
+            }
+
+            public decimal PaymentGraphVal1St
+            {
+                get { return GetDecimalPropertyValue(nameof(PaymentGraphVal1St)); }
+                set { SetProperty(nameof(PaymentGraphVal1St), value); }
+            }
+
+            public decimal PaymentGraphVal2St
+            {
+                get { return GetDecimalPropertyValue(nameof(PaymentGraphVal2St)); }
+                set { SetProperty(nameof(PaymentGraphVal2St), value); }
+            }
+
+            private PaymentGraphInfo _summaryPaymentGraph;
+
+            /// <summary>
+            /// The summary payment graph of the contract and its operations (alias
+            /// SummaryPaymentGraph); null while it is not built.
+            /// </summary>
+            [JsonIgnore]
+            public PaymentGraphInfo SummaryPaymentGraph
+            {
+                get
+                {
+                    if (_summaryPaymentGraph == null)
+                    {
+                        var json = GetStringPropertyValue(nameof(SummaryPaymentGraph));
+                        if (!string.IsNullOrEmpty(json))
+                        {
+                            _summaryPaymentGraph = JsonConvert.DeserializeObject(json, typeof(PaymentGraphInfo), DRADELIN.Base.Config.JsonDateFormatSettings) as PaymentGraphInfo;
+                        }
+                    }
+                    return _summaryPaymentGraph;
+                }
+                set
+                {
+                    _summaryPaymentGraph = value;
+                    SetProperty(nameof(SummaryPaymentGraph), value == null ? "" : JsonConvert.SerializeObject(value, DRADELIN.Base.Config.JsonDateFormatSettings));
+                }
+            }
+
+            private List<ServicePriceItem> _openedServicesList;
+
+            /// <summary>
+            /// Additional services opened with the contract. Edits of the returned list are saved
+            /// when the list is assigned back.
+            /// </summary>
+            public List<ServicePriceItem> OpenedServicesList
+            {
+                get
+                {
+                    if (_openedServicesList == null)
+                    {
+                        var json = GetStringPropertyValue(nameof(OpenedServicesList));
+                        _openedServicesList = string.IsNullOrEmpty(json)
+                            ? new List<ServicePriceItem>()
+                            : JsonConvert.DeserializeObject<List<ServicePriceItem>>(json, DRADELIN.Base.Config.JsonDateFormatSettings);
+                    }
+                    return _openedServicesList;
+                }
+                set
+                {
+                    _openedServicesList = value;
+                    SetProperty(nameof(OpenedServicesList), value == null ? "" : JsonConvert.SerializeObject(value, DRADELIN.Base.Config.JsonDateFormatSettings));
+                }
+            }
+
+            public string Annotation
+            {
+                get { return GetStringPropertyValue(nameof(Annotation)); }
+                set { SetProperty(nameof(Annotation), value); }
+            }
+
+            /// <summary>
+            /// Title of the working state of the linked request.
+            /// </summary>
+            public string RequestWorkingState
+            {
+                get { return GetStringPropertyValue(nameof(RequestWorkingState)); }
+                set { SetProperty(nameof(RequestWorkingState), value); }
+            }
+
+            /// <summary>
+            /// Refuse (detail) state of the linked request.
+            /// </summary>
+            public string RequestRefuseState
+            {
+                get { return GetStringPropertyValue(nameof(RequestRefuseState)); }
+                set { SetProperty(nameof(RequestRefuseState), value); }
+            }
+
+            /// <summary>
+            /// Time the contract was moved to the current ones.
+            /// </summary>
+            public DateTime LastChangeTimeBeforeActualizationContract
+            {
+                get { return GetDateTimePropertyValue(nameof(LastChangeTimeBeforeActualizationContract)); }
+                set { SetProperty(nameof(LastChangeTimeBeforeActualizationContract), value); }
+            }
+
+            /// <summary>
+            /// The global state of the contract (request, refused request, opened, closed).
+            /// </summary>
+            public DogovorGlobalState GlobalState
+            {
+                get { return (DogovorGlobalState)GetLongPropertyValue(nameof(GlobalState)); }
+                set { SetProperty(nameof(GlobalState), (long)value); }
+            }
+
+            public string LastEventTapeCommentString_1
+            {
+                get { return GetStringPropertyValue(nameof(LastEventTapeCommentString_1)); }
+                set { SetProperty(nameof(LastEventTapeCommentString_1), value); }
+            }
+
+            public string LastEventTapeCommentString_2
+            {
+                get { return GetStringPropertyValue(nameof(LastEventTapeCommentString_2)); }
+                set { SetProperty(nameof(LastEventTapeCommentString_2), value); }
+            }
+
+            /// <summary>
+            /// The last comment of event tape type 1 (set by the events factory).
+            /// </summary>
+            [JsonIgnore]
+            public IEventTapeItem LastEventTapeComment_1
+            {
+                get { return string.IsNullOrEmpty(LastEventTapeCommentString_1) ? null : JsonConvert.DeserializeObject<EventTapeItemMock>(LastEventTapeCommentString_1); }
+                set { LastEventTapeCommentString_1 = value == null ? "" : JsonConvert.SerializeObject(value); }
+            }
+
+            /// <summary>
+            /// The last comment of event tape type 2 (set by the events factory).
+            /// </summary>
+            [JsonIgnore]
+            public IEventTapeItem LastEventTapeComment_2
+            {
+                get { return string.IsNullOrEmpty(LastEventTapeCommentString_2) ? null : JsonConvert.DeserializeObject<EventTapeItemMock>(LastEventTapeCommentString_2); }
+                set { LastEventTapeCommentString_2 = value == null ? "" : JsonConvert.SerializeObject(value); }
+            }
+
+            /// <summary>
+            /// Counts the income and the expense of the contract and its parent contracts (signed
+            /// sums of the a2_tasks rows of each profit type) into ProfitInSt, ProfitOutSt and
+            /// TotalProfitSt, without saving the contract.
+            /// </summary>
+            public void CalculateProfitBalance(IDbTransaction transaction)
+            {
+                var balance = new BaseObjectProfitBalance(this, ParentContractsIds.ToArray()).Calculate(transaction);
+                ProfitInSt = balance.Item1;
+                ProfitOutSt = balance.Item2;
+                TotalProfitSt = balance.Item1 + balance.Item2;
+            }
+
+            /// <summary>
+            /// Id of the request linked to the contract; -1 when there is none.
+            /// </summary>
+            [JsonIgnore]
+            public long RequestId => new RequestItemsFactory().GetLinkedRequest(ID, null)?.ItemID ?? -1;
+
+            /// <summary>
+            /// The payment purpose for the QR code: the given description, or "Оплата по договору
+            /// №number от date" when it is empty.
+            /// </summary>
+            public string GeneratePaymentDescription(string paymentDescription, decimal sum)
+            {
+                return string.IsNullOrEmpty(paymentDescription)
+                    ? $"Оплата по договору №{StringNumber} от {GetOpenedDate():dd.MM.yyyy}"
+                    : paymentDescription;
+            }
+
+            /// <summary>
+            /// The primary parameters of the contract (number, filial, document pack, company,
+            /// usage territory), one per line, for the change log.
+            /// </summary>
+            public string GetPrimaryParams(string separator)
+            {
+                return string.Join(separator, new[]
+                {
+                    "Номер: " + StringNumber,
+                    "Филиал: " + (Filial?.Title ?? FilialId.ToString()),
+                    "Пакет документов: " + ContractTypeName,
+                    "Компания: " + (Company?.CompanyName ?? CompanyId.ToString()),
+                    "Территория эксплуатации: " + GetStringPropertyValue("UsingTerritoryCodes")
+                });
+            }
+
+            #endregion
         }
 
 
