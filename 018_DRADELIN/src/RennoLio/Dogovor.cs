@@ -313,7 +313,7 @@ namespace RennoLio
             if (DRADELIN.Base.Dogovors.Config.CheckOnlyStringNumberFromContract == "1")
             {
                 Query dogovorIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract)
-                                            .Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Refused)
+                                            .Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorState.Rejected)
                                             .Condition("DogovorFullNumber", dogovorNumber);
 
                 if (!DRADELIN.Base.Dogovors.Config.DogovorNumber_IgnoreFilialForNumber)
@@ -332,7 +332,7 @@ namespace RennoLio
             {
                 Query dogovorIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract)
                     .Condition(DogovorFields.FILIAL, filialId)                    
-                    .Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Refused)
+                    .Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorState.Rejected)
                     .Condition(DogovorFields.FAMILY, dogFamily.GetDogovorFamilyCode())
                     .Condition("DogovorFullNumber", dogovorNumber);
                 if (currentDogovorId > 0)
@@ -400,7 +400,7 @@ namespace RennoLio
                     // so branches of one company share the counter.
                     Query dogovorForTodayIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract);
                     dogovorForTodayIndexQuery.Condition(DbItemField.CreationDate, date.Date);
-                    dogovorForTodayIndexQuery.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Refused);
+                    dogovorForTodayIndexQuery.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorState.Rejected);
                     dogovorForTodayIndexQuery.Condition("companyId", comp.ItemID);
 
                     long dogovorForTodayCount = dogovorForTodayIndexQuery.Count();
@@ -428,7 +428,7 @@ namespace RennoLio
                 if (fil != null && comp != null)
                 {
                     Query dogovorForTodayIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract);                    
-                    dogovorForTodayIndexQuery.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Refused);
+                    dogovorForTodayIndexQuery.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorState.Rejected);
                     dogovorForTodayIndexQuery.Condition("companyId", comp.ItemID);
                     // Takes the highest stored DogovorIndex for the company across all dates and
                     // branches, so the counter never resets by month even though the month appears
@@ -476,7 +476,7 @@ namespace RennoLio
                 if (fil != null && comp != null)
                 {
                     Query dogovorForTodayIndexQuery = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Contract);
-                    dogovorForTodayIndexQuery.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Refused);
+                    dogovorForTodayIndexQuery.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorState.Rejected);
                     // Unlike the branch above, the counter here is per branch and per company.
                     dogovorForTodayIndexQuery.Condition(DogovorFields.FILIAL, fil.ID);
                     dogovorForTodayIndexQuery.Condition("companyId", companyId);

@@ -100,9 +100,9 @@ namespace RennoLio
 						// Collaterals are touched only when a field they copy has changed, and
 						// inside the same transaction, so a failure there rolls back the contract
 						// save too.
-						if (DBItem.Properties[ContractColls.IDFinAccount].IsChanged
+						if (DBItem.Properties[DogovorItemProperties.Client].IsChanged
 						    || DBItem.Properties[ContractColls.FState].IsChanged
-						    || DBItem.Properties[ContractColls.IDFilial].IsChanged
+						    || DBItem.Properties[DogovorFields.FILIAL].IsChanged
 						    || DBItem.Properties[ContractColls.Status].IsChanged 
 						    || DBItem.Properties[ContractColls.TypeStatus].IsChanged)
 						{
@@ -129,8 +129,8 @@ namespace RennoLio
 						collateral.UpdateCollateralsState(t); 
 					}
 						
-					if (DBItem.Properties[ContractColls.IDFinAccount].IsChanged
-					    || DBItem.Properties[ContractColls.IDFilial].IsChanged
+					if (DBItem.Properties[DogovorItemProperties.Client].IsChanged
+					    || DBItem.Properties[DogovorFields.FILIAL].IsChanged
 					    || DBItem.Properties[ContractColls.TypeStatus].IsChanged)
 					{
 						collateral.UpdateCollateralsClientsAndFilialFromContract(this, t);

@@ -736,6 +736,20 @@ namespace RennoLio
             }
 
             /// <summary>
+            /// Writes the current debt of the contract (DebitTotalSumSt, kept negative) into its
+            /// open debt-collection cases that sync the sum, and closes the cases set to finish
+            /// once the debt is repaid when there is no debt left.
+            /// </summary>
+            public void SyncDebitSumWithAccountDeloObject(IDbTransaction transaction)
+            {
+                var debit = Math.Max(0, -DebitTotalSumSt);
+                var factory = new DRADELIN.Base.AccountsReceivable.AccountsReceivableFactory();
+                factory.SetSumTForAccountsReceivableWithContract(ID, debit, transaction);
+                if (debit == 0)
+                    factory.AutoCloseAccountReceivableWithContract(ID, transaction);
+            }
+
+            /// <summary>
             /// Id of the request linked to the contract; -1 when there is none.
             /// </summary>
             [JsonIgnore]
