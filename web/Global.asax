@@ -20,6 +20,9 @@
         // The images client (DRADELIN.Images.Uploader) talks to the images handler of this program.
         DRADELIN.Images.Config.Init(settings["imagesApiUrl"], Server.MapPath("~/" + settings["imagesLocalStoragePath"]), "/images/", false);
 
+        // The server's own session (user "system"), under which the tasks and the logs run.
+        Step("server session", () => DRADELIN.Base.ClientSession.InitServerDefault());
+
         // The JSON-RPC API of handlers/IntegrationApi/JsonRpc.ashx: its methods, their validations, and the check that both lists match.
         Step("JSON-RPC methods", DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.Helper.InitWebApi);
         Step("JSON-RPC validations", DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.Helper.InitValidationProcessors);
