@@ -32,6 +32,24 @@ namespace DRADELIN.Base.Dogovors
 					return "Инвестиционный договор";
 				case DogovorFamily.KpNoIndecs:
 					return "Покупка без индексации";
+				case DogovorFamily.ValutniyDepozit:
+					return "Валютный депозит";
+				case DogovorFamily.Lombard:
+					return "Ломбардный договор";
+				case DogovorFamily.Bilet:
+					return "Залоговый билет";
+				case DogovorFamily.PKU:
+					return "Договор ПКУ";
+				case DogovorFamily.Contragent:
+					return "Договор с контрагентом";
+				case DogovorFamily.TarifContract:
+					return "Договор по тарифу";
+				case DogovorFamily.ServicesContract:
+					return "Договор услуг";
+				case DogovorFamily.depo:
+					return "Депозит";
+				case DogovorFamily.payment:
+					return "Договор платежа";
 				default:
 					return "Неважно";
 

@@ -49,6 +49,30 @@ namespace DRADELIN.Base.Dogovors
         KpNoIndecs = 12,
 
         /// <summary>Валютный депозит</summary>
-        ValutniyDepozit = 13
+        ValutniyDepozit = 13,
+
+        /// <summary>Ломбардный договор</summary>
+        Lombard = 14,
+
+        /// <summary>Залоговый билет</summary>
+        Bilet = 15,
+
+        /// <summary>Договор ПКУ</summary>
+        PKU = 16,
+
+        /// <summary>Договор с контрагентом</summary>
+        Contragent = 17,
+
+        /// <summary>Договор по тарифу</summary>
+        TarifContract = 18,
+
+        /// <summary>Договор услуг</summary>
+        ServicesContract = 19,
+
+        /// <summary>Депозит</summary>
+        depo = 20,
+
+        /// <summary>Договор платежа</summary>
+        payment = 21
     }
 }

@@ -102,5 +102,97 @@ namespace DRADELIN.Base.Operations
 		/// Возврат транспортного средства
 		/// </summary>
 		ReturnVehicle = 130,
+		/// <summary>
+		/// Выдача по договору лизинга
+		/// </summary>
+		IssuanceLeasing = 140,
+		/// <summary>
+		/// Выдача займа
+		/// </summary>
+		IssuanceLunch = 150,
+		/// <summary>
+		/// Закрытие договора лизинга
+		/// </summary>
+		ClosingContractWithLeasing = 160,
+		/// <summary>
+		/// Оплата одной суммой
+		/// </summary>
+		PayOneSum = 170,
+		/// <summary>
+		/// Дополнительное соглашение по договору лизинга
+		/// </summary>
+		AdditionalAgreementLeasingPart = 180,
+		/// <summary>
+		/// Реструктуризация договора лизинга
+		/// </summary>
+		RestructContractLeasing = 190,
+		/// <summary>
+		/// Реструктуризация договора лизинга при просрочке
+		/// </summary>
+		RestructContractLeasingLate = 200,
+		/// <summary>
+		/// Реструктуризация договора лизинга при просрочке (полная операция)
+		/// </summary>
+		RestructContractLeasingLateFullOperation = 210,
+		/// <summary>
+		/// Реструктуризация договора с выкупом залога
+		/// </summary>
+		RestructureContractWithByingBackCollateral = 220,
+		/// <summary>
+		/// Справка по договору
+		/// </summary>
+		DogovorSpravka = 230,
+		/// <summary>
+		/// Продление лимита по договору
+		/// </summary>
+		DogovorProlongLimit = 240,
+		/// <summary>
+		/// Первичное начисление основного долга
+		/// </summary>
+		DogovorBasePrimary = 250,
+		/// <summary>
+		/// Первичное начисление процентов
+		/// </summary>
+		DogovorPercentPrimary = 260,
+		/// <summary>
+		/// Первичное начисление пени
+		/// </summary>
+		DogovorPeniPrimary = 270,
+		/// <summary>
+		/// Смена состояния договора
+		/// </summary>
+		ProcessingState = 280,
+		/// <summary>
+		/// Перерасчёт договора
+		/// </summary>
+		Recalc = 290,
+		/// <summary>
+		/// Установка рабочего флага
+		/// </summary>
+		SetWorkFlag = 300,
+		/// <summary>
+		/// Снятие рабочего флага
+		/// </summary>
+		UnSetWorkFlag = 310,
+		/// <summary>
+		/// Расчет пени
+		/// </summary>
+		РасчетПени = 320,
+		/// <summary>
+		/// Дата создания расписки
+		/// </summary>
+		ДатаСозданияРасписки = 330,
+		/// <summary>
+		/// Дата создания судебного приказа
+		/// </summary>
+		ДатаСозданияСудебногоПриказа = 340,
+		/// <summary>
+		/// Дата начала договора
+		/// </summary>
+		ДатаНачалаДоговора = 350,
+		/// <summary>
+		/// Возврат средств клиенту по договору
+		/// </summary>
+		DogovorRefund = 360,
 	}
 }

@@ -59,6 +59,56 @@ namespace DRADELIN.Base.Operations.View
                     return "Фиксация просрочки по оплате";
                 case OperationTypes.GroupOperation:
                     return "Групповая операция";
+                case OperationTypes.PaymentFromBank:
+                    return "Оплата, поступившая из банка";
+                case OperationTypes.ReturnVehicle:
+                    return "Возврат транспортного средства";
+                case OperationTypes.IssuanceLeasing:
+                    return "Выдача по договору лизинга";
+                case OperationTypes.IssuanceLunch:
+                    return "Выдача займа";
+                case OperationTypes.ClosingContractWithLeasing:
+                    return "Закрытие договора лизинга";
+                case OperationTypes.PayOneSum:
+                    return "Оплата одной суммой";
+                case OperationTypes.AdditionalAgreementLeasingPart:
+                    return "Дополнительное соглашение по договору лизинга";
+                case OperationTypes.RestructContractLeasing:
+                    return "Реструктуризация договора лизинга";
+                case OperationTypes.RestructContractLeasingLate:
+                    return "Реструктуризация договора лизинга при просрочке";
+                case OperationTypes.RestructContractLeasingLateFullOperation:
+                    return "Реструктуризация договора лизинга при просрочке (полная операция)";
+                case OperationTypes.RestructureContractWithByingBackCollateral:
+                    return "Реструктуризация договора с выкупом залога";
+                case OperationTypes.DogovorSpravka:
+                    return "Справка по договору";
+                case OperationTypes.DogovorProlongLimit:
+                    return "Продление лимита по договору";
+                case OperationTypes.DogovorBasePrimary:
+                    return "Первичное начисление основного долга";
+                case OperationTypes.DogovorPercentPrimary:
+                    return "Первичное начисление процентов";
+                case OperationTypes.DogovorPeniPrimary:
+                    return "Первичное начисление пени";
+                case OperationTypes.ProcessingState:
+                    return "Смена состояния договора";
+                case OperationTypes.Recalc:
+                    return "Перерасчёт договора";
+                case OperationTypes.SetWorkFlag:
+                    return "Установка рабочего флага";
+                case OperationTypes.UnSetWorkFlag:
+                    return "Снятие рабочего флага";
+                case OperationTypes.РасчетПени:
+                    return "Расчет пени";
+                case OperationTypes.ДатаСозданияРасписки:
+                    return "Дата создания расписки";
+                case OperationTypes.ДатаСозданияСудебногоПриказа:
+                    return "Дата создания судебного приказа";
+                case OperationTypes.ДатаНачалаДоговора:
+                    return "Дата начала договора";
+                case OperationTypes.DogovorRefund:
+                    return "Возврат средств клиенту по договору";
                 // Types without a Russian name fall back to the enum member name.
                 default:
                     return operationType.ToString();
