@@ -16,7 +16,12 @@ namespace DRADELIN.Base.Companies
         Leasing = 5,
         Bank = 6,
         Broker = 7,
-        Provider = 8
+        Provider = 8,
+        IP = 9,
+        vatIP = 10,
+        SZ_IP = 11,
+        PartsOnlyRetail = 12,
+        PartsAndCarsCommission = 13
     }
 
     /// <summary>Системы налогообложения</summary>

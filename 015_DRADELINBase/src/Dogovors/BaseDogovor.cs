@@ -539,8 +539,8 @@ namespace DRADELIN.Base.Dogovors
 				{ ContractUserTypes.Request, ("RequestCreatorManagerId", "RequestCreatorManagerName") },
 				{ ContractUserTypes.FirstPayment, ("FirstPaymentManagerId", "FirstPaymentManagerName") },
 				{ ContractUserTypes.KPI_1, ("KPIManagerId", "KPIManagerName") },
-				{ ContractUserTypes.KPI_2, ("KPIManagerId2", "KPIManagerName2") },
-				{ ContractUserTypes.KPI_3, ("KPIManagerId3", "KPIManagerName3") },
+				{ ContractUserTypes.KPI_2, ("KPIManagerId_2", "KPIManagerName_2") },
+				{ ContractUserTypes.KPI_3, ("KPIManagerId_3", "KPIManagerName_3") },
 			};
 
 		/// <summary>

@@ -218,6 +218,12 @@ namespace DRADELIN.Base.UtilsContainer
                 case ActivitiesTypes.MKK:               return "МКК";
                 case ActivitiesTypes.Pawnshop:          return "Ломбард";
                 case ActivitiesTypes.Rent:              return "Прокат (аренда)";
+                case ActivitiesTypes.Provider:          return "Поставщик";
+                case ActivitiesTypes.IP:                return "ИП";
+                case ActivitiesTypes.vatIP:             return "ИП с НДС";
+                case ActivitiesTypes.SZ_IP:             return "ИП на налоге на профессиональный доход";
+                case ActivitiesTypes.PartsOnlyRetail:   return "Розничная торговля запчастями";
+                case ActivitiesTypes.PartsAndCarsCommission: return "Комиссионная торговля запчастями и автомобилями";
                 default:
                     return string.Empty;
             }

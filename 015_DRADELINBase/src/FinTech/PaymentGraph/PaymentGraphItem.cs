@@ -47,6 +47,8 @@ namespace DRADELIN.Base.FinTech.PaymentGraph {
         public decimal PartBaseSum;//Выплачено по основному долгу
         public decimal Saldo;//Сальдо по договору до выплаты платежа по графику
         public decimal PreviousSaldo;//Сальдо по договору до выплаты платежа по графику
+        public decimal RecalcSumm;//Пересчитанная сумма по платежу
+        public decimal RecalcSumm2;//Пересчитанная сумма по платежу (вторая часть)
         /// <summary>
         /// Интервал начислений процентов по основному долгу по платежу (дней)
         /// </summary>
