@@ -44,7 +44,7 @@ namespace DRADELIN.Common.Contracts.Processor
             timeLog = "";
 
             Operation _operation = null;
-            bool isKassa = actualSource == ActualPaymentSourceTypes.Kassa;
+            bool isKassa = actualSource == ActualPaymentSourceTypes.CashPoint;
 
             OperationBigDataItem bdItem = null;
             
@@ -59,19 +59,19 @@ namespace DRADELIN.Common.Contracts.Processor
                     string log = "";
 
                     Dictionary<string, AutoCalculationValue> valuesDict = new Dictionary<string, AutoCalculationValue>();
-                    valuesDict.Add("paymentSum", new AutoCalculationValue(paymentInfo.PaymentValue));
+                    valuesDict.Add("paymentSum", new AutoCalculationValue(paymentInfo.CurrentSum));
                     valuesDict.Add("isPaid", new AutoCalculationValue(true));
                     valuesDict.Add("factDate", new AutoCalculationValue(accountDate));
             
                     // The first load only confirms the contract exists; the object is then loaded
                     // a second time.
-                    var contract = RennoLio.Dogovor.DogovorInfo.GetById<RennoLio.Dogovor.DogovorInfo>(contractId, t, false, false);
+                    var contract = new ContractItemsFactory().GetById(contractId, t) as RennoLio.Dogovor.DogovorInfo;
                     if (contract == null)
                     {
                         throw new Exception("договор CompanyId=" + contractId + " не найден");
                     }
 
-                    contract = RennoLio.Dogovor.DogovorInfo.GetById<RennoLio.Dogovor.DogovorInfo>(contractId, t, false, false);
+                    contract = new ContractItemsFactory().GetById(contractId, t) as RennoLio.Dogovor.DogovorInfo;
 
                     WorkpaperCalculationCompilator icomp = new WorkpaperCalculationCompilator(contract, "IncomeContractWithComission");
 
@@ -83,7 +83,7 @@ namespace DRADELIN.Common.Contracts.Processor
                         bdcalcvalue.Parent = icomp.LastResult.DBItem;
                         bdcalcvalue.Key = "PROPERTY_102";
                         bdcalcvalue.ObjectType = DbObjectType.PRP;
-                        bdcalcvalue.ObjectValue = paymentInfo.PaymentValue.ToString();
+                        bdcalcvalue.ObjectValue = paymentInfo.CurrentSum.ToString();
                         icomp.LastResult.SetTaskProperty("paymentSum", bdcalcvalue);
 
                         DbValue bdcalcvalue2 = new DbValue();
@@ -95,7 +95,7 @@ namespace DRADELIN.Common.Contracts.Processor
 
                         // bdItem is set only in this branch. It is dereferenced further down
                         // without a null check, so it is effectively required here.
-                        bdItem = OperationBigDataItem.GetById<OperationBigDataItem>(icomp.LastResult.ID, t);
+                        bdItem = new OperationBigDataFactory().GetById(icomp.LastResult.ID, t);
                     }
 
                     // The calculation returns its error instead of throwing; the error is rethrown
@@ -118,7 +118,7 @@ namespace DRADELIN.Common.Contracts.Processor
                     // created from the contract as of the fact date.
                     if (externalNewGraph == null)
                     {
-                        _newGraph = PaymentGraphInfo.CreateExpectedPaymentsGraph(contract, accountDate, t, path: "WPPayOFS");
+                        _newGraph = WorkpaperPaymentGraph.CreateExpectedPaymentsGraph(contract, accountDate, t, path: "WPPayOFS");
                     }
                     else
                     {
@@ -132,7 +132,7 @@ namespace DRADELIN.Common.Contracts.Processor
                     }
 
                     // True when the graph has no full-close-available flag yet.
-                    bool isFullCloseAviableFlagToAdd = _newGraph.FlagsList.Where(f => f.TemplateId == RennoLio.Config.PaymentGraph.FullCloseContractAviableFlagCode).Count() == 0;
+                    bool isFullCloseAviableFlagToAdd = _newGraph.FlagsList().Where(f => f.TemplateId == RennoLio.Config.PaymentGraph.FullCloseContractAviableFlagCode).Count() == 0;
 
                     // The flag is set on the contract first. Then it is removed from the in-memory
                     // graph list so that the graph does not treat it as already present.
@@ -142,60 +142,60 @@ namespace DRADELIN.Common.Contracts.Processor
                                         new FieldValidResult { FieldCode = "flagId",   Value = RennoLio.Config.PaymentGraph.FullCloseContractAviableFlagCode.ToString()}
                                     };
 
-                        string msgInfo = "действие: договор: " + _newGraph.Dogovor.ID + " №: " + _newGraph.Dogovor.DogovorNumber;
+                        string msgInfo = "действие: договор: " + contract.ID + " №: " + contract.StringNumber;
 
                         Exception setFlagException;
                         // The result and the exception are not checked, so a failure to set the
                         // flag does not stop the payment.
-                        bool setResult = Base.Contracts.Processors.Common.SetContractFlag.Process(_newGraph.Dogovor.ID, userId, userName, fields, true, t, out setFlagException);
+                        bool setResult = Base.Contracts.Processors.Common.SetContractFlag.Process(contract.ID, userId, userName, fields, true, t, out setFlagException);
 
                         LogManager.WriteSectionPart(msgInfo + " по ежемесячному отказу установлен флаг договор полностью закроем", "WPPayOFS");
 
                         // исключаем случай установки флага при полном закрытии договора
-                        _newGraph.FlagsList.Where(f => f.TemplateId == RennoLio.Config.PaymentGraph.FullCloseContractAviableFlagCode).ToList().ForEach(
-                            flag => _newGraph.FlagsList.Remove(flag));
+                        _newGraph.FlagsList().Where(f => f.TemplateId == RennoLio.Config.PaymentGraph.FullCloseContractAviableFlagCode).ToList().ForEach(
+                            flag => _newGraph.FlagsList().Remove(flag));
                     }
 
                     // Cash and cashless payments get different operation types and different debit
                     // and credit values: cash uses 0 and 1, cashless uses 1 and 55.
-                    Operation.CreateSubTask(out _operation, bdItem.IsKassaPayment ? OperationTypes.OFSCategory : OperationTypes.OFSCategoryCashless, accountDate, contractInfo,
-                        currentDogovorSum: contractInfo.ContractPrice, debut: bdItem.IsKassaPayment == true ? 0 : 1, credit: bdItem.IsKassaPayment == true ? 1 : 55, filial: bdItem.DocFilial);
+                    WorkpaperOperations.CreateSubTask(out _operation, bdItem.IsKassaPayment() ? OFSOperationTypes.OFSCategory : OFSOperationTypes.OFSCategoryCashless, accountDate, contractInfo,
+                        currentDogovorSum: contractInfo.ContractSum, debut: bdItem.IsKassaPayment() == true ? 0 : 1, credit: bdItem.IsKassaPayment() == true ? 1 : 55, filial: bdItem.DocFilial());
                     // The flag follows the caller's source argument and not bdItem.IsKassaPayment,
                     // so the two can differ.
-                    _operation.IsKassaPayment = isKassa; 
+                    _operation.NeedKassaProcessing = isKassa; 
                     _operation.Specify();   
 
                     // Only graph items tied to the new operation's id are handled.
                     foreach (PaymentGraphItem paid in _newGraph.Items.Where(x => x.OperationId == _operation.Id).ToList())
                     {
-                        LogManager.WriteSectionPart("(CostSale) прооверка новых ПДП == ID: " + paid.ExpPayTaskId + ", Type: " + paid.ExpPayTaskTypeId + ", DateChanged = " + paid.DateChanged, "WPPayOFS", 1);
+                        LogManager.WriteSectionPart("(CostSale) прооверка новых ПДП == ID: " + paid.ExpPayTaskId() + ", Type: " + paid.ExpPayTaskTypeId() + ", DateChanged = " + paid.DateChanged(), "WPPayOFS", 1);
                         // Only items whose date changed today have their due date moved. The
                         // comparison uses the clock date, not the fact date.
-                        if (paid.DateChanged == DateTime.Now.Date)
+                        if (paid.DateChanged() == DateTime.Now.Date)
                         {
                             // Type 4 updates only the operation itself; type 5 also updates its
                             // time-shift child operation.
-                            if (paid.ExpPayTaskTypeId == 4)
+                            if (paid.ExpPayTaskTypeId() == 4)
                             {
-                                var op = Operation.GetById(paid.ExpPayTaskId, t);
+                                var op = new OperationItemsFactory().GetById(paid.ExpPayTaskId(), t);
 
-                                op.ExpirationDate = paid.ItemTime;
+                                op.SetExpirationDate(paid.PaymentDate);
                                 op.AsDate((OperationBigDataItem)bdItem);
                                 LogManager.WriteSectionPart("-- Установка сроков выполнения --", "WPPayOFS", 1);
-                                if (op.Save(t) == false)
+                                if (op.Update(t) == false)
                                 {
                                     throw new Exception("Ошибка сохранения операции изменения срока выполнения оставшихсоя ПДП по ID: " + op.Id);
                                 }
                             }
-                            else if (paid.ExpPayTaskTypeId == 5)
+                            else if (paid.ExpPayTaskTypeId() == 5)
                             {
-                                var opOFSRetry = Operation.GetById(paid.ExpPayTaskId, t);
+                                var opOFSRetry = new OperationItemsFactory().GetById(paid.ExpPayTaskId(), t);
 
-                                opOFSRetry.ExpirationDate = paid.ItemTime;
+                                opOFSRetry.SetExpirationDate(paid.PaymentDate);
                                 opOFSRetry.AsDate((OperationBigDataItem)bdItem);
 
                                 LogManager.WriteSectionPart("-- Установка сроков выполнения --", "WPPayOFS", 1);
-                                if (opOFSRetry.Save(t) == false)
+                                if (opOFSRetry.Update(t) == false)
                                 {
                                     throw new Exception("Ошибка сохранения операции изменения срока выполнения оставшихсоя ПДП по ID: " + opOFSRetry.Id);
                                 }
@@ -206,12 +206,12 @@ namespace DRADELIN.Common.Contracts.Processor
 
                                 if (childOperation1 != null)
                                 {
-                                    childOperation1.ExpirationDate = paid.ItemTime;
+                                    childOperation1.SetExpirationDate(paid.PaymentDate);
 
                                     childOperation1.AsDate((OperationBigDataItem)bdItem);
 
                                     LogManager.WriteSectionPart("-- Установка сроков выполнения дочерней задачи --", "WPPayOFS", 1);
-                                    if (childOperation1.Save(t) == false)
+                                    if (childOperation1.Update(t) == false)
                                     {
                                         throw new Exception("Ошибка сохранения дочерней операции изменения срока выполнения оставшихсоя ПДП по ID родительской задачи: " + opOFSRetry.Id);
                                     }
@@ -228,12 +228,12 @@ namespace DRADELIN.Common.Contracts.Processor
                             new FieldValidResult { FieldCode = "flagID",   Value=0.ToString()}
                         };
 
-                        string msgInfo = "действие: договор: " + _newGraph.Dogovor.ID + " №: " + _newGraph.Dogovor.DogovorNumber;
+                        string msgInfo = "действие: договор: " + contract.ID + " №: " + contract.StringNumber;
 
                         Exception removeFlagException;
 
                         // The result is not checked, like the set above.
-                        bool result = Base.Contracts.Processors.Common.RemoveContractFlag.Process(_newGraph.Dogovor.ID, userId, userName, fields, true, t, out removeFlagException);
+                        bool result = Base.Contracts.Processors.Common.RemoveContractFlag.Process(contract.ID, userId, userName, fields, true, t, out removeFlagException);
 
                         LogManager.WriteSectionPart(msgInfo + " по ежемесячному отказу снят флагом, возможном полное закрытие договора", "WPPayOFS");
                     } 

@@ -109,16 +109,16 @@ namespace DRADELIN.Common.Contracts.Processor
                 // sum.
                 if (parms.DogovorSaleSumm > 0)
                 {
-                    RennoLio.Calculations.CalculationInfo calc = new RennoLio.Calculations.CalculationInfo();
+                    CalculationInfo calc = new CalculationInfo();
 
                     // It looks for the Saled-category calculation with the "Авансовый платеж"
                     // subcategory that belongs to the buyer. If none exists, FirstOrDefault
                     // returns null and the next line throws.
-                    calc = (RennoLio.Calculations.CalculationInfo)contract.AssignedCalculations.Where(x => x.CalculationClientId == contract.CarSaleInfo.ClientId && x.CategoryId == PaysStandartCategories.Saled && x.SubCategory == "Авансовый платеж").FirstOrDefault();
+                    calc = (CalculationInfo)contract.GetAllContractCalculations(true, t).Where(x => x.CalculationClientId == contract.CarSaleInfo.ClientId && x.CategoryId == PaysStandartCategories.Saled && x.SubCategory == "Авансовый платеж").FirstOrDefault();
 
-                    calc.Value = parms.DogovorSaleSumm;
+                    calc.SetCalculationSum(parms.DogovorSaleSumm, calc.PartnerId, calc.PartnerName, calc.PartnerPercent);
 
-                    if (calc.Save(t) != true)
+                    if (calc.Update(t) != true)
                     {
                         throw new Exception("не удалось сохранить 'Авансовый платеж' продажи");
                     }
