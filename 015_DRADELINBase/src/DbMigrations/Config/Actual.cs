@@ -10,7 +10,7 @@ namespace DRADELIN.Base.DbMigrations.Config
     /// Settings migrations. Each method takes an optional outer transaction; when it is null,
     /// TransactionHelper.InTransaction supplies its own.
     /// </summary>
-    public static class Actual
+    public static partial class Actual
     {
         /// <summary>
         /// Saves every flag template again, so templates still kept in the old semicolon format

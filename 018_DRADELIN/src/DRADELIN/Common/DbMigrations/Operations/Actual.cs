@@ -277,10 +277,10 @@ where docNumber > 0 and p.objectid_1 = @categoryId and d.id is not null";
                                 operation.DogovorPreviousState = (int)DogovorState.None;
                                 operation.OperationType = OperationTypes.None;
                                 // When the deposit and other totals cancel out to zero, the
-                                // operation is marked with the Asterisc source.
+                                // operation is marked with the internal-transfer source.
                                 if (directionOtherPaysSum + directionDepositSummOperation == 0)
                                 {
-                                    operation.SourceCode = (long)StandartSource.Asterisc;
+                                    operation.SourceCode = SourcesManager.InnerSourceCode;
                                 }
                                 operation.RecalcOperation(t);
 
