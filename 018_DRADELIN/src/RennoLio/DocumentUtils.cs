@@ -420,7 +420,6 @@ namespace RennoLio
                 // changes it for all three.
                 case DogovorFamily.Loan:
                 case DogovorFamily.Bilet:
-                case DogovorFamily.Zalog:
                     {
                         if (Config.DKP.DKP_Use == "1")
                         {
@@ -511,7 +510,7 @@ namespace RennoLio
                         break;
                     }
 
-                case DogovorFamily.Probeg:
+                case DogovorFamily.Purchase:
                     {
                         // The same rule applies to Probeg: the "buyauto" pack depends only on the
                         // factory lookup, not on configuration.

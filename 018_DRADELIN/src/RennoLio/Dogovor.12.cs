@@ -453,7 +453,7 @@ namespace RennoLio
                     var r = new RequestItemsFactory().GetLinkedRequest(bkd.DBItem.ID, t);
                     if (r != null)
                     {
-                        if (r.WorkingState == RequestWorkingState.Complete)
+                        if (r.WorkingState == DRADELIN.Base.Requests.RequestWorkingState.Complete)
                             r.ChangeContractLink(bkd.DBItem.ID, t);
                     }
                 }
