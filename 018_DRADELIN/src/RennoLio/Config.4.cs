@@ -14,6 +14,21 @@ namespace RennoLio
 	public partial class Config 
 	{
 		
+		/// <summary>
+		/// Учет платежей по графику: коды настройки PaymentGraph_PaymentAccountingType
+		/// </summary>
+		public enum PaymentAccountingTypes { NoAccounting, ByFormulaCalculateInformalCredit, CalculateCreditByGraph, ByDayPayAccounting, ByLinesPayAccount }
+
+		/// <summary>
+		/// Пересчет по дням: коды настройки PaymentGraph_RecalculationByDayType
+		/// </summary>
+		public enum RecalculationByDayType { ByReturnDate, ByAccountingDate }
+
+		/// <summary>
+		/// Учет сумм пересчета: коды настройки PaymentGraph_RecalculationSumAccountingType
+		/// </summary>
+		public enum RecalculationSumAccountingType { Simple, AccountPart, AccountPartWithXVatType, SaveFor308, SaveFor303 }
+
 		#region PaymentGraph
 		// -----------------------------------------------------
 		public partial class PaymentGraph 
