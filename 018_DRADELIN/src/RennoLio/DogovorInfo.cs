@@ -183,9 +183,9 @@ namespace RennoLio
                                     var tmpGraph = altGraph.Items.LastOrDefault();
                                     var trancheAltFactPayments2 = GetPaymentsForGraph(altGraph, oper.AccountingDate, false, transaction, true);
                                     //распределение платежей по графику для предыдущего транша с новыми платежами по нему же договору, но с другой датой операции
-                                    var i = trancheAltFactPayments2.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.FromEarlyGraph);
+                                    var i = trancheAltFactPayments2.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.PartClose);
                                     if (i == null)
-                                        i = trancheAltFactPayments2.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.FromGraphItem);
+                                        i = trancheAltFactPayments2.FirstOrDefault(x => x.PaymentType == FactPaymentTypes.ByGraph);
                                     if (i != null)
                                     {
                                         // Re-applies the payment's total plus its recalculation to

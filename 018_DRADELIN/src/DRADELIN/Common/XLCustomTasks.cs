@@ -433,7 +433,7 @@ namespace DRADELIN.Common
 
 			var dogovors = factory.GetByFilter(dogovorFilter, null)?.ToList();
 
-			var bigDatas = new ContractBigDataFactory().GetByIds(dogovors.Select(x => x.BigDataId).ToList(), null)?.ToDictionary(x => x.Id);
+			var bigDatas = new ContractBigDataFactory().GetByIds(dogovors.Select(x => ((DogovorInfo)x).BigDataId).ToList(), null)?.ToDictionary(x => x.Id);
 
 			foreach (var dogovor in dogovors)
 			{
