@@ -47,7 +47,7 @@
                 // Roistat's Run does its own work; the base action is not used.
                 new DRADELIN.Base.Integration.RoistatSyncProcessorTask(ct => System.Threading.Tasks.Task.FromResult(0)),
                 // Automatic SMS with 018's processor; the task itself keeps to the configured send time (09:00 without one).
-                new DRADELIN.Base.Smses.Tasks.SmsesAutoSendTask(new DRADELIN.Common.SmsesAutoProcessor(), TimeSpan.Zero, TimeSpan.FromHours(24)),
+                new DRADELIN.Base.Smses.Tasks.SmsesAutoSendTask(new DRADELIN.Common.Smses.SmsesAutoProcessor(), TimeSpan.Zero, TimeSpan.FromHours(24)),
             });
             _tasks.Start(TimeSpan.FromMinutes(1));
         });
