@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using DRADELIN.Base.Common.Utils.Json;
+using DRADELIN.Base.Users;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc;
 using DRADELIN.Parser.Shared;
 using Newtonsoft.Json;
@@ -38,17 +39,63 @@ namespace DRADELIN.Base.WebHelpers
                 Parameters = input
             };
 
-            var resp = new SimpleRequest(Config.ServiceUrl + "handlers/IntegrationApi/JsonRpc.ashx").Execute(request.Serialize());
-            if (resp?.Response == null)
-                throw new Exception("Нет ответа сервера");
-            if (resp.Response.StatusCode != HttpStatusCode.OK)
-                throw new Exception("Некорректный статус ответа сервера " + resp.Response.StatusCode);
+            return Send<TOut, TIn>(request).Result;
+        }
 
-            var obj = JsonConvert.DeserializeObject<CommonResponse<TOut>>(resp.ResultHtml, Formats.GetJSONSettings());
-            var error = obj?.Errors?.FirstOrDefault();
-            if (error != null)
-                throw new InteractionApiException(error.Code, error.Message, error.Exception);
-            return obj.Result;
+        /// <summary>
+        /// Posts the request to the endpoint and gives its parsed answer; a missing answer, a status
+        /// other than OK or an error in the answer is thrown (an invalid user key as the end of the
+        /// session). It never returns null.
+        /// </summary>
+        public static CommonResponse<TOut> Send<TOut, TIn>(CommonRequest<TIn> request)
+        {
+            var resp = new SimpleRequest(Config.ServiceUrl + "handlers/IntegrationApi/JsonRpc.ashx")
+            .Execute(request.Serialize());
+
+            if (resp != null && resp.Response != null)
+            {
+                if (resp.Response.StatusCode == HttpStatusCode.OK)
+                {
+                    var obj = JsonConvert.DeserializeObject<CommonResponse<TOut>>(resp.ResultHtml, Formats.GetJSONSettings());
+                    // Only the first reported error is acted on. A response with no errors is
+                    // returned as it is.
+                    if (obj?.Errors?.FirstOrDefault() is var error && error != null)
+                    {
+                        // An invalid user key means the session is gone. Property 10 of the
+                        // current user, compared with the configured restore GUID, decides whether
+                        // the message blames a server update or a login from another device.
+                        if (error.Code == ErrorCodes.InvalidUserKey)
+                        {
+                            var currenUser = new UserItemsFactory().GetUser(ClientSession.Instance.CurrentUserId);
+                            var isRestored = (currenUser.CurrentItem.Properties[10] as Tortalor.Aquilon2.Core.UIDProperty).TypedValue.Value == new Guid(Config.RestoreGuidString);
+                            if (isRestored)
+                            {
+                               throw new Exception("Сервер был обновлен. Необходимо перезайти в систему для корректной работы приложения");
+                            }
+                            else
+                            {
+                               throw new Exception("Под текущей учетной записью был осуществлен вход на другом устройстве. Для корректной работы необходим перезапуск программы.");
+                            }
+                        }
+                        else
+                        {
+                            throw new InteractionApiException(error.Code, error.Message, error.Exception);
+                        }
+                    }
+                    else
+                    {
+                        return obj;
+                    }
+                }
+                else
+                {
+                    // A transport status other than OK is reported before the body is parsed.
+                    throw new Exception("Некорректный статус ответа сервера " + resp.Response.StatusCode);
+                }
+            }
+
+            // Reached when no response or HTTP response object came back.
+            throw new Exception("Ответ от севера не получен");
         }
 
         /// <summary>
