@@ -91,6 +91,14 @@ namespace DRADELIN.Base
         }
 
         /// <summary>
+        /// True while the old code of the named methods is still in use; the new one takes over on newVersionDate.
+        /// </summary>
+        public static bool UseOldVersion(DateTime newVersionDate, params string[] methods)
+        {
+            return DateTime.Now < newVersionDate;
+        }
+
+        /// <summary>
         /// Reads a setting, adding it to the database with the default value when it is missing.
         /// </summary>
         public static bool InitConfigurationValue(string key, out string value, string defaultValue, out string exception)

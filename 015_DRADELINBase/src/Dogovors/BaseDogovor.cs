@@ -26,6 +26,7 @@ using DRADELIN.Base.Flags;
 using DRADELIN.Base.Money;
 using DRADELIN.Base.Operations;
 using DRADELIN.Base.Users;
+using DRADELIN.Base.Utils;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.BaseContracts;
 
 namespace DRADELIN.Base.Dogovors
@@ -927,7 +928,12 @@ namespace DRADELIN.Base.Dogovors
 		public IEnumerable<FlagInfo> Flags
 		{
 			get { return GetStringPropertyValue("dogFlags").Deserialize<List<FlagInfo>>(null) ?? new List<FlagInfo>(); }
-			set { SetProperty("dogFlags", value == null ? "" : JsonConvert.SerializeObject(value)); }
+			set
+			{
+				SetProperty("dogFlags", value == null ? "" : JsonConvert.SerializeObject(value));
+				// The template ids between "|" that the contract search reads, as the flag codes migration writes them.
+				SetProperty("flagCodes", value?.Where(x => x != null).Select(x => x.TemplateId).JoinSeparator("|", true) ?? "");
+			}
 		}
 
 		public IEnumerable<BusinessTaskInfo> TasksInfo

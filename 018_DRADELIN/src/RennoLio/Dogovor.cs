@@ -271,9 +271,9 @@ namespace RennoLio
             
             // выбираем активные или на стадии ДКП
             query.And(new Query()
-                                  .Or().Condition(DogovorFields.STATES, (long)DogovorTypes.Active)
-                                  .Or().Condition(DogovorFields.STATES, (long)DogovorTypes.DkpSaled)
-                                  .Condition(DogovorFields.STATES, (long)DogovorTypes.LeftSecondMarketUnpaid));
+                                  .Or().Condition(DogovorFields.STATES, (long)DogovorState.Opened)
+                                  .Or().Condition(DogovorFields.STATES, (long)DogovorState.Sold)
+                                  .Condition(DogovorFields.STATES, (long)DogovorState.Realisation));
 
             //возвращаем доп. условия
             return AddConditionsToQuery(query, accessLevel, filialId > 0 ? new List<long> { filialId } : aviableUserFilials, null, text, dogovorPackAlias, null, clientId, 
@@ -289,9 +289,9 @@ namespace RennoLio
             Query query = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)Tortalor.Aquilon2.Core.ItemTypes.Contract);
 
             // Only types above Active, with Graduated excluded. This depends on the numeric order
-            // of DogovorTypes.
-            query.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorTypes.Active);
-            query.Condition(DogovorFields.STATES, SearchSign.NotIn, (long)DogovorTypes.Graduated);
+            // of DogovorState.
+            query.Condition(DogovorFields.STATES, SearchSign.Greater, (long)DogovorState.Opened);
+            query.Condition(DogovorFields.STATES, SearchSign.NotIn, (long)DogovorState.Closed);
 
 
             // -1 means all branches. Any other value, including 0, is passed as the list and is

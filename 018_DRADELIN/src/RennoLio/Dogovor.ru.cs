@@ -101,10 +101,8 @@ namespace RennoLio
 						// inside the same transaction, so a failure there rolls back the contract
 						// save too.
 						if (DBItem.Properties[DogovorItemProperties.Client].IsChanged
-						    || DBItem.Properties[ContractColls.FState].IsChanged
-						    || DBItem.Properties[DogovorFields.FILIAL].IsChanged
-						    || DBItem.Properties[ContractColls.Status].IsChanged 
-						    || DBItem.Properties[ContractColls.TypeStatus].IsChanged)
+						    || DBItem.Properties[DogovorFields.STATES].IsChanged
+						    || DBItem.Properties[DogovorFields.FILIAL].IsChanged)
 						{
 							UpdateCollaterals(tran);
 						}
@@ -121,17 +119,15 @@ namespace RennoLio
 
 				TransactionHelper.InTransaction((t) =>
 				{
-					// State and status go to the collateral state, while account, branch and type
-					// status go to its client and branch.
-					if (DBItem.Properties[ContractColls.FState].IsChanged
-					    || DBItem.Properties[ContractColls.Status].IsChanged)
+					// The state goes to the collateral state, while the client and branch go to its
+					// client and branch.
+					if (DBItem.Properties[DogovorFields.STATES].IsChanged)
 					{
 						collateral.UpdateCollateralsState(t); 
 					}
 						
 					if (DBItem.Properties[DogovorItemProperties.Client].IsChanged
-					    || DBItem.Properties[DogovorFields.FILIAL].IsChanged
-					    || DBItem.Properties[ContractColls.TypeStatus].IsChanged)
+					    || DBItem.Properties[DogovorFields.FILIAL].IsChanged)
 					{
 						collateral.UpdateCollateralsClientsAndFilialFromContract(this, t);
 					}

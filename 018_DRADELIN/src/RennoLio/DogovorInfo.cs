@@ -33,6 +33,21 @@ namespace RennoLio
     {
         public partial class DogovorInfo : BaseDogovor, IEventTapeHolder_1
         {
+            /// <summary>Set while the collaterals migration rewrites the contract.</summary>
+            public bool IsMigrationMode { get; set; }
+
+            /// <summary>
+            /// Guarantors of the contract: the clients whose codes the contract's "Guarantors" field
+            /// lists, separated by commas. A contract without that field has none.
+            /// </summary>
+            public IEnumerable<ClientInfo> GetGuarantors(IDbTransaction transaction = null)
+            {
+                string codes = DBItem != null && DBItem.AliasProperties.ContainsKey("Guarantors") ? DBItem.AliasProperties["Guarantors"].StringValue : "";
+                return (codes ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                    .Select(x => long.TryParse(x.Trim(), out long id) ? new ClientItemsFactory().GetById(id, transaction) : null)
+                    .Where(x => x != null).ToList();
+            }
+
             /// <summary>
             /// Builds the bureau export lines for this contract: one account record, then, when
             /// renderHistory is set, one history record per earlier operation, then the

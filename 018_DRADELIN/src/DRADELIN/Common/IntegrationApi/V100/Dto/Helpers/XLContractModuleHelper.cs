@@ -252,10 +252,11 @@ namespace DRADELIN.Common.IntegrationApi.V100.Dto.Helpers
 
          // Guarantor names and ids are filled only when there is at least one guarantor, otherwise
          // both lists stay unset. The two lists keep the same order.
-         if (instance.Guarantors != null && instance.Guarantors.Count > 0)
+         var guarantors = instance.GetGuarantors().ToList();
+         if (guarantors.Count > 0)
          {
-            result.Guarantors = instance.Guarantors.Select(x => x.FIO).ToList();
-            result.GuarantorsIds = instance.Guarantors.Select(x => x.Id).ToList();
+            result.Guarantors = guarantors.Select(x => x.FIO?.Result).ToList();
+            result.GuarantorsIds = guarantors.Select(x => x.ID).ToList();
          }
 
 
