@@ -15,13 +15,20 @@
     protected void Application_Start(object sender, EventArgs e)
     {
         var settings = ConfigurationManager.AppSettings;
-        // The connection string of the engine and its ORM.
+        // The connection string of the engine and its ORM, and of the program's own transactions (TransactionHelper, the task tables).
         Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.ConnectionString = settings["connectionString"];
+        OBBELOR.Libs.Services.Tasks.Settings.ConnectionString = settings["connectionString"];
         // The images client (DRADELIN.Images.Uploader) talks to the images handler of this program.
         DRADELIN.Images.Config.Init(settings["imagesApiUrl"], Server.MapPath("~/" + settings["imagesLocalStoragePath"]), "/images/", false);
 
         // The server's own session (user "system"), under which the tasks and the logs run.
         Step("server session", () => DRADELIN.Base.ClientSession.InitServerDefault());
+
+        // What ApiService.InitConfiguration does: the core cache, the user and role caches, the product settings
+        // (RennoLio.Config.Init, which also hands the XL methods to the JSON-RPC registration) and the LK settings.
+        Step("configuration", () => new ApiService().InitConfiguration());
+        // The database updates, in their fixed order.
+        Step("migrations", DRADELIN.Common.DbMigrations.MigrationsManagment.InitMigrationManger);
 
         // The JSON-RPC API of handlers/IntegrationApi/JsonRpc.ashx: its methods, their validations, and the check that both lists match.
         Step("JSON-RPC methods", DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.Helper.InitWebApi);
@@ -48,6 +55,13 @@
                 new DRADELIN.Base.Integration.RoistatSyncProcessorTask(ct => System.Threading.Tasks.Task.FromResult(0)),
                 // Automatic SMS with 018's processor; the task itself keeps to the configured send time (09:00 without one).
                 new DRADELIN.Base.Smses.Tasks.SmsesAutoSendTask(new DRADELIN.Common.Smses.SmsesAutoProcessor(), TimeSpan.Zero, TimeSpan.FromHours(24)),
+                new DRADELIN.Common.XLCustomTasks(),
+                new DRADELIN.Common.XLHalfHourSystemTask(),
+                // The circle check keeps to its configured week days and runs at most once an hour.
+                new DRADELIN.Common.CircleCheck.CircleCheckTask(TimeSpan.Zero, TimeSpan.FromHours(24)),
+                // The daily recalculation of the open contracts' state, page by page from the first id, at 01:00.
+                new DRADELIN.Base.TasksManagment.ItemsUpdationTask<long, DRADELIN.Base.Dogovors.BaseDogovor>(
+                    DRADELIN.Common.Contracts.ContractsStateUpdaterTask.GetContracts, DRADELIN.Common.Contracts.ContractsStateUpdaterTask.ProcessContract, TimeSpan.FromHours(1), 0L),
             });
             _tasks.Start(TimeSpan.FromMinutes(1));
         });

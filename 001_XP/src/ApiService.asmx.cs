@@ -88,8 +88,8 @@ public class ApiService : System.Web.Services.WebService {
         if (resExtern != null)
             throw new Exception("UserItemsFactory.Instance.ReloadCache:<br />" + resExtern.Message + ":" + resExtern.StackTrace);
         
-        bRes = bRes && RennoLio.Config.Init(null, ref strError, ref log_errors);
-        bRes = bRes && LkConfig.Init(ref strError);
+        bRes = bRes && RennoLio.Config.Init(null, out strError, out log_errors);
+        bRes = bRes && LkConfig.Init(out strError);
 
         bRes = bRes && ExceptionsEater.TryCallDefault(()=> TelephonyConfig.Instance.FireSettingsChsnged(oldTelephonySettings), out resExtern);
         bRes = bRes && ExceptionsEater.TryCallDefault(()=> AcquiringConfig.Instance.FireSettingsChsnged(oldAcquiringSettings), out resExtern);
@@ -202,13 +202,13 @@ public class ApiService : System.Web.Services.WebService {
     [WebMethod]
     public string GetDocumentVersions(int documentType, int collateralType, int legalType)
     {
-		DocumentFormats df = DocumentFormats.Word;
+		DocumentFormats df = DocumentFormats.DOCX;
         CollateralTypes ct = (CollateralTypes)collateralType;
         
-        Document doc = new Document(GetCompanyTemplatesPath(Context), (long)documentType, df, null, ct, (ClientLegalStatusTypes)legalType);
+        Document doc = new Document(GetCompanyTemplatesPath(Context), (long)documentType, df, null, ct, (ClientLegalStatusTypes)legalType, null);
         
         string doc_versions = "";
-        foreach (var v in doc.GetVersionNumbers())
+        foreach (var v in doc.GetVersionNumbers(null))
         {
             doc_versions += v.Xml;
         }
@@ -220,10 +220,10 @@ public class ApiService : System.Web.Services.WebService {
 		DocumentFormats df = (DocumentFormats) documentFormat;
         CollateralTypes ct = (CollateralTypes)collateralType;
         
-        Document doc = new Document(GetCompanyTemplatesPath(Context), (long)documentType, df, null, ct, (ClientLegalStatusTypes)legalType);
+        Document doc = new Document(GetCompanyTemplatesPath(Context), (long)documentType, df, null, ct, (ClientLegalStatusTypes)legalType, null);
         
         string doc_versions = "";
-        foreach (var v in doc.GetVersionNumbers())
+        foreach (var v in doc.GetVersionNumbers(null))
         {
             doc_versions += v.Xml;
         }
@@ -295,7 +295,7 @@ public class ApiService : System.Web.Services.WebService {
     [WebMethod]
     public bool DeleteDocument(int documentType, int version, int collateralType, int legalType)
     {
-		DocumentFormats df = DocumentFormats.Word;
+		DocumentFormats df = DocumentFormats.DOCX;
 
         bool res = false;
 
@@ -360,7 +360,7 @@ public class ApiService : System.Web.Services.WebService {
     [WebMethod]
     public bool SaveDocument(byte[] docbinaryarray, int documentType, int version, int collateralType, int legalType)
     {
-		DocumentFormats df = DocumentFormats.Word;
+		DocumentFormats df = DocumentFormats.DOCX;
         bool res = false;
 
         Document doc = null;
@@ -369,8 +369,8 @@ public class ApiService : System.Web.Services.WebService {
         {
             if (version == -1)
             {
-                doc = new Document(GetCompanyTemplatesPath(Context), documentType, df, null, ct, (ClientLegalStatusTypes)legalType);
-                int maxVersion = doc.GetMaxDocumentVersion();
+                doc = new Document(GetCompanyTemplatesPath(Context), documentType, df, null, ct, (ClientLegalStatusTypes)legalType, null);
+                int maxVersion = doc.GetMaxDocumentVersion(null);
                 
                 if (maxVersion >= 0)
                 {
@@ -408,8 +408,8 @@ public class ApiService : System.Web.Services.WebService {
         {
             if (version == -1)
             {
-                doc = new Document(GetCompanyTemplatesPath(Context), documentType, df, null, ct, (ClientLegalStatusTypes)legalType);
-                int maxVersion = doc.GetMaxDocumentVersion();
+                doc = new Document(GetCompanyTemplatesPath(Context), documentType, df, null, ct, (ClientLegalStatusTypes)legalType, null);
+                int maxVersion = doc.GetMaxDocumentVersion(null);
                 
                 if (maxVersion >= 0)
                 {
@@ -439,7 +439,7 @@ public class ApiService : System.Web.Services.WebService {
     public byte[] GetDocument(int documentType, int version, int collateralType, int legalType)
     {
         byte[] result = null;
-		DocumentFormats df = DocumentFormats.Word;
+		DocumentFormats df = DocumentFormats.DOCX;
         CollateralTypes ct = (CollateralTypes)collateralType;
         Document doc = new Document(GetCompanyTemplatesPath(Context), documentType, df, null, version, ct, (ClientLegalStatusTypes)legalType);
         if (File.Exists(doc.DocumentTemplateFilePath))
@@ -474,9 +474,9 @@ public class ApiService : System.Web.Services.WebService {
     [WebMethod]
     public bool SetDocumentCurrentVersion(int documentType, int version , int collateralType, int legalType)
     {
-		DocumentFormats df = DocumentFormats.Word;
+		DocumentFormats df = DocumentFormats.DOCX;
         bool res = true;
-        res = DocumentsFactory.SetDocumentCurrentVersion(documentType, df ,version, (CollateralTypes)collateralType, (ClientLegalStatusTypes)legalType);
+        res = DocumentsFactory.SetDocumentCurrentVersion(documentType, df ,version, (CollateralTypes)collateralType, (ClientLegalStatusTypes)legalType, null);
         return res;
 
     }
@@ -485,7 +485,7 @@ public class ApiService : System.Web.Services.WebService {
     {
 		DocumentFormats df = (DocumentFormats) documentFormat;
         bool res = true;
-        res = DocumentsFactory.SetDocumentCurrentVersion(documentType, df ,version, (CollateralTypes)collateralType, (ClientLegalStatusTypes)legalType);
+        res = DocumentsFactory.SetDocumentCurrentVersion(documentType, df ,version, (CollateralTypes)collateralType, (ClientLegalStatusTypes)legalType, null);
         return res;
 
     }

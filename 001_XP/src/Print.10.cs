@@ -79,11 +79,11 @@ public partial class Print
 
 		AddTagDogovorNumber(res, di);
 
-		AddTagForFizLico(res, di, di.Client, di.CompanySignInfo);
+		AddTagForFizLico(res, di, di.Client, di.CompanySignInfo, null, "");
 		AddTagsForGuarantors(res, di);
 		AddTagsCompany(res, di, dogUser, false, true);
 		AddTagsForUser(res, "09", operationUser, di.CompanyId);
-		CollateralBase collateral = AddTagForCollateral(res, di);
+		CollateralBase collateral = AddTagForCollateral(res, di, "");
 		// The collateral returned here is reused further down to read vehicle documents, so this
 		// step must stay ahead of the vehicle and owner tags.
 		contextResult = AddTagsForPaymentGraph(res, di, collateral, false);
@@ -131,10 +131,10 @@ public partial class Print
                 // 10000 before and 15000 in total gives deltaSum 5000. Rounding to two places
                 // drops double-precision noise before the value is converted to decimal.
                 double debitBeforeChanging = mInfo.ClientCalculations
-                    .Where(x => x.Direction == MoneyDirection.Income && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay && x.AccountingDate < operation.AccountingDate)
+                    .Where(x => x.Direction == MoneyDirection.In && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay && x.AccountingDate < operation.AccountingDate)
                     .Sum(x => x.Sum);
                 double debitAfterChanging = mInfo.ClientCalculations
-                    .Where(x => x.Direction == MoneyDirection.Income && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay)
+                    .Where(x => x.Direction == MoneyDirection.In && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay)
                     .Sum(x => x.Sum);
 
                 deltaSum = Math.Round(debitAfterChanging - debitBeforeChanging, 2);
@@ -204,7 +204,7 @@ public partial class Print
 		res.Add("dSumm", PrintedSumm(dogovor.EndPaymentsSumm));
 		res.Add("kop_dSumm", PrintedSummWithKop(dogovor.EndPaymentsSumm));
 		res.Add("dogovorSummString", PrintedLetterSum(dogovor.EndPaymentsSumm));
-		res.Add("dogovorSummMoneyStringUpper", PrintedMoneySum(dogovor.EndPaymentsSumm).ToUpper());
+		res.Add("dogovorSummMoneyStringUpper", PrintedMoneySum(dogovor.EndPaymentsSumm, false).ToUpper());
 
 		res.Add("zDays", di.Tarif.CountPeriods.ToString());
 		res.Add("countPeriods", di.Tarif.CountPeriods.ToString());
@@ -234,7 +234,7 @@ public partial class Print
 
 		res.Add("prolongationVal", pvStr);
 
-		AddTagsForFaces(res, di.Filial.FilialRegion, FacesTagMode.Representatives);
+		AddTagsForFaces(res, di.Filial.FilialRegion, (int)FacesTagMode.Representatives);
 
 		res.Add("closedSumm", PrintedSumm(di.EndClosedSumm));
 		res.Add("cSumm", PrintedSumm(di.EndClosedSumm));
@@ -357,7 +357,7 @@ public partial class Print
 		bool percentType = false;
 		// GetMinPayValue sets percentType by reference. When it is true the minimum pay is a
 		// percent and gets a percent word form; otherwise it is labelled "руб.".
-		double minPayVal = di.Tarif.GetMinPayValue(ref percentType);
+		double minPayVal = di.Tarif.GetMinPayValue(out percentType);
 
 		res.Add("zaimParkingCost", di.ZaimParkingCost.ToString());
 		res.Add("zaimParkingCostWritting", PrintedLetterSum(di.ZaimParkingCost));
@@ -468,7 +468,7 @@ public partial class Print
                 case CarTypes.CarType.Truck:
                     ptsUpper = "Паспорта транспортного средства";
 					break;
-				case CarTypes.CarType.Tractor:
+				case CarTypes.CarType.ConstructionEquipment:
 					ptsUpper = "Паспорта самоходной машины";
 					break;
             }

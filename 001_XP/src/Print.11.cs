@@ -42,7 +42,7 @@ public partial class Print
         // an earlier day still carry a time. For today, opDate stays null and the current-date
         // tags are built from the helper's own default.
         if (operationDate.Date != DateTime.Now.Date)
-            opDate = operationDate.AppenCurrentTimeToDate();
+            opDate = DateTools.AppenCurrentTimeToDate(operationDate);
 
         AddTagForCurrentDate(tags, opDate);
         AddTagsForOperationDate(tags, operationDate);
@@ -64,24 +64,24 @@ public partial class Print
 
         AddTagsForBonuses(di, tags);
         AddTagDogovorNumber(tags, di);
-        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo);
+        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "");
         AddTagsForContactsPersons(tags, null, di.Client);
 
         // The tags with postfix "88" always describe the property owner. When no separate owner
         // exists the borrower fills them, so templates can use these tags unconditionally.
         if (di.PropertyOwner != null)
-            AddTagForFizLico(tags, di, di.PropertyOwner, di.CompanySignInfo, tagNamePostfix: "88");
+            AddTagForFizLico(tags, di, di.PropertyOwner, di.CompanySignInfo, null, "88");
         else
-            AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, tagNamePostfix: "88");
+            AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "88");
 
         AddTagsForGuarantors(tags, di);
-        AddTagsCompany(tags, di, dogUser);
-        AddTagsForUser(tags, userId: di.ContractCreator?.GetItem(), postFix: "-creator", company: di.CompanyId);
+        AddTagsCompany(tags, di, dogUser, false, true);
+        AddTagsForUser(tags, userId: di.GetContractUser("OpenManagerId", true)?.CurrentItem, postFix: "-creator", company: di.CompanyId);
 
         // The collateral returned here feeds the payment-graph, leasing and vehicle-document tags
         // further down, so it has to be read before them. It may be null, or a collateral that is
         // not CollateralAuto.
-        CollateralBase coll = AddTagForCollateral(tags, di);
+        CollateralBase coll = AddTagForCollateral(tags, di, "");
 
         // The payment-graph helper's result is passed back to the caller through contextResult.
         // This is the only assignment of the out parameter, so it must stay on every path through
@@ -208,7 +208,7 @@ public partial class Print
                 overdueDatesWithCurrentDateString = string.Join(",", comList.Select(x => x.ToString(Config.DefaultDateFormat)));
             }
 
-            List<KassaPaymentInfo> fm5 = di.GetPaymentsForGraph(di.CurrentPaymentGraph, operationDate.AppenCurrentTimeToDate());
+            List<KassaPaymentInfo> fm5 = di.GetPaymentsForGraph(di.CurrentPaymentGraph, DateTools.AppenCurrentTimeToDate(operationDate));
 
             // Cash-desk entries are matched by their exact Russian titles. Renaming either title
             // elsewhere silently leaves these sums at zero.
@@ -295,7 +295,7 @@ public partial class Print
         AddForagsForSum(tags, "fullClosePaymentPercentSum", fullClosePaymentPercentSum);
         AddForagsForSum(tags, "fullClosePaymentPenySum", fullClosePaymentPenySum);
         AddForagsForSum(tags, "fullClosePaymentBaseAndPercentSum", fullClosePaymentBaseAndPercentSum);
-        tags.Add("fullClosePaymentBaseAndPercentSumNdsString", PrintNDSSum(Convert.ToDouble(fullClosePaymentBaseAndPercentSum), di.Company));
+        tags.Add("fullClosePaymentBaseAndPercentSumNdsString", PrintNDSSum(Convert.ToDouble(fullClosePaymentBaseAndPercentSum), di.Company, false));
         AddForagsForSum(tags, "fullClosePaymentBaseAndPercentAndPenySum", fullClosePaymentBaseAndPercentAndPenySum);
         AddForagsForSum(tags, "fullClosePaymentPercentAndPenySum", fullClosePaymentPercentAndPenySum);
         AddForagsForSum(tags, "fullClosePaymentTotalSum", fullClosePaymentTotalSum);
@@ -421,7 +421,7 @@ public partial class Print
         tags.Add("dSumm", PrintedSumm(di.EndPaymentsSumm));
         tags.Add("kop_dSumm", PrintedSummWithKop(di.EndPaymentsSumm));
         tags.Add("dogovorSummString", PrintedLetterSum(di.EndPaymentsSumm));
-        tags.Add("dogovorSummMoneyStringUpper", PrintedMoneySum(di.EndPaymentsSumm).ToUpper());
+        tags.Add("dogovorSummMoneyStringUpper", PrintedMoneySum(di.EndPaymentsSumm, false).ToUpper());
 
         tags.Add("zDays", di.Tarif.CountPeriods.ToString());
         tags.Add("countPeriods", di.Tarif.CountPeriods.ToString());
@@ -601,7 +601,7 @@ public partial class Print
         }
 
         bool minPayIsPaycent = false;
-        double minPayValue = di.Tarif.GetMinPayValue(ref minPayIsPaycent);
+        double minPayValue = di.Tarif.GetMinPayValue(out minPayIsPaycent);
 
         // доп заем на паркинг-сумма
         tags.Add("zaimParkingCost", di.ZaimParkingCost.ToString());
@@ -720,13 +720,13 @@ public partial class Print
         {
             switch (cv.AutoType)
             {
-                case CarTypes.CarType.PsmAuto:
-                case CarTypes.CarType.Bike:
-                case CarTypes.CarType.Unknown:
+                case CarTypes.CarType.Car:
+                case CarTypes.CarType.Moto:
+                case CarTypes.CarType.Truck:
                     ptsTxt = "Паспорта транспортного средства";
                     break;
 
-                case CarTypes.CarType.Psm:
+                case CarTypes.CarType.ConstructionEquipment:
                     ptsTxt = "Паспорта самоходной машины";
                     break;
             }

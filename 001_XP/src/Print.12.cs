@@ -14,6 +14,7 @@ using DRADELIN.Base.Companies;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.FinTech;
 using DRADELIN.Base.Utils;
+using Config = DRADELIN.Base.Config;
 
 public partial class Print
 {

@@ -91,7 +91,7 @@ public partial class Print
         }
 
         //Добавление информации об обеспечении
-        var collateral = AddTagForCollateral(tags, dogData);
+        var collateral = AddTagForCollateral(tags, dogData, "");
 
         //Добавление тегов для графика платежей
         contextResult = AddTagsForPaymentGraph(tags, dogData, collateral, printChangesInGraph);
@@ -194,7 +194,7 @@ public partial class Print
 
         //если договор создавался при поступлении заявки, тогда в тэги вносим
         //дополнительный таг linkedRequestNumber
-        var linkedRequest = (new RequestItemsFactory()).GetLinkedRequest(dogData.ID);
+        var linkedRequest = (new RequestItemsFactory()).GetLinkedRequest(dogData.ID, null);
 
         // The tag is "0" when no linked request exists. Otherwise it is the contract's own
         // RequestId.
@@ -409,7 +409,7 @@ public partial class Print
 
         {
             bool isPercentMinVal = false;
-            double minPayValue = dogData.Tarif.GetMinPayValue(ref isPercentMinVal);
+            double minPayValue = dogData.Tarif.GetMinPayValue(out isPercentMinVal);
             tags.Add("zaimParkingCost", dogData.ZaimParkingCost.ToString());
             tags.Add("zaimParkingCostWritting", PrintedLetterSum(dogData.ZaimParkingCost));
 
@@ -550,12 +550,12 @@ public partial class Print
             else
                 switch (data.ConcreteVehicleData.AutoType)
                 {
-                    case CarType.CarTypeA:
-                    case CarType.CarTypeB:
-                    case CarType.CarTypeD:
+                    case CarType.Moto:
+                    case CarType.Car:
+                    case CarType.Truck:
                         xAutoKind = "Паспорта транспортного средства";
                         break;
-                    case CarType.CarTypeC:
+                    case CarType.ConstructionEquipment:
                         xAutoKind = "Паспорта самоходной машины";
                         break;
                 }

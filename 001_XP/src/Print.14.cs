@@ -226,8 +226,8 @@ public partial class Print
         BankInfo bank = null;
         switch (ci.LegalClientType)
         {
-            case ClientLegalStatusTypes.EnterpreneurPerson:
-            case ClientLegalStatusTypes.Organisation:
+            case ClientLegalStatusTypes.Individual:
+            case ClientLegalStatusTypes.Legal:
                 bank = ci.Bank ?? new BankInfo();
                 tags.Add("l_Name" + prefix, ci.DisplayName);
                 tags.Add("l_BankBik" + prefix, bank.Bik);
@@ -239,7 +239,7 @@ public partial class Print
                 tags.Add("l_Kpp" + prefix, ci.CompanyKpp);
                 // The OGRN field is picked by legal type. Entrepreneurs take CompanyOgrn here;
                 // organisations take OgrnIp.
-                if (ci.LegalClientType == ClientLegalStatusTypes.EnterpreneurPerson)
+                if (ci.LegalClientType == ClientLegalStatusTypes.Individual)
                 {
                     tags.Add("l_Ogrn" + prefix, ci.CompanyOgrn);
                 }
@@ -396,7 +396,7 @@ public partial class Print
 
         AddTagForCurrentDate(tags);
         AddTagsFilialOnly(tags, di.Filial);
-        AddTagForCollateral(tags, di);
+        AddTagForCollateral(tags, di, "");
         AddTagsForAttorney(tags, di);      
 
         AddTagsForOperationDate(tags, operationDate);
@@ -512,11 +512,11 @@ public partial class Print
             if (comp.NDS > 0)
             { 
                 double sum = 0;
-                if (comp.NdsCalcMethod == Nds.NdsCalcMethod.In)
+                if (comp.NdsCalcMethod == (int)Nds.NdsCalcMethod.In)
                 {
                     sum = Nds.CalcNdsInSum(summ, comp.NDS); 
                 }
-                else if (comp.NdsCalcMethod == Nds.NdsCalcMethod.Up)
+                else if (comp.NdsCalcMethod == (int)Nds.NdsCalcMethod.Up)
                 {
                     sum = Nds.CalcNdsUpper(summ, comp.NDS); 
                 }
@@ -573,7 +573,7 @@ public partial class Print
             // contract type is one of the four listed; any other osn passes through unchanged.
             if (osn.StartsWith("Оплата по договору купли-продажи автотранспортного средства"))
             {
-                if (di.CollateralType == CollateralTypes.AutoUsed)
+                if (di.CollateralType == CollateralTypes.Auto)
                 {
                     osn = "Оплата по договору купли-продажи автотранспортного средства, бывшего в эксплуатации П-" + di.StringNumber + " от " + di.SaledDateSt.ToString("dd.MM.yyyy");
                 }
@@ -585,7 +585,7 @@ public partial class Print
             else if (di.ContractTypeName == "dkpo" || di.ContractTypeName == "dkpo2" || 
                      di.ContractTypeName == "dkpo_pts" || di.ContractTypeName == "dkpo2_pts")
             {
-                if (di.CollateralType == CollateralTypes.AutoUsed)
+                if (di.CollateralType == CollateralTypes.Auto)
                 {
                     osn = "Оплата по договору купли-продажи автотранспортного средства, бывшего в эксплуатации " + di.StringNumber + " от " + di.CreationDate.ToString("dd.MM.yyyy");
                 }
@@ -618,7 +618,7 @@ public partial class Print
         if (DRADELIN.Base.Config.RegKey.ToLower() == "00000000-0000-0000-0000-000000000002" && pmo.OperationId > 0)
         {
             Operation opDirection = new OperationItemsFactory().GetById(pmo.OperationId);
-            List<PayTask> opDirectionPays = opDirection.GetPayments().Where(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay).ToList();
+            List<PayTask> opDirectionPays = opDirection.GetPayments(null).Where(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay).ToList();
             double ndsSum = Nds.CalcNdsInSum(System.Math.Abs(opDirectionPays.PaymentsSum()), 20);
             nds = "НДС 20% " + PrintedSumm(ndsSum) + " руб.";
         }

@@ -111,7 +111,7 @@ public partial class Print
         AddTagForCurrentDate(result);
         AddTagsFilialOnly(result, di.Filial);
 
-        AddTagForCollateral(result, di);
+        AddTagForCollateral(result, di, "");
         AddTagsForAttorney(result, di);
         AddTagsForOperationDate(result, operationDate);
 
@@ -141,7 +141,7 @@ public partial class Print
         result.Add("date", date.ToString("dd.MM.yyyy"));
         result.Add("oDate", di.CreationDate.ToString("dd.MM.yyyy"));
 
-        AddTagForFizLico(result, di,ci);
+        AddTagForFizLico(result, di,ci, null, null, "");
         // The second client block uses the "88" suffix, so it does not collide with the tags from
         // the call above. It describes the property owner when one is set, otherwise the same
         // client ci.
@@ -256,7 +256,7 @@ public partial class Print
             // CreationDate. Any other osn passes through unchanged.
             if (osn.StartsWith("Оплата по договору купли-продажи автотранспортного средства"))
             {
-                if ((di.CollateralType == CollateralTypes.ATs))
+                if ((di.CollateralType == CollateralTypes.Auto))
                     osn = "Оплата по договору купли-продажи автотранспортного средства, бывшего в эксплуатации П-" 
                         + di.StringNumber + " от " + di.SaledDateSt.ToString("dd.MM.yyyy");
                 else
@@ -265,7 +265,7 @@ public partial class Print
             }
             else if (di.ContractTypeName == "dkpo" || di.ContractTypeName == "dkpo2" || di.ContractTypeName == "dkpo_pts" || di.ContractTypeName == "dkpo2_pts")
             {
-                if ((di.CollateralType == CollateralTypes.ATs))
+                if ((di.CollateralType == CollateralTypes.Auto))
                     osn = "Оплата по договору купли-продажи автотранспортного средства, бывшего в эксплуатации " 
                         + di.StringNumber + " от " + di.CreationDate.ToString("dd.MM.yyyy");
                 else

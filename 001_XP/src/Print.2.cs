@@ -18,6 +18,7 @@ using DRADELIN.Base.FinTech;
 using DRADELIN.Base.Utils;
 using DRADELIN.Common;
 using DRADELIN.Common.Tarifs;
+using Config = DRADELIN.Base.Config;
 
 public partial class Print
 {
@@ -42,7 +43,7 @@ public partial class Print
             // Without a custom percent the tariff computes the period payment and also fills
             // minDaysPay through the ref argument. With a custom percent, minDaysPay stays 0 and
             // is written as 0.
-            double paySumm = (di.CustomPercent == null ? di.Tarif.CalcPeriodPay(ref minDaysPay) : di.CustomPercent.CalcSum(di.Tarif.DogovorSumm, di.Tarif.CountPeriods, false));
+            double paySumm = (di.CustomPercent == null ? di.Tarif.CalcPeriodPay(out minDaysPay) : di.CustomPercent.CalcSum(di.Tarif.DogovorSumm, di.Tarif.CountPeriods, false));
             di.DBItem.AliasProperties["paymentSumm"].ObjectValue = paySumm;
             di.DBItem.AliasProperties["minPay"].ObjectValue = minDaysPay;
         }
@@ -64,13 +65,13 @@ public partial class Print
         {
             AddTagDate(tags, DateTime.Now.Date, "");
         }
-        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null);
+        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "");
         AddTagsForGuarantors(tags, di);
         AddTagsCompany(tags, di, dogUser, false, true);
 
         // The collateral returned here is passed on so the payment graph and leasing tags use the
         // same object.
-        CollateralBase collFromContext = AddTagForCollateral(tags, di);
+        CollateralBase collFromContext = AddTagForCollateral(tags, di, "");
         contextResult = AddTagsForPaymentGraph(tags, di, collFromContext);
         AddTagsForLeasing(tags, di, collFromContext);
         AddTagsForAttorney(tags, di);
@@ -89,7 +90,7 @@ public partial class Print
         double actDiscount = 0;
         double calculatedBanSumm = 0;
         double additionalServiceSumm = 0;
-        ClosedPayTypes paidPayType = ClosedPayTypes.None;
+        ClosedPayTypes paidPayType = ClosedPayTypes.ZeroPay;
         double contractSum = di.ContractSum;
         double endClosedSumm = di.EndClosedSumm;
         // Only non-ban entries are summed here. The total is not used by any tag below.
@@ -105,17 +106,17 @@ public partial class Print
             // For a recorded extension the amounts come from the stored extension up to its end
             // date. The ref arguments receive the penalty, ban, paid ban, discount, action
             // discount and additional service sums.
-            splitPercentSum = di.GetProlongationSumm(selectedProl.ProlongationToDate, ref penySumm, ref banSumm, ref payBanSumm, ref discountSumm, ref actDiscount, ref additionalServiceSumm);
+            splitPercentSum = di.GetProlongationSumm(selectedProl.ProlongationToDate, out penySumm, out banSumm, out payBanSumm, out discountSumm, out actDiscount, out additionalServiceSumm);
             usedDays = di.CountUsedDays(di.CurrentPaymentGraph, selectedProl.ProlongationToDate);
         }
         else
         {
-            splitPercentSum = di.GetPaymentSumm(true, ref prevCountDays, ref penySumm, ref banSumm, ref payBanSumm, ref actDiscount, ref additionalServiceSumm, ref paidPayType, dogovorClosedDate);
+            splitPercentSum = di.GetPaymentSumm(true, out prevCountDays, out penySumm, out banSumm, out payBanSumm, out actDiscount, out additionalServiceSumm, out paidPayType, dogovorClosedDate, false, null);
             // Convert.ToInt32 rounds half to even, so a calculated 2.5 becomes 2 and 3.5 becomes 4
             // before being added to the totals.
-            calculatedBanSumm = Convert.ToInt32(di.GetCalculatedBanSumm());
+            calculatedBanSumm = Convert.ToInt32(di.GetCalculatedBanSumm(null));
             payBanSumm = payBanSumm + calculatedBanSumm;
-            discountSumm = Convert.ToInt32(di.GetCalculatedDiscountSumm());
+            discountSumm = Convert.ToInt32(di.GetCalculatedDiscountSumm(null));
             // The new-extension total gets the calculated ban added and the calculated discount
             // taken off. It is then reduced by prevCountDays as returned by GetPaymentSumm.
             splitPercentSum = splitPercentSum + calculatedBanSumm;
@@ -341,7 +342,7 @@ public partial class Print
         tags.Add("fSumm", PrintedSumm(di.EndPaymentsSumm));
         tags.Add("kop_fSumm", PrintedSummWithKop(di.EndPaymentsSumm));
         tags.Add("fineSummString", PrintedLetterSum(di.EndPaymentsSumm));
-        tags.Add("dogovorSummMoneyStringUpper", PrintedMoneySum(di.EndPaymentsSumm).ToUpper()); // сумма догова прописью
+        tags.Add("dogovorSummMoneyStringUpper", PrintedMoneySum(di.EndPaymentsSumm, false).ToUpper()); // сумма догова прописью
         tags.Add("fineDay", di.Tarif.DayPercent.ToString());
         tags.Add("fineDayWritting", Morfology.ConvertNumericToText(di.Tarif.DayPercent, true).Trim());
         prt = CommonTools.GetFloorPart(di.Tarif.DayPercent);

@@ -284,6 +284,110 @@ public partial class Print {
 	}
 
 	/// <summary>
+	/// Kinds of a contract action (the values of Actions.Action.ActionType).
+	/// </summary>
+	public enum ActionType {
+		/// <summary>
+		/// Bonus period: the action holds only for its BonusDaysCount days.
+		/// </summary>
+		Temporary = 0
+	}
+
+	/// <summary>
+	/// Which persons AddTagsForFaces prints.
+	/// </summary>
+	public enum FacesTagMode {
+		/// <summary>
+		/// Representatives: the users of the region's filials who act by power of attorney.
+		/// </summary>
+		Representatives = 1
+	}
+
+	/// <summary>
+	/// Fills the tags of one user (the contract's or the operation's): full, genitive and short
+	/// name, position and passport, and, when the user signs for the given company, the signer's
+	/// position and sign texts from the company's signer list. Every key is added even for a null
+	/// user, with empty values; postFix keeps the keys of several users apart.
+	/// </summary>
+	protected static void AddTagsForUser(Dictionary<string, string> tags, string postFix, Aquilon2_CommonItem userId, long company = -1) {
+		string fio = "", fioG = "", shortFio = "", position = "", passport = "";
+		string signPosition = "", signText1 = "", signText2 = "", signText3 = "";
+
+		if (userId != null) {
+			var userFio = DRADELIN.Base.Users.UserExtension.GetFio(userId);
+			fio = userFio.Result;
+			fioG = userFio.ResultGenitiveForce;
+			shortFio = DRADELIN.Base.Utils.CommonTools.GetShortFio(fio);
+			position = userId.AliasProperties["position"].StringValue;
+			passport = DRADELIN.Base.Users.UserExtension.GetPassport(userId).DocumentSimpeDiscription();
+
+			if (DRADELIN.Base.Companies.Config.CompaniesBuffer.ContainsKey(company)) {
+				CompanySigner signer = DRADELIN.Base.Companies.Config.CompaniesBuffer[company].Signers.FirstOrDefault(x => x.UserId == userId.ID);
+				if (signer != null) {
+					signPosition = signer.Position;
+					signText1 = signer.SignText1;
+					signText2 = signer.SignText2;
+					signText3 = signer.SignText3;
+				}
+			}
+		}
+
+		tags.Add("userFio" + postFix, fio);
+		tags.Add("userFioG" + postFix, fioG);
+		tags.Add("userShortFio" + postFix, shortFio);
+		tags.Add("userPosition" + postFix, position);
+		tags.Add("userPassport" + postFix, passport);
+		tags.Add("userSignPosition" + postFix, signPosition);
+		tags.Add("userSignText1" + postFix, signText1);
+		tags.Add("userSignText2" + postFix, signText2);
+		tags.Add("userSignText3" + postFix, signText3);
+	}
+
+	/// <summary>
+	/// Fills the tags of the persons of a region for the given mode (see FacesTagMode): each
+	/// person's name, short name and one-line description with the passport, numbered from 1 and
+	/// padded with empty tags up to ten, and all lines joined into "faces" with "; " and into
+	/// "facesWithNewLine" with "###". Another mode, or a region without such persons, leaves the
+	/// tags empty.
+	/// </summary>
+	protected static void AddTagsForFaces(Dictionary<string, string> tags, long region, int mode) {
+		var faces = new List<Aquilon2_CommonItem>();
+		if (mode == (int)FacesTagMode.Representatives) {
+			var usersFactory = new DRADELIN.Base.Users.UserItemsFactory();
+			foreach (Filial filial in FilialsFactory.GetFilialsByRegion(region)) {
+				foreach (var user in usersFactory.GetDoverennostUser(filial.ID)) {
+					// A user linked to several filials of the region is printed once.
+					if (!faces.Any(x => x.ID == user.ID)) {
+						faces.Add(user.CurrentItem);
+					}
+				}
+			}
+		}
+
+		var lines = new List<string>();
+		int index = 1;
+		foreach (var face in faces) {
+			string fio = DRADELIN.Base.Users.UserExtension.GetFio(face).Result;
+			string line = fio + ", паспорт " + DRADELIN.Base.Users.UserExtension.GetPassport(face).DocumentSimpeDiscription();
+			lines.Add(line);
+
+			tags.Add("faceFio" + index, fio);
+			tags.Add("faceShortFio" + index, DRADELIN.Base.Utils.CommonTools.GetShortFio(fio));
+			tags.Add("faceSingleString" + index, line);
+			index++;
+		}
+
+		for (; index <= 10; index++) {
+			tags.Add("faceFio" + index, "");
+			tags.Add("faceShortFio" + index, "");
+			tags.Add("faceSingleString" + index, "");
+		}
+
+		tags.Add("faces", String.Join("; ", lines));
+		tags.Add("facesWithNewLine", String.Join("###", lines));
+	}
+
+	/// <summary>
 	/// Always adds the same set of filial tags. Missing values become empty strings or placeholder
 	/// texts.
 	/// </summary>

@@ -108,16 +108,15 @@ public partial class Print
         if (cvd != null)
         switch (cvd.AutoType)
         {
-            case DRADELIN.Base.Auto.CarTypes.CarType.Passenger:
+            case DRADELIN.Base.Auto.CarTypes.CarType.Car:
             case DRADELIN.Base.Auto.CarTypes.CarType.Truck:
-            case DRADELIN.Base.Auto.CarTypes.CarType.Bus:
                 {
                     sPdt = "ПТС";
                     sAutoTypeString = "транспортное средство";
                     sAutoTypeStringGenitive = "транспортного средства";
                     break;
                 }
-            case DRADELIN.Base.Auto.CarTypes.CarType.Spm:
+            case DRADELIN.Base.Auto.CarTypes.CarType.ConstructionEquipment:
                 {
                     sPdt = "ПСМ";
                     sAutoTypeString = "самоходная машина";

@@ -24,6 +24,7 @@ using DRADELIN.Base.Documents;
 using DRADELIN.Base.Utils;
 using DRADELIN.Base.Collaterals.RealEstate;
 using DRADELIN.Base.Collaterals.Watch;
+using Config = DRADELIN.Base.Config;
 
 
     public partial class Print
@@ -173,7 +174,7 @@ using DRADELIN.Base.Collaterals.Watch;
             if (res == null) return null;
             switch (res.CollateralType)
             {
-                case CollateralTypes.Automobile:
+                case CollateralTypes.Auto:
                     // The "as" cast gives null if the object's class does not match its
                     // CollateralType.
                     AddTagsForAuto(tags, di, res as CollateralAuto, prefix);
@@ -184,7 +185,7 @@ using DRADELIN.Base.Collaterals.Watch;
                 case CollateralTypes.Electronics:
                     AddTagsForElectronicsCollateral(tags, di, res as CollateralElectronics, prefix);
                     break;
-                case CollateralTypes.RealEstate:
+                case CollateralTypes.Realty:
                     AddTagsForRealtyCollateral(tags, di, res as CollateralRealEstate, prefix);
                     break;
                 case CollateralTypes.Jewelery:
@@ -262,13 +263,13 @@ using DRADELIN.Base.Collaterals.Watch;
             if (di != null)
             {
                 // A staff member who is not set is printed as an empty string.
-                tags.Add("openedDogovorManager", (di.OpenedDogovorManager == null) ? "" : di.OpenedDogovorManager.FIO);
+                tags.Add("openedDogovorManager", (di.GetContractUser("OpenManagerId", true) == null) ? "" : di.GetContractUser("OpenManagerId", true).FIO);
                 tags.Add("contractSignUser", (di.ContractSignUser == null) ? "" : di.ContractSignUser.FIO);
-                tags.Add("closedDogovorManager", (di.ClosedDogovorManager == null) ? "" : di.ClosedDogovorManager.FIO);
-                tags.Add("kpiManager", (di.KPIManager == null) ? "" : di.KPIManager.FIO);
-                tags.Add("kpiManager_2", (di.KPIManager_2 == null) ? "" : di.KPIManager_2.FIO);
-                tags.Add("kpiManager_3", (di.KPIManager_3 == null) ? "" : di.KPIManager_3.FIO);
-                tags.Add("requestCreatorManager", (di.RequestCreatorManager == null) ? "" : di.RequestCreatorManager.FIO);
+                tags.Add("closedDogovorManager", (di.GetContractUser("closedDogovorManager", true) == null) ? "" : di.GetContractUser("closedDogovorManager", true).FIO);
+                tags.Add("kpiManager", (di.GetContractUser("KPIManagerId", true) == null) ? "" : di.GetContractUser("KPIManagerId", true).FIO);
+                tags.Add("kpiManager_2", (di.GetContractUser("KPIManagerId_2", true) == null) ? "" : di.GetContractUser("KPIManagerId_2", true).FIO);
+                tags.Add("kpiManager_3", (di.GetContractUser("KPIManagerId_3", true) == null) ? "" : di.GetContractUser("KPIManagerId_3", true).FIO);
+                tags.Add("requestCreatorManager", (di.GetContractUser("RequestCreatorManagerId", true) == null) ? "" : di.GetContractUser("RequestCreatorManagerId", true).FIO);
             }
             else
             {

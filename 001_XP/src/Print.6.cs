@@ -83,8 +83,8 @@ public partial class Print
         items = items.OrderBy(x => x.Id);
         if (items.Count() > 0)
         {
-            tags.Add("nbkiCheckFirstDate" + prefix, items.First().CreationTime.ToString(Base.Config.DefaultDateFormat));
-            tags.Add("nbkiCheckLastDate" + prefix, items.Last().CreationTime.ToString(Base.Config.DefaultDateFormat));
+            tags.Add("nbkiCheckFirstDate" + prefix, items.First().CreationTime.ToString(DRADELIN.Base.Config.DefaultDateFormat));
+            tags.Add("nbkiCheckLastDate" + prefix, items.Last().CreationTime.ToString(DRADELIN.Base.Config.DefaultDateFormat));
         }
         else
         {
@@ -100,7 +100,7 @@ public partial class Print
 
 		// Sole traders share the person branch. They differ only in the fioClient wording and the
 		// ОГРНИП additions.
-		if (ci.LegalClientType == ClientLegalStatusTypes.Individual || ci.LegalClientType == ClientLegalStatusTypes.Ipep )
+		if (ci.LegalClientType == ClientLegalStatusTypes.Individual || ci.LegalClientType == ClientLegalStatusTypes.PersonIe )
 		{
 			fioClientRespect = "";
 			tags.Add("fioShortClient" + prefix, ci.FIO.ShortValue);
@@ -127,10 +127,10 @@ public partial class Print
             // First line of the full-info block, e.g. "<full name>, <birthday> г.р., ИНН: <inn>,
             // ОГРНИП: <ogrnip>". The INN part appears only when INN is set, and the ОГРНИП part
             // only for sole traders.
-            fioBirthText = ci.FIO.Result + ", " + ci.Birthday.ToString(Base.Config.DefaultDateFormat) + " г.р.";
+            fioBirthText = ci.FIO.Result + ", " + ci.Birthday.ToString(DRADELIN.Base.Config.DefaultDateFormat) + " г.р.";
 			if (!string.IsNullOrEmpty(ci.INN))
 				fioBirthText += ", ИНН: " + ci.INN;
-			if (ci.LegalClientType == ClientLegalStatusTypes.Ipep)
+			if (ci.LegalClientType == ClientLegalStatusTypes.PersonIe)
 				fioBirthText += ", ОГРНИП: " + ci.OgrnIp;
             tags.Add("citizenShipNamed" + prefix, ci.FIO.Gender == Gender.Male ? "Гражданин " + ci.CitizenShip : "Гражданка " + ci.CitizenShip);
             tags.Add("citizenShip" + prefix, ci.CitizenShip);
@@ -175,7 +175,7 @@ public partial class Print
 				{
 					var mainPass = (PassportFull)ci.MainPassport;
                     AddTagsForAddress(mainPass.RegisterAddress, "address", prefix, tags);
-					passportText = ", место рождения: " + mainPass.Birthplace + ", " + mainPassportType + " " + mainPass.Series + " №" + mainPass.Number + ", выдан " + mainPass.IssuedPlace + ", " + mainPass.IssuedDate.ToString(Base.Config.DefaultDateFormat) + " г., КП: " + mainPass.CodeIssuedPassport;
+					passportText = ", место рождения: " + mainPass.Birthplace + ", " + mainPassportType + " " + mainPass.Series + " №" + mainPass.Number + ", выдан " + mainPass.IssuedPlace + ", " + mainPass.IssuedDate.ToString(DRADELIN.Base.Config.DefaultDateFormat) + " г., КП: " + mainPass.CodeIssuedPassport;
 					if ( mainPass.RegisterAddress != null && !string.IsNullOrEmpty(mainPass.RegisterAddress.DisplayAddress)) {
 						regAdr = ", " + (ci.FIO.Gender == Gender.Male ? "зарегистрированный" : "зарегистрированная") + " по адресу: " + mainPass.RegisterAddress.DisplayAddress;
 					}
@@ -222,7 +222,7 @@ public partial class Print
 						tags.Add("yearIssuedPassport" + prefix, mainPass.RegistryDate.Year.ToString());
 
 						passportTextOrigin = "паспорт " + ci.CitizenShip + " №" + mainPass.Number + " выдан " + mainPass.RegistryDate.ToString("dd.MM.yyyy") + " г.";
-						passportText = ", место рождения: " + mainPass.Birthplace + ", паспорт " + ci.CitizenShip + " №" + mainPass.Number + ", выдан " + mainPass.IssuedPlace + ", " + mainPass.RegistryDate.ToString(Base.Config.DefaultDateFormat) + " г.";
+						passportText = ", место рождения: " + mainPass.Birthplace + ", паспорт " + ci.CitizenShip + " №" + mainPass.Number + ", выдан " + mainPass.IssuedPlace + ", " + mainPass.RegistryDate.ToString(DRADELIN.Base.Config.DefaultDateFormat) + " г.";
 					}
 					else if (ci.MainPassport is PassportResidence)
 					{
@@ -240,7 +240,7 @@ public partial class Print
 						tags.Add("yearIssuedPassport" + prefix, mainPass.RegistryDate.Year.ToString());
 
 						passportTextOrigin = "вид на жительство  №" + mainPass.Number + " выдан " + mainPass.RegistryDate.ToString("dd.MM.yyyy") + " г.";
-						passportText = ", место рождения: " + mainPass.Birthplace + ", вид на жительство №" + mainPass.Number + ", выдан " + mainPass.RegistryDate.ToString(Base.Config.DefaultDateFormat) + " г.";
+						passportText = ", место рождения: " + mainPass.Birthplace + ", вид на жительство №" + mainPass.Number + ", выдан " + mainPass.RegistryDate.ToString(DRADELIN.Base.Config.DefaultDateFormat) + " г.";
 					}
 					// For non-full documents the third info line uses the living place with
 					// "проживающий/ая" rather than a registration address.
@@ -285,7 +285,7 @@ public partial class Print
             tags.Add("clientINN" + prefix, ci.INN);
             tags.Add("clientSnils" + prefix, ci.Snils);
 
-            if (ci.LegalClientType == ClientLegalStatusTypes.Ipep)
+            if (ci.LegalClientType == ClientLegalStatusTypes.PersonIe)
             {
                 tags.Add("clientOGRNIP" + prefix, ci.OgrnIp);
                 // The comma is added only when document text already exists, so a sole trader with

@@ -5,6 +5,7 @@ using System.Web;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base;
 using DRADELIN.Base.Classes;
+using Address = DRADELIN.Base.Classes.Address;
 using DRADELIN.Base.Collaterals;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Documents;
@@ -28,8 +29,8 @@ public partial class Print
 
             // Only addresses with one of these two statuses get their components split out. Any
             // other status gets the display text plus blank component tags.
-            if (address.ValidationStatus == Address.ValidationTypes.МожнаЛи
-                || address.ValidationStatus == Address.ValidationTypes.Проверен)
+            if (address.ValidationStatus == Address.ValidationTypes.Warning
+                || address.ValidationStatus == Address.ValidationTypes.Success)
             {
                 // Empty parts are dropped along with their separator, so a missing postal code
                 // gives "country, region, city" with no leading comma.
@@ -95,8 +96,8 @@ public partial class Print
         di = null;
         // Convert.ToInt64 turns a missing docType into 0 and throws on text that is not a number.
         documentType = Convert.ToInt64(request["docType"]);
-        collateralType = CollateralTypes.Неопределенный;
-        legalType = ClientLegalStatusTypes.Неопределннный;
+        collateralType = CollateralTypes.None;
+        legalType = ClientLegalStatusTypes.None;
 
         long id = 0;
         if (!Int64.TryParse(request["id"], out id))
@@ -106,16 +107,16 @@ public partial class Print
 
         if (id > 0)
         {
-            dogovor_no_session = new Item(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, (long)ContractTypesEx.Сделка, id);
+            dogovor_no_session = new Item(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, DRADELIN.Base.Dogovors.ContractItemsFactory.TableIdConst, id);
             dogovor_no_session.Select(LoadingType.Полный);
             di = new RennoLio.Dogovor.DogovorInfo(dogovor_no_session);
 
             // Copies the master contract's state and the actual closing date into the loaded
             // item's properties so that templates can read them.
-            if (di.State == ContractStates.ИзменяетсяАдминистратором && di.MasterContractId > 0 && di.MasterContract != null)
+            if (di.State == DogovorState.AdditionalDogovor && di.MasterContractId > 0 && di.MasterContract != null)
             {
-                di.DBItem.Properties["MasterContractState"].ObjectValue = (long)(int)di.MasterContract.State;
-                di.DBItem.Properties["ФактическаяДатаЗакрытия"].ObjectValue = di.FactClosedDate;
+                di.DBItem.AliasProperties["MasterContractState"].ObjectValue = (long)(int)di.MasterContract.State;
+                di.DBItem.AliasProperties["ФактическаяДатаЗакрытия"].ObjectValue = di.FactClosedDate;
             }
         }
 

@@ -31,6 +31,7 @@ using static RennoLio.Dogovor;
 using LANBEREX.Fields;
 using DRADELIN.Finmonitoring.Classes;
 using Newtonsoft.Json;
+using Config = DRADELIN.Base.Config;
 
 public partial class Print
 {
@@ -53,7 +54,7 @@ public partial class Print
         if (request.ClientId > 0)
         {
             client = new ClientItemsFactory().GetById(request.ClientId, null);
-            AddTagForFizLico(tags, null, client);            
+            AddTagForFizLico(tags, null, client, null, null, "");            
             AddTagsForContactsPersons(tags, null, client);
         }
 
@@ -61,12 +62,12 @@ public partial class Print
 
         // If the filial is not in the buffer, null is passed on, and AddTagsFilialOnly is expected
         // to handle it.
-        if (Config.FilialsBuffer.ContainsKey(request.FilialId))
-            requestFilial = Config.FilialsBuffer[request.FilialId];
+        if (DRADELIN.Base.Filials.Config.FilialsBuffer.ContainsKey(request.FilialId))
+            requestFilial = DRADELIN.Base.Filials.Config.FilialsBuffer[request.FilialId];
 
         AddTagsFilialOnly(tags, requestFilial);
 
-        GroupsList salesSteps = request.GetSalesSteps();
+        GroupsList salesSteps = request.GetSalesSteps(null);
 
 
         foreach (var step in salesSteps.Steps)
@@ -230,7 +231,7 @@ public partial class Print
             ClientInfo client = new ClientItemsFactory().GetById(clientId, null);
 
             // добавляем основные параметры клиента (фио, адрес и т.д.)
-            AddTagForFizLico(tags, null, client);
+            AddTagForFizLico(tags, null, client, null, null, "");
 
             // в первую очередь получим даты клиента
             if (clientBeginDate == DateTime2.MinSystemDate || clientEndDate == DateTime2.MinSystemDate)
@@ -245,14 +246,14 @@ public partial class Print
                 }
 
                 // The begin date is the earliest contract opening. An end date is set only when no
-                // contract is Active, Concluded or in Reorganization, and then it is the latest
+                // contract is open (Opened, Extended or ExtendedOpened), and then it is the latest
                 // actual closing date.
                 if (activeContracts != null && activeContracts.Count > 0)
                 {
                     if (clientBeginDate == DateTime2.MinSystemDate)
                         clientBeginDate = activeContracts.Min(x => x.GetOpenedDate(null));
 
-                    if (activeContracts.Count(x => x.State == DogovorState.Active || x.State == DogovorState.Concluded || x.State == DogovorState.Reorganization) <= 0)
+                    if (activeContracts.Count(x => x.State == DogovorState.Opened || x.State == DogovorState.Extended || x.State == DogovorState.ExtendedOpened) <= 0)
                     {
                         if (clientEndDate == DateTime2.MinSystemDate)
                             clientEndDate = activeContracts.Max(x => x.FactClosedDate);
@@ -275,7 +276,7 @@ public partial class Print
                 tags.Add("clientEndDate", "-");
 
             // Reads at most 10000 list-check log entries for this client, in a single page.
-            var contractLogData = LogFactory.GetLogData(DateTime2.MinSystemDate, DateTime2.MinSystemDate, LogFactory.RosFinLogId, -1, "", client.ID, 1, 10000, "");
+            var contractLogData = LogFactory.GetLogData(DateTime2.MinSystemDate, DateTime2.MinSystemDate, LogFactory.RosFinLogId, -1, "", client.ID, 1, 10000, "", "");
 
             DateTime lastCheckDate = DateTime2.MinSystemDate;
 
@@ -549,7 +550,7 @@ public partial class Print
                     var checkClientsPlaces = DRADELIN.Base.Utils.CommonTools.GetLongArray(ids);
 
                     var cif = new ClientItemsFactory();
-                    var clientFilter = cif.CreateNewFilter().Condition(DbItemField.ID, SearchSign.InList, checkClientsPlaces.ToArray());
+                    var clientFilter = cif.CreateNewFilter().Condition(DbItemField.ID, SearchSign.In, checkClientsPlaces.ToArray());
 
                     List<ClientInfo> clients = null;
 

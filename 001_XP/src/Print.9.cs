@@ -31,7 +31,7 @@ public partial class Print
         AddTagDate(tags, di.CreationDate);
         AddTagDogovorNumber(tags, di);
         
-        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo);
+        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "");
         if (di.PropertyOwner!=null)
         {
             // The "88" entry holds the goods owner. It falls back to the client when no separate
@@ -42,12 +42,12 @@ public partial class Print
             {
                 AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "88");
             }
-        AddTagForCollateral(tags, di);
+        AddTagForCollateral(tags, di, "");
         AddTagsForAttorney(tags, di);
         AddTagsForCommision(tags, "", di.CommisionContractValues, di);
         tags.Add("openedDate", di.CreationDate.ToString("dd.MM.yyyy") + " г.");
         tags.Add("oDate", di.CreationDate.ToString("dd.MM.yyyy"));
-        AddTagsCompany(tags, di, di.ContractSignUser.CurrentItem, true);
+        AddTagsCompany(tags, di, di.ContractSignUser.CurrentItem, true, true);
         return tags;
     }
     //--------------Открытие LowCost-------------------
@@ -61,7 +61,7 @@ public partial class Print
         AddTagsForOperationDate(tags, operation.AccountingDate);
         AddTagDogovorNumber(tags, di);
 
-        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo);
+        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "");
         if (di.PropertyOwner != null)
         {
             AddTagForFizLico(tags, di, di.PropertyOwner, di.CompanySignInfo, null, "88");
@@ -70,7 +70,7 @@ public partial class Print
         {
             AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "88");
         }
-        AddTagForCollateral(tags, di);
+        AddTagForCollateral(tags, di, "");
         AddTagsForAttorney(tags, di);
         // An empty or missing PreviousData leaves a default CommissionContractInfo, so the "prev_"
         // tags are still added for the template.
@@ -85,7 +85,7 @@ public partial class Print
         AddTagsForCommision(tags, "prev_", prevContractInfo, di);
         tags.Add("openedDate", di.CreationDate.ToString("dd.MM.yyyy") + " г.");
         tags.Add("oDate", di.CreationDate.ToString("dd.MM.yyyy"));
-        AddTagsCompany(tags, di, di.ContractSignUser.CurrentItem, true);
+        AddTagsCompany(tags, di, di.ContractSignUser.CurrentItem, true, true);
         return tags;
     }
     //-------------Закрытие-------------------------------
@@ -99,7 +99,7 @@ public partial class Print
         var di = new DogovorInfo(dog);
         AddTagDate(tags, operationDate);
         AddTagDogovorNumber(tags, di);
-        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo);
+        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "");
         if (di.PropertyOwner != null)
         {
             AddTagForFizLico(tags, di, di.PropertyOwner, di.CompanySignInfo, null, "88");
@@ -108,7 +108,7 @@ public partial class Print
         {
             AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "88");
         }
-        AddTagForCollateral(tags, di);
+        AddTagForCollateral(tags, di, "");
         AddTagsForAttorney(tags, di);
         AddTagsForCommision(tags, "", di.CommisionContractValues, di);
         List<CalculationData> calcDates;
@@ -124,7 +124,7 @@ public partial class Print
         var clientReturn = -1 * calcDates.Where(x => x.CategoryId == PaysStandartCategories.ClientBalanceFlow).CalculationsSum();
         AddForagsForSum(tags, "commisionClientReturnBaseSum", (decimal)clientReturn);
         // The additional services sum keeps its sign as stored, unlike the two refund sums above.
-        var clientAddServices = calcDates.Where(x => x.CategoryId == Config.PaysCategoryAddServices).CalculationsSum();
+        var clientAddServices = calcDates.Where(x => x.CategoryId == DRADELIN.Base.PaymentCategories.Config.PaysCategoryAddServices).CalculationsSum();
         AddForagsForSum(tags, "commisionClientAddServicesSum", (decimal)clientAddServices);
 
         tags.Add("openedDate", di.CreationDate.ToString("dd.MM.yyyy") + " г.");
@@ -133,7 +133,7 @@ public partial class Print
         // "closedDate" or "cDate", or the act cannot be built.
         tags.Add("closedDate", operationDate.ToString("dd.MM.yyyy") + " г.");
         tags.Add("cDate", operationDate.ToString("dd.MM.yyyy"));
-        AddTagsCompany(tags, di, di.ContractSignUser.CurrentItem, true);
+        AddTagsCompany(tags, di, di.ContractSignUser.CurrentItem, true, true);
         return tags;
     }
     //-----------Закрытие Возврат
@@ -145,7 +145,7 @@ public partial class Print
         var di = new DogovorInfo(dog);
         AddTagDate(tags, operationDate);
         AddTagDogovorNumber(tags, di);
-        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo);
+        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "");
         if (di.PropertyOwner != null)
         {
             AddTagForFizLico(tags, di, di.PropertyOwner, di.CompanySignInfo, null, "88");
@@ -154,14 +154,14 @@ public partial class Print
         {
             AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "88");
         }
-        AddTagForCollateral(tags, di);
+        AddTagForCollateral(tags, di, "");
         AddTagsForAttorney(tags, di);
         AddTagsForCommision(tags, "", di.CommisionContractValues, di);
         tags.Add("closedDate", operationDate.ToString("dd.MM.yyyy") + " г.");
         tags.Add("cDate", operationDate.ToString("dd.MM.yyyy"));
         tags.Add("openedDate", di.CreationDate.ToString("dd.MM.yyyy") + " г.");
         tags.Add("oDate", di.CreationDate.ToString("dd.MM.yyyy"));
-        AddTagsCompany(tags, di, di.ContractSignUser.CurrentItem, true);
+        AddTagsCompany(tags, di, di.ContractSignUser.CurrentItem, true, true);
 
         return tags;
     }
@@ -174,7 +174,7 @@ public partial class Print
         var guarI = 6; // Поручители записываются с шестого индекса
         foreach (ClientInfo gc in di.GetGuarantors())
         {
-            AddTagForFizLico(tags, di, gc, di.CompanySignInfo, guarantor: null, tagIndex: guarI.ToString());
+            AddTagForFizLico(tags, di, gc, di.CompanySignInfo, contactPerson: null, prefix: guarI.ToString());
             guarI++;
         }
     }

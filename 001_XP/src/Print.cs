@@ -52,12 +52,12 @@ public partial class Print
         // The second date set, tagged "3", is one year after the closing date.
         DateTime endAt = closedDate.AddYears(1);
         AddTagDate(tags, endAt, "3");
-        tags.Add("letterClient", dogovorInfo.Client.FIO.Gender == Gender.Women ? "нижеподписавшаяся" : "нижеподписавшийся");
-        AddTagForFizLico(tags, dogovorInfo, dogovorInfo.Client, dogovorInfo.CompanySignInfo);
-        var collateral = AddTagForCollateral(tags, dogovorInfo);
+        tags.Add("letterClient", dogovorInfo.Client.FIO.Gender == Gender.Female ? "нижеподписавшаяся" : "нижеподписавшийся");
+        AddTagForFizLico(tags, dogovorInfo, dogovorInfo.Client, dogovorInfo.CompanySignInfo, null, "");
+        var collateral = AddTagForCollateral(tags, dogovorInfo, "");
         contextResult = AddTagsForPaymentGraph(tags, dogovorInfo, collateral, false);
         AddTagsForAttorney(tags, dogovorInfo);
-        AddTagsCompany(tags, dogovorInfo);
+        AddTagsCompany(tags, dogovorInfo, null, false, true);
         AddTagsForFaces(tags, dogovorInfo.Filial.FilialRegion, printType);
         tags.Add("numberDaysForProperty", dogovorInfo.Tarif.CountPeriods.ToString());
         tags.Add("numberDaysForPropertyWritting",

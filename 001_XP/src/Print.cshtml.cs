@@ -72,7 +72,7 @@ if ( printChangesInGraph == true ) {
 
 List<Operation> operations = di.GetContractOperations ( true );
 
-graph = PaymentGraphInfo . BuildCurrentPaymentGraph ( di , DateTime . Now , operations );
+graph = PaymentGraphInfo . BuildCurrentPaymentGraph ( di , DateTime . Now , operations , null );
 }
 
 if ( graph != null ) {
@@ -94,7 +94,7 @@ bool calc_nds_upper = PaymentGraphConfig . PaymentGraph_CalcNDSUpper == "1" && P
 var calcs = di . GetAllContractCalculations ( true , null , true );
 
 // Only credit calculations are added into payments as other sums.
-calcs = calcs . Where ( x => x.Direction == MoneyDirection.Credit ) . ToList ();
+calcs = calcs . Where ( x => x.Direction == MoneyDirection.Out ) . ToList ();
 
 List<CalculationInfo> avansInfo = null;
 // Advance payments are those dated before the first instalment. All calculations before that date
@@ -161,15 +161,15 @@ tags . Add ( "fullCloseMinMonthString4" , "вправе выкупить пре�
 if ( graph.GraphSettings.FullCloseMinMonth > 0 ) {
 tags . Add ( "aviableFullClosedMonthNum" , calcMonth . ToString () );
 tags . Add ( "aviableFullClosedMonthNumString" , PrintedLetterSum ( calcMonth ) );
-tags . Add ( "aviableFullClosedMonthDate" , graph.PrintedGraphVersion.Items[calcMonth].PaymentDate . ToString ( XL . Base . Config . DefaultDateFormat ) );
-tags . Add ( "aviableFullClosedMonthBeginDate" , graph.PrintedGraphVersion.Items[calcMonth].IntervalBeginDate . ToString ( XL . Base . Config . DefaultDateFormat ) );
+tags . Add ( "aviableFullClosedMonthDate" , graph.PrintedGraphVersion.Items[calcMonth].PaymentDate . ToString ( DRADELIN . Base . Config . DefaultDateFormat ) );
+tags . Add ( "aviableFullClosedMonthBeginDate" , graph.PrintedGraphVersion.Items[calcMonth].IntervalBeginDate . ToString ( DRADELIN . Base . Config . DefaultDateFormat ) );
 
 // The tags for the instalment before the earliest buyout fall back to "---" when there is no such
 // row.
 int calcMonth1 = calcMonth - 1;
 if ( calcMonth1 >= 0 && calcMonth1 < graph.PrintedGraphVersion.Items.Count ) {
-tags . Add ( "prevAviableFullClosedMonthDate" , graph.PrintedGraphVersion.Items[calcMonth1].PaymentDate . ToString ( XL . Base . Config . DefaultDateFormat ) );
-tags . Add ( "prevAviableFullClosedMonthBeginDate" , graph.PrintedGraphVersion.Items[calcMonth1].IntervalBeginDate . ToString ( XL . Base . Config . DefaultDateFormat ) );
+tags . Add ( "prevAviableFullClosedMonthDate" , graph.PrintedGraphVersion.Items[calcMonth1].PaymentDate . ToString ( DRADELIN . Base . Config . DefaultDateFormat ) );
+tags . Add ( "prevAviableFullClosedMonthBeginDate" , graph.PrintedGraphVersion.Items[calcMonth1].IntervalBeginDate . ToString ( DRADELIN . Base . Config . DefaultDateFormat ) );
 }else {
 tags . Add ( "prevAviableFullClosedMonthDate" , "---" );
 tags . Add ( "prevAviableFullClosedMonthBeginDate" , "---" );
@@ -178,8 +178,8 @@ tags . Add ( "prevAviableFullClosedMonthBeginDate" , "---" );
 // When no minimum is set, buyout counts from the first instalment, so Items[0] must exist.
 tags . Add ( "aviableFullClosedMonthNum" , 1 . ToString () );
 tags . Add ( "aviableFullClosedMonthNumString" , PrintedLetterSum ( 1 ) );
-tags . Add ( "aviableFullClosedMonthDate" , graph.PrintedGraphVersion.Items[0].PaymentDate . ToString ( XL . Base . Config . DefaultDateFormat ) );
-tags . Add ( "aviableFullClosedMonthBeginDate" , graph.PrintedGraphVersion.Items[0].IntervalBeginDate . ToString ( XL . Base . Config . DefaultDateFormat ) );
+tags . Add ( "aviableFullClosedMonthDate" , graph.PrintedGraphVersion.Items[0].PaymentDate . ToString ( DRADELIN . Base . Config . DefaultDateFormat ) );
+tags . Add ( "aviableFullClosedMonthBeginDate" , graph.PrintedGraphVersion.Items[0].IntervalBeginDate . ToString ( DRADELIN . Base . Config . DefaultDateFormat ) );
 tags . Add ( "prevAviableFullClosedMonthDate" , "---" );
 tags . Add ( "prevAviableFullClosedMonthBeginDate" , "---" );
 }
@@ -314,7 +314,7 @@ r.PreviousSaldo = PrintedSumm ( row . PreviousSaldo );
 
 int PDPMonth2 = PDPMonth;
 // For this one registry key the zero-buyout range ends one instalment earlier.
-if ( XL.Base.Config.RegKey == "50acea3b-0a3a-41dd-a2b6-2d77436a3f2b" ) {
+if ( DRADELIN.Base.Config.RegKey == "50acea3b-0a3a-41dd-a2b6-2d77436a3f2b" ) {
 PDPMonth2--;
 }
 // Before the allowed buyout month the early-close sum is 0.
@@ -396,7 +396,7 @@ decimal calcFormula = TryCalc ( PaymentGraphConfig . PaymentGraph_BuyBackFormula
 
 // For this registry key the penultimate instalment prints the collateral buyout cost instead of
 // the formula result.
-if ( XL . Base . Config . RegKey == "e050f6c9-44a4-42bb-8e0d-5b1af14d575d" && rows.Count == graph.PrintedGraphVersion.Items.Count - 1 ) {
+if ( DRADELIN . Base . Config . RegKey == "e050f6c9-44a4-42bb-8e0d-5b1af14d575d" && rows.Count == graph.PrintedGraphVersion.Items.Count - 1 ) {
 calcFormula = buyoutCostValue;
 }
 
@@ -459,7 +459,7 @@ var first = graph.Items.FirstOrDefault();
 tags.Add ( "fPayment" , PrintedSumm ( first.TotalSumm ) );
 tags.Add ( "fPaymentWriting" , PrintedLetterSum ( first.TotalSumm ) );
 tags.Add ( "fPaymentDay" , first.PaymentDate.ToString ( "dd" ) );
-tags.Add ( "fPaymentDate" , first.PaymentDate.ToString ( XL.Base.Config.DefaultDateFormat ) );
+tags.Add ( "fPaymentDate" , first.PaymentDate.ToString ( DRADELIN.Base.Config.DefaultDateFormat ) );
 
 tags.Add ( "fPaymentBaseSumm" , PrintedSumm ( first.BaseSumm ) );
 tags.Add ( "fPaymentBaseSummWriting" , PrintedLetterSum ( first.BaseSumm ) );
@@ -482,7 +482,7 @@ if ( graph.Items.LastOrDefault () != null ) {
 var last = graph.Items.LastOrDefault();
 tags.Add ( "lPayment" , PrintedSumm ( last.TotalSumm ) );
 tags.Add ( "lPaymentWriting" , PrintedLetterSum ( last.TotalSumm ) );
-tags.Add ( "lPaymentDate" , last . PaymentDate . ToString ( XL . Base . Config . DefaultDateFormat ) );
+tags.Add ( "lPaymentDate" , last . PaymentDate . ToString ( DRADELIN . Base . Config . DefaultDateFormat ) );
 
 tags.Add ( "lPaymentBaseSumm" , PrintedSumm ( last.BaseSumm ) );
 tags.Add ( "lPaymentBaseSummWriting" , PrintedLetterSum ( last.BaseSumm ) );
@@ -524,7 +524,7 @@ tags.Add ( "mfPaymentWriting" , "" );
 
 
 
-ActivitiesTypes aType = ( di.Company != null ? di.Company.ActivitiType : ActivitiesTypes.NotDefined );
+ActivitiesTypes aType = ( di.Company != null ? di.Company.ActivitiType : ActivitiesTypes.Unspecified );
 
 
 // A penalty rate of 0 in the graph settings falls back to the configured rate for the company

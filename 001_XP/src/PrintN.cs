@@ -20,8 +20,8 @@ using DRADELIN.Base.Security;
 using DRADELIN.Base.Users;
 using LANBEREX.Fields;
 using DRADELIN.Base.Common.BaseObjects;
+using Config = DRADELIN.Base.Config;
 
-using WebConfig = DRADELIN.Base.Properties.WebAppSettings;
 
 using DocumentFormat.OpenXml;
 using DocumentFormat.OpenXml.Packaging;

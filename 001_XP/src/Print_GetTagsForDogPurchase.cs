@@ -42,13 +42,13 @@ public partial class Print
         string xDogNumber = "";
         switch (di.Family)
         {
-            case DogovorFamily.Vikup:
+            case DogovorFamily.Purchase:
                 xDogNumber = " Договора №" + di.StringNumber + " от " + di.CreationDate.ToString("dd.MM.yyyy");
                 break;
-            case DogovorFamily.BiletVOCH:
+            case DogovorFamily.Bilet:
                 xDogNumber = "  Договора №" + di.StringNumber + " от " + di.CreationDate.ToString("dd.MM.yyyy");
                 break;
-            case DogovorFamily.Zaim:
+            case DogovorFamily.Loan:
                 xDogNumber = " Договора №" + di.StringNumber + " от " + di.CreationDate.ToString("dd.MM.yyyy");
                 break;
             default:
@@ -78,7 +78,7 @@ public partial class Print
             tags.Add("biletSer", di.BiletSeries);
         }
 
-        AddTagForFizLico(tags, null, client, null, null);
+        AddTagForFizLico(tags, null, client, null, null, "");
 
 
         //  Добавление клиента по договору и подписанта компании, теги с суффиксом 2
@@ -88,7 +88,7 @@ public partial class Print
         AddTagsCompany(tags, di, di.CarSaleInfo.DKPManager.CurrentItem, true, true);
 
         // Добавление выбранного пользователем залога
-        CollateralBase currentCollateral = AddTagForCollateral(tags, di);
+        CollateralBase currentCollateral = AddTagForCollateral(tags, di, "");
 
         // Добавление графика платежей
         contextResult = AddTagsForPaymentGraph(tags, di, currentCollateral);
@@ -115,7 +115,7 @@ public partial class Print
 
         // Ninety-five percent of the contract sale sum, used as the auction price. Example: 200000
         // gives 190000.
-        double priceMinus5percent = CommonTools.GetFloatPercentSumm(di.CarSaleInfo.DogovorSaleSumm, 95);
+        double priceMinus5percent = CommonTools.GetFloatPercentSumm((double)di.CarSaleInfo.DogovorSaleSumm, 95);
         tags.Add("priceMinus5percent", priceMinus5percent.ToString());                  // сумма для торгов без копеек
         tags.Add("kop_priceMinus5percent", PrintedSummWithKop(priceMinus5percent));
         tags.Add("priceWritingMinus5percent", PrintedLetterSum(priceMinus5percent));    // сумма прописью для торгов без копеек
@@ -190,7 +190,7 @@ public partial class Print
         tags.Add("yearContract", dog.CreationDate.Year.ToString());
 
         //Расходы на реализацию.
-        double agentDebit = di.GetLombardMoneyInfo().AutoExpenses.PaymentsSum();
+        double agentDebit = di.GetLombardMoneyInfo(null).AutoExpenses.PaymentsSum();
 
         tags.Add("agentDebit", agentDebit.ToString());
         tags.Add("agentDebitWriting", PrintedLetterSum(agentDebit));
@@ -269,7 +269,7 @@ public partial class Print
         tags.Add("yy_penyLiability", PrintedSummWithKopEx(penyLiability));
 
         // Сумма расходов на продажу имущества
-        double realisationPays = di.GetLombardMoneyInfo().AutoExpenses.PaymentsSum();
+        double realisationPays = di.GetLombardMoneyInfo(null).AutoExpenses.PaymentsSum();
         tags.Add("yy_realisationPays", PrintedSummWithKopEx(realisationPays));
 
         // Превышение доходов над суммой займа и процентами за пользование им
@@ -557,7 +557,7 @@ public partial class Print
         AddTagsForOperationDate(tags, operationDate);
         AddTagDate(tags, di.CreationDate); // Выставляет все формы даты + oFirstDate тег д ля даны договора
         AddTagDogovorNumber(tags, di);
-        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null);
+        AddTagForFizLico(tags, di, di.Client, di.CompanySignInfo, null, "");
 
         AddTagsCompany(tags, di, dogUser, false, true);
 

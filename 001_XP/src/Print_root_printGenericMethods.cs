@@ -50,14 +50,14 @@ public partial class Print
         else
             AddTagDate(result, closedDate, "2");
         AddTagDate(result, closedDate);
-        AddTagForFizLico(result, bizDog, bizDog.Client, bizDog.CompanySignInfo);
+        AddTagForFizLico(result, bizDog, bizDog.Client, bizDog.CompanySignInfo, null, "");
         if (bizDog.PropertyOwner != null)
             AddTagForFizLico(result, bizDog, bizDog.PropertyOwner, bizDog.CompanySignInfo, null, "88");
         else
             AddTagForFizLico(result, bizDog, bizDog.Client, bizDog.CompanySignInfo, null, "88");
         AddTagsForGuarantors(result, bizDog);
-        AddTagsCompany(result, bizDog, dogUser);
-        var bizCollateral = AddTagForCollateral(result, bizDog);
+        AddTagsCompany(result, bizDog, dogUser, false, true);
+        var bizCollateral = AddTagForCollateral(result, bizDog, "");
         AddTagsForLeasing(result, bizDog, bizCollateral);
         AddTagsForAttorney(result, bizDog);
         result.Add("splitPercentValue", PrintedSumm(bizDog.SplitPercent));
@@ -66,9 +66,9 @@ public partial class Print
         AddTagsForContractAttributes(result, bizDog);
         int paydBaseSumm = 0;
         double debt_sum = 0, debt_sum_days = 0, paydFinePeny = 0;
-        double banSumm = bizDog.GetCalculatedBanSumm();
+        double banSumm = bizDog.GetCalculatedBanSumm(null);
         double actDiscountSumm = 0;
-        double discountSumm = bizDog.GetCalculatedDiscountSumm();
+        double discountSumm = bizDog.GetCalculatedDiscountSumm(null);
         // When the calculated discount is zero, the amount is taken from the credit calculation of
         // the first ClientDiscount operation instead. Any exception during that lookup leaves the
         // discount at 0, so printing does not stop.
@@ -76,10 +76,10 @@ public partial class Print
         {
             try
             {
-                DRADELIN.Base.Operations.Operation oper = bizDog.Operations.Where(x => x.OperationType == DRADELIN.Base.Operations.OperationTypes.ClientDiscount).FirstOrDefault();
+                DRADELIN.Base.Operations.Operation oper = bizDog.GetContractOperations(true).Where(x => x.OperationType == DRADELIN.Base.Operations.OperationTypes.ClientDiscount).FirstOrDefault();
                 if (oper != null)
                 {
-                    DRADELIN.Base.Calculations.CalculationInfo calc = oper.GetCalculations().Where(x => x.CategoryId == DRADELIN.Base.PaymentCategories.PaysStandartCategories.ClientDiscount && x.Direction == DRADELIN.Base.Money.MoneyDirection.Credit).FirstOrDefault();
+                    DRADELIN.Base.Calculations.CalculationInfo calc = oper.GetCalculations(null).Where(x => x.CategoryId == DRADELIN.Base.PaymentCategories.PaysStandartCategories.ClientDiscount && x.Direction == DRADELIN.Base.Money.MoneyDirection.Out).FirstOrDefault();
 
                     if (calc != null)
                     {
@@ -100,7 +100,7 @@ public partial class Print
         // property_1_111. It changes how GetPaymentSumm calculates the total.
         if (OBBELOR.Libs.DB.Exec.ExecuteScalar(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.ConnectionString, "select count(*) from items_16 where property_1_111 = " + dog.ID) > 0) bIsElect = true;
 
-        double paySumm = bizDog.GetPaymentSumm(bIsElect, out paydBaseSumm, out debt_sum, out debt_sum_days, out paydFinePeny, out actDiscountSumm, out addServicesSumm, out cpt, closedDate);
+        double paySumm = bizDog.GetPaymentSumm(bIsElect, out paydBaseSumm, out debt_sum, out debt_sum_days, out paydFinePeny, out actDiscountSumm, out addServicesSumm, out cpt, closedDate, false, null);
         // The base amount returned by GetPaymentSumm is replaced with the contract sum truncated
         // to whole units. For "bilet" contracts it may be reduced further below.
         paydBaseSumm = Convert.ToInt32(bizDog.ContractSum);
@@ -436,9 +436,9 @@ public partial class Print
                 List<DRADELIN.Base.Payments.PayTask> dogovorTasks = bizDog.GetAllContractPayments();
 
 
-                if (bizDog.Family == DogovorFamily.OSAGO)
+                if (bizDog.Family == DogovorFamily.ServicesContract)
                 {
-                    var advPay = dogovorTasks.Where(x => x.Direction == DRADELIN.Base.Money.MoneyDirection.Debit
+                    var advPay = dogovorTasks.Where(x => x.Direction == DRADELIN.Base.Money.MoneyDirection.In
                     && x.MoneyDescription.StartsWith("Авансовый платеж")
                     && x.CategoryId == DRADELIN.Base.PaymentCategories.PaysStandartCategories.DogovorBaseSummPay)
                         .PaymentsSum();
@@ -458,7 +458,7 @@ public partial class Print
 
                 // Only debit base payments up to the closing date count as repaid principal.
                 var paydBaseSumToClosedDate = dogovorTasks.Where(x => x.AccountingDate.Date <= closedDate
-                    && x.Direction == DRADELIN.Base.Money.MoneyDirection.Debit
+                    && x.Direction == DRADELIN.Base.Money.MoneyDirection.In
                     && x.CategoryId == DRADELIN.Base.PaymentCategories.PaysStandartCategories.DogovorBaseSummPay).PaymentsSum();
 
                 result.Add("paydBaseSumToClosedDate", PrintedSumm(paydBaseSumToClosedDate));
@@ -467,7 +467,7 @@ public partial class Print
 
                 // Credit base entries are negated to get the issued principal. No date limit
                 // applies, so all issues are counted.
-                var totalBaseSumToClosedDate = -1 * dogovorTasks.Where(x => x.Direction == DRADELIN.Base.Money.MoneyDirection.Credit
+                var totalBaseSumToClosedDate = -1 * dogovorTasks.Where(x => x.Direction == DRADELIN.Base.Money.MoneyDirection.Out
                     && x.CategoryId == DRADELIN.Base.PaymentCategories.PaysStandartCategories.DogovorBaseSummPay).PaymentsSum();
 
                 // Example: 10000 issued and 6000 repaid up to the closing date leave a balance of

@@ -319,6 +319,24 @@ namespace DRADELIN.Base.Clients
 		}
 
 		/// <summary>
+		/// Текущий остаток бонусов клиента (вместе с начальными бонусами), как его считает RecalcBonusesBalanse
+		/// </summary>
+		public decimal GetClientBonusesBalance(IDbTransaction transaction = null)
+		{
+			return InitialClientBonuses +
+				GetPaymentsBalance(PaymentCategories.Config.PaysCategoryClientBonus, -1, DateTime2.MinSystemDate, DateTime2.MinSystemDate, transaction);
+		}
+
+		/// <summary>
+		/// Платежи клиента, по которым начислены бонусы, и списания бонусов (категория бонусов клиента)
+		/// </summary>
+		public List<Payments.PayTask> GetClientBonusPayments(IDbTransaction transaction = null)
+		{
+			return new Payments.PaymentItemsFactory().GetPaymentsForClient(ID, transaction)
+				.Where(x => x.CalculatedBonuses != 0 || x.CategoryId == PaymentCategories.Config.PaysCategoryClientBonus).ToList();
+		}
+
+		/// <summary>
 		/// Пересчитывает остаток бонусов и сохраняет его
 		/// </summary>
 		public void RecalcBonusesBalanse(IDbTransaction transaction = null)

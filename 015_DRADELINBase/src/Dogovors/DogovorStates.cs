@@ -16,7 +16,10 @@ namespace DRADELIN.Base.Dogovors
         OpenedDogovor = 3,
 
         /// <summary>Закрытый (данные не используются)</summary>
-        ClosedDogovor = 4
+        ClosedDogovor = 4,
+
+        /// <summary>Банкротство</summary>
+        Bankrupt = 5
 
     }
 

@@ -9,6 +9,17 @@ namespace DRADELIN.Base.FinTech
     public class Nds
     {
         /// <summary>
+        /// How a company's VAT is taken from a sum (Company.NdsCalcMethod): In - contained in the
+        /// sum (CalcNdsInSum), Up - added on top of it (CalcNdsUpper).
+        /// </summary>
+        public enum NdsCalcMethod
+        {
+            None = 0,
+            In = 1,
+            Up = 2
+        }
+
+        /// <summary>
         /// Tax contained in a gross amount: sum*p/(1+p), rounded to 2 places. For 120 at 20% that
         /// is 20. A rate of zero or less gives 0.
         /// </summary>

@@ -271,6 +271,16 @@ namespace DRADELIN.Base.Operations
             return result.OrderByDescending(x => x.AccountingDate).ToList();
         }
 
+        /// <summary>
+        /// Операции того же типа на договоре операции, проведенные до нее (сама операция не входит)
+        /// </summary>
+        public List<Operation> GetSimilarOperations(Operation operation, IDbTransaction tran = null)
+        {
+            var contractId = operation.DogovorIdEnd > 0 ? operation.DogovorIdEnd : operation.DogovorIdBegin;
+            return GetByContractsIdsList(new List<long> { contractId }, new List<OperationTypes> { operation.OperationType }, tran)
+                .Where(x => x.Id < operation.Id).ToList();
+        }
+
         public List<Operation> GetOperationsForClient(long clientId, IDbTransaction tran = null)
         {
             var filter = CreateFilter();

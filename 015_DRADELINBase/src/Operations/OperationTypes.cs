@@ -194,5 +194,9 @@ namespace DRADELIN.Base.Operations
 		/// Возврат средств клиенту по договору
 		/// </summary>
 		DogovorRefund = 360,
+		/// <summary>
+		/// Скидка клиенту
+		/// </summary>
+		ClientDiscount = 370,
 	}
 }

@@ -49,6 +49,24 @@ namespace RennoLio
             }
 
             /// <summary>
+            /// Additional commission sum of the contract (the print tag additionalComissionSum), read
+            /// from the contract's "AdditionalComissionSum" field. A contract without that field has 0.
+            /// </summary>
+            public decimal AdditionalComissionSum
+            {
+                get { return DBItem != null && DBItem.AliasProperties.ContainsKey("AdditionalComissionSum") ? Convert.ToDecimal(DBItem.AliasProperties["AdditionalComissionSum"].ObjectValue ?? 0m) : 0m; }
+            }
+
+            /// <summary>
+            /// The company's data as saved on the contract (the XML its "companyData" field holds,
+            /// see UpdatePrimaryData). Without saved data the company is not IsValid.
+            /// </summary>
+            public DRADELIN.Base.Companies.Company CompanyData
+            {
+                get { return new DRADELIN.Base.Companies.Company(DBItem != null && DBItem.AliasProperties.ContainsKey("companyData") ? DBItem.AliasProperties["companyData"].StringValue : ""); }
+            }
+
+            /// <summary>
             /// Builds the bureau export lines for this contract: one account record, then, when
             /// renderHistory is set, one history record per earlier operation, then the
             /// borrower-name and address records. The list stays empty for client types other than

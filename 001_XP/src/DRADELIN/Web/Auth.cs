@@ -15,7 +15,7 @@ namespace DRADELIN.Web
 
             if (user != null)
             {
-                if (DRADELIN.Base.Users.UserExtension.AllFilialsAccessLevel(user) < DRADELIN.Base.Users.AllFilialsAccessLevels.BillingContractsRead)
+                if (DRADELIN.Base.Users.UserExtension.AllFilialsAccessLevel(user) < DRADELIN.Base.UserRoles.RoleModuleSettings.CommonPermitionLevels.Full)
                 {
                     var filial = DRADELIN.Base.Users.UserExtension.GetUserFilial(user);
                     res = filial != null ? filial.ID : int.MaxValue;

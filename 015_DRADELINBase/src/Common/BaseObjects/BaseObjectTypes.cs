@@ -249,6 +249,11 @@ namespace DRADELIN.Base.Common.BaseObjects
         /// Элемент мониторинга Договора
         /// </summary>
         [Description("ContractBigDataItem")]
-        ContractBigDataItem = 35
+        ContractBigDataItem = 35,
+        /// <summary>
+        /// Квартира
+        /// </summary>
+        [Description("Flat")]
+        Flat = 36
     }
 }
