@@ -14,6 +14,7 @@ namespace Back.Tests.Base.Api
     /// The JSON-RPC endpoint's helper, set up as the web program's start does: the methods InitWebApi registers,
     /// their validations, and the integration key the requests carry.
     /// </summary>
+    [Collection("JsonRpc")]
     public class JsonRpcTests
     {
         static JsonRpcTests()
