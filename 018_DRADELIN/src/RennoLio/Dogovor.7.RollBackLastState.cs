@@ -1,46 +1,13 @@
 // RollBackLastState of the pawn-loan version (old pledge-item core), moved out of Dogovor.7.cs;
 // kept out of the build (README): BaseDogovor.RollBackLastState applies to these contracts.
+using System;
+using System.Collections.Generic;
+using System.Data;
 using Tortalor.Aquilon2.Core;
-using Tortalor.KORM;
-using LANBEREX.InterOp;
-using DRADELIN.Base;
-using DRADELIN.Base.Clients;
-using DRADELIN.Base.Common.CoreLink;
-using DRADELIN.Base.Common.Utils;
 using DRADELIN.Base.Common.Utils.Exceptions;
 using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Operations;
-using DRADELIN.Base.Print;
-using DRADELIN.Base.Sources;
-using DRADELIN.Base.Utils;
-using DRADELIN.Base.WPF.Utils;
 using DRADELIN.Base.WPF.Utils.Annotations;
-using DRADELIN.Common;
-using static DRADELIN.Common.Reports;
-using DRADELIN.Common.Tarifs;
-using DRADELIN.Finmonitoring;
-using DRADELIN.Spec;
-using OBBELOR.Libs;
-using Newtonsoft.Json;
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using System.Runtime.CompilerServices;
-using System.Runtime.Remoting.Messaging;
-using System.Security.Cryptography;
-using System.Security.Policy;
-using System.Windows;
-using System.Threading;
-using System.Windows.Markup;
-using System.Data;
-using System.Data.SqlClient;
-using Point = System.Drawing.Point;
-using Timer = System.Windows.Forms.Timer;
-using System.CodeDom.Compiler;
-using System.CodeDom;
-using Microsoft.CSharp;
-using Path = System.IO.Path;
-using Newtonsoft.Json.Linq;
 
 namespace RennoLio
 {
