@@ -29,6 +29,8 @@
         Step("configuration", () => new ApiService().InitConfiguration());
         // The database updates, in their fixed order.
         Step("migrations", DRADELIN.Common.DbMigrations.MigrationsManagment.InitMigrationManger);
+        // The dashboards' metrics (018's and the contract ones), registered before any is collected.
+        Step("metrics", DRADELIN.Common.Metrics.MetricsRegistrator.RegisterMetrics);
 
         // The JSON-RPC API of handlers/IntegrationApi/JsonRpc.ashx: its methods, their validations, and the check that both lists match.
         Step("JSON-RPC methods", DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.Helper.InitWebApi);
