@@ -318,7 +318,7 @@ public partial class Print {
 			fio = userFio.Result;
 			fioG = userFio.ResultGenitiveForce;
 			shortFio = DRADELIN.Base.Utils.CommonTools.GetShortFio(fio);
-			position = userId.AliasProperties["position"].StringValue;
+			position = Tortalor.Aquilon2.Core.ItemExtensions.GetItemPropertyString(userId, "position") ?? "";
 			passport = DRADELIN.Base.Users.UserExtension.GetPassport(userId).DocumentSimpeDiscription();
 
 			if (DRADELIN.Base.Companies.Config.CompaniesBuffer.ContainsKey(company)) {
