@@ -45,5 +45,21 @@ namespace Back.Tests.CommonXL
 
             Assert.Throws<UnauthorizedAccessException>(() => Validate("XLContractApi.SetPresaleSumm", new Dictionary<string, string>(), null));
         }
+
+        [Fact]
+        public void HistoryCountsByDaysNeedTwoDatesBeforeAnyQuery()
+        {
+            var user = (User)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(User));
+            ValidateObjectInputParams Input(string from, string to) => new ValidateObjectInputParams
+            {
+                CurrentUser = user, OperationCode = "XLContractHistoryApi.GetCountsByDays",
+                Vals = new Dictionary<string, string> { { "dateAccountFrom", from }, { "dateAccountTo", to } }
+            };
+
+            var refused = Assert.Throws<Exception>(() => new XLContractHistoryApi().GetCountsByDays(Input("01.02.2026", "no date")));
+            Assert.Equal("Объект не прошёл валидацию", refused.Message);
+            Assert.Equal(FieldValidStates.Invalid, new XLContractHistoryApi().Validate(Input("01.02.2026", "no date")).Results["dateAccountTo"].State);
+            Assert.True(new XLContractHistoryApi().Validate(Input("01.02.2026", "28.02.2026")).TotalOk);
+        }
     }
 }
