@@ -42,8 +42,7 @@ namespace RennoLio
             /// </summary>
             public IEnumerable<ClientInfo> GetGuarantors(IDbTransaction transaction = null)
             {
-                string codes = DBItem != null && DBItem.AliasProperties.ContainsKey("Guarantors") ? DBItem.AliasProperties["Guarantors"].StringValue : "";
-                return (codes ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
+                return (DBItem.GetItemPropertyString("Guarantors") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)
                     .Select(x => long.TryParse(x.Trim(), out long id) ? new ClientItemsFactory().GetById(id, transaction) : null)
                     .Where(x => x != null).ToList();
             }
@@ -54,7 +53,7 @@ namespace RennoLio
             /// </summary>
             public decimal AdditionalComissionSum
             {
-                get { return DBItem != null && DBItem.AliasProperties.ContainsKey("AdditionalComissionSum") ? Convert.ToDecimal(DBItem.AliasProperties["AdditionalComissionSum"].ObjectValue ?? 0m) : 0m; }
+                get { return (decimal)(DBItem.GetItemPropertyDouble("AdditionalComissionSum") ?? 0); }
             }
 
             /// <summary>
@@ -63,7 +62,7 @@ namespace RennoLio
             /// </summary>
             public DRADELIN.Base.Companies.Company CompanyData
             {
-                get { return new DRADELIN.Base.Companies.Company(DBItem != null && DBItem.AliasProperties.ContainsKey("companyData") ? DBItem.AliasProperties["companyData"].StringValue : ""); }
+                get { return new DRADELIN.Base.Companies.Company(DBItem.GetItemPropertyString("companyData") ?? ""); }
             }
 
             /// <summary>
