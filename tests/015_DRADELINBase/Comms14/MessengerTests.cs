@@ -16,6 +16,7 @@ namespace Back.Tests.Base.Comms14
     /// A chat message goes out through ChatManager to the messenger switched on in the settings (Wazzup24,
     /// Teletype or Umnico); each messenger API here is a listener on 127.0.0.1.
     /// </summary>
+    [Collection("Messengers")]
     public class MessengerTests : IDisposable
     {
         private readonly string[] saved = { IntegrationConfig.Wazzap24_Enabled, IntegrationConfig.Wazzup24_ApiVersion, IntegrationConfig.Teletype_Enabled, IntegrationConfig.Umnico_Enabled, Wazzup.ApiUrl, Teletype.ApiUrl, Umnico.ApiUrl };
