@@ -220,12 +220,12 @@ public partial class Print
 
 		string pvStr = PrintedSumm(di.ProlongationPayVal);
 		// The prolongation value gets a suffix that depends on the contract type's setting. Type
-		// "0" appends the period count in words and "руб."; type "1" appends "%". Any other
+		// "0" appends the prolongation value in words and "руб."; type "1" appends "%". Any other
 		// setting leaves the bare number.
 		switch (Settings.ProlongationPayType(dogovor.ContractTypeName))
 		{
 			case "0":
-				pvStr += (" (" + OBBELOR.Libs.Text.Morfology.ConvertNumericToText(di.Tarif.CountPeriods).Trim() + ") руб.");
+				pvStr += (" (" + OBBELOR.Libs.Text.Morfology.ConvertNumericToText(Convert.ToDouble(di.ProlongationPayVal), true).Trim() + ") руб.");
 				break;
 			case "1":
 				pvStr += "%";
