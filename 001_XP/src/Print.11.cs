@@ -449,8 +449,8 @@ public partial class Print
         switch (RennoLio.Dogovor.Settings.ProlongationPayType(di.ContractTypeName))
         {
             case "0":
-                // The words come from Tarif.CountPeriods, not from ProlongationPayVal.
-                prolongationVal += " (" + Morfology.ConvertNumericToText(di.Tarif.CountPeriods).Trim() + ") руб.";
+                // The words come from ProlongationPayVal, the same value as the figure.
+                prolongationVal += " (" + PrintedLetterSum(di.ProlongationPayVal).Trim() + ") руб.";
                 break;
 
             case "1":
