@@ -243,7 +243,7 @@ public partial class Print
                 break;
 
             case "0":
-                prolongationVal += $" (" + OBBELOR.Libs.Text.Morfology.ConvertNumericToText(dogData.Tarif.CountPeriods).Trim() + ") руб.";
+                prolongationVal += $" (" + OBBELOR.Libs.Text.Morfology.ConvertNumericToText(dogData.ProlongationPayVal, true).Trim() + ") руб.";
 
                 break;
         }
@@ -738,7 +738,7 @@ public partial class Print
                 // A clause is printed only when a service with this exact code is among the
                 // contract's opened services. Its price comes from that service's own Summ, and
                 // only the first matching entry is used.
-                ServicePriceItem xCustomData0 = dogData.OpenedServicesList.FirstOrDefault(x => x.Code == "settings_CustomServices_8");
+                ServicePriceItem xCustomData0 = dogData.OpenedServicesList?.FirstOrDefault(x => x.Code == "settings_CustomServices_8");
                 if (xCustomData0 != null)
                 {
                     // The composite tag holds %name% references to the nine part tags, which the
@@ -763,7 +763,7 @@ public partial class Print
                 }
 
 
-                ServicePriceItem xCustomData1 = dogData.OpenedServicesList.FirstOrDefault(x => x.Code == "settings_CustomServices_9");
+                ServicePriceItem xCustomData1 = dogData.OpenedServicesList?.FirstOrDefault(x => x.Code == "settings_CustomServices_9");
                 if (xCustomData1 != null)
                 {
                     tags.Add("xCustomData1", @"%xCustomData1_val1%%xCustomData1_val2%%xCustomData1_val3%%xCustomData1_val4%%xCustomData1_val5%%xCustomData1_val6%%xCustomData1_val7%%xCustomData1_val8%%xCustomData1_val9%");
@@ -783,7 +783,7 @@ public partial class Print
                     tags.Add("xCustomData1", "");
                 }
 
-                ServicePriceItem xCustomData2 = dogData.OpenedServicesList.FirstOrDefault(x => x.Code == "settings_CustomServices_10");
+                ServicePriceItem xCustomData2 = dogData.OpenedServicesList?.FirstOrDefault(x => x.Code == "settings_CustomServices_10");
                 if (xCustomData2 != null)
                 {
                     tags.Add("xCustomData2", @"%xCustomData2_val1%%xCustomData2_val2%%xCustomData2_val3%%xCustomData2_val4%%xCustomData2_val5%%xCustomData2_val6%%xCustomData2_val7%%xCustomData2_val8%%xCustomData2_val9%");
