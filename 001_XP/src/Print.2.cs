@@ -285,8 +285,8 @@ public partial class Print
         tags.Add("penySummString", PrintedLetterSum(penySumm));
         // calculatedBanSumm stays 0 for a recorded extension. For a new one it is already included
         // in payBanSumm at this point.
-        tags.Add("banSumm", PrintedSumm(payBanSumm + calculatedBanSumm));
-        tags.Add("banSummString", PrintedLetterSum(payBanSumm + calculatedBanSumm));
+        tags.Add("banSumm", PrintedSumm(payBanSumm));
+        tags.Add("banSummString", PrintedLetterSum(payBanSumm));
         tags.Add("actionsSumm", PrintedSumm(actDiscount));
         tags.Add("actionsSummString", PrintedLetterSum(actDiscount));
         tags.Add("prolongationDate", prolTo.ToString("dd.MM.yyyy"));
