@@ -175,7 +175,7 @@ public partial class Print {
 		// Only an exact empty string is replaced by the placeholder text.
 		tags.Add("nameLLC", companyName != "" ? companyName : "не задано название компании");
 
-		AddTagsForUser(tags, String.Empty, dogUser, companyData.ItemID);
+		AddTagsForUser(tags, String.Empty, dogUser, companyData != null ? companyData.ItemID : 0);
 
 		tags.Add("companyFactAddress", factAddress);
 		tags.Add("addressRegister", !string.IsNullOrEmpty(legalAddress) ? legalAddress : "не задан юридический адрес компании");
@@ -255,8 +255,7 @@ public partial class Print {
 				// A positive realisation company id that is present in the buffer replaces the
 				// contract company.
 				company = DRADELIN.Base.Companies.Config.CompaniesBuffer[di.CarSaleInfo.RealisationCompanyId];
-			}
-			if (company == null) {
+			} else {
 				// В случае, если компания взаимодействует через ИП, в договорах её данные должны остаться как есть
 				if (RennoLio.Config.SalonUseFactCompany == "1") {
 					// Для таких договоров компания-реализатор должна быть выбрана на договоре
