@@ -313,8 +313,9 @@ public partial class Print
         }
 
         // данные по навигационному оборудованию
-        tags.Add("obs_TotalCount", ad.Observers.Count.ToString());
-        for (int j = 0; j < ad.Observers.Count; j++)
+        int obsCount = ad == null ? 0 : ad.Observers.Count;
+        tags.Add("obs_TotalCount", obsCount.ToString());
+        for (int j = 0; j < obsCount; j++)
         {
             tags.Add("obs_model_" + (j + 1), ad.Observers[j].Model);
             tags.Add("obs_sn_" + (j + 1), ad.Observers[j].SerialNumber);
@@ -322,7 +323,7 @@ public partial class Print
             tags.Add("obs_sim_" + (j + 1), ad.Observers[j].PhoneNumber);
         }
         // добиваем пустыми строками до 3
-        emptyTagsCount = 3 - ad.Observers.Count;
+        emptyTagsCount = 3 - obsCount;
         if (emptyTagsCount > 0)
         {
             for (int j = 0; j < emptyTagsCount; j++)
