@@ -210,7 +210,7 @@ public partial class Print
 						tags.Add("birthdayPlace" + prefix, mainPass.Birthplace);
 						tags.Add("nameIssuedPassport" + prefix, mainPass.IssuedPlace);
 						tags.Add("namedPass" + prefix, mainPass.IssuedPlace);
-						tags.Add("address" + prefix, mainPass.RegisterAddress.DisplayAddress);
+						tags.Add("address" + prefix, mainPass.RegisterAddress != null ? mainPass.RegisterAddress.DisplayAddress : "");
 						tags.Add("numberPassport" + prefix, mainPass.Number);
 						tags.Add("nPass" + prefix, mainPass.Number);
 						// For foreign documents the registry date is printed wherever the full
@@ -230,7 +230,7 @@ public partial class Print
 						tags.Add("birthdayPlace" + prefix, mainPass.Birthplace);
 						tags.Add("nameIssuedPassport" + prefix, mainPass.IssuedPlace);
 						tags.Add("namedPass" + prefix, mainPass.IssuedPlace);
-						tags.Add("address" + prefix, mainPass.RegisterAddress.DisplayAddress);
+						tags.Add("address" + prefix, mainPass.RegisterAddress != null ? mainPass.RegisterAddress.DisplayAddress : "");
 						tags.Add("numberPassport" + prefix, mainPass.Number);
 						tags.Add("nPass" + prefix, mainPass.Number);
 						tags.Add("clientDatePassport" + prefix, mainPass.RegistryDate.ToString("dd.MM.yyyy"));
