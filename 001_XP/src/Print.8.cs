@@ -419,9 +419,8 @@ public partial class Print
                 if (contract.RfmRiskFactorManual != "")
                     rfmRiskFactorDescription = contract.RfmRiskFactorManual;
 
-                // userItem is dereferenced here, so this path needs a valid userId whenever a
-                // contractId is given.
-                AddTagsCompany(tags, contract, userItem.CurrentItem, false, true);
+                // userItem may be missing here, in which case no user item is passed on.
+                AddTagsCompany(tags, contract, userItem != null ? userItem.CurrentItem : null, false, true);
             }
 
             // Client longer than one year: low risk, unless a manual risk description exists.
