@@ -140,7 +140,7 @@ namespace Tortalor.Aquilon2.ClientEnvironment.ControlsCreator
                                 {
                                     if (settingsString[1] == "1")
                                     {
-                                        fields.Append("<asp:LinkButton CommandArgument=\"" + property.ID + "\" Text=\"Сформировать пароль\" runat=\"server\" ID=\"btnGeneratePassword\" OnClick=\"btnGeneratePassword_Click\"></asp:LinkButton>");
+                                        fields.Append("<asp:LinkButton CommandArgument=\"" + property.ID + "\" Text=\"Сформировать пароль\" runat=\"server\" ID=\"btnGeneratePassword_" + property.ID + "\" OnClick=\"btnGeneratePassword_Click\"></asp:LinkButton>");
                                     }
                                 }
                             }
