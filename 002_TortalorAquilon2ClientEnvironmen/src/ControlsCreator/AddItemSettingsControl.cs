@@ -348,7 +348,7 @@ namespace Tortalor.Aquilon2.ClientEnvironment.ControlsCreator
                                 {
                                     fieldTemplate = "<!-- " + property.Title + " (edit)-->\r\n";
                                     fieldTemplate += "<asp:DropDownList runat=\"server\" ID=\"{0}\"></asp:DropDownList><br />\r\n";
-                                    fieldTemplate = String.Format(fieldTemplate, "date_" + property.ID);
+                                    fieldTemplate = String.Format(fieldTemplate, "dict_" + property.ID);
                                     fields.Append(fieldTemplate);
                                     fieldTemplate = "<!-- " + property.Title + " (view)-->\r\n";
                                     fieldTemplate += "<%= _item != null ? _item.Properties[" + property.ID + "].StringValue : \"\" %><br />\r\n";
