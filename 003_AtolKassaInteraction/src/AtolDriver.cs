@@ -135,6 +135,7 @@ namespace AtolKassaInteraction
                                     checkStatus = CheckDocumentStatuses.PrintAborted;
                                     continue;
                                 case OperationCommand.Retry:
+                                    checkStatus = CheckDocumentStatuses.None;
                                     break;
                                 default:
                                     checkStatus = CheckDocumentStatuses.Retried;
@@ -194,6 +195,7 @@ namespace AtolKassaInteraction
                                     checkStatus = CheckDocumentStatuses.Cancelled;
                                     continue;
                                 }
+                                checkStatus = CheckDocumentStatuses.None;
                                 break;
                             default:
                                 checkStatus = CheckDocumentStatuses.Retried;
