@@ -463,8 +463,7 @@ namespace LANBEREX.Fields
         }
 
         /// <summary>
-        /// FieldGroupState is not restored and comes back as the enum default; a null Fields list
-        /// throws.
+        /// A null Fields list throws.
         /// </summary>
         public static FieldGroup FromDto(FieldGroupDTO groupDto)
         {
@@ -476,6 +475,7 @@ namespace LANBEREX.Fields
                 ColorCode = groupDto.ColorCode,
                 IsSecurity = groupDto.IsSecurity,
                 CNAF = groupDto.CNAF,
+                FieldGroupState = groupDto.FieldGroupState,
                 LastUserCode = groupDto.LastUserCode,
                 LastUserName = groupDto.LastUserName,
                 LastChangedDate = groupDto.LastChangedDate,
