@@ -593,7 +593,7 @@ namespace LANBEREX.Fields
                                         fld.IsRequired = true;
                                     }
 
-                                    if (foundFields != null || codes == info.CodesList.Last())
+                                    if (!string.IsNullOrEmpty(resVal) || codes == info.CodesList.Last())
                                     {
                                         _summaryFields.Add(fld);
                                         break;
@@ -819,8 +819,9 @@ namespace LANBEREX.Fields
 
         /// <summary>
         /// The editable range is bounded by the IsSecurity steps around currentStep. A null
-        /// currentStep means Steps[0]. Each bound is the first matching security step in list
-        /// order. For example, with orders 0..5 and security steps 1 and 4, current 2 gives left
+        /// currentStep means Steps[0]. The right bound is the first matching security step in list
+        /// order, and the left bound is the nearest security step before currentStep.
+        /// For example, with orders 0..5 and security steps 1 and 4, current 2 gives left
         /// limit 2 and right limit 3, so steps 2 and 3 are returned; current 4 also gives steps 2
         /// and 3. Without security steps, all steps are returned.
         /// </summary>
@@ -841,7 +842,8 @@ namespace LANBEREX.Fields
                     rightLimit = rightLimitGroup.Order - 1;
                 }
 
-                var leftLimitGroup = Steps.FirstOrDefault(x => x.IsSecurity && !(x.Order > currentStep.Order));
+                var leftLimitGroup = Steps.Where(x => x.IsSecurity && x.Order < currentStep.Order).OrderBy(x => x.Order).LastOrDefault()
+                    ?? Steps.FirstOrDefault(x => x.IsSecurity && !(x.Order > currentStep.Order));
                 int leftLimit = int.MinValue;
                 if (leftLimitGroup != null)
                 {
@@ -864,7 +866,7 @@ namespace LANBEREX.Fields
         public FieldGroup CurrentStep
         {
             // Picks the step to continue from. First choice is the first NeedAddInfo step. Next is
-            // the last EditFail step, or the first non-New step after it. Next come the last
+            // the last EditFail step, or the first New step after it. Next come the last
             // EditValues and EditSuccess steps, as below. Last come the first EditSuccess step,
             // then Steps[0]. "First" and "last" follow list order, while "after" means a higher
             // Order. Returns null when there are no steps.
@@ -884,7 +886,7 @@ namespace LANBEREX.Fields
                             if (Steps.Where(x => x.Order > step.Order && x.FieldGroupState != FieldGroupStates.New).Count() > 0)
                             {
                                 //Попробуем найти новый шаг после элемента, котоырй является ошибочным и за которым есть редактированные
-                                step = Steps.Where(x => x.Order > step.Order && x.FieldGroupState != FieldGroupStates.New).FirstOrDefault();
+                                step = Steps.Where(x => x.Order > step.Order && x.FieldGroupState == FieldGroupStates.New).FirstOrDefault() ?? step;
                             }
                         }
                         else
