@@ -64,10 +64,10 @@ namespace LANBEREX.Fields
                     rtrn = type.Assembly.FullName.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries)[0].Trim();
                     if (!string.IsNullOrEmpty(rtrn))
                     {
-                        // Replace drops the assembly name anywhere in the type name; the "|" form
-                        // is used only when it is also a prefix, matching the parser.
-                        string classFullName = type.FullName.Replace(rtrn, "");
-                        if (type.FullName.StartsWith(rtrn))
+                        // The assembly name is dropped only as a namespace prefix; the "|" form
+                        // is used only in that case, matching the parser.
+                        string classFullName = type.FullName.StartsWith(rtrn + ".") ? type.FullName.Substring(rtrn.Length) : type.FullName;
+                        if (type.FullName.StartsWith(rtrn + "."))
                         {
                             if (classFullName.StartsWith("."))
                             {
