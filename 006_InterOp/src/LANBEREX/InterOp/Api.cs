@@ -75,7 +75,7 @@ namespace LANBEREX.InterOp
       {
         error = "";
         var result = Guid.Empty;
-        var res = GetResponse(ApiUrl + "auth.ashx?apiKey=" + ApiToken + "&operation=create_token&userId=" + userId + "&userName=" + userName, out error);
+        var res = GetResponse(ApiUrl + "auth.ashx?apiKey=" + ApiToken + "&operation=create_token&userId=" + Uri.EscapeDataString(userId ?? "") + "&userName=" + Uri.EscapeDataString(userName ?? ""), out error);
         if (res != null)
         {
           if (res.state == 1)
