@@ -227,7 +227,7 @@ namespace Tortalor.KORM
                 while (metaQuery.Contains("{Names:"))
                 {
                     int startIndex = metaQuery.IndexOf("{Names:");
-                    int endIndex = metaQuery.IndexOf("}") + 1;
+                    int endIndex = metaQuery.IndexOf("}", startIndex) + 1;
                     // For "{Names:t.*}" this takes the whole token. Its text after ':' minus the
                     // closing brace is "t.*", which splits into alias "t" and set "*".
                     string trancate = metaQuery.Substring(startIndex, endIndex - startIndex);
@@ -267,7 +267,7 @@ namespace Tortalor.KORM
                 while (metaQuery.Contains("{Values:"))
                 {
                     int startIndex = metaQuery.IndexOf("{Values:");
-                    int endIndex = metaQuery.IndexOf("}") + 1;
+                    int endIndex = metaQuery.IndexOf("}", startIndex) + 1;
                     string trancate = metaQuery.Substring(startIndex, endIndex - startIndex);
                     string fieldsSetName = trancate.Substring(trancate.IndexOf(":") + 1);
                     fieldsSetName = fieldsSetName.Remove(fieldsSetName.Length - 1);
@@ -299,7 +299,7 @@ namespace Tortalor.KORM
                 while (metaQuery.Contains("{NameValuePairs:"))
                 {
                     int startIndex = metaQuery.IndexOf("{NameValuePairs:");
-                    int endIndex = metaQuery.IndexOf("}") + 1;
+                    int endIndex = metaQuery.IndexOf("}", startIndex) + 1;
                     string trancate = metaQuery.Substring(startIndex, endIndex - startIndex);
                     string fieldsSetName = trancate.Substring(trancate.IndexOf(":") + 1);
                     fieldsSetName = fieldsSetName.Remove(fieldsSetName.Length - 1);
@@ -356,7 +356,7 @@ namespace Tortalor.KORM
                 while (metaQuery.Contains("{Names:"))
                 {
                     int startIndex = metaQuery.IndexOf("{Names:");
-                    int endIndex = metaQuery.IndexOf("}") + 1;
+                    int endIndex = metaQuery.IndexOf("}", startIndex) + 1;
                     string trancate = metaQuery.Substring(startIndex, endIndex - startIndex);
                     string fieldsSetName = trancate.Substring(trancate.IndexOf(":") + 1);
                     fieldsSetName = fieldsSetName.Remove(fieldsSetName.Length - 1);
@@ -400,7 +400,7 @@ namespace Tortalor.KORM
                 while (metaQuery.Contains("{Values:"))
                 {
                     int startIndex = metaQuery.IndexOf("{Values:");
-                    int endIndex = metaQuery.IndexOf("}") + 1;
+                    int endIndex = metaQuery.IndexOf("}", startIndex) + 1;
                     string trancate = metaQuery.Substring(startIndex, endIndex - startIndex);
                     string fieldsSetName = trancate.Substring(trancate.IndexOf(":") + 1);
                     fieldsSetName = fieldsSetName.Remove(fieldsSetName.Length - 1);
@@ -436,7 +436,7 @@ namespace Tortalor.KORM
                 while (metaQuery.Contains("{NameValuePairs:"))
                 {
                     int startIndex = metaQuery.IndexOf("{NameValuePairs:");
-                    int endIndex = metaQuery.IndexOf("}") + 1;
+                    int endIndex = metaQuery.IndexOf("}", startIndex) + 1;
                     string trancate = metaQuery.Substring(startIndex, endIndex - startIndex);
                     string fieldsSetName = trancate.Substring(trancate.IndexOf(":") + 1);
                     fieldsSetName = fieldsSetName.Remove(fieldsSetName.Length - 1);
