@@ -255,7 +255,12 @@ namespace Tortalor.KORM
 		public bool IsOptimized
 		{
 			get {return _isHashtableMode;}
-			set {_isHashtableMode = value;}
+			set
+			{
+				if(value && _hashtable==null)
+					OptimizeIt();
+				_isHashtableMode = value;
+			}
 		}
 		/// <summary>
 		/// Holds keys of map.
@@ -321,7 +326,7 @@ namespace Tortalor.KORM
 							return _values[i];
 						}
 					}
-					return new ArgumentException("The are no item with name '" + str  + "' in the map.");
+					throw new ArgumentException("The are no item with name '" + str  + "' in the map.");
 				}
 			}
 		}
