@@ -142,13 +142,13 @@ namespace Tortalor.KORM
             /// <param name="setName"> Name of set used by class for deleting. </param>
             public static void DeleteSetMappingCacheEntery(Type cachedType, string setName)
             {
-                // The key is the short type name joined directly to the set name, so it must be
+                // The key is the full type name joined directly to the set name, so it must be
                 // built exactly as GetMappingBySet builds it or the entry is not found.
                 lock (_setMappingCache)
                 {
-                    if (_setMappingCache.ContainsKey(cachedType.Name + setName))
+                    if (_setMappingCache.ContainsKey(cachedType.FullName + setName))
                     {
-                        _setMappingCache.Remove(cachedType.Name + setName);
+                        _setMappingCache.Remove(cachedType.FullName + setName);
                     }
                 }
             }
@@ -257,11 +257,14 @@ namespace Tortalor.KORM
             /// <returns> Mapping </returns>
             public static Dictionary<string, PropertyInfo> GetMappingBySet(Type classType, string setName)
             {
-                // This lookup is not under the lock while the Add below is, so two callers can
-                // both miss and the second Add throws on the duplicate key.
-                if (_setMappingCache.ContainsKey(classType.Name + setName))
+                // This lookup is under the same lock as the Add below; two callers can both miss
+                // and build, and the later one then returns the entry already cached.
+                lock (_setMappingCache)
                 {
-                    return _setMappingCache[classType.Name + setName];
+                    if (_setMappingCache.ContainsKey(classType.FullName + setName))
+                    {
+                        return _setMappingCache[classType.FullName + setName];
+                    }
                 }
 
                 var mapping = new Dictionary<string, PropertyInfo>();
@@ -326,7 +329,11 @@ namespace Tortalor.KORM
 
                 lock (_setMappingCache)
                 {
-                    _setMappingCache.Add(classType.Name + setName, mapping);
+                    if (_setMappingCache.ContainsKey(classType.FullName + setName))
+                    {
+                        return _setMappingCache[classType.FullName + setName];
+                    }
+                    _setMappingCache.Add(classType.FullName + setName, mapping);
                 }
 
                 return mapping;
@@ -503,8 +510,9 @@ namespace Tortalor.KORM
 
                             if (inheritField == null)
                             {
-                                // Skipping does not advance the index, so later properties read
-                                // the array one slot behind their position.
+                                // Skipping still advances the index, so later properties read
+                                // the array slot at their own position.
+                                countIoLoop++;
                                 continue;
                             }
 
