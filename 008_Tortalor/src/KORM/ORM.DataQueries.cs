@@ -158,17 +158,15 @@ namespace Tortalor.KORM
                 if (sourceObject == null) throw new ArgumentNullException("sourceObject");
 
 
-                // The connection is created but never opened or disposed here, so execution
-                // depends on the provider accepting a closed connection.
+                // The command gets no connection here, so Command opens, uses and disposes a
+                // temporary one.
                 return
-                    Core.FillParametersByObject(
+                    Command(Core.FillParametersByObject(
                         DataProvider.GetNewDbCommand(
-                            Core.MetaQueryToSql(query, sourceObject, sourceObject.GetType()),
-                            DataProvider.GetNewDbConnection()),
+                            Core.MetaQueryToSql(query, sourceObject, sourceObject.GetType())),
                         sourceObject,
                         Core.GetMappingByAttributes(sourceObject.GetType())
-                    )
-                    .ExecuteNonQuery();
+                    ));
             }
 
             /// <summary>
@@ -186,16 +184,14 @@ namespace Tortalor.KORM
                 // Explicit parameters are added first; mapped properties with the same names
                 // overwrite their values.
                 return
-                    Core.FillParametersByObject(
+                    Command(Core.FillParametersByObject(
                         Build.BuildCommand(
                             DataProvider.GetNewDbCommand(
-                                Core.MetaQueryToSql(query, sourceObject, sourceObject.GetType()),
-                                DataProvider.GetNewDbConnection()),
+                                Core.MetaQueryToSql(query, sourceObject, sourceObject.GetType())),
                             sqlParameters),
                         sourceObject,
                         Core.GetMappingByAttributes(sourceObject.GetType())
-                    )
-                    .ExecuteNonQuery();
+                    ));
             }
 
             /// <summary>
@@ -461,11 +457,10 @@ namespace Tortalor.KORM
                 if (query == null || query.Length == 0) throw new ArgumentException("Argument 'query' has wrong value!");
                 if (sourceObject == null) throw new ArgumentNullException("sourceObject");
 
-                // The command has no connection here, so ExecuteScalar runs without one.
-                return Core.FillParametersByObject(DataProvider.GetNewDbCommand(Core.MetaQueryToSql(query, sourceObject, sourceObject.GetType())),
+                // The command has no connection here, so GetScalar opens a temporary one.
+                return GetScalar(Core.FillParametersByObject(DataProvider.GetNewDbCommand(Core.MetaQueryToSql(query, sourceObject, sourceObject.GetType())),
                     sourceObject,
-                    Core.GetMappingByAttributes(sourceObject.GetType()))
-                    .ExecuteScalar();
+                    Core.GetMappingByAttributes(sourceObject.GetType())));
             }
 
             /// <summary>
@@ -480,12 +475,11 @@ namespace Tortalor.KORM
                 if (query == null || query.Length == 0) throw new ArgumentException("Argument 'query' has wrong value!");
                 if (sourceObject == null) throw new ArgumentNullException("sourceObject");
 
-                // The command has no connection either; explicit parameters are added before the
-                // mapped ones, which overwrite them by name.
-                return Core.FillParametersByObject(Build.BuildCommand(DataProvider.GetNewDbCommand(Core.MetaQueryToSql(query, sourceObject, sourceObject.GetType())), sqlParameters),
+                // The command has no connection either, so GetScalar opens a temporary one; explicit
+                // parameters are added before the mapped ones, which overwrite them by name.
+                return GetScalar(Core.FillParametersByObject(Build.BuildCommand(DataProvider.GetNewDbCommand(Core.MetaQueryToSql(query, sourceObject, sourceObject.GetType())), sqlParameters),
                     sourceObject,
-                    Core.GetMappingByAttributes(sourceObject.GetType()))
-                    .ExecuteScalar();
+                    Core.GetMappingByAttributes(sourceObject.GetType())));
             }
 
             /// <summary>
