@@ -779,9 +779,9 @@ namespace Tortalor.KORM {
 							}
 						}
 					}
-				} catch (Exception ex) {
-					ex.ToString();
-					objectDictionary = null;
+				} catch (Exception) {
+					dataReader?.Close();
+					throw;
 				}
 
 				dataReader.Close();
