@@ -86,11 +86,11 @@ namespace Tortalor.KORM
 
                         if (val.Value.PropertyType == typeof(String))
                         {
-                            where = val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
                         }
                         else
                         {
-                            where = val.Key + " = " + val.Value.GetValue(sourceObject, null);
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = " + val.Value.GetValue(sourceObject, null);
                         }
 
                     }
@@ -253,11 +253,11 @@ namespace Tortalor.KORM
 
                         if (val.Value.PropertyType == typeof(String))
                         {
-                            where = val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
                         }
                         else
                         {
-                            where = val.Key + " = " + val.Value.GetValue(sourceObject, null);
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = " + val.Value.GetValue(sourceObject, null);
                         }
 
                     }
@@ -432,11 +432,11 @@ namespace Tortalor.KORM
 
                         if (val.Value.PropertyType == typeof(String))
                         {
-                            where = val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
                         }
                         else
                         {
-                            where = val.Key + " = " + val.Value.GetValue(sourceObject, null);
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = " + val.Value.GetValue(sourceObject, null);
                         }
 
                     }
@@ -608,11 +608,11 @@ namespace Tortalor.KORM
 
                         if (val.Value.PropertyType == typeof(String))
                         {
-                            where = val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
                         }
                         else
                         {
-                            where = val.Key + " = " + val.Value.GetValue(sourceObject, null);
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = " + val.Value.GetValue(sourceObject, null);
                         }
 
                     }
@@ -775,11 +775,11 @@ namespace Tortalor.KORM
 
                         if (val.Value.PropertyType == typeof(String))
                         {
-                            where = val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
                         }
                         else
                         {
-                            where = val.Key + " = " + val.Value.GetValue(sourceObject, null);
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = " + val.Value.GetValue(sourceObject, null);
                         }
 
                     }
@@ -956,23 +956,29 @@ namespace Tortalor.KORM
 
                         if (val.Value.PropertyType == typeof(String))
                         {
-                            where = val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = '" + Convert.ToString(val.Value.GetValue(sourceObject, null)).Replace("'", "''") + "'";
                         }
                         else
                         {
-                            where = val.Key + " = " + val.Value.GetValue(sourceObject, null);
+                            where += (where.Length > 0 ? " AND " : "") + val.Key + " = " + val.Value.GetValue(sourceObject, null);
                         }
 
                     }
 
                     if (Core.ExecuteNonQuery(
-                                             Core.GetUpdateQuery(
-                                                                 sourceObject,
-                                                                 Core.GetMappingBySet(sourceObject.GetType(), setName),
-                                                                 tableName,
-                                                                 where
-                                                                ),
-                                             transaction
+                                             Core.FillParametersByObject(
+                                                                         DataProvider.GetNewDbCommand(
+                                                                                                      Core.GetUpdateQuery(
+                                                                                                                          sourceObject,
+                                                                                                                          Core.GetMappingBySet(sourceObject.GetType(), setName),
+                                                                                                                          tableName,
+                                                                                                                          where
+                                                                                                                         ),
+                                                                                                      transaction
+                                                                                                     ),
+                                                                         sourceObject,
+                                                                         Core.GetMappingByAttributes(sourceObject.GetType())
+                                                                        )
                                            ) == 0
                        )
                     {
@@ -1053,13 +1059,19 @@ namespace Tortalor.KORM
                     }
 
                     if (Core.ExecuteNonQuery(
-                                             Core.GetUpdateQuery(
-                                                                 sourceObject,
-                                                                 Core.GetMappingBySet(sourceObject.GetType(), setName),
-                                                                 tableName,
-                                                                 where
-                                                                ),
-                                             transaction
+                                             Core.FillParametersByObject(
+                                                                         DataProvider.GetNewDbCommand(
+                                                                                                      Core.GetUpdateQuery(
+                                                                                                                          sourceObject,
+                                                                                                                          Core.GetMappingBySet(sourceObject.GetType(), setName),
+                                                                                                                          tableName,
+                                                                                                                          where
+                                                                                                                         ),
+                                                                                                      transaction
+                                                                                                     ),
+                                                                         sourceObject,
+                                                                         Core.GetMappingByAttributes(sourceObject.GetType())
+                                                                        )
                                             ) == 0)
                     {
                         return false;
