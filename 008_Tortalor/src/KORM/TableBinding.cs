@@ -91,9 +91,9 @@ namespace Tortalor.KORM
             foreach (KeyValuePair<string, PropertyInfo> pair in keyFields)
             {
                 if (pair.Value.PropertyType == typeof(String))
-                    selectCondition = pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
                 else
-                    selectCondition = pair.Key + " = " + pair.Value.GetValue(this, null);
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = " + pair.Value.GetValue(this, null);
             }
 
             resultDictionary = null;
@@ -288,9 +288,9 @@ namespace Tortalor.KORM
             foreach (KeyValuePair<string, PropertyInfo> pair in keyFields)
             {
                 if (pair.Value.PropertyType == typeof(String))
-                    selectCondition = pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
                 else
-                    selectCondition = pair.Key + " = " + pair.Value.GetValue(this, null);
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = " + pair.Value.GetValue(this, null);
             }
 
             resultDictionary = Core.FillObjectByDataReader(Core.ExecuteDataReader(Core.GetSelectQuery(Core.ModifyDynamicalBindings(Core.GetMappingByAttributes(classType), this), tableName, selectCondition, ""), connection), this);
@@ -369,10 +369,30 @@ namespace Tortalor.KORM
 
             // * create condition string for selection
             selectCondition = "";
+            string sqlFieldName = property.Name;
+            PropertyMap[] attribs = 
+                (PropertyMap[])property.GetCustomAttributes(typeof(PropertyMap), false);
+            foreach (PropertyMap p in attribs)
+            {
+                if (p.Rename.Length > 0)
+                    sqlFieldName = p.Rename;
+                else
+                    sqlFieldName = property.Name;
+            }
+
+            if (sqlFieldName.Contains("{") && sqlFieldName.Contains("}"))
+            {
+                string propName = sqlFieldName.Substring(sqlFieldName.IndexOf('{') + 1, sqlFieldName.IndexOf('}') -
+                        sqlFieldName.IndexOf('{') - 1);
+
+                sqlFieldName = sqlFieldName.Replace("{" + propName + "}",
+                    (Core.GetValue(propName, this)).ToString());
+            }
+
             if (property.PropertyType == typeof(string))
-                selectCondition = property.Name + " = '" + Convert.ToString(property.GetValue(this, null)).Replace("'", "''") + "'";
+                selectCondition = sqlFieldName + " = '" + Convert.ToString(property.GetValue(this, null)).Replace("'", "''") + "'";
             else
-                selectCondition = property.Name + " = " + property.GetValue(this, null);
+                selectCondition = sqlFieldName + " = " + property.GetValue(this, null);
 
             resultDictionary = Core.FillObjectByDataReader(Core.ExecuteDataReader(Core.GetSelectQuery(Core.ModifyDynamicalBindings(Core.GetMappingByAttributes(classType), this), tableName, selectCondition, ""), connection), this);
 
@@ -448,9 +468,9 @@ namespace Tortalor.KORM
             foreach (KeyValuePair<string, PropertyInfo> pair in keyFields)
             {
                 if (pair.Value.PropertyType == typeof(String))
-                    selectCondition = pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
                 else
-                    selectCondition = pair.Key + " = " + pair.Value.GetValue(this, null);
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = " + pair.Value.GetValue(this, null);
             }
 
             resultDictionary = Core.FillObjectByDataReader(Core.ExecuteDataReader(Core.GetSelectQuery(Core.ModifyDynamicalBindings(Core.GetMappingByAttributes(classType), this), tableName, selectCondition, ""), transaction), this);
@@ -630,9 +650,9 @@ namespace Tortalor.KORM
             foreach (KeyValuePair<string, PropertyInfo> pair in keyFields)
             {
                 if (pair.Value.PropertyType == typeof(String))
-                    selectCondition = pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
                 else
-                    selectCondition = pair.Key + " = " + pair.Value.GetValue(this, null);
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = " + pair.Value.GetValue(this, null);
             }
 
             resultDictionary = null;
@@ -812,9 +832,9 @@ namespace Tortalor.KORM
             foreach (KeyValuePair<string, PropertyInfo> pair in keyFields)
             {
                 if (pair.Value.PropertyType == typeof(String))
-                    selectCondition = pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
                 else
-                    selectCondition = pair.Key + " = " + pair.Value.GetValue(this, null);
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = " + pair.Value.GetValue(this, null);
             }
 
             resultDictionary = Core.FillObjectByDataReader(Core.ExecuteDataReader(Core.GetSelectQuery(Core.ModifyDynamicalBindings(Core.GetMappingBySet(classType, setName), this), tableName, selectCondition, ""), connection), this);
@@ -991,9 +1011,9 @@ namespace Tortalor.KORM
             foreach (KeyValuePair<string, PropertyInfo> pair in keyFields)
             {
                 if (pair.Value.PropertyType == typeof(String))
-                    selectCondition = pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = '" + Convert.ToString(pair.Value.GetValue(this, null)).Replace("'", "''") + "'";
                 else
-                    selectCondition = pair.Key + " = " + pair.Value.GetValue(this, null);
+                    selectCondition += (selectCondition.Length > 0 ? " AND " : "") + pair.Key + " = " + pair.Value.GetValue(this, null);
             }
 
             resultDictionary = Core.FillObjectByDataReader(Core.ExecuteDataReader(Core.GetSelectQuery(Core.ModifyDynamicalBindings(Core.GetMappingBySet(classType, setName), this), tableName, selectCondition, ""), transaction), this);
