@@ -206,11 +206,21 @@ namespace Tortalor.KORM
                         // Parameters are bound from a freshly fetched mapping, not from the local
                         // mapping variable, so "ID" is only bound if that fetch reflects the
                         // addition above.
-                        objScalar = Core.ExecuteScalar(Core.FillParametersByObject(DataProvider.GetNewDbCommand(
-                            sqlTransactionQuery,
-                            transaction),
-                            sourceObject,
-                            Core.GetMappingByAttributes(sourceObject.GetType())));
+                        try
+                        {
+                            objScalar = Core.ExecuteScalar(Core.FillParametersByObject(DataProvider.GetNewDbCommand(
+                                sqlTransactionQuery,
+                                transaction),
+                                sourceObject,
+                                Core.GetMappingByAttributes(sourceObject.GetType())));
+                        }
+                        finally
+                        {
+                            // The added "ID" entry must not stay in the attribute mapping cache, or later
+                            // plain inserts of this type would also write ID, even if the command throws.
+                            if (needInsertID)
+                                Core.ClearAttributeMappingCache();
+                        }
                     }
                     else
                     {
@@ -218,11 +228,6 @@ namespace Tortalor.KORM
                         // their checks.
                         throw new NotImplementedException("Insert identity with ID not implementd.");
                     }
-                    // The added "ID" entry must not stay in the attribute mapping cache, or later
-                    // plain inserts of this type would also write ID. If the command throws, this
-                    // line is skipped.
-                    if (needInsertID)
-                        Core.ClearAttributeMappingCache();
 
                     // Same key checks as the connection overload: one key property exactly, and it
                     // is resolved after the insert has already run.
@@ -294,7 +299,7 @@ namespace Tortalor.KORM
                     String sqlIString = null;
                     object objScalar = null;
                     // SqlClient builds its query before the connection opens; other providers
-                    // build theirs inside the try, so a build failure there is swallowed as well.
+                    // build theirs inside the try, so a build failure there passes the catch too.
                     if (DataProvider.Type == ProviderType.SQL)
                     {
                         sqlIString = Core.GetInsertQuery(sourceObject, Core.GetMappingByAttributes(sourceObject.GetType()), tableName, true);
@@ -308,15 +313,14 @@ namespace Tortalor.KORM
                                 sqlConnection.Open();
 
 
-                                // Every exception from open, insert or identity read is swallowed
-                                // and leaves objScalar null. For a value-type property that ends
-                                // in a null return, and for a reference-type property the object
-                                // comes back with that property set to null.
+                                // Every exception from open, insert or identity read is rethrown
+                                // to the caller after the connection is closed.
                                 objScalar = Core.ExecuteScalar(Core.FillParametersByObject(DataProvider.GetNewDbCommand(sqlIString, sqlConnection), sourceObject, Core.GetMappingByAttributes(sourceObject.GetType())));
                             }
                             catch
                             {
                                 objScalar = null;
+                                throw;
                             }
                             finally
                             {
@@ -341,13 +345,14 @@ namespace Tortalor.KORM
                                 Core.ExecuteNonQuery(Core.FillParametersByObject(DataProvider.GetNewDbCommand(sqlIString, sqlConnection),
                                     sourceObject, Core.GetMappingByAttributes(sourceObject.GetType())));
 
-                                // A failure at this step is also swallowed, even though the row
+                                // A failure at this step is also rethrown, even though the row
                                 // has already been committed without a transaction.
                                 objScalar = Core.ExecuteScalar("SELECT @@IDENTITY;", sqlConnection);
                             }
                             catch
                             {
                                 objScalar = null;
+                                throw;
                             }
                             finally
                             {
@@ -364,8 +369,7 @@ namespace Tortalor.KORM
                     if (tProperty == null)
                         throw new PropertyNotFoundException(objectType.Name, propertyName);
 
-                    // Null for a value-type property signals failure here, including any swallowed
-                    // database error above.
+                    // Null for a value-type property signals a missing identity here.
                     if (tProperty.PropertyType.IsValueType && objScalar == null)
                         return null;
                     try
@@ -408,8 +412,8 @@ namespace Tortalor.KORM
 
 
                 /// <summary>
-                /// On a caller-supplied connection, database exceptions propagate rather than being
-                /// swallowed as in the owning-connection overload. The connection is expected to be
+                /// On a caller-supplied connection, database exceptions propagate, as in the
+                /// owning-connection overload. The connection is expected to be
                 /// open already, because it is never opened here.
                 /// </summary>
                 public static object InsertIdentityBy(object sourceObject, string tableName, string propertyName, IDbConnection connection)
@@ -596,7 +600,7 @@ namespace Tortalor.KORM
                     object objScalar = null;
                     // The SqlClient query is built outside the try, so a bad set name throws to
                     // the caller. On other providers the build sits inside the try and is
-                    // swallowed.
+                    // rethrown from the catch.
                     if (DataProvider.Type == ProviderType.SQL)
                     {
                         sqlIString = Core.GetInsertQuery(sourceObject, Core.GetMappingBySet(sourceObject.GetType(), propertiesSetName), tableName, true);
@@ -616,9 +620,9 @@ namespace Tortalor.KORM
                             }
                             catch
                             {
-                                // Any failure leaves objScalar null and is reported only through
-                                // the null or partially filled result.
+                                // Any failure resets objScalar and is rethrown to the caller.
                                 objScalar = null;
+                                throw;
                             }
                             finally
                             {
@@ -643,13 +647,14 @@ namespace Tortalor.KORM
                                 Core.ExecuteNonQuery(Core.FillParametersByObject(DataProvider.GetNewDbCommand(sqlIString, sqlConnection),
                                     sourceObject, Core.GetMappingBySet(sourceObject.GetType(), propertiesSetName)));
 
-                                // Swallowed failures here can leave a committed row with no key
-                                // written back.
+                                // Failures here can leave a committed row with no key written
+                                // back; they are rethrown to the caller.
                                 objScalar = Core.ExecuteScalar("SELECT @@IDENTITY;", sqlConnection);
                             }
                             catch
                             {
                                 objScalar = null;
+                                throw;
                             }
                             finally
                             {
@@ -658,16 +663,15 @@ namespace Tortalor.KORM
                             }
                         }
                     }
-                    // The key is checked even when the insert failed and was swallowed, so a class
-                    // without exactly one key throws regardless of the database outcome.
+                    // The key is checked only after the insert, so a class without exactly one
+                    // key still gets its row written before this throws.
                     List<PropertyInfo> keyFields = Core.GetKeyFieldsList(objectType);
                     if (keyFields.Count > 1)
                         throw new AnAmbigiosKeyFieldException(objectType.Name);
                     else if (keyFields.Count == 0)
                         throw new KeyFieldAttributeNotFoundException(objectType.Name);
 
-                    // Null for a value-type key covers both swallowed errors and a missing
-                    // identity.
+                    // Null for a value-type key means a missing identity.
                     if (keyFields[0].PropertyType.IsValueType && objScalar == null)
                         return null;
                     try
@@ -883,7 +887,7 @@ namespace Tortalor.KORM
                     String sqlIString = null;
                     object objScalar = null;
                     // On SqlClient the query build sits outside the try, so mapping errors throw.
-                    // Other providers build inside the try, where errors are swallowed.
+                    // Other providers build inside the try, where errors are rethrown.
                     if (DataProvider.Type == ProviderType.SQL)
                     {
                         sqlIString = Core.GetInsertQuery(sourceObject, Core.GetMappingBySet(sourceObject.GetType(), propertiesSetName), tableName, true);
@@ -900,9 +904,9 @@ namespace Tortalor.KORM
                             }
                             catch
                             {
-                                // Swallowed errors show up only as a null result or a null
-                                // property value.
+                                // Errors are rethrown to the caller after objScalar is reset.
                                 objScalar = null;
+                                throw;
                             }
                             finally
                             {
@@ -929,6 +933,7 @@ namespace Tortalor.KORM
                             catch
                             {
                                 objScalar = null;
+                                throw;
                             }
                             finally
                             {
@@ -944,7 +949,7 @@ namespace Tortalor.KORM
                     if (tProperty == null)
                         throw new PropertyNotFoundException(objectType.Name, propertyName);
 
-                    // Null for a value-type property covers swallowed database errors too.
+                    // Null for a value-type property means no identity was returned.
                     if (tProperty.PropertyType.IsValueType && objScalar == null)
                         return null;
                     try
