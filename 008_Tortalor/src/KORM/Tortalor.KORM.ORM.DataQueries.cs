@@ -30,8 +30,8 @@ namespace Tortalor.KORM
                 // This stays null if anything inside the try fails. For this overload, null is the
                 // only way a failure reaches the caller.
                 IDataReader dataReader = null;
-                using (IDbConnection dbConnection = ORM.
-                    DataProvider.GetNewDbConnection())
+                IDbConnection dbConnection = ORM.
+                    DataProvider.GetNewDbConnection();
                 {
                     try
                     {
@@ -45,7 +45,7 @@ namespace Tortalor.KORM
                             Core.FillParametersByObject(ORM.
                                 DataProvider.GetNewDbCommand(ORM.
                                     Core.MetaQueryToSql(query, sourceObject, sourceObject.
-                                        GetType())), sourceObject, ORM.
+                                        GetType()), dbConnection), sourceObject, ORM.
                                 Core.GetMappingByAttributes(sourceObject.
                                     GetType())).
                             ExecuteReader(CommandBehavior.
@@ -60,13 +60,11 @@ namespace Tortalor.KORM
                     }
                     finally
                     {
-                        // Close is called only when the connection actually reached the Open
-                        // state. If Open threw, the state is not Open and the using block still
-                        // disposes the connection.
-                        if (dbConnection.
-                                State == ConnectionState.Open)
+                        // The connection is released here only when no reader is returned. A
+                        // returned reader closes it itself through CommandBehavior.CloseConnection.
+                        if (dataReader == null)
                             dbConnection.
-                                Close();
+                                Dispose();
                     }
                 }
                 return dataReader;
@@ -93,21 +91,35 @@ namespace Tortalor.KORM
                     throw new ArgumentException("Property 'CommandText' in argument 'command', can`t be null or empty.");
                 // A command without a connection gets a new default connection. A connection
                 // already set on the command is kept as it is.
+                IDbConnection createdConnection = null;
                 if (command.
                         Connection ==
                     null)
                     command.
-                        Connection = ORM.
+                        Connection = createdConnection = ORM.
                             DataProvider.GetNewDbConnection();
                 // With CommandBehavior.CloseConnection, closing the returned reader also closes
                 // the command's connection, so the caller must dispose the reader to release it.
-                // Exceptions are not caught in this overload.
-                return ORM.
-                    Core.FillParametersByObject(command, sourceObject, ORM.
-                        Core.GetMappingByAttributes(sourceObject.
-                            GetType())).
-                    ExecuteReader(CommandBehavior.
-                        CloseConnection);
+                // Exceptions are passed on to the caller.
+                try
+                {
+                    if (createdConnection != null)
+                        createdConnection.
+                            Open();
+                    return ORM.
+                        Core.FillParametersByObject(command, sourceObject, ORM.
+                            Core.GetMappingByAttributes(sourceObject.
+                                GetType())).
+                        ExecuteReader(CommandBehavior.
+                            CloseConnection);
+                }
+                catch
+                {
+                    if (createdConnection != null)
+                        createdConnection.
+                            Dispose();
+                    throw;
+                }
             }
 
             /// <summary>
@@ -166,36 +178,24 @@ namespace Tortalor.KORM
                     null)
                     throw new ArgumentException("Property 'transaction.Connection' can`t be null.");
                 IDataReader dataReader = null;
-                using (IDbConnection dbConnection = ORM.
-                    DataProvider.GetNewDbConnection())
+                try
                 {
-                    try
-                    {
-                        dbConnection.
-                            Open();
-                        dataReader = ORM.
-                            Core.FillParametersByObject(ORM.
-                                DataProvider.GetNewDbCommand(ORM.
-                                    Core.MetaQueryToSql(query, sourceObject, sourceObject.
-                                        GetType())), sourceObject, ORM.
-                                Core.GetMappingByAttributes(sourceObject.
-                                    GetType())).
-                            ExecuteReader(CommandBehavior.
-                                CloseConnection);
-                    }
-                    catch
-                    {
-                        // As in the overload without a transaction, any failure gives a null
-                        // result instead of an exception.
-                        dataReader = null;
-                    }
-                    finally
-                    {
-                        if (dbConnection.
-                                State == ConnectionState.Open)
-                            dbConnection.
-                                Close();
-                    }
+                    // The command runs inside the transaction on its connection. Closing the
+                    // reader does not close that connection.
+                    dataReader = ORM.
+                        Core.FillParametersByObject(ORM.
+                            DataProvider.GetNewDbCommand(ORM.
+                                Core.MetaQueryToSql(query, sourceObject, sourceObject.
+                                    GetType()), transaction), sourceObject, ORM.
+                            Core.GetMappingByAttributes(sourceObject.
+                                GetType())).
+                        ExecuteReader();
+                }
+                catch
+                {
+                    // As in the overload without a transaction, any failure gives a null
+                    // result instead of an exception.
+                    dataReader = null;
                 }
                 return dataReader;
             }
@@ -213,8 +213,8 @@ namespace Tortalor.KORM
                     IsNullOrEmpty(query))
                     throw new ArgumentException("query");
                 IDataReader dataReader = null;
-                using (IDbConnection dbConnection = ORM.
-                    DataProvider.GetNewDbConnection())
+                IDbConnection dbConnection = ORM.
+                    DataProvider.GetNewDbConnection();
                 {
                     try
                     {
@@ -232,10 +232,11 @@ namespace Tortalor.KORM
                     }
                     finally
                     {
-                        if (dbConnection.
-                                State == ConnectionState.Open)
+                        // A returned reader closes the connection itself through
+                        // CommandBehavior.CloseConnection.
+                        if (dataReader == null)
                             dbConnection.
-                                Close();
+                                Dispose();
                     }
                 }
                 return dataReader;
@@ -408,12 +409,11 @@ namespace Tortalor.KORM
                         Connection ==
                     null)
                 {
-                    // The assignment stores the new connection on the command and gives the same
-                    // instance to the using block for disposal. The command keeps this connection
-                    // as its Connection after the method returns.
-                    using (IDbConnection dbConnection = command.
+                    // The assignment stores the new connection on the command. The command keeps
+                    // this connection as its Connection after the method returns.
+                    command.
                         Connection = ORM.
-                        DataProvider.GetNewDbConnection())
+                        DataProvider.GetNewDbConnection();
                     {
                         try
                         {
