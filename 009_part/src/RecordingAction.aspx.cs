@@ -14,7 +14,7 @@ public partial class reports_RecordingAction : Page
     {
         string token = Request.QueryString["token"];
 
-        // Или получить IP клиента, если он отличается от REMOTE_ADDR
+        // Получить IP клиента (REMOTE_ADDR)
         string ip = GetClientIp();
 
         // Проверка наличия токена в списке доступных
@@ -36,7 +36,7 @@ public partial class reports_RecordingAction : Page
     {
         try
         {
-            string ip = Request.ServerVariables["HTTP_X_FORWARDED_FOR"];
+            string ip = Request.ServerVariables["REMOTE_ADDR"];
             if (string.IsNullOrEmpty(ip))
             {
                 ip = Request.ServerVariables["REMOTE_ADDR"];
@@ -177,7 +177,9 @@ public partial class reports_RecordingAction : Page
         if (string.IsNullOrEmpty(source) || string.IsNullOrEmpty(search))
             return 0;
 
-        return (source.Length - source.Replace(search, "").Length) / search.Length;
+        return System.Text.RegularExpressions.Regex.Matches(source,
+            System.Text.RegularExpressions.Regex.Escape(search),
+            System.Text.RegularExpressions.RegexOptions.IgnoreCase).Count;
     }
 
     private string HighlightText(string text, string search)
