@@ -28,6 +28,8 @@ namespace Tortalor.Aquilon2.Core
         public static long Aggregate(DbItems entity, long catalogId, long groupId, HolderStatus holderStatus, FilterManager fm, ref List<AggrField> fields, IDbTransaction transaction)
         {
             long retVal = -1;
+            List<AggrField> selectedFields = new List<AggrField>();
+            List<AggrField> localFields = new List<AggrField>();
             StringBuilder sb = new StringBuilder();			
 
             // Only items and groups have tables this query can be built against.
@@ -36,8 +38,8 @@ namespace Tortalor.Aquilon2.Core
                 throw new Exception(@"Cannot build aggregate query entity is """ + entity.ToString() + @"""");								
             }
 
-            // Count is always column 0; aggregate columns follow in the order of fields, and the
-            // reading loops below depend on that order.
+            // Count is always column 0; aggregate columns follow in the order of the selected
+            // fields, and the reading loops below depend on that order.
             sb.Append(" Select count(maintable.id) as count ");
             foreach(AggrField fld in fields)			
             {
@@ -61,6 +63,9 @@ namespace Tortalor.Aquilon2.Core
                 {
                     if (entity == DbItems.Item)
                     {
+                        selectedFields.Add(fld);
+                        if (!prop.IsGlobal)
+                            localFields.Add(fld);
                         if (prop.IsGlobal)						
                             WorkOutGlobalProperty(fld, ref sb);							
                         else												
@@ -84,6 +89,7 @@ namespace Tortalor.Aquilon2.Core
                 else if (prop.IsGlobal) 
 				{						
 					// Group properties are aggregated only when global.
+					selectedFields.Add(fld);
 					WorkOutGlobalProperty(fld, ref sb);
 				}
             }
@@ -98,7 +104,7 @@ namespace Tortalor.Aquilon2.Core
 				fm.GetAddTablesString()
             );
 
-            WorkOutLocalProperty2(fields, ref sb);
+            WorkOutLocalProperty2(localFields, ref sb);
             string filter = fm.GetFilterSqlString();
 
             // WHERE is emitted only if at least one condition follows.
@@ -147,10 +153,10 @@ namespace Tortalor.Aquilon2.Core
 				{
 					retVal = Convert.ToInt64(reader[0]);
 
-					for(int i = 0; i < fields.Count; i++)
+					for(int i = 0; i < selectedFields.Count; i++)
 					{
 						// Field i maps to column i+1 because column 0 holds the count.
-						fields[i].ResultProperty.ObjectValue = (reader[i+1] is System.DBNull) ? 0 : reader[i+1];					
+						selectedFields[i].ResultProperty.ObjectValue = (reader[i+1] is System.DBNull) ? 0 : reader[i+1];					
 					}				
 				}                
 				reader.Close();				
@@ -175,9 +181,9 @@ namespace Tortalor.Aquilon2.Core
 						{
 							retVal = Convert.ToInt64(reader[0]);
 
-							for(int i = 0; i < fields.Count; i++)
+							for(int i = 0; i < selectedFields.Count; i++)
 							{
-								fields[i].ResultProperty.ObjectValue = (reader[i+1] is System.DBNull) ? 0 : reader[i+1];					
+								selectedFields[i].ResultProperty.ObjectValue = (reader[i+1] is System.DBNull) ? 0 : reader[i+1];					
 							}				
 						}
 						reader.Close();
@@ -232,7 +238,7 @@ namespace Tortalor.Aquilon2.Core
                 if (!fld.ResultProperty.IsGlobal)
                 {
                     sb.AppendFormat
-                    (" join ItemData_{0} Local_{0} on Local_{0}.ItemId = its.id and Local_{0}.PropertyId = {1} and Local_{0}.LanguageId = {2} ",
+                    (" join ItemData_{0} Local_{1} on Local_{1}.ItemId = maintable.id and Local_{1}.PropertyId = {1} and Local_{1}.LanguageId = {2} ",
                         fld.ResultProperty.CatalogId,
                         fld.ResultProperty.ID,
                         fld.ResultProperty.IsLingual ?
