@@ -80,8 +80,8 @@ namespace Tortalor.Aquilon2.Core
 
         /// <summary>
         /// Builds the core schema (DbInfo, Languages, Catalogs, Logs, UsersToRoles, Dictionaries,
-        /// DictionariesValues) in one transaction. When CreateSystemCatalogs is true, it then seeds
-        /// the system data outside that transaction. Returns true only if the schema transaction
+        /// DictionariesValues) in one transaction. When CreateSystemCatalogs is true and that
+        /// transaction committed, it then seeds the system data outside it. Returns true only if the schema transaction
         /// committed.
         /// </summary>
         public static bool InitDB(bool CreateSystemCatalogs)
@@ -365,7 +365,7 @@ namespace Tortalor.Aquilon2.Core
 
             // Seeds the system data. Its order matters: each setting is stored in DbInfo before
             // any lazy ConfigSettings getter that reads it.
-            if (CreateSystemCatalogs)
+            if (CreateSystemCatalogs && result)
             {
                 // This string is both cached in ConfigSettings and stored in DbInfo, so
                 // DataBaseVersion does not have to query the database afterwards.
