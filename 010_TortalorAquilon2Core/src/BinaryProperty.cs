@@ -139,12 +139,14 @@ namespace Tortalor.Aquilon2.Core
 
 		public override object Clone()
 		{
-			return new BinaryProperty(_ID, this._title.Clone().ToString(), this._description.Clone().ToString(),
+			BinaryProperty clone = new BinaryProperty(_ID, this._title.Clone().ToString(), this._description.Clone().ToString(),
 				this._metaTitle.Clone().ToString(), this._metaDescription.Clone().ToString(), this._metaKeywords.Clone().ToString(),
 				this._creationDate, this._currentLanguage, null, this._lastChangeAuthorId, this._lastModification,
 				null, this._ownerId, this._sortIndex, this._metaStatus, this._catalogId, this._propertiesGroupId,
 				this._ptype,this._value, null, _isGlobal, _isLingual, _isMain, _isGroup, _holderId,
 				_additionalInfo, _systemDefaultValue, _alias, _isRequired, _isUnique, _isSystem);
+			clone._binaryValue = this._binaryValue;
+			return clone;
 		}
     }
     #endregion BinaryProperty
