@@ -201,6 +201,7 @@ namespace Tortalor.Aquilon2.Core
                         if (Tag.CreateTagsProperty(tp, tran) != null)
                         {
                             tran.Commit();
+                            _catalogId = catalog.ID;
                             ret = true;
                         }
                         else
