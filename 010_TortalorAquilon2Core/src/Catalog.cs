@@ -1050,9 +1050,9 @@ namespace Tortalor.Aquilon2.Core
         public static bool SaveCatalogStructure(string fileName, long catid)
         {
             bool result = true;
-            // OpenWrite does not truncate the file. A shorter export written over a longer file
-            // leaves the old tail in place. On an early false return the writer is also left open.
-            System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(new System.IO.FileInfo(fileName).OpenWrite());
+            // An existing file is truncated before writing. On an early false return the writer is
+            // left open.
+            System.IO.StreamWriter streamWriter = new System.IO.StreamWriter(new System.IO.FileInfo(fileName).Open(System.IO.FileMode.Create, System.IO.FileAccess.Write));
 
             streamWriter.Write("<?xml version=\"1.0\" encoding=\"utf-8\"?>");//XML declaration
             // The whole structure is written once for each content language. LoadCatalogStructure
@@ -1317,10 +1317,9 @@ namespace Tortalor.Aquilon2.Core
                     Logs err = new Logs(1, "Cannot load the structure from file \"" + fileName + "\", Error: " + ex.Message, ex.StackTrace);
                     err.InsertIdentity();
                     CatalogsCache.IsUseCache = true;
-                    // When the error is only logged, the method still returns the id reached
-                    // before the rollback. That row no longer exists; if the failure happened
-                    // before the catalog was inserted, the value is 0.
-                    return catalogId;
+                    // When the error is only logged, the method returns 0, because no catalog
+                    // remains after the rollback.
+                    return 0;
                 }
                 finally
                 {
