@@ -35,18 +35,26 @@ namespace Tortalor.Aquilon2.Core
                             //LoadCache will call IsActual reset
 
                             IsActual = false;
-                            if (Thread.CurrentThread.Name != "CacheLoader")
+                            if (Thread.CurrentThread.Name == null)
                             {
                                 Thread.CurrentThread.Name = "CacheLoader";
                             }
+                            _loaderThread = Thread.CurrentThread;
 
-                            LoadCache();
-                            IsLoading = false;
-                            IsActual = true;
+                            try
+                            {
+                                LoadCache();
+                                IsActual = true;
+                            }
+                            finally
+                            {
+                                IsLoading = false;
+                                _loaderThread = null;
+                            }
                         }
                         else
                         {
-                            if (Thread.CurrentThread.Name != "CacheLoader" && !Thread.CurrentThread.IsBackground)
+                            if (Thread.CurrentThread != _loaderThread && Thread.CurrentThread.Name != "CacheLoader" && !Thread.CurrentThread.IsBackground)
                             {
                                 //Wait if cache is loading in some other thread
                                 while (IsLoading)
@@ -81,6 +89,8 @@ namespace Tortalor.Aquilon2.Core
 
         static object gg = new object();
 
+        static Thread _loaderThread = null;
+
         static bool _isUseCache = true;
 
         static bool _isLoading = false;
@@ -103,6 +113,7 @@ namespace Tortalor.Aquilon2.Core
                 {
                     try
                     {
+                        _transaction1 = null;
                         conn.Open();
                         _transaction1 = conn.BeginTransaction();
                         LoadCache(_transaction1);
@@ -111,7 +122,9 @@ namespace Tortalor.Aquilon2.Core
                     catch (Exception e)
                     {
                         e.ToString();
-                        _transaction1.Rollback();
+                        if (_transaction1 != null)
+                            _transaction1.Rollback();
+                        throw;
                     }
                     finally
                     {
