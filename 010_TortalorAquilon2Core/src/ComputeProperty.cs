@@ -144,7 +144,8 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception e)
                 {
-                    tran.Rollback();
+                    if (tran != null)
+                        tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                         throw e;
                     else
@@ -167,10 +168,16 @@ namespace Tortalor.Aquilon2.Core
             if (this.IsLingual)
                 foreach (long key in BaseInfo.ContentLanguages.Keys)
                 {
+                    if (!DropConstraint)
+                        sb.AppendFormat(" ALTER TABLE {3}_{0} drop column Property_{1}_{2}", CatalogId, key, ID, IsGroup ? "Groups" : "Items");
                     sb.AppendFormat(" ALTER TABLE {4}_{0} ADD Property_{1}_{2} AS {3}", CatalogId, key, ID, ComputeFormula, IsGroup ? "Groups" : "Items");
                 }
             else
+            {
+                if (!DropConstraint)
+                    sb.AppendFormat(" ALTER TABLE {3}_{0} drop column Property_{1}_{2}", CatalogId, BaseInfo.ConfigSettings.DefaultLanguage.ID, ID, IsGroup ? "Groups" : "Items");
                 sb.AppendFormat(" ALTER TABLE {4}_{0} ADD Property_{1}_{2} AS {3}", CatalogId, BaseInfo.ConfigSettings.DefaultLanguage.ID, ID, ComputeFormula, IsGroup ? "Groups" : "Items");
+            }
 
 
             KORM.ORM.DataQueries.Command(sb.ToString(), tran);
@@ -197,7 +204,8 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception e)
                 {
-                    tran.Rollback();
+                    if (tran != null)
+                        tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                         throw e;
                     else
