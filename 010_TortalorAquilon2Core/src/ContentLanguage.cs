@@ -133,7 +133,7 @@ namespace Tortalor.Aquilon2.Core
 					conn.Open();
 					tran = (IDbTransaction)conn.BeginTransaction();
 
-					InsertIdentity(tran);
+					InsertIdentity(tran, IsUseID);
 					tran.Commit();
 				}
 				catch (Exception err)
@@ -391,7 +391,7 @@ namespace Tortalor.Aquilon2.Core
 			}
 
 			// если в словаре BaseInfo нет этого языка, то добавляем его
-			if (!(GetAllFromDB(LangTran)).ContainsKey(this.ID))
+			if (!BaseInfo.ContentLanguages.ContainsKey(this.ID))
 			{
 				BaseInfo.ContentLanguages.Add(this.ID, this);
 			}
@@ -467,6 +467,7 @@ namespace Tortalor.Aquilon2.Core
 						sb.AppendFormat(" exec DropColumnWithConstraint 'Properties_{1}', 'MetaDescription_{0}' ", this.ID, catalogId);
 						sb.AppendFormat(" exec DropColumnWithConstraint 'Properties_{1}', 'MetaKeywords_{0}' ", this.ID, catalogId);
 						sb.AppendFormat(" exec DropColumnWithConstraint 'Properties_{1}', 'MetaTitle_{0}' ", this.ID, catalogId);
+						sb.AppendFormat(" exec DropColumnWithConstraint 'Properties_{1}', 'DefaultValue_{0}' ", this.ID, catalogId);
 
 						sb.AppendFormat(" exec DropColumnWithConstraint 'PropertiesGroups_{1}', 'Description_{0}' ", this.ID, catalogId);
 						sb.AppendFormat(" exec DropColumnWithConstraint 'PropertiesGroups_{1}', 'Title_{0}' ", this.ID, catalogId);
@@ -485,6 +486,10 @@ namespace Tortalor.Aquilon2.Core
 						sb.AppendFormat(" exec DropColumnWithConstraint 'Groups_{1}', 'MetaDescription_{0}' ", this.ID, catalogId);
 						sb.AppendFormat(" exec DropColumnWithConstraint 'Groups_{1}', 'MetaKeywords_{0}' ", this.ID, catalogId);
 						sb.AppendFormat(" exec DropColumnWithConstraint 'Groups_{1}', 'MetaTitle_{0}' ", this.ID, catalogId);
+
+						sb.AppendFormat(" exec DropColumnWithConstraint 'ItemsLinks_{1}', 'Value1_{0}' ", this.ID, catalogId);
+						sb.AppendFormat(" exec DropColumnWithConstraint 'ItemsLinks_{1}', 'Value2_{0}' ", this.ID, catalogId);
+						sb.AppendFormat(" exec DropColumnWithConstraint 'ItemsLinks_{1}', 'Value3_{0}' ", this.ID, catalogId);
 
 
 						// удаление колонок глобальных свойств для Items и Groups
@@ -559,7 +564,10 @@ namespace Tortalor.Aquilon2.Core
 					conn.Close();
 				}
 
-				BaseInfo.ContentLanguages.Remove(this.ID);
+				if (result)
+				{
+					BaseInfo.ContentLanguages.Remove(this.ID);
+				}
 			}
 			return result;
 		}
