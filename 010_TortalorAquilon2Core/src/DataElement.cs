@@ -193,12 +193,16 @@ namespace Tortalor.Aquilon2.Core
 			}
 			else
 			{
-				Item.Delete(Transaction);
-				Item.Erase(Transaction);
+				if (Item.Delete(Transaction))
+				{
+					if (Item.Erase(Transaction))
+					{
+						CacheDel();
+						return true;
+					}
 
-				CacheDel();
-
-				return true;
+					return false;
+				}
 			}
 
 			return false;
