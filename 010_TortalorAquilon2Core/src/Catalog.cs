@@ -1276,10 +1276,9 @@ namespace Tortalor.Aquilon2.Core
                                 }
                             case "Property":
                                 {
-                                    // The continue skips the resets at the end of the loop. This
-                                    // has no effect, because the next GetObjectFromStream call
-                                    // sets strNameType again.
-                                    if (IsNeedToSkipLoading) continue;//Пропуск свойств группы свойств, которая уже загружена
+                                    // The break leaves only the switch, so the resets at the end
+                                    // of the loop still run.
+                                    if (IsNeedToSkipLoading) break;//Пропуск свойств группы свойств, которая уже загружена
 
                                     Property property = new Property();
                                     property = XMLIO.LoadObjectsFromXML<Property>(memStream, false);

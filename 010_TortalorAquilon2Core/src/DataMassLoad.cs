@@ -15,7 +15,7 @@ namespace Tortalor.Aquilon2.Core
     {
         public static bool SaveStructureToFile(string fileName)
         {
-            StreamWriter srw = new StreamWriter(new FileInfo(fileName).OpenWrite());
+            StreamWriter srw = new StreamWriter(new FileInfo(fileName).Create());
             srw.Write("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
             List<DbInfoValue> dbInfo = DbInfoValue.SelectAll<DbInfoValue>();
             foreach (DbInfoValue dbi in dbInfo)
@@ -203,7 +203,7 @@ namespace Tortalor.Aquilon2.Core
                                 break;
                             case "Property":
                                 if (isInvalidPg)
-                                    continue;
+                                    break;
                                 Property property = new Property();
                                 property = XMLIO.LoadObjectsFromXML<Property>(mem);
                                 property.CurrentLanguage = currLanguage;
@@ -411,7 +411,7 @@ namespace Tortalor.Aquilon2.Core
         /// <returns></returns>
         public static bool SaveDataToFile(string fileName)
         {
-            StreamWriter srw = new StreamWriter(new FileInfo(fileName).OpenWrite());
+            StreamWriter srw = new StreamWriter(new FileInfo(fileName).Create());
             srw.Write("<?xml version=\"1.0\" encoding=\"utf-8\"?>");
 
             foreach (ContentLanguage currentLanguage in BaseInfo.ContentLanguages.Values)
