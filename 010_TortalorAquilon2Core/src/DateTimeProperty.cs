@@ -209,7 +209,7 @@ namespace Tortalor.Aquilon2.Core
                 // The text must match this exact pattern in the invariant culture. A mismatch
                 // throws FormatException and null throws ArgumentNullException, and in both cases
                 // the stored value is left as it was.
-                DateTime _value = DateTime.ParseExact(value, "dd.MM.yyyy hh:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                DateTime _value = DateTime.ParseExact(value, "dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
                 if (_value != _datetimeValue)
                     IsChanged = true;
                 _datetimeValue = _value;
@@ -218,7 +218,7 @@ namespace Tortalor.Aquilon2.Core
             {
                 // This uses the same pattern as the setter, so the text this getter writes is the
                 // form the setter reads.
-                return _datetimeValue.ToString("dd.MM.yyyy hh:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
+                return _datetimeValue.ToString("dd.MM.yyyy HH:mm:ss", System.Globalization.CultureInfo.InvariantCulture);
             }
         }
 
