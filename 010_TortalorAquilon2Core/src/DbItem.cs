@@ -809,7 +809,7 @@ namespace Tortalor.Aquilon2.Core
                 }
             }
 
-            return base.Insert(transaction);
+            return base.Insert(tableName, transaction);
         }
 
         #endregion
