@@ -169,7 +169,7 @@ namespace Tortalor.Aquilon2.Core
 		public override object Clone() 
         {
             // Authors, owner and group are passed as null and only ids are kept; _decimalValue is
-            // not passed, so the clone's value depends on the base handling of _value.
+            // copied onto the clone after construction.
             var clone = new DecimalProperty(this._ID,
                                 this._title.Clone().ToString(),
                                 this._description.Clone().ToString(),
@@ -202,6 +202,7 @@ namespace Tortalor.Aquilon2.Core
                                 this._isUnique,
                                 this._isSystem
                     );
+            clone._decimalValue = this._decimalValue;
             return clone;
         }
 
