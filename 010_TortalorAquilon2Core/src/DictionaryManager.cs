@@ -140,10 +140,10 @@ namespace Tortalor.Aquilon2.Core
         public bool AddValue(DictionaryValue value)
         {
             value.DictionaryId = ID;
-            if (!DictionaryValues.ContainsKey(value.DisplayValue))
+            if (!DictionaryValues.ContainsKey(value.DisplayValue) && value.CurrentLanguage.ID == CurrentLanguage.ID)
             {
-                // Same title in the cached language means a duplicate; a different language falls
-                // through to the error path.
+                // Same title in the cached language means a duplicate; a different language is
+                // checked against the database in the other branch.
                 if (value.CurrentLanguage.ID == CurrentLanguage.ID)
                 {
                     value.InsertIdentity();
@@ -188,9 +188,12 @@ namespace Tortalor.Aquilon2.Core
                         return false;
                     }
                 }
-                // Reached only when the title is already a key, so Dictionary.Add throws
-                // ArgumentException after the insert has been done.
-                DictionaryValues.Add(value.DisplayValue, value);
+                // Only a value in the cached language is kept in the cache; its title may already
+                // be a key, so the entry is replaced.
+                if (value.CurrentLanguage.ID == CurrentLanguage.ID)
+                {
+                    DictionaryValues[value.DisplayValue] = value;
+                }
                 return true;
             }
         }
