@@ -242,12 +242,13 @@ namespace Tortalor.Aquilon2.Core
             List<System.Data.SqlClient.SqlParameter> parameters = new List<System.Data.SqlClient.SqlParameter>();
             // Increments the count for the new value, then decrements the old one only when an old
             // value was recorded.
-            sql.AppendFormat(@" update DictionariesValues set {0}Count_{1} = {0}Count_{1} + 1 where DisplayValue_{2} = @newValue ", IsGroup ? "Groups" : "Items", CatalogId, IsLingual ? CurrentLanguage.ID : BaseInfo.ConfigSettings.DefaultLanguage.ID);
+            sql.AppendFormat(@" update DictionariesValues set {0}Count_{1} = {0}Count_{1} + 1 where DisplayValue_{2} = @newValue and DictionaryId = @dictId ", IsGroup ? "Groups" : "Items", CatalogId, IsLingual ? CurrentLanguage.ID : BaseInfo.ConfigSettings.DefaultLanguage.ID);
+            parameters.Add(new System.Data.SqlClient.SqlParameter("@dictId", DictionaryId));
             // A null new value is passed as DBNull, and "= NULL" matches no rows.
             parameters.Add(new System.Data.SqlClient.SqlParameter("@newValue", (object)_stringValue ?? DBNull.Value));
             if (old_value != null)
             {
-                sql.AppendFormat(@" update DictionariesValues set {0}Count_{1} = {0}Count_{1} - 1 where DisplayValue_{2} = @oldValue ", IsGroup ? "Groups" : "Items", CatalogId, IsLingual ? CurrentLanguage.ID : BaseInfo.ConfigSettings.DefaultLanguage.ID);
+                sql.AppendFormat(@" update DictionariesValues set {0}Count_{1} = {0}Count_{1} - 1 where DisplayValue_{2} = @oldValue and DictionaryId = @dictId ", IsGroup ? "Groups" : "Items", CatalogId, IsLingual ? CurrentLanguage.ID : BaseInfo.ConfigSettings.DefaultLanguage.ID);
                 parameters.Add(new System.Data.SqlClient.SqlParameter("@oldValue", old_value));
             }
             DataQueries.Command(sql.ToString(), parameters.ToArray(), tran);
