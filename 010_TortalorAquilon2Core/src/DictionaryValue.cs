@@ -195,9 +195,8 @@ namespace Tortalor.Aquilon2.Core
                 Dictionary<long, Property> props = Property.GetGlobalProperties(catId, CurrentLanguage, false, UpdateDictTran);
                 foreach (Property prop in props.Values)
                 {
-                    // long.Parse throws when a dictionary property has no numeric dict: entry,
-                    // which aborts the whole update.
-                    if (prop.Ptype == PropertyType.DictionaryProperty && long.Parse((prop as DictionaryProperty).GetAddInfoValue(DictionaryProperty.DictionaryKeyString)) == DictionaryId)
+                    // Dictionary properties without a numeric dict: entry are skipped.
+                    if (RefersToThisDictionary(prop))
                     {
                         // Lingual properties use the current language's column and others the
                         // default language's, e.g. Property_1_42.
@@ -210,7 +209,7 @@ namespace Tortalor.Aquilon2.Core
                 props = Property.GetGlobalProperties(catId, CurrentLanguage, true, UpdateDictTran);
                 foreach (Property prop in props.Values)
                 {
-                    if (prop.Ptype == PropertyType.DictionaryProperty && long.Parse((prop as DictionaryProperty).GetAddInfoValue(DictionaryProperty.DictionaryKeyString)) == DictionaryId)
+                    if (RefersToThisDictionary(prop))
                     {
                         qb.AppendFormat(" update Groups_{0} set Property_{1}_{2} = @newValue where Property_{1}_{2} = @oldValue ", catId,
                             prop.IsLingual ? CurrentLanguage.ID : BaseInfo.ConfigSettings.DefaultLanguage.ID,
@@ -232,6 +231,14 @@ namespace Tortalor.Aquilon2.Core
             // the old title stays.
             Item.Update(UpdateDictTran);
             return true;
+        }
+
+        private bool RefersToThisDictionary(Property prop)
+        {
+            long dictId;
+            return prop.Ptype == PropertyType.DictionaryProperty
+                && long.TryParse((prop as DictionaryProperty).GetAddInfoValue(DictionaryProperty.DictionaryKeyString), out dictId)
+                && dictId == DictionaryId;
         }
 
         public bool Delete()
