@@ -162,7 +162,7 @@ namespace Tortalor.Aquilon2.Core
     /// <returns>Возвращает true в случае, если email прошел проверку</returns>
     public static bool Validate(string email)
     {
-      Regex reg = new Regex(@"(\w+\.)*\w+@(\w+[-]?\w*\.)+[A-Za-z]+");
+      Regex reg = new Regex(@"\A([\w!#$%&'*+/=?^`{|}~-]+\.)*[\w!#$%&'*+/=?^`{|}~-]+@(\w+[-]?\w*\.)+[A-Za-z]+\z");
       return reg.IsMatch(email);
     }
 
