@@ -98,7 +98,11 @@ namespace Tortalor.Aquilon2.Core
 			{
 				try
 				{
-					new FileInfo(portalRootFolder + "/catalog_" + CatalogId + "/" + FilesFolder + "/" + FileName).Exists.ToString();
+					FileInfo fi = new FileInfo(portalRootFolder + "/catalog_" + CatalogId + "/" + FilesFolder + "/" + FileName);
+					if (fi.Exists)
+					{
+						fi.Delete();
+					}
 					Extension = "";
 					result = true;
 				}

@@ -490,8 +490,12 @@ namespace Tortalor.Aquilon2.Core
 					
 					FileInfo delFi = new FileInfo(newFilePath);
 					
-					// Only the stored metadata is cleared here; the file on disk is left in place
-					// and the FileInfo above is never used.
+					// The file is deleted only when it lies inside the catalog's files folder, as
+					// UploadFile requires; then the stored metadata is cleared.
+					if (delFi.Exists && IsInsideFilesFolder(portalRootFolder, newFilePath))
+					{
+						delFi.Delete();
+					}
 					Extension = "";
 					Height = 0;
 					Width = 0;
