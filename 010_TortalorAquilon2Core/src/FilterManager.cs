@@ -285,7 +285,8 @@ namespace Tortalor.Aquilon2.Core
                             AddSqlParameter(new SqlParameter(string.Format("@Value{0}{1}{2}", Math.Abs(sc.PropertyId), "i" + tt, "k" + i), val));
                             ++i;
                         }
-                        sbPairValue.Remove(sbPairValue.Length - 2, 2);
+                        if (i > 0) sbPairValue.Remove(sbPairValue.Length - 2, 2);
+                        else sbPairValue.Append("select null where 1=0");
                     }
                     if (sc.Value is IEnumerable<string>)
                     {
@@ -300,7 +301,8 @@ namespace Tortalor.Aquilon2.Core
                             AddSqlParameter(new SqlParameter(string.Format("@Value{0}{1}{2}", Math.Abs(sc.PropertyId), "i" + tt, "k" + i), val));
                             ++i;
                         }
-                        sbPairValue.Remove(sbPairValue.Length - 2, 2);
+                        if (i > 0) sbPairValue.Remove(sbPairValue.Length - 2, 2);
+                        else sbPairValue.Append("select null where 1=0");
                     }
                     if (sc.Value is string)
                     {
@@ -322,7 +324,7 @@ namespace Tortalor.Aquilon2.Core
                         fieldN = string.Format("{0}", (DbItemField)_value.PropertyId);
                     }
                     sbPairValue.AppendFormat("{0}.{1}", _value.Table.Alias, fieldN);
-                    if ((int)_value.PropertyId == (int)DbItemField.Title || (int)_value.PropertyId == (int)DbItemField.Text || sc.PropertyId == (int)DbItemField.Name || sc.PropertyId == (int)DbItemField.Description || sc.PropertyId == (int)DbItemField.Url)
+                    if ((int)_value.PropertyId == (int)DbItemField.Title || (int)_value.PropertyId == (int)DbItemField.Text || (int)_value.PropertyId == (int)DbItemField.Name || (int)_value.PropertyId == (int)DbItemField.Description || (int)_value.PropertyId == (int)DbItemField.Url)
                         sbPairValue.AppendFormat("_{0}", CurrentLanguage.ID);
                 }
                 else
@@ -374,7 +376,7 @@ namespace Tortalor.Aquilon2.Core
                         sb.AppendFormat(
                             "\n\t{0} {7}.Id in (select ItemId from ItemData_{1} where PropertyId = {2}  and LanguageId = {3} and {4} {5} @value{2}{6})",
                             logOp,
-                            CatalogId,
+                            catalog,
                             sc.PropertyId,
                             (prop.IsLingual) ? CurrentLanguage.ID : BaseInfo.ConfigSettings.DefaultLanguage.ID,
                             prop._systemColumnType,
