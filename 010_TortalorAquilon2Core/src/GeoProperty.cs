@@ -133,7 +133,12 @@ namespace Tortalor.Aquilon2.Core
 			if (!GeoId.HasValue)
 				GeoId = Geography.AddPoint(HolderId, ID, CatalogId, GeoX, GeoY, Zoom, Adres, tran);
 			else
+			{
+				long oldGeoId = GeoId.Value;
 				GeoId = Geography.SetPoint(HolderId, ID, CatalogId, GeoId, GeoX, GeoY, Zoom, Adres, tran);
+				if (!GeoId.HasValue)
+					Geography.RemPoint(oldGeoId, tran);
+			}
 
 			// Rebuilt after GeoId changes so the stored string includes the point ID.
 			_stringValue = GetComplexValue();
