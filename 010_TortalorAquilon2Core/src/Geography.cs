@@ -65,16 +65,9 @@ namespace Tortalor.Aquilon2.Core
 					//Перечитаем каталоги
 					var dummy = CatalogsCache.IsActual;
 
-					//2. Занесем в kwin_system, что каталог всех гео. информации ИД: geocat.ID (это categotyID, не id каталога, содержащий все с геообъекты)
-					DbInfo.AddValue("SystemSettings", "GeoCatalogId", geocat.ID.ToString());
-					// Registers the geo catalog's items table under the NOALIAS, NOSORTINDEX and
-					// NORIGHTS settings. For a catalog ID of 7 the key is "Items_7".
-					DbInfo.AddValue("NOALIAS", "Items_" + geocat.ID, "");
-					DbInfo.AddValue("NOSORTINDEX", "Items_" + geocat.ID, "");
-					DbInfo.AddValue("NORIGHTS", "Items_" + geocat.ID, "");
 					// Must run before the property group and properties are built, because their
 					// constructors read GeoCatalogId.
-					GeoCatalogId = geocat.ID;
+					_geoCatalogId = geocat.ID;
 
 					//3. Создадим группу свойств: Geo
 					var geogroup = new PropertiesGroup(lang, GeoCatalogId);
@@ -104,6 +97,14 @@ namespace Tortalor.Aquilon2.Core
 					// exception before it rolls the transaction back.
 					tran.Commit();
 
+					//2. Занесем в kwin_system, что каталог всех гео. информации ИД: geocat.ID (это categotyID, не id каталога, содержащий все с геообъекты)
+					DbInfo.AddValue("SystemSettings", "GeoCatalogId", geocat.ID.ToString());
+					// Registers the geo catalog's items table under the NOALIAS, NOSORTINDEX and
+					// NORIGHTS settings. For a catalog ID of 7 the key is "Items_7".
+					DbInfo.AddValue("NOALIAS", "Items_" + geocat.ID, "");
+					DbInfo.AddValue("NOSORTINDEX", "Items_" + geocat.ID, "");
+					DbInfo.AddValue("NORIGHTS", "Items_" + geocat.ID, "");
+
 					//Включим обратно кэширование
 					CatalogsCache.IsUseCache = true;
 					//Помечаем кэш каталогов, как неактуальный
@@ -116,6 +117,7 @@ namespace Tortalor.Aquilon2.Core
 				catch (Exception ex)
 				{
 					if (tran != null) tran.Rollback();
+					_geoCatalogId = 0;
 					// In ThrowOut mode the exception is rethrown. Otherwise it is logged and false
 					// is returned.
 					if (Logs.LoggingType == Logs.LogsType.ThrowOut) throw ex;
