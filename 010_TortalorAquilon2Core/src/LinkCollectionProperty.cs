@@ -230,6 +230,7 @@ namespace Tortalor.Aquilon2.Core
                 {
                     this._ids = null;
                     this.IsChanged = false;
+                    throw;
                 }
             }
         }
@@ -1239,9 +1240,12 @@ namespace Tortalor.Aquilon2.Core
                         if (itprop == null)
                         {
                             Group tmp = (Group)it.Clone();
-                            // Groups are always reloaded with global properties, whatever the
+                            // Groups are reloaded with global or local properties to match the
                             // back-link property's scope.
-                            tmp.Select(LoadingType.GlobalProperties, tran);
+                            if (_prop.IsGlobal)
+                                tmp.Select(LoadingType.GlobalProperties, tran);
+                            else
+                                tmp.Select(LoadingType.LocalProperties, tran);
                             if (tmp.Properties.ContainsKey(DefaultPropertyId))
                             {
                                 itprop = (LinkCollectionProperty)tmp.Properties[DefaultPropertyId];
