@@ -542,9 +542,8 @@ namespace Tortalor.Aquilon2.Core
                     break;
                 case LinkPropertyType.SecondaryLink:
                     d = new Dictionary<long, Group>();
-                    // Only -1 means "no target" here, whereas item loading treats any value of 0
-                    // or below as empty.
-                    if (base.TypedValue == -1) return d;
+                    // As with item loading, any value of 0 or below means "no target".
+                    if (base.TypedValue <= 0) return d;
                     var gr = new Group(CurrentLanguage, DestCatalogId, base.TypedValue);
                     if (tran != null)
                         gr.Select(LoadingType.GlobalProperties, tran);
@@ -615,13 +614,13 @@ namespace Tortalor.Aquilon2.Core
         /// <summary>
         /// This counts linked entries of the given kind. A holderid other than -1 limits the count
         /// to that one entry, which is how ContainsItem and ContainsGroup work. A secondary link
-        /// counts 1 whenever its value is not -1, with no database query.
+        /// counts 1 whenever its value is positive, with no database query.
         /// </summary>
         private long GetLinkedCount(DbItems dbItems, long holderid = -1)
         {
             if (LinkType == LinkPropertyType.SecondaryLink)
             {
-                if (base.TypedValue != -1)
+                if (base.TypedValue > 0)
                     return 1;
                 return 0;
             }
@@ -925,9 +924,8 @@ namespace Tortalor.Aquilon2.Core
             if (LinkedAttributeId == -1) throw new Exception("LinkedAttributeId = -1");
             if (LinkType == LinkPropertyType.PrimaryLink)
             {
-                // Counts and cache are prepared before the update; the list is reloaded from the
-                // database afterwards.
-                if (_linkedItemsCount == -1) _linkedItemsCount = 0;
+                // The cache is prepared before the update; the list is reloaded from the
+                // database afterwards and the count is recomputed on the next read.
                 if (_linkedItems == null) LinkedItems = GetLinkedItems(tran);
                 var s = new StringBuilder();
                 foreach (var it in items) s.AppendFormat("{0}, ", it.ID);
@@ -941,6 +939,7 @@ namespace Tortalor.Aquilon2.Core
                     // item, e.g. ids "5, 9". An empty collection skips it.
                     Item.Update(CurrentLanguage, DestCatalogId, fm, LinkedAttributeId, HolderId, tran);
                     LinkedItems = GetLinkedItems(tran);
+                    _linkedItemsCount = -1;
                 }
             }
             else
@@ -1020,8 +1019,10 @@ namespace Tortalor.Aquilon2.Core
                     fm.Conditions.Add(new SearchCondition(DbItemField.ID, SearchSign.In, LogicOperators.AND,
                         s.ToString()));
                     // Unlinking writes 0 into the back-link attribute, while group unlinking
-                    // writes -1. The cached LinkedItems and count are not refreshed here.
+                    // writes -1. The cached LinkedItems are reloaded and the count recomputed later.
                     Item.Update(CurrentLanguage, DestCatalogId, fm, LinkedAttributeId, 0, tran);
+                    LinkedItems = GetLinkedItems(tran);
+                    _linkedItemsCount = -1;
                 }
             }
             else
@@ -1100,8 +1101,8 @@ namespace Tortalor.Aquilon2.Core
             {
                 // Groups are linked one at a time through SetLinkToHolder, which saves each group
                 // and updates the cache. Secondary links are ignored here.
-                if (_linkedGroupsCount == -1) _linkedGroupsCount = 0;
                 if (_linkedGroups == null) LinkedGroups = GetLinkedGroups(tran);
+                if (_linkedGroupsCount == -1) _linkedGroupsCount = _linkedGroups != null ? _linkedGroups.Count : 0;
                 foreach (var it in groups)
                 {
                     SetLinkToHolder(it, HolderId, tran);
