@@ -600,9 +600,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception ex)
                 {
-                    // If Open or BeginTransaction throws, tran is still null and this line throws
-                    // NullReferenceException, which hides the original error.
-                    tran.Rollback();
+                    if (tran != null) tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                     {
                         // "throw ex" resets the stack trace. The logging mode decides between
@@ -750,7 +748,7 @@ namespace Tortalor.Aquilon2.Core
             }
             catch (Exception ex)
             {
-                tran.Rollback();
+                if (tran != null) tran.Rollback();
                 if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                 {
                     throw ex;
@@ -868,7 +866,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception ex)
                 {
-                    tran.Rollback();
+                    if (tran != null) tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                     {
                         throw ex;
@@ -1134,7 +1132,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception ex)
                 {
-                    tran.Rollback();
+                    if (tran != null) tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                     {
                         throw ex;

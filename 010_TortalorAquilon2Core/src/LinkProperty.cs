@@ -900,7 +900,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception e)
                 {
-                    tran.Rollback();
+                    if (tran != null) tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut) throw e;
                     new Logs(1, "Cannot fast link items, Error: " + e.Message, e.StackTrace).InsertIdentity();
                     b = false;
@@ -976,7 +976,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception e)
                 {
-                    tran.Rollback();
+                    if (tran != null) tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut) throw e;
                     new Logs(1, "Cannot fast link items, Error: " + e.Message, e.StackTrace).InsertIdentity();
                     b = false;
@@ -1075,7 +1075,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception e)
                 {
-                    tran.Rollback();
+                    if (tran != null) tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut) throw e;
                     new Logs(1, "Cannot fast link items, Error: " + e.Message, e.StackTrace).InsertIdentity();
                     b = false;
@@ -1130,7 +1130,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception e)
                 {
-                    tran.Rollback();
+                    if (tran != null) tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut) throw e;
                     new Logs(1, "Cannot fast link items, Error: " + e.Message, e.StackTrace).InsertIdentity();
                     b = false;

@@ -123,7 +123,9 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception ex)
                 {
-                    tran.Rollback();
+                    if (tran != null) {
+                        tran.Rollback();
+                    }
 
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut) {
                         throw ex;

@@ -448,9 +448,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch
                 {
-                    // If the connection failed to open, transaction is still null here, and this
-                    // line throws inside the catch.
-                    transaction.Rollback();
+                    if (transaction != null) transaction.Rollback();
                     result = false;
                 }
                 finally
@@ -593,7 +591,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch
                 {
-                    transaction.Rollback();
+                    if (transaction != null) transaction.Rollback();
                     result = false;
                 }
                 finally
@@ -685,7 +683,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch
                 {
-                    transaction.Rollback();
+                    if (transaction != null) transaction.Rollback();
                     result = false;
                 }
                 finally
@@ -985,8 +983,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch
                 {
-                    // tran is null here if Open failed, so this line throws.
-                    tran.Rollback();
+                    if (tran != null) tran.Rollback();
                 }
                 finally
                 {

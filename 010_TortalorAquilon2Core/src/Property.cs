@@ -551,7 +551,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception ex)
                 {
-                    tran.Rollback();
+                    if (tran != null) tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                         throw ex;
                     else
@@ -762,7 +762,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception ex)
                 {
-                    tran.Rollback();
+                    if (tran != null) tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                         throw ex;
                     else
@@ -920,7 +920,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (Exception ex)
                 {
-                    tran.Rollback();
+                    if (tran != null) tran.Rollback();
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                         throw ex;
                     else

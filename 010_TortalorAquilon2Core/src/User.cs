@@ -143,9 +143,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (System.Data.SqlClient.SqlException ex)
                 {
-                    // If the connection fails to open, "it" is still null and this Rollback throws
-                    // instead of returning null.
-                    it.Rollback();
+                    if (it != null) it.Rollback();
                     ret = null;
                 }
                 finally
@@ -201,7 +199,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (System.Data.SqlClient.SqlException ex)
                 {
-                    it.Rollback();
+                    if (it != null) it.Rollback();
                     res = false;
                 }
                 finally
@@ -259,7 +257,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (System.Data.SqlClient.SqlException ex)
                 {
-                    it.Rollback();
+                    if (it != null) it.Rollback();
                     res = false;
                 }
                 finally
@@ -370,7 +368,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (System.Data.SqlClient.SqlException ex)
                 {
-                    it.Rollback();
+                    if (it != null) it.Rollback();
                     // With ThrowOut logging the error is rethrown; otherwise it is written to the
                     // log and null is returned.
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut)
@@ -460,7 +458,7 @@ namespace Tortalor.Aquilon2.Core
                 }
                 catch (System.Data.SqlClient.SqlException ex)
                 {
-                    it.Rollback();
+                    if (it != null) it.Rollback();
                     // With ThrowOut the error is rethrown; otherwise it is logged and the method
                     // returns false.
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut)
