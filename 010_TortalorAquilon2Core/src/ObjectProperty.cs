@@ -74,7 +74,7 @@ namespace Tortalor.Aquilon2.Core
         {
             get
             {
-                if (_objectValue == null)
+                if (_objectValue == null || _objectValue.Equals(default(T)))
                 {
                     if ((_stringValue == "") || (_stringValue=="''"))
                     {
@@ -135,6 +135,7 @@ namespace Tortalor.Aquilon2.Core
                     if (StringValue != (string)value)
                         IsChanged = true;
                     StringValue = (string)value;
+                    this._objectValue = default(T);
                 }
                 else
                 {
