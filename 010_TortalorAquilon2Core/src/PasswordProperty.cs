@@ -90,7 +90,7 @@ namespace Tortalor.Aquilon2.Core
 
         public void SetPasswordHash(string passwordHash)
         {
-            TypedValue = passwordHash;
+            StringValue = passwordHash;
         }
 
         public static string GetHash(string original)
