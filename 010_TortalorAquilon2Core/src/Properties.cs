@@ -247,7 +247,7 @@ namespace Tortalor.Aquilon2.Core
 					SetComplexValue(tmpVal);
 					// The ImageInfo is built from the fields SetComplexValue has just filled, so
 					// the order of these two steps matters.
-					ImageInfo ii = new ImageInfo(Width, Height, Alt, Extension);
+					ImageInfo ii = new ImageInfo(Width, Height, Alt, ImageName);
 					List<XMLItem> xmlItems = new List<XMLItem>();
 					xmlItems.Add(ii);
 					base.ObjectValue = xmlItems;
@@ -550,10 +550,12 @@ namespace Tortalor.Aquilon2.Core
 					try 
 					{
 						// Image.FromFile keeps the source file locked until the image is disposed,
-						// and this image is not disposed before the copy below.
-						Image img = Image.FromFile(filePath);
-						Width = img.Width;
-						Height = img.Height;
+						// so it is disposed before the copy below.
+						using (Image img = Image.FromFile(filePath))
+						{
+							Width = img.Width;
+							Height = img.Height;
+						}
 					}
 					catch (Exception ex) 
 					{
@@ -562,10 +564,9 @@ namespace Tortalor.Aquilon2.Core
 					// The full new file name is stored in the Extension field; the Extension
 					// getter later returns only the part after its last dot.
 					Extension = newFileName;
-					// The upload result is ignored, so this method returns true even when the copy
+					// The upload result is returned, so this method returns false when the copy
 					// fails.
-					UploadFile(filePath, portalRootFolder);
-					result = true;
+					result = UploadFile(filePath, portalRootFolder);
 				}
 			}
 			catch (Exception ex)
