@@ -336,7 +336,7 @@ namespace Tortalor.Aquilon2.Core
 
         /// <summary>
         /// Registers the new group in the cache for every content language. All languages get this
-        /// same instance rather than a copy. The group is filed as "for groups" or "for items"
+        /// same instance rather than a copy. A global group is filed as "for groups" or "for items"
         /// according to IsGroup, and _properties is reset to empty because a freshly inserted group
         /// has none. The ContainsKey checks make a second call harmless.
         /// </summary>
@@ -350,12 +350,12 @@ namespace Tortalor.Aquilon2.Core
                     if (!CatalogsCache.Catalogs[cl.ID][this.CatalogId].PropertiesGroups.ContainsKey(this.ID))
                         CatalogsCache.Catalogs[cl.ID][this.CatalogId].PropertiesGroups.Add(this.ID, this);
 
-                    if (this.IsGroup)
+                    if (this.IsGlobal && this.IsGroup)
                     {
                         if (!CatalogsCache.Catalogs[cl.ID][this.CatalogId].GlobalPropertiesGroupsForGroups.ContainsKey(this.ID))
                             CatalogsCache.Catalogs[cl.ID][this.CatalogId].GlobalPropertiesGroupsForGroups.Add(this.ID, this);
                     }
-                    else
+                    else if (this.IsGlobal)
                     {
                         if (!CatalogsCache.Catalogs[cl.ID][this.CatalogId].GlobalPropertiesGroupsForItems.ContainsKey(this.ID))
                             CatalogsCache.Catalogs[cl.ID][this.CatalogId].GlobalPropertiesGroupsForItems.Add(this.ID, this);
@@ -503,8 +503,8 @@ namespace Tortalor.Aquilon2.Core
             if (Properties.Count > 0)
             {
                 // Builds one INSERT…SELECT per content language and runs them all as one batch.
-                // Each one writes a row for every item in the group and every property of every
-                // properties group linked to it. Only the column that matches the property's
+                // Each one writes a row for every item in the group and every property of this
+                // properties group. Only the column that matches the property's
                 // _systemColumnType gets the DefaultValue_{lang} value; the rest get '' or 0.
                 foreach (long languageID in BaseInfo.ContentLanguages.Keys)
                 {
@@ -523,10 +523,9 @@ namespace Tortalor.Aquilon2.Core
                     sqlText.AppendFormat(" from Items_{0} it, Properties_{0} pt ", CatalogId);
                     sqlText.AppendFormat(" JOIN PropertiesGroups_{0} pg ON pt.PropertiesGroupId = pg.Id ", CatalogId);
                     sqlText.AppendFormat(" JOIN PropertyGroupsToGroups_{0} pgg ON pgg.PropGroupId = pg.Id ", CatalogId);
-                    // The filter covers every properties group linked to this group, not just this
-                    // one. If the group already had links, rows for the earlier groups may be
-                    // inserted again.
-                    sqlText.AppendFormat(" where it.GroupId = {0} and pgg.GroupId = {0}", group.ID);
+                    // The filter covers only this properties group among those linked to the
+                    // group, so rows of earlier linked groups are not inserted again.
+                    sqlText.AppendFormat(" where it.GroupId = {0} and pgg.GroupId = {0} and pg.Id = {1}", group.ID, ID);
                 }
             }
 
