@@ -34,7 +34,7 @@ namespace Tortalor.Aquilon2.Core
             if (Buffer == "")
                 return "<p cId=\"" + CatalogId.ToString() + "\" pId=\"" + ID.ToString() + "\" />";
             else
-                return "<p cId=\"" + CatalogId.ToString() + "\" pId=\"" + ID.ToString() + "\">" + Buffer + "</p>";
+                return "<p cId=\"" + CatalogId.ToString() + "\" pId=\"" + ID.ToString() + "\">" + System.Security.SecurityElement.Escape(Buffer) + "</p>";
         }
 
         public static string SerializeLitePropertyList(Dictionary<long,Property> properties)
@@ -602,6 +602,7 @@ namespace Tortalor.Aquilon2.Core
                 if (_systemDefaultValue != DefaultValueStr)
                 {
                     _systemDefaultValue = DefaultValueStr;
+                    base.Update(transaction);
                     if (!IsLingual)
                     {
                         foreach (long Language in BaseInfo.ContentLanguages.Keys)
@@ -620,8 +621,6 @@ namespace Tortalor.Aquilon2.Core
                             cs.AppendFormat("alter table Items_{0} drop constraint [DF_Property_{1}_{2}_{0}]", CatalogId, (IsLingual) ? CurrentLanguage.ID : BaseInfo.ConfigSettings.DefaultLanguage.ID, ID);
                             cs.AppendFormat("ALTER TABLE Items_{0} ADD CONSTRAINT [DF_Property_{1}_{2}_{0}] DEFAULT {3} FOR Property_{1}_{2}", CatalogId, (IsLingual) ? CurrentLanguage.ID : BaseInfo.ConfigSettings.DefaultLanguage.ID, ID, _systemDefaultValue);
                         }
-
-                        ORM.DataQueries.Command(cs.ToString(), transaction);
                     }
                 }
 
@@ -656,6 +655,8 @@ namespace Tortalor.Aquilon2.Core
                         }
                     }
                 }
+                if (cs.Length > 0)
+                    ORM.DataQueries.Command(cs.ToString(), transaction);
                 AddToCache();
             }
             else
