@@ -188,17 +188,15 @@ namespace Tortalor.Aquilon2.Core
                 else
                 {
                     // Local properties live in the per-catalog ItemData table, so a subquery is
-                    // built, with the direction at its end. It is stored in sc.Custom, so later
-                    // calls on the same condition take the Custom branch and repeat this text,
-                    // including the language and catalog used the first time.
+                    // built, with the direction at its end. It is not stored in sc.Custom but built
+                    // again on every call, so the current direction, language and catalog are used.
                     sc.IsLocal = true;
-                    sc.Custom = string.Format("(select {0} from ItemData_{1} where languageid = {2} and PropertyId = {3} and ItemId = {4}.id) {5}"
+                    sb.AppendFormat("(select {0} from ItemData_{1} where languageid = {2} and PropertyId = {3} and ItemId = {4}.id) {5}, "
                                                  , prop._systemColumnType
                                                  , CatalogId
                                                  , CurrentLanguage.ID
                                                  , prop.ID
                                                  , sc.Table, dir);
-                    sb.AppendFormat("{0}, ", sc.Custom);
                     return;
                 }
             }
