@@ -227,9 +227,9 @@ namespace Tortalor.Aquilon2.Core
                 foreach (Item i in q.Condition(DbItemField.Title, SearchSign.In, sb.ToString()).QueryItems(taggroup).Values)
                 {
                     Tag t = new Tag(i);
-                    // Only non-system tags are returned, and only when getsystem is false. With
-                    // getsystem true the result is always empty. Every match is still cached.
-                    if (!getsystem && !t.IsSystem && !ret.ContainsKey(i.Title))
+                    // System tags are returned only when getsystem is true. Every match is still
+                    // cached.
+                    if ((getsystem || !t.IsSystem) && !ret.ContainsKey(i.Title))
                         ret.Add(i.Title, t);
                     t.CacheAdd();
                 }
