@@ -236,8 +236,10 @@ namespace Tortalor.Aquilon2.Core
 				itm.Select (tran);
 				// Reloads the stored row in the default language to get the title before the
 				// update. An unchanged title needs no rewrite.
-				if (itm.Title == Holder.Title)
+				if (itm.Title == Holder.Title) {
+					base.BeforeUpdate (tran);
 					return;
+				}
 
 				TagProperty pr = null;
 				// If the default tag property cannot be loaded or is not a TagProperty, the rename
@@ -249,7 +251,7 @@ namespace Tortalor.Aquilon2.Core
 				if (pr != null) {
 					// Holder.Title is the new title, and itm.Title is the old title still in the
 					// database.
-					ReplaceAllTags (pr, Holder.Title, itm.Title, tran);
+					ReplaceAllTags (pr, itm.Title, Holder.Title, tran);
 				}
 			}
 			base.BeforeUpdate (tran);
