@@ -350,8 +350,8 @@ namespace Tortalor.Aquilon2.Core
                 {
                     conn.Open();
                     it = conn.BeginTransaction();
-                    // Insert runs under this transaction, but the success path never calls Commit
-                    // before the connection is closed.
+                    // Insert runs under this transaction, which is committed before the connection
+                    // is closed.
                     this.Transaction = it;
                         Insert();
                         // A non-positive ID after Insert is treated as a failed insert and yields
@@ -364,6 +364,7 @@ namespace Tortalor.Aquilon2.Core
                         {
                             ret = null;
                         }
+                        it.Commit();
 
                 }
                 catch (System.Data.SqlClient.SqlException ex)
@@ -523,8 +524,8 @@ namespace Tortalor.Aquilon2.Core
             string loginPropColumn = "Property_" + l + "_" + BaseInfo.ConfigSettings.LoginProperty;
             // Only login is a SQL parameter; the rest is built from config numbers. Deleted or
             // inactive users still count here.
-            long res = (long)ORM.DataQueries.GetScalar("SELECT COUNT(*) FROM Items_"+ BaseInfo.ConfigSettings.UserCatalog + " WHERE "+ loginPropColumn + " = @login",
-                new System.Data.SqlClient.SqlParameter[] { new System.Data.SqlClient.SqlParameter("@login", login) });
+            long res = Convert.ToInt64(ORM.DataQueries.GetScalar("SELECT COUNT(*) FROM Items_"+ BaseInfo.ConfigSettings.UserCatalog + " WHERE "+ loginPropColumn + " = @login",
+                new System.Data.SqlClient.SqlParameter[] { new System.Data.SqlClient.SqlParameter("@login", login) }));
             return (res > 0);
         }
         /// <summary>
