@@ -123,7 +123,7 @@ namespace Tortalor.Aquilon2.Core
                             break;
                         case "IsMain":
                             if (!(item.Value is Property))
-                                break;
+                            { tmpBool = false; break; }
                             tmpBool = (item.Value as Property).IsMain;
                             break;
                         default:
@@ -159,7 +159,7 @@ namespace Tortalor.Aquilon2.Core
                             break;
                         case "IsMain":
                             if (!(item.Value is Property))
-                                break;
+                            { tmpBool = false; break; }
                             tmpBool = (item.Value as Property).IsMain;
                             break;
                         default:
