@@ -68,7 +68,8 @@ namespace Tortalor.Aquilon2.Core
                 {
                     // Catches every exception and returns it as text; callers get a message
                     // string, not an exception.
-                    it.Rollback();
+                    if (it != null)
+                        it.Rollback();
                     res = "Error while verifying Error: " + ex.Message;
                 }
                 finally
