@@ -284,10 +284,10 @@ namespace Tortalor.Aquilon2.Core
 
         protected void Deserialize()
         {
-            // Null or empty text leaves _xmlItems as it was, so TypedValue then falls back to a
-            // new empty list.
+            // Null or empty text gives an empty list.
             if (string.IsNullOrEmpty(_stringValue))
             {
+                _xmlItems = new List<XMLItem>();
                 return;
             }
             _xmlItems = new List<XMLItem>();
