@@ -32,7 +32,7 @@ namespace MangoCalls.Mirerel.Api
             //	http://hostname:port/mpbxapi/rest/[version]/abonents/[user number]/call?phoneNumber=[client number]
 
             SimpleRequest request = new SimpleRequest(
-                Settings.BaseUrl + $"/abonents/{this.Settings.UserNumber}/call?phoneNumber={externalPhone}",
+                Settings.BaseUrl + $"/abonents/{this.Settings.UserNumber}/call?phoneNumber={Uri.EscapeDataString(externalPhone ?? string.Empty)}",
                 HttpMetod.Post, null, -1, "application/json", new List<KeyValuePair<string, string>>
                 {
                     new KeyValuePair<string, string>("X-MPBX-API-AUTH-TOKEN", this.Settings.Token)
