@@ -12,6 +12,7 @@ namespace MangoCalls.Storage
     {
         private static MangoEventsStorageCleaner _instance = null;
         private readonly object _lock = new object();
+        private readonly ManualResetEvent _stopSignal = new ManualResetEvent(false);
         private RwLockedContainer<bool> Started { get; } = new RwLockedContainer<bool>();
         private MangoEventsStorageCleaner()
         {
@@ -26,18 +27,18 @@ namespace MangoCalls.Storage
 
         private void ClearStorage()
         {
-            // The flag is read only between passes, so a stop request takes effect after the
-            // current sleep ends.
+            // The flag is read only between passes; a stop request also ends the current
+            // sleep early, so it takes effect promptly.
             while (Started.Value)
             {
                 // At 10:00 the cutoff is 10:00 the previous day.
                 var time = DateTime.Now - TimeSpan.FromDays(1);
                 MangoEventsStorage.Instance.RemoveOldFast(time);
                 // One hour is 3,600,000 ms, which fits in an int.
-                Thread.Sleep((int)TimeSpan.FromHours(1).TotalMilliseconds);
+                _stopSignal.WaitOne((int)TimeSpan.FromHours(1).TotalMilliseconds);
             }
         }
-        private Thread StorageCleaner { get;}
+        private Thread StorageCleaner { get; set; }
 
         public void Start()
         {
@@ -47,6 +48,11 @@ namespace MangoCalls.Storage
             {
                 if (Started.SetValueInCondition(v => !v, true))
                 {
+                    _stopSignal.Reset();
+                    StorageCleaner = new Thread(ClearStorage)
+                    {
+                        IsBackground = true
+                    };
                     StorageCleaner.Start();
                 }
             }
@@ -58,6 +64,7 @@ namespace MangoCalls.Storage
             {
                 if (Started.SetValueInCondition(v => v, false))
                 {
+                    _stopSignal.Set();
                     StorageCleaner.Join();
                 }
             }

@@ -163,7 +163,7 @@ namespace DRADELIN.Base.Telephony.Processing
             }
         }
 
-        private Thread VatsRequestor { get; }
+        private Thread VatsRequestor { get; set; }
 
         public void Start()
         {
@@ -171,6 +171,7 @@ namespace DRADELIN.Base.Telephony.Processing
             {
                 if (Started.SetValueInCondition(v => !v, true))
                 {
+                    VatsRequestor = new Thread(ProcessCalls) { IsBackground = true };
                     VatsRequestor.Start();
                 }
             }
