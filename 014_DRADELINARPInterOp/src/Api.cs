@@ -369,8 +369,8 @@ namespace DRADELIN.ARP.InterOp
             {
                 try
                 {
-                    // Unlike the other calls, a non-success state does not copy the server's
-                    // error; the caller gets an empty list and an empty error.
+                    // As in the other calls, a non-success state copies the server's error; the
+                    // caller gets an empty list and that error.
                     if (response.state == 1)
                     {
                         dbVersion = response.dbVersion;
@@ -380,6 +380,8 @@ namespace DRADELIN.ARP.InterOp
                                 result.Add(oneItem.ToString());
                         }
                     }
+                    else
+                        error = response.error;
                 }
                 catch (Exception exc)
                 {
