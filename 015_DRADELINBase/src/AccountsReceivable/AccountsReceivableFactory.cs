@@ -201,6 +201,8 @@ namespace DRADELIN.Base.AccountsReceivable
                 // предыдущего клиента
                 if (accountsReceivable.PrevClientId > 0)
                 {
+                    if (accountsReceivable.PrevClientId != accountsReceivable.AccountClientId || (accountsReceivable.Status != AccountReceivableStates.New && accountsReceivable.Status != AccountReceivableStates.InWork))
+                    {
                     var prevClient = clientFactory.GetById(accountsReceivable.PrevClientId, transaction);
                     // As for the contract, the previous client falls back to its newest other open
                     // case, or to 0.
@@ -208,6 +210,7 @@ namespace DRADELIN.Base.AccountsReceivable
                     if (!prevClient.DBItem.Update(transaction))
                     {
                         throw new Exception("Не удалось обновить предыдущего клиента " + prevClient.DisplayShortName + ",у делопроизводства: " + accountsReceivable.AccountsReceivableStringNumber);
+                    }
                     }
                     
                     // если определен клиент назначения, то переместим в него ссылку (если другого связанного дела нет) 
