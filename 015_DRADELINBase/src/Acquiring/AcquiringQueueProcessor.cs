@@ -94,9 +94,9 @@ namespace DRADELIN.Base.Acquiring
             if (ReferenceEquals(@new, old))
                 return;
 
-            // When the old config had no exchange, nothing is changed here, even if the new one
-            // has it.
-            if (string.IsNullOrEmpty(old.AcquiringExchange))
+            // When neither the old nor the new config has an exchange, nothing is changed here.
+            var oldHadNoExchange = string.IsNullOrEmpty(old.AcquiringExchange);
+            if (oldHadNoExchange && string.IsNullOrEmpty(@new.AcquiringExchange))
                 return;
 
             var newRabbitMqConnectionString = @new.GetRabbitMqConnectionString();
@@ -113,7 +113,7 @@ namespace DRADELIN.Base.Acquiring
             var oldQueueName = old.GetQueueName();
             // The old queue is stopped before the new one starts so messages are not consumed from
             // both.
-            if (oldQueueName != newQueueName)
+            if (oldQueueName != newQueueName || oldHadNoExchange)
             {
                 StopListener(oldQueueName);
                 StartListener(newQueueName);
