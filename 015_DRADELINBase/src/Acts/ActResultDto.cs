@@ -21,8 +21,9 @@ namespace DRADELIN.Base.Acts
             // Copies into the private list. Null clears it, and the getter never returns null.
             set
             {
+                var damages = value?.ToList() ?? new List<AutoDamageDto>();
                 _damages.Clear();
-                _damages.AddRange(value ?? Enumerable.Empty<AutoDamageDto>());
+                _damages.AddRange(damages);
             }
         }
 
@@ -36,8 +37,9 @@ namespace DRADELIN.Base.Acts
             // Same copy-on-set rule as Damages.
             set
             {
+                var images = value?.ToList() ?? new List<XImage>();
                 _images.Clear();
-                _images.AddRange(value ?? Enumerable.Empty<XImage>());
+                _images.AddRange(images);
             }
         }
     }
