@@ -145,7 +145,7 @@ namespace DRADELIN.Base
                 item.GroupId = SourcesBaseGroup.ID;
                 item.IsSystem = true;
 
-                if ((bool)item.InsertIdentity())
+                if (item.InsertIdentity() != null)
                 {
                     item.Select();
                     Sources.Add(new Source(item));

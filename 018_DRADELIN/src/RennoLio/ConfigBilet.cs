@@ -709,7 +709,7 @@ namespace RennoLio
                             }
                             item.Description = summ.ToString();
 
-                            if ((bool)item.InsertIdentity())
+                            if (item.InsertIdentity() != null)
                                 item.Select(Tortalor.Aquilon2.Core.LoadingType.Full);
                         }
                     }
