@@ -28,6 +28,8 @@ namespace DRADELIN.Base.Analytics
             set 
             {
                 _template = value;
+                if (value == null)
+                    Description = "";
                 SetValues();
             }
         }
