@@ -66,9 +66,21 @@ namespace DRADELIN.Base.BusinessTasks
         public void Dispose()
         {
             ItemssUpdated = null;
+            var runningTask = CurrentTask;
             Stop();
-            BreakSource?.Dispose();
-            BreakSource = null;
+            if (runningTask == null)
+            {
+                BreakSource?.Dispose();
+                BreakSource = null;
+            }
+            else
+            {
+                runningTask.ContinueWith(_ =>
+                {
+                    BreakSource?.Dispose();
+                    BreakSource = null;
+                }, TaskScheduler.Default);
+            }
         }
 
         public async Task GrabItemsAsync(CancellationToken ct)

@@ -373,8 +373,12 @@ namespace DRADELIN.Base.Notifications
         {
             // Listeners are detached first so a cycle finishing during Stop notifies no one.
             NotificationsUpdated = null;
+            var runningTask = CurrentTask;
             Stop();
-            Cts?.Dispose();
+            if (runningTask == null)
+                Cts?.Dispose();
+            else
+                runningTask.ContinueWith(_ => Cts?.Dispose(), TaskScheduler.Default);
         }
 
         public IEnumerable<Notification> GetNotificationsForObject(BaseObjectTypes type, long id, IDbTransaction transaction = null)
