@@ -1594,7 +1594,7 @@ namespace DRADELIN.Base.Calculations
         }
 
         /// <summary>
-        /// When no bonus applies, CalculatedBonuses keeps its previous value and is not reset.
+        /// When no bonus applies, CalculatedBonuses is reset to zero.
         /// </summary>
         private void SetBonusesValue()
         {
@@ -1608,6 +1608,10 @@ namespace DRADELIN.Base.Calculations
                 {
                     CalculatedBonuses = Math.Round(CalculatedBonuses, 0);
                 }
+            }
+            else
+            {
+                CalculatedBonuses = 0;
             }
         }
 

@@ -525,7 +525,8 @@ namespace DRADELIN.Base.Payments
         {
             // Bonuses are skipped only when the inner-source switch is on and the source is 101;
             // with the switch off every source is considered. If no branch runs, CalculatedBonuses
-            // keeps its previous value rather than being reset to zero.
+            // is reset to zero.
+            CalculatedBonuses = 0;
             if (!Money.Config.DisableInnerSourcesBonuses || SourceTypeId != 101L)
             {
                 if (MoneyHelpers.NeedCalculateBonuses(Direction, CategoryId, ClientLegalStatus,
