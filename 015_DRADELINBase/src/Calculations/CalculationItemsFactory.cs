@@ -510,11 +510,11 @@ namespace DRADELIN.Base.Calculations
 
 					case "dateMoneyMoveEnd":
 						dateEnd = DtoUtils.RestoreDate(filterString);
-						// The end date taken from the UI is moved to the next day so the chosen
-						// day is included in the range.
+						// An end date with a time part is moved to the next day. A bare date is
+						// kept, since GetCalculationsFilter already includes that whole day.
 						if (dateEnd.HasValue == false) { break; }
 						var tmpDate = dateEnd.Value;
-						dateEnd = tmpDate.AddDays(1);
+						dateEnd = tmpDate.TimeOfDay == TimeSpan.Zero ? tmpDate : tmpDate.AddDays(1);
 						break;
 
 					case "dateContractBegin":
