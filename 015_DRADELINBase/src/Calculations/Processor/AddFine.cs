@@ -4,6 +4,7 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.SqlClient;
 using DRADELIN.Base.Common.Transactions;
 using DRADELIN.Base.Common.Utils;
 using DRADELIN.Base.Common.BaseObjects;
@@ -61,9 +62,9 @@ namespace DRADELIN.Base.Calculations.Processor
                     // share.
                     calculation.SetCalculationSum(sum, -1, "", 0);
                     calculation.MoneyDescription = comment.Trim();
-                    // UpdateTask gets null rather than t, so the update is not passed the
-                    // surrounding transaction. The discount path passes t instead.
-                    if (calculation.UpdateTask(null))
+                    // UpdateTask gets t, so the update runs in the surrounding transaction, as
+                    // on the discount path.
+                    if (calculation.UpdateTask((SqlTransaction)t))
                         LogFactory.AppendDogovorLog(dogovor.FilialId, currentUser.ID, dogovor.ID, "Операции с договором", "Изменение штрафа", oldCalcSum + ":" + sum, 0);
                     else throw new Exception("ошибка обновления штрафа");
                 }
@@ -71,10 +72,10 @@ namespace DRADELIN.Base.Calculations.Processor
                 {
                     ClientInfo client = dogovor.GetClient(t);
                     var collateral = new Collaterals.CollateralContractLinks.CollateralContractLinkItemsFactory().GetMainCollateralForContract(dogovor.ID, t);
-                    // Passes null as the transaction argument, unlike AddDiscount, which passes t.
+                    // Passes t as the transaction argument, as AddDiscount does.
                     // MoneyDirection.In with DogovorBill is what marks this charge as a fine. The
                     // main collateral of the contract becomes the secondary linked object.
-                    calculation = calculationsFactory.AddCalculation(dogovor.FilialId, dogovor.CompanyId, MoneyDirection.In, "", dogovor, collateral, client, DateTime.Now, false, dogovor.GetUserTypes(), PaysStandartCategories.DogovorBill, "", currentUser.ID, currentUser.FIO, comment.Trim(), "", sum, 0, "", DateTime2.MinSystemDate, DateTime2.MinSystemDate, -1, "", 0, 0, OperationTypes.None, null);
+                    calculation = calculationsFactory.AddCalculation(dogovor.FilialId, dogovor.CompanyId, MoneyDirection.In, "", dogovor, collateral, client, DateTime.Now, false, dogovor.GetUserTypes(), PaysStandartCategories.DogovorBill, "", currentUser.ID, currentUser.FIO, comment.Trim(), "", sum, 0, "", DateTime2.MinSystemDate, DateTime2.MinSystemDate, -1, "", 0, 0, OperationTypes.None, t);
                     // The log value holds only the new sum. On edit it is "old:new", for example
                     // 500:750.
                     LogFactory.AppendDogovorLog(dogovor.FilialId, currentUser.ID, dogovor.ID, "Операции с договором", "Добавление штрафа", sum.ToString(), 0);
