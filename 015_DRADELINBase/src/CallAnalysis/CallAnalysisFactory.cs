@@ -133,8 +133,9 @@ namespace DRADELIN.Base.CallAnalysis
                                 // Option "0" means "no prompt" and "-1" means "any", so a numeric
                                 // choice n picks the n-th entry of FieldsMapping ordered by
                                 // PromptID (1-based): choice 3 takes index 2. A value past the
-                                // list length or below 1 throws ArgumentOutOfRangeException.
-                                ddlPrompt = CallAnalysisConfig.Instance.FieldsMapping.OrderBy(x => x.PromptID).ToList()[dayIndex - 1].PromptID;
+                                // list length or below 1 leaves the prompt unset.
+                                var promptMapping = CallAnalysisConfig.Instance.FieldsMapping.OrderBy(x => x.PromptID).ToList();
+                                ddlPrompt = dayIndex >= 1 && dayIndex <= promptMapping.Count ? promptMapping[dayIndex - 1].PromptID : null;
                                 break;
                         }
                         break;
@@ -590,27 +591,27 @@ namespace DRADELIN.Base.CallAnalysis
                 }
             }
 
-            // A range is kept only when its checkbox key was present in the saved filter; the
-            // check is HasValue, not == true, so a box stored as false still keeps its bounds.
-            if (!chbDuration.HasValue)
+            // A range is kept only when its checkbox is stored as true; a missing or false box
+            // drops its bounds.
+            if (chbDuration != true)
             {
                 txtDurationMin = null;
                 txtDurationMax = null;
             }
 
-            if (!chbSellProbability.HasValue)
+            if (chbSellProbability != true)
             {
                 txtSellProbMin = null;
                 txtSellProbMax = null;
             }
 
-            if (!chbConflict.HasValue)
+            if (chbConflict != true)
             {
                 txtConflictMin = null;
                 txtConflictMax = null;
             }
 
-            if (!chbTotalPoints.HasValue)
+            if (chbTotalPoints != true)
             {
                 txtTotalPointsMin = null;
                 txtTotalPointsMax = null;
@@ -619,7 +620,7 @@ namespace DRADELIN.Base.CallAnalysis
             // Keys are the literal column names QuestionNumeric1..20 and are written straight into
             // the query by GetFilter, so they must match the stored column names exactly.
             var questions = new Dictionary<string, Tuple<int?, int?>>();
-            // Unlike the four ranges above, a question range is used only when its checkbox is
+            // As with the four ranges above, a question range is used only when its checkbox is
             // explicitly true; a missing or false box drops that question entirely.
             if (chbQuestionNumeric1 == true)
                 questions.Add("QuestionNumeric1", new Tuple<int?, int?>(txtQuestionNumeric1Min, txtQuestionNumeric1Max));
@@ -712,9 +713,8 @@ namespace DRADELIN.Base.CallAnalysis
             }
             f.AdditionalFilter += sb.ToString();
 
-            // The transaction parameter is not passed on here; the query runs with a null
-            // transaction.
-            var list = GetByFilter(f, null).ToList();
+            // The query runs inside the given transaction.
+            var list = GetByFilter(f, transaction).ToList();
             return list;
         }
 
@@ -729,9 +729,12 @@ namespace DRADELIN.Base.CallAnalysis
 			var f = CreateFilter();
 			var sb = new StringBuilder();
 
-            // The ids are joined straight into an IN list. An empty sequence produces "IN ()",
-            // which is not a valid condition. The result is also appended to AdditionalFilter
-            // without an " and " separator.
+            // The ids are joined straight into an IN list. An empty sequence returns an empty
+            // result. The condition is joined with " and " when the filter is already non-empty.
+            if (!exIds.Any())
+                return new List<CallAnalysisItem>();
+            if (!string.IsNullOrEmpty(f.AdditionalFilter))
+                sb.Append(" and ");
             sb.Append($" (ExternalCallId IN ({String.Join(",", exIds)}))");
             f.AdditionalFilter += sb.ToString();
 
