@@ -170,8 +170,8 @@ namespace DRADELIN.Base.Chat
                     if (string.IsNullOrEmpty(lineType))
                     {
                         // Without a short alias the first 7 characters of the line number are
-                        // used. This throws if the number is shorter than 7.
-                        lineType = alias.LineNumber.Substring(0, 7);
+                        // used. A shorter number is used whole.
+                        lineType = alias.LineNumber.Substring(0, Math.Min(7, alias.LineNumber.Length));
                     }
                 }
                 else
