@@ -166,6 +166,7 @@ namespace DRADELIN.Base.Chat
             var searchText = "";
             List<Int64> filialIds = null;
             DateTime? beginDateFrom = null;
+            DateTime? beginDateTo = null;
             bool? isFinished = null;
 
 
@@ -187,7 +188,7 @@ namespace DRADELIN.Base.Chat
                         break;
 
                     case "dateDialogBeginTo":
-                        DtoUtils.RestoreDate(setting);
+                        beginDateTo = DtoUtils.RestoreDate(setting);
                         break;
 
                     case "ddlDialogStatus":
@@ -201,10 +202,9 @@ namespace DRADELIN.Base.Chat
                 }
             }
 
-            // The same beginDateFrom is passed as both bounds, so the upper bound comes from the
-            // lower date, not from dateDialogBeginTo. Without a date the bounds are MinSystemDate
-            // and MaxSystemDate, and only the upper bound then produces a clause.
-            return GetTaskFilter(beginDateFrom ?? DateTime2.MinSystemDate, beginDateFrom ?? DateTime2.MaxSystemDate, isFinished, searchText, filialIds);
+            // The lower bound comes from dateDialogBeginFrom and the upper bound from
+            // dateDialogBeginTo. A missing date becomes MinSystemDate, which produces no clause.
+            return GetTaskFilter(beginDateFrom ?? DateTime2.MinSystemDate, beginDateTo ?? DateTime2.MinSystemDate, isFinished, searchText, filialIds);
         }
 
         /// <summary>
