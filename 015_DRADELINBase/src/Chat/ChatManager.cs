@@ -643,8 +643,8 @@ namespace DRADELIN.Base.Chat
 								phoneInfo = new PhoneInfo
 								{
 									Title = "Основной",
-									OriginalPhone = webhookLeadInfo.customer.phone.Replace("+", ""),
-									International = (PhoneNumberUtils.ParseNumber(webhookLeadInfo.customer.phone.Replace("+", ""))?.Item2 ?? false),
+									OriginalPhone = (webhookLeadInfo.customer.phone ?? "").Replace("+", ""),
+									International = (PhoneNumberUtils.ParseNumber((webhookLeadInfo.customer.phone ?? "").Replace("+", ""))?.Item2 ?? false),
 									Comment = text
 								};
 								// The Telegram username is kept only when the customer has no
@@ -935,7 +935,7 @@ namespace DRADELIN.Base.Chat
 								ChatMessageInfo chatMessageInfo = this.InsertNewMessage(message, dFactory, mFactory, out currentDialog);
 								if (currentDialog != null)
 								{
-									dLogs.Add(currentDialog.Id, currentDialog);
+									dLogs[currentDialog.Id] = currentDialog;
 								}
 								if (chatMessageInfo != null)
 								{
@@ -968,7 +968,7 @@ namespace DRADELIN.Base.Chat
 								ChatMessageInfo chatMessageInfo2 = this.InsertNewMessage(message, dFactory, mFactory, out currentDialog);
 								if (currentDialog != null)
 								{
-									dLogs.Add(currentDialog.Id, currentDialog);
+									dLogs[currentDialog.Id] = currentDialog;
 									source.Add(currentDialog);
 								}
 								if (chatMessageInfo2 != null)
@@ -1514,7 +1514,7 @@ namespace DRADELIN.Base.Chat
 									ChatMessageInfo chatMessageInfo = this.InsertNewMessage(message, dFactory, mFactory, out currentDialog, out dialogAdded);
 									if (currentDialog != null)
 									{
-										dLogs.Add(currentDialog.Id, currentDialog);
+										dLogs[currentDialog.Id] = currentDialog;
 										if (RequestsConfig.Instance.CreateRequestByInputDialogs && dialogAdded && message.Client != null && message.PhoneInfo != null)
 										{
 											bool flag = true;
@@ -1634,7 +1634,7 @@ namespace DRADELIN.Base.Chat
 									ChatMessageInfo chatMessageInfo2 = this.InsertNewMessage(message, dFactory, mFactory, out currentDialog, out dialogAdded2);
 									if (currentDialog != null)
 									{
-										dLogs.Add(currentDialog.Id, currentDialog);
+										dLogs[currentDialog.Id] = currentDialog;
 										source.Add(currentDialog);
 									}
 									if (chatMessageInfo2 != null)
@@ -2046,10 +2046,11 @@ namespace DRADELIN.Base.Chat
 				}
 				TransactionHelper.InTransaction(delegate(IDbTransaction tt)
 				{
-					innerDialog = dFactory.GetOpenedDialogByPhone(message.PhoneInfo.ClearingPhone, message.sa.id, tt);
+					string clientAccount = string.IsNullOrEmpty(message.PhoneInfo.ClearingPhone) ? this._clientUsername : message.PhoneInfo.ClearingPhone;
+					innerDialog = dFactory.GetOpenedDialogByPhone(clientAccount, message.sa.id, tt);
 					if (innerDialog == null)
 					{
-						innerDialog = new ChatDialogsFactory().AddDialog(-1L, "", message.sa.ChannelName, message.sa.id, "", message.Client.ID, message.Client.DisplayName, message.PhoneInfo.ClearingPhone, this._clientUsername, message.sa.type, tt);
+						innerDialog = new ChatDialogsFactory().AddDialog(-1L, "", message.sa.ChannelName, message.sa.id, "", message.Client.ID, message.Client.DisplayName, clientAccount, this._clientUsername, message.sa.type, tt);
 						innerDialogAdded = true;
 					}
 				});
