@@ -403,6 +403,8 @@ namespace DRADELIN.Base.Chat
         /// </summary>
         public List<ChatDialogInfo> GetDialogsByIds(List<Int64> ids, [NotNull] IDbTransaction transaction)
         {
+            if (!ids.Any())
+                return new List<ChatDialogInfo>();
             var filter = CreateFilter();
             filter.AdditionalFilter = " id in (" + String.Join(",", ids) + ")";
             filter.OrderQuery = "order by CreationTime desc";

@@ -336,6 +336,8 @@ namespace DRADELIN.Base.Chat
 
         public List<ChatMessageInfo> GetUnreadMessagesForDialogs(IEnumerable<long> dialogIds, IDbTransaction transaction)
         {
+            if (!dialogIds.Any())
+                return new List<ChatMessageInfo>();
             var filter = CreateFilter();
             filter.AdditionalFilter = " objectid_1 in (" + String.Join(",", dialogIds) + ")";
             filter.AdditionalFilter += " and IsUnread = 1";
