@@ -62,6 +62,8 @@ namespace DRADELIN.Base.Chat.ChatTemplates
 
                 // The buffer is replaced, not cleared, so readers still holding the old dictionary
                 // keep stale data.
+                lock (ChatTemplatesBufferLock)
+                {
                 ChatTemplatesBuffer = new Dictionary<long, ChatTemplateItem>();
                 var factory = new ChatTemplateItemFactory();
                 
@@ -69,6 +71,7 @@ namespace DRADELIN.Base.Chat.ChatTemplates
                 {
                     // Add throws on a duplicate ItemID, which makes Init fail.
                     ChatTemplatesBuffer.Add(item.ItemID, item);
+                }
                 }
 
             }, out exept);
@@ -81,6 +84,8 @@ namespace DRADELIN.Base.Chat.ChatTemplates
 		}
 
         public static Dictionary<long, ChatTemplateItem> ChatTemplatesBuffer = new Dictionary<long, ChatTemplateItem>();
+
+        internal static readonly object ChatTemplatesBufferLock = new object();
 	}
 
 
@@ -201,7 +206,10 @@ namespace DRADELIN.Base.Chat.ChatTemplates
 
                         // The cache gets the instance built before the update, while the caller
                         // receives a separate new wrapper over the same item.
-                        Config.ChatTemplatesBuffer.Add(newChatTemplate.ItemID, newChatTemplate);
+                        lock (Config.ChatTemplatesBufferLock)
+                        {
+                            Config.ChatTemplatesBuffer.Add(newChatTemplate.ItemID, newChatTemplate);
+                        }
 
 
                         result = new ChatTemplateItem(item);
@@ -251,10 +259,13 @@ namespace DRADELIN.Base.Chat.ChatTemplates
 
                 // Only templates already in the cache are refreshed there. Templates not yet
                 // cached stay out until the next Init.
+                lock (Config.ChatTemplatesBufferLock)
+                {
                 if (Config.ChatTemplatesBuffer.Count > 0
                     && Config.ChatTemplatesBuffer.ContainsKey(chatTemplate.ItemID))
                 {
                     Config.ChatTemplatesBuffer[chatTemplate.ItemID] = chatTemplate;
+                }
                 }
 
             }, transaction);
@@ -278,10 +289,13 @@ namespace DRADELIN.Base.Chat.ChatTemplates
                 throw new Exception("Не удалось удалить шаблон сообщений: '" + chatTemplate.Name + "'.");
             }
 
+            lock (Config.ChatTemplatesBufferLock)
+            {
             if (Config.ChatTemplatesBuffer.Count > 0
                 && Config.ChatTemplatesBuffer.ContainsKey(chatTemplate.ItemID))
             {
                 Config.ChatTemplatesBuffer.Remove(chatTemplate.ItemID);
+            }
             }
 
         }
@@ -294,9 +308,12 @@ namespace DRADELIN.Base.Chat.ChatTemplates
         public IEnumerable<ChatTemplateItem> GetAllFromCache()
         {
             List<ChatTemplateItem> result = new List<ChatTemplateItem>();
+            lock (Config.ChatTemplatesBufferLock)
+            {
             if (Config.ChatTemplatesBuffer.Count > 0)
             {
                 result = Config.ChatTemplatesBuffer.Values.ToList();
+            }
             }
             return result;
         }
@@ -304,10 +321,13 @@ namespace DRADELIN.Base.Chat.ChatTemplates
         public ChatTemplateItem GetByIdFromCache(long id)
         {
             ChatTemplateItem result = null;
+            lock (Config.ChatTemplatesBufferLock)
+            {
             if (Config.ChatTemplatesBuffer.Count > 0
                 && Config.ChatTemplatesBuffer.ContainsKey(id))
             {
                 result = Config.ChatTemplatesBuffer[id];
+            }
             }
             return result;
         }
