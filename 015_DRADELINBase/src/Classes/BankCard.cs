@@ -43,7 +43,7 @@ namespace DRADELIN.Base.Classes
                 {
                     if (s[i] != ' ')
                     {
-                        if (counter > 4)
+                        if (counter > 3)
                             result = result.Insert(0, "*");
                         else
                             result = result.Insert(0, s[i].ToString());
