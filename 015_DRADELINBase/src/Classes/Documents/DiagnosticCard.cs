@@ -36,8 +36,9 @@ namespace DRADELIN.Base.Classes.Documents
             field = result.GetField("doc_dateFrom");
             field.Title = "Дата осмотра";
 
-            // The title field is removed, so the form gives no way to set the issuing company.
-            result.Fields.Remove(result.GetField("doc_title"));
+            // The title field holds the issuing company.
+            field = result.GetField("doc_title");
+            field.Title = "Компания, выдавшая карту";
 
             //Пробег
             var fld = new LANBEREX.Fields.Field("Пробег при осмотре", this.Milleage > 0 ? this.Milleage.ToString() : "");
