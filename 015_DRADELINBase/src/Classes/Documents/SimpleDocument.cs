@@ -151,7 +151,7 @@ namespace DRADELIN.Base.Classes.Documents
 			field.Size = 1;
 			field.IsRequired = true;
 			result.Fields.Add(field);
-			field = new Field("Название документа", _documentTitle.ToString());
+			field = new Field("Название документа", DocumentTitle);
 			field.Code = "doc_title";
 			field.FieldType = "input";
 			field.Lng = "ru";
