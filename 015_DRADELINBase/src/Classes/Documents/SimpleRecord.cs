@@ -176,9 +176,9 @@ namespace DRADELIN.Base.Classes.Documents
 
             result.Title = this.ClassDescription;
 
-            // The ToString call fails if the title field was set to null, as JSON loading could
-            // do.
-            Field fld = new Field("Название записи", this._documentTitle.ToString());
+            // The title field may be null after JSON loading, so the property supplies an empty
+            // string.
+            Field fld = new Field("Название записи", this.DocumentTitle);
             fld.Code = "rec_title";
             fld.FieldType = "input";
             fld.Lng = "ru";
