@@ -369,11 +369,12 @@ namespace DRADELIN.Base.Classes
 			}
 		}
 		/// <summary>
-		/// ExperienceBeginDate is not reset here and survives a Clear or Remove.
+		/// ExperienceBeginDate is reset here as well, so it does not survive a Clear or Remove.
 		/// </summary>
 		public override void Clear()
 		{
 			_isForeignState = false;
+			ExperienceBeginDate = DateTime2.MinSystemDate;
 			_number = "";
 			_date = DateTime2.MinSystemDate;
 			_organization = "";
