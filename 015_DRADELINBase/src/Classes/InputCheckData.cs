@@ -133,8 +133,8 @@ namespace DRADELIN.Base.Classes
         }
 
         /// <summary>
-        /// Unlike the forward conversion, this assumes Passport is present and throws when it is
-        /// null; the birthplace is not carried back.
+        /// Like the forward conversion, this leaves Passport unset when it is null; the
+        /// birthplace is not carried back.
         /// </summary>
         public static MinimalPersonData ConvertTotalReportDataToPerson(PersonData person)
         {
@@ -159,14 +159,17 @@ namespace DRADELIN.Base.Classes
             result.ClientFio.RebuildResult();
             result.ClientFio.RebuildSource();
 
-            result.Passport = new PassportFull()
-                                  {
-                                      Series = person.Passport.Series,
-                                      Number = person.Passport.Number,
-                                      IssuedDate = person.Passport.IssuedDate,
-                                      IssuedPlaceNo = person.Passport.IssuedPlaceNo,
-                                      IssuedPlace = person.Passport.IssuedPlace
-                                  };
+            if (person.Passport != null)
+            {
+                result.Passport = new PassportFull()
+                                      {
+                                          Series = person.Passport.Series,
+                                          Number = person.Passport.Number,
+                                          IssuedDate = person.Passport.IssuedDate,
+                                          IssuedPlaceNo = person.Passport.IssuedPlaceNo,
+                                          IssuedPlace = person.Passport.IssuedPlace
+                                      };
+            }
 
             return result;
         }
