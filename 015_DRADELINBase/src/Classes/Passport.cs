@@ -74,14 +74,14 @@ namespace DRADELIN.Base.Classes
             {
                 case PassportType.Rf:
                     var passportRfContainer = other as PassportContainer;
-                    // Throws if this container's current passport was nulled by Clear.
-                    return passportRfContainer != null && passportRfContainer.DocumentType == PassportType.Rf && PassportRf.CompareTo((other as PassportContainer).PassportRf);
+                    // Not equal if this container's current passport was nulled by Clear.
+                    return passportRfContainer != null && passportRfContainer.DocumentType == PassportType.Rf && PassportRf != null && PassportRf.CompareTo((other as PassportContainer).PassportRf);
                 case PassportType.Foregin:
                     var passportForeginContainer = other as PassportContainer;
-                    return passportForeginContainer != null && passportForeginContainer.DocumentType == PassportType.Foregin && PassportForegin.CompareTo((other as PassportContainer).PassportForegin);
+                    return passportForeginContainer != null && passportForeginContainer.DocumentType == PassportType.Foregin && PassportForegin != null && PassportForegin.CompareTo((other as PassportContainer).PassportForegin);
                 case PassportType.Residence:
                     var passportResidenceContainer = other as PassportContainer;
-                    return passportResidenceContainer != null && passportResidenceContainer.DocumentType == PassportType.Residence && PassportResidence.CompareTo((other as PassportContainer).PassportResidence);
+                    return passportResidenceContainer != null && passportResidenceContainer.DocumentType == PassportType.Residence && PassportResidence != null && PassportResidence.CompareTo((other as PassportContainer).PassportResidence);
                 default:
                     return false;
             }
