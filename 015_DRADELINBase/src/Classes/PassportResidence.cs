@@ -91,11 +91,10 @@ namespace DRADELIN.Base.Classes
                         var withoutSpaces = Number.Replace(" ", "");
                         if (withoutSpaces.Length > 2)
                         {
-                            // This skips three characters, not two, so the character right after
-                            // the two-character series is dropped. For "821234567" the result is
-                            // "234567". A string of exactly three characters yields an empty
-                            // number.
-                            number = withoutSpaces.Substring(3, withoutSpaces.Length - 3);
+                            // This skips the two-character series. For "821234567" the result is
+                            // "1234567". A string of exactly three characters yields a
+                            // one-character number.
+                            number = withoutSpaces.Substring(2, withoutSpaces.Length - 2);
                         }
                         
                     }
