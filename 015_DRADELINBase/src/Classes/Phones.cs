@@ -227,7 +227,7 @@ namespace DRADELIN.Base.Classes
             if (index < NotificationIndex)
                 NotificationIndex--;
 
-            if (index == NotificationIndex)
+            else if (index == NotificationIndex)
                 NotificationIndex = -1;
 
             FireNotificationPhoneCahnged();
@@ -235,7 +235,7 @@ namespace DRADELIN.Base.Classes
             if (index < MainIndex)
                 MainIndex--;
 
-            if (index == MainIndex)
+            else if (index == MainIndex)
                 MainIndex = -1;
 
             FireMainPhoneCahnged();
