@@ -209,8 +209,7 @@ namespace DRADELIN.Base.Classes
 			field.Size = 2;
 			group.Fields.Add(field);
 
-			// Weight is emitted as a field but SetFieldsValues has no case for "pts_weight", so
-			// edits to it are not read back.
+			// Weight is emitted as a field and read back by SetFieldsValues under "pts_weight".
 			field = new Field("Масса", Weight.ToString());
 			field.Code = "pts_weight";
 			field.FieldType = "number";
@@ -274,6 +273,9 @@ namespace DRADELIN.Base.Classes
 							break;
 						case "pts_bodyNumber":
 							BodyNumber = field.Value;
+							break;
+						case "pts_weight":
+							Weight = (int)CommonTools.GetLong(field.Value);
 							break;
 					}
 				}
