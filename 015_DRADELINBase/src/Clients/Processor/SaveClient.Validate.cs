@@ -25,7 +25,7 @@ namespace DRADELIN.Base.Clients.Processor
 		{
 			var isValid = true;
 			var errorText = "";
-			if (string.IsNullOrEmpty(val.ToString()) &&
+			if (CommonTools.GetLong(val.ToString(), -1) > 0 &&
 				CategoriesFactory.GetCategoryByIdFromBuffer(CommonTools.GetLong(val.ToString(), -1)) ==
 				null)
 			{
