@@ -226,9 +226,8 @@ namespace DRADELIN.Base.Collaterals.CollateralContractLinks
             var collateralsFactory = new CollateralItemsFactory();
             return TransactionHelper.InTransaction(t =>
             {
-                // Select is lazy: the collateral queries run when the result is enumerated, which
-                // may be after the transaction has ended.
-                return GetForContract(contractId, t).Select(l => collateralsFactory.GetById(l.CollateralId, t));
+                // The collateral queries run here, inside the transaction, before it ends.
+                return GetForContract(contractId, t).Select(l => collateralsFactory.GetById(l.CollateralId, t)).ToList();
             }, transaction);
         }
 
@@ -246,10 +245,10 @@ namespace DRADELIN.Base.Collaterals.CollateralContractLinks
             foreach (var ids in contractIds.SplitArray(500))
             {
                 var filter = NewFilter;
-                // Every link of each contract is returned here, not only the main one, and the
-                // result has no ordering.
+                // Only the main link of each contract is kept: the earliest one, the lowest id.
                 filter.AdditionalFilter = filter.AdditionalFilter + " ContractId in (" + string.Join(",", ids) + ")";
-                links.AddRange(GetByFilter(filter, transaction));
+                filter.OrderQuery = " order by id asc";
+                links.AddRange(GetByFilter(filter, transaction).GroupBy(x => x.ContractId).Select(g => g.First()));
             }
             return new CollateralItemsFactory().GetByIds(links.Select(x => x.CollateralId).ToList(), transaction);
         }
