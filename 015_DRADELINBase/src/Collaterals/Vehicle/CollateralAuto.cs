@@ -143,14 +143,14 @@ namespace DRADELIN.Base.Collaterals.Vehicle
                 }
                 else // Если модификация не выбрана, пробуем получить фильтр по мощностям  
                 {
-                    power = ModInfo.ModificationFilterValue.PowerLS;
-                    v3 = ModInfo.ModificationFilterValue.V3;
+                    power = ModInfo.ModificationFilterValue?.PowerLS;
+                    v3 = ModInfo.ModificationFilterValue?.V3;
                 }
 
                 // Strips unit suffixes and returns "power/volume"; for example "150 л.с." and "2.0
                 // л." give "150/2.0".
-                power = power.Replace("л.с.", "").Trim();
-                v3 = v3.Replace("л.", "").Replace("куб.см.", "").Trim();
+                power = (power ?? "").Replace("л.с.", "").Trim();
+                v3 = (v3 ?? "").Replace("л.", "").Replace("куб.см.", "").Trim();
                 return (power + "/" + v3);
             }
         }
