@@ -587,10 +587,9 @@ namespace DRADELIN.Base.Common.CoreLink
         protected Guid GetGuidPropertyValue(string alias)
         {
             var retVal = Guid.Empty;
-            // With a loaded item whose guid value is empty, .Value throws instead of returning
-            // Guid.Empty.
+            // With a loaded item whose guid value is empty, the result is also Guid.Empty.
             if (_item != null)
-                retVal = (_item.AliasProperties[alias] as UIDProperty).TypedValue.Value;
+                retVal = (_item.AliasProperties[alias] as UIDProperty).TypedValue ?? Guid.Empty;
 
             return retVal;
         }
@@ -599,7 +598,7 @@ namespace DRADELIN.Base.Common.CoreLink
         {
             var retVal = Guid.Empty;
             if (_item != null)
-                retVal = (_item.Properties[propertyId] as UIDProperty).TypedValue.Value;
+                retVal = (_item.Properties[propertyId] as UIDProperty).TypedValue ?? Guid.Empty;
 
             return retVal;
         }
