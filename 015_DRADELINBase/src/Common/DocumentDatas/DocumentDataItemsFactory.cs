@@ -24,6 +24,8 @@ namespace DRADELIN.Base.Common.DocumentDatas
             var actualData = new FileDataItemsFactory().GetActualFileData(actual.Id, null, transaction);
             if (ReferenceEquals(actualData, last))
                 return true;
+            if (actualData == null || last == null)
+                return false;
             // Matching flag, hash and both timestamps count as unchanged. The object compared is
             // freshly loaded, so reference equality rarely holds.
             if (actualData.TemporaryFlag == last.TemporaryFlag
