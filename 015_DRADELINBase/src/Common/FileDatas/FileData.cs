@@ -83,7 +83,7 @@ namespace DRADELIN.Base.Common.FileDatas
         {
             if (!TemporaryFlag)
                 throw new InvalidOperationException();
-            var dataDb = new FileDataItemsFactory().GetById(Id, null);
+            var dataDb = new FileDataItemsFactory().GetById(Id, transaction);
             if (true != dataDb?.TemporaryFlag)
                 throw new InvalidOperationException();
         }
@@ -158,7 +158,7 @@ namespace DRADELIN.Base.Common.FileDatas
         private void FileMetaUpdated()
         {
             OriginalName = ExceptionsEater.CallDefault(() => Path.GetFileName(OriginalPath)) ?? "";
-            MimeType = ExceptionsEater.CallDefault(() => Path.GetExtension(OriginalPath))
+            MimeType = (ExceptionsEater.CallDefault(() => Path.GetExtension(OriginalPath)) ?? "")
                 .TrimStart('.').ToMimeType();
         }
 
