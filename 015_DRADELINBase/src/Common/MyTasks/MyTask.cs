@@ -334,11 +334,11 @@ namespace DRADELIN.Base.Common.MyTasks
 
             try
             {
-                // No fields gives "insert into T default values", which has no OUTPUT clause, so
-                // the scalar comes back null and Add throws "Addition failed".
+                // No fields gives "insert into T OUTPUT Inserted.id default values", so the new id
+                // still comes back as the scalar.
                 if (0 >= values.Count)
                 {
-                    var s = "insert into " + GetTableName() + " default values";
+                    var s = "insert into " + GetTableName() + " OUTPUT Inserted.id default values";
                     insertCommand.CommandText = s;
                 }
                 else
