@@ -169,6 +169,7 @@ namespace DRADELIN.Base.Common.OldTasks
             if(properties == null)
                 return;
 
+            value = value.Where(v => !String.IsNullOrEmpty(v as string)).ToList();
             if(value.Count == 0)
                 return;
 
@@ -183,13 +184,15 @@ namespace DRADELIN.Base.Common.OldTasks
                 result += " AND ";
 
             result += "(";
+            var termIndex = 0;
             foreach(var i in value)
             {
+                termIndex++;
                 result += "(";
                 foreach(var j in properties.ToList())
                 {
-                    // Non-string or empty terms add no LIKE clause for that property, and the
-                    // trimming below may then cut characters that are not " OR ".
+                    // Non-string and empty terms were removed above, so each property adds a LIKE
+                    // clause.
                     var subValue = i as string;
                     if(!String.IsNullOrEmpty(subValue))
                     {
@@ -206,15 +209,14 @@ namespace DRADELIN.Base.Common.OldTasks
                 if(smartTextSearchPattern == SmartTextSearchPattern.Or)
                 {
                     result += " OR ";
-                    // Removes the connector after the last term; IndexOf on the value list has the
-                    // same first-match behaviour for duplicate terms.
-                    if(value.IndexOf(i) == value.Count - 1)
+                    // Removes the connector after the last term, found by its position in the list.
+                    if(termIndex == value.Count)
                         result = result.Remove(result.Length - 4, 4);
                 }
                 else if(smartTextSearchPattern == SmartTextSearchPattern.And)
                 {
                     result += " AND ";
-                    if(value.IndexOf(i) == value.Count - 1)
+                    if(termIndex == value.Count)
                         result = result.Remove(result.Length - 5, 5);
                 }
             }
