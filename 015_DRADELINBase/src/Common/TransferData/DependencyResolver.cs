@@ -18,7 +18,8 @@ public class DependencyResolver
     public void ProcessTables(List<TransferItem> items)
     {
         BuildGraph(items);
-        OrderedTables = TopologicalSort();
+        // Tables that appear only as a dependency have no items to load, so they are left out.
+        OrderedTables = TopologicalSort().Where(t => items.Any(i => i.TableName.ToLower() == t)).ToList();
         // Tables whose in-degree stays above zero after the sort are in a cycle or depend on one,
         // and are missing from OrderedTables.
         CyclicTables = _graph.Keys.Where(t => _inDegree[t] > 0).ToList();
@@ -34,8 +35,8 @@ public class DependencyResolver
 
         foreach (var item in items)
         {
-            // A table that appears only as a dependency still gets a node with in-degree 0, so it
-            // is emitted first.
+            // A table that appears only as a dependency still gets a node with in-degree 0, so the
+            // sort can run; ProcessTables leaves it out of OrderedTables.
             if (!_graph.ContainsKey(item.TableName.ToLower()))
                 _graph[item.TableName.ToLower()] = new HashSet<string>();
 
@@ -46,6 +47,9 @@ public class DependencyResolver
             {
                 if (!_graph.ContainsKey(dep.TableName.ToLower()))
                     _graph[dep.TableName.ToLower()] = new HashSet<string>();
+
+                if (!_inDegree.ContainsKey(dep.TableName.ToLower()))
+                    _inDegree[dep.TableName.ToLower()] = 0;
 
                 // Если связь добавлена впервые, увеличиваем _inDegree
                 if (_graph[dep.TableName.ToLower()].Add(item.TableName.ToLower()))
