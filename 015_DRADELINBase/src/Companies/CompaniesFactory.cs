@@ -105,8 +105,8 @@ namespace DRADELIN.Base.Companies
                     result = new Company(newCore);
                     var companyXml = company.GetXml(true);
                     result.LoadXml(companyXml);
-                    // An invalid result returns null without throwing, so the inserted core item
-                    // is left in place and the caller must handle the null.
+                    // An invalid result returns null without throwing; the inserted core item
+                    // is deleted and the caller must handle the null.
                     if (result.IsValid)
                     {
                         if (!result.Update(t))
@@ -124,6 +124,8 @@ namespace DRADELIN.Base.Companies
                     else
                     {
                         result = null;
+                        if (!CoreValues.DeleteCoreItem(newCore, t))
+                            throw new SimpleErrorMessageException("ошибка удаления поврежденного элемента");
                         return;
                     }
                 }
