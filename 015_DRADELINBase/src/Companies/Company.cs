@@ -460,8 +460,8 @@ namespace DRADELIN.Base.Companies
         /// <param name="id"></param>
         public Company(long id)
         {
-            // For an id that is zero or negative, _item stays unset. Note that this constructor
-            // never calls LoadXml, so all fields keep their defaults even when the item is found.
+            // For an id that is zero or negative, _item stays unset. When the item is found, its
+            // fields are loaded from the Description XML.
             if (id > 0)
             {
                 var item = new Item(BaseInfo.ConfigSettings.DefaultLanguage, 17, id);
@@ -469,7 +469,11 @@ namespace DRADELIN.Base.Companies
                 // _item is kept only when Select returns a value, so an unknown id behaves like no
                 // id.
                 if (item.Select() != null)
+                {
                     _item = item;
+                    if (!string.IsNullOrEmpty(_item.Description))
+                        LoadXml(_item.Description);
+                }
             }
         }
         /// <summary>
@@ -1476,9 +1480,9 @@ namespace DRADELIN.Base.Companies
             // When setProp is false the tag is left out entirely, not written empty. LoadXml then
             // never sees it, and that field keeps its initializer default.
             if (!setProp) return "";
-            // Values go into the tag as they are, with only leading and trailing whitespace
-            // trimmed. After a save and reload, surrounding spaces in any string field are lost.
-            return "<" + tagName + ">" + propertyValue.Trim() + "</" + tagName + ">";
+            // '&' and '<' are escaped, with leading and trailing whitespace trimmed. After a save
+            // and reload, surrounding spaces in any string field are lost.
+            return "<" + tagName + ">" + propertyValue.Trim().Replace("&", "&amp;").Replace("<", "&lt;") + "</" + tagName + ">";
         }
 
 		private string GetXmlNode(string tagName, long propertyValue, bool setProp)
