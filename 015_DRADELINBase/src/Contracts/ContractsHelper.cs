@@ -621,7 +621,8 @@ namespace DRADELIN.Base.Contracts
 
             query = query.Condition(DogovorFields.INDEX, currentIndex);
 
-            query = query.Condition(DogovorFields.DOCPACK, docPack);
+            if (Dogovors.Config.IndexType == IndexTypeNames.INDEX_TYPE_3_BY_DOGPACK)
+                query = query.Condition(DogovorFields.DOCPACK, docPack);
 
             return 0 < query.Count();
         }
