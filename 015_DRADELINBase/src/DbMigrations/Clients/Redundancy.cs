@@ -42,7 +42,7 @@ namespace DRADELIN.Base.DBMigrations.Clients
         {
           client.WebUiIntegrationCodeRedundancy = ClientWebUiIntegrationDataManager
             .Instance
-            .GetOrCreateCode(client.ID, transaction);
+            .GetOrCreateCode(client.ID, t);
           if (!client.Update(t)) throw new Exception("FAIL");
         }
 
