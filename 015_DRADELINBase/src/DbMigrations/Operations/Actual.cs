@@ -121,9 +121,11 @@ namespace DRADELIN.Base.DBMigrations.Operations
             // The column name depends on the property id looked up for Alias_tarifa on item type
             // 16.
             long propertyId = Common.CoreLink.CoreValues.GetPropertyId(16, "Alias_tarifa");
-            new SqlCommand(string.Format("update dog_operations set ContractFamilyTypeCode = Items_16.property_1_{0}, ContractDocPackTypeCode = Items_16.Description_1 ", propertyId) +
-                "from dog_operations left join Items_16 on dog_operations.objectid_2 = Items_16.Id where Items_16.Id is not null", transaction.Connection as SqlConnection)
-            { Transaction = transaction as SqlTransaction }.ExecuteNonQuery();
+            TransactionHelper.InTransaction(t => {
+                new SqlCommand(string.Format("update dog_operations set ContractFamilyTypeCode = Items_16.property_1_{0}, ContractDocPackTypeCode = Items_16.Description_1 ", propertyId) +
+                    "from dog_operations left join Items_16 on dog_operations.objectid_2 = Items_16.Id where Items_16.Id is not null", t.Connection as SqlConnection)
+                { Transaction = t as SqlTransaction }.ExecuteNonQuery();
+            }, transaction);
         }
     }
 }
