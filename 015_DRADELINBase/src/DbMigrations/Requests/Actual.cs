@@ -25,20 +25,28 @@ namespace DRADELIN.Base.DbMigrations.Requests
         public static void ResetFlagSendToExternalServices(IDbTransaction transaction = null)
         {
             // All requests flagged as uploaded are reset to 0, so they are sent out again.
-            long propertyId = CoreValues.GetPropertyId(14, "UploadedToExternalSystem");
-            new SqlCommand($"update items_14 set property_1_{propertyId} = 0 where property_1_{propertyId} = 1", transaction.Connection as SqlConnection)
-            { Transaction = transaction as SqlTransaction }.ExecuteNonQuery();
+            TransactionHelper.InTransaction(t =>
+            {
+                long propertyId = CoreValues.GetPropertyId(14, "UploadedToExternalSystem");
+                new SqlCommand($"update items_14 set property_1_{propertyId} = 0 where property_1_{propertyId} = 1", t.Connection as SqlConnection)
+                { Transaction = t as SqlTransaction }.ExecuteNonQuery();
+            }, transaction);
         }
 
         public static void InitClientsLastRequestClosedTime(IDbTransaction transaction = null)
         {
-            var maxIdCommand = new SqlCommand($"select max(id) from items_14", transaction.Connection as SqlConnection);
-            maxIdCommand.Transaction = transaction as SqlTransaction;
-            long maxId = Exec.ExecuteScalar(maxIdCommand);
+            long maxId = 0;
+            long currentId = 0;
+            TransactionHelper.InTransaction(t =>
+            {
+                var maxIdCommand = new SqlCommand($"select max(id) from items_14", t.Connection as SqlConnection);
+                maxIdCommand.Transaction = t as SqlTransaction;
+                maxId = Exec.ExecuteScalar(maxIdCommand);
 
-            var minIdCommand = new SqlCommand($"select min(id) from items_14", transaction.Connection as SqlConnection);
-            minIdCommand.Transaction = transaction as SqlTransaction;
-            long currentId = Exec.ExecuteScalar(minIdCommand);
+                var minIdCommand = new SqlCommand($"select min(id) from items_14", t.Connection as SqlConnection);
+                minIdCommand.Transaction = t as SqlTransaction;
+                currentId = Exec.ExecuteScalar(minIdCommand);
+            }, transaction);
 
             long limit = 1000;
 
@@ -559,7 +567,7 @@ namespace DRADELIN.Base.DbMigrations.Requests
             TransactionHelper.InTransaction(t =>
             {
                 var query = new Tortalor.Aquilon2.Core.Query(BaseInfo.ConfigSettings.DefaultLanguage, 14);
-                query.Condition("ResponsibleManagerId", SearchSign.Equal, 0);
+                query.Condition("ResponsibleManagerId", SearchSign.NotEqual, 0);
                 var requests = new RequestItemsFactory().GetByFilter(query, t);
                 foreach (var request in requests)
                 {
