@@ -712,7 +712,7 @@ namespace DRADELIN.Base.Dictionaries
 
             var dict = AddDictIfNotExist(dictTitle, ClientСitizenshipDictCode, true, false, tran);
             dict.AddValueIfNotExists(@"РФ", @"1", 1, "", tran, true);
-            dict.AddValueIfNotExists(@"РБ", @"1", 1, "", tran, true);
+            dict.AddValueIfNotExists(@"РБ", @"2", 2, "", tran, true);
         }
 
         private static void InitCompanyLegalTypesDictionary(IDbTransaction tran)
