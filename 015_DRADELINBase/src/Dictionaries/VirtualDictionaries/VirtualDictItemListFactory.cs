@@ -300,7 +300,7 @@ namespace DRADELIN.Base.Dictionaries.VirtualDictionaries
                         new VirtualDictItem(){ Code = "894", Name = "ЗАМБИЯ", Summary = "ZMB", Summary2 = "ZM"},
                         new VirtualDictItem(){ Code = "895", Name = "АБХАЗИЯ", Summary = "ABH", Summary2 = "AB"},
                         new VirtualDictItem(){ Code = "896", Name = "ЮЖНАЯ ОСЕТИЯ", Summary = "OST", Summary2 = "OS"},
-                        new VirtualDictItem(){ Code = "728", Name = "ЮЖНЫЙ СУДАН", Summary = "SSD", Summary2 = "OS"},
+                        new VirtualDictItem(){ Code = "728", Name = "ЮЖНЫЙ СУДАН", Summary = "SSD", Summary2 = "SS"},
                         new VirtualDictItem(){ Code = "897", Name = "ДНР", Summary = "DNR", Summary2 = "DN"},
                         new VirtualDictItem(){ Code = "898", Name = "ЛНР", Summary = "LNR", Summary2 = "LN"},
                     };
