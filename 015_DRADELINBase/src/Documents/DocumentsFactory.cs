@@ -3562,7 +3562,7 @@ namespace DRADELIN.Base.Documents
                         result = "prokatW5_p.docx";
                         break;
                     case 75903:
-                        result = "prokatW6_c.docx";
+                        result = "prokatW5_c.docx";
                         break;
                 }
 
