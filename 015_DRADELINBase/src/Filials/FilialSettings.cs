@@ -215,10 +215,10 @@ namespace DRADELIN.Base.Filials
         {
             get
             {
-                // An unset or non-positive salon PTS company falls back to MFO_Company_Id, so
+                // An unset or non-positive salon PTS company falls back to Salon_Company_Id, so
                 // reading back the setter's value is not guaranteed.
                 if (_salon_Pts_Company_Id <= 0)
-                    return this.MFO_Company_Id;
+                    return this.Salon_Company_Id;
                 return _salon_Pts_Company_Id;
             }
             set 
