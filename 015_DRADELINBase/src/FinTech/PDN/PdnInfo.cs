@@ -164,7 +164,7 @@ namespace DRADELIN.Base.FinTech.PDN
                 // 5% of the limit plus arrears. For example, a debt of 1000, limit of 10000 and no
                 // arrears give max(100, 500) = 500.
                 double O = UrgentDebt * 0.1 + Arrears;
-                double P = 0.05 * (CreditCardLimit + Arrears);
+                double P = 0.05 * CreditCardLimit + Arrears;
                 Res = Math.Max(O, P);
             }
             return Res;
