@@ -698,7 +698,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
 
                 if (summ > 0)
                 {
-                    RecalculationSumm = summ;
+                    RecalculationSumm += summ;
                 }
 
                 if (closePeriodWithPeny)
@@ -1056,7 +1056,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
                             IsPartPayment = true;
                             CurrentPaymentType = FactPaymentTypes.PartPay;
                             SetPartSum_OnlyPercents(percentSum, closePeriodWithPeny);
-                            SetPartSum_OnlyBody(baseSum, closePeriodWithPeny);
+                            SetPartSum_OnlyBody(baseSum + InputSumms.AdditionalServicesSumm, closePeriodWithPeny);
                         }
                         else
                         {
@@ -1105,8 +1105,10 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
                       
                         if (CurrentPaymentType != FactPaymentTypes.OverPayment)
                         {
+                            var recalculationSumm = RecalculationSumm;
                             SetPartSum_OnlyPercents(percentSum, closePeriodWithPeny);
-                            SetPartSum_OnlyBody(baseSum, closePeriodWithPeny);
+                            SetPartSum_OnlyBody(baseSum + InputSumms.AdditionalServicesSumm, closePeriodWithPeny);
+                            RecalculationSumm = recalculationSumm;
                         }
                     }
                 }
@@ -1235,7 +1237,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
                                         // On a constant-balance graph, PercentsPenyBase really
                                         // pays penalties before body. On other graphs it falls
                                         // back to percents, then body, then penalties.
-                                        if (CurrentGraph.GraphSettings.IsContantSaldoGraph)
+                                        if (CurrentGraph != null && CurrentGraph.GraphSettings.IsContantSaldoGraph)
                                             SetPartSum_PercentsPenyBody(sum, _closePeriodWithPeny);
                                         else
                                             SetPartSum_PercentsBodyPeny(sum, _closePeriodWithPeny);
@@ -1358,7 +1360,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
 
             // A custom VAT rate from the graph settings replaces the company rate for this
             // calculation only. The CompanyNds field keeps the value that was passed in.
-            if (currentGraph.GraphSettings.UseCustomNDSValue)
+            if (currentGraph != null && currentGraph.GraphSettings.UseCustomNDSValue)
             {
                 companyNds = currentGraph.GraphSettings.CustomNDSValue;
             }
@@ -1370,7 +1372,7 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
                 var nds = DRADELIN.Base.FinTech.Nds.CalcNdsUpper((double)(TotalBaseSumm + TotalPercentSum + InputSumms.PaydAdditionalPercentForOverdue + InputSumms.AdditionalServicesSumm), companyNds);
                 // Without kopecks the VAT is rounded to whole currency units. The calculation runs
                 // in double and is converted back to decimal at the end.
-                if (currentGraph.GraphSettings.CalculateWithKop == false)
+                if (currentGraph != null && currentGraph.GraphSettings.CalculateWithKop == false)
                 {
                     nds = Math.Round(nds, 0);
                 }
