@@ -128,9 +128,10 @@ namespace DRADELIN.Base.FinTech.PaymentGraph {
                 decimal retTo = 0.00M;
                 switch (this.PeriodType) {
                     case PayPeriodType.Day:
-                        // Day periods split the period rate across CountPeriods, so a CountPeriods
-                        // of zero throws DivideByZeroException here.
-                        retTo = PeriodPercentForCalc / CountPeriods;
+                        // Day periods split the period rate across CountPeriods; zero periods
+                        // leave the daily rate at zero.
+                        if (CountPeriods > 0)
+                            retTo = PeriodPercentForCalc / CountPeriods;
                         break;
                     case PayPeriodType.Month:
                         switch (DayPercentType) {
