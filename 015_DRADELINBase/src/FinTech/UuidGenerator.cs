@@ -75,8 +75,8 @@ namespace DRADELIN.Base.FinTech
             {
                 // Time counts 100-ns ticks from 15 Oct 1582, the version 1 epoch.
                 curTime = DateTime.UtcNow.Subtract(new DateTime(1582, 10, 15)).Ticks;
-            } while (curTime == _lastUuidGenerateTime && _lastUuidGenerateUsNs == 9999);
-            if (curTime == _lastUuidGenerateTime)
+            } while (curTime >= _lastUuidGenerateTime && curTime <= _lastUuidGenerateTime + _lastUuidGenerateUsNs && _lastUuidGenerateUsNs == 9999);
+            if (curTime >= _lastUuidGenerateTime && curTime <= _lastUuidGenerateTime + _lastUuidGenerateUsNs)
             {
                 _lastUuidGenerateUsNs++;
             }
@@ -88,7 +88,7 @@ namespace DRADELIN.Base.FinTech
 
             // Adds the counter to the tick so ids in one tick differ. The result can reach into
             // the next ticks, and this state is not thread-safe.
-            return curTime + _lastUuidGenerateUsNs;
+            return _lastUuidGenerateTime + _lastUuidGenerateUsNs;
         }
 
         /// <summary>
