@@ -187,8 +187,8 @@ namespace DRADELIN.Base.Helpers
                         // replaced by one pointing at the survivor. The entry keeps its Type and
                         // AddInfo, and it is saved only when such an entry exists.
                         var rcp = cf.GetById(person.ClientCode, t);
-                        var rl = rcp.ContactPersons;
-                        var np = rl.List.FirstOrDefault(p => p.ClientCode == oldClient.ID);
+                        var rl = rcp?.ContactPersons;
+                        var np = rl?.List?.FirstOrDefault(p => p.ClientCode == oldClient.ID);
                         if (np != null)
                         {
                             rl.List.Add(new ContactPerson { Client = newClientFull, Type = np.Type, AddInfo = np.AddInfo });
