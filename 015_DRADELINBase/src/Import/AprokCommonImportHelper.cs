@@ -809,7 +809,7 @@ namespace DRADELIN.Base.Import
                                     // Otherwise the first run of 3 or 4 digits is read as MMYY.
                                     // "524" is padded to "0524", giving month 05 and year 24. An
                                     // out-of-range value skips the column.
-                                    var reg = new Regex(@"(\d{3})|(\d{4})");
+                                    var reg = new Regex(@"(\d{4})|(\d{3})");
                                     var match = reg.Match(s);
                                     if (match.Success)
                                     {
@@ -904,10 +904,10 @@ namespace DRADELIN.Base.Import
                 if (result.LegalClientType != ClientLegalStatusTypes.Legal && result.MainPassport as PassportForegin != null)
                 {
                     var fp = result.MainPassport as PassportForegin;
-                    // IssuedPlace stays null when no place column was given. IndexOf on null then
-                    // throws, and the row ends up with an error message.
-                    if (fp != null && (fp.IssuedPlace.IndexOf("России") >= 0 || fp.IssuedPlace.IndexOf("РФ") >= 0 || fp.IssuedPlace.IndexOf("россии") >= 0
-                        || fp.IssuedPlace.IndexOf("РОССИИ") >= 0 || citizenship == "Россия" || citizenship == "РФ" || citizenship == "российское"))
+                    // IssuedPlace stays null when no place column was given; then only citizenship
+                    // is checked.
+                    if (fp != null && (fp.IssuedPlace?.IndexOf("России") >= 0 || fp.IssuedPlace?.IndexOf("РФ") >= 0 || fp.IssuedPlace?.IndexOf("россии") >= 0
+                        || fp.IssuedPlace?.IndexOf("РОССИИ") >= 0 || citizenship == "Россия" || citizenship == "РФ" || citizenship == "российское"))
                     {
                         result.WarningMessages.Add(result.ExternalCode + ";" + result.DisplayName + ";потенциально российский паспорт не распознан как российский." + sourcePassport);
                         var reg = new Regex(@"\d*");
@@ -1477,10 +1477,11 @@ namespace DRADELIN.Base.Import
                 {
                     source = source.Insert(0, "0");
                 }
-                if (source.Length == 10)
+                if (source.Length == 10 || source.Length == 8)
                 {
                     source = source.Replace(" ", "0");
-                    // Only 10-character strings are parsed. "1.02.2020" is padded to "01.02.2020",
+                    // Only 10-character strings, or 8-character ones with a two-digit year, are
+                    // parsed. "1.02.2020" is padded to "01.02.2020",
                     // and a space inside becomes '0', so "1 .02.2020" also parses. Any other
                     // length, or a string that fits none of the formats, gives
                     // DateTime2.MinSystemDate. Callers use that value to mean "no date".
@@ -1640,7 +1641,7 @@ namespace DRADELIN.Base.Import
                                     }
                                     else
                                     {
-                                        var reg = new Regex(@"(\d{3})|(\d{4})");
+                                        var reg = new Regex(@"(\d{4})|(\d{3})");
                                         var match = reg.Match(value);
                                         if (match.Success)
                                         {
