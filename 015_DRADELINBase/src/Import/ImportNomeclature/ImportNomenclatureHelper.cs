@@ -573,12 +573,12 @@ namespace DRADELIN.Base.Import.ImportNomeclature
 
                 foreach (var nomDto in listDto)
                 {
-                    // Invalid and already existing rows are never created, so they cannot appear
-                    // in the receipt.
+                    // Invalid and already existing rows are never created. A row matched by vendor
+                    // code keeps the existing item's id and goes to the receipt with it.
                     if (nomDto.Invalid)
                         continue;
 
-                    if (nomDto.ExistInDb)
+                    if (nomDto.ExistInDb || nomDto.DbId > 0)
                         continue;
 
                     //сформировать запись
@@ -628,12 +628,12 @@ namespace DRADELIN.Base.Import.ImportNomeclature
 
                 errorMessages = new List<string>();
 
-                // The receipt is built only from items created in this run, so rows matched to
-                // existing items are not included.
+                // The receipt is built from items created in this run and from rows matched to
+                // existing items.
                 if (isCreateAdmission && warehouseId > 0)
                 {
                     //Точно найти все строки, которые были обартоны с БД
-                    var uploadedNomList = listDto.Where(x => x.IsCreatedSuccess && x.DbId > 0);
+                    var uploadedNomList = listDto.Where(x => !x.Invalid && x.DbId > 0);
 
                     //Подсчитать итоговую сумму
                     double sumAll = 0;
