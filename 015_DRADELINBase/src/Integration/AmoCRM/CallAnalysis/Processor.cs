@@ -169,9 +169,9 @@ namespace DRADELIN.Base.Integration.AmoCRM.CallAnalysis
                             // Duration arrives in seconds and is stored in milliseconds, for
                             // example 75 s becomes 75000.
                             phoneCall.TalkDurationRedundancy = noteResponse.parameters.duration * 1000;
-                            // The event time is taken as UTC and DateTime keeps Kind Unspecified;
-                            // connect and create times reuse it.
-                            phoneCall.AppearedDateTime = DateTimeOffset.FromUnixTimeSeconds(e.created_at).DateTime;
+                            // The event time is converted from UTC to local time; connect and
+                            // create times reuse it.
+                            phoneCall.AppearedDateTime = DateTimeOffset.FromUnixTimeSeconds(e.created_at).LocalDateTime;
                             phoneCall.ConnectedDateTime = phoneCall.AppearedDateTime;
                             phoneCall.DisconnectedDateTime = phoneCall.AppearedDateTime.Value.AddSeconds(noteResponse.parameters.duration);
                             phoneCall.CreatedDateTime = phoneCall.AppearedDateTime;
@@ -300,8 +300,8 @@ namespace DRADELIN.Base.Integration.AmoCRM.CallAnalysis
                         ExceptionsEater.TryCallDefault(() =>
                         {
                             var pcFactory = new PhoneCallsItemsFactory();
-                            // The list is never cleared, so each POST also resends the notes built
-                            // for earlier analyses in this batch.
+                            // The list is cleared before each note is built, so each POST sends
+                            // only the note for the current analysis.
                             var notes = new List<NoteRequest>();
                             foreach (var ca in cas)
                             {
@@ -309,9 +309,10 @@ namespace DRADELIN.Base.Integration.AmoCRM.CallAnalysis
                                 var callData = phoneCall != null ? phoneCall.ExternalCallData.Deserialize<CallData>(null) : null;
                                 if (callData != null)
                                 {
+                                    notes.Clear();
                                     notes.Add(new NoteRequest()
                                     {
-                                        note_type = callData.EntityType,
+                                        note_type = "service_message",
                                         NoteRequestParams = new NoteRequestParams
                                         {
                                             service = "XRe:Call service",
