@@ -408,9 +408,7 @@ namespace DRADELIN.Base.VehicleFines.Processor
                             // matches the documents written to the file.
                             numberSection += 1;
 
-                            // FineAccuringDate is read with .Value, so a fine without this date
-                            // fails here and is reported in its row.
-                            var descr = $"Штраф за нарушение ПДД, пост. №{fine.FineData.DocumentNumber} от {fine.FineData.FineAccuringDate.Value.ToString(Config.DefaultDateFormat)}г.({sum} руб), а/м {fine.FineData.GosNumber} НДС не облагается";
+                            var descr = $"Штраф за нарушение ПДД, пост. №{fine.FineData.DocumentNumber} от {fine.FineData.FineAccuringDate?.ToString(Config.DefaultDateFormat)}г.({sum} руб), а/м {fine.FineData.GosNumber} НДС не облагается";
 
                             // Fixed codes follow the client-bank format for budget payments; both
                             // purpose lines carry the same text, and the fine's document number

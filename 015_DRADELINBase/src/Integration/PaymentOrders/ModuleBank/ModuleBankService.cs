@@ -169,7 +169,7 @@ namespace DRADELIN.Base.Integration.PaymentOrders.ModuleBank
                 RecipientKPP = fine.FineData.WireKpp,
                 RecipientAccount = fine.FineData.WireBankAccount,
                 RecipientBankBik = fine.FineData.WireBankBik,
-                PaymentPurpose = $"Штраф за нарушение ПДД, пост. №{fine.FineData.DocumentNumber} от {fine.FineData.FineAccuringDate.Value.ToString("dd.MM.yyyy")}г." +
+                PaymentPurpose = $"Штраф за нарушение ПДД, пост. №{fine.FineData.DocumentNumber} от {fine.FineData.FineAccuringDate?.ToString("dd.MM.yyyy")}г." +
                     $"({payOrder.Summ} руб), а/м {fine.FineData.GosNumber} НДС не облагается",
                 ExternalId = payOrder.ExternalNumber
             };
@@ -260,7 +260,7 @@ namespace DRADELIN.Base.Integration.PaymentOrders.ModuleBank
                 TransactionHelper.InTransaction((t) =>
                 {
                     PaymentOrderItem payOrderItem = payOrdersfactory.GetOrderByExternalId(id, t);
-                    payOrderItem.OrderStatus = ModuleBankPaymentStates.PayReceived.ToPaymentOrderStatus();
+                    payOrderItem.OrderStatus = ModuleBankPaymentStates.ClarifyRequiredOutcome.ToPaymentOrderStatus();
                     if (!payOrderItem.Update(t)) { throw new Exception("Не получилось обновить платежную операцию"); }
                 });
                 UserLogManager.Instance.AddErrorLog("ModuleBankService:ProcessPostback-2", "Платежное поручение требует уточнения");

@@ -276,7 +276,7 @@ namespace DRADELIN.Base.Integration.PaymentOrders.TBank
                     BaseObjectId = payOrder.BaseObjectId,
                     BaseObjectTypes = payOrder.BaseObjectType
                 },
-                Purpose = "Штраф за нарушение ПДД, пост. №" + fine.FineData.ExternalIdString + " от " + fine.FineData.FineAccuringDate.Value.ToString("dd.MM.yyyy") + "г." + $"({payOrder.Summ} руб), а/м {fine.FineData.GosNumber} НДС не облагается"
+                Purpose = "Штраф за нарушение ПДД, пост. №" + fine.FineData.ExternalIdString + " от " + fine.FineData.FineAccuringDate?.ToString("dd.MM.yyyy") + "г." + $"({payOrder.Summ} руб), а/м {fine.FineData.GosNumber} НДС не облагается"
             };
 
             result.Amount = Convert.ToInt32(payOrder.Summ);
