@@ -16,6 +16,11 @@ namespace DRADELIN.Base.Integration.PaymentOrders
 
             var company = CompaniesBuffer.Values.ToList().Where(c => c.ItemID == companyId).FirstOrDefault();
 
+            if (company == null)
+            {
+                return service;
+            }
+
             if (company.Orders_TBank_Enable)
             {
                 service = new TBankService(company);
