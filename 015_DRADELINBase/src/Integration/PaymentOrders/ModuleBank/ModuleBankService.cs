@@ -191,6 +191,7 @@ namespace DRADELIN.Base.Integration.PaymentOrders.ModuleBank
                     {
                         String id = postData.Operation.Id;
                         PaymentOrderItem payOrderItem = payOrdersfactory.GetOrderByExternalId(id, t);
+                        if (payOrderItem.OrderStatus == PaymentOrderStates.Success) { return; }
                         payOrderItem.OrderStatus = PaymentOrderStates.Success;
 
                         var calculation = new Calculations.CalculationItemsFactory()

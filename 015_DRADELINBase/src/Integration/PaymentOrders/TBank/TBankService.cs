@@ -307,6 +307,11 @@ namespace DRADELIN.Base.Integration.PaymentOrders.TBank
                         {
                             var payOrder = payOrdersfactory.GetById(postData.Meta.BaseObjectId, t);
 
+                            if (payOrder.OrderStatus == PaymentOrderStates.Success)
+                            {
+                                return;
+                            }
+
                             payOrder.OrderStatus = PaymentOrderStates.Success;
 
                             var calculation = new CalculationItemsFactory().GetByPaymentOrderId(payOrder.Id, t);
