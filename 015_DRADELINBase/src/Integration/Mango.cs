@@ -26,7 +26,7 @@ namespace DRADELIN.Base.Integration
                         Status = GetMangoStatus(request.WorkingState),
                         Timestamp = request.LastActionDate.ToString("yyyy-MM-ddTHH:mm:ss.000Z"),
                         Amount = (dealSum == decimal.Zero ? request.DealSum : dealSum).ToString("F2").Replace(",","."),
-                        ContactPhone = request.Phones?.FirstPhone.ClearingPhone,
+                        ContactPhone = request.Phones?.FirstPhone?.ClearingPhone,
                         UtmSource = request.Utm_source,
                         UtmMedium = request.Utm_medium,
                         UtmCampaign = request.Utm_campaign,

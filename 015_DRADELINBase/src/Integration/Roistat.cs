@@ -162,9 +162,9 @@ namespace DRADELIN.Base.Integration
 			res.status = status.id;
 			//
 			res.fields = new Dictionary<string, string>();
-			// FirstPhone is not null-guarded here, unlike in GetClientInfo, so a request with
-			// phones but no first phone throws.
-			res.fields.Add("phoneClient", request?.Phones?.FirstPhone.ClearingPhone ?? "");
+			// FirstPhone is null-guarded here, as in GetClientInfo, so a request with
+			// phones but no first phone gets an empty value.
+			res.fields.Add("phoneClient", request?.Phones?.FirstPhone?.ClearingPhone ?? "");
 
 			var crmSourceValue = request?.Source ?? "";
 			if (string.IsNullOrEmpty(crmSourceValue)) {
