@@ -48,6 +48,7 @@ namespace DRADELIN.Base.Integration
 				}, ct);
 				//
 				Config.SetModules_Roistat_ApiLastCalledTime(DateTime.UtcNow);
+				this.LastErrorTime = DateTime2.MinSystemDate;
 				//
 				//
 				LogFactory.AppendLogForTask(nameof(RoistatSyncProcessorTask), nameof(Run), "finished", "");
