@@ -138,11 +138,9 @@ namespace DRADELIN.Base.Integration
             if (String.IsNullOrEmpty(Config.Modules_SmartAnalytics_StatusesJson))
             {
                 var statuses = Processor.GetStatuses();
-                // The default statuses are uploaded only when the service returns an empty list. A
-                // null result is kept as is, which leaves _smartAnalyticsStatuses null, and the
-                // next read of SmartAnalyticsStatuses rebuilds the local defaults without StatusId
-                // values.
-                if (statuses != null && statuses.Count() == 0)
+                // The default statuses are uploaded when the service returns no list or an empty
+                // list, so the cached statuses always carry StatusId values.
+                if (statuses == null || statuses.Count() == 0)
                     _smartAnalyticsStatuses = Processor.UploadStatuses(SmartAnalyticsStatuses, _pipeline.PipelineId);
                 else
                     _smartAnalyticsStatuses = statuses;
