@@ -197,9 +197,8 @@ namespace DRADELIN.Base.Integration.Teletype
             try
             {
                 string url = ApiUrl + $"/message/send?token={Token}";
-                // Form-encoded body built by hand without escaping, so a text containing & or =
-                // would be split into extra fields.
-                string data = $"dialogId={dialogId}&text={text}";
+                // Form-encoded body built by hand; the text is URL-escaped.
+                string data = $"dialogId={dialogId}&text={WebUtility.UrlEncode(text)}";
                 postedData = data;
                 var req = new SimpleRequest(url, HttpMetod.POST, null, 10000, "", null, "", "");
                 var resp = req.Execute(data);
@@ -266,9 +265,8 @@ namespace DRADELIN.Base.Integration.Teletype
                     throw new Exception("не указан телефон клиента");
 
                 string url = ApiUrl + $"/dialog/create?token={Token}";
-                // Values are not URL-escaped, so a phone with + is sent as is and is read by form
-                // decoding as a space.
-                string data = $"channelId={channelId}&clientPhone={clientPhone}";
+                // The phone is URL-escaped so a leading + survives form decoding.
+                string data = $"channelId={channelId}&clientPhone={WebUtility.UrlEncode(clientPhone)}";
                 postedData = data;
                 var req = new SimpleRequest(url, HttpMetod.POST, null, 10000, "", null, "", "");
                 var resp = req.Execute(data);
