@@ -58,8 +58,8 @@ namespace DRADELIN.Base.Integration.YandexMetric
         {
             this.Id = client.ID.ToString();
             this.FullName = client.DisplayName;
-            // Throws if DisplayName is null, because Length is read before the empty check below.
-            if (this.FullName.Length > 50)
+            // A null DisplayName is left as null; the length check is skipped for it.
+            if (this.FullName?.Length > 50)
             {
                 this.FullName = this.FullName.Substring(0, 50);
             }
