@@ -40,7 +40,7 @@ namespace DRADELIN.Base.Integration
             {
                 case RequestWorkingState.InProcess:
                     if (string.IsNullOrEmpty(Request) || string.IsNullOrEmpty(request.SessionId)) return;
-                    url = (ApiUrl + Request + "?" + "adv_sub2=" + requestSum) + "&" + "transaction_id=" + request.SessionId;
+                    url = (ApiUrl + Request + "?" + "adv_sub2=" + requestSum) + "&" + "transaction_id=" + Uri.EscapeDataString(request.SessionId);
                     break;
 
                 case RequestWorkingState.ClientFailure:
@@ -48,17 +48,17 @@ namespace DRADELIN.Base.Integration
                 case RequestWorkingState.ClientLoss:
                 case RequestWorkingState.ProcessingCancel:
                     if (string.IsNullOrEmpty(Reject) || string.IsNullOrEmpty(request.SessionId)) return;
-                    url = ApiUrl + Reject + "?" + "adv_sub2=" + requestSum + "&" + "transaction_id=" + request.SessionId;
+                    url = ApiUrl + Reject + "?" + "adv_sub2=" + requestSum + "&" + "transaction_id=" + Uri.EscapeDataString(request.SessionId);
                     break;
 
                 case RequestWorkingState.Success:
                     if (string.IsNullOrEmpty(Approval) || string.IsNullOrEmpty(request.SessionId)) return;
-                    url = ApiUrl + Approval + "?" + "adv_sub2=" + requestSum + "&" + "transaction_id=" + request.SessionId;
+                    url = ApiUrl + Approval + "?" + "adv_sub2=" + requestSum + "&" + "transaction_id=" + Uri.EscapeDataString(request.SessionId);
                     break;
 
                 case RequestWorkingState.Complete:
                     if (string.IsNullOrEmpty(Success) || string.IsNullOrEmpty(request.SessionId)) return;
-                    url = ApiUrl + Success + "?" + "adv_sub2=" + requestSum + "&" + "transaction_id=" + request.SessionId;
+                    url = ApiUrl + Success + "?" + "adv_sub2=" + requestSum + "&" + "transaction_id=" + Uri.EscapeDataString(request.SessionId);
                     break;
             }
 

@@ -22,7 +22,7 @@ namespace DRADELIN.Base.Integration
 
             // A state outside the listed cases gives an empty status, which is still posted.
             var status = GetSrviceStatus(request);
-            var sendUrl = ApiUrl + "?campaign_secret=" + Secret + "&order_id=" + request.ItemID + "&click_id=" + request.SessionId + "&status=" + status;
+            var sendUrl = ApiUrl + "?campaign_secret=" + Secret + "&order_id=" + request.ItemID + "&click_id=" + Uri.EscapeDataString(request.SessionId ?? "") + "&status=" + status;
             // This sets the protocol for the whole process, not only for this request, and turns
             // off every other protocol version.
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;

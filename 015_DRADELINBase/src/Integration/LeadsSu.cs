@@ -38,7 +38,7 @@ namespace DRADELIN.Base.Integration
 			}
 			// The session id carries the affiliate transaction id; it is only passed when the
 			// request is New, which creates the conversion.
-			var transactionId = request.SessionId;
+			var transactionId = Uri.EscapeDataString(request.SessionId);
 			var goalId = "0";
 			var status = "";
 			var adv_sub = request.ItemID.ToString();
@@ -76,7 +76,7 @@ namespace DRADELIN.Base.Integration
 
 
 			if (!string.IsNullOrEmpty(status)) {
-				// Values are concatenated without URL encoding; the timeout is 3000 ms.
+				// Only the transaction id is URL-encoded; the timeout is 3000 ms.
 				var simpleRequest = new SimpleRequest(ApiUrl + parameters, HttpMetod.Get, null, 3000);
 				var simpleResponse = simpleRequest.Execute();
 				if ((simpleResponse != null) && (simpleResponse.Response != null)) {

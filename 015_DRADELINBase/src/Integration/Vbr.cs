@@ -26,7 +26,7 @@ namespace DRADELIN.Base.Integration
             var cost = 2500;
 
             var req = new SimpleRequest(
-                        $"{ApiUrl}{Client}?id={request.SessionId}&clientorderid={request.ItemID}&status={status}&amount={cost}",
+                        $"{ApiUrl}{Client}?id={Uri.EscapeDataString(request.SessionId ?? "")}&clientorderid={request.ItemID}&status={status}&amount={cost}",
                         HttpMetod.GET,
                         null,
                         3000,

@@ -44,13 +44,13 @@ namespace DRADELIN.Base.Integration
             String reason = "";
             int crditors24State = GetSrviceStatus(request, out reason);
 
-            // The values are concatenated without URL encoding. The reason text and sum go into
-            // the query as-is, and DealSum is written in the current culture's number format.
+            // The session id and reason text are URL-encoded. The key and sum go into the query
+            // as-is, and DealSum is written in the current culture's number format.
             String requestUrl = ApiUrl
                 + "?key=" + ApiKey
-                + "&id=" + request.SessionId
+                + "&id=" + Uri.EscapeDataString(request.SessionId)
                 + "&status=" + crditors24State
-                + "&reason=" + reason
+                + "&reason=" + Uri.EscapeDataString(reason)
                 + "&sum=" + request.DealSum;
 
             // This sets the protocol for the whole process, so any other connection opened
