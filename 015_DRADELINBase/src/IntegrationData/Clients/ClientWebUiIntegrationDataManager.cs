@@ -63,6 +63,10 @@ namespace DRADELIN.Base.IntegrationData.Clients
 		public long? GetClientId(string code, IDbTransaction transaction)
 		{
 			// Null when no record holds this code.
+			if (code == null)
+			{
+				return null;
+			}
 			return TransactionHelper.InTransaction(t => Factory.GetByCode(code, t), transaction)?.ClientId;
 		}
 	}
