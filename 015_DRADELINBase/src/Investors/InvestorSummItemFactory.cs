@@ -186,7 +186,8 @@ namespace DRADELIN.Base.Investors
                 // creates one.
                 result = summDto.Id < 0 
                     ? CreateInvestorSumm(t) 
-                    : GetById(summDto.Id);
+                    : GetById(summDto.Id, t) ??
+                        throw new Exception($"не найден объект суммы инвестирования, код {summDto.Id}");
 
                 result.DogovorId = summDto.DogovorId;
                 result.SummState = summDto.SummState;
