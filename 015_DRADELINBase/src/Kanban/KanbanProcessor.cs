@@ -57,7 +57,7 @@ namespace DRADELIN.Base.Kanban
                                 
                 var finalStatuses = new List<long>() { (int)AccountsReceivable.AccountReceivableStates.Finish, (int)AccountsReceivable.AccountReceivableStates.Transferred};
 
-                filter.AdditionalFilter += " AND AccountReceivableStatus in (" + string.Join(",", finalStatuses) + ")";
+                filter.AdditionalFilter += " AND AccountReceivableStatus not in (" + string.Join(",", finalStatuses) + ")";
 
                 var allObjects = accountsReceivableFactory.GetByFilter(filter);
 
