@@ -62,6 +62,8 @@ namespace DRADELIN.Base.Locking
             {
                 lockDto = ServerFactory.GetResponse<LockObjectOutputDto, LockObjectInputDto>(("LockingApi.LockObject"), lockRequest, "100");
             }, out ex);
+            if (ex != null)
+                lockDto = new LockObjectOutputDto() { SelfLockingSuccessful = false, LockingObject = new LockingDto(), Error = ex.Message };
 
             return lockDto;
         }
@@ -111,6 +113,8 @@ namespace DRADELIN.Base.Locking
             {
                 verifyDto = ServerFactory.GetResponse<VerifyLockOutputDto, VerifyLockInputDto>(("LockingApi.VerifyLock"), verifyRequest, "100");
             }, out ex);
+            if (ex != null)
+                verifyDto = new VerifyLockOutputDto() { VerifySuccessful = false, LockingObject = new LockingDto(), Error = ex.Message };
             return verifyDto;
         }
 
@@ -125,6 +129,8 @@ namespace DRADELIN.Base.Locking
             {
                 verifyDto = ServerFactory.GetResponseWithVisualisation<VerifyLockOutputDto, VerifyLockInputDto>(("LockingApi.VerifyLock"), verifyRequest, "100", "Проверка блокировки", apiLogs);
             }, out ex);
+            if (ex != null)
+                verifyDto = new VerifyLockOutputDto() { VerifySuccessful = false, LockingObject = new LockingDto(), Error = ex.Message };
            
             return verifyDto;
         }
