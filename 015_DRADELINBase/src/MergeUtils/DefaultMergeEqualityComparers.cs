@@ -78,10 +78,10 @@ namespace DRADELIN.Base.MergeUtils
 
         public static bool JobPlaceComparer(JobPlace item1, JobPlace item2)
         {
-            // Non-short-circuit & evaluates every operand, so AddressComparer always runs and
-            // throws if either company address is null.
+            // AddressComparer runs only when company names match, and then throws if either
+            // company address is null.
             return item1.CompanyName == item2.CompanyName
-                & AddressComparer(item1.CompanyAddress, item2.CompanyAddress)
+                && AddressComparer(item1.CompanyAddress, item2.CompanyAddress)
                 & item1.WorkingPhone == item2.WorkingPhone
                 & item1.WorkingPeriodLength == item2.WorkingPeriodLength
                 & item1.Position == item2.Position
