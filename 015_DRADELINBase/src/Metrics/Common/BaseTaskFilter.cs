@@ -43,6 +43,11 @@ namespace DRADELIN.Base.Metrics.Common
             }
 
             var additionalFilter = new StringBuilder(filter.AdditionalFilter ?? string.Empty);
+            string quotedSlider;
+            using (var builder = new SqlCommandBuilder())
+            {
+                quotedSlider = builder.QuoteIdentifier(slider);
+            }
             if (dateFrom.HasValue)
             {
                 if (0 < additionalFilter.Length)
@@ -50,7 +55,7 @@ namespace DRADELIN.Base.Metrics.Common
                     additionalFilter.Append(" AND ");
                 }
 
-                additionalFilter.Append(slider + " >= " + MinSliderParameter);
+                additionalFilter.Append(quotedSlider + " >= " + MinSliderParameter);
                 filter.FilterParams.Add(new SqlParameter(MinSliderParameter, dateFrom.Value));
             }
             if (dateTo.HasValue)
@@ -60,7 +65,7 @@ namespace DRADELIN.Base.Metrics.Common
                     additionalFilter.Append(" AND ");
                 }
 
-                additionalFilter.Append(slider + " <= " + MaxSliderParameter);
+                additionalFilter.Append(quotedSlider + " <= " + MaxSliderParameter);
                 filter.FilterParams.Add(new SqlParameter(MaxSliderParameter, dateTo.Value));
             }
 
