@@ -45,7 +45,7 @@ namespace DRADELIN.Base.Metrics.Common
             }
 
             var result = new GroupingPresenter<T>();
-            for (var i = startIndex; i < expectedLength; i++)
+            var i = startIndex;
             {
                 if ((expectedLength - 1) == i)
                 {
@@ -56,9 +56,9 @@ namespace DRADELIN.Base.Metrics.Common
                 }
                 else
                 {
-                    foreach (var d in data)
+                    foreach (var g in data.GroupBy(d => d.Item2[i]))
                     {
-                        result.AddChild(d.Item2[i], CreateFromPlainData(data, i + 1));
+                        result.AddChild(g.Key, CreateFromPlainData(g.ToList(), i + 1));
                     }
                 }
             }
