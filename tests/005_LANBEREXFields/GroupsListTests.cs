@@ -36,5 +36,27 @@ namespace Back.Tests.Fields
             list.ClearAll();
             Assert.All(list.Steps, s => Assert.Equal(FieldGroupStates.New, s.FieldGroupState));
         }
+
+        [Fact]
+        public void SummaryFallsBackToTheNextVariantWhenTheFirstIsEmpty()
+        {
+            var list = TwoSteps();
+            list.SetStepValue("vin", "XTA21099043543210");
+            list.SummaryInfo.Add(new SummaryView { Title = "Авто", CodesList = new List<string[]> { new[] { "name" }, new[] { "vin" } } });
+
+            Assert.Equal("XTA21099043543210", list.SummaryFields[0].Value);
+        }
+
+        [Fact]
+        public void EditableStepsStartAfterTheNearestSecurityStep()
+        {
+            var list = new GroupsList();
+            for (int i = 0; i < 6; i++)
+                list.Steps.Add(new FieldGroup { Code = "s" + i, Order = i, IsSecurity = i == 1 || i == 3, Fields = new List<Field>() });
+
+            var steps = list.GetStepsForEdit(list.Steps[5]);
+
+            Assert.Equal(new[] { "s4", "s5" }, steps.ConvertAll(x => x.Code));
+        }
     }
 }
