@@ -64,5 +64,18 @@ namespace Back.Tests.LanberexInterOp
             Assert.Null(ActsApi.InspectionActFactory.GetActObjects(Guid.NewGuid(), "vin", out error));
             Assert.Equal("token expired", error);
         }
+
+        [Fact]
+        public void CreateTokenSendsTheUserNameWhole()
+        {
+            Guid token = Guid.NewGuid();
+            _reply = "{\"state\":1,\"data\":\"" + token + "\"}";
+            string error;
+
+            Assert.Equal(token, ActsApi.Auth.CreateToken("7", "Петров & сын", out error));
+            var query = System.Web.HttpUtility.ParseQueryString(new Uri("http://h" + LastQuery).Query);
+            Assert.Equal("Петров & сын", query["userName"]);
+            Assert.Equal("7", query["userId"]);
+        }
     }
 }
