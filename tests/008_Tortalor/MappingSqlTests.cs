@@ -38,5 +38,40 @@ namespace Back.Tests.Korm
 
             Assert.Equal("SELECT c.Id, c.FullName, c.Phone FROM Clients c WHERE c.Id = @Id, c.FullName = @FullName, c.Phone = @Phone", sql);
         }
+
+        [Fact]
+        public void MetaQueryExpandsNamesAfterAnotherPlaceholder()
+        {
+            var sql = ORM.Core.MetaQueryToSql("UPDATE Clients SET {NameValuePairs:*} WHERE Id = @Id; SELECT {Names:*} FROM Clients", typeof(Client), new NameValuePair[0]);
+
+            Assert.Equal("UPDATE Clients SET Id = @Id, FullName = @FullName, Phone = @Phone WHERE Id = @Id; SELECT Id, FullName, Phone FROM Clients", sql);
+        }
+
+        public class Branch
+        {
+            public class Office
+            {
+                [PropertyMap(Set = "Short", Rename = "BranchCode")]
+                public string Code { get; set; }
+            }
+        }
+
+        public class Depot
+        {
+            public class Office
+            {
+                [PropertyMap(Set = "Short", Rename = "DepotCode")]
+                public string Code { get; set; }
+            }
+        }
+
+        [Fact]
+        public void NamedSetOfEachSameNamedClassKeepsItsOwnColumns()
+        {
+            ORM.Core.MetaQueryToSql("SELECT {Names:Short} FROM Branches", typeof(Branch.Office), new NameValuePair[0]);
+            var sql = ORM.Core.MetaQueryToSql("SELECT {Names:Short} FROM Depots", typeof(Depot.Office), new NameValuePair[0]);
+
+            Assert.Equal("SELECT DepotCode FROM Depots", sql);
+        }
     }
 }
