@@ -41,6 +41,27 @@ namespace Back.Tests.Aquilon2
             Assert.Equal("Ford%", parameters[0].Value);
             Assert.Equal(7L, parameters[1].Value);
         }
+        [Fact]
+        public void InConditionWithAnEmptyListMatchesNoRowInItsSql()
+        {
+            var q = new Query(Rus, 5).Condition(DbItemField.ID, SearchSign.In, new List<long>());
+
+            Assert.ThrowsAny<Exception>(() => q.QueryItems(3, HolderStatus.Active, LoadingType.None));
+
+            Assert.Contains("maintable.ID IN (select null where 1=0)", q.GetFilterManager().LastExecQuery);
+        }
+
+        [Fact]
+        public void DescriptionComparedWithTheIdFieldTakesTheLanguageSuffixOnlyOnDescription()
+        {
+            var q = new Query(Rus, 5).Condition(DbItemField.Description, SearchSign.Equal,
+                new SearchField((long)DbItemField.ID, new SearchTable { Alias = "maintable", CatalogId = 5 }));
+
+            Assert.ThrowsAny<Exception>(() => q.QueryItems(3, HolderStatus.Active, LoadingType.None));
+
+            Assert.Contains("maintable.Description_1 = (maintable.ID)", q.GetFilterManager().LastExecQuery);
+        }
+
             [Fact]
         public void CatalogSchemaHasItsTablesWithColumnsPerLanguage()
         {
