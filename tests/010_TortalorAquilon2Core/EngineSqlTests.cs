@@ -78,6 +78,22 @@ namespace Back.Tests.Aquilon2
         }
 
         [Fact]
+        public void DeletingAStoredFileRemovesItFromDisk()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), Guid.NewGuid().ToString("N"));
+            var p = new FileProperty(Rus, 5, 7);
+            p.InitFileProperty(null, "contract.pdf");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "catalog_5", "FileData"));
+            string stored = System.IO.Path.Combine(root, p.TypedValue);
+            System.IO.File.WriteAllText(stored, "x");
+
+            Assert.True(p.DeleteFile(root));
+
+            Assert.False(System.IO.File.Exists(stored));
+            System.IO.Directory.Delete(root, true);
+        }
+
+        [Fact]
         public void TitlesAreTransliteratedForAliases()
         {
             Assert.Equal("YOlka_2", TranslitizationManager.TransliterizeIt("Ёлка 2!", "rus"));
