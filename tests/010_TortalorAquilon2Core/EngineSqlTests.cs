@@ -94,6 +94,38 @@ namespace Back.Tests.Aquilon2
         }
 
         [Fact]
+        public void DateTimeValueKeepsItsAfternoonHourThroughItsText()
+        {
+            var at = new DateTime(2024, 3, 5, 15, 30, 0);
+
+            string text = Property.GetStringValue<DateTimeProperty>(at);
+
+            Assert.Equal("05.03.2024 15:30:00", text);
+            Assert.Equal(at, Property.GetObjectValue<DateTimeProperty>(text));
+        }
+
+        [Fact]
+        public void ClonedDecimalPropertyKeepsItsValue()
+        {
+            var amount = new DecimalProperty(Rus, 5) { TypedValue = 1234.56m };
+
+            Assert.Equal(1234.56m, ((DecimalProperty)amount.Clone()).TypedValue);
+        }
+
+        [Fact]
+        public void CatalogsCacheFailingToLoadDoesNotHangTheNextReader()
+        {
+            // The first load fails: nothing listens on the configured port.
+            Assert.ThrowsAny<Exception>(() => CatalogsCache.IsActual);
+
+            // A foreground thread is the kind that waits while a load is under way.
+            var reader = new System.Threading.Thread(() => { try { bool actual = CatalogsCache.IsActual; } catch (Exception) { } });
+            reader.Start();
+
+            Assert.True(reader.Join(TimeSpan.FromSeconds(20)));
+        }
+
+        [Fact]
         public void TitlesAreTransliteratedForAliases()
         {
             Assert.Equal("YOlka_2", TranslitizationManager.TransliterizeIt("Ёлка 2!", "rus"));
