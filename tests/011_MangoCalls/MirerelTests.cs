@@ -75,6 +75,18 @@ namespace Back.Tests.MangoCalls
         }
 
         [Fact]
+        public void MakeCallKeepsThePlusOfAnInternationalNumber()
+        {
+            using (var server = new LocalServer(request => LocalServer.Reply(200, "")))
+            {
+                var manager = new MirerelApiManager(new MirerelSettings { BaseUrl = server.BaseUrl + "v1", Token = "tok", UserNumber = "9001112233" });
+
+                Assert.True(manager.MakeCall("+79161234567").Item1);
+                Assert.Equal("/v1/abonents/9001112233/call?phoneNumber=%2B79161234567", server.Requests[0].PathAndQuery);
+            }
+        }
+
+        [Fact]
         public void RecordLinkIsRetriedWithBareNumber()
         {
             using (var server = new LocalServer(request =>
