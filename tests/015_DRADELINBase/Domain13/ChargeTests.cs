@@ -1,20 +1,24 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using DRADELIN.Base.Calculations;
 using DRADELIN.Base.Money;
+using OBBELOR.Libs.Services.Tasks;
+using Tortalor.Aquilon2.Core;
 using Xunit;
 using MoneyConfig = DRADELIN.Base.Money.Config;
 
 namespace Back.Tests.Base.Domain13
 {
     /// <summary>
-    /// A charge in a bonus category earns the client's bonus percent of its sum when its sum is set. Settings are
-    /// put back afterwards.
+    /// A charge in a bonus category earns the client's bonus percent of its sum when its sum is set; the charge
+    /// list's saved filter gives the query its accounting-date range. Settings are put back afterwards.
     /// </summary>
-    public class ChargeBonusTests : IDisposable
+    public class ChargeTests : IDisposable
     {
         private readonly string[] saved = { MoneyConfig.EnableClientBonusesValue, MoneyConfig.CalculatedBonusesCategoriesIdsValue, MoneyConfig.RoundMoneyBonuses };
 
-        public ChargeBonusTests()
+        public ChargeTests()
         {
             MoneyConfig.EnableClientBonusesValue = "1";
             MoneyConfig.CalculatedBonusesCategoriesIdsValue = "7";
@@ -40,6 +44,17 @@ namespace Back.Tests.Base.Domain13
             charge.SetCalculationSum(1200, -1, "", 0);
 
             Assert.Equal(0, charge.CalculatedBonuses);
+        }
+
+        [Fact]
+        public void SavedChargeListFilterEndsAfterTheChosenEndDay()
+        {
+            var values = new Dictionary<string, string> { { "dateMoneyMoveEnd", "05.03.2020" } };
+
+            var filter = (TaskFilter)new CalculationItemsFactory().RestoreCollectionFilter("", new List<long>(), 0, new List<long>(), 0, new List<string>(), values, null, null, null, SortModes.DESC);
+
+            Assert.Contains(" and factCreationDate < @dateEnd", filter.AdditionalFilter);
+            Assert.Equal(new DateTime(2020, 3, 6), filter.FilterParams.Single(p => p.ParameterName == "@dateEnd").Value);
         }
     }
 }
