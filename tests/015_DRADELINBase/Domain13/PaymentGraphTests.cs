@@ -49,6 +49,25 @@ namespace Back.Tests.Base.Domain13
         }
 
         [Fact]
+        public void APartPaymentBeforeAGraphIsSetPaysPercentsThenBodyWithVatOnTop()
+        {
+            var payment = new KassaPaymentInfo
+            {
+                PaymentType = FactPaymentTypes.ByGraph, AccountingType = PaymentAccountingTypes.PercentsPenyBase,
+                CurrentSum = 600, CompanyNds = 20, NeedCalcNds = true
+            };
+            payment.PaymentItems.Add(new PaymentGraphItem { BaseSumm = 1000, PercentSumm = 100 });
+
+            payment.RecalcCurrentSum();
+
+            // 600 of 1100 due: percents 100, body 500, and 20% VAT on the 600.
+            Assert.Equal(FactPaymentTypes.PartPay, payment.CurrentPaymentType);
+            Assert.Equal(100m, payment.PartPercentSumm);
+            Assert.Equal(500m, payment.PartBaseSumm);
+            Assert.Equal(120m, payment.Nds);
+        }
+
+        [Fact]
         public void FlatGraphWithMoreFixedPaymentsThanDatesIsRefused()
         {
             // 30000 / 5000 = 6 fixed payments, but only 3 dates.

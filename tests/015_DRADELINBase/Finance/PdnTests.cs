@@ -49,6 +49,14 @@ namespace Back.Tests.Base.Finance
         }
 
         [Fact]
+        public void CardArrearsAddInFullToTheMinimumPayment()
+        {
+            // max(1000 * 10% + 200, 10000 * 5% + 200) = 700; 700 / 7000 = 10%.
+            var card = new PdnInfo { IsCreditCard = true, UrgentDebt = 1000, CreditCardLimit = 10000, Arrears = 200, AvverageIncome = 7000 };
+            Assert.Equal(0.1, card.CalcPdn(), 10);
+        }
+
+        [Fact]
         public void NoIncomeOrNoTermGivesZero()
         {
             Assert.Equal(0, new PdnInfo { PSK = 12, T = 12, UrgentDebt = 100000 }.CalcPdn());
