@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Web;
 using Back.Tests.Libs;
 using DRADELIN.Base.Chat;
 using Newtonsoft.Json.Linq;
@@ -116,10 +117,34 @@ namespace Back.Tests.Base.Comms14
                 Assert.Equal("ch-1", Teletype.Chanells.Single().channelId);
                 Assert.Equal("/api/channels?token=tok", server.Requests[0].PathAndQuery);
                 Assert.Equal("POST /api/message/send?token=tok", server.Requests[1].Method + " " + server.Requests[1].PathAndQuery);
-                Assert.Equal("dialogId=dlg-1&text=Ваш платеж получен", server.Requests[1].Body);
+                var form = HttpUtility.ParseQueryString(server.Requests[1].Body);
+                Assert.Equal(2, form.Count);
+                Assert.Equal("dlg-1", form["dialogId"]);
+                Assert.Equal("Ваш платеж получен", form["text"]);
 
                 var error = Assert.Throws<Exception>(() => chat.SendMessageInternal("closed", 1, "", "", 5, "текст", out _, out _));
                 Assert.Contains("dialog is closed", error.Message);
+            }
+        }
+
+        [Fact]
+        public void TeletypeOpensTheDialogForAPhoneWithItsPlus()
+        {
+            using (var server = new LocalServer(r =>
+                r.PathAndQuery.StartsWith("/api/channels")
+                    ? LocalServer.Reply(200, "{\"success\":true,\"data\":{\"totalItems\":1,\"items\":[{\"id\":\"ch-1\",\"type\":\"whatsapp_teletype\",\"state\":\"active\",\"source\":{\"phone\":\"79001234567\"}}]}}", "application/json")
+                    : LocalServer.Reply(200, "{\"success\":true,\"data\":{\"id\":\"dlg-9\"}}", "application/json")))
+            {
+                Teletype.ApiUrl = server.BaseUrl + "api";
+                Teletype.Init("tok");
+
+                var id = Teletype.InitDialog("ch-1", "+79161234567", out _, out var error, out _);
+
+                Assert.Null(error);
+                Assert.Equal("dlg-9", id);
+                var create = server.Requests.Last();
+                Assert.Equal("POST /api/dialog/create?token=tok", create.Method + " " + create.PathAndQuery);
+                Assert.Equal("+79161234567", HttpUtility.ParseQueryString(create.Body)["clientPhone"]);
             }
         }
 
