@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Linq;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Metrics.Common;
 using Xunit;
@@ -45,6 +46,25 @@ namespace Back.Tests.Base.Core
 
             Assert.Equal("State = @state AND [x]] = 1 OR [y] >= @MinSliderParameter", where);
             Assert.False(parameters.ContainsKey(BaseMyTaskFilter.MaxSliderParameter));
+        }
+
+        [Fact]
+        public void PlainRowsAreGroupedLevelByLevel()
+        {
+            var rows = new List<Tuple<long, List<string>>>
+            {
+                Tuple.Create(5L, new List<string> { "Москва", "Иванов" }),
+                Tuple.Create(7L, new List<string> { "Москва", "Петров" }),
+                Tuple.Create(3L, new List<string> { "Тула", "Иванов" }),
+            };
+
+            var tree = GroupingPresenter<long>.CreateFromPlainData(rows);
+
+            Assert.False(tree.IsLeaf);
+            var cities = tree.GetChildren().ToDictionary(c => c.Key, c => c.Value);
+            Assert.Equal(new[] { "Москва", "Тула" }, cities.Keys);
+            Assert.Equal(new[] { "Иванов=5", "Петров=7" }, cities["Москва"].GetData().Select(d => d.Key + "=" + d.Value));
+            Assert.Equal(new[] { "Иванов=3" }, cities["Тула"].GetData().Select(d => d.Key + "=" + d.Value));
         }
 
         [Fact]
