@@ -68,19 +68,15 @@ namespace DRADELIN.Base.BusinessTasks
             ItemssUpdated = null;
             var runningTask = CurrentTask;
             Stop();
-            if (runningTask == null)
+            Action releaseBreakSource = () =>
             {
                 BreakSource?.Dispose();
                 BreakSource = null;
-            }
+            };
+            if (runningTask == null)
+                releaseBreakSource();
             else
-            {
-                runningTask.ContinueWith(_ =>
-                {
-                    BreakSource?.Dispose();
-                    BreakSource = null;
-                }, TaskScheduler.Default);
-            }
+                runningTask.ContinueWith(_ => releaseBreakSource(), TaskScheduler.Default);
         }
 
         public async Task GrabItemsAsync(CancellationToken ct)
