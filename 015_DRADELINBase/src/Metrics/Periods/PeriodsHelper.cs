@@ -439,6 +439,9 @@ namespace DRADELIN.Base.Metrics.Periods
                 var timePeriod = GetPeriodTimeSpan(periodType, fromDate);
 
                 // A zero length from an unmapped type would never advance this loop.
+                if (timePeriod <= TimeSpan.Zero)
+                    break;
+
                 fromDate += timePeriod;
             }
 
