@@ -132,8 +132,9 @@ namespace DRADELIN.Base.Metrics.Processor
                     group.TargetRoles = parms.ExecutorType == 1 ? parms.RoleCodes : new List<string>();
                     group.TargetUserCodes = parms.ExecutorType == 2 ? parms.UserIds : new List<long>();
 
-                    var widgetList = group.WidgetList.ToList();
-                    widgetList.Add(widgetInfo);
+                    var widgetList = group.WidgetList.Select(wi => wi.WidgetId == widgetInfo.WidgetId ? widgetInfo : wi).ToList();
+                    if (!widgetList.Contains(widgetInfo))
+                        widgetList.Add(widgetInfo);
                     group.WidgetList = widgetList;
                     groupFactory.ModifyOrAdd(group, t);
                 },
