@@ -288,10 +288,11 @@ namespace DRADELIN.Base.Metrics.Processor
 					        break;
 				        case DifferenceViewType.DifferencePercent:
 					        // With a zero base a percentage cannot be computed, so any change
-					        // shows as ±100; no change also shows -100.
+					        // shows as ±100; no change shows 0.
 					        if (prevValue.GetValue<decimal>() == 0)
 					        {
-						        inputPrevValue = prevDifference.GetValue<decimal>() > 0 ? 100 : -100;
+						        inputPrevValue = prevDifference.GetValue<decimal>() > 0 ? 100
+							        : prevDifference.GetValue<decimal>() < 0 ? -100 : 0;
 					        }
 					        else
 					        {
@@ -304,7 +305,7 @@ namespace DRADELIN.Base.Metrics.Processor
 						        {
 							        // Same sign: ordinary relative change, e.g. prev 200, curr 250
 							        // gives 50/200*100 = +25.00%.
-							        inputPrevValue = (difference / prevVal) * 100;
+							        inputPrevValue = (difference / Math.Abs(prevVal)) * 100;
 						        }
 						        else
 						        {
