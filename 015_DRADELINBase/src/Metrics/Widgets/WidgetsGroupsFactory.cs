@@ -69,7 +69,8 @@ namespace DRADELIN.Base.Metrics.Widgets
             // Sharing lists are stored as strings and matched by substring, so the ORs widen the
             // owner match to groups shared with this user.
             filter.AdditionalFilter += $" OR {nameof(WidgetsGroup.TargetUserCodesString)} like @userCodesValue";
-            filter.FilterParams.Add(new System.Data.SqlClient.SqlParameter("@userCodesValue", "%" + userId + "%"));
+            // User ids are stored as bare JSON numbers, so the id is matched between non-digits.
+            filter.FilterParams.Add(new System.Data.SqlClient.SqlParameter("@userCodesValue", $"%[^0-9]{userId}[^0-9]%"));
 
             if (userId > 0)
             {
