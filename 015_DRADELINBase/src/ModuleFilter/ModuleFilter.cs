@@ -56,8 +56,8 @@ namespace DRADELIN.Base.ModuleFilter
             var dto = new ModuleFilterDto { Id = Id, FilterName = FilterName, DisabledControls = new List<string>() };
             dto.DisabledControls.AddRange(DisabledControls);
             dto.FilterValues=new Dictionary<string, string>();
-            // This replaces the dictionary just created; if Data is empty the result may be null.
-            dto.FilterValues = GetFilterValues();
+            // This replaces the dictionary just created unless Data yields no values.
+            dto.FilterValues = GetFilterValues() ?? dto.FilterValues;
 
             return dto;
         }
