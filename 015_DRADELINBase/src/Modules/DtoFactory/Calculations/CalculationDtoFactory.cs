@@ -209,7 +209,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Calculations {
                 Value = $"{(long)BaseObjectTypes.Client}",
                 Title = BaseObjectTypes.Client.ToBaseViewRepresentation()
             });
-            fieldContext.DefaultValue = $"{BaseObjectTypes.None}";
+            fieldContext.DefaultValue = $"{(long)BaseObjectTypes.None}";
             filterContext.PrimaryFields.Add(fieldContext);
 
             fieldContext = new FilterFieldDto();
