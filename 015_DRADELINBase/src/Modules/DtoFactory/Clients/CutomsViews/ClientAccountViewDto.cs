@@ -134,7 +134,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients.CutomsViews
             };
             // Bonus companies are built per branch in the same way as CompaniesField, but with no
             // pay-source lists.
-            foreach (var filialField in FilialField.Values)
+            foreach (var filialField in BonusFilialsField.Values)
             {
                 filialField.Key = filialField.Value;
                 var fId = filialField.Key.GetLong(-1);
