@@ -774,9 +774,9 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients
                 CategoryField.CurrentValue = "";
                 DiscountField.CurrentValue = "";
                 BonusField.CurrentValue = "";
-                // For a new client this follows the money config: the string "1" gives "True", any
-                // other value gives "False".
-                EnabledBonusField.CurrentValue = (Money.Config.DefaultDontAddBonuses == "1").ToString();
+                // For a new client this follows the money config: the string "1" gives "False", any
+                // other value gives "True".
+                EnabledBonusField.CurrentValue = (Money.Config.DefaultDontAddBonuses != "1").ToString();
                 CreditRaitingField.CurrentValue = "";
                 CodeWordField.CurrentValue = "";
                 CommentField.CurrentValue = "";
