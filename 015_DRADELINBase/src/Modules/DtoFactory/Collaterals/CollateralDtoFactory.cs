@@ -15,9 +15,9 @@ namespace DRADELIN.Base.Modules.DtoFactory.Collaterals
 
         public BaseCollateralDto(CollateralBase item, DtoObjectViewType viewType, UserProfileDto userProfile) : base(item, viewType, userProfile)
         {
-            // The proxy is typed as Client, not as collateral, so whatever opens it will handle it
-            // as a client.
-            Collateral = new BaseObjectProxy(item.Id, BaseObjectTypes.Client, item.BaseObjectName);
+            // The proxy is typed as Collateral, so whatever opens it will handle it
+            // as a collateral.
+            Collateral = new BaseObjectProxy(item.Id, BaseObjectTypes.Collateral, item.BaseObjectName);
         }
     }
 

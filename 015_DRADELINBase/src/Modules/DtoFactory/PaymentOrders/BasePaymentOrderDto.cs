@@ -15,8 +15,8 @@ namespace DRADELIN.Base.Modules.DtoFactory.PaymentOrders
         public BasePaymentOrderDto(DRADELIN.Base.PaymentOrders.PaymentOrderItem item, DtoObjectViewType viewType, Users.Dto.UserProfileDto userProfile)
             : base(item, viewType, userProfile)
         {
-            // The proxy takes the order's own Id and name, tagged with the Payment object type.
-            Payment = new BaseObjectProxy(item.Id, BaseObjectTypes.Payment, item.BaseObjectName);
+            // The proxy takes the order's own Id and name, tagged with the PaymentOrder object type.
+            Payment = new BaseObjectProxy(item.Id, BaseObjectTypes.PaymentOrder, item.BaseObjectName);
         }
     }
 }
