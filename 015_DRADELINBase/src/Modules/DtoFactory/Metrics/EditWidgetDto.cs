@@ -25,7 +25,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Metrics
 
         /// <summary>
         /// A null widgetInfo or group means a new widget, so each field falls back to its default;
-        /// metricTypes.FirstOrDefault().Id throws when the user can reach no metric template.
+        /// when the user can reach no metric template, the metric type has no default.
         /// </summary>
         public EditWidgetDto(WidgetsGroup group, WidgetInfo widgetInfo, MetricData metricData, User user)
         {
@@ -51,7 +51,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Metrics
                     Title = m.PresentationName,
                     Value = m.Id
                 }).ToList(),
-                DefaultValue = metricTypes.FirstOrDefault().Id,
+                DefaultValue = metricTypes.FirstOrDefault()?.Id,
                 SubItems = new List<FilterFieldDto>()
             };
 
