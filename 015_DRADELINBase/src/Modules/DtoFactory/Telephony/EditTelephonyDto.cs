@@ -228,7 +228,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Telephony
                 FieldType = FilterFieldTypes.Combobox,
                 DefaultValue = 1.ToString(),
                 CurrentValue =
-                    ((int)item.CallSubject + 1).ToString(),
+                    ((int)item.CallSubject).ToString(),
                 Values =
                     Enum.GetValues(typeof(CallSubject)).Cast<CallSubject>().Where(x => x != DRADELIN.Base.Telephony.CallSubject.Unknown)
                         .Select(x => new FilterFieldValueDto { Title = x.ToBaseViewRepresentation(), Value = ((int)x).ToString() })
