@@ -271,6 +271,12 @@ namespace DRADELIN.Base.Modules.DtoFactory.TpsEvents
             cell = new TableCellDto();
             cell.ColumnId = ColumnNames.VEHICLE_NAME;
             cell.CellType = TableCellTypes.Text;
+            cell.Value = !string.IsNullOrEmpty(item.VehicleName) ? item.VehicleName : "";
+            row.Cells.Add(cell);
+
+            cell = new TableCellDto();
+            cell.ColumnId = ColumnNames.CONTRACT_NAME;
+            cell.CellType = TableCellTypes.Text;
             cell.Value = !string.IsNullOrEmpty(item.ContractName) ? item.ContractName : "";
             row.Cells.Add(cell);
 
