@@ -669,7 +669,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.VehicleFines
             cellDto = new TableCellDto();
             cellDto.ColumnId = "DDE174A4-C3CB-4E6F-91F6-0DDB300B1B43";
             cellDto.CellType = TableCellTypes.Text;
-            cellDto.Value = curVehicleFine.GetHasCompanyPaymentViewString() ?? "";
+            cellDto.Value = curVehicleFine.GetSmsStateViewString() ?? "";
             rowDto.Cells.Add(cellDto);
 
             //Тип привязки
