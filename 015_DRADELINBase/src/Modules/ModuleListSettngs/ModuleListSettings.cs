@@ -84,8 +84,7 @@ namespace DRADELIN.Base.Modules.ModuleListSettngs
         private string _description = DescriptionDefaultValue;
 
         /// <summary>
-        /// Returns null when Data is empty, so callers that touch the list, such as ToDto, need
-        /// Data to hold a JSON array.
+        /// Returns null when Data is empty; ToDto treats that as an empty column list.
         /// </summary>
         public List<ColumnSettings> GetSettings()
         {
@@ -106,7 +105,7 @@ namespace DRADELIN.Base.Modules.ModuleListSettngs
             {
                 Id = Id,
                 Description = Description,
-                Columns = GetSettings(),
+                Columns = GetSettings() ?? new List<ColumnSettings>(),
                 ModuleId = ModuleId,
                 ListId = ListId
             };
