@@ -145,7 +145,7 @@ namespace DRADELIN.Base.Modules
 
             // Filters are grouped by their own ModuleId, not the requested one, so a full reload
             // fills every module's list at once.
-            foreach (var filter in commonFilters)
+            foreach (var filter in commonFilters.Where(f => string.IsNullOrEmpty(moduleId) || f.ModuleId == moduleId))
             { 
                 if (!AllFilters.ContainsKey(filter.ModuleId))
                     AllFilters.Add(filter.ModuleId, new List<ModuleFilter.ModuleFilter>());
@@ -199,7 +199,7 @@ namespace DRADELIN.Base.Modules
 
             commonViews = commonViews.Where(v => v != null).ToList();
 
-            foreach (var view in commonViews)
+            foreach (var view in commonViews.Where(v => string.IsNullOrEmpty(moduleId) || v.ModuleId == moduleId))
             {
                 if (!AllViews.ContainsKey(view.ModuleId))
                     AllViews.Add(view.ModuleId, new List<TableViewSettings.TableViewSettings>());
@@ -211,7 +211,7 @@ namespace DRADELIN.Base.Modules
             {
                 // A null entry stands for the default view, added first only when no null or
                 // unnamed view is present.
-                if (moduleViews.FirstOrDefault(f => f == null || string.IsNullOrEmpty(f.SettingsName)) == null)
+                if (!moduleViews.Any(f => f == null || string.IsNullOrEmpty(f.SettingsName)))
                     moduleViews.Insert(0, null);
             }
         }
