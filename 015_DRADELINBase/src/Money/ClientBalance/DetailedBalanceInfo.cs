@@ -179,11 +179,11 @@ namespace DRADELIN.Base.Money.ClientBalance
 						var depositsTotalSum = Convert.ToDecimal(AllRows[j].LinkedObjects.Select(x => x as PayTask).Where(x => x.CategoryId == PaysStandartCategories.DogovorDeposit && x.Direction == MoneyDirection.In).Sum(x => x.Sum));
 						tmpDepositBalance += depositsTotalSum;
 
-						// Subtracts the whole incoming deposit total once per incoming deposit
-						// payment that has a calculation, so two such payments subtract it twice.
+						// Subtracts each incoming deposit payment that has a calculation from the
+						// amount due by its own sum.
 						foreach (var depPay in AllRows[j].LinkedObjects.Select(x => x as PayTask).Where(x => x.CategoryId == PaysStandartCategories.DogovorDeposit && x.Direction == MoneyDirection.In)) {
 							if (depPay.CalculationId > 0) {
-								tmpPaymentToSum -= depositsTotalSum;
+								tmpPaymentToSum -= Convert.ToDecimal(depPay.Sum);
 							}
 						}
 
