@@ -559,13 +559,17 @@ namespace DRADELIN.Base.Money.ImportPayments
                             if (rule.Action == ImportPaymentRuleAction.SearchByClientFio && !string.IsNullOrEmpty(tmpPayment.RuleMatchValue))
                             {
                                 // Names are compared without regard to case. If no buffered client
-                                // matches, the payment falls back to defaultCategory, which may be
-                                // null when ignoreEmptyCategory was set.
+                                // matches, the payment falls back to defaultCategory, and is left
+                                // out when that is null and ignoreEmptyCategory is set.
                                 cli = LocalClientsBuffer.Values.FirstOrDefault(x => x.DisplayNameSt.ToLower() == tmpPayment.RuleMatchValue.ToLower());
                                 if (cli == null)
                                 {
                                     //не нашли клиента, значит ставим категорию по умолчанию
                                     tmpCategory = defaultCategory;
+                                    if (tmpCategory == null && ignoreEmptyCategory)
+                                    {
+                                        continue;
+                                    }
                                 }
                             }
                             else if (rule.Action == ImportPaymentRuleAction.AppendToClientAccount && tmpPayment.Contragent != null && tmpPayment.Contragent.InternalId > 0)
