@@ -34,14 +34,13 @@ namespace DRADELIN.Base.Money.Processor
 
             List<InnerSumInfo> removedPrepayments = null;
 
-            // The refund balance check and removedPrepayments are filled in only when no
-            // description is passed. With a caller-supplied description, a negative sum goes
-            // through with neither.
-            if (string.IsNullOrEmpty(description))
+            // The default description is used only when none is passed. The refund balance
+            // check and removedPrepayments apply to every negative sum.
+            if (sum != 0)
             {
                 if (sum > 0)
                 {
-                    description = $"Предоплата по договору {contract.BaseObjectName}";
+                    description = string.IsNullOrEmpty(description) ? $"Предоплата по договору {contract.BaseObjectName}" : description;
                 }
                 else if (sum < 0)
                 {
@@ -53,7 +52,7 @@ namespace DRADELIN.Base.Money.Processor
                         throw new Exception(
                                 $"Операция не может быть выполнена, так как сумма возвращаемой предоплаты ({sum}) больше текущего остатка предпоплаты ({before})");
                     }
-                    description = $"Возврат предоплаты по договору {contract.BaseObjectName}";
+                    description = string.IsNullOrEmpty(description) ? $"Возврат предоплаты по договору {contract.BaseObjectName}" : description;
                     removedPrepayments = new List<InnerSumInfo>
                     {
                         new InnerSumInfo
