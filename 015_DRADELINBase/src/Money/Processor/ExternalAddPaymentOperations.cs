@@ -65,7 +65,7 @@ namespace DRADELIN.Base.Money.Processor
                 {
                     // Overpaying a single charge is rejected; for example a debt of 100 accepts a
                     // payment of 60 or 100 but not 120.
-                    if (calculations[0].ToPaymentSum < Convert.ToDouble(sum))
+                    if (Convert.ToDecimal(calculations[0].ToPaymentSum) < sum)
                         throw new Exception(@"при оплате одного начисления сумма к оплате должна быть меньше либо равной суммы задолженности по начислению");
 
                     BaseDogovor dogovor = null;
@@ -103,9 +103,9 @@ namespace DRADELIN.Base.Money.Processor
             }
             else
             {
-                // This is an exact double comparison, so the totals must match to the last digit,
+                // This is an exact decimal comparison, so the totals must match to the last digit,
                 // not within a rounding tolerance.
-                if (calculations.Sum(x => x.ToPaymentSum) != Convert.ToDouble(sum))
+                if (calculations.Sum(x => Convert.ToDecimal(x.ToPaymentSum)) != sum)
                     throw new Exception(@"оплачиваемая сумма не соответсвует сумме начислений");
 
                 // A charge counts as contractual if either of its two slave objects is a contract;
