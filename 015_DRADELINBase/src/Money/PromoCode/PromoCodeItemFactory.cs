@@ -93,6 +93,7 @@ namespace DRADELIN.Base.Money.PromoCode
 
             if (ex != null)
             {
+                PromoCodeGroup = null;
                 exception = ex.Message;
                 return false;
             }
