@@ -69,7 +69,7 @@ namespace DRADELIN.Base.Money.Tasks
                 /* код покупателя */
                 var clientId = gr.Key;
                 /* строки прихода, еще существующие (выбранные), которые еще не были использованы */
-                var existsExpensesBonusRows = gr.Where(x => x.LeftPayDirection == MoneyDirection.Out && !(x.PrimaryId == x.LeftId)).ToList();
+                var existsExpensesBonusRows = gr.Where(x => x.LeftPayDirection == MoneyDirection.Out && !(x.PrimaryId == x.LeftId)).GroupBy(x => x.LeftId).Select(x => x.First()).ToList();
                 /* код филиала прихода бонуса */
                 var filialId = gr.Select(x => x.FilialId).Distinct().First();
                 /* код компании прихода бонуса */
