@@ -57,9 +57,9 @@ namespace DRADELIN.Base.OKB
                     return false;
                 if (String.IsNullOrEmpty(model.Contact.CompanyOgrn) || DateTime2.MinSystemDate == model.Contact.CompanyRegistrationDate)
                     return false;
-                // Passport itself is not null-checked on the company branch, only its
-                // RegisterAddress.
-                if (model.Contact.Passport.RegisterAddress == null || String.IsNullOrEmpty(model.Contact.Passport.RegisterAddress.City))
+                // Passport and its RegisterAddress are both null-checked on the company
+                // branch.
+                if (model.Contact.Passport == null || model.Contact.Passport.RegisterAddress == null || String.IsNullOrEmpty(model.Contact.Passport.RegisterAddress.City))
                 {
                     return false;
                 }
