@@ -26,7 +26,7 @@ namespace DRADELIN.Base.Observers
 				return result;
 			}
 
-			foreach (var provider in Config.CurrentProviderConfigs)
+			foreach (var provider in currentProviderConfigs)
 			{
 				// Kept empty so the error log can still be built when the call fails before the
 				// provider fills them.
