@@ -737,7 +737,7 @@ namespace DRADELIN.Base.Operations
                     // The contract's bonus percent applies only while its validity date is not
                     // before the charge date, and only if it is higher than the client's own
                     // percent.
-                    if (contract.CurrentCalculatedBonusPercentBeforeDate >= ci.AccountingDate)
+                    if (contract != null && contract.CurrentCalculatedBonusPercentBeforeDate >= ci.AccountingDate)
                         ccPerc = Convert.ToDouble(contract.CurrentCalculatedBonusPercent);
                     var clientPerc = client.BonusPercent;
                     if (ccPerc > clientPerc) clientPerc = ccPerc;
@@ -870,10 +870,11 @@ namespace DRADELIN.Base.Operations
                     throw new Exception("ошибка удаления начисления");
                 }
             }
-            // Sum is assigned the signed net of the requested charges, and only the direction is
-            // taken from its sign, so after this step Sum can be negative.
+            // The signed net of the requested charges gives the direction by its sign, and Sum
+            // keeps its absolute value.
             Sum = calculations.Sum(x => x.Direction == MoneyDirection.In ? x.Sum : -1 * x.Sum);
             _direction = MoneyHelpers.GetDirectionBySum(Sum);
+            Sum = Math.Abs(Sum);
             CategoryTitle =
                 OperationsHelpers.BuildCategoriesTitle(GetCalculations(tran).OrderBy(x => x.Id).OfType<IMoney>().ToList());
             if (!Update(tran))
