@@ -101,7 +101,7 @@ namespace DRADELIN.Base.Operations
         }
         /// <summary>
         /// Loads the request by id, overwrites it from args and returns a fresh reload, or null if
-        /// the update fails. Here only 998 and 996 map to an incoming order.
+        /// the update fails. As in AddPayOrder, 998, 996 and 999 map to an incoming order.
         /// </summary>
         public PayOrder UpdatePayOrder(long id, PrintArgs args, SourceObject source, long companyId, long userId, string userName, SqlTransaction tran = null)
         {
@@ -113,7 +113,7 @@ namespace DRADELIN.Base.Operations
             payOrder.OwnerId = userId;
             payOrder.OwnerTitle = userName;
 
-            MoneyDirection direction = args.DocumentId == 998 || args.DocumentId == 996
+            MoneyDirection direction = args.DocumentId == 998 || args.DocumentId == 996 || args.DocumentId == 999
                             ? MoneyDirection.In
                             : (args.DocumentId == 997 || args.DocumentId == 995 ? MoneyDirection.Out : MoneyDirection.Internal);
 
