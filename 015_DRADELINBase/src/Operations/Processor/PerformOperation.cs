@@ -86,7 +86,7 @@ namespace DRADELIN.Base.Operations.Processor
                 {
                     // Payment directions must cancel out, for example +500 and -500 sum to 0 and
                     // pass, while +500 and -300 sum to 200 and fail.
-                    if (moneyObjects.Select(x => x.DirectionSum).Sum() != 0)
+                    if (moneyObjects.Select(x => (decimal)x.DirectionSum).Sum() != 0)
                         throw new Exception("Сумма платежей при внутреннем перемещении должна быть равна 0");
                 }
 
