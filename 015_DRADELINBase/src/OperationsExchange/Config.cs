@@ -67,6 +67,8 @@ namespace DRADELIN.Base.OperationsExchange
                     }).TryCallDefault(out Exception err))
                         error = err.Message;
                 }
+                else
+                    error = "ошибка обновления таблицы кассовой смены";
             }
 
             return string.IsNullOrEmpty(error);
