@@ -209,8 +209,8 @@ namespace DRADELIN.Base.PaymentOrders.Processor
             }
 
             vehicleFine.PaymentOrderId = po.Id;
-            // The fine keeps the status from before sending; the result of SendForPayment is saved
-            // only on the order.
+            // The fine takes the status from before sending here; it is updated again after
+            // SendForPayment below.
             vehicleFine.PaymentOrderStatusCode = (int)po.OrderStatus;
 
             if (!vehicleFine.Update(transaction))
@@ -225,6 +225,13 @@ namespace DRADELIN.Base.PaymentOrders.Processor
             if (!po.Update(transaction))
             {
                 throw new Exception("не удалось обновить данные поручения");
+            }
+
+            vehicleFine.PaymentOrderStatusCode = (int)po.OrderStatus;
+
+            if (!vehicleFine.Update(transaction))
+            {
+                throw new Exception("не удалось обновить данные штрафа");
             }
 
             return po;
