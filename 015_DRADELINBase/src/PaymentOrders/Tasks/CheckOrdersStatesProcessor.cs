@@ -28,8 +28,8 @@ namespace DRADELIN.Base.PaymentOrders.Tasks
             PaymentOrderItemsFactory factory = new PaymentOrderItemsFactory();
             List<PaymentOrderItem> orders = null;
 
-            // All orders share one transaction, so an exception from any service call rolls back
-            // every update made in this run.
+            // All orders share one transaction; an order whose state lookup throws is skipped and
+            // reported in the run's error list.
             TransactionHelper.InTransaction((t) => {
                 orders = factory.GetUnfinishedOrders(t);
 
@@ -55,7 +55,16 @@ namespace DRADELIN.Base.PaymentOrders.Tasks
                             continue;
                         }
 
-                        PaymentOrderStates? paymentState = service.GetPaymentState(o.ExternalNumber);
+                        PaymentOrderStates? paymentState;
+                        try
+                        {
+                            paymentState = service.GetPaymentState(o.ExternalNumber);
+                        }
+                        catch (Exception ex)
+                        {
+                            errors.Add($"Ошибка получения статуса платежки. Код платежки: {o.Id}, компания: {poCompany.CompanyShortName}: {ex.Message}");
+                            continue;
+                        }
 
                         if (paymentState != null)
                         {
