@@ -290,12 +290,11 @@ namespace DRADELIN.Base.PaymentRequests
                 }
             }
 
-            var hasCompanies = companyIds != null;
+            var hasCompanies = companyIds != null && companyIds.Count > 0;
             // The company condition is skipped when the number of positive ids equals the number
             // of companies in CompaniesBuffer, so selecting every company adds no clause. For
             // example, 3 positive ids against 3 buffered companies leaves the filter open, while 2
-            // of 3 restricts it. A non-null empty list with a non-empty buffer still emits the
-            // clause.
+            // of 3 restricts it. An empty list adds no clause.
             if (hasCompanies && companyIds.Count(x => x > 0L) != CompaniesBuffer.Values.Count)
             {
                 filter.AdditionalFilter = filter.AdditionalFilter + " and companyId in ( " + string.Join(",", companyIds) + ")";
