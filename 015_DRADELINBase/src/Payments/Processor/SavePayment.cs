@@ -247,7 +247,7 @@ namespace DRADELIN.Base.Payments.Processor
                             paymentPartnerValue = partnerPercent;
                         }
 
-                        var resultClient = new ClientItemsFactory().GetById(itemId);
+                        var resultClient = client;
                         result.SetPaymentSum(source?.Code ?? -1, summ, createPartnerSum ? resultClient?.ID ?? -1 : -1, createPartnerSum ? resultClient?.DisplayName ?? "" : "", createPartnerSum ? paymentPartnerValue : 0d);
 
                         result.MoneyDescription = moneyDescription;
@@ -338,9 +338,8 @@ namespace DRADELIN.Base.Payments.Processor
                             {
                                 payOrder = new PayOrder(result.PayOrderId);
                                 // If the delete fails, mayAddCategory stays false, so the payment
-                                // is not updated, balances are not recalculated and no log entry
-                                // is written, yet the transaction is not rolled back by an
-                                // exception.
+                                // is not updated and the save fails below with an exception that
+                                // rolls back the transaction.
                                 if (payOrder != null && payOrder.DeleteTask((System.Data.SqlClient.SqlTransaction)t))
                                 {
                                     result.PayOrderId = -1;
@@ -359,6 +358,10 @@ namespace DRADELIN.Base.Payments.Processor
                         if (mayAddCategory)
                         {
                             result.UpdatePayment(false, t);
+                        }
+                        else
+                        {
+                            throw new Exception("ошибка формирования кассового документа");
                         }
                     }
                     else
@@ -422,7 +425,7 @@ namespace DRADELIN.Base.Payments.Processor
                             throw new Exception("неизвестная ошибка добавления платежа");
                         }
 
-                        var resultClient = new ClientItemsFactory().GetById(itemId);
+                        var resultClient = client;
                         // For a new payment the partner share is always 100 when a partner sum is
                         // requested; the entered partnerPercent is used only when editing.
                         result.SetPaymentSum(source?.Code ?? -1, summ, createPartnerSum ? resultClient?.ID ?? -1 : -1, createPartnerSum ? resultClient?.DisplayName ?? "" : "", createPartnerSum ? 100 : 0);
