@@ -200,8 +200,8 @@ namespace DRADELIN.Base.Print
                 currentUserId = ClientSession.Instance.User.ID;
 
             
-            // Of the values here, only the string document number is URL-encoded; the others go in
-            // as they are.
+            // Of the values in this statement, only the string document number is URL-encoded; the
+            // others go in as they are.
             string p = "oper=saveDog&additionalType=" + _args.AdditionalType
                 + "&fId=" + _args.FilialId
                 + "&companyId=" + _args.CompanyId
@@ -268,21 +268,21 @@ namespace DRADELIN.Base.Print
                     p += "&parameters=" + (signUserId <= 0 ? _args.CurrentUserId : signUserId);
                     break;
                 case 995: case 996: case 997: case 998: case 99700: case 99800:
-                    p += "&ko_text=" + _args.Text1;
-                    p += "&ko_text2=" + _args.Text2;
+                    p += "&ko_text=" + System.Web.HttpUtility.UrlEncode(_args.Text1);
+                    p += "&ko_text2=" + System.Web.HttpUtility.UrlEncode(_args.Text2);
                     p += "&ko_clientId=" + _args.ClientId;
                     // A decimal comma becomes a dot, so 12,5 is sent as 12.5 whatever the culture.
                     p += "&ko_summ=" + _args.Summ.ToString().Replace(",", ".");
                     p += "&ko_nds=" + (_args.IsNds ? "1" : "0");
                     p += "&ko_date=" + _args.Date.ToString("dd.MM.yyyy");                    
                     p += "&accountNumber=" + _args.AdditionalParams;
-                    p += "&parameters=" + _args.CompanyName + ","
+                    p += "&parameters=" + System.Web.HttpUtility.UrlEncode(_args.CompanyName + ","
                         + _args.CompanyShortName + ","
                         + _args.StructTitle + ","
                         + _args.Director + ","
                         + _args.Accountant + ","
                         + _args.Kassir + ", "
-                        + _args.CompanyOkpo
+                        + _args.CompanyOkpo)
                         ;
                     break;
                 case 90:
