@@ -163,7 +163,7 @@ namespace DRADELIN.Base.RecordingAction
                                 existedItem.FailedDetail += '\n' + recordingAction.FailedDetail;
                     }
                     // result reports whichever of Add or Update ran.
-                    result = existedItem.Update();
+                    result = existedItem.Update(t);
                 }                
             }, transaction);
             return result;
