@@ -480,10 +480,9 @@ namespace DRADELIN.Base.Requests.Processor
             if (instance == null)
                 throw new ArgumentNullException(nameof(instance));
 
-            // This passes null, so fieldCode is ignored when reading; the first field of type T is
-            // returned. For Address, the living and registry addresses are therefore not told
-            // apart on read.
-            var t = instance.GetFieldDatasByComplexType<T>(null);
+            // fieldCode is passed on, so a given code selects that field; with a null code the
+            // first field of type T is returned.
+            var t = instance.GetFieldDatasByComplexType<T>(fieldCode);
             if (t == null)
             {
                 @readonly = true;
@@ -524,7 +523,7 @@ namespace DRADELIN.Base.Requests.Processor
             if (instance == null)
                 throw new ArgumentNullException(nameof(instance));
 
-            // As with complex values, fieldCode is not passed on; the lookup is by field type
+            // Unlike complex values, fieldCode is not passed on; the lookup is by field type
             // only.
             var t = instance.GetUsualFieldDatasByType(fieldType, null);
             if (t == null)
