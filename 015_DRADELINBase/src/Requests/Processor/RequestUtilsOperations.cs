@@ -184,14 +184,14 @@ namespace DRADELIN.Base.Requests.Processor
 										}
 										break;
 									case "reg-number":
-										if (!RegNumber.Validate(f.Value.Trim(), out _))
+										if (string.IsNullOrEmpty(f.Value) || !RegNumber.Validate(f.Value.Trim(), out _))
 										{
 											invalidFields.Add(Tuple.Create(f.Code, f.Title));
 											ret = false;
 										}
 										break;
 									case "vin-string":
-										if (!VIN.SimpleValidate(f.Value.Trim()))
+										if (string.IsNullOrEmpty(f.Value) || !VIN.SimpleValidate(f.Value.Trim()))
 										{
 											invalidFields.Add(Tuple.Create(f.Code, f.Title));
 											ret = false;
