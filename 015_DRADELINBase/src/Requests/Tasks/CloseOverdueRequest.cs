@@ -21,7 +21,7 @@ namespace DRADELIN.Base.Requests.Tasks
             if (config.AutoCloseRequestEnabled)
             {
                 // Requests are taken in batches of 500; each updated request leaves the filter, so
-                // the loop repeats until a batch comes back empty.
+                // the loop repeats until a batch comes back empty or updates nothing.
                 var filter = factory.CreateNewFilter().Top(500);
                 filter.Condition(34L, SearchSign.In, new List<long>() { (long)RequestWorkingState.ClientFailure, (long)RequestWorkingState.New});
                 // For example, with AutoCloseRequestDays = 30, the requests caught are those whose
@@ -31,8 +31,10 @@ namespace DRADELIN.Base.Requests.Tasks
                 IEnumerable<Request> requests = null;
                 List<long> success = new List<long>();
                 List<long> fail = new List<long>();
+                int done = 0;
                 do
                 {
+                    done = success.Count;
                     try
                     {
                         Common.Transactions.TransactionHelper.InTransaction(
@@ -53,7 +55,10 @@ namespace DRADELIN.Base.Requests.Tasks
                                    }
                                    else
                                    {
-                                       fail.Add(request.ItemID);
+                                       if (!fail.Contains(request.ItemID))
+                                       {
+                                           fail.Add(request.ItemID);
+                                       }
                                    }
                                }
                            });
@@ -65,7 +70,7 @@ namespace DRADELIN.Base.Requests.Tasks
                         DRADELIN.Base.UserLogs.UserLogManager.Instance.AddErrorLog("Автоматическое закрытие заявок", e, "");
                         break;
                     }
-                } while (requests.Count() > 0);
+                } while (requests.Count() > 0 && success.Count > done);
 
                 string message = "";
                 // For example, "Успешно: 120\nНеудачно: 2 (15,16)" when requests 15 and 16 failed.
