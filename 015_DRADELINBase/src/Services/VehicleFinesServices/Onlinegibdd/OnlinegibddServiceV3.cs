@@ -48,9 +48,9 @@ namespace DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd
 					var url = $"{BaseURL}/v3/partner_auto/";
 
 					requestString = "REQUEST OnlinegibddServiceV3.GetAllCarsAsync, " + url;
-					// UploadStringTaskAsync with method "GET" sends no body. The token only
+					// DownloadStringTaskAsync sends a GET with no body. The token only
 					// cancels the Task.Run start, not the HTTP request already in flight.
-					var response = await Task.Run(async () => await client.UploadStringTaskAsync(url, "GET"), ct);
+					var response = await Task.Run(async () => await client.DownloadStringTaskAsync(url), ct);
 					responseString = "RESPONSE OnlinegibddServiceV3.GetAllCarsAsync\r\n" + response;
 
 					// Must run before deserializing, because an error body has no "data" list and
@@ -341,7 +341,7 @@ namespace DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd
 					client.Encoding = Encoding.UTF8;
 					client.Headers[HttpRequestHeader.Authorization] = "Bearer " + AuthToken;
 					requestString = "REQUEST OnlinegibddServiceV3.GetCkadTravels, " + url;
-					var resp = client.UploadString(url, "GET");
+					var resp = client.DownloadString(url);
 					responseString = "RESPONSE OnlinegibddServiceV3.GetCkadTravels\r\n" + resp;
 
 					HandleActionResponse(resp);
