@@ -247,7 +247,7 @@ public class Service : CallAnalysis.ICallAnalysisService
                 // the call flag commit together.
                 var call = new PhoneCallsItemsFactory().GetByCallAnalysisId(item.Id, t);
 
-                if (call is not null)
+                if (status == ReportStatuses.Success && call is not null)
                 {
                     call.AnalysisComplete = true;
 
@@ -391,7 +391,7 @@ public class Service : CallAnalysis.ICallAnalysisService
         {
             if (data.TaskData.CallReport.Keys.Contains(fieldConfig?.ResponseName))
             {
-                ca.Summary = data.TaskData.CallReport[fieldConfig?.ResponseName].ToString();
+                ca.Summary = data.TaskData.CallReport[fieldConfig?.ResponseName]?.ToString() ?? "";
             }
         }
 
@@ -403,7 +403,7 @@ public class Service : CallAnalysis.ICallAnalysisService
         {
             if (data.TaskData.CallReport.Keys.Contains(fieldConfig?.ResponseName))
             {
-                ca.Facts = data.TaskData.CallReport[fieldConfig.ResponseName].ToString();
+                ca.Facts = data.TaskData.CallReport[fieldConfig.ResponseName]?.ToString() ?? "";
             }
         }
 
@@ -423,7 +423,7 @@ public class Service : CallAnalysis.ICallAnalysisService
         {
             if (data.TaskData.CallReport.Keys.Contains(fieldConfig?.ResponseName))
             {
-                ca.ConflictProbabilityDesc = data.TaskData.CallReport[fieldConfig.ResponseName].ToString();
+                ca.ConflictProbabilityDesc = data.TaskData.CallReport[fieldConfig.ResponseName]?.ToString() ?? "";
             }
         }
 
@@ -434,7 +434,7 @@ public class Service : CallAnalysis.ICallAnalysisService
             if (data.TaskData.CallReport.Keys.Contains(fieldConfig?.ResponseName))
             {
                 // Only the exact answer "Да" counts as a conflict. Any other text stores 0.
-                ca.HasConflict = data.TaskData.CallReport[fieldConfig.ResponseName].ToString() == "Да" ? 1 : 0;
+                ca.HasConflict = data.TaskData.CallReport[fieldConfig.ResponseName]?.ToString() == "Да" ? 1 : 0;
             }
         }
 
@@ -444,7 +444,7 @@ public class Service : CallAnalysis.ICallAnalysisService
         {
             if (data.TaskData.CallReport.Keys.Contains(fieldConfig?.ResponseName))
             {
-                ca.SellProbability = CommonTools.GetInt(data.TaskData.CallReport[fieldConfig.ResponseName].ToString());
+                ca.SellProbability = CommonTools.GetInt(data.TaskData.CallReport[fieldConfig.ResponseName]?.ToString());
             }
         }
         fieldConfig = config.Where(m => m.DatabaseColumnName == "SellProbabilityDesc").FirstOrDefault();
@@ -453,7 +453,7 @@ public class Service : CallAnalysis.ICallAnalysisService
         {
             if (data.TaskData.CallReport.Keys.Contains(fieldConfig?.ResponseName))
             {
-                ca.SellProbabilityDesc = data.TaskData.CallReport[fieldConfig.ResponseName].ToString();
+                ca.SellProbabilityDesc = data.TaskData.CallReport[fieldConfig.ResponseName]?.ToString() ?? "";
             }
         }
 
@@ -463,7 +463,7 @@ public class Service : CallAnalysis.ICallAnalysisService
         {
             if (data.TaskData.CallReport.Keys.Contains(fieldConfig?.ResponseName))
             {
-                var value = data.TaskData.CallReport[fieldConfig.ResponseName].ToString();
+                var value = data.TaskData.CallReport[fieldConfig.ResponseName]?.ToString();
 
                 // The stored value is the answer's position in FieldEnumValues. An answer not in
                 // that list stores -1.
@@ -477,7 +477,7 @@ public class Service : CallAnalysis.ICallAnalysisService
         {
             if (data.TaskData.CallReport.Keys.Contains(fieldConfig?.ResponseName))
             {
-                ca.WhoIsLeaderDesc = data.TaskData.CallReport[fieldConfig.ResponseName].ToString();
+                ca.WhoIsLeaderDesc = data.TaskData.CallReport[fieldConfig.ResponseName]?.ToString() ?? "";
             }
         }
 
@@ -487,7 +487,7 @@ public class Service : CallAnalysis.ICallAnalysisService
         {
             if (data.TaskData.CallReport.Keys.Contains(fieldConfig?.ResponseName))
             {
-                var value = data.TaskData.CallReport[fieldConfig.ResponseName].ToString();
+                var value = data.TaskData.CallReport[fieldConfig.ResponseName]?.ToString();
 
                 ca.TargetCall = fieldConfig.FieldEnumValues.IndexOf(value);
             }
