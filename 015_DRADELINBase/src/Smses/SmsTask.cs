@@ -352,10 +352,10 @@ namespace DRADELIN.Base.Smses
                         }
                         else
                         {
-                            // A missing channel is only logged and not thrown, so ex stays null,
-                            // no SMS fallback happens, and the task is still marked sent with an
-                            // empty key.
+                            // A missing channel is logged and then thrown, so ex is set and the
+                            // fallback logic after this block decides between SMS and an error.
                             UserLogs.UserLogManager.Instance.AddErrorLog("Send sms to Wazzup", "ошибка получения id канала", "filialIdForSent: " + filialIdForSent + ", lineNumber: " + lineNumber + ", channels: " + JsonConvert.SerializeObject(Integration.Wazzup24.Manager.Chanells));
+                            throw new Exception("ошибка получения id канала");
                         }
                     }, out Exception ex);
                     // ex is set only when the messenger attempt threw; this decides whether the
