@@ -132,10 +132,10 @@ namespace DRADELIN.Base.Smses.Tasks
 
                                     // Birthdays are matched on a fixed reference year two years
                                     // before MaxSystemDate, so only month and day count. If the
-                                    // window ends on 31 December, endDate becomes 1 January of
-                                    // that same year and falls before beginDate.
+                                    // window crosses into the next year, endDate moves to the year
+                                    // after the reference year so it stays after beginDate.
+                                    endDate = new DateTime(DateTime2.MaxSystemDate.Year - 2 + (endDate.Year - beginDate.Year), endDate.Month, endDate.Day);
                                     beginDate = new DateTime(DateTime2.MaxSystemDate.Year - 2, beginDate.Month, beginDate.Day);
-                                    endDate = new DateTime(DateTime2.MaxSystemDate.Year - 2, endDate.Month, endDate.Day);
                                     long dateBirdayPropertyId = CoreValues.GetPropertyId(15, "BirthdayWithoutYear");
 
                                     // The saved query must already hold both a Great and a Less
