@@ -229,7 +229,7 @@ namespace DRADELIN.Base.Sources
                         result = false;
                     }
                 }
-                else if (!SourcesManager.SourcesBuffer[101].CalcBalanceByFilial || !SourcesManager.SourcesBuffer[101].CalcBalanceByCompany)
+                else if (SourcesManager.SourcesBuffer.ContainsKey(101) && (!SourcesManager.SourcesBuffer[101].CalcBalanceByFilial || !SourcesManager.SourcesBuffer[101].CalcBalanceByCompany))
                 {
                     SourcesManager.SourcesBuffer[101].CalcBalanceByFilial = true;
                     SourcesManager.SourcesBuffer[101].CalcBalanceByCompany = true;
