@@ -105,7 +105,11 @@ namespace DRADELIN.Base.Sources
                 result &= Direction == b.Direction;
                 result &= LinkedSourceId == b.LinkedSourceId;
                 result &= CommissionIn == b.CommissionIn;
+                result &= MinCommissionIn == b.MinCommissionIn;
+                result &= SourceDiscountPercent == b.SourceDiscountPercent;
                 result &= CommissionOut == b.CommissionOut;
+                result &= MinCommissionOut == b.MinCommissionOut;
+                result &= SortIndex == b.SortIndex;
                 result &= CalcBalanceByFilial == b.CalcBalanceByFilial;
                 result &= CalcBalanceByCompany == b.CalcBalanceByCompany;
                 result &= TakeAccountBalanceInPaymentCalendar == b.TakeAccountBalanceInPaymentCalendar;
