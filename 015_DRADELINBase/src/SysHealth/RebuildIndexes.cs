@@ -54,9 +54,9 @@ namespace DRADELIN.Base.SysHealth
                         !index.StartsWith("UNQ_") &&
                         avg_fragmentation_in_percent > max_fragmentation)
                     {
-                        // Triplet holds (table, index, fragmentation percent), read back below as
+                        // Triplet holds ((schema, table), index, fragmentation percent), read back below as
                         // First, Second and Third.
-                        tobuild.Add(new Triplet(rdr["Table"].ToString(), rdr["Index"].ToString(), avg_fragmentation_in_percent));
+                        tobuild.Add(new Triplet(new Pair(rdr["Schema"].ToString(), rdr["Table"].ToString()), rdr["Index"].ToString(), avg_fragmentation_in_percent));
                     }
                 }
 
@@ -66,7 +66,8 @@ namespace DRADELIN.Base.SysHealth
             string log = "";
             foreach (var index in tobuild)
             {
-                var table_name = index.First.ToString();
+                var schema_name = ((Pair)index.First).First.ToString();
+                var table_name = ((Pair)index.First).Second.ToString();
                 var index_name = index.Second.ToString();
 
                 // One log line per index: "table;index;percent".
@@ -78,9 +79,8 @@ namespace DRADELIN.Base.SysHealth
                     // rebuilds unaffected.
                     TransactionHelper.InTransaction(t =>
                     {
-                        // The ALTER uses only the bare table name; the schema read by the query is
-                        // not used.
-                        cmdText = "ALTER INDEX [" + index_name.Replace("]", "]]") + "] ON [" + table_name.Replace("]", "]]") + "] REBUILD";
+                        // The ALTER names the table together with the schema read by the query.
+                        cmdText = "ALTER INDEX [" + index_name.Replace("]", "]]") + "] ON [" + schema_name.Replace("]", "]]") + "].[" + table_name.Replace("]", "]]") + "] REBUILD";
                         var cmd = new SqlCommand(cmdText, t.Connection as SqlConnection) { Transaction = t as SqlTransaction };
                         cmd.ExecuteNonQuery();
                     });
