@@ -32,7 +32,7 @@ namespace DRADELIN.Base.Telephony.CallTraking
         /// <summary>
         /// The getter parses MetaInfoString once and caches the result. When the string is empty it
         /// caches a new empty object instead, so callers never get null from a blank row. The
-        /// setter only rewrites the JSON string and does not touch the cache.
+        /// setter rewrites the JSON string and replaces the cache.
         /// </summary>
         public MetaInfoObject MetaInfo
         {
@@ -54,6 +54,7 @@ namespace DRADELIN.Base.Telephony.CallTraking
             }
             set
             {
+                _metaInfo = value;
                 SetCurrentMetaInfo(value);
             }
         }
@@ -113,11 +114,15 @@ namespace DRADELIN.Base.Telephony.CallTraking
         }
 
         /// <summary>
-        /// No re-serialisation happens before an add. The string written on insert is the one set
-        /// through the MetaInfo setter.
+        /// Writes the cached object, if any, back to JSON before an add, so changes made to
+        /// MetaInfo's properties are saved.
         /// </summary>
         protected override void PreAdd()
         {
+            if (_metaInfo != null)
+            {
+                SetCurrentMetaInfo(_metaInfo);
+            }
         }
     }
 }
