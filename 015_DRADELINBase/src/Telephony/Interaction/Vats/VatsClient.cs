@@ -97,7 +97,7 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 		/// </summary>
 		private static long GetDefaultFilialForCall(string extentionNumber, string lineNumber)
 		{
-			long? filialCode = -1;
+			long? filialCode = null;
 
 			if (!string.IsNullOrEmpty(extentionNumber))
 				filialCode = LineNumbersManager.GetLineNumberAlias(extentionNumber)?.MainFilial;
@@ -939,6 +939,7 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 
 						if (CallState.Disconnected != call.CallState)
 						{
+							call.CallState = CallState.Disconnected;
 							call.DisconnectedDateTime = record.CallDateTime;
 							call.DisconnectReasonCode = record.DisconnectReasonInt;
 							await PhoneCallsFactory.ModifyAsync(call, t, c);
@@ -1306,7 +1307,7 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 				// earlier missed calls.
 				if (CallState.Connected == state
 					&& !String.IsNullOrEmpty(number)
-					&& !record.UserExtension.Contains("ivr"))
+					&& !(record.UserExtension ?? "").Contains("ivr"))
 				{
 					{
 						Cache?.AddMessageToLog(nameof(ProcessCallRecordAsync) + "-begin-1", record);
