@@ -44,7 +44,7 @@ namespace DRADELIN.Base.Telephony
             PhoneCallsFactory.ClearOldRedundantItems(threshold, null);
         }
 
-        private Thread Cleaner { get; }
+        private Thread Cleaner { get; set; }
 
         public void Start()
         {
@@ -53,6 +53,7 @@ namespace DRADELIN.Base.Telephony
                 // Only the call that turns the flag from false to true starts the thread.
                 if (Started.SetValueInCondition(value => !value, true))
                 {
+                    Cleaner = new Thread(Clean) {IsBackground = true};
                     Cleaner.Start();
                 }
             }
