@@ -97,16 +97,13 @@ namespace DRADELIN.Base.Telephony.Processor
 				item.FilialCode = filialId;
 				item.FilialName = FilialsFactory.GetFilialTitleFromBuffer(filialId);
 				item.Comment = comment;
-				// The form value is shifted down by one before the cast, and a missing subject
-				// becomes 4, so it is stored as 3. For example, form value 1 is stored as enum
-				// value 0.
-				item.CallSubject = (CallSubject)(((int?)callSubject ?? 4) - 1);
-				// The display text comes from the unshifted form value, so it can name a different
-				// subject than the shifted value stored in CallSubject.
+				// The form value is stored as is, and a missing subject is stored as 3.
+				item.CallSubject = (CallSubject)((int?)callSubject ?? 3);
+				// The display text comes from the same form value that is stored in CallSubject.
 				item.CallSubjectStr = callSubject == null ? "Общий звонок" : callSubject.Value.ToBaseViewRepresentation();
 				item.CallCompletionUser = user;
 
-				// This compares the unshifted form value. When it matches Common, only the branch,
+				// This compares the form value. When it matches Common, only the branch,
 				// comment and subject are saved, and flags, client, links and reminders are left
 				// untouched.
 				if (callSubject == CallSubject.Common)
@@ -241,8 +238,8 @@ namespace DRADELIN.Base.Telephony.Processor
 				//т.к. необходимо работать ТОЛЬКО с созданной заявкой
 				factory.Modify(item, false, t);
 
-				// The form overload always passes MinSystemDate, so reminders are only created
-				// when this overload is called directly with a later date.
+				// The form overload passes MinSystemDate when no reminder was requested, so
+				// reminders are only created for a later date.
 				if (remindersDateTime > DateTime2.MinSystemDate)
 				{
 					IBaseObject baseObject = null;
@@ -324,8 +321,8 @@ namespace DRADELIN.Base.Telephony.Processor
 			//собственно сам список
 			var persons = personsList?.Select(x => ContactPerson.FromDto(x))?.ToList() ?? new List<ContactPerson>();
 
-			// The reminder date is computed here but is not passed on; the call below sends
-			// MinSystemDate.
+			// The reminder date is computed here and passed on; it stays MinSystemDate when no
+			// reminder is requested.
 			var dt = DateTime2.MinSystemDate;
 			//если пользователь отметил что нужно напомнить связаться с клиентом
 			if (fields["ctrlRemindersPanel_Checked"].BoolValue.Value)
@@ -370,7 +367,7 @@ namespace DRADELIN.Base.Telephony.Processor
 							fields["CurrentRequestId"].IsValid ? fields["CurrentRequestId"].LongValue.Value : -1,
 							fields["CurrentContractId"].IsValid ? fields["CurrentContractId"].LongValue.Value : -1,
 							fields["isManualClosing"].BoolValue.Value,
-							DateTime2.MinSystemDate,
+							dt,
 							fields["ctrlRemindersPanel_UsersIds"].LstLongValue,
 							fields["ctrlRemindersPanel_RolesIds"].LstStringValue,
 							user, profile, 
@@ -391,14 +388,15 @@ namespace DRADELIN.Base.Telephony.Processor
 
 			if (client == null)
 			{
-				// A new client gets the merged contact persons. For an existing client only the
-				// phones are replaced and the persons list is ignored.
+				// A new client gets the merged contact persons. For an existing client the
+				// phones are replaced and the contact persons are merged.
 				client = ClientItemsFactory.CreateClientInfo(name, phones, transaction: transaction) ?? throw new SimpleErrorMessageException("Не удалось сохранить клиента");
 				client.MergeContactPersons(persons);
 			}
 			else
 			{
 				client.Phones = phones;
+				client.MergeContactPersons(persons);
 			}
 
 			if (!client.Update(transaction))
@@ -655,8 +653,8 @@ namespace DRADELIN.Base.Telephony.Processor
 			var contactName = fields["InfoContact_ClientName"];
 			var contactType = fields["InfoContact_ClientType"];
 
-			// This branch reads IsValid of the not-a-client field, not its checked value.
-			if (chbNotClient.IsValid)
+			// This branch runs when the not-a-client field is valid and checked.
+			if (chbNotClient.IsValid && chbNotClient.BoolValue.Value)
 			{
 				//если включен "Контакт не является клиентом"
 				//то контактное лицо или имя контакта должно быть заполнено
