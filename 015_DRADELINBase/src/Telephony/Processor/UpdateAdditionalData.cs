@@ -70,9 +70,9 @@ namespace DRADELIN.Base.Telephony.Processor
 					item.ModeratorDateUtc = DateTime.UtcNow;
 				}
 				
-				// A null transaction is passed here, so this write is not bound to t. A false
+				// The write is bound to t, like the read above. A false
 				// result throws.
-				if (!factory.TryModify(item, null))
+				if (!factory.TryModify(item, t))
 				{
 					throw new Exception("ошибка сохранения звонка");
 				}
