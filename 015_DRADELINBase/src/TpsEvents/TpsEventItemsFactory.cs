@@ -225,8 +225,8 @@ namespace DRADELIN.Base.TpsEvents
                 myTaskFilter = myTaskFilter.ApplyPaging(0, take);
             }
 
-            // The transaction argument is never used; this call is not given it.
-            return GetByFilter(myTaskFilter);
+            // The query runs within the caller's transaction when one is given.
+            return GetByFilter(myTaskFilter, transaction);
         }        
 
         /// <summary>
