@@ -45,12 +45,12 @@ namespace DRADELIN.Base.UserLogs
         }
 
         /// <summary>
-        /// Input values are stored as AfterValue. User and IP come from ClientSession.
+        /// Input values are stored as AfterValue. User comes from ClientSession, and IP too when none is given.
         /// </summary>
         public void AddErrorLog(IBaseObject baseObject, string title, string error, string stackTrace, string inputValues, string ip= "", bool isImportantChange= false)
         {
             Exception ex2;
-            AddLogActionSafe(UserEventTypes.Error, UserActionType.None, title, baseObject, error, inputValues, stackTrace, out ex2, null, isImportantChange);
+            AddLogActionSafe(UserEventTypes.Error, UserActionType.None, title, baseObject, string.IsNullOrEmpty(ip) ? ClientSession.Instance.IpAddress : ip, ClientSession.Instance.CurrentUserId, ClientSession.Instance.CurrentUserName, error, inputValues, stackTrace, out ex2, null, isImportantChange);
         }
 
         /// <summary>
