@@ -908,7 +908,7 @@ namespace DRADELIN.Base.Users
                 if (flagId == userFlag.ItemID)
                 {
                     // Removes the "id," form written by AppendUserFlag.
-                    user.GetItem().AliasProperties["userFlags"].StringValue = user.GetItem().AliasProperties["userFlags"].StringValue.Replace(flagId + ",", "");
+                    user.GetItem().AliasProperties["userFlags"].StringValue = string.Concat(user.GetItem().AliasProperties["userFlags"].StringValue.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Where(s => !(long.TryParse(s, out long id) && id == flagId)).Select(s => s + ","));
                     result = true;
                     break;
                 }
