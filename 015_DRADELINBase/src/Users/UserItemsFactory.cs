@@ -48,7 +48,7 @@ namespace DRADELIN.Base.Users
         }
 
         private ConcurrentDictionary<long, User> UsersCache { get; } = new ConcurrentDictionary<long, User>();
-        private List<User> SortedUsers { get; } = new List<User>();
+        private List<User> SortedUsers { get; set; } = new List<User>();
         private static readonly object Lock = new object();
 
         public UserItemsFactory() {}
@@ -166,8 +166,7 @@ namespace DRADELIN.Base.Users
                     // both caches as they were. Distinct keeps the first user per id.
                     var users = GetUsers(false, false, t).NotNull()
                         .Distinct(new UserEqualityComparer()).ToList();
-                    SortedUsers.Clear();
-                    SortedUsers.AddRange(users);
+                    SortedUsers = users;
                     UsersCache.Clear();
                     foreach (var user in SortedUsers)
                     {
@@ -294,7 +293,7 @@ namespace DRADELIN.Base.Users
 
         /// <summary>
         /// From cache without onlyEnabled, the live SortedUsers list is returned, not a copy. It
-        /// changes on reload, and edits by callers alter the cache.
+        /// is replaced, not changed, on reload, and edits by callers alter the cache.
         /// </summary>
         public IEnumerable<User> GetUsers(bool fromCache = true, bool onlyEnabled = false, IDbTransaction transaction = null)
         {
