@@ -1193,7 +1193,7 @@ namespace DRADELIN.Base.Utils
             floatPart = Math.Round(floatPart, 2);
             if (floatPart > 0)
             {
-                floatPart = floatPart * 100;
+                floatPart = Math.Round(floatPart * 100);
                 result = (int)floatPart;
                 //Проблема с округлением. Решение ниже
                 if (result.ToString().Length == 2 && result.ToString().EndsWith("0"))
