@@ -182,7 +182,7 @@ namespace DRADELIN.Base.VehicleFines
             {
                 if (FineData?.IsDiscount != null && FineData.IsDiscount.Value)
                     if (ExternalDiscountDueDateTime != null && ExternalDiscountDueDateTime > DateTime.Now)
-                        if (FineData.DiscountSize.Value > 0)
+                        if (FineData.DiscountSize > 0)
                             return Math.Ceiling(FineTotalAmount * (1 - FineData.DiscountSize.Value / 100));
                 return 0;
             }
