@@ -54,22 +54,25 @@ namespace DRADELIN.Base.Warehouse
                 {
                     if (WarehouseConfigGroup == null)
                     {
+                        Group createdGroup = null;
                         TransactionHelper.InTransaction(t =>
                                                         {
                                                             var err = string.Empty;
                                                             // The group is created and then updated inside one
                                                             // transaction, so a failed update also rolls back
                                                             // the creation.
-                                                            WarehouseConfigGroup = CoreGroup.AddCoreGroup(17L, 0L, out err, t);
-                                                            WarehouseConfigGroup.Alias = GroupAlias;
-                                                            WarehouseConfigGroup.Title = "Склады";
-                                                            var updateResult = WarehouseConfigGroup.Update(t);
+                                                            var group = CoreGroup.AddCoreGroup(17L, 0L, out err, t);
+                                                            group.Alias = GroupAlias;
+                                                            group.Title = "Склады";
+                                                            var updateResult = group.Update(t);
                                                             if (!updateResult)
                                                             {
                                                                 err = !string.IsNullOrEmpty(err) ? err : "unknown error";
                                                                 throw new Exception("ошибка обновления группы warehouse_config: " + err);
                                                             }
+                                                            createdGroup = group;
                                                         });
+                        WarehouseConfigGroup = createdGroup;
                     }
 
                     //Выборка конфигурации складов в буффер для кэширования
