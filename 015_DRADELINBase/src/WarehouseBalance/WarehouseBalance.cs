@@ -190,8 +190,8 @@ namespace DRADELIN.Base.WarehouseBalance
             _nomenclatureName = reader["nomenclatureName"].ToString();
 
             _realCount = Convert.ToDouble(reader["realCount"]);
-            // The price is loaded but never written back, because neither the add nor the update
-            // parameters include @realPrice.
+            // The price is loaded here and written back through the @realPrice parameter on add
+            // and update.
             _realPrice = Convert.ToDouble(reader["realPrice"]);
 
             _groupId = Convert.ToInt32(reader["groupId"]);
@@ -236,13 +236,13 @@ namespace DRADELIN.Base.WarehouseBalance
             cmd.Parameters.AddWithValue("@nomenclatureName", _nomenclatureName);
 
             cmd.Parameters.AddWithValue("@realCount", _realCount);
+            cmd.Parameters.AddWithValue("@realPrice", _realPrice);
 
             cmd.Parameters.AddWithValue("@groupId", _groupId);
-            cmd.Parameters.AddWithValue("@groupName", _groupName);
+            cmd.Parameters.AddWithValue("@groupName", (object)_groupName ?? DBNull.Value);
 
-            // A null VendorCode or GroupName passed here is not turned into DBNull, so the command
-            // fails unless the value was set or loaded.
-            cmd.Parameters.AddWithValue("@vendorCode", _vendorCode);
+            // A null VendorCode or GroupName is passed as DBNull.
+            cmd.Parameters.AddWithValue("@vendorCode", (object)_vendorCode ?? DBNull.Value);
 
             cmd.Parameters.AddWithValue("@contractId", _contractId);
 
@@ -274,11 +274,12 @@ namespace DRADELIN.Base.WarehouseBalance
             cmd.Parameters.AddWithValue("@nomenclatureName", _nomenclatureName);
 
             cmd.Parameters.AddWithValue("@realCount", _realCount);
+            cmd.Parameters.AddWithValue("@realPrice", _realPrice);
 
             cmd.Parameters.AddWithValue("@groupId", _groupId);
-            cmd.Parameters.AddWithValue("@groupName", _groupName);
+            cmd.Parameters.AddWithValue("@groupName", (object)_groupName ?? DBNull.Value);
 
-            cmd.Parameters.AddWithValue("@vendorCode", _vendorCode);
+            cmd.Parameters.AddWithValue("@vendorCode", (object)_vendorCode ?? DBNull.Value);
 
             cmd.Parameters.AddWithValue("@contractId", _contractId);
             cmd.Parameters.AddWithValue("@contractNumber", _contractNumber);
