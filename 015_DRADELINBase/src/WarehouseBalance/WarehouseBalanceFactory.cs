@@ -135,6 +135,7 @@ namespace DRADELIN.Base.WarehouseBalance {
 				// The upsert is run row by row: an existing (warehouse, item) row is updated,
 				// otherwise one is inserted under a fixed client id.
 				if (wbList.Count > 0) {
+					new SqlCommand("UPDATE warehouse_balance SET realCount = 0, realPrice = 0 WHERE warehouseId " + warehouses + " AND nomenclatureId " + nomencles, t.Connection as SqlConnection) { Transaction = t as SqlTransaction }.ExecuteNonQuery();
 					var updateBalance = @"
 						DECLARE @countBalance int = (SELECT COUNT(id) FROM warehouse_balance where warehouseId = @warehouseId and nomenclatureId = @nomId);
 
@@ -470,10 +471,10 @@ AND wb.nomenclatureId = {0} AND wb.realCount > 0;",
 
 							warehouseList = new List<WarehouseConfigItem>();
 
-							// First() throws when a chosen id is not among the cached warehouses
-							// in use.
+							// A chosen id that is not among the cached warehouses in use is
+							// skipped.
 							warehouseIds.ForEach(id => {
-								warehouseList.Add(warehouses.First(w => w.ItemID == id));
+								warehouseList.AddRange(warehouses.Where(w => w.ItemID == id).Take(1));
 							});
 						}
 						break;
