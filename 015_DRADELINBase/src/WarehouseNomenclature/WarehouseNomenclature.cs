@@ -209,10 +209,10 @@ namespace DRADELIN.Base.WarehouseNomenclature
         protected override void AddAdditionalFields(SqlCommand cmd)
         {
             base.AddAdditionalFields(cmd);
-            // AddWithValue with a null string sends no value instead of DBNull, so the unit and
-            // code should be non-null before an insert.
-            cmd.Parameters.AddWithValue("@MeasurementUnit", _measurementUnit);
-            cmd.Parameters.AddWithValue("@VendorCode", _vendorCode);
+            // AddWithValue with a null string sends no value instead of DBNull, so a null unit or
+            // code is passed as DBNull explicitly.
+            cmd.Parameters.AddWithValue("@MeasurementUnit", (object)_measurementUnit ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@VendorCode", (object)_vendorCode ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@IsMoveLocked", IsMoveLocked);
         }
 
@@ -221,8 +221,8 @@ namespace DRADELIN.Base.WarehouseNomenclature
             base.UpdateAdditionalFields(cmd);
             // The update binds the same three parameters as the insert; both lists must stay in
             // step with the stored columns.
-            cmd.Parameters.AddWithValue("@MeasurementUnit", _measurementUnit);
-            cmd.Parameters.AddWithValue("@VendorCode", _vendorCode);
+            cmd.Parameters.AddWithValue("@MeasurementUnit", (object)_measurementUnit ?? DBNull.Value);
+            cmd.Parameters.AddWithValue("@VendorCode", (object)_vendorCode ?? DBNull.Value);
             cmd.Parameters.AddWithValue("@IsMoveLocked", IsMoveLocked);
         }
         #endregion
