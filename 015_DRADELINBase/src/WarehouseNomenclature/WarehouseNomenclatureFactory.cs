@@ -109,9 +109,9 @@ namespace DRADELIN.Base.WarehouseNomenclature
             {
                 //Проверка на изменение vendorcode
                 TaskFilter f = CreateFilter();
-                // Unlike CheckExistNom this filter does not exclude groups, so a group with the
-                // same code also blocks the save.
-                f.AdditionalFilter = "VendorCode = '" + (nomenclature.VendorCode ?? "").Replace("'", "''") + "'";
+                // Like CheckExistNom this filter excludes groups, so only an item with the same
+                // code blocks the save.
+                f.AdditionalFilter = "VendorCode = '" + (nomenclature.VendorCode ?? "").Replace("'", "''") + "' AND IsGroup = 0";
                 // The item's own row is excluded so saving without changing the code passes.
                 f.AdditionalFilter += " and id <> " + nomenclature.Id;
                 if (GetCountByFilter(f, t) > 0)
@@ -478,9 +478,9 @@ namespace DRADELIN.Base.WarehouseNomenclature
             if (string.IsNullOrEmpty(bindingWithField))//если шаблон название пустой, то выводим ошибку
                 throw new Exception("Для установки соответствия между полями необходимо задать правило соответствия");
 
-            // Only the first group field whose name equals the binding is used; ToString throws if
-            // a group field is null.
-            if (groupAddValue1.ToString() == bindingWithField)
+            // Only the first group field whose name equals the binding is used; a null group field
+            // never matches.
+            if (groupAddValue1?.ToString() == bindingWithField)
             {
                 // When both are empty the property is set to the empty value.
                 if (string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(nomPropValue1))//если поле доп свойства 1 содержит данные и value пусто, то подставляем данные из доп свойства в title
@@ -488,35 +488,35 @@ namespace DRADELIN.Base.WarehouseNomenclature
                 else//если поле не пустое заменяем данные в доп свойстве номенклатуры
                     nomPropValue1 = value;
             } else
-            if (groupAddValue2.ToString() == bindingWithField)
+            if (groupAddValue2?.ToString() == bindingWithField)
             {
                 if (string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(nomPropValue2))//если поле доп свойства 1 содержит данные и value пусто, то подставляем данные из доп свойства в title
                     value = nomPropValue2;
                 else//если поле не пустое заменяем данные в доп свойстве номенклатуры
                     nomPropValue2 = value;
             } else
-            if (groupAddValue3.ToString() == bindingWithField)
+            if (groupAddValue3?.ToString() == bindingWithField)
             {
                 if (string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(nomPropValue3))//если поле доп свойства 1 содержит данные и value пусто, то подставляем данные из доп свойства в title
                     value = nomPropValue3;
                 else//если поле не пустое заменяем данные в доп свойстве номенклатуры
                     nomPropValue3 = value;
             } else
-            if (groupAddValue4.ToString() == bindingWithField)
+            if (groupAddValue4?.ToString() == bindingWithField)
             {
                 if (string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(nomPropValue4))//если поле доп свойства 1 содержит данные и value пусто, то подставляем данные из доп свойства в title
                     value = nomPropValue4;
                 else//если поле не пустое заменяем данные в доп свойстве номенклатуры
                     nomPropValue4 = value;
             } else
-            if (groupAddValue5.ToString() == bindingWithField)
+            if (groupAddValue5?.ToString() == bindingWithField)
             {
                 if (string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(nomPropValue5))//если поле доп свойства 1 содержит данные и value пусто, то подставляем данные из доп свойства в title
                     value = nomPropValue5;
                 else//если поле не пустое заменяем данные в доп свойстве номенклатуры
                     nomPropValue5 = value;
             } else
-            if (groupAddValue6.ToString() == bindingWithField)
+            if (groupAddValue6?.ToString() == bindingWithField)
             {
                 if (string.IsNullOrEmpty(value) && !string.IsNullOrEmpty(nomPropValue6))//если поле доп свойства 1 содержит данные и value пусто, то подставляем данные из доп свойства в title
                     value = nomPropValue6;
