@@ -65,7 +65,7 @@ namespace DRADELIN.Base.WarehouseNomenclature
                 (t) =>
                 {
                     var filter = CreateFilter();
-                    filter.AdditionalFilter = "Title = @title";
+                    filter.AdditionalFilter = "IsGroup = 1 and Title = @title";
                     // A null title is compared as an empty string, so only one untitled group can
                     // exist.
                     filter.FilterParams.Add(new SqlParameter("@title", group.Title ?? ""));
@@ -98,7 +98,7 @@ namespace DRADELIN.Base.WarehouseNomenclature
                 (t) =>
                 {
                     var filter = CreateFilter();
-                    filter.AdditionalFilter = "Title = @title";
+                    filter.AdditionalFilter = "IsGroup = 1 and Title = @title";
                     filter.FilterParams.Add(new SqlParameter("@title", group.Title ?? ""));
                     // The group itself is excluded so that saving it without renaming does not
                     // count as a duplicate.
