@@ -74,7 +74,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.DtoHelpers
         calc.ContractId = instance.FirstSlaveObjectId;
         calc.ContractNumber = instance.FirstSlaveObjectName;
       }
-      else if (instance.SecondaryObjectType == BaseObjectTypes.Contract)
+      else if (instance.SecondSlaveObjectType == BaseObjectTypes.Contract)
       {
         calc.ContractId = instance.SecondSlaveObjectId;
         calc.ContractNumber = instance.SecondSlaveObjectName;
