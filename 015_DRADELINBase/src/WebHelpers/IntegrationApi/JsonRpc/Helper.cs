@@ -147,7 +147,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc
                 var queryString = httpRequest.QueryString["inputData"];
                 if (!string.IsNullOrEmpty(queryString))
                 {
-                    requestString = HttpUtility.UrlDecode(queryString);
+                    requestString = queryString;
                 }
             }
 
