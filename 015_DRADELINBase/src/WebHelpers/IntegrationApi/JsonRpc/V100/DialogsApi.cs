@@ -227,7 +227,11 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                         if (error != null)
                             throw error;
                     }
+                    else
+                        throw new Exception("Данный диалог не закреплен за вами, отправка сообщения невозможна.");
                 }
+                else
+                    throw new Exception("Данный диалог уже закрыт, отправка сообщения невозможна.");
             });
 
             return new VoidRequestParams();
