@@ -57,6 +57,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Notifi
 					if (!newIds.Contains(item))
 						NewItems.Remove(item);
 				}
+				NewCount = NewItems.Count;
 				foreach (var newObjectId in newIds)
 				{
 					bool isChanged = false;
