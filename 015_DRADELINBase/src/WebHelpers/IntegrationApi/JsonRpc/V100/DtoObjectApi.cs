@@ -155,7 +155,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                         tempList.Remove(flagInfo);
 
                         //регистрируем изменения в ленте событий
-                        FlagsFactory.SetFlagsChangesToEventTape(flagInfo.UserId, flagInfo.UserName, baseObject, tempList, t);
+                        FlagsFactory.SetFlagsChangesToEventTape(parameters.CurrentUser.ID, parameters.CurrentUser.FistName + " " + parameters.CurrentUser.LastName, baseObject, tempList, t);
 
                         flags.Flags = tempList;
                         factory.Modify(baseObject, t);
