@@ -14,6 +14,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "Calculation.SaveCalculation";
             var validationResult = Validate(parameters);
             if (!validationResult.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -47,6 +48,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "Calculation.AddDiscount";
             var validationResult = Validate(parameters);
             if (!validationResult.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -73,6 +75,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "Calculation.AddFine";
             var validationResult = Validate(parameters);
             if (!validationResult.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");

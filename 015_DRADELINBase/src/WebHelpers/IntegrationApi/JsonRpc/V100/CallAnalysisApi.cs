@@ -54,6 +54,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.ObjectId <= 0)
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код анализа должен быть > 0");
 
+            parameters.OperationCode = "CallAnalysisApi.UpdateAdditionalData";
             var validationResult = Validate(parameters);
             if (!validationResult.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");

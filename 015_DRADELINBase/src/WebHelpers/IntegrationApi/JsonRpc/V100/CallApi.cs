@@ -37,6 +37,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.ObjectId <= 0)
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код звонка должен быть > 0");
 
+            parameters.OperationCode = "CallApi.UpdateAdditionalData";
             var valRes = this.Validate(parameters);
             if (!valRes.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -58,6 +59,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.ObjectId <= 0)
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код звонка должен быть > 0");
 
+            parameters.OperationCode = "CallApi.Save";
             var valRes = this.Validate(parameters);
             if (!valRes.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");

@@ -147,6 +147,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код клиента должен быть > 0");
 
             // Validation must pass before saving; any failed field stops the whole call.
+            parameters.OperationCode = "Clients.UpdateAdditionalData";
             var valRes = this.Validate(parameters);
             if (!valRes.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -167,6 +168,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "Clients.SaveClient";
             var valRes = Validate(parameters);
             if (!valRes.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");

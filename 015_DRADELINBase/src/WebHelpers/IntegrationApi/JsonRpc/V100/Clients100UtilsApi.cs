@@ -25,6 +25,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "ClientsUtils.CheckAutomaticRecognition";
             var valRes = this.Validate(parameters);
             if (!valRes.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -50,6 +51,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "ClientsUtils.CheckSameInnClients";
             var valRes = this.Validate(parameters);
             if (!valRes.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -76,6 +78,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "ClientsUtils.CheckSamePassportClients";
             var valRes = this.Validate(parameters);
             if (!valRes.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -99,6 +102,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "ClientsUtils.CheckSamePhoneClients";
             var valRes = this.Validate(parameters);
             if (!valRes.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");

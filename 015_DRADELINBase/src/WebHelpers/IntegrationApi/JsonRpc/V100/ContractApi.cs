@@ -53,6 +53,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             }
 
             // валидируем объект договора перед запуском процессора
+            parameters.OperationCode = "ContractApi.GenerateQrLink";
             var valSumary = Validate(parameters);
             if (!valSumary.TotalOk)
             {
@@ -86,6 +87,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             }
 
             // валидируем объект договора перед запуском процессора
+            parameters.OperationCode = "ContractApi.UpdateAdditionalData";
             var valSumary = Validate(parameters);
             if (!valSumary.TotalOk)
             {

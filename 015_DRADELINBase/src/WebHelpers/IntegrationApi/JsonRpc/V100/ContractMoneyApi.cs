@@ -39,9 +39,10 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0", null);
 
             // Проверка входных параметров
+            parameters.OperationCode = "ContractMoneyApi.PrepaymentIn";
             ValidationSummary validation = Validate(parameters);
-            // Validate throws for unknown operation codes, so only the four codes listed there can
-            // reach this point.
+            // The code is set just above, so the input is always checked under the PrepaymentIn
+            // rules.
             if (!validation.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
 
@@ -105,6 +106,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0", null);
 
             // Проверка входных параметров
+            parameters.OperationCode = "ContractMoneyApi.PrepaymentOut";
             ValidationSummary validation = Validate(parameters);
             if (!validation.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -147,6 +149,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0", null);
 
             // Проверка входных параметров
+            parameters.OperationCode = "ContractMoneyApi.AddPay";
             ValidationSummary validation = Validate(parameters);
             if (!validation.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -216,6 +219,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0", null);
 
             // Проверка входных параметров
+            parameters.OperationCode = "ContractMoneyApi.ReturnAndPay";
             ValidationSummary validation = Validate(parameters);
             if (!validation.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");

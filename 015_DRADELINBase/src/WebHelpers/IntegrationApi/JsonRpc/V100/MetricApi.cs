@@ -60,6 +60,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "Metric.SaveWidget";
             var validationResult = Validate(parameters);
             if (!validationResult.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -113,6 +114,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "Metric.DeleteWidget";
             var validationResult = Validate(parameters);
             if (!validationResult.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");

@@ -70,6 +70,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код клиента должен быть > 0", null);
 
             // Проверка входных параметров
+            parameters.OperationCode = "MoneyApi.AddClientAccountPayment";
             ValidationSummary validation = Validate(parameters);
             if (!validation.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -110,6 +111,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код клиента должен быть > 0", null);
 
             // Проверка входных параметров
+            parameters.OperationCode = "MoneyApi.AddClientAccountBonus";
             ValidationSummary validation = Validate(parameters);
             if (!validation.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -144,6 +146,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код документа должен быть > 0", null);
 
             // Проверка входных параметров
+            parameters.OperationCode = "MoneyApi.UpdatePayOrder";
             ValidationSummary validation = Validate(parameters);
             if (!validation.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");
@@ -169,8 +172,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.Vals == null)
                 throw new ArgumentNullException(nameof(parameters.Vals), "Входные значения полей не заданы");
 
-            // Unknown operation codes throw, so AddClientAccountPayment, AddClientAccountBonus and
-            // UpdatePayOrder can proceed only with one of these three codes.
+            // Unknown operation codes throw.
             switch (parameters.OperationCode)
             {
                 case "MoneyApi.AddClientAccountPayment":

@@ -267,6 +267,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "Notifications.SetNotification";
             var validation = Validate(parameters);
             if (!validation.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");

@@ -135,6 +135,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 parameters.ObjectId);
 
             // валидация
+            parameters.OperationCode = "Operation.PerformOperation";
             ValidationSummary validationRes = this.Validate(parameters);
 
             // The validated results, not the raw input, are handed to Execute below, so execution

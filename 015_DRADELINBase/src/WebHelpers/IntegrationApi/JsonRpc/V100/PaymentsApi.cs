@@ -25,6 +25,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
             //Выполняем валидацию формы
+            parameters.OperationCode = "Payment.SavePayment";
             var validate = Validate(parameters);
             if (!validate.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");

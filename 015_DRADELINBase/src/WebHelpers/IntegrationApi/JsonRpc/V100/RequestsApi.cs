@@ -32,6 +32,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             #endregion
 
             // валидация
+            parameters.OperationCode = "Requests.AddRequest";
             ValidationSummary vr = this.Validate(parameters);
 
             if (!vr.TotalOk)
@@ -150,6 +151,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             #endregion
 
             // валидация
+            parameters.OperationCode = "Requests.UpdateRequest";
             ValidationSummary vr = this.Validate(parameters);
 
             if (!vr.TotalOk)
@@ -269,6 +271,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             #endregion
 
             // валидация
+            parameters.OperationCode = "Requests.UpdateAdditionalData";
             ValidationSummary validation = this.Validate(parameters);
 
             if (!validation.TotalOk)
@@ -312,6 +315,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             #endregion
 
             // валидация
+            parameters.OperationCode = "Requests.Update";
             var v = this.Validate(parameters);
             if (!v.TotalOk)
             {

@@ -26,6 +26,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "RequestsUtilsApi.ValidateSteps";
             var validation = this.Validate(parameters);    
 
             if (!validation.TotalOk)
@@ -47,6 +48,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
         {
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
+            parameters.OperationCode = "RequestsUtilsApi.GetSteps";
             var validation = this.Validate(parameters);
 
             if (!validation.TotalOk)
@@ -69,6 +71,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "RequestsUtilsApi.MergeToClient";
             var validation = this.Validate(parameters);
 
             if (!validation.TotalOk)
@@ -99,6 +102,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.ObjectId <= 0)
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код заявки должен быть > 0");
 
+            parameters.OperationCode = "RequestsUtilsApi.UpdateCurrentSteps";
             var validation = this.Validate(parameters);
 
             if (!validation.TotalOk)

@@ -24,6 +24,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             if (parameters.CurrentUser == null)
                 throw new UnauthorizedAccessException("пользователь не авторизован");
 
+            parameters.OperationCode = "SmsApi.SendPersonalSms";
             var validate = this.Validate(parameters);
             if (!validate.TotalOk)
                 throw new Exception("Объект не прошёл валидацию");

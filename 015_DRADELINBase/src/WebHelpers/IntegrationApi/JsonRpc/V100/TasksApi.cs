@@ -147,6 +147,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
           if (parameters.CurrentUser == null)
               throw new UnauthorizedAccessException("пользователь не авторизован");
           
+          parameters.OperationCode = "Tasks.SaveTask";
           var validateResult = Validate(parameters);
           if (!validateResult.TotalOk)
               throw new Exception("Объект не прошёл валидацию");
@@ -200,8 +201,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
           if (parameters.Vals == null)
               throw new ArgumentNullException("Vals", "Входные значения полей не заданы");
 
-          // Only operation codes listed here can be validated; any other code throws, which also
-          // blocks SaveTask.
+          // Only operation codes listed here can be validated; any other code throws.
           switch (parameters.OperationCode)
           {
             case "Tasks.SaveTask":

@@ -174,6 +174,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
+            parameters.OperationCode = "XLContractApi.ChangeClientInContract";
             var validateResponse = Validate(parameters);
             if (!validateResponse.TotalOk) { throw new Exception("Объект не прошёл валидацию"); }
 
@@ -208,6 +209,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
+            parameters.OperationCode = "XLContractApi.SetPresaleSumm";
             var validateResponse = Validate(parameters);
             if (!validateResponse.TotalOk) { throw new Exception("Объект не прошёл валидацию"); }
 
@@ -274,6 +276,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
+            parameters.OperationCode = "XLContractApi.SetSaledParams";
             var validateResponse = Validate(parameters);
             if (!validateResponse.TotalOk) { throw new Exception("Объект не прошёл валидацию"); }
 
@@ -331,6 +334,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
+            parameters.OperationCode = "XLContractApi.UpdatePrimaryData";
             var validateResponse = Validate(parameters);
             if (!validateResponse.TotalOk) { throw new Exception("Объект не прошёл валидацию"); }
 
@@ -370,6 +374,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
+            parameters.OperationCode = "XLContractApi.UpdateAdditionalData";
             var validateResponse = Validate(parameters);
             if (!validateResponse.TotalOk) { throw new Exception("Объект не прошёл валидацию"); }
 
@@ -402,6 +407,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
+            parameters.OperationCode = "XLContractApi.Comment.Add";
             var validateResponse = Validate(parameters);
             if (!validateResponse.TotalOk)
             {
@@ -435,6 +441,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
+            parameters.OperationCode = "XLContractApi.Comment.Update";
             var validateResponse = Validate(parameters);
             if (!validateResponse.TotalOk)
             {
@@ -466,6 +473,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
+            parameters.OperationCode = "XLContractApi.Comment.Remove";
             var validateResponse = Validate(parameters);
             if (!validateResponse.TotalOk)
             {
@@ -496,6 +504,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
+            parameters.OperationCode = "XLContractApi.UpdatePartnerParams";
             var validateResponse = Validate(parameters);
             if (!validateResponse.TotalOk) { throw new Exception("Объект не прошёл валидацию"); }
 

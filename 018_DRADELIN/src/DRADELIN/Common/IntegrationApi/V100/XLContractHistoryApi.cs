@@ -26,6 +26,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 			}
 			// Validation runs before reading Results, because the date values are read with .Value
 			// and would throw if missing.
+			parameters.OperationCode = "XLContractHistoryApi.GetCountsByDays";
 			var validationResults = Validate(parameters);
 			if (!validationResults.TotalOk)
 			{
@@ -49,6 +50,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 				throw new UnauthorizedAccessException("пользователь не авторизован");
 			}
 
+			parameters.OperationCode = "XLContractHistoryApi.FillEmptyDays";
 			var validationResults = Validate(parameters);
 			if (!validationResults.TotalOk)
 			{
