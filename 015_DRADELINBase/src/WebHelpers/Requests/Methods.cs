@@ -400,7 +400,7 @@ namespace DRADELIN.Base.WebHelpers.Requests
         {
             string smsText = "";
 
-            if (input.ClientName.Trim().ToLower() != client.DisplayName.Trim().ToLower())
+            if ((input.ClientName ?? "").Trim().ToLower() != client.DisplayName.Trim().ToLower())
             {
                 smsText = input.ClientName + $" ({client.DisplayName})";
             }
