@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -49,7 +50,7 @@ namespace DRADELIN.Base.Common.Utils.MimeTypes
 
 		public static bool IsWord(this string instance)
 		{
-			return WordCollection.Contains(instance?.ToLowerInvariant());
+			return WordCollection.Contains(instance, StringComparer.OrdinalIgnoreCase);
 		}
 
 		private static readonly List<string> ExcelCollection = new List<string> { Excel, Csv };
