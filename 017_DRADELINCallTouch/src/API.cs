@@ -7,6 +7,6 @@ namespace DRADELIN.CallTouch
         /// </summary>
         public static string ApiToken = "";
 
-        public static string ApiUrl = "http://api.calltouch.ru/";
+        public static string ApiUrl = "https://api.calltouch.ru/";
     }
 }
