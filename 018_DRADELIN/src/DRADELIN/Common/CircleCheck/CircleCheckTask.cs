@@ -257,7 +257,10 @@ namespace DRADELIN.Common.CircleCheck
             logMessage.BaseObjectId = baseObjectId;
             logMessage.EndTime = DateTime.Now;
 
-            log.Add(logMessage);
+            lock (log)
+            {
+                log.Add(logMessage);
+            }
 
             return result;
         }
@@ -563,7 +566,7 @@ namespace DRADELIN.Common.CircleCheck
 
                                     if (success)
                                     {
-                                        innerCountSuccess++;
+                                        Interlocked.Increment(ref innerCountSuccess);
                                     }
 
                                     //пробуем еще раз для не полученных данных
@@ -579,7 +582,7 @@ namespace DRADELIN.Common.CircleCheck
 
                                         if (success)
                                         {
-                                            innerCountSuccess++;
+                                            Interlocked.Increment(ref innerCountSuccess);
                                         }
                                     }
 
@@ -612,7 +615,7 @@ namespace DRADELIN.Common.CircleCheck
 
                                     if (success)
                                     {
-                                        innerCountSuccess++;
+                                        Interlocked.Increment(ref innerCountSuccess);
                                     }
 
                                     //пробуем еще раз для не полученных данных
@@ -625,7 +628,7 @@ namespace DRADELIN.Common.CircleCheck
 
                                         if (success)
                                         {
-                                            innerCountSuccess++;
+                                            Interlocked.Increment(ref innerCountSuccess);
                                         }
                                     }
 
@@ -656,7 +659,7 @@ namespace DRADELIN.Common.CircleCheck
 
                                     if (success)
                                     {
-                                        innerCountSuccess++;
+                                        Interlocked.Increment(ref innerCountSuccess);
                                     }
 
                                     //пробуем еще раз для не полученных данных
@@ -669,7 +672,7 @@ namespace DRADELIN.Common.CircleCheck
 
                                         if (success)
                                         {
-                                            innerCountSuccess++;
+                                            Interlocked.Increment(ref innerCountSuccess);
                                         }
                                     }
 
@@ -700,7 +703,7 @@ namespace DRADELIN.Common.CircleCheck
 
                                     if (success)
                                     {
-                                        innerCountSuccess++;
+                                        Interlocked.Increment(ref innerCountSuccess);
                                     }
 
                                     //пробуем еще раз для не полученных данных
@@ -713,7 +716,7 @@ namespace DRADELIN.Common.CircleCheck
 
                                         if (success)
                                         {
-                                            innerCountSuccess++;
+                                            Interlocked.Increment(ref innerCountSuccess);
                                         }
                                     }
 
@@ -753,7 +756,7 @@ namespace DRADELIN.Common.CircleCheck
 
                                             if (success)
                                             {
-                                                innerCountSuccess++;
+                                                Interlocked.Increment(ref innerCountSuccess);
                                             }
 
                                             //пробуем еще раз для не полученных данных
@@ -766,7 +769,7 @@ namespace DRADELIN.Common.CircleCheck
 
                                                 if (success)
                                                 {
-                                                    innerCountSuccess++;
+                                                    Interlocked.Increment(ref innerCountSuccess);
                                                 }
                                             }
 
@@ -1343,6 +1346,12 @@ namespace DRADELIN.Common.CircleCheck
             if (error3 != null)
             {
                 UserLogManager.Instance.AddErrorLog("RecordingAction:CircleCheck error", error3);
+            }
+
+            if (error1 != null)
+            {
+                UserLogManager.Instance?.AddErrorLog("CircleCheckTask:CheckContract", error1);
+                providerError = true;
             }
 
             serviceUnavalable = providerError;
