@@ -165,8 +165,8 @@ namespace DRADELIN.Common.Contracts.Processor
                     _operation.NeedKassaProcessing = isKassa; 
                     _operation.Specify();   
 
-                    // Only graph items tied to the new operation's id are handled.
-                    foreach (PaymentGraphItem paid in _newGraph.Items.Where(x => x.OperationId == _operation.Id).ToList())
+                    // Graph items other than the new operation's own are handled.
+                    foreach (PaymentGraphItem paid in _newGraph.Items.Where(x => x.OperationId != _operation.Id).ToList())
                     {
                         LogManager.WriteSectionPart("(CostSale) прооверка новых ПДП == ID: " + paid.ExpPayTaskId() + ", Type: " + paid.ExpPayTaskTypeId() + ", DateChanged = " + paid.DateChanged(), "WPPayOFS", 1);
                         // Only items whose date changed today have their due date moved. The
