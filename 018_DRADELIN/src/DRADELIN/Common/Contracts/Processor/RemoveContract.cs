@@ -41,10 +41,9 @@ namespace DRADELIN.Common.Contracts.Processor
 					.Select(g => collateralItemsFactory.GetById(g.Key, transaction))).NotNull());
 			if (DRADELIN.Base.Observers.Config.CheckUseIntegrationWithWarehouse == "1")
 			{
-				// Every collected item is cast to CollateralAuto, so with the integration switched
-				// on any other collateral kind throws an InvalidCastException here.
-				foreach (CollateralAuto item in (from x in list
-												select (CollateralAuto)x).ToList())
+				// Only vehicle collateral is checked for installed beacons; other collateral kinds
+				// are skipped here.
+				foreach (CollateralAuto item in list.OfType<CollateralAuto>().ToList())
 				{
 					if (item.ConcreteData != null && item.ConcreteData.Observers.Count > 0)
 					{
