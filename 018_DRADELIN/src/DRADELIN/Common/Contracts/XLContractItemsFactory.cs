@@ -93,7 +93,7 @@ namespace DRADELIN.Common.Contracts
 			string sortProperty,
 			SortModes orderDirection)
 		{
-			var smartFilterPattern = default(string);
+			var smartFilterPattern = string.Empty;
 			var filialIds = new List<long>();
 			var companyIds = default(List<long>);
 			var paymentBegin = default(DateTime?);
