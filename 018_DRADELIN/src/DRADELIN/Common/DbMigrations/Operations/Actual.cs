@@ -43,7 +43,7 @@ namespace DRADELIN.Common.DbMigrations.Operations
                 cmd.Transaction = (SqlTransaction)t;
                 cmd.ExecuteNonQuery();
             }
-        , null);
+        , transaction);
         }
 
         /// <summary>
@@ -296,6 +296,7 @@ where docNumber > 0 and p.objectid_1 = @categoryId and d.id is not null";
                                     pay.AccountingDate = operation.AccountingDate;
                                     pay.UpdateTask((SqlTransaction)t);
                                 }
+                                operation.UpdateTask((SqlTransaction)t);
                             }
                         }
                     }
