@@ -52,6 +52,11 @@ namespace DRADELIN.Common
         private User User { get; set; }
 
         /// <summary>
+        /// Подписант клиента-компании, выводимый вместо клиента договора
+        /// </summary>
+        private ClientInfo SignerClient { get; set; }
+
+        /// <summary>
         /// Сгенерировать выгрузку по договору и формату по компании, указанной в договоре.
         /// </summary>
         /// <param name="contract">Договор</param>
@@ -786,18 +791,19 @@ namespace DRADELIN.Common
             string companyBlock = "";
             string dogovorClientBlock = "";
             string uchType = "";
+            var client = SignerClient ?? Contract.Client;
 
             // Individuals get participant type 2 and companies get type 1. The type is used only
             // in the header block.
-            if (Contract.Client.LegalClientType == ClientLegalStatusTypes.Person)
+            if (client.LegalClientType == ClientLegalStatusTypes.Person)
             {
                 uchType = "2";
 
                 // An individual with no main passport produces no client data. With renderHeader
                 // set, the header still contains an empty participant.
-                if (Contract.Client.MainPassport != null)
+                if (client.MainPassport != null)
                 {
-                    var pass = Contract.Client.MainPassport;
+                    var pass = client.MainPassport;
                     // Without a region code the registration address counts as unparsed, so the
                     // export fails instead of sending an incomplete address.
                     if (string.IsNullOrEmpty(pass.RegisterAddress?.RegionId)) throw new Exception("адрес регистрации физического лица распознан некорректно");
@@ -810,7 +816,7 @@ namespace DRADELIN.Common
                     string documentBlock = "";
                     // Birth place is output only for a full Russian passport. Residence permits
                     // and foreign passports get just their own document block.
-                    if (Contract.Client.MainPassport is PassportFull passport)
+                    if (client.MainPassport is PassportFull passport)
                     {
                         birthPlaceBlock = $@"
                             <МестоРожд>
@@ -832,9 +838,9 @@ namespace DRADELIN.Common
                             </СведДокУдЛичн>
 						    ";
                     }
-                    else if (Contract.Client.MainPassport is PassportResidence)
+                    else if (client.MainPassport is PassportResidence)
                     {
-                        var residence = (PassportResidence)Contract.Client.MainPassport;
+                        var residence = (PassportResidence)client.MainPassport;
                         documentBlock = $@"
                             <СведДокУдЛичн>
                                 <ВидДокКод>33</ВидДокКод>
@@ -845,9 +851,9 @@ namespace DRADELIN.Common
                             </СведДокУдЛичн>
                             ";
                     }
-                    else if (Contract.Client.MainPassport is PassportForegin)
+                    else if (client.MainPassport is PassportForegin)
                     {
-                        var foregin = (PassportForegin)Contract.Client.MainPassport;
+                        var foregin = (PassportForegin)client.MainPassport;
                         documentBlock = $@"
                             <СведДокУдЛичн>
                                 <ВидДокКод>31</ВидДокКод>
@@ -876,14 +882,14 @@ namespace DRADELIN.Common
                     if (!string.IsNullOrEmpty(pass.RegisterAddress.flat)) flat = $@"<Оф>{XmlText(pass.RegisterAddress.flat)}</Оф>";
 
                     var middleNameBlock = "";
-                    if (!string.IsNullOrEmpty(Contract.Client.FIO?.MiddleName))
-                        middleNameBlock = $@"<Отч>{XmlText(Contract.Client.FIO?.MiddleName)}</Отч>";
+                    if (!string.IsNullOrEmpty(client.FIO?.MiddleName))
+                        middleNameBlock = $@"<Отч>{XmlText(client.FIO?.MiddleName)}</Отч>";
 
                     var innBlock = "";
-                    if (!string.IsNullOrEmpty(Contract.Client.INN))
-                        innBlock = $@"<ИННФЛИП>{XmlText(Contract.Client.INN)}</ИННФЛИП>";
+                    if (!string.IsNullOrEmpty(client.INN))
+                        innBlock = $@"<ИННФЛИП>{XmlText(client.INN)}</ИННФЛИП>";
 
-                    var phoneBlock = $@"<ТелефонНомер>{XmlText(Contract.Client.Phones?.FirstPhone?.ClearingPhone)}</ТелефонНомер>";
+                    var phoneBlock = $@"<ТелефонНомер>{XmlText(client.Phones?.FirstPhone?.ClearingPhone)}</ТелефонНомер>";
                     if (skipPhone)
                         phoneBlock = "";
 
@@ -899,15 +905,15 @@ namespace DRADELIN.Common
                     dogovorClientBlock += $@"
                     <СведФЛИП>
                         <ФИОФЛИП>
-                            <Фам>{XmlText(Contract.Client.FIO?.LastName)}</Фам>
-                            <Имя>{XmlText(Contract.Client.FIO?.FirstName)}</Имя>
+                            <Фам>{XmlText(client.FIO?.LastName)}</Фам>
+                            <Имя>{XmlText(client.FIO?.FirstName)}</Имя>
                             {middleNameBlock}
                         </ФИОФЛИП>
                         {innBlock}
                         {phoneBlock}
                         <ДокУдЛичн>1</ДокУдЛичн>
                         {documentBlock}
-                        <ДатаРождения>{Contract.Client.Birthday.ToString(@"dd'/'MM'/'yyyy")}</ДатаРождения>
+                        <ДатаРождения>{client.Birthday.ToString(@"dd'/'MM'/'yyyy")}</ДатаРождения>
                         {birthPlaceBlock}
                         <КодОКСМ>643</КодОКСМ>
                         <ПризнакПубЛицо>0</ПризнакПубЛицо>
@@ -926,7 +932,7 @@ namespace DRADELIN.Common
 					";
                 }
             }
-            else if (Contract.Client.LegalClientType == ClientLegalStatusTypes.Company)
+            else if (client.LegalClientType == ClientLegalStatusTypes.Company)
             {
                 uchType = "1";
                 dogovorClientBlock = $@"
@@ -969,6 +975,16 @@ namespace DRADELIN.Common
                         {
                             if (signerClient.LegalClientType == ClientLegalStatusTypes.Person)
                             {
+                                string signerBlock;
+                                SignerClient = signerClient;
+                                try
+                                {
+                                    signerBlock = this.ClientToFinmonitoring_1_2(skipBirthPlace: true, renderHeader: false);
+                                }
+                                finally
+                                {
+                                    SignerClient = null;
+                                }
                                 companyBlock = $@"
                                 <УчастникОп>
                                     <СтатусУчастника>4</СтатусУчастника>
@@ -976,7 +992,7 @@ namespace DRADELIN.Common
                                     <ТипУчастника>2</ТипУчастника>
                                     <ПризнУчастника>1</ПризнУчастника>
                                     <ПризнКлиент>0</ПризнКлиент>
-                                    {this.ClientToFinmonitoring_1_2(skipBirthPlace: true, renderHeader: false)}
+                                    {signerBlock}
                                 </УчастникОп>
                                 ";
                             }
