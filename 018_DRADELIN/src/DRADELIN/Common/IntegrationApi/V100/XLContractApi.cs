@@ -248,6 +248,13 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
             
+            var profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
+            var level = profile.UserModuleManager.GetDataDropAccessLevel(BaseObjectTypes.Contract);
+            if ((int)level < 30000)
+            {
+                throw new Exception("У вас недостаточно прав для совершения операции");
+            }
+
             BaseDogovor contract = SaledParams.Clean
             (
                 parameters.ObjectId
