@@ -50,18 +50,20 @@ namespace DRADELIN.Common.LK
                 {
                     // Group creation and the alias and title update share one transaction, so a
                     // failed update does not leave a group without its alias.
+                    Group group = null;
                     TransactionHelper.InTransaction((t) =>
                     {
                         string exceptionString;
-                        LkFieldsConfigGroup = CoreGroup.AddCoreGroup(17, 0, out exceptionString, t);
-                        LkFieldsConfigGroup.Alias = GroupAlias;
-                        LkFieldsConfigGroup.Title = "Поля личного кабинета";
-                        if (!LkFieldsConfigGroup.Update(t))
+                        group = CoreGroup.AddCoreGroup(17, 0, out exceptionString, t);
+                        group.Alias = GroupAlias;
+                        group.Title = "Поля личного кабинета";
+                        if (!group.Update(t))
                         {
                             exceptionString = (!string.IsNullOrEmpty(exceptionString)) ? exceptionString : "unknown error";
                             throw new Exception("ошибка обновления группы lk_fields_config: " + exceptionString);
                         }
                     });
+                    LkFieldsConfigGroup = group;
                 }
                 // The buffer is replaced rather than cleared, so a repeated Init starts fresh; Add
                 // would throw on a duplicate ItemID.
