@@ -110,8 +110,8 @@ namespace DRADELIN.Common.Metrics.Contracts
                     var user = UserItemsFactory.Instance.GetUser(userId);
                     return user?.FIO ?? $"userId = {userId}";
                 case DocumentPackKey:
-                    // group is used without a null check here, unlike the branch case.
-                    var pack = DocumentsFactory.GetPackByAlias(group.ToString());
+                    // A missing pack value is shown as the unknown placeholder.
+                    var pack = group == null ? null : DocumentsFactory.GetPackByAlias(group.ToString());
                     return pack?.Title ?? "неизвестно";
                 default:
                     return base.MapGroupPresentation(key, group);

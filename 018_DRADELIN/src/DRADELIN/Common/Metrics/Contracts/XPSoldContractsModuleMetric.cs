@@ -79,9 +79,9 @@ namespace DRADELIN.Common.Metrics.Contracts
                     return UserItemsFactory.Instance.GetUser(userId, true)?.FIO ?? $"userId = {userId}";
 
                 case DocumentPackKey:
-                    // group.ToString() throws on null; an unknown pack alias shows as
+                    // A missing pack value or an unknown pack alias shows as
                     // "неизвестно".
-                    return DocumentsFactory.GetPackByAlias(group.ToString())?.Title ?? "неизвестно";
+                    return (group == null ? null : DocumentsFactory.GetPackByAlias(group.ToString()))?.Title ?? "неизвестно";
 
                 default:
                     return base.MapGroupPresentation(key, group);
