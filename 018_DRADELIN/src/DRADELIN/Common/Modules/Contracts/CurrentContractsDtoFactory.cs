@@ -679,6 +679,14 @@ namespace DRADELIN.Common.Modules.Contracts
 
             tmpCell = new TableCellDto()
             {
+                ColumnId = "0144bc94-fd13-4ec6-bd64-fad6587916a5",
+                CellType = TableCellTypes.Text,
+                Value = CommonTools.FormatSumm(currentContract.PaydPercentSumSt)
+            };
+            res.Cells.Add(tmpCell);
+
+            tmpCell = new TableCellDto()
+            {
                 ColumnId = "d9344c60-68eb-46ed-9724-be52b0238a5d",
                 CellType = TableCellTypes.Text,
                 Value = CommonTools.FormatSumm(currentContract.PaydPenySumSt)
