@@ -15,7 +15,7 @@ namespace DRADELIN.Common.Modules
         {
             get
             {
-                return ReflectionUtils.GetConstantsOfType<string>(typeof(XlModuleIds));
+                return ReflectionUtils.GetConstantsOfType<string>(typeof(XlModuleLists));
             }
         }
     }
