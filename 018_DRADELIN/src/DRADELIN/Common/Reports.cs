@@ -1138,7 +1138,7 @@ namespace DRADELIN.Common
                                         }
                                         ZaimDogovorsCountTypes[dog.ContractTypeName]++;
                                     }
-                                    else if (dog.FactClosedDate > EndDate)
+                                    else if (dog.FactClosedDate >= EndDate.AddDays(1))
                                     {
                                         AppendContractToTypesArray(conractsByTypes, dog.ContractTypeName, dog);
                                         ZaimDogorsCount++;
