@@ -2376,7 +2376,7 @@ namespace DRADELIN.Common.Services.Ascort
                         });
                         messages.Add(msgCalculationPenii);
                         // The payment takes the next ID after the penalty increments.
-                        msgID += 1;
+                        tempMsgPayment2.MsgID = msgID;
                     }
                 }
                 messages.Add(tempMsgPayment2);
