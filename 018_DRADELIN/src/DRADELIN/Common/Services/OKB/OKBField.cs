@@ -110,7 +110,9 @@ namespace DRADELIN.Common.Services.OKB
         {
             CheckLengthOutOfRange(value, requiredLength);
             if (value.Length < requiredLength)
-                value = FillString(value, requiredLength, "0", false);
+                value = value.StartsWith("-")
+                    ? "-" + FillString(value.Substring(1), requiredLength - 1, "0", false)
+                    : FillString(value, requiredLength, "0", false);
             return value;
         }
 
@@ -131,7 +133,9 @@ namespace DRADELIN.Common.Services.OKB
                 CheckLengthOutOfRange(buffer[0], requiredLength);
 
                 if (buffer[0].Length < requiredLength)
-                    value = FillString(buffer[0], requiredLength, "0", false);
+                    value = buffer[0].StartsWith("-")
+                        ? "-" + FillString(buffer[0].Substring(1), requiredLength - 1, "0", false)
+                        : FillString(buffer[0], requiredLength, "0", false);
                 else
                     value = buffer[0];
 
