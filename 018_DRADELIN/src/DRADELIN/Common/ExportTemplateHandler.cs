@@ -1170,9 +1170,9 @@ namespace DRADELIN.Common
             string fedResursPersonBlock = "";
             if (client.ClientLegalStatus == ClientLegalStatusTypes.Person)
             {
-                // Spaces and dashes are removed from SNILS. If the result is empty, the element is
-                // left out altogether. A null Snils throws here.
-                var snils = client.Snils.Replace(" ", "").Replace("-", "");
+                // Spaces and dashes are removed from SNILS. If the result is empty or there is no
+                // SNILS, the element is left out altogether.
+                var snils = client.Snils?.Replace(" ", "").Replace("-", "");
                 snils = string.IsNullOrEmpty(snils) ? "" : $@"<Snils>{XmlText(snils)}</Snils>";
                 fedResursPersonBlock = $@"
                     <Person>

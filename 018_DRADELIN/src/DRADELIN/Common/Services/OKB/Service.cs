@@ -49,14 +49,14 @@ namespace DRADELIN.Common.Services.OKB
 				// Код источника ОКБ должен быть в диапазоне 1-32764, а длина должна быть не меньше 4-ех символов
 				throw new Exception("Неверно указан код источника ОКБ. Код должен быть в диапазоне 1-32764, а длина должна быть >= 4 символа");
 			}
-			// Re-serialising drops any leading zeros, and a four-digit result is padded back to
-			// five. For example, "1234" becomes "01234". Codes of five digits are kept as they
+			// Re-serialising drops any leading zeros, and a shorter result is padded back to
+			// five digits with zeros. For example, "1234" becomes "01234". Codes of five digits are kept as they
 			// are.
 			SubscriberCode = _SubscriberCode.ToString();
 			//Код источника размещения в базе данных ОКБ
-			if (SubscriberCode.Length == 4)
+			if (SubscriberCode.Length < 5)
 			{
-				SubscriberCode = "0" + SubscriberCode;
+				SubscriberCode = SubscriberCode.PadLeft(5, '0');
 			}
 			// The password is not used while building records. It is checked here so that a
 			// missing one fails at construction instead of during the enquiry request.
@@ -239,9 +239,9 @@ namespace DRADELIN.Common.Services.OKB
 		}
 
 		/// <summary>
-		/// The identity block depends on the client's legal type. If LegalClientType is null, no
-		/// name, sex, birth date or birthplace fields are added, and the record comes out shorter
-		/// than the layout.
+		/// The identity block depends on the client's legal type. If LegalClientType is null, the
+		/// name, sex, birth date and birthplace fields are sent empty, so the record keeps the
+		/// layout.
 		/// </summary>
 		public string GetClientNameRecord(AccountHolderType holderType, DogovorInfo dogovor)
 		{
@@ -269,8 +269,8 @@ namespace DRADELIN.Common.Services.OKB
 			Fields.Add(new OKBField(OKBFieldType.Date, null, 1));
 			Fields.Add(new OKBField(OKBFieldType.String, null, 30));
 			Fields.Add(new OKBField(OKBFieldType.String, null, 100));
-			// Dashes and spaces are stripped from SNILS. A null Snils throws here.
-			Fields.Add(new OKBField(OKBFieldType.String, client.Snils.Replace("-", "").Replace(" ", ""), 20));
+			// Dashes and spaces are stripped from SNILS. A null Snils is sent empty.
+			Fields.Add(new OKBField(OKBFieldType.String, client.Snils?.Replace("-", "").Replace(" ", ""), 20));
 			Fields.Add(new OKBField(OKBFieldType.String, null, 20));
 			Fields.Add(new OKBField(OKBFieldType.Date, null, 1));
 			Fields.Add(new OKBField(OKBFieldType.String, client.OgrnIp, 20));
@@ -294,9 +294,9 @@ namespace DRADELIN.Common.Services.OKB
 						// is sent.
 						Fields.Add(new OKBField(OKBFieldType.String, client.Sex == Gender.Unknown ? "9" : $"{(int)client.Sex}", 1));
 						Fields.Add(new OKBField(OKBFieldType.Date, client.Birthday, 1));
-						// Unlike the other passport fields, this one is not null-guarded. A client
-						// without a passport throws here.
-						Fields.Add(new OKBField(OKBFieldType.String, client.Passpost.Birthplace, 100));
+						// Like the other passport fields, this one is empty when the client has
+						// no passport.
+						Fields.Add(new OKBField(OKBFieldType.String, client.Passpost?.Birthplace, 100));
 						break;
 					// Legal entities reuse the first-name and surname slots for the company name,
 					// send "3" in the sex slot, and send the registration date in place of a birth
@@ -313,6 +313,17 @@ namespace DRADELIN.Common.Services.OKB
 						Fields.Add(new OKBField(OKBFieldType.String, null, 100));
 						break;
 				}
+			}
+			else
+			{
+				Fields.Add(new OKBField(OKBFieldType.String, null, 100));
+				Fields.Add(new OKBField(OKBFieldType.String, null, 100));
+				Fields.Add(new OKBField(OKBFieldType.String, null, 150));
+				Fields.Add(new OKBField(OKBFieldType.String, null, 100));
+				Fields.Add(new OKBField(OKBFieldType.String, null, 100));
+				Fields.Add(new OKBField(OKBFieldType.String, null, 1));
+				Fields.Add(new OKBField(OKBFieldType.Date, null, 1));
+				Fields.Add(new OKBField(OKBFieldType.String, null, 100));
 			}
 
 			Fields.Add(new OKBField(OKBFieldType.String, client.CitizenShip, 2));
@@ -611,14 +622,14 @@ namespace DRADELIN.Common.Services.OKB
             // Отправляем запрос
             var url = new Uri(string.IsNullOrEmpty(company.Okb_EnquiryUrl) ? "https://ch-test.bki-okb.com/cpuEnquiry.asp" : company.Okb_EnquiryUrl);
             // The credentials and Function=50 are sent in the same form body as the request.
-            var content = $"Subscriber={company.Okb_SubscriberCode}&Group={company.Okb_GroupID}&User={company.Okb_UserID}&Password={company.Okb_UserPassword}&Function=50&Request={encodReq}";
+            var content = $"Subscriber={HttpUtility.UrlEncode(company.Okb_SubscriberCode)}&Group={HttpUtility.UrlEncode(company.Okb_GroupID)}&User={HttpUtility.UrlEncode(company.Okb_UserID)}&Password={HttpUtility.UrlEncode(company.Okb_UserPassword)}&Function=50&Request={encodReq}";
 
             var baseDirectory = new System.IO.DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Personal) + @"\xlombard\export\ОКБ");
             if (!baseDirectory.Exists)
                 baseDirectory.Create();
             // The password is masked before the request is written to disk. The response copy
             // below is stored unchanged.
-            var loggedContent = content.Replace($"Password={company.Okb_UserPassword}", "Password=***");
+            var loggedContent = content.Replace($"Password={HttpUtility.UrlEncode(company.Okb_UserPassword)}", "Password=***");
             System.IO.File.WriteAllText($"{baseDirectory.FullName}\\{DateTime.Now.ToShortDateString()}_okb_request_test.txt", loggedContent);
 
             string okbResponseString;
