@@ -118,7 +118,7 @@ namespace RennoLio
       {
         get
         {
-          return Text.Replace("\n", "<br />").Replace("\r", "");
+          return SecurityElement.Escape(Text).Replace("\n", "<br />").Replace("\r", "");
         }
       }
 
