@@ -377,7 +377,7 @@ namespace RennoLio
                         var countryCode = phoneStr.Replace(" ", "").Replace("-", "");
                         if (countryCode.Length > 10)
                         {
-                            countryCode = phoneStr.Substring(phoneStr.Length - 10);
+                            countryCode = countryCode.Substring(countryCode.Length - 10);
                         }
                         phoneStr = "8" + countryCode;
                     }
