@@ -871,6 +871,7 @@ namespace RennoLio
             public void ResetSaledInfo()
             {
                 this.SaleIncomeSt = 0L;
+                this.SaleProfitSt = 0;
                 this.SaleProfitLoanSt = 0;
                 this.SaleProfitSalonSt = 0;
                 this.SaledDateSt = DateTime2.MinSystemDate;
