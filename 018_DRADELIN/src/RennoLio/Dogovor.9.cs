@@ -322,7 +322,7 @@ namespace RennoLio
                                     {
                                         percentPeny = CommonTools.GetPercentSummWithKop(
                                             (tmpList.Where(x => x.GetOverdueDays(factPaymentDate.HasValue ? factPaymentDate.Value : DateTime.Now.Date) > 0).Sum(x => x.ToPaymentBaseSum)),
-                                            graph.GraphSettings.DayPercent * maxDayCountForPenyCorrectionByLawAct);
+                                            graph.GraphSettings.DayPercent * countPenyDays);
                                     }
 
                                     calculationSum += percentPeny;
