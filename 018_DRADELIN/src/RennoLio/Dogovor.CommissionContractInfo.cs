@@ -169,13 +169,15 @@ namespace RennoLio
                     case CommissionProfitType.DeltaSum:
                         {
                             // The fee is whatever the sale exceeds the contract sum by;
-                            // handBackSumm stays 0 here, so no refund line is produced.
+                            // the rest of the sale is refunded to the client.
                             profitSumm = factSumm - ContractSum;
                             if (profitSumm < 0)
                                 profitSumm = 0;
                             
                             if (profitSumm < MinimalComissionProfitSum)
                                 profitSumm = MinimalComissionProfitSum;
+
+                            handBackSumm = factSumm - profitSumm;
                             break;
                         }
                 }
