@@ -578,15 +578,22 @@ namespace RennoLio
                 result.Key = Guid.NewGuid();
                 result.ObjectId = operationId;
 
-                // Sets only the new item's PrevItem; the previous item's NextItem is not set until
-                // Init runs again.
+                // Links the new item with the previous one in both directions.
                 PList.Add(result);
+
+                if (result.ProlongationToDate > _lastToDate && result.IsBan == false)
+                {
+                    _lastToDate = result.ProlongationToDate;
+                    _lastFromDate = result.ProngationDate;
+                    _lastProlongation = result;
+                }
 
                 //Прописываем у пролонгаций порядок
                 if (PList.Count > 1)
                 {
                     ProlongationInfo prev = PList[PList.Count - 2];
                     result.PrevItem = prev;
+                    prev.NextItem = result;
                 }
 
                 return result;
