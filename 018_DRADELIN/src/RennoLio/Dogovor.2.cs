@@ -1335,7 +1335,7 @@ namespace RennoLio
 
         // Both CreationDate and the last date count as days of use. Example: from the 1st to the
         // 10th gives countUsingDays = 10.
-        for (curDate = this.CreationDate; curDate <= managerDate; curDate = curDate.AddDays(1))
+        for (curDate = this.CreationDate.Date; curDate <= managerDate; curDate = curDate.AddDays(1))
         {
           if (curDate > endDate)
           {

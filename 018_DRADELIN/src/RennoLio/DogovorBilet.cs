@@ -68,7 +68,7 @@ namespace RennoLio
                 var thirdPercent = this.AfterLegalPeriodPercent;
 
                 //расчетная дата с которой берем договор
-                DateTime startDate = this.CreationDate;
+                DateTime startDate = this.CreationDate.Date;
 
                 //для ProlongationInfo.ProlongationToDate подразумевается, что пользователь учел: пользовательский_признак_OneDayPlus + кол-во_пользовательских_дней_пролонгации_договора
                 if (extend != null)
@@ -76,7 +76,7 @@ namespace RennoLio
                     // A prolongation replaces both the start of counting and the due date. Per the
                     // note above, ProlongationToDate already includes the user's extension days
                     // and OneDayPlus, so closedDate gets no further adjustment here.
-                    startDate = extend.ProngationDate; // отсчет пролонгированного ДЗ ))
+                    startDate = extend.ProngationDate.Date; // отсчет пролонгированного ДЗ ))
                     closedDate = extend.ProlongationToDate;
                 }
                 else
