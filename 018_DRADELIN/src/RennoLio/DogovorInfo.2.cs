@@ -37,7 +37,8 @@ namespace RennoLio
                 ActivitiesTypes activitiesTypes = this.Company?.ActivitiType ?? ActivitiesTypes.Unspecified;
                 if (this.Family == DogovorFamily.PlainLeasing && Config.PlainLeasingSetRentCompanyDinamicalyForPaymentGraph == "1")
                     activitiesTypes = ActivitiesTypes.Rent;
-                graph.GraphSettings.AviableOverSaldoForSymmtricGraph = Config.PaymentGraph.PaymentGraph_AviableOverSaldoForSymmtricGraph == "1";
+                if (graph != null)
+                    graph.GraphSettings.AviableOverSaldoForSymmtricGraph = Config.PaymentGraph.PaymentGraph_AviableOverSaldoForSymmtricGraph == "1";
                 List<KassaPaymentInfo> payments = new List<KassaPaymentInfo>();
                 SummInfo summInfo = new SummInfo();
                 KassaPaymentInfo kassaPaymentInfo = new KassaPaymentInfo();
@@ -529,21 +530,28 @@ namespace RennoLio
                         // applied to the unpaid base of the option's overdue items.
                         Decimal overdueBaseSum = payment.PaymentItems.Where(x => x.GetOverdueDays(factPaymentDate ?? DateTime.Now.Date) > 0).Sum(x => x.ToPaymentBaseSum);
                         if (payment.InputSumms.PenyDays > 0 && overdueBaseSum > 0M)
+                        {
+                            payment.InputSumms = payment.InputSumms.Clone();
                             payment.InputSumms.AdditionalPercentForOverdue = CommonTools.GetPercentSummWithKop(overdueBaseSum, graph.GraphSettings.DayPercent * (Decimal)payment.CalculatedOverdueDaysCount);
+                        }
                     }
                 }
                 if (payments.Count > 0)
                 {
-                    // From here each option gets its own copy of the first option's sums. Any
-                    // value set later on one option stays on that option.
+                    // From here each option gets its own copy of the first option's sums, keeping
+                    // its own overdue interest. Any value set later on one option stays on that option.
                     SummInfo commonSumms = payments[0].InputSumms.Clone();
                     foreach (KassaPaymentInfo payment in payments)
+                    {
+                        Decimal overduePercent = payment.InputSumms.AdditionalPercentForOverdue;
                         payment.InputSumms = commonSumms.Clone();
+                        payment.InputSumms.AdditionalPercentForOverdue = overduePercent;
+                    }
                 }
                 // The VAT rate comes from the company, or from the graph settings when a custom
                 // value is used. A zero rate skips VAT.
                 int ndsValue = this.Company?.NDS ?? 0;
-                if (graph.GraphSettings.UseCustomNDSValue)
+                if (graph != null && graph.GraphSettings.UseCustomNDSValue)
                     ndsValue = graph.GraphSettings.CustomNDSValue;
                 foreach (KassaPaymentInfo payment in payments)
                 {
