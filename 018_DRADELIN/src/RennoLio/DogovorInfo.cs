@@ -210,8 +210,11 @@ namespace RennoLio
                                     // This is the graph step that follows the tranche, and its
                                     // date and total become the tranche values sent in the account
                                     // record.
-                                    trancheDate = nextTrancheAltGraphItem.PaymentDate;
-                                    trancheSum = nextTrancheAltGraphItem.TotalSumm;
+                                    if (nextTrancheAltGraphItem != null)
+                                    {
+                                        trancheDate = nextTrancheAltGraphItem.PaymentDate;
+                                        trancheSum = nextTrancheAltGraphItem.TotalSumm;
+                                    }
                                     var tmpGraph = altGraph.Items.LastOrDefault();
                                     var trancheAltFactPayments2 = GetPaymentsForGraph(altGraph, oper.AccountingDate, false, transaction, true);
                                     //распределение платежей по графику для предыдущего транша с новыми платежами по нему же договору, но с другой датой операции
