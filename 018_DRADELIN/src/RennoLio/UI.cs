@@ -268,8 +268,15 @@ namespace RennoLio
                                 UIColor.Default));
 
                             // In this branch the contract sum of a tariff contract is added with
-                            // no access check, unlike the loan branch just below it.
-                            result.Add(new UIInfoData("zaimSumm", "Сумма договора", CommonTools.FormatSumm(di.ContractSum)));
+                            // the same access check as the loan branch just below it.
+                            if ((int)contractsFinancialDataAccessLevel >= (int)RoleModuleSettings.CommonPermitionLevels.Minimal)
+                            {
+                                result.Add(new UIInfoData("zaimSumm", "Сумма договора", CommonTools.FormatSumm(di.ContractSum)));
+                            }
+                            else
+                            {
+                                result.Add(new UIInfoData("zaimSumm", "Сумма договора", "закрыто"));
+                            }
                         }
                         else
                         {
