@@ -34,7 +34,7 @@ namespace DRADELIN.Controls
 					throw new NotSupportedException("internal error");
 				}
 
-				foreach (var presenter in Presenters)
+				foreach (var presenter in Presenters.ToList())
 				{
 					Items.Remove(presenter);
 				}
