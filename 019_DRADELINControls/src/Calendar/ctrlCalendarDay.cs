@@ -115,22 +115,22 @@ namespace DRADELIN.Controls.Calendar
         private void part3_MouseClick(object sender, MouseEventArgs e)
         {
             // Passes the part itself, which may be null if DayInfo has no Part3.
-            _partDayClick.SafeInvoke(_dayInfo.Part3);
+            _partDayClick.SafeInvoke(_dayInfo?.Part3);
         }
 
         private void part2_MouseClick(object sender, MouseEventArgs e)
         {
-            _partDayClick.SafeInvoke(_dayInfo.Part2);
+            _partDayClick.SafeInvoke(_dayInfo?.Part2);
         }
 
         private void part1_MouseClick(object sender, MouseEventArgs e)
         {
-            _partDayClick.SafeInvoke(_dayInfo.Part1);
+            _partDayClick.SafeInvoke(_dayInfo?.Part1);
         }
 
         private void part4_MouseClick(object sender, MouseEventArgs e)
         {
-            _partDayClick.SafeInvoke(_dayInfo.Part4);
+            _partDayClick.SafeInvoke(_dayInfo?.Part4);
         }
 
         private void day_MouseClick(object sender, MouseEventArgs e)
