@@ -60,9 +60,10 @@ namespace DRADELIN.Controls.External
 
         protected override void OnKeyDown(KeyEventArgs e)
         {
-            // When auto-completion is disabled, the base key handling is skipped as well.
+            // When auto-completion is disabled, every key goes to the normal TextBox handling.
             if (DisableAutoComplite)
             {
+                base.OnKeyDown(e);
                 return;
             }
             // While no list is open, every key goes to the normal TextBox handling.
