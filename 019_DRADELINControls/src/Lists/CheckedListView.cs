@@ -14,7 +14,7 @@ namespace DRADELIN.Controls.Lists
     {
         #region Infrastructure 
 
-        private bool m_doubleClickDoesCheck;
+        private bool m_doubleClickDoesCheck = true;
         private bool m_inDoubleClickCheckHack;
         private const int LVIF_STATE = 0x0008;
         /// <summary>
