@@ -40,13 +40,13 @@ namespace DRADELIN.Controls.Utils
             (ushort)(instance.ToUint() >> 16);
 
         /// <summary>
-        /// Coordinates are unsigned, in the range 0–65535. For example, 0xFFFF gives 65535, not -1.
+        /// Coordinates are signed, in the range -32768–32767. For example, 0xFFFF gives -1, not 65535.
         /// </summary>
         public static int GetX(this nint instance) =>
-            instance.GetLow16();
+            unchecked((short)instance.GetLow16());
 
         public static int GetY(this nint instance) =>
-            instance.GetHigh16();
+            unchecked((short)instance.GetHigh16());
 
         public static Point GetPoint(this nint instance) =>
             new Point(instance.GetX(), instance.GetY());
