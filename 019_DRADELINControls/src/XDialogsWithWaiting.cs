@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -30,16 +31,21 @@ namespace DRADELIN.Controls
 				// Reset before the worker starts, so the dialog never sees the flag of an earlier
 				// action.
 				parentForm.ActionFinished = false;
+				Exception error = null;
 				new Thread((() =>
 				{
 					try
 					{
 						action();
 					}
+					catch (Exception e)
+					{
+						error = e;
+					}
 					finally
 					{
 						// Set in finally so the dialog is released even when the action throws;
-						// that exception is not caught here.
+						// that exception is rethrown on the calling thread once the dialog closes.
 						parentForm.ActionFinished = true;
 					}
 				}))
@@ -50,6 +56,10 @@ namespace DRADELIN.Controls
 				{
 					frm.ActionForm = parentForm;
 					frm.ShowDialog();
+				}
+				if (error != null)
+				{
+					ExceptionDispatchInfo.Capture(error).Throw();
 				}
 			}
 			ActionUtils.SafeInvoke(readyCallBack, null, null);
