@@ -100,6 +100,14 @@ namespace DRADELIN.Controls
                                     result = "";
                                 }
                             }
+                            else
+                            {
+                                result = "";
+                            }
+                        }
+                        else
+                        {
+                            result = "";
                         }
                     }
                     catch (Exception ex)
