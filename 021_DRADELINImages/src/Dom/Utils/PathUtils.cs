@@ -30,7 +30,10 @@ namespace DRADELIN.Images.Dom.Utils
                 if (index > 0)
                 {
                     path = url.Substring(index, url.Length - index);
-                    path = path.Replace(Config.RootImagesFolderOnServer, "");
+                    if (!string.IsNullOrEmpty(Config.RootImagesFolderOnServer))
+                    {
+                        path = path.Replace(Config.RootImagesFolderOnServer, "");
+                    }
                     path = path.Replace(@"/", @"\");
                     if (!path.StartsWith(@"\"))
                     {
