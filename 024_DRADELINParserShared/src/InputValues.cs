@@ -373,8 +373,8 @@ namespace DRADELIN.Parser.Shared
                     "&PassportIssueDate_Client=" + PassportIssueDate_Client +
                     "&DoverDate=" + DoverDate +
                     "&DoverNumber=" + DoverNumber +
-                    "&NotariusFirstName=" + NotariusLastName +
-                    "&NotariusLastName=" + NotariusFirstName +
+                    "&NotariusFirstName=" + NotariusFirstName +
+                    "&NotariusLastName=" + NotariusLastName +
                     "&NotariusMiddleName=" + NotariusMiddleName;
             }
         }
