@@ -79,7 +79,7 @@ namespace DRADELIN.RabbitMq
                 throw new ObjectDisposedException(nameof(RabbitMqManager));
 
             // Returning instead of throwing lets the consumer retry loop call this repeatedly.
-            if (Binded)
+            if (Binded && Channel?.IsOpen == true)
                 return;
 
             lock (Lock)
@@ -87,8 +87,19 @@ namespace DRADELIN.RabbitMq
                 if (Disposed)
                     throw new ObjectDisposedException(nameof(RabbitMqManager));
 
-                if (Binded)
+                if (Binded && Channel?.IsOpen == true)
                     return;
+
+                if (Binded)
+                {
+                    // A channel closed by the broker is replaced while the connection stays up.
+                    if (Connection?.IsOpen == true)
+                    {
+                        ExceptionsEater.CallDefault(() => Channel?.Dispose());
+                        Channel = Connection.CreateModel();
+                    }
+                    return;
+                }
 
                 try
                 {
@@ -227,6 +238,7 @@ namespace DRADELIN.RabbitMq
                 throw new ObjectDisposedException(nameof(RabbitMqManager));
             if (!Binded)
                 throw new InvalidOperationException();
+            Bind();
 
             // The channel is shared, and concurrent publishes on one IModel must not interleave,
             // so sends are serialized here.
@@ -339,32 +351,37 @@ namespace DRADELIN.RabbitMq
         {
             Exception ex = null;
 
-            // Retries binding once a second until bound; a cancelled token makes Task.Delay throw
-            // OperationCanceledException, which ConsumeQueueAsyncSafe logs as cancellation.
-            while (!Binded)
+            while (true)
             {
-                ex = await ExceptionsEater.TryCallDefaultAsync(cancellationToken => Task.Run(() => Bind(), cancellationToken), ct);
-
-                if (ex != null)
+                // Retries binding once a second until bound; a cancelled token makes Task.Delay throw
+                // OperationCanceledException, which ConsumeQueueAsyncSafe logs as cancellation.
+                while (!Binded)
                 {
-                    Logger.Instance.Warning($"{nameof(RabbitMqManager)} {nameof(ConsumeQueueAsync)} Connection binding failed", ex);
-                    await Task.Delay(1000, ct);
+                    ex = await ExceptionsEater.TryCallDefaultAsync(cancellationToken => Task.Run(() => Bind(), cancellationToken), ct);
+
+                    if (ex != null)
+                    {
+                        Logger.Instance.Warning($"{nameof(RabbitMqManager)} {nameof(ConsumeQueueAsync)} Connection binding failed", ex);
+                        await Task.Delay(1000, ct);
+                    }
                 }
-            }
 
-            // ProcessQueue returns once BasicConsume has registered the consumer; deliveries are
-            // handled afterwards by the Received handler on the channel.
-            ex = await ExceptionsEater.TryCallDefaultAsync(cancellationToken => ProcessQueue(queueName, action, cancellationToken), ct);
+                // ProcessQueue returns once BasicConsume has registered the consumer; deliveries are
+                // handled afterwards by the Received handler on the channel.
+                ex = await ExceptionsEater.TryCallDefaultAsync(cancellationToken => ProcessQueue(queueName, action, cancellationToken), ct);
 
-            if (ex != null)
-            {
+                if (ex == null)
+                    break;
+
                 Logger.Instance.Error($"{nameof(RabbitMqManager)} {nameof(ConsumeQueueAsync)} Unhandled exception in {nameof(ProcessQueue)}", ex);
+                await Task.Delay(1000, ct);
             }
         }
 
         private async Task ProcessQueue<T>(string queueName, Func<T, CancellationToken, Task<bool?>> action, CancellationToken ct)
             where T : class
         {
+            Bind();
             // The channel is read once; handlers created below keep using this instance even if
             // Channel is replaced later.
             var channel = Channel;
@@ -373,21 +390,21 @@ namespace DRADELIN.RabbitMq
             {
                 Logger.Instance.Warning($"{nameof(RabbitMqManager)} {nameof(ProcessQueue)} channel is null");
                 await Task.Delay(1000, ct);
-                return;
+                throw new InvalidOperationException();
             }
 
-            var exception = await ExceptionsEater.TryCallDefaultAsync(cancellationToken => Task.Run(() =>
+            var queueException = await ExceptionsEater.TryCallDefaultAsync(cancellationToken => Task.Run(() =>
             {
                 channel.QueueDeclare(queueName, true, false, false, null);
                 channel.ExchangeDeclare(ExchangeName, "topic", true, false, null);
                 channel.QueueBind(queueName, ExchangeName, queueName, null);
             }, cancellationToken), ct);
 
-            if (exception != null)
+            if (queueException != null)
             {
-                Logger.Instance.Error($"{nameof(RabbitMqManager)} {nameof(ProcessQueue)} queue creation failed", exception);
+                Logger.Instance.Error($"{nameof(RabbitMqManager)} {nameof(ProcessQueue)} queue creation failed", queueException);
                 await Task.Delay(1000, ct);
-                return;
+                throw queueException;
             }
 
             var consumer = new EventingBasicConsumer(channel);
@@ -395,6 +412,7 @@ namespace DRADELIN.RabbitMq
             consumer.Received += async (model, deliverEventArgs) =>
             {
                 T item = null;
+                Exception exception = null;
                 // The client lends the body only while this handler runs synchronously, so it is
                 // copied before the first await.
                 var body = deliverEventArgs.Body.ToArray();
@@ -507,7 +525,10 @@ namespace DRADELIN.RabbitMq
 
             // autoAck is false, so the broker keeps every delivery unacknowledged until the
             // handler acks or nacks it by its delivery tag.
-            channel.BasicConsume(queueName, false, consumer);
+            string consumerTag;
+            lock (ChannelLock)
+                consumerTag = channel.BasicConsume(queueName, false, consumer);
+            ct.Register(() => ExceptionsEater.CallDefault(() => { lock (ChannelLock) channel.BasicCancel(consumerTag); }));
         }
 
         /// <summary>
@@ -516,7 +537,7 @@ namespace DRADELIN.RabbitMq
         private async Task<Exception> TryAckAsync(IModel channel, ulong messageId, CancellationToken ct)
         {
             return await ExceptionsEater.TryCallDefaultAsync(cancellationToken =>
-                Task.Run(() => { channel.BasicAck(messageId, false); }, cancellationToken), ct);
+                Task.Run(() => { lock (ChannelLock) channel.BasicAck(messageId, false); }, cancellationToken), ct);
         }
 
         private async Task<Exception> TryRequeue(IModel channel, string queueName, byte[] message, ulong messageId, CancellationToken ct)
@@ -530,23 +551,24 @@ namespace DRADELIN.RabbitMq
                 // unacknowledged rather than being lost.
                 await Task.Run(() =>
                 {
-                    channel.BasicPublish(ExchangeName, queueName, ps, message);
+                    lock (ChannelLock)
+                        channel.BasicPublish(ExchangeName, queueName, ps, message);
                 }, cancellationToken);
 
-                await Task.Run(() => { channel.BasicAck(messageId, false); }, cancellationToken);
+                await Task.Run(() => { lock (ChannelLock) channel.BasicAck(messageId, false); }, cancellationToken);
             }, ct);
         }
 
         private async Task<Exception> TryRequeue(IModel channel, ulong messageId, CancellationToken ct)
         {
             return await ExceptionsEater.TryCallDefaultAsync(cancellationToken =>
-                Task.Run(() => { channel.BasicNack(messageId, false, true); }, cancellationToken), ct);
+                Task.Run(() => { lock (ChannelLock) channel.BasicNack(messageId, false, true); }, cancellationToken), ct);
         }
 
         private async Task<Exception> TryReject(IModel channel, ulong messageId, CancellationToken ct)
         {
             return await ExceptionsEater.TryCallDefaultAsync(cancellationToken =>
-                Task.Run(() => { channel.BasicNack(messageId, false, false); }, cancellationToken), ct);
+                Task.Run(() => { lock (ChannelLock) channel.BasicNack(messageId, false, false); }, cancellationToken), ct);
         }
     }
 }
