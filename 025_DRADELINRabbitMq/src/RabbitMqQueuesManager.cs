@@ -52,17 +52,28 @@ namespace DRADELIN.RabbitMq
         }
 
         /// <summary>
-        /// Connects only when not yet bound. Lock is a Monitor and so reentrant, which lets the
+        /// Connects only when not yet bound, and replaces a closed channel while the connection is
+        /// up. Lock is a Monitor and so reentrant, which lets the
         /// public Bind and Rebind call this while already holding it.
         /// </summary>
         private void Bind()
         {
             if (Disposed) throw new ObjectDisposedException(GetType().Name);
-            if (Binded) return;
+            if (Binded && Channel?.IsOpen == true) return;
             lock (Lock)
             {
                 if (Disposed) throw new ObjectDisposedException(GetType().Name);
-                if (Binded) return;
+                if (Binded && Channel?.IsOpen == true) return;
+                if (Binded)
+                {
+                    // A channel closed by the broker is replaced while the connection stays up.
+                    if (Connection?.IsOpen == true)
+                    {
+                        ExceptionsEater.CallDefault(() => Channel?.Dispose());
+                        Channel = Connection.CreateModel();
+                    }
+                    return;
+                }
 
                 try
                 {
@@ -198,6 +209,7 @@ namespace DRADELIN.RabbitMq
             if (string.IsNullOrEmpty(queueName)) throw new ArgumentNullException(nameof(queueName));
             if (Disposed) throw new ObjectDisposedException(GetType().Name);
             if (!Binded) throw new InvalidOperationException();
+            Bind();
             // The send path uses the shared channel only under ChannelLock.
             lock (ChannelLock)
             {
@@ -357,7 +369,7 @@ namespace DRADELIN.RabbitMq
             // SendMessage declares it, so consuming works before anything has been sent.
             var queueDeclareException = await ExceptionsEater.TryCallDefaultAsync(
                 async c => {
-                    await Task.Run(() => channel.QueueDeclare(queueName, true, false, false, null), c);
+                    await Task.Run(() => { lock (ChannelLock) { channel.QueueDeclare(queueName, true, false, false, null); } }, c);
                 }, ct);
             if (queueDeclareException != null)
             {
@@ -373,7 +385,7 @@ namespace DRADELIN.RabbitMq
             {
                 // autoAck is false, so the item stays unacknowledged on the broker until one of
                 // the Try* calls below settles it by its delivery tag.
-                rmqMessage = await Task.Run(() => channel.BasicGet(queueName, false), c);
+                rmqMessage = await Task.Run(() => { lock (ChannelLock) { return channel.BasicGet(queueName, false); } }, c);
             }, ct);
 
             if (getException != null)
@@ -535,7 +547,7 @@ namespace DRADELIN.RabbitMq
         {
             return await ExceptionsEater.TryCallDefaultAsync(async c =>
             {
-                await Task.Run(() => channel.BasicAck(messageId, false), c);
+                await Task.Run(() => { lock (ChannelLock) { channel.BasicAck(messageId, false); } }, c);
             }, ct);
         }
 
@@ -545,9 +557,9 @@ namespace DRADELIN.RabbitMq
             {
                 var properties = channel.CreateBasicProperties();
                 properties.Persistent = true;
-                await Task.Run(() => channel.BasicPublish(ExchangeName, queueName,properties, message), c);
+                await Task.Run(() => { lock (ChannelLock) { channel.BasicPublish(ExchangeName, queueName,properties, message); } }, c);
 
-                await Task.Run(() => channel.BasicAck(messageId, false), c);
+                await Task.Run(() => { lock (ChannelLock) { channel.BasicAck(messageId, false); } }, c);
             }, ct);
         }
 
@@ -555,7 +567,7 @@ namespace DRADELIN.RabbitMq
         {
             return await ExceptionsEater.TryCallDefaultAsync(async c =>
             {
-                await Task.Run(() => channel.BasicNack(messageId, false, true), c);
+                await Task.Run(() => { lock (ChannelLock) { channel.BasicNack(messageId, false, true); } }, c);
             }, ct);
         }
 
@@ -568,7 +580,7 @@ namespace DRADELIN.RabbitMq
         {
             return await ExceptionsEater.TryCallDefaultAsync(async c =>
             {
-                await Task.Run(() => channel.BasicNack(messageId, false, false), c);
+                await Task.Run(() => { lock (ChannelLock) { channel.BasicNack(messageId, false, false); } }, c);
             }, ct);
         }
 
