@@ -201,9 +201,8 @@ namespace DRADELIN.Services.Avtoteka
                 {
                     if (preview != null)
                     {
-                        // A status other than "processing", "notFound" or "success" does not
-                        // change the preview or the flag, so the loop keeps waiting on the same
-                        // object with no further request and no limit.
+                        // A status other than "processing", "notFound" or "success" ends the
+                        // wait with an exception.
                         switch (preview.status)
                         {
                             case "processing":
@@ -215,6 +214,8 @@ namespace DRADELIN.Services.Avtoteka
                             case "success":
                                 isSuccess = true;
                                 break;
+                            default:
+                                throw new Exception("Неизвестный статус превью отчета: " + preview.status);
                         }
                         // Waits 3 seconds after every pass, including the one that found success,
                         // so a ready preview still costs one extra delay.
@@ -240,7 +241,7 @@ namespace DRADELIN.Services.Avtoteka
                             {
                                 case "processing":
                                     //Ожидаем еще N секунд и снова делаем запрос на проверку статуса превью отчета
-                                    report = GetReportIdByPreviewId(preview.previewId);
+                                    report = GetReportById(report.reportId);
                                     break;
                                 case "success":
                                     //Отчет готов
@@ -250,6 +251,8 @@ namespace DRADELIN.Services.Avtoteka
                                     // call returns null, the method returns null.
                                     report = GetReportById(report.reportId);
                                     break;
+                                default:
+                                    throw new Exception("Неизвестный статус отчета: " + report.status);
                             }
                             await Task.Delay(3000);
                         }
