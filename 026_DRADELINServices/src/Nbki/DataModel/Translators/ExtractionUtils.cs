@@ -47,7 +47,7 @@ namespace DRADELIN.Services.Nbki.DataModel.Translators
             for (var i = 1; i < items.Length; i++)
             {
                 var item = items[i];
-                if (item != null)
+                if (!string.IsNullOrEmpty(item))
                 {
                     // The separator goes only between non-empty output, so ("-", "", "a", "b")
                     // gives "a-b", not "-a-b".
