@@ -41,9 +41,9 @@ namespace DRADELIN.Services.Nbki.DataModel.Translators
         {
             if (instance == null) throw new ArgumentNullException(nameof(instance));
             instance.MemberCode = data?.prequest?.req?.RequestorReq?.MemberCode;
-            instance.RequestCode = (data?.preply?.report.calc != null ?
+            instance.RequestCode = (data?.preply?.report?.calc != null ?
                 data?.preply?.report?.inqControlNum : data?.preply2?.report?.inqControlNum);
-            instance.ResponseDateTime = data?.preply?.report.calc == null ? 
+            instance.ResponseDateTime = data?.preply?.report?.calc == null ? 
                 data?.preply2?.report?.reportIssueDateTime
                 : ExtractionUtils.ExtractDateTime(data?.preply?.report?.calc?.reportIssueDateTimeSpecified, 
                                                   data?.preply?.report?.calc?.reportIssueDateTime);
