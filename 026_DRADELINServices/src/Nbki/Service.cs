@@ -174,7 +174,7 @@ namespace DRADELIN.Services.Nbki
                 var regnumReq = new RegnumReq
                 {
                     taxpayerCode = "1", // ИНН
-                    taxpayerNum = request.Tin.Number
+                    taxpayerNum = request.Tin?.Number
                 };
 
                 var idReq = new Id
@@ -202,8 +202,8 @@ namespace DRADELIN.Services.Nbki
                     {
                         idReq
                     },
-                    reportUserRegNum = request.Ogrn.Number,
-                    reportUserTaxID = request.Tin.Number
+                    reportUserRegNum = request.Ogrn?.CompanyOgrn,
+                    reportUserTaxID = request.Tin?.CompanyTin
                 };
                 // This overwrites Purpose on the caller's own Inquiry object, so the caller sees
                 // "1" after the call.
@@ -314,7 +314,8 @@ namespace DRADELIN.Services.Nbki
 
         public DataModel.SimpleModel.Out.CreditHistory MakeCreditHistoryResult(byte[] data) => ResultTranslator.MakeCreditHistoryResult((ProductType)Deserialize(data));
 
-        public DataModel.SimpleModel.Out.QBCHData MakeQBCHResult(byte[] data) => ResultTranslator.MakeQBCHResult((DataModel.SimpleModel.ModelsQBCH.Response)Deserialize(data));
+        public DataModel.SimpleModel.Out.QBCHData MakeQBCHResult(byte[] data) => ResultTranslator.MakeQBCHResult((DataModel.SimpleModel.ModelsQBCH.Response)
+            new System.Xml.Serialization.XmlSerializer(typeof(DataModel.SimpleModel.ModelsQBCH.Response)).Deserialize(new System.IO.MemoryStream(data)));
 
         public async Task<DataModel.SimpleModel.Out.CreditHistory> MakeCreditHistoryResultAsync(byte[] data, CancellationToken ct)
         {
