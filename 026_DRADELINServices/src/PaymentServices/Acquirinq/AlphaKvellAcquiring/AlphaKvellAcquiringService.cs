@@ -65,8 +65,8 @@ namespace DRADELIN.Services.PaymentServices.Acquirinq.AlphaKvellAcquiring
 
             // Success and fail both return to callbackUrl. extra_data is echoed back in the
             // callback as metadata.
-            string bodyData = $"api_key={merchantId}&signature={sign}&amount={paymentAmountKop}&description={description}&transaction={metadata.TransactionId}" +
-                $"&success_url={callbackUrl}&fail_url={callbackUrl}&extra_data={metadata.Serialize()}&fiscal_data={fiscalData.Serialize()}&auto_return=0";
+            string bodyData = $"api_key={merchantId}&signature={sign}&amount={paymentAmountKop}&description={Uri.EscapeDataString(description ?? "")}&transaction={metadata.TransactionId}" +
+                $"&success_url={Uri.EscapeDataString(callbackUrl ?? "")}&fail_url={Uri.EscapeDataString(callbackUrl ?? "")}&extra_data={Uri.EscapeDataString(metadata.Serialize() ?? "")}&fiscal_data={Uri.EscapeDataString(fiscalData.Serialize() ?? "")}&auto_return=0";
 
 
             originalRequest = $"REQUEST {nameof(AlphaKvellAcquiringService)}.{nameof(GetRedirectUrlForClientPayment)}\r\n{bodyData}";
