@@ -37,11 +37,11 @@ namespace DRADELIN.Services.PaymentServices.Acquirinq.MandarinAcquiring.PaymentI
         /// Код ошибки при статусе «failed».
         /// </summary>
         [JsonProperty("error_code")]
-        public MandarinMetadata ErrorCode { get; set; }
+        public string ErrorCode { get; set; }
         /// <summary>
         ///  Описание ошибки при статусе «failed».
         /// </summary>
         [JsonProperty("error_description")]
-        public MandarinMetadata ErrorDescription { get; set; }
+        public string ErrorDescription { get; set; }
     }
 }
