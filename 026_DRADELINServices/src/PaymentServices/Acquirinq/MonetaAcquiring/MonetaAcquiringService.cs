@@ -36,10 +36,10 @@ namespace DRADELIN.Services.PaymentServices.Acquirinq.MonetaAcquiring
             // callbackUrlToken goes in as-is between "MNT_CUSTOM1=&" and "MNT_CUSTOM2=". If it is
             // not empty it must end with '&', or it merges into the next parameter name. The whole
             // metadata goes into MNT_CUSTOM2 as JSON.
-            var requestUrl = _baseUrl + $"/assistant.htm/MNT_ID={merchantId}&MNT_AMOUNT={metadata.PaymentSum}"
+            var requestUrl = _baseUrl + $"/assistant.htm?MNT_ID={merchantId}&MNT_AMOUNT={metadata.PaymentSum}"
                            + "&MNT_CURRENCY_CODE=RUB&MNT_TRANSACTION_ID=" + metadata.TransactionId
                            + "&MNT_CUSTOM1=&" + callbackUrlToken +
-                           "MNT_CUSTOM2=" + JsonConvert.SerializeObject(metadata);
+                           "MNT_CUSTOM2=" + Uri.EscapeDataString(JsonConvert.SerializeObject(metadata));
 
 
             var request = new SimpleRequest(requestUrl, HttpMetod.Get);
