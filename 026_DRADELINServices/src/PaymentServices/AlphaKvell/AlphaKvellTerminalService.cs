@@ -190,7 +190,7 @@ namespace DRADELIN.Services.PaymentServices.AlphaKvell
 
                 if (string.IsNullOrEmpty(res?.ResultHtml))
                 {
-                    debugErrors += req.OriginalError ?? req.OriginalException.Message + "\r\n";
+                    debugErrors += (req.OriginalError ?? req.OriginalException?.Message) + "\r\n";
 
                     Thread.Sleep(sleepStepSeconds * 1000);
                     currentCount--;
@@ -209,7 +209,7 @@ namespace DRADELIN.Services.PaymentServices.AlphaKvell
       
                 currentStatus = GetStatus(response.StatusString);
 
-                if (currentStatus == PaymentState.Processing)
+                if (currentStatus == PaymentState.Processing || currentStatus == PaymentState.New)
                 {
                     currentCount--;
                     Thread.Sleep(sleepStepSeconds * 1000);

@@ -109,7 +109,7 @@ namespace DRADELIN.Services.PaymentServices.TKB
                 {
                     // On an empty status reply the error text is collected and polling continues
                     // instead of failing straight away.
-                    debugInfoS = debugInfoS + (srStatus.OriginalError ?? (srStatus.OriginalException.Message + "\r\n"));
+                    debugInfoS = debugInfoS + (srStatus.OriginalError ?? (srStatus.OriginalException?.Message + "\r\n"));
 
                     //Дадим 1 минуту чтобы обработался.
                     Thread.Sleep(maxSleepInSec * 1000);
