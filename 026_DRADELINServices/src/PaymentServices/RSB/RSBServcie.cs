@@ -191,7 +191,7 @@ namespace DRADELIN.Services.PaymentServices.RSB
             var body = "";
             body += "<rsb_ns:target>giftdeposit</rsb_ns:target>";
             body += "<rsb_ns:operation>repay</rsb_ns:operation>";
-            body += "<rsb_ns:idcard>" + idCard + "</rsb_ns:idcard>";
+            body += "<rsb_ns:idcard>" + System.Security.SecurityElement.Escape(idCard) + "</rsb_ns:idcard>";
             body += "<rsb_ns:amount>" + sum + "</rsb_ns:amount>";
             body += "<rsb_ns:transaction-id>" + GetNewTransactionId() + "</rsb_ns:transaction-id>";
 
@@ -258,7 +258,7 @@ namespace DRADELIN.Services.PaymentServices.RSB
             body += "<rsb_ns:operation>ident_prepaid</rsb_ns:operation>";
             body += "<rsb_ns:product></rsb_ns:product>";
             body += (client == null ? "" : client.ToXml(""));
-            body += "<rsb_ns:idcard>" + idCard + "</rsb_ns:idcard>";
+            body += "<rsb_ns:idcard>" + System.Security.SecurityElement.Escape(idCard) + "</rsb_ns:idcard>";
             body += "<rsb_ns:currency>3810</rsb_ns:currency>";
             body += "<rsb_ns:amount>0</rsb_ns:amount>";
             body += "<rsb_ns:transaction-id>" + GetNewTransactionId() + "</rsb_ns:transaction-id>";
