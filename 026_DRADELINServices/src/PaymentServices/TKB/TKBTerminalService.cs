@@ -144,7 +144,10 @@ namespace DRADELIN.Services.PaymentServices.TKB
             originalRequest = elog;
             originalResponse = response;
             // The state text is replaced with currentStatus, which is empty.
-            pRes.OrderInfo.StateDescription = currentStatus;
+            if (pRes.OrderInfo != null)
+            {
+                pRes.OrderInfo.StateDescription = currentStatus;
+            }
 
             return pRes;
         }
