@@ -326,6 +326,7 @@ namespace DRADELIN.Spec
                         // The info panels are refreshed once after all selections, since
                         // ddlModifications_SelectedIndexChanged is skipped during restore.
                         SetModificationValues();
+                        SetDdlValue(ddlComplectations, _modInfo.Complectation);
                     }
                 }
                 else
@@ -364,6 +365,8 @@ namespace DRADELIN.Spec
             _marks = null;
             _models = null;
             _years = null;
+            _modifications = null;
+            _modFilter = null;
             _lastError = "";
 
             try
