@@ -110,6 +110,11 @@ namespace DRADELIN.Users
 
         static public void DropClient(System.Web.Caching.Cache cache, long id)
         {
+            Client cached = GetClient(cache, id);
+            if (cached != null)
+            {
+                cache.Remove(GetClientKey(cached.ApiKey));
+            }
             cache.Remove(GetClientKey(id));
         }
 
