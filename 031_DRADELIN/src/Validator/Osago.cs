@@ -25,9 +25,9 @@ namespace DRADELIN.Validator
 
                 string series = number.Substring(0, 3);
 
-                // The pattern is anchored only at the end, so any text before the three Cyrillic
-                // letters and ten digits still matches.
-                if (Regex.IsMatch(digitsString, @"[А-Я]{3}[0-9]{10}$"))
+                // The pattern is anchored at both ends, so only three Cyrillic letters
+                // followed by ten digits match.
+                if (Regex.IsMatch(digitsString, @"^[А-Я]{3}[0-9]{10}$"))
                 {
                     res = true;
                 }
