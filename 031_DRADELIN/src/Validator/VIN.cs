@@ -129,8 +129,7 @@ namespace DRADELIN.Validator
                     total += tempPositionValue;
                 }
 
-                // The remainder ranges from 0 to 10; 10 can never match a single digit, so such a
-                // VIN always fails below.
+                // The remainder ranges from 0 to 10; 10 is written as the letter X in the VIN.
                 res = total % 11;
             }
 
@@ -152,8 +151,9 @@ namespace DRADELIN.Validator
                 var charArray = vinString.ToUpper().ToCharArray();
 
                 // The ninth character must be a digit equal to the computed value; an "X" there
-                // fails.
-                if (char.IsNumber(charArray[8]) && System.Convert.ToInt32(charArray[8].ToString()) == clcNinenumber)
+                // stands for 10.
+                if ((char.IsNumber(charArray[8]) && System.Convert.ToInt32(charArray[8].ToString()) == clcNinenumber)
+                    || (charArray[8] == 'X' && clcNinenumber == 10))
                 {
                     res = true;
                 }
