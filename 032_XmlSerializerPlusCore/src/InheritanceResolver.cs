@@ -42,7 +42,7 @@ namespace XmlSerializerPlus.Core
         {
             List<AssociatedObjectType> results = new List<AssociatedObjectType>();
             // A direct match is returned even when it is not inheritable.
-            if (directLinks.ContainsKey(t)) results.Add(directLinks[t].Obj);
+            if (directLinks.ContainsKey(GetFinalType(t))) results.Add(directLinks[GetFinalType(t)].Obj);
             results.AddRange(GetInheritedObjects(t));
             results.AddRange(GetInterfaceObjects(t));
             return results.ToArray();
