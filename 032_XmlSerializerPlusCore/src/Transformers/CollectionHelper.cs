@@ -37,6 +37,8 @@ namespace XmlSerializerPlus.Core.Transformers
         /// </summary>
         public static Type ExtractInterface(Type morphedSourceType, Type interfaceType)
         {
+            if (morphedSourceType.IsGenericType && morphedSourceType.GetGenericTypeDefinition() == interfaceType)
+                return morphedSourceType;
             foreach (var item in morphedSourceType.GetInterfaces())
             {
                 if (item.IsGenericType)
