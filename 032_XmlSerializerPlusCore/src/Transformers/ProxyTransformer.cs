@@ -121,9 +121,8 @@ namespace XmlSerializerPlus.Core.Transformers
                 // type.
                 if (resultingType == null)
                 {
-                    // Non-tuple names come straight from the source type's short name, so two
-                    // different source types with the same Name (in different namespaces) would
-                    // collide in the one module.
+                    // Non-tuple names come from the source type's short name; a name already
+                    // taken in the one module gets a counter appended.
                     typeBuilder = moduleBuilder.DefineType(GenerateProxyName(), TypeAttributes.Public);
                     // XmlSerializer needs a public parameterless constructor to create the proxy
                     // while deserializing.
@@ -222,7 +221,11 @@ namespace XmlSerializerPlus.Core.Transformers
                         .Replace('+', '_')
                         .Replace('.', '_')
                         .Replace(' ', '_'));
-                    return name;
+                    // Closed generics of one definition and same-named types share a short name.
+                    string uniqueName = name;
+                    while (moduleBuilder.GetType(uniqueName) != null)
+                        uniqueName = name + "_" + PROXY_TYPE_SUFFIX + counter++;
+                    return uniqueName;
                 }
             }
         }
