@@ -43,15 +43,18 @@ namespace DRADELIN.Base.BusinessTasks
 
         public async void Stop()
         {
-            CancelledSource?.Cancel(false);
-            if (CurrentTask != null)
+            var cancelledSource = CancelledSource;
+            var task = CurrentTask;
+            cancelledSource?.Cancel(false);
+            if (task != null)
             {
-                try { await CurrentTask; }
+                try { await task; }
                 catch (OperationCanceledException) { }
-                CurrentTask.Dispose();
+                task.Dispose();
             }
-            CancelledSource?.Dispose();
-            CancelledSource = null;
+            cancelledSource?.Dispose();
+            if (CancelledSource == cancelledSource)
+                CancelledSource = null;
         }
 
         public void ForceGrab() => ExceptionsEater.CallDefault(() => { BreakSource?.Cancel(true); });

@@ -74,20 +74,23 @@ namespace DRADELIN.Base.Notifications
         {
             // Cancels the loop and awaits it before disposing, so the task is not disposed while
             // still running.
-            _cts?.Cancel(false);
-            if (CurrentTask != null)
+            var cts = _cts;
+            var task = CurrentTask;
+            cts?.Cancel(false);
+            if (task != null)
             {
                 try
                 {
-                    await CurrentTask;
+                    await task;
                 }
                 catch (OperationCanceledException)
                 {
                 }
-                CurrentTask.Dispose();
+                task.Dispose();
             }
-            _cts?.Dispose();
-            _cts = null;
+            cts?.Dispose();
+            if (_cts == cts)
+                _cts = null;
         }
 
         public void ForceGrab()
