@@ -70,5 +70,22 @@ namespace Back.Tests.Base.Integration
                 Assert.Contains("wrong auto_cdi", error.Message);
             }
         }
+
+        [Fact]
+        public async Task TheV3CarListIsFetchedWithAGet()
+        {
+            const string reply = "{\"success\":true,\"data\":[]}";
+            using (var server = new LocalServer(r => LocalServer.Reply(200, reply, "application/json")))
+            {
+                var service = new OnlinegibddServiceV3 { AuthToken = "tok", BaseURL = server.BaseUrl.TrimEnd('/') };
+
+                var cars = await service.GetAllCarsAsync(CancellationToken.None);
+
+                var seen = server.Requests.Single();
+                Assert.Equal("GET", seen.Method);
+                Assert.Equal("/v3/partner_auto/", seen.PathAndQuery);
+                Assert.Empty(cars);
+            }
+        }
     }
 }
