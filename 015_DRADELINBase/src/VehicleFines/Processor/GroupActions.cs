@@ -500,10 +500,6 @@ namespace DRADELIN.Base.VehicleFines.Processor
 
                     var fileName = $"{Guid.NewGuid()} {DateTime.Now.ToString(Config.DefaultDateFormat)}.txt";
 
-                    // Windows-1251 encoding matches the "Кодировка=Windows" header line; a write
-                    // failure rolls back the whole transaction.
-                    File.WriteAllText(Path.Combine(Config.LocalExportFilesFolder, fileName), sb.ToString(), Encoding.GetEncoding(1251));
-
                     result.FileValue = string.Concat(Config.GlobalUrlToServer.TrimEnd(new char[] { '/' }), "/ExportFiles/", fileName);
 
                     //Обновляем данные операции (так как там храним результат)
@@ -517,6 +513,10 @@ namespace DRADELIN.Base.VehicleFines.Processor
                     {
                         throw new Exception("Не удалось обновить данные операции");
                     }
+
+                    // Windows-1251 encoding matches the "Кодировка=Windows" header line; a write
+                    // failure rolls back the whole transaction.
+                    File.WriteAllText(Path.Combine(Config.LocalExportFilesFolder, fileName), sb.ToString(), Encoding.GetEncoding(1251));
                 });
             }
             catch (Exception ex)
@@ -524,6 +524,8 @@ namespace DRADELIN.Base.VehicleFines.Processor
                 // Any failure that escapes the per-fine handling cancels the transaction, yet the
                 // rows built so far are still returned with this description.
                 result.ResultDescription = $"Ошибка в ходе выполнения операции: {ex.Message}";
+
+                result.FileValue = null;
             }
 
             return result;
