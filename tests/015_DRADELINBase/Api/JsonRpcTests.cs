@@ -50,6 +50,18 @@ namespace Back.Tests.Base.Api
         }
 
         [Fact]
+        public void RequestFromTheQueryStringIsDecodedOnlyOnce()
+        {
+            // A body-less request carries its JSON in inputData; the text "100%22" in a value must stay as it is.
+            var json = "{\"ApiKey\":\"test-key\",\"ApiVersion\":\"500\",\"Method\":\"GetDictionaries\",\"Parameters\":{},\"Comment\":\"100%22\"}";
+            var request = new HttpRequest("", "http://127.0.0.1/handlers/IntegrationApi/JsonRpc.ashx", "inputData=" + HttpUtility.UrlEncode(json));
+
+            var answer = JObject.Parse(Helper.GetResultString(new MemoryStream(), request));
+
+            Assert.Equal("GetDictionaries", (string)answer["Method"]);
+        }
+
+        [Fact]
         public void UnknownMethodAndVersionAreRefusedWithTheirCodes()
         {
             var request = JObject.Parse("{\"Parameters\":{}}");
