@@ -56,6 +56,57 @@ namespace Back.Tests.RabbitMq
             DeleteQueue(name + "-x", name);
         }
 
+        private static uint Consumers(string queue)
+        {
+            using (var connection = new ConnectionFactory { Uri = new Uri(Url) }.CreateConnection())
+            using (var channel = connection.CreateModel())
+                return channel.QueueDeclarePassive(queue).ConsumerCount;
+        }
+
+        [Fact]
+        public async Task ManagerUnconsumeCancelsTheConsumerOnTheBroker()
+        {
+            var name = "test-" + Guid.NewGuid().ToString("N");
+            using (var manager = RabbitMqManager.GetInstance())
+            {
+                manager.Bind(Url, name + "-x");
+                manager.SendMessage(name, new Note { MessageId = "0", Text = "declare" });
+                manager.ConsumeQueue<Note>(name, (note, ct) => Task.FromResult<bool?>(true));
+                for (var i = 0; i < 100 && Consumers(name) == 0; i++)
+                    await Task.Delay(100);
+                Assert.Equal(1u, Consumers(name));
+
+                manager.UnconsumeQueue(name);
+
+                Assert.Equal(0u, Consumers(name));
+            }
+            DeleteQueue(name + "-x", name);
+        }
+
+        [Fact]
+        public void QueuesManagerSendsAgainAfterTheBrokerClosedItsChannel()
+        {
+            var name = "test-" + Guid.NewGuid().ToString("N");
+            using (var connection = new ConnectionFactory { Uri = new Uri(Url) }.CreateConnection())
+            using (var channel = connection.CreateModel())
+                channel.QueueDeclare(name + "-other", false, false, false, null);
+            using (var manager = RabbitMqQueuesManager.GetInstance())
+            {
+                manager.Bind(Url, name + "-x");
+                // The queue exists with other flags, so the broker refuses the declaration and closes the channel.
+                Assert.ThrowsAny<Exception>(() => manager.SendMessage(name + "-other", new Note { MessageId = "1", Text = "refused" }));
+
+                manager.SendMessage(name, new Note { MessageId = "2", Text = "sent" });
+            }
+            using (var connection = new ConnectionFactory { Uri = new Uri(Url) }.CreateConnection())
+            using (var channel = connection.CreateModel())
+            {
+                channel.QueueDelete(name + "-other");
+                Assert.Equal(1u, channel.QueueDeclarePassive(name).MessageCount);
+            }
+            DeleteQueue(name + "-x", name);
+        }
+
         [Fact]
         public async Task QueuesManagerRepublishesOnFalseThenAcks()
         {
