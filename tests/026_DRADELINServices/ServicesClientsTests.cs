@@ -154,6 +154,21 @@ namespace Back.Tests.Services
 
             Assert.Equal("Неверный пароль" + Environment.NewLine + "Запрос отклонен" + Environment.NewLine, error.Message);
         }
+
+        [Fact]
+        public void ReadsTheQuickCheckReplyWithItsPayments()
+        {
+            var result = Nbki.MakeQBCHResult(Encoding.UTF8.GetBytes("<?xml version=\"1.0\" encoding=\"utf-8\"?><Response><Info><ResponseData>"
+                + "<Responsibilities><Data><Payments><Payment><ContractId>К-1</ContractId><PaymentInner><Currency>RUB</Currency>"
+                + "<DatePayment>2026-01-15T00:00:00</DatePayment><Value>1500.5</Value></PaymentInner></Payment></Payments></Data></Responsibilities>"
+                + "</ResponseData></Info></Response>"));
+
+            var payment = Assert.Single(result.Payments);
+            Assert.Equal("К-1", payment.ContractId);
+            Assert.Equal(new DateTime(2026, 1, 15), payment.DatePayment);
+            Assert.Equal(1500.5, payment.Value);
+            Assert.Empty(result.Prohibitions);
+        }
     }
 
     public class TelegramServiceTests
