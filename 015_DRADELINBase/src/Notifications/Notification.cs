@@ -310,6 +310,18 @@ namespace DRADELIN.Base.Notifications
             set => TargetCustomRolesString = value?.Serialize () ?? "";
         }
 
+        /// <summary>
+        /// Whether the reminder is meant for this user: within one of the user's available
+        /// branches (an empty branch list means no branch restriction), and addressed to everyone
+        /// (no target users and no target roles), to the user or to one of the user's roles.
+        /// </summary>
+        public bool IsAddressedTo(long userId, List<string> roleIds, List<long> aviableFilialsIds)
+        {
+            var all = !TargetUserCodesList.Any() && !TargetCustomRoles.Any();
+            var branchOrAll = !TargetBranchCodesList.Any() || TargetBranchCodesList.Intersect(aviableFilialsIds).Any();
+            return branchOrAll && (all || TargetUserCodesList.Contains(userId) || TargetCustomRoles.Any(r => roleIds.Contains(r)));
+        }
+
         public List<string> HolderCustomRoles
         {
             // Same empty-list behaviour as TargetCustomRoles.

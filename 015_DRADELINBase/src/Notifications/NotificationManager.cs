@@ -303,16 +303,7 @@ namespace DRADELIN.Base.Notifications
             if (!IsSlave)
                 return true;
             var self = notification.NotificationAuthorCode == _currentUserId;
-            // No target users and no target roles means the reminder is addressed to everyone in
-            // the branch scope.
-            var all = (!notification.TargetUserCodesList.Any()
-                    && !notification.TargetCustomRoles.Any());
             var privateUser = notification.TargetUserCodesList.Contains(_currentUserId);
-            var rol = notification.TargetCustomRoles.Any(r => _currentRoleIds.Contains(r));
-            // An empty branch list means no branch restriction; otherwise one of the user's
-            // available branches must match.
-            var branchOrAll = !notification.TargetBranchCodesList.Any()
-                || notification.TargetBranchCodesList.Intersect(_aviableFilialsIds).Any();
             var eventTask = notification.NotificationEventType == NotificationEventTypes.Task;
             var eventMessage = notification.NotificationEventType == NotificationEventTypes.Message;
             var eventAny = notification.NotificationEventType == NotificationEventTypes.Any;
@@ -327,7 +318,7 @@ namespace DRADELIN.Base.Notifications
             // after the two-minute delay; it must also be the author, or be within the branch
             // scope and targeted by user, role or the empty "everyone" target.
             return !eventTask && !eventMessage && (!eventAny || secondMemuntOnly)
-                && (self || branchOrAll && (privateUser || rol || all));
+                && (self || notification.IsAddressedTo(_currentUserId, _currentRoleIds, _aviableFilialsIds));
         }
 
         public void FinishNotification(long notificationId, IDbTransaction transaction = null)

@@ -139,13 +139,8 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                 t =>
                 {
                     var notifications = factory.GetUnfinishedForObjectAndSession(null, parameters.ObjectType, parameters.ObjectId, false, null, t);
-                    // Only the caller's reminders: within the caller's branches, and addressed to everyone,
-                    // to the caller or to one of the caller's roles; future reminders stay in the list.
-                    result.Items = notifications.Where(x =>
-                            (!x.TargetBranchCodesList.Any() || x.TargetBranchCodesList.Intersect(userProfile.AviableFilialsIds).Any())
-                            && (!x.TargetUserCodesList.Any() && !x.TargetCustomRoles.Any()
-                                || x.TargetUserCodesList.Contains(userProfile.CurrentUserId)
-                                || x.TargetCustomRoles.Any(r => userProfile.RoleIds.Contains(r))))
+                    // Only the caller's reminders; future reminders stay in the list.
+                    result.Items = notifications.Where(x => x.IsAddressedTo(userProfile.CurrentUserId, userProfile.RoleIds, userProfile.AviableFilialsIds))
                         .Select(x => x.ConvertToDto()).ToList();
                     result.TotalCount = result.Items.Count;
                 }
