@@ -132,10 +132,25 @@ namespace DRADELIN.Base.WarehouseBalance {
 					}
 				}
 				
+				// Every balance row of the chosen warehouses and items is zeroed first, so a row
+				// that no longer has stock does not keep its old count.
+				var zeroBalance = @"
+					UPDATE warehouse_balance 
+					SET realCount = 0, realPrice = 0 
+					WHERE warehouseId " + warehouses + @" 
+						AND nomenclatureId " + nomencles + @"
+					";
+					
+				var cmdZeroBalance =
+					new SqlCommand(zeroBalance, t.Connection as SqlConnection) {
+						Transaction = t as SqlTransaction
+					};
+				
+				cmdZeroBalance.ExecuteNonQuery();
+
 				// The upsert is run row by row: an existing (warehouse, item) row is updated,
 				// otherwise one is inserted under a fixed client id.
 				if (wbList.Count > 0) {
-					new SqlCommand("UPDATE warehouse_balance SET realCount = 0, realPrice = 0 WHERE warehouseId " + warehouses + " AND nomenclatureId " + nomencles, t.Connection as SqlConnection) { Transaction = t as SqlTransaction }.ExecuteNonQuery();
 					var updateBalance = @"
 						DECLARE @countBalance int = (SELECT COUNT(id) FROM warehouse_balance where warehouseId = @warehouseId and nomenclatureId = @nomId);
 
@@ -175,20 +190,6 @@ namespace DRADELIN.Base.WarehouseBalance {
 						
 						cmdUpdateBalance.ExecuteNonQuery();
 					}
-				} else {
-					var updateBalance = @"
-						UPDATE warehouse_balance 
-						SET realCount = 0, realPrice = 0 
-						WHERE warehouseId " + warehouses + @" 
-							AND nomenclatureId " + nomencles + @"
-						";
-						
-					var cmdUpdateBalance =
-						new SqlCommand(updateBalance, t.Connection as SqlConnection) {
-							Transaction = t as SqlTransaction
-						};
-					
-					cmdUpdateBalance.ExecuteNonQuery();
 				}
 			}, transaction);
 		}
