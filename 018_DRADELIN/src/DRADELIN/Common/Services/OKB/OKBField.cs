@@ -130,14 +130,7 @@ namespace DRADELIN.Common.Services.OKB
             // "000.00".
             if (value != "0")
             {
-                CheckLengthOutOfRange(buffer[0], requiredLength);
-
-                if (buffer[0].Length < requiredLength)
-                    value = buffer[0].StartsWith("-")
-                        ? "-" + FillString(buffer[0].Substring(1), requiredLength - 1, "0", false)
-                        : FillString(buffer[0], requiredLength, "0", false);
-                else
-                    value = buffer[0];
+                value = SetNumericField(buffer[0], requiredLength);
 
                 // The fraction is right-padded with zeros or cut off without rounding: "12.5"
                 // gives "0012.50" and "1.234" gives "0001.23" at width 4 with 2 decimals.
