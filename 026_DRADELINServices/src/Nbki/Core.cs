@@ -184,10 +184,11 @@ namespace DRADELIN.Services.Nbki
         [SuppressMessage("ReSharper", "PossibleNullReferenceException")]
         public T Deserialize<T>(byte[] product)
         {
+            var (serializer, encoding) = ReaderOf<T>();
             using (var stream = new MemoryStream(product))
-            using (var tr = new StreamReader(stream, (global::System.Text.Encoding.GetEncoding(1251))))
+            using (var tr = new StreamReader(stream, encoding))
             {
-                var r = (T)Serializer.Deserialize(tr);
+                var r = (T)serializer.Deserialize(tr);
 
                 return r;
             }
@@ -196,39 +197,24 @@ namespace DRADELIN.Services.Nbki
         [SuppressMessage("ReSharper", "PossibleNullReferenceException")]
         public async Task<T> DeserializeAsync<T>(byte[] product, CancellationToken ct)
         {
+            var (serializer, encoding) = ReaderOf<T>();
             using (var stream = new MemoryStream(product))
+            using (var tr = new StreamReader(stream, encoding))
             {
-                // Both QBCH response models are read as UTF-8 with their own serializer. Every
-                // other T goes through the shared ProductType serializer as windows-1251 and is
-                // cast to T.
-                if (typeof(T) == typeof(DataModel.SimpleModel.ModelsQBCH.Response))
-                {
-                    var qbchSerializer = new XmlSerializer(typeof(DataModel.SimpleModel.ModelsQBCH.Response));
-                    using (var tr = new StreamReader(stream, Encoding.UTF8))
-                    {
-                        var r = await Task.Run(() => (T)qbchSerializer.Deserialize(tr), ct);
+                var r = await Task.Run(() => (T)serializer.Deserialize(tr), ct);
 
-                        return r;
-                    }
-                }
-                if (typeof(T) == typeof(DataModel.SimpleModel.ModelsQBCH.Old.Response))
-                {
-                    var qbchSerializer = new XmlSerializer(typeof(DataModel.SimpleModel.ModelsQBCH.Old.Response));
-                    using (var tr = new StreamReader(stream, Encoding.UTF8))
-                    {
-                        var r = await Task.Run(() => (T)qbchSerializer.Deserialize(tr), ct);
-
-                        return r;
-                    }
-                }
-                using (var tr = new StreamReader(stream, (global::System.Text.Encoding.GetEncoding(1251))))
-                {
-                    var r = await Task.Run(() => (T)Serializer.Deserialize(tr), ct);
-
-                    return r;
-                }
+                return r;
             }
         }
+
+        /// <summary>
+        /// Both QBCH response models are read as UTF-8 with their own serializer. Every other T
+        /// goes through the shared ProductType serializer as windows-1251 and is cast to T.
+        /// </summary>
+        private (XmlSerializer, Encoding) ReaderOf<T>() =>
+            typeof(T) == typeof(DataModel.SimpleModel.ModelsQBCH.Response) || typeof(T) == typeof(DataModel.SimpleModel.ModelsQBCH.Old.Response)
+                ? (new XmlSerializer(typeof(T)), Encoding.UTF8)
+                : (Serializer, global::System.Text.Encoding.GetEncoding(1251));
 
         /// <summary>
         /// ProductType is written as windows-1251 and Request as UTF-8, matching the two read

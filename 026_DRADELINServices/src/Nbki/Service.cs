@@ -314,8 +314,7 @@ namespace DRADELIN.Services.Nbki
 
         public DataModel.SimpleModel.Out.CreditHistory MakeCreditHistoryResult(byte[] data) => ResultTranslator.MakeCreditHistoryResult((ProductType)Deserialize(data));
 
-        public DataModel.SimpleModel.Out.QBCHData MakeQBCHResult(byte[] data) => ResultTranslator.MakeQBCHResult((DataModel.SimpleModel.ModelsQBCH.Response)
-            new System.Xml.Serialization.XmlSerializer(typeof(DataModel.SimpleModel.ModelsQBCH.Response)).Deserialize(new System.IO.MemoryStream(data)));
+        public DataModel.SimpleModel.Out.QBCHData MakeQBCHResult(byte[] data) => ResultTranslator.MakeQBCHResult(Core.Deserialize<DataModel.SimpleModel.ModelsQBCH.Response>(data));
 
         public async Task<DataModel.SimpleModel.Out.CreditHistory> MakeCreditHistoryResultAsync(byte[] data, CancellationToken ct)
         {
