@@ -56,29 +56,29 @@ namespace DRADELIN.Images.Dom.Utils
             if(path!="" && !string.IsNullOrEmpty(logicalFileName))
             {
                 string fileName = logicalFileName;
-                string fileExt = "";
+                string serverFileName = "";
                 string filePath = "";
 
-                var index2 = path.LastIndexOf("\\");
-                if (index2 > 0)
+                var slashIndex = path.LastIndexOf("\\");
+                if (slashIndex > 0)
                 {
-                    filePath = path.Substring(0, index2+1);
-                    fileExt = path.Substring(index2+1, path.Length - (index2+1));
+                    filePath = path.Substring(0, slashIndex+1);
+                    serverFileName = path.Substring(slashIndex+1, path.Length - (slashIndex+1));
                 
-                    var index3 = fileName.LastIndexOf(".");
-                    if (index3 > 0)
+                    var dotIndex = fileName.LastIndexOf(".");
+                    if (dotIndex > 0)
                     {
-                        fileName = logicalFileName.Substring(0, index3);
+                        fileName = logicalFileName.Substring(0, dotIndex);
                     }
 
-                    var ext = fileExt;
-                    if (fileExt.Length > 1)
+                    var ext = serverFileName;
+                    if (serverFileName.Length > 1)
                     {
-                        ext = fileExt.Substring(0, 2);
-                        index3 = fileExt.LastIndexOf(".");
-                        if (index3 > 0)
+                        ext = serverFileName.Substring(0, 2);
+                        dotIndex = serverFileName.LastIndexOf(".");
+                        if (dotIndex > 0)
                         {
-                            ext += fileExt.Substring(index3, fileExt.Length - index3);
+                            ext += serverFileName.Substring(dotIndex, serverFileName.Length - dotIndex);
                         }
                     }
                     path = filePath + fileName + "-" + ext;
