@@ -187,45 +187,45 @@ namespace DRADELIN.Spec
 
                         if (_modInfo.Marka != null && !_modInfo.Marka.IsEmptyId)
                         {
-                            bool found = false;
+                            bool foundBrand = false;
                             foreach (object m in ddlBrands.Items)
                             {
                                 if ((m as ARP.InterOp.XMarka).id == _modInfo.Marka.id)
                                 {
                                     ddlBrands.SelectedItem = m;
-                                    found = true;
+                                    foundBrand = true;
                                     break;
                                 }
                             }
 
                             // A brand id missing from the current catalog list is shown by its
                             // title so the value is not lost.
-                            if (!found)
+                            if (!foundBrand)
                             {
                                 ddlBrands.Text = _modInfo.Marka.title;
                             }
 
                             if (_modInfo.Model != null && !_modInfo.Model.IsEmptyId)
                             {
-                                bool found2 = false;
+                                bool foundModel = false;
                                 foreach (object m in ddlModels.Items)
                                 {
                                     if ((m as ARP.InterOp.XModel).id == _modInfo.Model.id)
                                     {
                                         ddlModels.SelectedItem = m;
-                                        found2 = true;
+                                        foundModel = true;
                                         break;
                                     }
                                 }
 
-                                if (!found2)
+                                if (!foundModel)
                                 {
                                     ddlModels.Text = _modInfo.Model.title;
                                 }
 
                                 if (_modInfo.Year > 0)
                                 {
-                                    bool found3 = false;
+                                    bool foundYear = false;
                                     foreach (object m in ddlYears.Items)
                                     {
                                         // Year items are boxed ints, so they are compared by
@@ -233,12 +233,12 @@ namespace DRADELIN.Spec
                                         if (Convert.ToInt32(m) == _modInfo.Year)
                                         {
                                             ddlYears.SelectedItem = Convert.ToInt32(m);
-                                            found3 = true;
+                                            foundYear = true;
                                             break;
                                         }
                                     }
 
-                                    if (!found3)
+                                    if (!foundYear)
                                     {
                                         ddlYears.Text = _modInfo.Year.ToString();
                                     }
