@@ -11,7 +11,7 @@ namespace DRADELIN.Controls.Utils
         /// Проверка запущено ли приложение в дизайнер моде
         /// </summary>
         /// <returns>Да - приложение запущено для редактирования, Нет - приложение запущено для исполнения скомпилированного кода</returns>
-        public static bool IsDesignerMode1()
+        public static bool IsDesignerModeByUsageMode()
         {
             // UsageMode reports Designtime only while the designer is creating the component, so
             // this is reliable mainly inside constructors.
@@ -23,7 +23,7 @@ namespace DRADELIN.Controls.Utils
             return false;
         }
 
-        public static bool IsDesignerMode2()
+        public static bool IsDesignerModeByExecutablePath()
         {
             // This matches "devenv.exe" anywhere in the host executable path, ignoring case.
             if (Application.ExecutablePath.IndexOf("devenv.exe", StringComparison.OrdinalIgnoreCase) > -1)
@@ -40,7 +40,7 @@ namespace DRADELIN.Controls.Utils
         /// Проверка в дизайнер режиме
         /// </summary>
         /// <returns>true -  включена визуализация, false - нет визуализации</returns>
-        public static bool IsDesignerMode3()
+        public static bool IsDesignerModeByProcessName()
         {
             // ProcessName has no extension, and the comparison is case-sensitive. The Process
             // object is disposed after the check.
