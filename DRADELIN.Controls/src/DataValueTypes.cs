@@ -18,7 +18,7 @@ namespace DRADELIN.Controls
     AutoString = 9,
     SimpleAutoString = 10,
     dvString = 11,
-    // Values the web modules (015, 018) give their fields; numbered on so no two names share a value.
+    // Values the web modules (DRADELIN.Base, DRADELIN.Common) give their fields; numbered on so no two names share a value.
     Default = 12,
     Default_Gray = 13,
     Title = 14,

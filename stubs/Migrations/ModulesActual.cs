@@ -1,5 +1,5 @@
-// Stand-in for the module migrations of the other version of part 015 (DRADELIN.Base), which this
-// 015 does not have (keys XL.Base.DbMigrations.Modules.Actual.*), registered by 018. Their work is
+// Stand-in for the module migrations of the other version of DRADELIN.Base, which this
+// DRADELIN.Base does not have (keys XL.Base.DbMigrations.Modules.Actual.*), registered by DRADELIN.Common. Their work is
 // in no file of this build, so each refuses: the exception stops the run before the key is
 // recorded as applied.
 using System;

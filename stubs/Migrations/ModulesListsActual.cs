@@ -1,4 +1,4 @@
-// Stand-in for the module-list migrations of the other version of part 015 that 018 registers
+// Stand-in for the module-list migrations of the other version of DRADELIN.Base that DRADELIN.Common registers
 // (keys XL.Common.DbMigrations.ModulesLists.Actual.*). Their work is in no file of this build, so
 // each refuses: the exception stops the run before the key is recorded as applied.
 using System;

@@ -1,5 +1,5 @@
-// Stand-in for three settings migrations of the other version of part 015 that 018 registers on
-// DRADELIN.Base.DbMigrations.Config.Actual (compiled into 015, which holds the rest of that class).
+// Stand-in for three settings migrations of the other version of DRADELIN.Base that DRADELIN.Common registers on
+// DRADELIN.Base.DbMigrations.Config.Actual (compiled into DRADELIN.Base, which holds the rest of that class).
 // Their work is in no file of this build (deal types carry no code of their own; which clients
 // flag and which title text are not known), so each refuses: the exception stops the run before
 // the key is recorded as applied.
