@@ -438,13 +438,13 @@ namespace AtolKassaInteraction
 
             if (null != catalogItem.Manager)
                 throw new NotSupportedException();
-            var aA = catalogItem.Manager?.GetData();
-            if (null != aA) await Fptr.SetParameterAsync(AtolDriverParameters.CatalogPositionAgentData, aA);
+            var agentData = catalogItem.Manager?.GetData();
+            if (null != agentData) await Fptr.SetParameterAsync(AtolDriverParameters.CatalogPositionAgentData, agentData);
             
             if (null != catalogItem.Supplier)
                 throw new NotSupportedException();
-            var sA = catalogItem.Supplier?.GetData();
-            if (null != sA) await Fptr.SetParameterAsync(AtolDriverParameters.CatalogPositionSupplierData, sA);
+            var supplierData = catalogItem.Supplier?.GetData();
+            if (null != supplierData) await Fptr.SetParameterAsync(AtolDriverParameters.CatalogPositionSupplierData, supplierData);
             
             if (catalogItem.Supplier?.Inn != null)
                 await Fptr.SetParameterAsync(AtolDriverParameters.CatalogPositionSupplierInn, catalogItem.Supplier?.Inn);
