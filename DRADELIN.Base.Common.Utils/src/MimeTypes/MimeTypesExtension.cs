@@ -119,7 +119,7 @@ namespace DRADELIN.Base.Common.Utils.MimeTypes
 				case "xhtml":
 					return "text/xhtml";
 				case "csv":
-					return "text/csv";
+					return MimeTypeCollections.Csv;
 				case "javascript":
 					return "text/javascript";
 				case "php":
@@ -142,7 +142,7 @@ namespace DRADELIN.Base.Common.Utils.MimeTypes
 				// octet-stream.
 				case "":
 				default:
-					return "application/octet-stream";
+					return MimeTypeCollections.OctetStream;
 			}
 		}
 

@@ -65,7 +65,7 @@ namespace DRADELIN.Images.Web
             var ext = ExceptionsEater.CallDefault(() => Path.GetExtension(originalName), (string)null);
 
             result.MimeType = string.IsNullOrEmpty(ext)
-                ? "application/octet-stream"
+                ? MimeTypeCollections.OctetStream
                 : ext.TrimStart('.').ToLowerInvariant().ToMimeType();
 
             var fileName = id + ext;
@@ -171,7 +171,7 @@ namespace DRADELIN.Images.Web
             var ext = ExceptionsEater.CallDefault(() => Path.GetExtension(originalName), (string)null);
 
             result.MimeType = string.IsNullOrEmpty(ext)
-                ? "application/octet-stream"
+                ? MimeTypeCollections.OctetStream
                 : ext.TrimStart('.').ToLowerInvariant().ToMimeType();
 
             var fileName = id + ext;
