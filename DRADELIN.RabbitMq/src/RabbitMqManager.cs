@@ -291,8 +291,8 @@ namespace DRADELIN.RabbitMq
 
                 // GetOrAdd hands back the existing source when the queue is already consumed; the
                 // freshly made one is then disposed and the call fails.
-                CancellationTokenSource cts2 = Consumers.GetOrAdd(queueName, q => cts);
-                if (cts != cts2)
+                CancellationTokenSource existCts = Consumers.GetOrAdd(queueName, q => cts);
+                if (cts != existCts)
                 {
                     cts.Dispose();
                     throw new InvalidOperationException();
