@@ -447,12 +447,12 @@ namespace DRADELIN.RabbitMq
             {
                 // A handler result of true maps to Ack and false maps to Re. The 20 ms delays slow
                 // down an item that keeps being sent back.
-                const bool fake = true;
+                const bool success = true;
                 var res = await action(message, c);
                 if(res.HasValue)
                 {
                     
-                    if (res.GetValueOrDefault() == fake)
+                    if (res.GetValueOrDefault() == success)
                     {
                         result = RabbitMessageProcessingResult.Ack;
                     }
