@@ -373,11 +373,11 @@ namespace DRADELIN.Services.Nbki.View.Html.Template
 				// month fill one copy of the payment template, in the order returned.
 				foreach (PaymentTime p in PaymentTimeCreator.CreatePayments(acnd))
 				{
-					StringBuilder as1 = new StringBuilder(paymentTemplate);
-					as1.Replace(CreateCode("ColorClass"), Encode(p.ColorClass) ?? NoData);
-					as1.Replace(CreateCode("Text"), Encode(p.Text) ?? NoData);
-					as1.Replace(CreateCode("Month"), Encode(p.Month) ?? NoData);
-					sbPayment.Append(as1).AppendLine();
+					StringBuilder paymentCell = new StringBuilder(paymentTemplate);
+					paymentCell.Replace(CreateCode("ColorClass"), Encode(p.ColorClass) ?? NoData);
+					paymentCell.Replace(CreateCode("Text"), Encode(p.Text) ?? NoData);
+					paymentCell.Replace(CreateCode("Month"), Encode(p.Month) ?? NoData);
+					sbPayment.Append(paymentCell).AppendLine();
 				}
 				StringBuilder ad = new StringBuilder(accountDataTemplate);
 				// The counter starts at 0, so the first, third, fifth and later accounts get the
