@@ -425,23 +425,23 @@ namespace DRADELIN.Services.Nbki.View.Html.Template
 			StringBuilder sbRequestDatas = new StringBuilder();
 			foreach (RequestData rData in instance.RequestDatas)
 			{
-				StringBuilder sbsbRequestData = new StringBuilder(requestDataTemplate);
-				sbsbRequestData.Replace(CreateCode("RequestNumber"), Encode(rData.RequestNumber) ?? NoData);
-				sbsbRequestData.Replace(CreateCode("RequestDate"), rData.RequestDate?.ToString("dd-MM-yyyy") ?? NoData);
-				sbsbRequestData.Replace(CreateCode("LenderType"), Encode(rData.LenderType) ?? NoData);
-				sbsbRequestData.Replace(CreateCode("ObligationType"), Encode(rData.ObligationType) ?? NoData);
-				sbsbRequestData.Replace(CreateCode("CreditType"), Encode(rData.CreditType) ?? NoData);
-				sbsbRequestData.Replace(CreateCode("CommunicationType"), Encode(rData.CommunicationType) ?? NoData);
-				sbsbRequestData.Replace(CreateCode("SuccessType"), Encode(rData.SuccessType) ?? NoData);
-				sbsbRequestData.Replace(CreateCode("SuccessDueDate"), rData.SuccessDueDate?.ToString("dd-MM-yyyy") ?? NoData);
-				sbsbRequestData.Replace(CreateCode("RejectAmountWithCurrency"), Encode(rData.RejectAmountWithCurrency) ?? NoData);
-				sbsbRequestData.Replace(CreateCode("RejectDate"), rData.RejectDate?.ToString("dd-MM-yyyy") ?? NoData);
-				sbsbRequestData.Replace(CreateCode("RejectReason"), Encode(rData.RejectReason) ?? NoData);
-				sbsbRequestData.Replace(CreateCode("SuccessCreditType"), Encode(rData.SuccessCreditType) ?? NoData);
-				sbsbRequestData.Replace(CreateCode("AggreementNumber"), Encode(rData.AggreementNumber) ?? NoData);
-				sbsbRequestData.Replace(CreateCode("CreditDefaultType"), Encode(rData.CreditDefaultType) ?? NoData);
-				sbsbRequestData.Replace(CreateCode("CreditFinished"), Encode(rData.CreditFinished) ?? NoData);
-				sbRequestDatas.Append(sbsbRequestData).AppendLine();
+				StringBuilder sbRequestData = new StringBuilder(requestDataTemplate);
+				sbRequestData.Replace(CreateCode("RequestNumber"), Encode(rData.RequestNumber) ?? NoData);
+				sbRequestData.Replace(CreateCode("RequestDate"), rData.RequestDate?.ToString("dd-MM-yyyy") ?? NoData);
+				sbRequestData.Replace(CreateCode("LenderType"), Encode(rData.LenderType) ?? NoData);
+				sbRequestData.Replace(CreateCode("ObligationType"), Encode(rData.ObligationType) ?? NoData);
+				sbRequestData.Replace(CreateCode("CreditType"), Encode(rData.CreditType) ?? NoData);
+				sbRequestData.Replace(CreateCode("CommunicationType"), Encode(rData.CommunicationType) ?? NoData);
+				sbRequestData.Replace(CreateCode("SuccessType"), Encode(rData.SuccessType) ?? NoData);
+				sbRequestData.Replace(CreateCode("SuccessDueDate"), rData.SuccessDueDate?.ToString("dd-MM-yyyy") ?? NoData);
+				sbRequestData.Replace(CreateCode("RejectAmountWithCurrency"), Encode(rData.RejectAmountWithCurrency) ?? NoData);
+				sbRequestData.Replace(CreateCode("RejectDate"), rData.RejectDate?.ToString("dd-MM-yyyy") ?? NoData);
+				sbRequestData.Replace(CreateCode("RejectReason"), Encode(rData.RejectReason) ?? NoData);
+				sbRequestData.Replace(CreateCode("SuccessCreditType"), Encode(rData.SuccessCreditType) ?? NoData);
+				sbRequestData.Replace(CreateCode("AggreementNumber"), Encode(rData.AggreementNumber) ?? NoData);
+				sbRequestData.Replace(CreateCode("CreditDefaultType"), Encode(rData.CreditDefaultType) ?? NoData);
+				sbRequestData.Replace(CreateCode("CreditFinished"), Encode(rData.CreditFinished) ?? NoData);
+				sbRequestDatas.Append(sbRequestData).AppendLine();
 			}
 
 			StringBuilder sbInquiryDatas = new StringBuilder();
