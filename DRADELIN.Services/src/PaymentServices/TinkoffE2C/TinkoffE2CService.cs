@@ -40,8 +40,7 @@ namespace DRADELIN.Services.PaymentServices.TinkoffE2C
             Dictionary<string, string> dict = AddCard_GetDictValues(clientInfo);
 
             string result = this.Execute("AddCard", dict, out originalRequest, out originalResponse, out debugInfo);
-            var respArr = JsonConvert.DeserializeObject(result, typeof(AddCardResultRespone)) as AddCardResultRespone;
-            return respArr;
+            return JsonConvert.DeserializeObject(result, typeof(AddCardResultRespone)) as AddCardResultRespone;
         }
         public System.Collections.Generic.Dictionary<string, string> GetCardList_GetDictValues(ClientInfo clientInfo)
         {
@@ -96,8 +95,7 @@ namespace DRADELIN.Services.PaymentServices.TinkoffE2C
             Dictionary<string, string> dict = InitPaymentSession_GetDictValues(clientInfo, orderId, cardId, amounInKop);
 
             string result = this.Execute("Init", dict, out originalRequest, out originalResponse, out debugInfo);
-            var respArr = JsonConvert.DeserializeObject(result, typeof(InitSessionResultRespone)) as InitSessionResultRespone;
-            return respArr;
+            return JsonConvert.DeserializeObject(result, typeof(InitSessionResultRespone)) as InitSessionResultRespone;
         }
         public System.Collections.Generic.Dictionary<string, string> Payment_GetDictValues(ClientInfo clientInfo, InitSessionResultRespone paymentInfo)
         {
@@ -112,8 +110,7 @@ namespace DRADELIN.Services.PaymentServices.TinkoffE2C
         {
             Dictionary<string, string> dict = Payment_GetDictValues(clientInfo, paymentInfo);
             string result = Execute("Payment", dict, out originalRequest, out originalResponse, out debugInfo);
-            var respArr = JsonConvert.DeserializeObject(result, typeof(PaymentResultRespone)) as PaymentResultRespone;
-            return respArr;
+            return JsonConvert.DeserializeObject(result, typeof(PaymentResultRespone)) as PaymentResultRespone;
         }
         public System.Collections.Generic.Dictionary<string, string> GetPaymentState_GetDictValues(ClientInfo clientInfo, InitSessionResultRespone paymentInfo)
         {
@@ -128,15 +125,13 @@ namespace DRADELIN.Services.PaymentServices.TinkoffE2C
         {
             Dictionary<string, string> dict = GetPaymentState_GetDictValues(clientInfo, paymentInfo);
             string result = this.Execute("GetState", dict, out originalRequest, out originalResponse, out debugInfo);
-            var respArr = JsonConvert.DeserializeObject(result, typeof(PaymentResultRespone)) as PaymentResultRespone;
-            return respArr;
+            return JsonConvert.DeserializeObject(result, typeof(PaymentResultRespone)) as PaymentResultRespone;
         }
         public List<CardInfo> GetCardList(ClientInfo clientInfo, out string originalRequest, out string originalResponse, out string debugInfo)
         {
             Dictionary<string, string> dict = GetCardList_GetDictValues(clientInfo);
             string result = this.Execute("GetCardList", dict, out originalRequest, out originalResponse, out debugInfo);
-            var respArr = JsonConvert.DeserializeObject(result, typeof(List<CardInfo>)) as List<CardInfo>;
-            return respArr;
+            return JsonConvert.DeserializeObject(result, typeof(List<CardInfo>)) as List<CardInfo>;
         }
         public string AddCustomer(ClientInfo clientInfo, out string originalRequest, out string originalResponse, out string debugInfo)
         {
