@@ -138,13 +138,13 @@ namespace DRADELIN.Services.PaymentServices.TinkoffE2C
             Dictionary<string, string> dict = AddCustomer_GetDictValues(clientInfo);
 
             string result = this.Execute("AddCustomer", dict, out originalRequest, out originalResponse, out debugInfo);
-            var respArr = JsonConvert.DeserializeObject(result, typeof(AddCustomerResultRespone)) as AddCustomerResultRespone;
-            if (string.IsNullOrEmpty(respArr.CustomerKey))
+            var customerReply = JsonConvert.DeserializeObject(result, typeof(AddCustomerResultRespone)) as AddCustomerResultRespone;
+            if (string.IsNullOrEmpty(customerReply.CustomerKey))
             {
                 throw new Exception("результат выполнения функции AddCustomer пуст");
             }
 
-            return respArr.CustomerKey;
+            return customerReply.CustomerKey;
         }
         public PaymentResultRespone ProcessPayment(ClientInfo clientInfo, string orderId, string cardId, int amounInKop, out string originalRequest, out string originalResponse, out string debugInfo)
         {
@@ -286,10 +286,10 @@ namespace DRADELIN.Services.PaymentServices.TinkoffE2C
 
                 if (originalResponse.StartsWith("[") == false)
                 {
-                    ResultResponse respArr = JsonConvert.DeserializeObject(response.ResultHtml, typeof(ResultResponse)) as ResultResponse;
-                    if (!respArr.Success)
+                    ResultResponse resultResponse = JsonConvert.DeserializeObject(response.ResultHtml, typeof(ResultResponse)) as ResultResponse;
+                    if (!resultResponse.Success)
                     {
-                        string msg = respArr.Message + " (код:" + respArr.ErrorCode + "):" + respArr.Details;
+                        string msg = resultResponse.Message + " (код:" + resultResponse.ErrorCode + "):" + resultResponse.Details;
                         debugInfo += ":sign:" + base64Sign;
                         debugInfo += ":hash:" + base64Hash;
                         debugInfo += ":cert:" + certNumber;

@@ -191,14 +191,14 @@ namespace DRADELIN.Services.PaymentServices.TinkoffE2C
             Dictionary<string, string> dict = AddCustomer_GetDictValues(clientInfo);
 
             string result = this.Execute("AddCustomer", dict, out originalRequest, out originalResponse, out debugInfo);
-            var respArr = JsonConvert.DeserializeObject(result, typeof(AddCustomerResultRespone)) as AddCustomerResultRespone;
+            var customerReply = JsonConvert.DeserializeObject(result, typeof(AddCustomerResultRespone)) as AddCustomerResultRespone;
             // An empty CustomerKey in an otherwise successful response is treated as a failure.
-            if (string.IsNullOrEmpty(respArr.CustomerKey))
+            if (string.IsNullOrEmpty(customerReply.CustomerKey))
             {
                 throw new Exception("результат выполнения функции AddCustomer пуст");
             }
 
-            return respArr.CustomerKey;
+            return customerReply.CustomerKey;
         }
         public PaymentResultRespone ProcessPayment(ClientInfo clientInfo, string orderId, string cardId, int amounInKop, out string originalRequest, out string originalResponse, out string debugInfo)
         {
@@ -327,10 +327,10 @@ namespace DRADELIN.Services.PaymentServices.TinkoffE2C
                 // ResultResponse.
                 if (originalResponse.StartsWith("[") == false)
                 {
-                    ResultResponse respArr = JsonConvert.DeserializeObject(response.ResultHtml, typeof(ResultResponse)) as ResultResponse;
-                    if (!respArr.Success)
+                    ResultResponse resultResponse = JsonConvert.DeserializeObject(response.ResultHtml, typeof(ResultResponse)) as ResultResponse;
+                    if (!resultResponse.Success)
                     {
-                        string msg = respArr.Message + " (код:" + respArr.ErrorCode + "):" + respArr.Details;
+                        string msg = resultResponse.Message + " (код:" + resultResponse.ErrorCode + "):" + resultResponse.Details;
                         // These keys exist only because AddCryptoParams ran while the dictionary
                         // was built. A dictionary without them would throw KeyNotFoundException
                         // here instead of showing the gateway error.
