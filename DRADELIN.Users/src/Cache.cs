@@ -33,8 +33,7 @@ namespace DRADELIN.Users
 
         static protected string GetAuthTokenKey(string tokenKey)
         {
-            string ret = "atoken_" + tokenKey;
-            return ret;
+            return "atoken_" + tokenKey;
         }
 
         static public void AddAuthToken(System.Web.Caching.Cache cache, AuthToken token)
@@ -62,8 +61,7 @@ namespace DRADELIN.Users
 
         static protected string GetClientKey(object id)
         {
-            string ret = "clients_" + id.ToString();
-            return ret;
+            return "clients_" + id.ToString();
         }
 
         static public void AddClient(System.Web.Caching.Cache cache, Client client)
@@ -120,8 +118,7 @@ namespace DRADELIN.Users
 
         static protected string GetUserKey(Guid token)
         {
-            string ret = "users_" + token.ToString();
-            return ret;
+            return "users_" + token.ToString();
         }
 
         static public void AddUser(System.Web.Caching.Cache cache, User user)
