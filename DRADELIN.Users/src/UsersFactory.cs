@@ -413,11 +413,11 @@ namespace DRADELIN.Users
                     {
                         previousToken = ret.Token;
                         ret.Token = Guid.NewGuid();
-                        SqlCommand cmd1 = new SqlCommand("update users set token = @token, lastLoginTime = @lastLoginTime where id = @id", conn);
-                        cmd1.Parameters.AddWithValue("@token", ret.Token);
-                        cmd1.Parameters.AddWithValue("@lastLoginTime", DateTime.Now);
-                        cmd1.Parameters.AddWithValue("@id", ret.Id);
-                        if (cmd1.ExecuteNonQuery() <= 0)
+                        SqlCommand tokenUpdateCmd = new SqlCommand("update users set token = @token, lastLoginTime = @lastLoginTime where id = @id", conn);
+                        tokenUpdateCmd.Parameters.AddWithValue("@token", ret.Token);
+                        tokenUpdateCmd.Parameters.AddWithValue("@lastLoginTime", DateTime.Now);
+                        tokenUpdateCmd.Parameters.AddWithValue("@id", ret.Id);
+                        if (tokenUpdateCmd.ExecuteNonQuery() <= 0)
                         {
                             ret = null;
                             error = "token update fail";
