@@ -1,6 +1,0 @@
-namespace DRADELIN.Base.MergeUtils
-{
-	using global::System;
-	using Newtonsoft.Json;
-
-}
