@@ -94,7 +94,7 @@ namespace DRADELIN.Base.Requests.Processor
                     if (client == null) { throw new Exception("переданный клиент не найден"); }
                     // A client that already has contracts is not merged with the request; the
                     // lambda returns early, so the method returns null.
-                    if (client.CountContracts > 0)  //Предполагаемый клиент, указанный в заявке, но не найденный в базе.При оформлении договора будет создан новый клиент.Попытка объединения изменений со старым клиентом - ошибка. [issue268]
+                    if (client.CountContracts > 0)  //Предполагаемый клиент, указанный в заявке, но не найденный в базе.При оформлении договора будет создан новый клиент.Попытка объединения изменений со старым клиентом - ошибка.
                         return;
                     merge = client.GetMergeProperties("RequestClient", true);
                 }
