@@ -61,7 +61,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Requests
             addedStates.Add(RequestWorkingState.Success);
             foreach (var state in addedStates)
             {
-                var item1 = new FilterFieldValueDto()
+                var stateValue = new FilterFieldValueDto()
                 {
                     Title = state.ToBaseViewRepresentation(),
                     Value = ((long)state).ToString()
@@ -69,29 +69,29 @@ namespace DRADELIN.Base.Modules.DtoFactory.Requests
                 // Success gets no key here, so it has no detail list.
                 switch (state)
                 {
-                    case RequestWorkingState.ProcessingCancel: { item1.Key = "user_dicts_processing_cancel_reasons"; } break;
-                    case RequestWorkingState.InProcess: { item1.Key = "user_dicts_request_process"; } break;
-                    case RequestWorkingState.ClientFailure: { item1.Key = "user_dicts_client_refusal"; } break;
-                    case RequestWorkingState.CompanyFailure: { item1.Key = "user_dicts_company_refusal"; } break;
-                    case RequestWorkingState.ClientLoss: { item1.Key = "user_dicts_client_fail"; } break;
-                    case RequestWorkingState.Complete: { item1.Key = "user_dicts_request_process_complete"; } break;
+                    case RequestWorkingState.ProcessingCancel: { stateValue.Key = "user_dicts_processing_cancel_reasons"; } break;
+                    case RequestWorkingState.InProcess: { stateValue.Key = "user_dicts_request_process"; } break;
+                    case RequestWorkingState.ClientFailure: { stateValue.Key = "user_dicts_client_refusal"; } break;
+                    case RequestWorkingState.CompanyFailure: { stateValue.Key = "user_dicts_company_refusal"; } break;
+                    case RequestWorkingState.ClientLoss: { stateValue.Key = "user_dicts_client_fail"; } break;
+                    case RequestWorkingState.Complete: { stateValue.Key = "user_dicts_request_process_complete"; } break;
                 }
-                WorkingStateField.Values.Add(item1);
+                WorkingStateField.Values.Add(stateValue);
                 // A detail sub-list is added only when a dictionary with this key is configured.
                 // The sub-field's FieldId equals the key, which ties it to its outcome value.
-                if (DRADELIN.Base.Dictionaries.Config.Dicts.ContainsKey(item1.Key))
+                if (DRADELIN.Base.Dictionaries.Config.Dicts.ContainsKey(stateValue.Key))
                 {
                     var subs = new FilterFieldDto()
                     {
-                        FieldId = item1.Key,
-                        FieldTitle = item1.Title,
+                        FieldId = stateValue.Key,
+                        FieldTitle = stateValue.Title,
                         FieldType = FilterFieldTypes.Combobox,
                         Values = new List<FilterFieldValueDto>(),
                         SubItems = new List<FilterFieldDto>()
                     };
                     // Only these two lists get a blank first entry, so the user can leave their
                     // detail empty.
-                    if (item1.Key == "user_dicts_processing_cancel_reasons" || item1.Key == "user_dicts_request_process")
+                    if (stateValue.Key == "user_dicts_processing_cancel_reasons" || stateValue.Key == "user_dicts_request_process")
                     {
                         subs.Values.Add(new FilterFieldValueDto()
                         {
@@ -100,7 +100,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Requests
                             Key = "",
                         });                        
                     }
-                    foreach (var val in DRADELIN.Base.Dictionaries.Config.Dicts[item1.Key].Items)
+                    foreach (var val in DRADELIN.Base.Dictionaries.Config.Dicts[stateValue.Key].Items)
                     {
                         // The stored value is the dictionary title, not its code. The code goes
                         // into Key.
@@ -152,14 +152,14 @@ namespace DRADELIN.Base.Modules.DtoFactory.Requests
             // the default, or "" if there are none.
             var requestTypes = DRADELIN.Base.Requests.Config.DealTypesBuffer.Values.Where(x => x.DealTypeBaseType == BaseObjectTypes.None || x.DealTypeBaseType == BaseObjectTypes.Request);
             RequestTypeField.DefaultValue = requestTypes.FirstOrDefault()?.ItemID.ToString() ?? "";
-            foreach (var item1 in requestTypes)
+            foreach (var requestType in requestTypes)
             {
-                var item2 = new FilterFieldValueDto()
+                var typeValue = new FilterFieldValueDto()
                 {
-                    Title = item1.Title,
-                    Value = item1.ItemID.ToString()
+                    Title = requestType.Title,
+                    Value = requestType.ItemID.ToString()
                 };
-                RequestTypeField.Values.Add(item2);
+                RequestTypeField.Values.Add(typeValue);
             }
 
             //reminder

@@ -66,7 +66,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Smses
             FilterDto filter = base.GetFilter(currentValues, currentFilials, currentCompanies);
 
             FilterFieldDto item = null;
-            FilterFieldDto item1 = null;
+            FilterFieldDto subField = null;
 
             //Филиал
             item = GetUserFilialsField("ddlFilial", currentFilials, currentValues, true);
@@ -86,7 +86,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Smses
             filter.PrimaryFields.Add(item);
 
             //с
-            item1 = new FilterFieldDto()
+            subField = new FilterFieldDto()
             {
                 FieldTitle = "с",
                 FieldId = "dateSMSBegin",
@@ -96,10 +96,10 @@ namespace DRADELIN.Base.Modules.DtoFactory.Smses
             };
             // Both date bounds start disabled with an empty default, so no date limit applies
             // until the user turns them on.
-            item.SubItems.Add(item1);
+            item.SubItems.Add(subField);
 
             //по
-            item1 = new FilterFieldDto()
+            subField = new FilterFieldDto()
             {
                 FieldTitle = "по",
                 FieldId = "dateSMSEnd",
@@ -107,7 +107,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Smses
                 FieldType = FilterFieldTypes.Date,
                 DefaultValue = "",
             };
-            item.SubItems.Add(item1);
+            item.SubItems.Add(subField);
 
             item = new FilterFieldDto()
             {

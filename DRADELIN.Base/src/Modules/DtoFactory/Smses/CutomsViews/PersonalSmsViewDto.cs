@@ -122,19 +122,19 @@ namespace DRADELIN.Base.Modules.DtoFactory.Smses.CutomsViews
             // Only active channels from the user's available branches are listed.
             List<ChannelInfo> channelInfos = new ChatDialogsFactory().GetListChannels(userProfile.AviableFilialsIds).Where(x => x.ChannelState == ChannelState.active).ToList();
 
-            foreach (var item1 in channelInfos)
+            foreach (var channelInfo in channelInfos)
             {
                 FilterFieldValueDto filterFieldValue = new FilterFieldValueDto()
                 {
-                    Title = item1.ChannelName,
-                    Value = item1.ChannelName
+                    Title = channelInfo.ChannelName,
+                    Value = channelInfo.ChannelName
                 };
                 ChannelField.Values.Add(filterFieldValue);
                 // The first active channel becomes the default. When none are active, the list is
                 // empty and no default is set.
                 if (String.IsNullOrEmpty(ChannelField.DefaultValue))
                 {
-                    ChannelField.DefaultValue = item1.ChannelName;
+                    ChannelField.DefaultValue = channelInfo.ChannelName;
                 }
             }
         }
