@@ -82,7 +82,7 @@ namespace DRADELIN.Base.Metrics.ModuleMetrics.PhoneCalls
                 {
                     // Group values come back from the query as boxed numbers, so they are
                     // converted instead of cast directly.
-                    var filialId = (long)Convert.ToInt64(group);
+                    var filialId = Convert.ToInt64(group);
                     // If no title is found, the raw id is shown so the group is still labelled.
                     return FilialsFactory.GetFilialTitleFromBuffer(filialId) ?? $"filialId = {filialId}";
                 }
@@ -98,7 +98,7 @@ namespace DRADELIN.Base.Metrics.ModuleMetrics.PhoneCalls
                 }                
                 case UserKey:
                 {
-                    var id = (long)Convert.ToInt64(group);
+                    var id = Convert.ToInt64(group);
                     var user = UserItemsFactory.Instance.GetUser(id);
                     // An unknown user falls back to showing the id.
                     return user?.FIO ?? $"userId = {id}";

@@ -178,10 +178,9 @@ namespace DRADELIN.Base.Modules.DtoFactory.BusinessTasks
             fDto.FieldId = "ddlLinkedToObject";
             fDto.Values = new List<FilterFieldValueDto>();
             fDto.Values.Add(new FilterFieldValueDto { Value = "-1", Title = "Неважно" });
-            // The casts to BooleanEnum select the linkage-status wording for the None and True
-            // options.
-            fDto.Values.Add(new FilterFieldValueDto { Value = $"{(long)BooleanEnum.False}", Title = ((BooleanEnum)BooleanEnum.False).ToLinkageStatusViewRepresentation() });
-            fDto.Values.Add(new FilterFieldValueDto { Value = $"{(long)BooleanEnum.True}", Title = ((BooleanEnum)BooleanEnum.True).ToLinkageStatusViewRepresentation() });
+            // The False and True options take the linkage-status wording.
+            fDto.Values.Add(new FilterFieldValueDto { Value = $"{(long)BooleanEnum.False}", Title = BooleanEnum.False.ToLinkageStatusViewRepresentation() });
+            fDto.Values.Add(new FilterFieldValueDto { Value = $"{(long)BooleanEnum.True}", Title = BooleanEnum.True.ToLinkageStatusViewRepresentation() });
             fDto.DefaultValue = "-1";
             res.PrimaryFields.Add(fDto);
 
