@@ -67,8 +67,7 @@ namespace DRADELIN.Base.Integration
         /// </summary>
         public static Status GetSmartAnalyticsStatus(RequestWorkingState workingState)
         {
-            var smartAnalyticsStatus = SmartAnalyticsStatuses.FirstOrDefault(x => x.Name == workingState.ToBaseViewRepresentation().ToString());
-            return smartAnalyticsStatus;
+            return SmartAnalyticsStatuses.FirstOrDefault(x => x.Name == workingState.ToBaseViewRepresentation().ToString());
         }
 
         private static Pipeline _pipeline;

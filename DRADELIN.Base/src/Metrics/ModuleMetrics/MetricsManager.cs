@@ -53,8 +53,7 @@ namespace DRADELIN.Base.Metrics.ModuleMetrics
 
             // The stored factory is called instead of returning the template, so the template held
             // for listing is not handed out for changes.
-            var metric = _metrics[id].Item2();
-            return metric;
+            return _metrics[id].Item2();
         }
 
         /// <summary>

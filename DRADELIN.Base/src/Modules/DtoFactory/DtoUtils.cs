@@ -64,8 +64,7 @@ namespace DRADELIN.Base.Modules.DtoFactory
         public static bool? RestoreBoolValue(string val)
         {
             // Returns null when the helper cannot read a boolean, leaving the filter unset.
-            var result = (bool?)CommonTools.GetBoolNulable(val);
-            return result;
+            return CommonTools.GetBoolNulable(val);
         }
 
         /// <summary>
@@ -74,8 +73,7 @@ namespace DRADELIN.Base.Modules.DtoFactory
         /// </summary>
         public static bool RestoreBoolValueWithDefault(string val)
         {
-            var result = CommonTools.GetBool(val);
-            return result;
+            return CommonTools.GetBool(val);
         }
 
         /// <summary>

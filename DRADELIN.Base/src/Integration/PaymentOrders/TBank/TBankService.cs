@@ -41,10 +41,7 @@ namespace DRADELIN.Base.Integration.PaymentOrders.TBank
         /// <returns></returns>
         TBankWebClient GetWebClient(String certSerial)
         {
-            var client = new TBankWebClient(certSerial);
-
-
-            return client;
+            return new TBankWebClient(certSerial);
         }
 
 
