@@ -207,8 +207,8 @@ namespace DRADELIN.Base.Import
                                 // even if the value is later rejected by the pattern.
                                 result.ClientObjectType = ClientObjectTypes.Contractor;
                                 s = s.Replace(" ", "");
-                                var reg0 = new Regex(@"(\d{4})");
-                                if (!reg0.Match(s).Success)
+                                var fourDigitsReg = new Regex(@"(\d{4})");
+                                if (!fourDigitsReg.Match(s).Success)
                                 {
                                     continue;
                                 }
@@ -246,8 +246,8 @@ namespace DRADELIN.Base.Import
                                 // Accepted forms are "1234№567890", "567890" or "1234567890", with
                                 // spaces removed first. Anything else is stored as a foreign
                                 // passport with the raw text as its number.
-                                var reg1 = new Regex(@"^((\d{4}№\d{6})|\d{6}|\d{10})$");
-                                if (reg1.Match(s).Success)
+                                var passportReg = new Regex(@"^((\d{4}№\d{6})|\d{6}|\d{10})$");
+                                if (passportReg.Match(s).Success)
                                 {
                                     var npnum = s.Trim().Replace("№", "");
                                     PassportFull numRus = null;
@@ -546,21 +546,21 @@ namespace DRADELIN.Base.Import
                                 // ',', '/' or space as separators. They are turned into dots
                                 // before GetDate. If none is found, the first 4-digit run is taken
                                 // as a year and becomes 1 January of that year.
-                                var reg4 = new Regex(@"(\d*\d[.,/ ]\d\d[.,/ ]\d\d\d\d)|(\d*\d[.,/ ]\d\d[.,/ ]\d\d)");
-                                var mReg4 = reg4.Match(s);
-                                if (mReg4.Success)
+                                var dateReg = new Regex(@"(\d*\d[.,/ ]\d\d[.,/ ]\d\d\d\d)|(\d*\d[.,/ ]\d\d[.,/ ]\d\d)");
+                                var dateMatch = dateReg.Match(s);
+                                if (dateMatch.Success)
                                 {
-                                    licDates.Add(GetDate(mReg4.Value.Replace(",", ".").Replace("/", ".").Replace(" ", ".")));
+                                    licDates.Add(GetDate(dateMatch.Value.Replace(",", ".").Replace("/", ".").Replace(" ", ".")));
                                 }
                                 else
                                 {
-                                    Regex reg41 = new Regex(@"\d\d\d\d");
-                                    Match mReg41 = reg41.Match(s);
-                                    if (mReg41.Success)
+                                    Regex yearReg = new Regex(@"\d\d\d\d");
+                                    Match yearMatch = yearReg.Match(s);
+                                    if (yearMatch.Success)
                                     {
                                         // int.Parse cannot fail here because the match is always
                                         // four digits.
-                                        licDates.Add(new DateTime(int.Parse(mReg41.Value), 1, 1));
+                                        licDates.Add(new DateTime(int.Parse(yearMatch.Value), 1, 1));
                                     }
                                 }
                                 if (string.IsNullOrEmpty(s))

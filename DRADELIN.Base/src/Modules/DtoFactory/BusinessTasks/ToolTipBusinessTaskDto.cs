@@ -54,9 +54,9 @@ namespace DRADELIN.Base.Modules.DtoFactory.BusinessTasks
             {
                 // The nullable source values are tested here, not the properties above, because
                 // those already replaced null with MinSystemDate.
-                var t1 = item.AvaliabilityDateTime == null ? "_" : CommonTools.GetSmartTimeString(item.AvaliabilityDateTime.Value.ToLocalTime());
-                var t2 = item.ExpectedСompletionDateTime == null ? "_" : CommonTools.GetSmartTimeString(item.ExpectedСompletionDateTime.Value.ToLocalTime());
-                taskTime = t1 + " - " + t2;
+                var startText = item.AvaliabilityDateTime == null ? "_" : CommonTools.GetSmartTimeString(item.AvaliabilityDateTime.Value.ToLocalTime());
+                var finishText = item.ExpectedСompletionDateTime == null ? "_" : CommonTools.GetSmartTimeString(item.ExpectedСompletionDateTime.Value.ToLocalTime());
+                taskTime = startText + " - " + finishText;
             }
             else
             {
