@@ -29,7 +29,7 @@ namespace DRADELIN.Base.Flags
             RoleModuleSettings.CommonPermitionLevels userFlagsAccess = Users.UserExtension.GetFlagsAccessLevel(user, moduleId);
 
             // Level 0 or below means no access to any flag.
-            if ((int)userFlagsAccess <= 0)
+            if (userFlagsAccess <= RoleModuleSettings.CommonPermitionLevels.None)
                 return false;
 
             // Minimal access shows only flags the user added.
@@ -38,7 +38,7 @@ namespace DRADELIN.Base.Flags
 
             // Below 30000, private flags added by someone else are hidden; every other flag is
             // visible.
-            if ((int)userFlagsAccess < 30000)
+            if (userFlagsAccess < RoleModuleSettings.CommonPermitionLevels.Full)
             {
                 if (flagInfo.IsPrivate && flagInfo.UserId != user.ID)
                     return false;

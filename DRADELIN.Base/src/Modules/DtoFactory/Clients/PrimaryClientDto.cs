@@ -128,7 +128,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients
             {
                 // The code word is masked below level 20000. When no code word is set, "not set"
                 // is shown to every level.
-                if ((int)dataAccessLevel >= 20000)
+                if (dataAccessLevel >= UserRoles.RoleModuleSettings.CommonPermitionLevels.Extended)
                 {
                     field.Value = item.CodeWord;
                     field.SystemColor = DataValueTypes.Default;
@@ -154,7 +154,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients
                 Code = "dataMail",
                 Title = "E-mail",
                 Value =
-                    (30000 > (int)dataAccessLevel
+                    (UserRoles.RoleModuleSettings.CommonPermitionLevels.Full > dataAccessLevel
                         ? Base.Utils.CommonTools.MaskMail(item.Email)
                         : item.Email),
                 SystemColor = DataValueTypes.Default
@@ -197,7 +197,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Clients
             {
                 Code = "infoNotificationPhone",
                 Title = "Телефон",
-                Value = ((30000 <= (int)dataAccessLevel) ? (item.Phones?.NotificationPhone?.FormattedPhone ?? "") : (item.Phones?.NotificationPhone?.MaskedPhone ?? "")),
+                Value = ((UserRoles.RoleModuleSettings.CommonPermitionLevels.Full <= dataAccessLevel) ? (item.Phones?.NotificationPhone?.FormattedPhone ?? "") : (item.Phones?.NotificationPhone?.MaskedPhone ?? "")),
                 SystemColor = DataValueTypes.Default
             };
 
