@@ -190,7 +190,7 @@ namespace DRADELIN.Base.MergeUtils
 			bool ignoreNullSource,
 			bool ignoreLessValidFio = true)
 		{
-			//заглушка для обхода ошибки в DataFix, Ticket 48126
+			//заглушка для обхода ошибки в DataFix
 			//по правилу:
 			//1) оба не существуют - игнорируются
 			//2) оба существуют - включается в выборку авторезолва
@@ -201,7 +201,7 @@ namespace DRADELIN.Base.MergeUtils
 			//запись удаляется из списка объединений и не попадает в список расхождений
 			//P.S. нельзя так же ориентироваться на RecognitionResult.NotFound, т.к. в Ларго может вернуть 
 			//Успешное распознавание, но без значения ФИО
-			//P.P.S: в этом же случае начинает работать режим автоматического объединения Ticket:49403
+			//P.P.S: в этом же случае начинает работать режим автоматического объединения
 			if (ignoreLessValidFio && changes != null && changes.ContainsKey("Fio"))
 			{
 				var fioChanges = changes["Fio"];
