@@ -8,7 +8,7 @@ using Tortalor.Aquilon2.Core;
 using Xunit;
 using MoneyConfig = DRADELIN.Base.Money.Config;
 
-namespace Back.Tests.Base.Domain13
+namespace Back.Tests.Base.Domain
 {
     /// <summary>
     /// A charge in a bonus category earns the client's bonus percent of its sum when its sum is set; the charge

@@ -11,7 +11,7 @@ using Teletype = DRADELIN.Base.Integration.Teletype.Manager;
 using Umnico = DRADELIN.Base.Integration.Umnico.Manager;
 using Wazzup = DRADELIN.Base.Integration.Wazzup24.Manager;
 
-namespace Back.Tests.Base.Comms14
+namespace Back.Tests.Base.Comms
 {
     /// <summary>
     /// A chat message goes out through ChatManager to the messenger switched on in the settings (Wazzup24,

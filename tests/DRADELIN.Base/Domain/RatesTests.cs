@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DRADELIN.Base.FinTech;
 using Xunit;
 
-namespace Back.Tests.Base.Domain13
+namespace Back.Tests.Base.Domain
 {
     /// <summary>
     /// Rates of a loan: PSK from the dated cash flow (the period rate that discounts the flow to zero, times 12),

@@ -6,7 +6,7 @@ using OBBELOR.Libs.Services.Tasks;
 using Tortalor.Aquilon2.Core;
 using Xunit;
 
-namespace Back.Tests.Base.Comms14
+namespace Back.Tests.Base.Comms
 {
     /// <summary>
     /// The dialog list's saved filter becomes the query filter: the start-date range takes its lower bound from

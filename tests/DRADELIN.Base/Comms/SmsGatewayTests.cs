@@ -6,7 +6,7 @@ using DRADELIN.Base.Smses;
 using SmsService;
 using Xunit;
 
-namespace Back.Tests.Base.Comms14
+namespace Back.Tests.Base.Comms
 {
     /// <summary>
     /// An SMS goes out through SmsSendService to the gateway chosen in the SMS settings (here a settings object

@@ -3,7 +3,7 @@ using System.Linq;
 using DRADELIN.Base.FinTech.PaymentGraph;
 using Xunit;
 
-namespace Back.Tests.Base.Domain13
+namespace Back.Tests.Base.Domain
 {
     /// <summary>
     /// A loan's payment graph built from its settings: payment dates stepped by the interval type, the days of each

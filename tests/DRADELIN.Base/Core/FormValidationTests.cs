@@ -7,7 +7,7 @@ using FlagsConfig = DRADELIN.Base.Flags.Config;
 using Item = Tortalor.Aquilon2.Core.Item;
 using Xunit;
 
-namespace Back.Tests.Base.Core12
+namespace Back.Tests.Base.Core
 {
     /// <summary>
     /// Form checks of the JSON-RPC operations: the operation's ValidationProcessor lists the fields, the base checks

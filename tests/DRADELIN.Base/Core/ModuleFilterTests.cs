@@ -1,7 +1,7 @@
 using DRADELIN.Base.ModuleFilter;
 using Xunit;
 
-namespace Back.Tests.Base.Core12
+namespace Back.Tests.Base.Core
 {
     /// <summary>
     /// A saved filter preset as the module's filter panel gets it.

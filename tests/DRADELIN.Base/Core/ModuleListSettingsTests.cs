@@ -1,7 +1,7 @@
 using DRADELIN.Base.Modules.ModuleListSettngs;
 using Xunit;
 
-namespace Back.Tests.Base.Core12
+namespace Back.Tests.Base.Core
 {
     /// <summary>
     /// A list's stored layout as the module gets it.

@@ -2,7 +2,7 @@ using System.Linq;
 using DRADELIN.Base.Events;
 using Xunit;
 
-namespace Back.Tests.Base.Core3
+namespace Back.Tests.Base.Core
 {
     public class EventTapeFilterTests
     {

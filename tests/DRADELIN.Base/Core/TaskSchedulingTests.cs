@@ -4,7 +4,7 @@ using System.Threading.Tasks;
 using DRADELIN.Base.Common.Utils.TaskManagment;
 using Xunit;
 
-namespace Back.Tests.Base.Core3
+namespace Back.Tests.Base.Core
 {
     public class TaskSchedulingTests
     {

@@ -3,7 +3,7 @@ using DRADELIN.Base.Telephony.Processor;
 using DRADELIN.Validator.Validation;
 using Xunit;
 
-namespace Back.Tests.Base.Comms14
+namespace Back.Tests.Base.Comms
 {
     /// <summary>
     /// The call form's client checks follow the not-a-client box as it is ticked.

@@ -3,7 +3,7 @@ using DRADELIN.Base.Requests.Processor;
 using LANBEREX.Fields;
 using Xunit;
 
-namespace Back.Tests.Base.Core12
+namespace Back.Tests.Base.Core
 {
     /// <summary>
     /// A step holding both a registry and a living address gives each one back by its own field code.

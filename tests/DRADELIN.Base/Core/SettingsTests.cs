@@ -6,7 +6,7 @@ using Xunit;
 using BaseConfig = DRADELIN.Base.Config;
 using StoredSettings = DRADELIN.Base.ConfigurationManagment.ConfigurationManager;
 
-namespace Back.Tests.Base.Core12
+namespace Back.Tests.Base.Core
 {
     /// <summary>
     /// Settings from the application's appSettings (server variables) and from the loaded config keys.

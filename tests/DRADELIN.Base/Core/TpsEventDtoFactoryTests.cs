@@ -4,7 +4,7 @@ using DRADELIN.Base.TpsEvents;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using Xunit;
 
-namespace Back.Tests.Base.Core12
+namespace Back.Tests.Base.Core
 {
     /// <summary>
     /// A tracker event's row in the list: each column shows its own field.

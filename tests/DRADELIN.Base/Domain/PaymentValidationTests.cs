@@ -4,7 +4,7 @@ using DRADELIN.Base.Money.Processor;
 using DRADELIN.Validator.Validation;
 using Xunit;
 
-namespace Back.Tests.Base.Domain13
+namespace Back.Tests.Base.Domain
 {
     /// <summary>
     /// The contract payment processor checks its form before paying: a filial and a sum above zero, a source code

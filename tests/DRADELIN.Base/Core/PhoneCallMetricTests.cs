@@ -7,7 +7,7 @@ using DRADELIN.Base.Metrics.ModuleMetrics;
 using DRADELIN.Base.Metrics.ModuleMetrics.PhoneCalls;
 using Xunit;
 
-namespace Back.Tests.Base.Core12
+namespace Back.Tests.Base.Core
 {
     /// <summary>
     /// The telephony metric builds its SQL (aggregate, groupings, module filter, period) and hands it to Execute;

@@ -7,7 +7,7 @@ using DRADELIN.Base.Modules.DtoFactory.Classes;
 using DRADELIN.Base.Modules.DtoFactory.Classes.Filters;
 using Xunit;
 
-namespace Back.Tests.Base.Core12
+namespace Back.Tests.Base.Core
 {
     /// <summary>
     /// The SMS module's filter as its DtoFactory builds it: the user's filials, nested date fields, saved filters.

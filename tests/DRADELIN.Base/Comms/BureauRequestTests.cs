@@ -6,7 +6,7 @@ using Address = DRADELIN.Base.Classes.Address;
 using Gender = DRADELIN.Base.Classes.Gender;
 using NbkiService = DRADELIN.Base.Nbki.Service;
 
-namespace Back.Tests.Base.Comms14
+namespace Back.Tests.Base.Comms
 {
     /// <summary>
     /// The credit-history request to the bureau is built from the client's card by the NBKI service of 015

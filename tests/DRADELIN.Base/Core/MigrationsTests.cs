@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DRADELIN.Base.DbMigrations;
 using Xunit;
 
-namespace Back.Tests.Base.Core3
+namespace Back.Tests.Base.Core
 {
     // The registry is one for the program: the tests that fill it run one after another.
     [Collection("MigrationLManager")]

@@ -8,7 +8,7 @@ using MangoCalls;
 using MangoCalls.Dto;
 using Xunit;
 
-namespace Back.Tests.Base.Comms14
+namespace Back.Tests.Base.Comms
 {
     /// <summary>
     /// A stored call gives the link to its talk recording: for a Mirerel call the PBX API is asked for it (a

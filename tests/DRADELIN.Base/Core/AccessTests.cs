@@ -6,7 +6,7 @@ using DRADELIN.Base.UserRoles;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using Xunit;
 
-namespace Back.Tests.Base.Core3
+namespace Back.Tests.Base.Core
 {
     public class AccessTests
     {

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DRADELIN.Base.Notifications;
 using Xunit;
 
-namespace Back.Tests.Base.Core12
+namespace Back.Tests.Base.Core
 {
     /// <summary>
     /// Who may close a reminder: a user without the managing right closes only what is addressed to them (by user,

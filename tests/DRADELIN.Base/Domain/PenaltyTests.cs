@@ -8,7 +8,7 @@ using DRADELIN.Base.Money.Peny;
 using Xunit;
 using MoneyConfig = DRADELIN.Base.Money.Config;
 
-namespace Back.Tests.Base.Domain13
+namespace Back.Tests.Base.Domain
 {
     /// <summary>
     /// Penalty on an incoming charge still owed: a day rate on the sum owed for each day late, the first rate from

@@ -8,7 +8,7 @@ using DRADELIN.Base.Money;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
-namespace Back.Tests.Base.Comms14
+namespace Back.Tests.Base.Comms
 {
     /// <summary>
     /// A receipt goes to the online cash service: a token for the login, the receipt posted to the group's
