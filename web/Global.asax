@@ -29,7 +29,7 @@
         Step("configuration", () => new ApiService().InitConfiguration());
         // The database updates, in their fixed order.
         Step("migrations", DRADELIN.Common.DbMigrations.MigrationsManagment.InitMigrationManger);
-        // The dashboards' metrics (018's and the contract ones), registered before any is collected.
+        // The dashboards' metrics (DRADELIN.Common's and the contract ones), registered before any is collected.
         Step("metrics", DRADELIN.Common.Metrics.MetricsRegistrator.RegisterMetrics);
 
         // The JSON-RPC API of handlers/IntegrationApi/JsonRpc.ashx: its methods, their validations, and the check that both lists match.
@@ -55,7 +55,7 @@
                 new DRADELIN.Base.TpsEvents.VehiclesBinderTask(),
                 // Roistat's Run does its own work; the base action is not used.
                 new DRADELIN.Base.Integration.RoistatSyncProcessorTask(ct => System.Threading.Tasks.Task.FromResult(0)),
-                // Automatic SMS with 018's processor; the task itself keeps to the configured send time (09:00 without one).
+                // Automatic SMS with DRADELIN.Common's processor; the task itself keeps to the configured send time (09:00 without one).
                 new DRADELIN.Base.Smses.Tasks.SmsesAutoSendTask(new DRADELIN.Common.Smses.SmsesAutoProcessor(), TimeSpan.Zero, TimeSpan.FromHours(24)),
                 new DRADELIN.Common.XLCustomTasks(),
                 new DRADELIN.Common.XLHalfHourSystemTask(),

@@ -12,7 +12,7 @@ using Xunit;
 namespace Back.Tests.Spec
 {
     /// <summary>
-    /// How a car specification of 027 presents itself: title, engine line, copies and JSON.
+    /// How a car specification of DRADELIN.Spec presents itself: title, engine line, copies and JSON.
     /// </summary>
     public class ModificationInfoTests
     {
@@ -66,7 +66,7 @@ namespace Back.Tests.Spec
     }
 
     /// <summary>
-    /// Config.GetCurrentBaseDocsToken of 027 against an acts service on 127.0.0.1.
+    /// Config.GetCurrentBaseDocsToken of DRADELIN.Spec against an acts service on 127.0.0.1.
     /// </summary>
     public class BaseDocsTokenTests : IDisposable
     {

@@ -9,7 +9,7 @@ using AuthApi = DRADELIN.Users.InterOp.Api;
 namespace Back.Tests.Users
 {
     /// <summary>
-    /// The client of 030 against the auth handler of 029, served on 127.0.0.1.
+    /// The client of DRADELIN.Users.InterOp against the auth handler of DRADELIN.Users, served on 127.0.0.1.
     /// </summary>
     public class AuthServiceTests : IDisposable
     {

@@ -7,7 +7,7 @@ using ActsApi = LANBEREX.InterOp.Api;
 namespace Back.Tests.LanberexInterOp
 {
     /// <summary>
-    /// The inspection-acts client of 006 reading replies served on 127.0.0.1.
+    /// The inspection-acts client of LANBEREX.InterOp reading replies served on 127.0.0.1.
     /// </summary>
     public class ActsClientTests : IDisposable
     {

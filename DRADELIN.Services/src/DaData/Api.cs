@@ -33,7 +33,7 @@ namespace DRADELIN.Services.DaData
             BankByBik,
 
             /// <summary>
-            /// Names the base layer (015, 018) uses for the cleaning operations.
+            /// Names the base layer (DRADELIN.Base, DRADELIN.Common) uses for the cleaning operations.
             /// </summary>
             Clean = Address,
             CleanAdderss = Address,

@@ -9,7 +9,7 @@ using NbkiService = DRADELIN.Base.Nbki.Service;
 namespace Back.Tests.Base.Comms
 {
     /// <summary>
-    /// The credit-history request to the bureau is built from the client's card by the NBKI service of 015
+    /// The credit-history request to the bureau is built from the client's card by the NBKI service of DRADELIN.Base
     /// (the reply is stored in the database first, so only the request is built here).
     /// </summary>
     public class BureauRequestTests
