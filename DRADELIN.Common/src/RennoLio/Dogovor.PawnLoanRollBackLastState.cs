@@ -1,4 +1,4 @@
-// RollBackLastState of the pawn-loan version (old pledge-item core), moved out of Dogovor.7.cs;
+// RollBackLastState of the pawn-loan version (old pledge-item core), moved out of Dogovor.SubContracts.cs;
 // kept out of the build (README): BaseDogovor.RollBackLastState applies to these contracts.
 using System;
 using System.Collections.Generic;
