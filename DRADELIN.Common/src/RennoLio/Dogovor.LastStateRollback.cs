@@ -33,63 +33,63 @@ namespace RennoLio
         /// </summary>
         public partial class DogovorInfo : BaseDogovor
         {
-            internal sealed partial class io
+            internal sealed partial class LastStateRollback
             {
-                private readonly DogovorInfo bkd;
+                private readonly DogovorInfo contract;
                 private readonly DogovorState prevState;
                 private readonly string prevData;
                 private readonly OperationTypes operationType;
 
-                internal io(DogovorInfo bkd, DogovorState prevState, string prevData, OperationTypes operationType)
+                internal LastStateRollback(DogovorInfo contract, DogovorState prevState, string prevData, OperationTypes operationType)
                 {
-                    this.bkd = bkd;
+                    this.contract = contract;
                     this.prevState = prevState;
                     this.prevData = prevData;
                     this.operationType = operationType;
                 }
 
                 /// <summary>
-                /// Undoes the last operation on bkd by state: every branch writes through
+                /// Undoes the last operation on contract by state: every branch writes through
                 /// transaction t, and any exception aborts the rollback before the request
                 /// relinking at the end.
                 /// </summary>
-                internal void bkg(IDbTransaction t)
+                internal void RollBack(IDbTransaction t)
                 {
-                    switch (bkd.State)
+                    switch (contract.State)
                     {
                         case DogovorState.Closed:
                             // вернуть закрытый договор в текущие
-                            bkd.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
+                            contract.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
                             // -1 unlinks the closing manager. Property 78 goes back to the minimum
                             // system date, which stands for "not closed".
-                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            bkd.DBItem.Properties[102].ObjectValue = false;
-                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[102].ObjectValue = false;
+                            contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
                             // The balance is recalculated after the fields change so it reflects
                             // the restored status.
-                            bkd.RecalcCurrentBalance(t, true, false);
+                            contract.RecalcCurrentBalance(t, true, false);
                             break;
                         case DogovorState.KomissionClose:
                             // вернуть закрытый комиссионный договор в текущие
-                            bkd.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
-                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            bkd.DBItem.Properties[102].ObjectValue = false;
-                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
-                            bkd.RecalcCurrentBalance(t, true, false);
+                            contract.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
+                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[102].ObjectValue = false;
+                            contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                            contract.RecalcCurrentBalance(t, true, false);
                             break;
                         case DogovorState.Realisation:
-                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState; // переход к предыдущему статусу
-                            bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                            contract.DBItem.Properties[48].ObjectValue = (long)prevState; // переход к предыдущему статусу
+                            contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
                             // Besides the status, the sale details recorded for the contract are
                             // cleared.
-                            bkd.ResetSaledInfo();
-                            bkd.RecalcCurrentBalance(t, true, false);
+                            contract.ResetSaledInfo();
+                            contract.RecalcCurrentBalance(t, true, false);
                             break;
                         case DogovorState.execution:
-                            if (bkd.CurrentPaymentGraph != null &&
-                                (!String.IsNullOrEmpty(this.prevData) || bkd.CurrentPaymentGraph.KassaPayment != null))
+                            if (contract.CurrentPaymentGraph != null &&
+                                (!String.IsNullOrEmpty(this.prevData) || contract.CurrentPaymentGraph.KassaPayment != null))
                             {
-                                bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
                                 if (!String.IsNullOrEmpty(this.prevData))
                                 {
                                     // тут объект, для того чтобы восстановить конкретную информацию из json, считанного из бд
@@ -100,8 +100,8 @@ namespace RennoLio
                                         // because the payment belonged to the operation being
                                         // undone.
                                         restorePgi.KassaPayment = null;
-                                        bkd.DBItem.AliasProperties["paymentGraph"].ObjectValue = restorePgi.Json;
-                                        bkd.DBItem.AliasProperties["OriginalContractSumSt"].ObjectValue = restorePgi.GraphSettings.Summ;
+                                        contract.DBItem.AliasProperties["paymentGraph"].ObjectValue = restorePgi.Json;
+                                        contract.DBItem.AliasProperties["OriginalContractSumSt"].ObjectValue = restorePgi.GraphSettings.Summ;
                                     }
                                     else
                                         throw new SimpleErrorMessageException("ошибка восстановления предыдущего графика");
@@ -110,36 +110,36 @@ namespace RennoLio
                                 {
                                     // With no saved graph, the current one is kept but its cash
                                     // payment is removed before it is serialised back.
-                                    bkd.CurrentPaymentGraph.KassaPayment = null;
-                                    bkd.DBItem.AliasProperties["paymentGraph"].ObjectValue = bkd.CurrentPaymentGraph.Json;
+                                    contract.CurrentPaymentGraph.KassaPayment = null;
+                                    contract.DBItem.AliasProperties["paymentGraph"].ObjectValue = contract.CurrentPaymentGraph.Json;
                                 }
 
                                 // Undoing a recalculation leaves the contract in badDebt rather
                                 // than in prevState.
                                 if (this.operationType == OperationTypes.Recalc)
                                 {
-                                    bkd.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
+                                    contract.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
                                 }
                                 if (this.operationType == OperationTypes.ExtendContract && Config.EnableSaveSummaryPaymentGraph == "1")
                                 {
                                     try
                                     {
-                                        List<Operation> ops = bkd.GetContractOperations(false, t);
+                                        List<Operation> ops = contract.GetContractOperations(false, t);
                                         // The moment one second ahead takes in operations stamped
                                         // up to now. A failure here is only logged, so the
                                         // rollback still goes on without a summary graph.
-                                        var summaryPaymentGraph = PaymentGraphInfo.BuildCurrentPaymentGraph(this.bkd, DateTime.Now.AddSeconds(1), ops, t);
+                                        var summaryPaymentGraph = PaymentGraphInfo.BuildCurrentPaymentGraph(this.contract, DateTime.Now.AddSeconds(1), ops, t);
                                         if (summaryPaymentGraph == null) throw new Exception("не удалось получить объект суммарного графика платежей");
-                                        bkd.SummaryPaymentGraph = summaryPaymentGraph;
+                                        contract.SummaryPaymentGraph = summaryPaymentGraph;
                                     }
                                     catch (Exception e)
                                     {
-                                        UserLogManager.Instance.AddErrorLog("ошибка построения SummaryPaymentGraph", e, "номер договора: " + bkd.StringNumber);
+                                        UserLogManager.Instance.AddErrorLog("ошибка построения SummaryPaymentGraph", e, "номер договора: " + contract.StringNumber);
                                     }
                                 }
                                 // Drops the cached graph so the next read parses the paymentGraph
                                 // property just written.
-                                bkd.CurrentPaymentGraph = JsonConvert.DeserializeObject(bkd.DBItem.AliasProperties["paymentGraph"].StringValue, typeof(PaymentGraphInfo), DRADELIN.Base.Config.JsonDateFormatSettings) as PaymentGraphInfo;
+                                contract.CurrentPaymentGraph = JsonConvert.DeserializeObject(contract.DBItem.AliasProperties["paymentGraph"].StringValue, typeof(PaymentGraphInfo), DRADELIN.Base.Config.JsonDateFormatSettings) as PaymentGraphInfo;
                             }
                             // если остался договор не в состоянии "2-действителен",где платежей нет,только кт
                             else
@@ -147,23 +147,23 @@ namespace RennoLio
                                 // Reached when the graph is missing, or when there is neither
                                 // saved data nor a cash payment. The fields are cleared and the
                                 // state is forced to badDebt.
-                                bkd.DBItem.Properties[84].ObjectValue = "";
-                                bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
-                                bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
-                                bkd.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
+                                contract.DBItem.Properties[84].ObjectValue = "";
+                                contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                                contract.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
                             }
 
-                            bkd.RecalcCurrentBalance(t, true, false);
+                            contract.RecalcCurrentBalance(t, true, false);
                             break;
                         case DogovorState.Extended:
                             // вернуть продленный договор в текущие
-                            bkd.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
-                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            bkd.DBItem.Properties[102].ObjectValue = false;
-                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                            contract.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
+                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[102].ObjectValue = false;
+                            contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
 
                             // возвращаем к предыдущему графику
-                            if (bkd.Family != DogovorFamily.Commission && bkd.CurrentPaymentGraph != null && !String.IsNullOrEmpty(this.prevData))
+                            if (contract.Family != DogovorFamily.Commission && contract.CurrentPaymentGraph != null && !String.IsNullOrEmpty(this.prevData))
                             {
                                 // A saved graph that does not parse aborts the rollback rather
                                 // than keeping the prolongated schedule.
@@ -171,36 +171,36 @@ namespace RennoLio
                                 if (restorePgi != null)
                                 {
                                     restorePgi.KassaPayment = null;
-                                    bkd.DBItem.AliasProperties["paymentGraph"].ObjectValue = restorePgi.Json;
-                                    bkd.CurrentPaymentGraph = JsonConvert.DeserializeObject(bkd.DBItem.AliasProperties["paymentGraph"].StringValue, typeof(PaymentGraphInfo), DRADELIN.Base.Config.JsonDateFormatSettings) as PaymentGraphInfo;
+                                    contract.DBItem.AliasProperties["paymentGraph"].ObjectValue = restorePgi.Json;
+                                    contract.CurrentPaymentGraph = JsonConvert.DeserializeObject(contract.DBItem.AliasProperties["paymentGraph"].StringValue, typeof(PaymentGraphInfo), DRADELIN.Base.Config.JsonDateFormatSettings) as PaymentGraphInfo;
                                 }
                                 else
                                     throw new SimpleErrorMessageException("ошибка восстановления предыдущего графика");
                             }
-                            bkd.RecalcCurrentBalance(t, true, false);
+                            contract.RecalcCurrentBalance(t, true, false);
                             break;
                         case DogovorState.prolongationBan:
-                            if (bkd.ProlongationsInfo != null)
+                            if (contract.ProlongationsInfo != null)
                             {
                                 // ReverseList gives the newest entries first. Ban entries are
                                 // skipped, so this is the latest real prolongation, and only that
                                 // one is removed.
-                                ProlongationInfo lastProlongation = bkd.ProlongationsInfo.ReverseList.Where(x => !x.IsBan).FirstOrDefault();
+                                ProlongationInfo lastProlongation = contract.ProlongationsInfo.ReverseList.Where(x => !x.IsBan).FirstOrDefault();
                                 if (lastProlongation != null)
                                 {
                                     // нет необходимости вызывать ReloadProlongationInfo, т.к. список сбрасывается и загружается
                                     // при вызове SetXml
-                                    bkd.ProlongationsInfo.PList.Remove(lastProlongation);
-                                    bkd.ProlongationsInfo.SetXml();
+                                    contract.ProlongationsInfo.PList.Remove(lastProlongation);
+                                    contract.ProlongationsInfo.SetXml();
 
                                     // исправляем статус (не получилось использовать MoveToPrevContractState, его надо
                                     // переорганизовать)
-                                    bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
-                                    bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                    contract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                                    contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
 
-                                    if (bkd.IsUsingSubContracts)
+                                    if (contract.IsUsingSubContracts)
                                     {
-                                        foreach (Dogovor.DogovorInfo sub in bkd.SubContracts)
+                                        foreach (Dogovor.DogovorInfo sub in contract.SubContracts)
                                         {
                                             // Each subcontract loses its own latest non-ban
                                             // prolongation. Subcontracts without one are left
@@ -230,30 +230,30 @@ namespace RennoLio
                                         // Zero or negative means the value was not captured, so
                                         // the current sum stays.
                                         if (restoreCpsd.ContractSum > 0)
-                                            bkd.DBItem.Properties[72].ObjectValue = restoreCpsd.ContractSum;
+                                            contract.DBItem.Properties[72].ObjectValue = restoreCpsd.ContractSum;
                                         if (restoreCpsd.PaymentSum > 0)
-                                            bkd.DBItem.AliasProperties["paymentSumm"].ObjectValue = restoreCpsd.PaymentSum;
+                                            contract.DBItem.AliasProperties["paymentSumm"].ObjectValue = restoreCpsd.PaymentSum;
                                         if (restoreCpsd.MinPay > 0)
-                                            bkd.DBItem.AliasProperties["minPay"].ObjectValue = restoreCpsd.MinPay;
+                                            contract.DBItem.AliasProperties["minPay"].ObjectValue = restoreCpsd.MinPay;
                                     }
 
                                     // обновляем информацию о продлениях
-                                    bkd.ReloadProlongationInfo();
-                                    bkd.RecalcCurrentBalance(t, true);
+                                    contract.ReloadProlongationInfo();
+                                    contract.RecalcCurrentBalance(t, true);
                                 }
                                 else
                                 {
                                     // Contracts created after the cutoff date must have a
                                     // prolongation record. Older ones did not record prolongations
                                     // and simply go back to execution.
-                                    if (bkd.CreationDate > new DateTime(2020, 1, 1))
+                                    if (contract.CreationDate > new DateTime(2020, 1, 1))
                                         throw new Exception("не найдена информация о последем продлении договора");
                                     else
                                     {
                                         //это старый формат договоров , где не фиксировалось продление
-                                        bkd.DBItem.Properties[48].ObjectValue = DogovorState.execution;
-                                        bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
-                                        bkd.RecalcCurrentBalance(t, true);
+                                        contract.DBItem.Properties[48].ObjectValue = DogovorState.execution;
+                                        contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                        contract.RecalcCurrentBalance(t, true);
                                     }
                                 }
                             }
@@ -262,17 +262,17 @@ namespace RennoLio
                             break;
                         case DogovorState.transformDepositInCentralObject:
                             {
-                                BaseDogovor chContract = bkd.GetChildContract(t);
+                                BaseDogovor chContract = contract.GetChildContract(t);
                                 if (chContract != null)
                                 {
                                     // && binds tighter than ||, so this reads as (a bilet type and
                                     // Config.Bilet.UseBSOReestr is "1") or (a bilet2 type and
                                     // Config.Bilet2.UseBSOReestr is "1").
-                                    if ((bkd.ContractTypeName == "bilet" ||
-                                         bkd.ContractTypeName == "bilet_pts")
+                                    if ((contract.ContractTypeName == "bilet" ||
+                                         contract.ContractTypeName == "bilet_pts")
                                         && Config.Bilet.UseBSOReestr == "1" ||
-                                        (bkd.ContractTypeName == "bilet2" ||
-                                         bkd.ContractTypeName == "bilet2_pts")
+                                        (contract.ContractTypeName == "bilet2" ||
+                                         contract.ContractTypeName == "bilet2_pts")
                                         && Config.Bilet2.UseBSOReestr == "1")
                                     {
                                         // меняем статус на сданный
@@ -290,10 +290,10 @@ namespace RennoLio
                                     if (!CoreValues.DeleteCoreItem(chContract.DBItem, t))
                                         throw new SimpleErrorMessageException("ошибка удаления дочернего договора");
 
-                                    bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
-                                    bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
-                                    bkd.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
-                                    bkd.RecalcCurrentBalance(t, true, false);
+                                    contract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                                    contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                                    contract.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
+                                    contract.RecalcCurrentBalance(t, true, false);
                                 }
                                 else
                                     throw new Exception("дочерний договор не найден");
@@ -303,18 +303,18 @@ namespace RennoLio
                             {
                                 // Property 111 holds the id of the contract this one was made
                                 // from. Zero or negative means there is nothing to return to.
-                                long chId = ((IntegerProperty)bkd.DBItem.Properties[111]).TypedValue;
+                                long chId = ((IntegerProperty)contract.DBItem.Properties[111]).TypedValue;
                                 if (chId > 0)
                                 {
                                     // меняем статус на сданный
-                                    if ((bkd.ContractTypeName == "bilet" ||
-                                        bkd.ContractTypeName == "bilet_pts")
+                                    if ((contract.ContractTypeName == "bilet" ||
+                                        contract.ContractTypeName == "bilet_pts")
                                         && Config.Bilet.UseBSOReestr == "1" ||
-                                        (bkd.ContractTypeName == "bilet2" ||
-                                         bkd.ContractTypeName == "bilet2_pts")
+                                        (contract.ContractTypeName == "bilet2" ||
+                                         contract.ContractTypeName == "bilet2_pts")
                                         && Config.Bilet2.UseBSOReestr == "1")
                                     {
-                                        BSO.BSOItem bsoItem = BSO.GetBso(bkd.FilialId, bkd.StringNumber, t as System.Data.SqlClient.SqlTransaction);
+                                        BSO.BSOItem bsoItem = BSO.GetBso(contract.FilialId, contract.StringNumber, t as System.Data.SqlClient.SqlTransaction);
                                         if (bsoItem != null && !bsoItem.ChangeState(BSO.BSOStates.Free, t))
                                             throw new SimpleErrorMessageException("ошибка изменения статуса бланка БСО");
                                     }
@@ -322,7 +322,7 @@ namespace RennoLio
                                     // Here the current contract is the derived one, so it is
                                     // deleted and the parent loaded by chId gets the previous
                                     // status back.
-                                    if (!CoreValues.DeleteCoreItem(bkd.DBItem, t))
+                                    if (!CoreValues.DeleteCoreItem(contract.DBItem, t))
                                         throw new SimpleErrorMessageException("ошибка удаления текущего договора");
 
                                     BaseDogovor chContract = new ContractItemsFactory().GetById(chId, t);
@@ -336,42 +336,42 @@ namespace RennoLio
                             }
                             break;
                         case DogovorState.annuled:
-                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            bkd.DBItem.Properties[102].ObjectValue = false;
-                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[102].ObjectValue = false;
+                            contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
 
-                            bkd.RecalcCurrentBalance(t, true, false);
+                            contract.RecalcCurrentBalance(t, true, false);
                             break;
                         case DogovorState.revokedByUser:
                         case DogovorState.lostByUser:
                         case DogovorState.cancelled:
                         case DogovorState.closedByUser:
                         case DogovorState.forCancellation:
-                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            bkd.DBItem.Properties[102].ObjectValue = false;
-                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
-                            bkd.RecalcCurrentBalance(t, true, false);
+                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[102].ObjectValue = false;
+                            contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                            contract.RecalcCurrentBalance(t, true, false);
                             break;
                         case DogovorState.filling:
                         case DogovorState.Rejected:
-                            if (bkd.Family == DogovorFamily.Loan ||
-                                bkd.Family == DogovorFamily.Commission)
+                            if (contract.Family == DogovorFamily.Loan ||
+                                contract.Family == DogovorFamily.Commission)
                             {
                                 // Undoing a commission prolongation restores the earlier
                                 // commission terms and sum from prevData and saves them at once.
                                 // Without prevData only the balance is recalculated.
-                                if (operationType == OperationTypes.ExtendContract && bkd.Family == DogovorFamily.Commission)
+                                if (operationType == OperationTypes.ExtendContract && contract.Family == DogovorFamily.Commission)
                                 {
                                     if (!String.IsNullOrEmpty(prevData))
                                     {
                                         CommissionContractInfo restoreCci
                                             = CommissionContractInfo.RestoreFromJson(prevData);
-                                        bkd.CommisionContractValues = restoreCci;
-                                        bkd.DBItem.Properties[72].ObjectValue = restoreCci.ContractSum;
+                                        contract.CommisionContractValues = restoreCci;
+                                        contract.DBItem.Properties[72].ObjectValue = restoreCci.ContractSum;
                                         // The original sum is kept equal to the restored contract
                                         // sum so both hold the pre-prolongation value.
-                                        bkd.OriginalContractSumSt = restoreCci.ContractSum;
-                                        if (!bkd.Update(t))
+                                        contract.OriginalContractSumSt = restoreCci.ContractSum;
+                                        if (!contract.Update(t))
                                             throw new Exception("ошибка сохранения изменений в договоре");
                                     }
                                 }
@@ -379,16 +379,16 @@ namespace RennoLio
                                 {
                                     // Other credit and commission cases drop property 84, the
                                     // closing date and the realisation date, and end in badDebt.
-                                    bkd.DBItem.Properties[84].ObjectValue = "";
-                                    bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
-                                    bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
-                                    bkd.MoveToRealisationDateSt = DateTime2.MinSystemDate;
-                                    bkd.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
+                                    contract.DBItem.Properties[84].ObjectValue = "";
+                                    contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                    contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                                    contract.MoveToRealisationDateSt = DateTime2.MinSystemDate;
+                                    contract.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
                                 }
 
-                                bkd.RecalcCurrentBalance(t, true, false);
+                                contract.RecalcCurrentBalance(t, true, false);
                             }
-                            else if (bkd.Family == DogovorFamily.depo || bkd.Family == DogovorFamily.payment)
+                            else if (contract.Family == DogovorFamily.depo || contract.Family == DogovorFamily.payment)
                             {
                                 DogovorInfo workedContract = null;
 
@@ -399,9 +399,9 @@ namespace RennoLio
                                 {
                                     //пирамиды
                                     case "0":
-                                        if (((IntegerProperty)bkd.DBItem.AliasProperties["linkedDogIdForClosed"]).TypedValue > 0)
+                                        if (((IntegerProperty)contract.DBItem.AliasProperties["linkedDogIdForClosed"]).TypedValue > 0)
                                         {
-                                            BaseDogovor oldContract = new ContractItemsFactory().GetById(((IntegerProperty)bkd.DBItem.AliasProperties["linkedDogIdForClosed"]).TypedValue, t);
+                                            BaseDogovor oldContract = new ContractItemsFactory().GetById(((IntegerProperty)contract.DBItem.AliasProperties["linkedDogIdForClosed"]).TypedValue, t);
                                             if (oldContract == null)
                                             {
                                                 throw new Exception("ошибка выборки договора");
@@ -412,12 +412,12 @@ namespace RennoLio
                                         }
                                         else
                                         {
-                                            workedContract = bkd;
+                                            workedContract = contract;
                                         }
                                         break;
                                     // пагода, аллис
                                     case "1":
-                                        workedContract = bkd;
+                                        workedContract = contract;
                                         break;
                                 }
 
@@ -429,9 +429,9 @@ namespace RennoLio
 
                                 // When the earlier contract was restored, the current one only
                                 // stood in for it, so it is deleted.
-                                if (workedContract.ItemID != bkd.ItemID)
+                                if (workedContract.ItemID != contract.ItemID)
                                 {
-                                    if (!CoreValues.DeleteCoreItem(bkd.DBItem, t))
+                                    if (!CoreValues.DeleteCoreItem(contract.DBItem, t))
                                         throw new Exception("ошибка удаления связанного договора");
                                 }
                             }
@@ -441,20 +441,20 @@ namespace RennoLio
                         // Any state not listed is simply returned to prevState, with the closing
                         // date and the unbalanced flag cleared.
                         default:
-                            bkd.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            bkd.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
-                            bkd.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
-                            bkd.RecalcCurrentBalance(t, true, false);
+                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                            contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
+                            contract.RecalcCurrentBalance(t, true, false);
                             break;
                     }
 
                     // Runs after every branch that did not throw, so a request that was closed
                     // against this contract is pointed back at it.
-                    var r = new RequestItemsFactory().GetLinkedRequest(bkd.DBItem.ID, t);
+                    var r = new RequestItemsFactory().GetLinkedRequest(contract.DBItem.ID, t);
                     if (r != null)
                     {
                         if (r.WorkingState == DRADELIN.Base.Requests.RequestWorkingState.Complete)
-                            r.ChangeContractLink(bkd.DBItem.ID, t);
+                            r.ChangeContractLink(contract.DBItem.ID, t);
                     }
                 }
             }
