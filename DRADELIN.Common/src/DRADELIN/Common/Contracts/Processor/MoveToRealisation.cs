@@ -64,10 +64,10 @@ namespace DRADELIN.Common.Contracts.Processor
 					if (newContractState == DogovorState.Realisation)
 					{
 						// Rounded end-of-payments sum; it is used only by sum type "0".
-						long num2 = Convert.ToInt64(Math.Round(contract.EndPaymentsSumm, 0));
-						long num3 = contract.ContractSum;
-						long num4 = Convert.ToInt64(lombardMoneyInfo.AutoExpenses.PaymentsSum());
-						long num5 = num3;
+						long endPaymentsSum = Convert.ToInt64(Math.Round(contract.EndPaymentsSumm, 0));
+						long contractSum = contract.ContractSum;
+						long paidAutoExpenses = Convert.ToInt64(lombardMoneyInfo.AutoExpenses.PaymentsSum());
+						long salePrice = contractSum;
 						double value = RennoLio.Config.MoveSalonMoneyFixValue.GetDouble();
 						contract.DBItem.Properties[102L].ObjectValue = false;
 						contract.DBItem.Properties[78L].ObjectValue = realisationDate.Date;
@@ -88,13 +88,13 @@ namespace DRADELIN.Common.Contracts.Processor
 							{
 								value = 1.0;
 							}
-							num5 += Convert.ToInt64(value * (double)num2);
+							salePrice += Convert.ToInt64(value * (double)endPaymentsSum);
 							break;
 						case "2":
 							// This comparison holds for every value except double.MinValue itself.
 							if (value > double.MinValue)
 							{
-								num5 += Convert.ToInt64(value);
+								salePrice += Convert.ToInt64(value);
 							}
 							break;
 						case "3":
@@ -102,16 +102,16 @@ namespace DRADELIN.Common.Contracts.Processor
 							{
 								// Adds a percentage of the contract sum. With a sum of 10000 and a
 								// value of 5, this adds 500, subject to the helper's rounding.
-								num5 += CommonTools.GetPercentSumWithRound((double)num3, value);
+								salePrice += CommonTools.GetPercentSumWithRound((double)contractSum, value);
 							}
 							break;
 						}
 						if (RennoLio.Config.MoveSalonPlusMoneyPays == "1")
 						{
 							// Optionally adds the auto expenses that were already paid.
-							num5 += num4;
+							salePrice += paidAutoExpenses;
 						}
-						item.Properties[72L].ObjectValue = num5;
+						item.Properties[72L].ObjectValue = salePrice;
 						item.Properties[48L].ObjectValue = 10L;
 						item.Properties[94L].ObjectValue = contract.Number;
 						item.AliasProperties["linkedDogIdForClosed"].ObjectValue = contract.DBItem.ID;
@@ -161,8 +161,8 @@ namespace DRADELIN.Common.Contracts.Processor
 					throw new Exception("неизвестный способ перевода в реализацию");
 				}
 				// The current payment graph is saved as the operation's previous data.
-				string text = contract.CurrentPaymentGraph?.Json ?? "";
-				double num = 0.0;
+				string prevGraphJson = contract.CurrentPaymentGraph?.Json ?? "";
+				double writeOffSum = 0.0;
 				// The written-off amount depends on the family. Loans use the base balance;
 				// currency deposits sum the base-sum payments made by clients. For any other
 				// family it stays 0.
@@ -170,29 +170,29 @@ namespace DRADELIN.Common.Contracts.Processor
 				{
 				case DogovorFamily.Loan:
 					Math.Round(lombardMoneyInfo.ClientCalculations.Where((CalculationInfo x) => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay && x.Direction == MoneyDirection.Out).Sum((CalculationInfo x) => x.ToPaymentSum), 2);
-					num = lombardMoneyInfo.BalanceBaseSum;
+					writeOffSum = lombardMoneyInfo.BalanceBaseSum;
 					break;
 				case DogovorFamily.ValutniyDepozit:
-					num = lombardMoneyInfo.AllPayments.Where((PayTask x) => x.PaymentClientId > 0L && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay).PaymentsSum();
+					writeOffSum = lombardMoneyInfo.AllPayments.Where((PayTask x) => x.PaymentClientId > 0L && x.CategoryId == PaysStandartCategories.DogovorBaseSummPay).PaymentsSum();
 					break;
 				}
-				string text2 = "";
+				string operationComment = "";
 				OperationTypes operationTypes = OperationTypes.None;
-				string text3 = "";
-				long num6 = 0L;
+				string writeOffComment = "";
+				long writeOffCategoryId = 0L;
 				switch (newContractState)
 				{
 				case DogovorState.Realisation:
 					operationTypes = OperationTypes.MoveToRealisation;
-					text2 = "Перевод в реализацию договора ";
-					text3 = "Списание кредитного тела по договору ";
-					num6 = DRADELIN.Base.PaymentCategories.Config.PaysCategoryClientsDebtCancellation;
+					operationComment = "Перевод в реализацию договора ";
+					writeOffComment = "Списание кредитного тела по договору ";
+					writeOffCategoryId = DRADELIN.Base.PaymentCategories.Config.PaysCategoryClientsDebtCancellation;
 					break;
 				case DogovorState.Defolt:
 					operationTypes = OperationTypes.Defolt;
-					text2 = "Дефолт договора ";
-					text3 = "Дефолт по договору ";
-					num6 = DRADELIN.Base.PaymentCategories.Config.PaysCategoryDefolt;
+					operationComment = "Дефолт договора ";
+					writeOffComment = "Дефолт по договору ";
+					writeOffCategoryId = DRADELIN.Base.PaymentCategories.Config.PaysCategoryDefolt;
 					break;
 				}
 				if (operationTypes == OperationTypes.None)
@@ -201,15 +201,15 @@ namespace DRADELIN.Common.Contracts.Processor
 				}
 				OperationBigDataFactory operationBigDataFactory = new OperationBigDataFactory();
 				OperationBigDataItem operationBigDataItem = new OperationBigDataItem();
-				operationBigDataItem.PrevData = text;
+				operationBigDataItem.PrevData = prevGraphJson;
 				operationBigDataFactory.Add(operationBigDataItem, t);
 				// The operation's second object id is the new copy when one was created, and the
 				// original contract otherwise.
-				Operation operation = new OperationItemsFactory().AddOperation(userId, userName, realisationDate, MoneyDirection.Undefined, SourcesManager.InnerSource, operationTypes, contract.FilialId, DRADELIN.Base.Filials.Config.FilialsBuffer[contract.FilialId].Title, contract.CompanyId, userId, contract.ItemID, (item != null) ? item.ID : contract.ItemID, contract.StringNumber, contract.FamilyCode, contract.ContractTypeName, null, 0.0, text2 + contract.StringNumber, "", (int)state, "", "", operationBigDataItem.Id, isContinueOperation: false, null, mustBeExported: false, "", t);
+				Operation operation = new OperationItemsFactory().AddOperation(userId, userName, realisationDate, MoneyDirection.Undefined, SourcesManager.InnerSource, operationTypes, contract.FilialId, DRADELIN.Base.Filials.Config.FilialsBuffer[contract.FilialId].Title, contract.CompanyId, userId, contract.ItemID, (item != null) ? item.ID : contract.ItemID, contract.StringNumber, contract.FamilyCode, contract.ContractTypeName, null, 0.0, operationComment + contract.StringNumber, "", (int)state, "", "", operationBigDataItem.Id, isContinueOperation: false, null, mustBeExported: false, "", t);
 				// The incoming base-sum payment and the outgoing write-off payment use the same
 				// absolute amount, so they offset each other within the one operation.
-				new PaymentItemsFactory().AddPayment(MoneyDirection.In, "", contract, null, null, realisationDate.Date.AddHours(12.0), contract?.GetUserTypes(t), PaysStandartCategories.DogovorBaseSummPay, "", userId, userName, "Списание кредитного тела по договору " + contract.StringNumber, Math.Abs(num), 0L, "", SourcesManager.InnerSource, contract.FilialId, contract.CompanyId, saveOperationExchange: false, null, cashOnline: false, (operation.Id), 0L, t);
-				new PaymentItemsFactory().AddPayment(MoneyDirection.Out, "", contract, null, null, realisationDate.Date.AddHours(12.0), contract?.GetUserTypes(t), num6, "", userId, userName, text3 + contract.StringNumber, Math.Abs(num), 0L, "", SourcesManager.InnerSource, contract.FilialId, contract.CompanyId, saveOperationExchange: false, null, cashOnline: false, (operation.Id), 0L, t);
+				new PaymentItemsFactory().AddPayment(MoneyDirection.In, "", contract, null, null, realisationDate.Date.AddHours(12.0), contract?.GetUserTypes(t), PaysStandartCategories.DogovorBaseSummPay, "", userId, userName, "Списание кредитного тела по договору " + contract.StringNumber, Math.Abs(writeOffSum), 0L, "", SourcesManager.InnerSource, contract.FilialId, contract.CompanyId, saveOperationExchange: false, null, cashOnline: false, (operation.Id), 0L, t);
+				new PaymentItemsFactory().AddPayment(MoneyDirection.Out, "", contract, null, null, realisationDate.Date.AddHours(12.0), contract?.GetUserTypes(t), writeOffCategoryId, "", userId, userName, writeOffComment + contract.StringNumber, Math.Abs(writeOffSum), 0L, "", SourcesManager.InnerSource, contract.FilialId, contract.CompanyId, saveOperationExchange: false, null, cashOnline: false, (operation.Id), 0L, t);
 				// Marking the operation as a payment operation lets the archive's first
 				// cancellation pass treat it as one.
 				operation.СonsiderAsPaymentOperation = true;
