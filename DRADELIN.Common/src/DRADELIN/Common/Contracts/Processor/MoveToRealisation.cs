@@ -71,7 +71,7 @@ namespace DRADELIN.Common.Contracts.Processor
 						double value = RennoLio.Config.MoveSalonMoneyFixValue.GetDouble();
 						contract.DBItem.Properties[102L].ObjectValue = false;
 						contract.DBItem.Properties[78L].ObjectValue = realisationDate.Date;
-						contract.DBItem.Properties[48L].ObjectValue = 9L;
+						contract.DBItem.Properties[48L].ObjectValue = (long)DogovorState.Closed;
 						contract.DBItem.Properties[132L].ObjectValue = true;
 						if (!contract.Update(t))
 						{
@@ -88,7 +88,7 @@ namespace DRADELIN.Common.Contracts.Processor
 							{
 								value = 1.0;
 							}
-							salePrice += Convert.ToInt64(value * (double)endPaymentsSum);
+							salePrice += Convert.ToInt64(value * endPaymentsSum);
 							break;
 						case "2":
 							// This comparison holds for every value except double.MinValue itself.
@@ -102,7 +102,7 @@ namespace DRADELIN.Common.Contracts.Processor
 							{
 								// Adds a percentage of the contract sum. With a sum of 10000 and a
 								// value of 5, this adds 500, subject to the helper's rounding.
-								salePrice += CommonTools.GetPercentSumWithRound((double)contractSum, value);
+								salePrice += CommonTools.GetPercentSumWithRound(contractSum, value);
 							}
 							break;
 						}
@@ -112,7 +112,7 @@ namespace DRADELIN.Common.Contracts.Processor
 							salePrice += paidAutoExpenses;
 						}
 						item.Properties[72L].ObjectValue = salePrice;
-						item.Properties[48L].ObjectValue = 10L;
+						item.Properties[48L].ObjectValue = (long)DogovorState.Realisation;
 						item.Properties[94L].ObjectValue = contract.Number;
 						item.AliasProperties["linkedDogIdForClosed"].ObjectValue = contract.DBItem.ID;
 						item.Properties[76L].ObjectValue = ClientSession.Instance.CurrentUserId;
