@@ -637,10 +637,10 @@ namespace RennoLio
                 }
                 else
                 {
-                    List<long> list2 = new List<long>();
-                    list2.Add(this.ID);
-                    list2.AddRange(base.ParentContractsIds);
-                    list = LogFactory.GetLogData(DateTime2.MinSystemDate, DateTime2.MinSystemDate, LogFactory.DogovorLogId, -1L, "", list2.ToArray(), 1, 1000, "", "");
+                    List<long> contractIds = new List<long>();
+                    contractIds.Add(this.ID);
+                    contractIds.AddRange(base.ParentContractsIds);
+                    list = LogFactory.GetLogData(DateTime2.MinSystemDate, DateTime2.MinSystemDate, LogFactory.DogovorLogId, -1L, "", contractIds.ToArray(), 1, 1000, "", "");
                 }
                 return list;
             }

@@ -1521,13 +1521,13 @@ namespace DRADELIN.Common.Contracts
 			Query isfl = CreateNewFilter();
 
 			// Попытка перевести введённое значение в int для поиска в номерах
-			var num = -1L;
+			var contractNumber = -1L;
 
 			// Text that is not a whole number gets -1, so no contract-number condition is added.
 			// Only a positive number searches by field 94.
-			if (!long.TryParse(text, out num))
+			if (!long.TryParse(text, out contractNumber))
 			{
-				num = -1L;
+				contractNumber = -1L;
 			}
 
 			// Сразу создадим условия для "текстовой" фигни
@@ -1572,7 +1572,7 @@ namespace DRADELIN.Common.Contracts
 			// Создание условия для поиска по марке авто
 			List<string> markas = CarTypes.GetMarkaPatterns((string)null);
 			string cp = text.ToLower().Trim();
-			List<string> s1 = new List<string>();
+			List<string> markaAliases = new List<string>();
 
 			foreach (string mp in markas)
 			{
@@ -1584,25 +1584,25 @@ namespace DRADELIN.Common.Contracts
 					foreach (string st in mp.Split(new[]
 					                                {'|'}, StringSplitOptions.RemoveEmptyEntries))
 					{
-						s1.Add(st);
+						markaAliases.Add(st);
 					}
 				}
 			}
 
-			if (s1.Count > 0)
+			if (markaAliases.Count > 0)
 			{
-				foreach (string m1 in s1)
+				foreach (string markaAlias in markaAliases)
 				{
 					// Поиск по марке авто
-					isfl.Or().Condition(85L, SearchSign.LIKE, "%" + m1 + "%");
+					isfl.Or().Condition(85L, SearchSign.LIKE, "%" + markaAlias + "%");
 				}
 			}
 
 
-			if (num > 0)
+			if (contractNumber > 0)
 			{
 				// Поиск по договорам
-				isfl.Or().Condition(94L, num);
+				isfl.Or().Condition(94L, contractNumber);
 			}
 
 			// Добавление нового фильтра в основной

@@ -36,7 +36,7 @@ namespace DRADELIN.Common.Contracts.Processor
 			{
 				throw new Exception("ошибка выборки договора");
 			}
-			List<DogovorInfo> list = new List<DogovorInfo>();
+			List<DogovorInfo> contractsToDelete = new List<DogovorInfo>();
 			DogovorInfo dogovorInfo = (DogovorInfo)baseDogovor;
 			BaseDogovor childContract = dogovorInfo.GetChildContract(transaction);
 			if (childContract != null)
@@ -58,27 +58,27 @@ namespace DRADELIN.Common.Contracts.Processor
 			// parent are deleted.
 			if (dogovorInfo.ParentContractId > 0)
 			{
-				List<DogovorInfo> list2 = (from x in dogovorInfo.ParentContractsIds.Select(id => new ContractItemsFactory().GetById(id, transaction))
+				List<DogovorInfo> parentContracts = (from x in dogovorInfo.ParentContractsIds.Select(id => new ContractItemsFactory().GetById(id, transaction))
 				select x as DogovorInfo into x
 				orderby x.ItemID descending
 				select x).ToList();
-				list.Add(dogovorInfo);
+				contractsToDelete.Add(dogovorInfo);
 				// After this, dogovorInfo is the contract that gets archived, so the starting
 				// contract is no longer the one updated below.
-				dogovorInfo = list2.Last();
-				foreach (DogovorInfo item in list2)
+				dogovorInfo = parentContracts.Last();
+				foreach (DogovorInfo parentContract in parentContracts)
 				{
-					DropObjectsFromContract(item, transaction);
-					if (item.ID != dogovorInfo.ID)
+					DropObjectsFromContract(parentContract, transaction);
+					if (parentContract.ID != dogovorInfo.ID)
 					{
-						list.Add(item);
+						contractsToDelete.Add(parentContract);
 					}
 				}
-				foreach (DogovorInfo item2 in list)
+				foreach (DogovorInfo contractToDelete in contractsToDelete)
 				{
 					// The contract is re-read before deletion, and one that is already gone is
 					// skipped.
-					(new ContractItemsFactory().GetById(item2.ID, transaction) as DogovorInfo)?.DeleteContract(transaction, deleteChildContracts: false);
+					(new ContractItemsFactory().GetById(contractToDelete.ID, transaction) as DogovorInfo)?.DeleteContract(transaction, deleteChildContracts: false);
 				}
 			}
 			dogovorInfo.State = DogovorState.ArchivedDogovor;
@@ -119,24 +119,24 @@ namespace DRADELIN.Common.Contracts.Processor
 			// Payment operations are cancelled first, newest first, before the rest. The list is
 			// re-read afterwards so that operations already cancelled are not touched a second
 			// time.
-			foreach (Operation item in from x in contract.GetContractOperations(withotParentContracts: true, transaction)
+			foreach (Operation paymentOperation in from x in contract.GetContractOperations(withotParentContracts: true, transaction)
 			where x.IsPaymentOperation
 			orderby x.Id descending
 			select x)
 			{
-				item.CancelOperation(transaction, aviableAnywayCancel: true, ignoreOperationGroupId: false);
+				paymentOperation.CancelOperation(transaction, aviableAnywayCancel: true, ignoreOperationGroupId: false);
 			}
-			foreach (Operation item2 in from x in contract.GetContractOperations(withotParentContracts: true, transaction)
+			foreach (Operation operation in from x in contract.GetContractOperations(withotParentContracts: true, transaction)
 			orderby x.Id descending
 			select x)
 			{
-				item2.CancelOperation(transaction, aviableAnywayCancel: true, ignoreOperationGroupId: false);
+				operation.CancelOperation(transaction, aviableAnywayCancel: true, ignoreOperationGroupId: false);
 			}
 			// Payments are deleted only after all operations are cancelled.
 			List<PayTask> allContractPayments = contract.GetAllContractPayments(withotParentContracts: true, transaction, true);
-			foreach (PayTask item3 in allContractPayments)
+			foreach (PayTask payment in allContractPayments)
 			{
-				item3.DeletePayment(transaction);
+				payment.DeletePayment(transaction);
 			}
 		}
 

@@ -34,7 +34,7 @@ namespace DRADELIN.Common.Contracts.Processor
 			CollateralItemsFactory collateralItemsFactory = new CollateralItemsFactory();
 			// Only collateral with exactly one link row for this contract is collected; collateral
 			// shared with other links is left in place.
-			List<CollateralBase> list = new List<CollateralBase>(
+			List<CollateralBase> ownCollaterals = new List<CollateralBase>(
 				(new CollateralContractLinkItemsFactory().GetForContract(dogovorInfo.ID, transaction)
 					.GroupBy(l => l.CollateralId)
 					.Where(g => 1 == g.Count())
@@ -43,7 +43,7 @@ namespace DRADELIN.Common.Contracts.Processor
 			{
 				// Only vehicle collateral is checked for installed beacons; other collateral kinds
 				// are skipped here.
-				foreach (CollateralAuto item in list.OfType<CollateralAuto>().ToList())
+				foreach (CollateralAuto item in ownCollaterals.OfType<CollateralAuto>().ToList())
 				{
 					if (item.ConcreteData != null && item.ConcreteData.Observers.Count > 0)
 					{
@@ -67,15 +67,15 @@ namespace DRADELIN.Common.Contracts.Processor
 					throw new Exception("ошибка обновления заявки: " + linkedRequest.DBItem.ID);
 				}
 			}
-			foreach (CollateralBase item2 in list)
+			foreach (CollateralBase collateral in ownCollaterals)
 			{
 				// Checked again after archiving, right before each delete; any second link aborts
 				// the whole removal.
-				if (new CollateralContractLinkItemsFactory().GetItems("", System.Data.SqlClient.SortOrder.Descending, null, 100, null, item2.Id, null, transaction).Count() > 1)
+				if (new CollateralContractLinkItemsFactory().GetItems("", System.Data.SqlClient.SortOrder.Descending, null, 100, null, collateral.Id, null, transaction).Count() > 1)
 				{
-					throw new Exception(string.Format("предмет залога {0} одновременно принадлежит нескольким договорам, удаление невозможно", item2.Id));
+					throw new Exception(string.Format("предмет залога {0} одновременно принадлежит нескольким договорам, удаление невозможно", collateral.Id));
 				}
-				collateralItemsFactory.Delete(item2, transaction);
+				collateralItemsFactory.Delete(collateral, transaction);
 			}
 			dogovorInfo.DeleteContract(transaction, deleteChildContracts: true);
 			return dogovorInfo;
