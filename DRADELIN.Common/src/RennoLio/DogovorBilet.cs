@@ -520,7 +520,7 @@ namespace RennoLio
                 // With a next scheduled payment, the principal and percent are both due on that
                 // date on a monthly code. InterestExpirationDate is the last payment's date, or
                 // the minimum system date when there is no last payment.
-                if ((object)nextPayment != null)
+                if (nextPayment != null)
                 {
                     section.SumNextPaymentOnThePrincipalDebt = nextPayment.BaseSumm;
                     section.DateNextPaymentOnThePrincipalDebt = nextPayment.PaymentDate;
@@ -530,7 +530,7 @@ namespace RennoLio
                     section.SumMinPaymentOnCreditCard = 0;
                     section.StartDateOfTheInterestFreePeriod = DateTime2.MinSystemDate;
                     section.EndDateOfTheInterestFreePeriod = DateTime2.MinSystemDate;
-                    section.InterestExpirationDate = ((object)lastPayment != null ? lastPayment.PaymentDate : DateTime2.MinSystemDate);
+                    section.InterestExpirationDate = (lastPayment != null ? lastPayment.PaymentDate : DateTime2.MinSystemDate);
                 }
                 else
                 {

@@ -1570,7 +1570,7 @@ namespace DRADELIN.Common.Contracts
 			}
 
 			// Создание условия для поиска по марке авто
-			List<string> markas = CarTypes.GetMarkaPatterns((string)null);
+			List<string> markas = CarTypes.GetMarkaPatterns(null);
 			string cp = text.ToLower().Trim();
 			List<string> markaAliases = new List<string>();
 

@@ -379,9 +379,9 @@ namespace DRADELIN.Common.IntegrationApi.V100.Dto.Helpers
       public static DogovorInfo GetRealContract(this XLContractModuleDto instance,
          System.Data.IDbTransaction transaction = null)
       {
-         // The cast through object always compiles. It throws InvalidCastException at run time
-         // when the loaded item is not a DogovorInfo.
-         return (DogovorInfo)(object)new ContractItemsFactory().GetById(instance.BaseObjectId, transaction);
+         // The cast throws InvalidCastException at run time when the loaded item is not a
+         // DogovorInfo.
+         return (DogovorInfo)new ContractItemsFactory().GetById(instance.BaseObjectId, transaction);
       }
    }
 }
