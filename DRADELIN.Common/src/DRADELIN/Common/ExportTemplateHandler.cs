@@ -123,9 +123,7 @@ namespace DRADELIN.Common
             // Replacement is plain text substitution done in dictionary order. A tag that is a
             // prefix of another, such as "%договор.клиент%" and "%договор.клиент.имя%", does not
             // collide, because the closing "%" is part of the key.
-            var result = ReplaceTags(TemplateText, allTags);
-
-            return result;
+            return ReplaceTags(TemplateText, allTags);
         }
 
         /// <summary>

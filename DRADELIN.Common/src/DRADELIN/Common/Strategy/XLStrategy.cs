@@ -547,9 +547,7 @@ public static class XLStrategy
 		var processor = new CreatePaymentDocumentsProcessor();
 
 		//Результат работы процессора
-		var result = processor.Execute(userId, userName, operation, client, paymentContext, forceCreationCashPointDocuments, updateData, transaction);
-
-		return result;
+		return processor.Execute(userId, userName, operation, client, paymentContext, forceCreationCashPointDocuments, updateData, transaction);
 	}
 
 	public static List<CalculationInfo> CreateCalculationAfterPayment(CommonMetadata message, IDbTransaction transaction)

@@ -30,7 +30,7 @@ namespace DRADELIN.Common.DbMigrations.Config
 					{
 						foreach(ProviderConfigItemMigration configItem in configItems)
 						{
-							var newItem = configFactory.Insert(configItem.Name, configItem.Login, configItem.Password, "", dbTrans);
+							configFactory.Insert(configItem.Name, configItem.Login, configItem.Password, "", dbTrans);
 						}
 					}, transaction);
 				}
