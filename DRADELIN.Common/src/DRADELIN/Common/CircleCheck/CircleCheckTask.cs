@@ -543,13 +543,13 @@ namespace DRADELIN.Common.CircleCheck
                             string ownerResponse = "";
                             string ownerError = "";
 
-                            Task t1 = null;
+                            Task ownersTask = null;
 
                             // In the correction pass, only the checks that failed last time are
                             // repeated.
                             if (!correctionErrors || (correctionErrors && errors.OwnersError == true))
                             {
-                                t1 = Task.Factory.StartNew(() =>
+                                ownersTask = Task.Factory.StartNew(() =>
                                 {
                                     bool success = false;
                                     bool serviceUnavalableInner = false;
@@ -596,11 +596,11 @@ namespace DRADELIN.Common.CircleCheck
                             string dtpResponse = "";
                             string dtpError = "";
 
-                            Task t2 = null;
+                            Task dtpTask = null;
 
                             if (!correctionErrors || (correctionErrors && errors.DtpError == true))
                             {
-                                t2 = Task.Factory.StartNew(() =>
+                                dtpTask = Task.Factory.StartNew(() =>
                                 {
                                     bool success = false;
                                     bool serviceUnavalableInner = false;
@@ -640,11 +640,11 @@ namespace DRADELIN.Common.CircleCheck
                             string restrictResponse = "";
                             string restrictError = "";
 
-                            Task t3 = null;
+                            Task restrictTask = null;
 
                             if (!correctionErrors || (correctionErrors && errors.RestrictError == true))
                             {
-                                t3 = Task.Factory.StartNew(() =>
+                                restrictTask = Task.Factory.StartNew(() =>
                                 {
                                     bool success = false;
                                     bool serviceUnavalableInner = false;
@@ -684,11 +684,11 @@ namespace DRADELIN.Common.CircleCheck
                             string wantedResponse = "";
                             string wantedError = "";
 
-                            Task t4 = null;
+                            Task wantedTask = null;
 
                             if (!correctionErrors || (correctionErrors && errors.WantedError == true))
                             {
-                                t4 = Task.Factory.StartNew(() =>
+                                wantedTask = Task.Factory.StartNew(() =>
                                 {
                                     bool success = false;
                                     bool serviceUnavalableInner = false;
@@ -728,7 +728,7 @@ namespace DRADELIN.Common.CircleCheck
                             string arbitrResponse = "";
                             string arbitrError = "";
 
-                            Task t7 = null;
+                            Task arbitrTask = null;
 
                             // Arbitration cases are queried only when enabled in the config, when
                             // the contract is overdue, and when the client has an INN. The INN is
@@ -741,7 +741,7 @@ namespace DRADELIN.Common.CircleCheck
                                     var clientInn = client?.INN ?? "";
                                     if (!string.IsNullOrEmpty(clientInn))
                                     {
-                                        t7 = Task.Factory.StartNew(() =>
+                                        arbitrTask = Task.Factory.StartNew(() =>
                                         {
                                             bool success = false;
                                             bool serviceUnavalableInner = false;
@@ -782,11 +782,11 @@ namespace DRADELIN.Common.CircleCheck
 
                             // All started checks must finish before their result variables are
                             // read. Tasks that were never started are null and are skipped.
-                            t4?.Wait();
-                            t3?.Wait();
-                            t2?.Wait();
-                            t1?.Wait();
-                            t7?.Wait();
+                            wantedTask?.Wait();
+                            restrictTask?.Wait();
+                            dtpTask?.Wait();
+                            ownersTask?.Wait();
+                            arbitrTask?.Wait();
 
                             //сохраняем результаты
                             if (ownersResult != null)
@@ -1434,14 +1434,14 @@ namespace DRADELIN.Common.CircleCheck
             string reestrZalogovResponse = "";
             string reestrZalogovError = "";
 
-            Task t5 = null;
+            Task reestrZalogovTask = null;
 
             var isCheckReestr = RennoLio.Config.NeedCheckReestr == "1";
             if (isCheckReestr)
             {
                 if (!correctionErrors || (correctionErrors && errors.ReestrZalogovError == true))
                 {
-                    t5 = Task.Factory.StartNew(() =>
+                    reestrZalogovTask = Task.Factory.StartNew(() =>
                     {
                         // Registry lookups use this contract's own creation date, not the original
                         // parent's date computed by the caller.
@@ -1479,14 +1479,14 @@ namespace DRADELIN.Common.CircleCheck
             string fedresursResponse = "";
             string fedresursError = "";
 
-            Task t6 = null;
+            Task fedresursTask = null;
 
             var isCheckFed = false;
             if (isCheckFed)
             {
                 if (!correctionErrors || (correctionErrors && errors.FedResursError == true))
                 {
-                    t6 = Task.Factory.StartNew(() =>
+                    fedresursTask = Task.Factory.StartNew(() =>
                     {
                         fedresursResult = GetResult(contract.StringNumber, contract.ID, contract.CreationDate.Date, 
                                                     VinInfoCheckType.FedResurs, vin, 
@@ -1519,11 +1519,11 @@ namespace DRADELIN.Common.CircleCheck
 
             if (isCheckReestr)
             {
-                t5?.Wait();
+                reestrZalogovTask?.Wait();
             }
             if (isCheckFed)
             {
-                t6?.Wait();
+                fedresursTask?.Wait();
             }
 
             //если проверялся залог - то проверяем не стоит ли залог в дату проверки в договорах.
