@@ -537,7 +537,7 @@ namespace DRADELIN.Common.CircleCheck
                         List<OverRowData> secondLoanDataFed = new List<OverRowData>();
 
                         //если договор не закрыт и не завершен проверяем.
-                        if (contract.State != DogovorState.Closed && (int)contract.State != -2 && contract.State != DogovorState.Sold)
+                        if (contract.State != DogovorState.Closed && contract.State != DogovorState.Rejected && contract.State != DogovorState.Sold)
                         {
                             DataResult ownersResult = null;
                             string ownerResponse = "";
@@ -992,7 +992,7 @@ namespace DRADELIN.Common.CircleCheck
                         //если в списанном состоянии - пред-договор собственника - то так быть не должно.
                         //но пришлось спасаться, отключив проверку открытого залога в закрытых/спиасанных и установив ограничение проверки,
                         //только запиись в реестре заложников и Федресурсе.
-                        else if (contract.State == DogovorState.Closed || (int)contract.State == -2)
+                        else if (contract.State == DogovorState.Closed || contract.State == DogovorState.Rejected)
                         {
                             //проверка второго открытого залога в закрытом/списанном договоре
                             //потенциальная проблема, результат может записаться после фиксации собственника и мы будем показывать лишний залог, решается ручной коррекцией.
@@ -1553,7 +1553,7 @@ namespace DRADELIN.Common.CircleCheck
                                                               "", "leasingCompany", "leasingClient", 
                                                               out overFindRows, dateFormat: "yyyy-MM-dd");
                     }
-                    else if ((int)contract.State == -2)
+                    else if (contract.State == DogovorState.Rejected)
                     {
                         reestrZalogovFound = SetSectionResult(info.ReestrZalogovSection, dateInitValue > DateTime2.MinSystemDate ? dateInitValue : contract.CreationDate.Date, 0,
                                                               reestrZalogovResult, "autoZalog", "registerDate", 
@@ -1605,7 +1605,7 @@ namespace DRADELIN.Common.CircleCheck
                                                       "", "bankrot_encumbrance_lisingCompany", "bankrot_encumbrance_lisingClient", 
                                                       out overFindRows, dateFormat: "yyyy-MM-dd");
                 }
-                else if ((int)contract.State == -2)
+                else if (contract.State == DogovorState.Rejected)
                 {
                     fedResursFound = SetSectionResult(info.FedResursSection, dateInitValue > DateTime2.MinSystemDate ? dateInitValue : contract.CreationDate.Date, 0, 
                                                       fedresursResult, "fedResursTable", "bankrot_encumbrance_date", 
