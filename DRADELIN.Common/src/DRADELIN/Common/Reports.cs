@@ -1240,12 +1240,12 @@ namespace DRADELIN.Common
 
                 #region Сумма по категориям
 
-                long sum148 = 0;
+                long percentFactSum = 0;
                 // Each CalculateSumForCategory call fetches that category for the period and
                 // appends it to allPayments. Fines, penalties and commission bills accumulate into
                 // one shared sum and one shared per-type dictionary.
-                CalculateSumForCategory(allPayments, DRADELIN.Base.PaymentCategories.PaysStandartCategories.DogovorPercentPay, SummPercentFactTypes, ref sum148);
-                SummPercentFact = sum148;
+                CalculateSumForCategory(allPayments, DRADELIN.Base.PaymentCategories.PaysStandartCategories.DogovorPercentPay, SummPercentFactTypes, ref percentFactSum);
+                SummPercentFact = percentFactSum;
 
                 long sumBan = 0;
                 CalculateSumForCategory(allPayments, DRADELIN.Base.PaymentCategories.PaysStandartCategories.DogovorBill, BanSummTypes, ref sumBan);

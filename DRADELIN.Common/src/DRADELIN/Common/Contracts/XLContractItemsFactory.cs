@@ -421,12 +421,12 @@ namespace DRADELIN.Common.Contracts
 			var user = UserItemsFactory.Instance.GetUsers().Where(x => x.ID == currentUserId).First();
 			// Stays null for any module ID not listed below, and null is what the caller then
 			// receives.
-			Query filter1 = null;
+			Query moduleFilter = null;
 
 			switch (moduleId)
 			{
 				case "CurrentContractsModule":
-					filter1 = GetCurrentContractsFilter(circleCheckFlag, dateCircleCheckFrom, dateObserversDateFrom,
+					moduleFilter = GetCurrentContractsFilter(circleCheckFlag, dateCircleCheckFrom, dateObserversDateFrom,
 						observerState, dateObserversChangeStateOn, dateObserversChangeStateOff,
 						isOverdueContracts, overdueDaysFrom, overdueDaysTo,
 						contractsTypes, user, filialIds, companyIds, smartFilterPattern,
@@ -437,7 +437,7 @@ namespace DRADELIN.Common.Contracts
 					break;
 
 				case "ArchiveContractsModule":
-					filter1 = GetArchiveContractsFilter(currentContractDocType,
+					moduleFilter = GetArchiveContractsFilter(currentContractDocType,
 						companyIds, smartFilterPattern,
 						user,
 						dateOpenBegin, dateOpenEnd,
@@ -446,7 +446,7 @@ namespace DRADELIN.Common.Contracts
 					break;
 
 				case "ClosedContractsModule":
-					filter1 = GetClosedContractsFilter(
+					moduleFilter = GetClosedContractsFilter(
 						currentContractDocType, isSecondLoan,
 						filialIds,
 						userId, userType,
@@ -460,7 +460,7 @@ namespace DRADELIN.Common.Contracts
 					break;
 
 				case "PlainLeasingContractsModule":
-					filter1 = GetPlainLeasingContractsFilter(currentContractDocType,
+					moduleFilter = GetPlainLeasingContractsFilter(currentContractDocType,
 						filialIds, circleCheckFlag,
 						user,
 						dateCircleCheckFrom, isOverdueContracts,
@@ -473,7 +473,7 @@ namespace DRADELIN.Common.Contracts
 					break;
 
 				case "SaledContractsModule":
-					filter1 = GetSaledContractsFilter(currentContractDocType,
+					moduleFilter = GetSaledContractsFilter(currentContractDocType,
 						filialIds, companyIds, smartFilterPattern,
 						user,
 						dogovorFamilyIDs, clientLegalTypes, clientLoyaltyTypes,
@@ -483,7 +483,7 @@ namespace DRADELIN.Common.Contracts
 					break;
 
 				case "SalonContractsModule":
-					filter1 = GetSalonContractsFilter(currentContractDocType, circleCheckFlag, dateCircleCheckFrom,
+					moduleFilter = GetSalonContractsFilter(currentContractDocType, circleCheckFlag, dateCircleCheckFrom,
 						user,
 						filialIds, companyIds, smartFilterPattern,
 						flags, dateOpenBegin,
@@ -492,7 +492,7 @@ namespace DRADELIN.Common.Contracts
 					break;
 
 				case "AllContractsModule":
-					filter1 = GetAllContractsFilter(currentContractDocType, isSecondLoan, filialIds,
+					moduleFilter = GetAllContractsFilter(currentContractDocType, isSecondLoan, filialIds,
 						smartFilterPattern, userId, userType, user,
 						companyIds, flags, excludingFlags,
 						contractCurrentStates, dogovorFamilyIDs,
@@ -503,7 +503,7 @@ namespace DRADELIN.Common.Contracts
 					break;
 			}
 
-			return filter1;
+			return moduleFilter;
 		}
 
 		public Query GetAllContractsFilter(string contractType,
@@ -1186,19 +1186,19 @@ namespace DRADELIN.Common.Contracts
 
 			if (dateOpenEnd.HasValue || dateOpenBegin.HasValue)
 			{
-				var filter1 = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+				var openDateFilter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 				if (dateOpenBegin.HasValue)
 				{
-					filter1.Condition(-4L, SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
+					openDateFilter.Condition(-4L, SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
 				}
 
 				if (dateOpenEnd.HasValue)
 				{
-					filter1.Condition(-4L, SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
+					openDateFilter.Condition(-4L, SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
 				}
 
-				filter.And(filter1);
+				filter.And(openDateFilter);
 			}
 
 			#endregion Create new filter and function
@@ -1243,19 +1243,19 @@ namespace DRADELIN.Common.Contracts
 
 			if (dateClosedEnd.HasValue || dateClosedBegin.HasValue)
 			{
-				var filter1 = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
+				var closedDateFilter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
 				if (dateClosedBegin.HasValue)
 				{
-					filter1.Condition(78L, SearchSign.GreaterOrEqual, dateClosedBegin.Value.Date);
+					closedDateFilter.Condition(78L, SearchSign.GreaterOrEqual, dateClosedBegin.Value.Date);
 				}
 
 				if (dateClosedEnd.HasValue)
 				{
-					filter1.Condition(78L, SearchSign.Lower, dateClosedEnd.Value.Date.AddDays(1));
+					closedDateFilter.Condition(78L, SearchSign.Lower, dateClosedEnd.Value.Date.AddDays(1));
 				}
 
-				filter.And(filter1);
+				filter.And(closedDateFilter);
 			}
 
 			#endregion Create new filter and function
