@@ -636,14 +636,14 @@ namespace RennoLio
                     else if (overDays > 0 && AppendPayWithOverdueCloused == "1" && !isProlongation)
                     {
                         // Here result is the balance, which gets multiplied by 1 + whole terms
-                        // used. Example: 25 days on a 10-day term gives num 2, so the balance is
+                        // used. Example: 25 days on a 10-day term gives usedTerms 2, so the balance is
                         // tripled.
                         if (NeedCalcPeny(factPaymentDate, overDays))
                         {
                             if (Tarif.CountPeriods > 0)
                             {
-                                int num = Convert.ToInt32(Math.Truncate((double)usedDays / (double)Tarif.CountPeriods));
-                                result = result + result * num;
+                                int usedTerms = Convert.ToInt32(Math.Truncate((double)usedDays / (double)Tarif.CountPeriods));
+                                result = result + result * usedTerms;
                             }
                         }
                     }

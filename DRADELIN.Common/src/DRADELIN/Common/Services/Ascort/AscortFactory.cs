@@ -2350,14 +2350,14 @@ namespace DRADELIN.Common.Services.Ascort
             }
             
             int msgID = 1;
-			foreach (PaymentObject tempPaymentObj2 in GetPaymentObjectsForPaymentOperation(operation, primaryContract, PaymentObjectTypes.StandartPayemnt))
+			foreach (PaymentObject tempPaymentObj in GetPaymentObjectsForPaymentOperation(operation, primaryContract, PaymentObjectTypes.StandartPayemnt))
             {
-                var tempMsgPayment2 = new PaymentMsg();
-                tempMsgPayment2.MsgID = msgID;
-                tempMsgPayment2.MsgData = tempPaymentObj2;
-                if (tempMsgPayment2.MsgData.Accrual == "пени")
+                var tempMsgPayment = new PaymentMsg();
+                tempMsgPayment.MsgID = msgID;
+                tempMsgPayment.MsgData = tempPaymentObj;
+                if (tempMsgPayment.MsgData.Accrual == "пени")
                 {
-                    var tempIOCalcObjPenii = GetInterestCalculationObjectForPeny_ForGraph(tempMsgPayment2.MsgData.Amount, primaryContract, client, operation);
+                    var tempIOCalcObjPenii = GetInterestCalculationObjectForPeny_ForGraph(tempMsgPayment.MsgData.Amount, primaryContract, client, operation);
                     if (tempIOCalcObjPenii != null)
                     {
                         InterestCalculationMsg msgCalculationPenii = new InterestCalculationMsg();
@@ -2376,10 +2376,10 @@ namespace DRADELIN.Common.Services.Ascort
                         });
                         messages.Add(msgCalculationPenii);
                         // The payment takes the next ID after the penalty increments.
-                        tempMsgPayment2.MsgID = msgID;
+                        tempMsgPayment.MsgID = msgID;
                     }
                 }
-                messages.Add(tempMsgPayment2);
+                messages.Add(tempMsgPayment);
                 msgID += 1;
                 logMessages.Add(new AscortLog
                 {
@@ -2389,7 +2389,7 @@ namespace DRADELIN.Common.Services.Ascort
                     ContractOriginalClosedDate = GetOriginalClosedDate(contract),
                     Operation = operation,
                     Client = client,
-                    Msg = tempMsgPayment2
+                    Msg = tempMsgPayment
                 });
             }
 
