@@ -1709,7 +1709,7 @@ namespace DRADELIN.Common.CircleCheck
                 Query closedCondition = new Query(ConfigSettings.DefaultLanguage, 16L);
                 closedCondition.And();
                 closedCondition.Condition(48L, -2L);
-                closedCondition.Condition((DbItemField)(-4), SearchSign.GreaterOrEqual, DateTime.Now.AddDays(-1 * daysRejected));
+                closedCondition.Condition(DbItemField.CreationDate, SearchSign.GreaterOrEqual, DateTime.Now.AddDays(-1 * daysRejected));
 
                 queryState.Or(closedCondition);
             }
@@ -1732,7 +1732,7 @@ namespace DRADELIN.Common.CircleCheck
             // When contract types are configured, they narrow the selection further.
             if (RennoLio.Config.Modules.CircleCheckConfig.ContractTypes != null && RennoLio.Config.Modules.CircleCheckConfig.ContractTypes.Count > 0)
             {
-                query.Condition((DbItemField)(-3), SearchSign.In, RennoLio.Config.Modules.CircleCheckConfig.ContractTypes);
+                query.Condition(DbItemField.Description, SearchSign.In, RennoLio.Config.Modules.CircleCheckConfig.ContractTypes);
             }
 
             return query;

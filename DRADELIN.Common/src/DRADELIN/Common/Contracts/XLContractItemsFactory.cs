@@ -625,12 +625,12 @@ namespace DRADELIN.Common.Contracts
 					// Dates are compared as half-open day ranges. Example: an end date of 10 March
 					// gives "earlier than 11 March 00:00", so the whole end day is included
 					// whatever its time.
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
+					openDateQuery.Condition(DbItemField.CreationDate, SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
 				}
 
 				if (dateOpenEnd.HasValue)
 				{
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
+					openDateQuery.Condition(DbItemField.CreationDate, SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
 				}
 
 				filter.And(openDateQuery);
@@ -882,12 +882,12 @@ namespace DRADELIN.Common.Contracts
 
 				if (dateOpenBegin.HasValue)
 				{
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
+					openDateQuery.Condition(DbItemField.CreationDate, SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
 				}
 
 				if (dateOpenEnd.HasValue)
 				{
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
+					openDateQuery.Condition(DbItemField.CreationDate, SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
 				}
 
 				filter.And(openDateQuery);
@@ -1062,7 +1062,7 @@ namespace DRADELIN.Common.Contracts
 			}
 			if (contractTypes != null && contractTypes.Count > 0)
 			{
-				filter.Condition(unchecked((DbItemField)(-3)), SearchSign.In, contractTypes);
+				filter.Condition(DbItemField.Description, SearchSign.In, contractTypes);
 			}
 
 			if (dateOpenBegin.HasValue || dateOpenEnd.HasValue)
@@ -1071,12 +1071,12 @@ namespace DRADELIN.Common.Contracts
 
 				if (dateOpenBegin.HasValue)
 				{
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
+					openDateQuery.Condition(DbItemField.CreationDate, SearchSign.GreaterOrEqual, dateOpenBegin.Value.Date);
 				}
 
 				if (dateOpenEnd.HasValue)
 				{
-					openDateQuery.Condition(unchecked((DbItemField)(-4)), SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
+					openDateQuery.Condition(DbItemField.CreationDate, SearchSign.Lower, dateOpenEnd.Value.Date.AddDays(1));
 				}
 
 				filter.And(openDateQuery);
@@ -1566,7 +1566,7 @@ namespace DRADELIN.Common.Contracts
 			if (vin > 0)
 			{
 				// Поиск по вин
-				isfl.Condition(unchecked((DbItemField)(-8)), vin);
+				isfl.Condition(DbItemField.ID, vin);
 			}
 
 			// Создание условия для поиска по марке авто
@@ -1641,7 +1641,7 @@ namespace DRADELIN.Common.Contracts
 			var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst)
 				.Condition(48L, SearchSign.GreaterOrEqual, 8L) // Только открытые договора
 				.Condition(48L, SearchSign.NotEqual, 30L)
-				.Condition(unchecked((DbItemField)(-4)), SearchSign.LowerOrEqual, rightIntervalDate);
+				.Condition(DbItemField.CreationDate, SearchSign.LowerOrEqual, rightIntervalDate);
 
 			// An empty family code means no family condition, so contracts of every family are
 			// returned.
@@ -1677,7 +1677,7 @@ namespace DRADELIN.Common.Contracts
 				query.Condition(11L, clientId);
 			}
 
-			query.OrderBy(unchecked((DbItemField)(-4)), SortModes.ASC);
+			query.OrderBy(DbItemField.CreationDate, SortModes.ASC);
 
 			// Runs in the caller's transaction when one is given; the result is sorted by open
 			// date, oldest first.
