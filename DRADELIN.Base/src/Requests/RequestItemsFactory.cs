@@ -63,8 +63,8 @@ namespace DRADELIN.Base.Requests
             List<RequestState> requestStates = null;
             List<RequestWorkingState> _workingStates = null;
             List<RequestWorkingState> _alterWorkingStates = null;
-            List<string> filter1 = null;
-            List<string> filter2 = null;
+            List<string> allowedSecurityStates = null;
+            List<string> disallowedSecurityStates = null;
             List<string> advertSources = null;
             List<long> filialIds = null;
             List<string> flags = null;
@@ -138,16 +138,16 @@ namespace DRADELIN.Base.Requests
                             case "Неизвестно":
                                 // "Unknown" also matches an empty status string, so requests whose
                                 // security status was never filled in are included.
-                                filter1 = new List<string>(new[] {value, string.Empty});
+                                allowedSecurityStates = new List<string>(new[] {value, string.Empty});
                                 break;
                             case "Одобрено":
                                 // "Approved" is expressed as NotIn every other known state,
                                 // including the empty string. That way rows holding values outside
                                 // this list still count as approved.
-                                filter2 = new List<string>(AvaliableSecurityStates.Where(s => !string.IsNullOrEmpty(s) && s != "Одобрено").Concat(new[] { string.Empty }));
+                                disallowedSecurityStates = new List<string>(AvaliableSecurityStates.Where(s => !string.IsNullOrEmpty(s) && s != "Одобрено").Concat(new[] { string.Empty }));
                                 break;
                             default:
-                                filter1 = new List<string>(new[] { value });
+                                allowedSecurityStates = new List<string>(new[] { value });
                                 break;
                         }
                         break;
@@ -246,8 +246,8 @@ namespace DRADELIN.Base.Requests
             }
             // The user id and column are passed as -1 and "", which turns off per-user column
             // filtering for the screen filter.
-            var filter1Result = GetRequestFilter(_dealType?.ItemID, advertSources,
-                _workingStates, _alterWorkingStates, requestStates, filter1, filter2,
+            var requestFilter = GetRequestFilter(_dealType?.ItemID, advertSources,
+                _workingStates, _alterWorkingStates, requestStates, allowedSecurityStates, disallowedSecurityStates,
                 requestOverdue, dateFrom, dateTo, dateReminderStart, dateReminderFinish,
                 filialIds, flags, forDelCancelledState, forDelAlterCancelledState,
                 clientLegalStatusTypes, clientLoyaltyStatusTypes, clientFeedBackStatusTypes,
@@ -256,9 +256,9 @@ namespace DRADELIN.Base.Requests
                 responsibleManagerUsers, ctrlExcludingFlags, clientLocationTimeLimitation, clientLocationTimeFrom, clientLocationTimeTo);
             // CustomField1 value 1 means "filled in" and 2 means "empty". Any other value,
             // including the -1 default when the control is missing, adds no condition.
-            if (customField1ValueFilterVal == 1) filter1Result.Condition("CustomField1", SearchSign.NotEqual, "");
-            else if (customField1ValueFilterVal == 2) filter1Result.Condition("CustomField1", SearchSign.Equal, "");
-            return filter1Result;
+            if (customField1ValueFilterVal == 1) requestFilter.Condition("CustomField1", SearchSign.NotEqual, "");
+            else if (customField1ValueFilterVal == 2) requestFilter.Condition("CustomField1", SearchSign.Equal, "");
+            return requestFilter;
         }
 
         public override Query CreateNewFilter()
