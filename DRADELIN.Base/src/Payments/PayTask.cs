@@ -739,14 +739,14 @@ namespace DRADELIN.Base.Payments
 
                 // Codes and descriptors are copied only from objects that carry them; otherwise
                 // they are cleared so values from a previous object never remain.
-                var p2 = primary as IDescriptionsHolder;
-                if (p2 != null)
+                var descriptionsHolder = primary as IDescriptionsHolder;
+                if (descriptionsHolder != null)
                 {
-                    FirstSlaveObjectDescriptor1 = p2.BaseObjectDescriptor1 ?? "";
-                    FirstSlaveObjectDescriptor2 = p2.BaseObjectDescriptor2 ?? "";
+                    FirstSlaveObjectDescriptor1 = descriptionsHolder.BaseObjectDescriptor1 ?? "";
+                    FirstSlaveObjectDescriptor2 = descriptionsHolder.BaseObjectDescriptor2 ?? "";
 
-                    FirstSlaveObjectCode1 = p2.BaseObjectCode1 ?? "";
-                    FirstSlaveObjectCode2 = p2.BaseObjectCode2 ?? "";
+                    FirstSlaveObjectCode1 = descriptionsHolder.BaseObjectCode1 ?? "";
+                    FirstSlaveObjectCode2 = descriptionsHolder.BaseObjectCode2 ?? "";
                 }
                 else
                 {
@@ -782,14 +782,14 @@ namespace DRADELIN.Base.Payments
                 SecondSlaveObjectName = secondary.BaseObjectName;
                 SecondSlaveObjectDate = secondary.BaseObjectDate;
 
-                var p2 = secondary as IDescriptionsHolder;
-                if (p2 != null)
+                var descriptionsHolder = secondary as IDescriptionsHolder;
+                if (descriptionsHolder != null)
                 {
-                    SecondSlaveObjectDescriptor1 = p2.BaseObjectDescriptor1 ?? "";
-                    SecondSlaveObjectDescriptor2 = p2.BaseObjectDescriptor2 ?? "";
+                    SecondSlaveObjectDescriptor1 = descriptionsHolder.BaseObjectDescriptor1 ?? "";
+                    SecondSlaveObjectDescriptor2 = descriptionsHolder.BaseObjectDescriptor2 ?? "";
 
-                    SecondSlaveObjectCode1 = p2.BaseObjectCode1 ?? "";
-                    SecondSlaveObjectCode2 = p2.BaseObjectCode2 ?? "";
+                    SecondSlaveObjectCode1 = descriptionsHolder.BaseObjectCode1 ?? "";
+                    SecondSlaveObjectCode2 = descriptionsHolder.BaseObjectCode2 ?? "";
                 }
                 else
                 {
