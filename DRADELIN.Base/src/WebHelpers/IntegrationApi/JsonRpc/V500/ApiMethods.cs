@@ -105,16 +105,16 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V500
 			{
 				string debugLogMessage = "";
 
-				DateTime start2 = DateTime.Now;
+				DateTime stepStart = DateTime.Now;
 				//договор
 				BaseDogovor dog = null;
 				if (input.ContractId > 0)
 				{
-					start2 = DateTime.Now;
+					stepStart = DateTime.Now;
 					dog = new ContractItemsFactory().GetById(input.ContractId, t);
 					if (debugLog)
 					{
-						debugLogMessage += "GetContract: " + (DateTime.Now - start2).TotalSeconds + Environment.NewLine;
+						debugLogMessage += "GetContract: " + (DateTime.Now - stepStart).TotalSeconds + Environment.NewLine;
 					}
 					if (dog == null)
 					{
@@ -126,11 +126,11 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V500
 				Operation calculationOperation = null;
 				if (input.CalculationOperationId > 0)
 				{
-					start2 = DateTime.Now;
+					stepStart = DateTime.Now;
 					calculationOperation = new OperationItemsFactory().GetById(input.CalculationOperationId, t);
 					if (debugLog)
 					{
-						debugLogMessage += "GetCalcOperation: " + (DateTime.Now - start2).TotalSeconds + Environment.NewLine;
+						debugLogMessage += "GetCalcOperation: " + (DateTime.Now - stepStart).TotalSeconds + Environment.NewLine;
 					}
 				}
 
@@ -138,11 +138,11 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V500
 				ClientInfo client = null;
 				if (input.ClientId > 0)
 				{
-					start2 = DateTime.Now;
+					stepStart = DateTime.Now;
 					client = new ClientItemsFactory().GetById(input.ClientId, t);
 					if (debugLog)
 					{
-						debugLogMessage += "GetClient: " + (DateTime.Now - start2).TotalSeconds + Environment.NewLine;
+						debugLogMessage += "GetClient: " + (DateTime.Now - stepStart).TotalSeconds + Environment.NewLine;
 					}
 				}
 				DateTime paymentDate = input.PaymentDate;
@@ -203,12 +203,12 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V500
 
 				if (dog != null)
 				{
-					start2 = DateTime.Now;
+					stepStart = DateTime.Now;
 					var refreshedDog = new ContractItemsFactory().GetById(dog.ID, t);
 					StrategyHelper.Instance.SyncItemToGlobalContractsCache(refreshedDog);
 					if (debugLog)
 					{
-						debugLogMessage += "SyncItemToGlobalContractsCache: " + (DateTime.Now - start2).TotalSeconds + Environment.NewLine;
+						debugLogMessage += "SyncItemToGlobalContractsCache: " + (DateTime.Now - stepStart).TotalSeconds + Environment.NewLine;
 					}
 				}
 
@@ -216,22 +216,22 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V500
 				IBaseObject paymetContext = null;
 				if (input.PaymentContext != null)
 				{
-					start2 = DateTime.Now;
+					stepStart = DateTime.Now;
 					paymetContext = new BaseObjectsFactory().GetById(input.PaymentContext.BaseObjectType, input.PaymentContext.BaseObjectId, t);
 
 					if (debugLog)
 					{
-						debugLogMessage += "Get paymentContext: " + (DateTime.Now - start2).TotalSeconds + Environment.NewLine;
+						debugLogMessage += "Get paymentContext: " + (DateTime.Now - stepStart).TotalSeconds + Environment.NewLine;
 					}
 				}
 				var noDelta = source == null || source?.Code == 101;
 
-				start2 = DateTime.Now;
+				stepStart = DateTime.Now;
 				var createDocMessage = StrategyHelper.Instance.CreatePaymentDocumentsStrategy(input.UserId, input.UserName, resultOperation, client, paymetContext, noDelta, false, t);
 				if (debugLog)
 				{
 					debugLogMessage += createDocMessage;
-					debugLogMessage += "CreatePaymentDocumentsStrategy: " + (DateTime.Now - start2).TotalSeconds + Environment.NewLine;
+					debugLogMessage += "CreatePaymentDocumentsStrategy: " + (DateTime.Now - stepStart).TotalSeconds + Environment.NewLine;
 				}
 
 				return debugLogMessage;
@@ -277,10 +277,10 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V500
 			sourcesDict.Code = "paymentSources";
 			retVal.Values.Add(sourcesDict);
 
-			var sourcesDict2 = new DictValueDTO();
-			sourcesDict2.Title = "Источники договоров";
-			sourcesDict2.Code = "contractSources";
-			retVal.Values.Add(sourcesDict2);
+			var contractSourcesDict = new DictValueDTO();
+			contractSourcesDict.Title = "Источники договоров";
+			contractSourcesDict.Code = "contractSources";
+			retVal.Values.Add(contractSourcesDict);
 
 			var flagsDict = new DictValueDTO();
 			flagsDict.Title = "Флаги";
