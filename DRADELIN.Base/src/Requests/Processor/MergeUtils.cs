@@ -843,20 +843,20 @@ namespace DRADELIN.Base.Requests.Processor
                         System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime dt) ? dt as DateTime? : null) ?? DateTime2.MinSystemDate;
                     hasChanges = true;
                 }
-                var t3 = passOldReal as PassportFull;
+                var passportFull = passOldReal as PassportFull;
 
-                if (t3 != null)
+                if (passportFull != null)
                 {
                     key = "PassportIssuePlaceNo";
                     if (changes.ContainsKey(key))
                     {
-                        t3.IssuedPlaceNo = (changes[key].NotExistsTarget ? null : (string)changes[key].Target) ?? "";
+                        passportFull.IssuedPlaceNo = (changes[key].NotExistsTarget ? null : (string)changes[key].Target) ?? "";
                         hasChanges = true;
                     }
                     key = "PassportSeries";
                     if (changes.ContainsKey(key))
                     {
-                        t3.Series = (changes[key].NotExistsTarget ? null : (string)changes[key].Target) ?? "";
+                        passportFull.Series = (changes[key].NotExistsTarget ? null : (string)changes[key].Target) ?? "";
                         hasChanges = true;
                     }
 
@@ -864,19 +864,19 @@ namespace DRADELIN.Base.Requests.Processor
                     // nothing is written when no key changed.
                     if (hasChanges)
                         if (isFullPass)
-                            instance.SetPassportContainerFull(new PassportContainerFull() { RealPassport = t3 }, false);
+                            instance.SetPassportContainerFull(new PassportContainerFull() { RealPassport = passportFull }, false);
                         else
-                            instance.SetPassportContainer(new PassportContainer() { RealPassport = t3 }, false);
+                            instance.SetPassportContainer(new PassportContainer() { RealPassport = passportFull }, false);
                     return;
                 }
                 
-                else if (passOldReal is PassportForegin t4)
+                else if (passOldReal is PassportForegin passportForeign)
                 {
                     key = "PassportExpirationDate";
                     if (changes.ContainsKey(key))
                     {
                         tempString = (string)changes[key].Target;
-                        t4.ExpirationDate = (!changes[key].NotExistsTarget 
+                        passportForeign.ExpirationDate = (!changes[key].NotExistsTarget 
                             && tempString != null && DateTime.TryParseExact(tempString, Base.Config.DefaultDateFormat, 
                             System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out DateTime dt) ? dt as DateTime? : null) ?? DateTime2.MinSystemDate;
                         hasChanges = true;
@@ -884,24 +884,24 @@ namespace DRADELIN.Base.Requests.Processor
                     key = "PassportCitizenship";
                     if (changes.ContainsKey(key))
                     {
-                        t4.Citizenship = (changes[key].NotExistsTarget ? null : (string)changes[key].Target) ?? "";
+                        passportForeign.Citizenship = (changes[key].NotExistsTarget ? null : (string)changes[key].Target) ?? "";
                         hasChanges = true;
                     }
 
                     if (hasChanges)
                         if (isFullPass)
-                            instance.SetPassportContainerFull(new PassportContainerFull() { RealPassport = t4 }, false);
+                            instance.SetPassportContainerFull(new PassportContainerFull() { RealPassport = passportForeign }, false);
                         else
-                            instance.SetPassportContainer(new PassportContainer() { RealPassport = t4 }, false);
+                            instance.SetPassportContainer(new PassportContainer() { RealPassport = passportForeign }, false);
                     return;
                 }
-                if (passOldReal is PassportResidence t2)
+                if (passOldReal is PassportResidence passportResidence)
                 {
                     key = "PassportExpirationDate";
                     if (changes.ContainsKey(key))
                     {
                         tempString = (string)changes[key].Target;
-                        t2.ExpirationDate = (!changes[key].NotExistsTarget &&
+                        passportResidence.ExpirationDate = (!changes[key].NotExistsTarget &&
                             tempString != null && DateTime.TryParseExact(tempString, Base.Config.DefaultDateFormat,
                             System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None,
                             out DateTime dt) ? dt as DateTime? : null) ?? DateTime2.MinSystemDate;
@@ -910,15 +910,15 @@ namespace DRADELIN.Base.Requests.Processor
                     key = "PassportCitizenship";
                     if (changes.ContainsKey(key))
                     {
-                        t2.Citizenship = (changes[key].NotExistsTarget ? null : (string)changes[key].Target) ?? "";
+                        passportResidence.Citizenship = (changes[key].NotExistsTarget ? null : (string)changes[key].Target) ?? "";
                         hasChanges = true;
                     }
 
                     if (hasChanges)
                         if (isFullPass)
-                            instance.SetPassportContainerFull(new PassportContainerFull() { RealPassport = t2 }, false);
+                            instance.SetPassportContainerFull(new PassportContainerFull() { RealPassport = passportResidence }, false);
                         else
-                            instance.SetPassportContainer(new PassportContainer() { RealPassport = t2 }, false);
+                            instance.SetPassportContainer(new PassportContainer() { RealPassport = passportResidence }, false);
                     return;
                 }
 
