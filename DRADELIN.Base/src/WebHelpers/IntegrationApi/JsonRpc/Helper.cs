@@ -286,29 +286,29 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc
                 result = CommonApi.Instance.ProcessRequest(requestObject, request.ApiVersion, request.Method,
                     request.CurrentUser, request.ModuleId);
             }
-            catch (InteractionApiException exception1)
+            catch (InteractionApiException ex)
             {
                 //пользовательская ошибка
                 UserLogManager.Instance.AddLogAction(UserEventTypes.Error, UserActionType.None,
                     "API: Ошибка выполнения метода",
                     null, httpRequest.UserHostAddress, -1, "system",
-                    exception1.Message,
-                    requestString, exception1.StackTrace, null, false);
+                    ex.Message,
+                    requestString, ex.StackTrace, null, false);
                 // An InteractionApiException keeps its own error code and message, so it is
                 // reported as a user-level error, not as UnknownError.
-                result = CreateErrorResponse(exception1);
+                result = CreateErrorResponse(ex);
             }
-            catch (Exception exception1)
+            catch (Exception ex)
             {
                 //неизвестная ошибка
                 UserLogManager.Instance.AddLogAction(UserEventTypes.Error, UserActionType.None,
                     "API: Неизестная ошибка выполнения метода",
                     null, httpRequest.UserHostAddress, -1, "system",
-                    $"{ErrorCodes.UnknownError}: {exception1.Message}",
-                    requestString, exception1.StackTrace, null, false);
+                    $"{ErrorCodes.UnknownError}: {ex.Message}",
+                    requestString, ex.StackTrace, null, false);
                 // Any other handler exception is folded into UnknownError, so the request still
                 // gets a response.
-                result = CreateErrorResponse(ErrorCodes.UnknownError, exception1);
+                result = CreateErrorResponse(ErrorCodes.UnknownError, ex);
             }
             
 
