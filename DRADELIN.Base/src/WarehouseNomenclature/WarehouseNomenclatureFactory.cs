@@ -274,7 +274,7 @@ namespace DRADELIN.Base.WarehouseNomenclature
                 // The document must be added first so its ID is available for the lines below.
                 new WarehouseDocumentFactory().Add(doc, t);
 
-                var while1 = new WarehouseDocumentTablePart()
+                var outgoingLine = new WarehouseDocumentTablePart()
                 {
                     Title = n.AutoCompleteDisplayName,
                     NomenclatureId = n.Id,
@@ -286,9 +286,9 @@ namespace DRADELIN.Base.WarehouseNomenclature
                     AccountingDate = doc.AccountingDate
                 };
 
-                factoryTablePart.Add(while1, t);
+                factoryTablePart.Add(outgoingLine, t);
 
-                var while1b = new WarehouseDocumentTablePart()
+                var incomingLine = new WarehouseDocumentTablePart()
                 {
                     Title = n.AutoCompleteDisplayName,
                     NomenclatureId = n.Id,
@@ -299,7 +299,7 @@ namespace DRADELIN.Base.WarehouseNomenclature
                     DocumentId = doc.Id,
                     AccountingDate = doc.AccountingDate
                 };
-                factoryTablePart.Add(while1b, t);
+                factoryTablePart.Add(incomingLine, t);
 
                 //пересчет остатков номенклатуры
                 factoryBalance.RecalcBalance(observerItem.NomenclatureId
@@ -371,7 +371,7 @@ namespace DRADELIN.Base.WarehouseNomenclature
 
                 new WarehouseDocumentFactory().Add(doc, t);
 
-                var while1 = new WarehouseDocumentTablePart()
+                var outgoingLine = new WarehouseDocumentTablePart()
                 {
                     Title = n.AutoCompleteDisplayName,
                     NomenclatureId = n.Id,
@@ -383,9 +383,9 @@ namespace DRADELIN.Base.WarehouseNomenclature
                     AccountingDate = doc.AccountingDate
                 };
 
-                factoryTablePart.Add(while1, t);
+                factoryTablePart.Add(outgoingLine, t);
 
-                var while1b = new WarehouseDocumentTablePart()
+                var incomingLine = new WarehouseDocumentTablePart()
                 {
                     Title = n.AutoCompleteDisplayName,
                     NomenclatureId = n.Id,
@@ -396,7 +396,7 @@ namespace DRADELIN.Base.WarehouseNomenclature
                     DocumentId = doc.Id,
                     AccountingDate = doc.AccountingDate
                 };
-                factoryTablePart.Add(while1b, t);
+                factoryTablePart.Add(incomingLine, t);
 
                 //пересчет остатков номенклатуры
                 factoryBalance.RecalcBalance(n.Id
