@@ -720,15 +720,15 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             });
             // Rows are rendered by the object factory's own DTO factory, not by the one restored
             // from the ViewId.
-            var dtoFactory2 = factory.GetDtoFactory();
+            var rowDtoFactory = factory.GetDtoFactory();
 
-            if (dtoFactory2 == null)
+            if (rowDtoFactory == null)
                 throw new Exception("Не удалось получить фабрику для генерации строк результата");
 
             foreach (var item in items)
             {
                 IEnumerable<FlagInfo> flags = null;
-                var row = dtoFactory2.RenderTableRow(parameters.CurrentUser, profile.PersonalDataAccessLevel, item, out flags);
+                var row = rowDtoFactory.RenderTableRow(parameters.CurrentUser, profile.PersonalDataAccessLevel, item, out flags);
 
                 //переупорядочить ячейки таблицы согласно текущему описанию столбцов
                 var resultRow = new TableRowDto();
@@ -747,7 +747,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                         resultRow.Cells.Add(new TableCellDto { Value = "столбец не найден: " + col.Title });
                 }
 
-                dtoFactory2.SetColorForRow(resultRow, flags, tableDto.CurrentColumns.FirstOrDefault(x => x.IsColorForAllRow)?.Id);
+                rowDtoFactory.SetColorForRow(resultRow, flags, tableDto.CurrentColumns.FirstOrDefault(x => x.IsColorForAllRow)?.Id);
 
                 result.Rows.Add(resultRow);
             }
