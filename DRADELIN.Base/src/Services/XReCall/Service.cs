@@ -73,16 +73,16 @@ public class Service : CallAnalysis.ICallAnalysisService
             throw new Exception("Ошибка отправки звонка в " + _name + ", оригинальная ошибка:" + http.OriginalError);
         }
 
-        var res1 = JsonConvert.DeserializeObject<SendCallResponse>(response.ResultHtml);
+        var callResponse = JsonConvert.DeserializeObject<SendCallResponse>(response.ResultHtml);
 
         // The service reports its own status in the body. Anything other than 200 is raised with
         // the service's message.
-        if(res1.Status != 200)
+        if(callResponse.Status != 200)
         {
-            throw new Exception(res1.Message);
+            throw new Exception(callResponse.Message);
         }
 
-        return res1;
+        return callResponse;
     }
 
     private GetTaskResponse GetTask(string taskId)
