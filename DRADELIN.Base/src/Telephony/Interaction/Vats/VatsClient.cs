@@ -773,10 +773,6 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 					{
 						#region
 
-						IDbTransaction transaction0 = null;
-
-						transaction0 = transaction;
-
 						// The work runs inside the caller's transaction, so the request and the
 						// call are committed together.
 						var request = TransactionHelper.InTransaction(((t) =>
@@ -836,7 +832,7 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 
 							OBBELOR.Libs.DB.Exec.ExecuteNoQuery(str1, (SqlTransaction)t);
 							return req;
-						}), transaction0);
+						}), transaction);
 
 						#endregion
 
