@@ -228,9 +228,9 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 									SqlConnection conn = new SqlConnection(ConfigSettings.ConnectionString);
 
 									conn.Open();
-									SqlCommand cmd1 = new SqlCommand(str, conn);
-									cmd1.Parameters.AddWithValue("@clientId", cl.ID);
-									var reader = cmd1.ExecuteReader();
+									SqlCommand cmd = new SqlCommand(str, conn);
+									cmd.Parameters.AddWithValue("@clientId", cl.ID);
+									var reader = cmd.ExecuteReader();
 
 
 									if (reader.HasRows)
@@ -618,11 +618,11 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 
 					if (client != null)
 					{
-						var result1 = await System.Threading.Tasks.Task.Run(() => StrategyHelper.Instance.GetClientsObjectsForCallLink(client.ID, t));
+						var callLinkObjects = await System.Threading.Tasks.Task.Run(() => StrategyHelper.Instance.GetClientsObjectsForCallLink(client.ID, t));
 
-						phoneCall.ContractDto = result1.Item3;
-						phoneCall.RequestDto = result1.Item2;
-						phoneCall.LinkedBaseObjectType = result1.Item1;
+						phoneCall.ContractDto = callLinkObjects.Item3;
+						phoneCall.RequestDto = callLinkObjects.Item2;
+						phoneCall.LinkedBaseObjectType = callLinkObjects.Item1;
 
 						var filial = phoneCall.FilialCode;
 
@@ -680,7 +680,7 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 					// without a filial get no notice.
 					if (phoneCall.FilialCode > 0)
 					{
-						Exception en2 = await ExceptionsEater.TryCallDefaultAsync(async cc =>
+						Exception notificationException = await ExceptionsEater.TryCallDefaultAsync(async cc =>
 						{
 							await System.Threading.Tasks.Task.Run(() =>
 							{
@@ -697,8 +697,8 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 						}, ct);
 
 						// A failed notification is logged and does not roll back the stored call.
-						if (en2 != null)
-							Logger.Instance.Warning("VatsClient ProcessSummaryAsync null != ex", en2);
+						if (notificationException != null)
+							Logger.Instance.Warning("VatsClient ProcessSummaryAsync null != ex", notificationException);
 					}
 
 				return true;
@@ -828,9 +828,9 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 							// the first-request-only check sees this new request.
 							long CountRequestID = CoreValues.GetPropertyId(15, "CountRequest");
 
-							string str1 = @"update items_15 set " + $@"property_1_{CountRequestID} = property_1_{CountRequestID} + 1 " + $@"where id = {client.ID}";
+							string updateCountSql = @"update items_15 set " + $@"property_1_{CountRequestID} = property_1_{CountRequestID} + 1 " + $@"where id = {client.ID}";
 
-							OBBELOR.Libs.DB.Exec.ExecuteNoQuery(str1, (SqlTransaction)t);
+							OBBELOR.Libs.DB.Exec.ExecuteNoQuery(updateCountSql, (SqlTransaction)t);
 							return req;
 						}), transaction);
 
@@ -979,11 +979,11 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 
 					if (client != null)
 					{
-						var result1 = await System.Threading.Tasks.Task.Run(() => StrategyHelper.Instance.GetClientsObjectsForCallLink(client.ID, t));
-						newCall.ContractDto = result1.Item3;
-						newCall.RequestDto = result1.Item2;
+						var callLinkObjects = await System.Threading.Tasks.Task.Run(() => StrategyHelper.Instance.GetClientsObjectsForCallLink(client.ID, t));
+						newCall.ContractDto = callLinkObjects.Item3;
+						newCall.RequestDto = callLinkObjects.Item2;
 
-						newCall.LinkedBaseObjectType = result1.Item1;
+						newCall.LinkedBaseObjectType = callLinkObjects.Item1;
 						long filialId = newCall.FilialCode;
 						if (filialId<=0)
 							filialId = GetDefaultFilialForCall(record.UserExtension,
@@ -1585,13 +1585,13 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 							{
 								Cache?.AddMessageToLog(nameof(ProcessCallRecordAsync) + "-begin-13", record);
 								innerBeginTime = DateTime.Now;
-								var result1 = await System.Threading.Tasks.Task.Run(() => StrategyHelper.Instance.GetClientsObjectsForCallLink(client.ID, t));
+								var callLinkObjects = await System.Threading.Tasks.Task.Run(() => StrategyHelper.Instance.GetClientsObjectsForCallLink(client.ID, t));
 								Cache?.AddMessageToLog(nameof(ProcessCallRecordAsync) + "-end-13", record, (DateTime.Now - innerBeginTime).TotalSeconds);
 								
-								entryCall.ContractDto = result1.Item3;
-								entryCall.RequestDto = result1.Item2;
+								entryCall.ContractDto = callLinkObjects.Item3;
+								entryCall.RequestDto = callLinkObjects.Item2;
 
-								entryCall.LinkedBaseObjectType = result1.Item1;
+								entryCall.LinkedBaseObjectType = callLinkObjects.Item1;
 							}
 
 							long filialId = entryCall.FilialCode;
