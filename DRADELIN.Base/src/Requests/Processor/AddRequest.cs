@@ -115,7 +115,7 @@ namespace DRADELIN.Base.Requests.Processor
                 // groups used for notifications, the change lists for events, and the field set
                 // passed to the update strategy hook.
                 var realSteps = RequestUtilsOperations.GetRealSteps(currentUser, sales.Steps, groups, out var dbGroupsForNotifications,
-                    out var changes2, out var dictChanges, out var fields);
+                    out var fieldsChanges, out var dictChanges, out var fields);
 
                 if (realSteps != null && realSteps.Count > 0)
                 {
@@ -336,7 +336,7 @@ namespace DRADELIN.Base.Requests.Processor
                         throw new Exception("ошибка сохранения изменений заявки");
                 }
 
-                RequestUtils.CreateEvents(currentUser.ID, currentUser.FIO, request, comment, null, null, changes2,
+                RequestUtils.CreateEvents(currentUser.ID, currentUser.FIO, request, comment, null, null, fieldsChanges,
                     dictChanges, t);
                 // Expired "new item" notifications for this request are cleared once it has been
                 // processed.
