@@ -63,9 +63,9 @@ namespace DRADELIN.Base.Telephony
         {
             var r = lineNumber;
 
-            var r1 = Aliases.Where(x => x.LineNumber == lineNumber).FirstOrDefault();
-            if (r1 != null)
-                r = r1.Alias;
+            var aliasItem = Aliases.Where(x => x.LineNumber == lineNumber).FirstOrDefault();
+            if (aliasItem != null)
+                r = aliasItem.Alias;
 
             return r;
         }
