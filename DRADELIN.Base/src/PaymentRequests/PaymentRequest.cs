@@ -105,7 +105,7 @@ namespace DRADELIN.Base.PaymentRequests
                     // The JSON text is what gets saved, so assigning Flags is the only way to
                     // change the stored flags; editing the returned list does not update
                     // FlagsString.
-                    this.FlagsString = Newtonsoft.Json.JsonConvert.SerializeObject((object) this._flags);
+                    this.FlagsString = Newtonsoft.Json.JsonConvert.SerializeObject(this._flags);
                 }
                 else
                 {

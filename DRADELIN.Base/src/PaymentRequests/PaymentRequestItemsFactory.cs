@@ -216,7 +216,7 @@ namespace DRADELIN.Base.PaymentRequests
                                               " or ownername like @osn)";
                 // The text match uses one shared @osn parameter wrapped in % on both sides, so any
                 // column containing the text matches.
-                filter.FilterParams.Add(new SqlParameter("@osn", (object) ("%" + filterString + "%")));
+                filter.FilterParams.Add(new SqlParameter("@osn", "%" + filterString + "%"));
                 if (sumValue >= 0.0)
                 {
                     filter.FilterParams.Add(new SqlParameter("@sum", sumValue));
@@ -317,7 +317,7 @@ namespace DRADELIN.Base.PaymentRequests
                     {
                         var flagParamName = "@flag" + index;
                         filter.AdditionalFilter += "Flags LIKE " + flagParamName;
-                        filter.FilterParams.Add(new SqlParameter(flagParamName, (object) ("%TemplateId\":" + flags[index] + "%")));
+                        filter.FilterParams.Add(new SqlParameter(flagParamName, "%TemplateId\":" + flags[index] + "%"));
                         if (index + 1 < flags.Count)
                         {
                             filter.AdditionalFilter += " OR ";
