@@ -1411,7 +1411,7 @@ namespace DRADELIN.Base.Operations
             cmd.Parameters.AddWithValue("@companyId", (int)_companyId);
             cmd.Parameters.AddWithValue("@documentsUserId", (int)_documentsUserId);
             cmd.Parameters.AddWithValue("@dogovorClientId", (int)_dogorClientId);
-            cmd.Parameters.AddWithValue("@dogovorClientFio", (string)_clientFio);
+            cmd.Parameters.AddWithValue("@dogovorClientFio", _clientFio);
             cmd.Parameters.AddWithValue("@dogovorPreviousState", _dogovorPreviousState);
             cmd.Parameters.AddWithValue("@ExternalPaymentId", ExternalPaymentId);
             cmd.Parameters.AddWithValue("@prevData", _prevData);
@@ -1463,7 +1463,7 @@ namespace DRADELIN.Base.Operations
             cmd.Parameters.AddWithValue("@companyId", (int)_companyId);
             cmd.Parameters.AddWithValue("@documentsUserId", (int)_documentsUserId);
             cmd.Parameters.AddWithValue("@dogovorClientId", (int)_dogorClientId);
-            cmd.Parameters.AddWithValue("@dogovorClientFio", (string)_clientFio);
+            cmd.Parameters.AddWithValue("@dogovorClientFio", _clientFio);
             cmd.Parameters.AddWithValue("@dogovorPreviousState", _dogovorPreviousState);
             cmd.Parameters.AddWithValue("@ExternalPaymentId", ExternalPaymentId);
             cmd.Parameters.AddWithValue("@prevData", _prevData);

@@ -1741,7 +1741,7 @@ namespace DRADELIN.Base.Utils
         /// <returns></returns>
         public static double CompoundInterest(double firstSum, double simplePercent, int countPeriods)
         {
-            return firstSum * Math.Pow(((double)1 + simplePercent), countPeriods);
+            return firstSum * Math.Pow((1 + simplePercent), countPeriods);
         }
 
         /// <summary>

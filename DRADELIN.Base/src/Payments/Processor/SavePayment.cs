@@ -836,12 +836,12 @@ namespace DRADELIN.Base.Payments.Processor
                         {
                             //приходный ордер
                             case MoneyDirection.In:
-                                result = new PrintArgs(995, "Приходный ордер", (string)null);
+                                result = new PrintArgs(995, "Приходный ордер", null);
                                 break;
 
                             //расходный ордер
                             case MoneyDirection.Out:
-                                result = new PrintArgs(996, "Расходный ордер", (string)null);
+                                result = new PrintArgs(996, "Расходный ордер", null);
                                 break;
                         }
 

@@ -55,20 +55,20 @@ namespace DRADELIN.Base.Services.Interaction.Equifax.Parsers
                 PostalCode = address.postal_code ?? "",
                 CityName = address.City ?? "",
                 DistrictName = String.IsNullOrWhiteSpace(address.city_district)
-                    ? (string)null
+                    ? null
                     : address.city_district,
                 StreetName = String.IsNullOrWhiteSpace(address.street)
-                    ? (string)null
+                    ? null
                     : address.street,
                 HouseName = String.IsNullOrWhiteSpace(address.house)
-                    ? (string)null
+                    ? null
                     : address.house,
                 BlockName = ("корпус" == address.block_type_full) ? address.block : null,
                 BuildingName = (("корпус" != address.block_type_full) && !String.IsNullOrWhiteSpace(address.block_type_full))
                     ? address.block
                     : null,
                 ApartmentName = String.IsNullOrWhiteSpace(address.flat)
-                    ? (string)null
+                    ? null
                     : address.flat
             };
 
@@ -96,7 +96,7 @@ namespace DRADELIN.Base.Services.Interaction.Equifax.Parsers
             {
                 LastName = fio.LastName,
                 FirstName = fio.FirstName,
-                MiddleName = String.IsNullOrWhiteSpace(fio.MiddleName) ? (string)null : fio.MiddleName,
+                MiddleName = String.IsNullOrWhiteSpace(fio.MiddleName) ? null : fio.MiddleName,
                 Birthday = client.Birthday,
                 Birthplace = passport.Birthplace,
                 TaxId = String.IsNullOrWhiteSpace(inn) ? null : inn,
