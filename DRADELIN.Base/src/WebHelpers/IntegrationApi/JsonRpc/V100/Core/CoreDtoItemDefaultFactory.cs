@@ -50,8 +50,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Core
 
         public virtual TDto GetById(Query filter, string moduleId)
         {
-            var responce = this.GetResponce(filter, moduleId)?.Result?.Items?.FirstOrDefault();
-            return responce;
+            return this.GetResponce(filter, moduleId)?.Result?.Items?.FirstOrDefault();
         }
 
         /// <summary>
