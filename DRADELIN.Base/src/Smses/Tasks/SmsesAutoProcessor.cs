@@ -36,21 +36,21 @@ namespace DRADELIN.Base.Smses.Tasks
 
             var result = Enumerable.Empty<SmsTask>();
 
-            IEnumerable<SmsTemplate> Templates0 = await GetTemplates0(ct);
-            IEnumerable<SmsTemplate> Templates1 = await GetTemplates1(ct);
+            IEnumerable<SmsTemplate> paymentReminderTemplates = await GetPaymentReminderTemplates(ct);
+            IEnumerable<SmsTemplate> overdueTemplates = await GetOverdueTemplates(ct);
 
-            foreach (SmsTemplate template in Templates0)
-                result = result.Concat(await GetSmses0(template, ct));
+            foreach (SmsTemplate template in paymentReminderTemplates)
+                result = result.Concat(await GetPaymentReminderSmses(template, ct));
 
-            foreach (SmsTemplate template in Templates1)
-                result = result.Concat(await GetSmses1(template, ct));
+            foreach (SmsTemplate template in overdueTemplates)
+                result = result.Concat(await GetOverdueSmses(template, ct));
 
             result = result.Concat(await GetSmsForClientRules(ct));
 
             return await Task.Run(() => result.ToList(), ct);
         }
 
-        protected virtual async Task<IEnumerable<SmsTemplate>> GetTemplates0(CancellationToken ct)
+        protected virtual async Task<IEnumerable<SmsTemplate>> GetPaymentReminderTemplates(CancellationToken ct)
         {
             return await Task.Run(() => 
                 SmsTemplatesManager.Instance.GetTemplatesForClient()
@@ -59,7 +59,7 @@ namespace DRADELIN.Base.Smses.Tasks
                         ((ClientTemplateParams)t.Params).OnMemoryCloseDog), ct);
         }
 
-        protected virtual async Task<IEnumerable<SmsTemplate>> GetTemplates1(CancellationToken ct)
+        protected virtual async Task<IEnumerable<SmsTemplate>> GetOverdueTemplates(CancellationToken ct)
         {
             return await Task.Run(() =>
                 SmsTemplatesManager.Instance.GetTemplatesForClient()
@@ -186,7 +186,7 @@ namespace DRADELIN.Base.Smses.Tasks
             return resultList;
         }
 
-        protected virtual async Task<List<SmsTask>> GetSmses0(SmsTemplate template, CancellationToken ct)
+        protected virtual async Task<List<SmsTask>> GetPaymentReminderSmses(SmsTemplate template, CancellationToken ct)
         {
             int daysCountType = 0;
             
@@ -252,7 +252,7 @@ namespace DRADELIN.Base.Smses.Tasks
             return resultList;
 		}
 
-        protected virtual async Task<List<SmsTask>> GetSmses1(SmsTemplate template, CancellationToken ct)
+        protected virtual async Task<List<SmsTask>> GetOverdueSmses(SmsTemplate template, CancellationToken ct)
         {
             if (template == null)
             {

@@ -161,7 +161,7 @@ namespace DRADELIN.Base.Smses.Templates
         public bool OnMemoryCloseDog { get; set; } = false;
 
         /// <summary>
-        /// Когда напоминать о дате платежа (код режима, см. SmsesAutoProcessor.GetSmses0)
+        /// Когда напоминать о дате платежа (код режима, см. SmsesAutoProcessor.GetPaymentReminderSmses)
         /// </summary>
         [JsonProperty("MemoryCloseDogDays")]
         public int MemoryCloseDogDays { get; set; } = 0;
