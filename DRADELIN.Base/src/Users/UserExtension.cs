@@ -586,7 +586,7 @@ namespace DRADELIN.Base.Users
         /// </summary>
         /// <param name="user"></param>
         /// <returns></returns>
-        public static List<Filial> GetAviableFilials2(this User user)
+        public static List<Filial> GetAviableFilialsIncludingHidden(this User user)
         {
             // Ids that are not in the branch buffer are skipped. Unlike GetUserAviableFilials,
             // hidden branches are kept.
