@@ -52,7 +52,7 @@ namespace DRADELIN.Base.OperationsExchange
                             {
                                 //создадим каждому филиалу операционную область для текущих операций
                                 if (opEfactory.GetLastOperationsExchangeItem(eFilial.ID, OperationsExchangeTypes.Operations, tran) == null)
-                                    opEfactory.CreateDefaultExсhnageForFilial(eFilial.ID, OperationsExchangeTypes.Operations, tran);
+                                    opEfactory.CreateDefaultExchangeForFilial(eFilial.ID, OperationsExchangeTypes.Operations, tran);
 
                                 //если касса работает, то кассовая область тоже должна быть для каждого филиала
                                 if (DRADELIN.Base.Money.Config.DisableCashPoint == false)
@@ -60,7 +60,7 @@ namespace DRADELIN.Base.OperationsExchange
                                     // Cash shifts are created only while the cash point is
                                     // enabled, again only where none exists.
                                     if (opEfactory.GetLastOperationsExchangeItems(new List<long>() { eFilial.ID }, OperationsExchangeTypes.CashPoint, tran).Count == 0)
-                                        opEfactory.CreateDefaultExсhnageForFilial(eFilial.ID, OperationsExchangeTypes.CashPoint, tran);
+                                        opEfactory.CreateDefaultExchangeForFilial(eFilial.ID, OperationsExchangeTypes.CashPoint, tran);
                                 }
                             }
                         });

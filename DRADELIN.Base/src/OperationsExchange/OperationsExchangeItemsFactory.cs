@@ -167,7 +167,7 @@ namespace DRADELIN.Base.OperationsExchange
         /// <param name="type">тип смены</param>
         /// <param name="transaction">транзакция</param>
         /// <returns>дефолтная операционная смена</returns>
-        public OperationsExchangeItem CreateDefaultExсhnageForFilial(long filialId, OperationsExchangeTypes type, IDbTransaction transaction) => TransactionHelper.InTransaction((t) =>
+        public OperationsExchangeItem CreateDefaultExchangeForFilial(long filialId, OperationsExchangeTypes type, IDbTransaction transaction) => TransactionHelper.InTransaction((t) =>
         {
             var now = DateTime.Now;
             // The default shift opens one second before now and closes at now. This leaves an
@@ -756,7 +756,7 @@ namespace DRADELIN.Base.OperationsExchange
                 // When the filial has no shift of this type, a closed default one is created and
                 // returned. Because of this, callers never receive null for a filial with no
                 // shifts. Any filial id given here gets a shift row.
-                return CreateDefaultExсhnageForFilial(filialId, type, tran);
+                return CreateDefaultExchangeForFilial(filialId, type, tran);
             }
         }
 

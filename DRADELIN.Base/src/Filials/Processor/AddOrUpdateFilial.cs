@@ -112,7 +112,7 @@ namespace DRADELIN.Base.Filials.Processor
             if (newItem)
             {
                 OperationsExchangeItemsFactory oefac = new OperationsExchangeItemsFactory();
-                oefac.CreateDefaultExсhnageForFilial(filialObject.ID, OperationsExchangeTypes.Operations, transaction);
+                oefac.CreateDefaultExchangeForFilial(filialObject.ID, OperationsExchangeTypes.Operations, transaction);
             }
 
             // The generated ID is written back so the caller sees the identity of a new branch.
