@@ -787,8 +787,8 @@ namespace DRADELIN.Base.Payments.Processor
 
                             if (sum.State == FieldValidStates.Success)
                             {
-                                double tmpValuе = paymentRequest.ToPaymentSum * -1;
-                                if (sum.DoubleValue > tmpValuе)
+                                double tmpValue = paymentRequest.ToPaymentSum * -1;
+                                if (sum.DoubleValue > tmpValue)
                                 {
                                     sum.State = FieldValidStates.Error;
                                     sum.ErrorCode = ValidErrorCodes.BusinessLogicError;
