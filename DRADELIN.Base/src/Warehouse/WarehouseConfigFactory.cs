@@ -217,16 +217,16 @@ namespace DRADELIN.Base.Warehouse
         /// </returns>
         public bool CheckRelationRecordsBeforeDelete(long warehouseId)
         {
-            var warehouseДocumentFactory = new WarehouseDocumentFactory();
-            var filter = warehouseДocumentFactory.CreateFilter();
+            var warehouseDocumentFactory = new WarehouseDocumentFactory();
+            var filter = warehouseDocumentFactory.CreateFilter();
             // The id is put into the filter text as a number, so no quoting is needed.
             filter.AdditionalFilter = "warehouseId = " + warehouseId;
-            var countDocs = warehouseДocumentFactory.GetCountByFilter(filter);
+            var countDocs = warehouseDocumentFactory.GetCountByFilter(filter);
 
             var warehouseBalanceFactory = new WarehouseBalanceFactory();
-            var filter1 = warehouseBalanceFactory.CreateFilter();
-            filter1.AdditionalFilter = "warehouseId = " + warehouseId;
-            var countBalance = warehouseBalanceFactory.GetCountByFilter(filter1);
+            var balanceFilter = warehouseBalanceFactory.CreateFilter();
+            balanceFilter.AdditionalFilter = "warehouseId = " + warehouseId;
+            var countBalance = warehouseBalanceFactory.GetCountByFilter(balanceFilter);
             
             if (countDocs > 0 || countBalance > 0)
             {
