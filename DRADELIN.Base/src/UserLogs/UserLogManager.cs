@@ -19,14 +19,14 @@ namespace DRADELIN.Base.UserLogs
 
         /// <summary>
         /// Logged as an Error with no action. The message is stored as BeforeValue, and any failure
-        /// of the write itself is left in ex2 and discarded.
+        /// of the write itself is left in writeError and discarded.
         /// </summary>
         public void AddErrorLog(string title, Exception ex, string ip="")
         {
             // A null exception writes nothing.
             if (ex == null) return;
-            Exception ex2;
-            AddLogActionSafe(UserEventTypes.Error, UserActionType.None, ip, title, ex.Message, "", ex.StackTrace?.ToString() ?? "", out ex2);
+            Exception writeError;
+            AddLogActionSafe(UserEventTypes.Error, UserActionType.None, ip, title, ex.Message, "", ex.StackTrace?.ToString() ?? "", out writeError);
         }
 
         public void AddErrorLog(string title, Exception ex, string inputValues, string ip = "", bool isImportantChange = false)
@@ -34,14 +34,14 @@ namespace DRADELIN.Base.UserLogs
             if (ex == null) return;
             // Normalised so AfterValue is stored as empty text rather than null.
             if (inputValues == null) inputValues = "";
-            Exception ex2;
-            AddLogActionSafe(UserEventTypes.Error, UserActionType.None, ip, title, ex.Message, inputValues, ex.StackTrace?.ToString() ?? "", out ex2, null, isImportantChange);
+            Exception writeError;
+            AddLogActionSafe(UserEventTypes.Error, UserActionType.None, ip, title, ex.Message, inputValues, ex.StackTrace?.ToString() ?? "", out writeError, null, isImportantChange);
         }
 
         public void AddErrorLog(string title, string error, string stackTrace = "", string ip = "", bool isImportantChange = false)
         {
-            Exception ex2;
-            AddLogActionSafe(UserEventTypes.Error, UserActionType.None, ip, title, error, "", stackTrace, out ex2, null, isImportantChange);
+            Exception writeError;
+            AddLogActionSafe(UserEventTypes.Error, UserActionType.None, ip, title, error, "", stackTrace, out writeError, null, isImportantChange);
         }
 
         /// <summary>
@@ -49,8 +49,8 @@ namespace DRADELIN.Base.UserLogs
         /// </summary>
         public void AddErrorLog(IBaseObject baseObject, string title, string error, string stackTrace, string inputValues, string ip= "", bool isImportantChange= false)
         {
-            Exception ex2;
-            AddLogActionSafe(UserEventTypes.Error, UserActionType.None, title, baseObject, string.IsNullOrEmpty(ip) ? ClientSession.Instance.IpAddress : ip, ClientSession.Instance.CurrentUserId, ClientSession.Instance.CurrentUserName, error, inputValues, stackTrace, out ex2, null, isImportantChange);
+            Exception writeError;
+            AddLogActionSafe(UserEventTypes.Error, UserActionType.None, title, baseObject, string.IsNullOrEmpty(ip) ? ClientSession.Instance.IpAddress : ip, ClientSession.Instance.CurrentUserId, ClientSession.Instance.CurrentUserName, error, inputValues, stackTrace, out writeError, null, isImportantChange);
         }
 
         /// <summary>
@@ -59,8 +59,8 @@ namespace DRADELIN.Base.UserLogs
         /// </summary>
         public void AddMessageLog(string title, UserActionType action, string val = "", string stackTrace = "", string ip = "", string val2 = "")
         {
-            Exception ex2;
-            AddLogActionSafe(UserEventTypes.SystemMessage, action, ip, title, val, val2, stackTrace, out ex2);
+            Exception writeError;
+            AddLogActionSafe(UserEventTypes.SystemMessage, action, ip, title, val, val2, stackTrace, out writeError);
         }
 
         public static UserLogManager Instance => _instance ?? (_instance = new UserLogManager());
