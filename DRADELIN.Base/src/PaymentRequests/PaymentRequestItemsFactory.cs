@@ -134,8 +134,7 @@ namespace DRADELIN.Base.PaymentRequests
             // tell "not set" from a real bound.
             var dateBegin = beginDate ?? OBBELOR.Libs.DateTime2.MinSystemDate;
             endDate = endDate ?? OBBELOR.Libs.DateTime2.MaxSystemDate;
-            var searchText = text;
-            return GetPaymentRequestsFilter(dateBegin, endDate.Value, requestorId, categories, filials, companies, searchText, flags, states,
+            return GetPaymentRequestsFilter(dateBegin, endDate.Value, requestorId, categories, filials, companies, text, flags, states,
                 statements, types, typePaymentRequest);
         }
 
@@ -210,8 +209,7 @@ namespace DRADELIN.Base.PaymentRequests
                 // list stay in step.
                 idValue = filterString.GetLong();
                 var sumValue = filterString.GetDouble();
-                var taskFilter = filter;
-                taskFilter.AdditionalFilter = taskFilter.AdditionalFilter + " and (dogovorStringNumber like @osn or docPackTypeCode like @osn or dogovorClientFio like @osn or moneyDescription like @osn or categoryTitle like @osn " +
+                filter.AdditionalFilter = filter.AdditionalFilter + " and (dogovorStringNumber like @osn or docPackTypeCode like @osn or dogovorClientFio like @osn or moneyDescription like @osn or categoryTitle like @osn " +
                                               (idValue > 0L ? " or id = " + idValue : "") + (sumValue >= 0.0 ? " or floatSumm = @sum" : "") +
                                               " or ownername like @osn)";
                 // The text match uses one shared @osn parameter wrapped in % on both sides, so any
