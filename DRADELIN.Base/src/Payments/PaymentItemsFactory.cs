@@ -597,8 +597,7 @@ namespace DRADELIN.Base.Payments
 			}
 
 			sqlText = sql.ToString();
-			var text = sqlText;
-			return Math.Round(GetSumm(transaction, text, parameters), 2);
+			return Math.Round(GetSumm(transaction, sqlText, parameters), 2);
 		}
 
 		/// <summary>

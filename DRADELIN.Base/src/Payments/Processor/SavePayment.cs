@@ -247,8 +247,7 @@ namespace DRADELIN.Base.Payments.Processor
                             paymentPartnerValue = partnerPercent;
                         }
 
-                        var resultClient = client;
-                        result.SetPaymentSum(source?.Code ?? -1, summ, createPartnerSum ? resultClient?.ID ?? -1 : -1, createPartnerSum ? resultClient?.DisplayName ?? "" : "", createPartnerSum ? paymentPartnerValue : 0d);
+                        result.SetPaymentSum(source?.Code ?? -1, summ, createPartnerSum ? client?.ID ?? -1 : -1, createPartnerSum ? client?.DisplayName ?? "" : "", createPartnerSum ? paymentPartnerValue : 0d);
 
                         result.MoneyDescription = moneyDescription;
                         result.Annotation = annotation;
@@ -425,10 +424,9 @@ namespace DRADELIN.Base.Payments.Processor
                             throw new Exception("неизвестная ошибка добавления платежа");
                         }
 
-                        var resultClient = client;
                         // For a new payment the partner share is always 100 when a partner sum is
                         // requested; the entered partnerPercent is used only when editing.
-                        result.SetPaymentSum(source?.Code ?? -1, summ, createPartnerSum ? resultClient?.ID ?? -1 : -1, createPartnerSum ? resultClient?.DisplayName ?? "" : "", createPartnerSum ? 100 : 0);
+                        result.SetPaymentSum(source?.Code ?? -1, summ, createPartnerSum ? client?.ID ?? -1 : -1, createPartnerSum ? client?.DisplayName ?? "" : "", createPartnerSum ? 100 : 0);
 
 
                         result.Annotation = annotation;
