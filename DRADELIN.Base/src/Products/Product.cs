@@ -20,9 +20,7 @@ namespace DRADELIN.Base.Products
 		{
 			get
 			{
-				var documents = _documents;
-
-				return documents;
+				return _documents;
 			}
 		}
 
@@ -38,9 +36,7 @@ namespace DRADELIN.Base.Products
 		{
 			get
 			{
-				var settings = _settings;
-
-				return settings;
+				return _settings;
 			}
 		}
 	}
