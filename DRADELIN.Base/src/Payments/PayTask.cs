@@ -862,9 +862,7 @@ namespace DRADELIN.Base.Payments
 
                 // Falls back to the family title when no document pack matches the alias or the
                 // pack has no title.
-                var value = t != null ? (t.Title ?? ContractFamilyTitle) : ContractFamilyTitle;
-
-                return value;
+                return t != null ? (t.Title ?? ContractFamilyTitle) : ContractFamilyTitle;
             }
         }
 

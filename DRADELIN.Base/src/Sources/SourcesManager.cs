@@ -89,9 +89,7 @@ namespace DRADELIN.Base.Sources
             var aviableSources = GetAviableSourcesForCurrentUsers(currentRolesIds);
             // Unblocked sources minus the available ones. Except compares references, which works
             // here because both lists come from the same buffer objects.
-            var forbiddenSources = SourcesBuffer.Values.ToList().Where(x => !x.IsBlocked).ToList().Except(aviableSources).ToList();
-
-            return forbiddenSources;
+            return SourcesBuffer.Values.ToList().Where(x => !x.IsBlocked).ToList().Except(aviableSources).ToList();
         }
 
         /// <summary>

@@ -1107,9 +1107,7 @@ namespace DRADELIN.Base.Users
                 return null;
             }
 
-            var filteredFlags = currentFlags.Where(x => x.CanUserSee(moduleId, user));
-                      
-            return filteredFlags;
+            return currentFlags.Where(x => x.CanUserSee(moduleId, user));
         }
        
         /// <summary>

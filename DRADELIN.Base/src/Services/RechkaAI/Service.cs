@@ -161,9 +161,7 @@ namespace DRADELIN.Base.Services.RechkaAI
 					$"Ошибка получения обработки звонка {this._name}, оригинальная ошибка:{request.OriginalError}");
 			}
 
-			var responseBody = JsonConvert.DeserializeObject<GetTaskResponse>(result.ResultHtml);
-
-			return responseBody;
+			return JsonConvert.DeserializeObject<GetTaskResponse>(result.ResultHtml);
 		}
 
 		/// <summary>

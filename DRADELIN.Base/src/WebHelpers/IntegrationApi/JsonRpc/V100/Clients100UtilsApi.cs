@@ -37,9 +37,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             // and present.
             var ctrlClientDocument_Passport = ClientUtilsOperations.GetPassport(valRes.Results["ctrlClientDocument"].StringValue, DocumentType);
 
-            var result = ClientUtilsOperations.CheckAutomaticRecognition(ctrlPersonDefaultInfo1_CtrlFio, ctrlPersonDefaultInfo1_CtrlLivingPlace, ctrlClientDocument_Passport);
-
-            return result;
+            return ClientUtilsOperations.CheckAutomaticRecognition(ctrlPersonDefaultInfo1_CtrlFio, ctrlPersonDefaultInfo1_CtrlLivingPlace, ctrlClientDocument_Passport);
         }
 
         /// <summary>
@@ -64,9 +62,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 
             // The access level is passed so the results can be masked; ObjectId is passed along
             // with the search values.
-            var clientUtils = ClientUtilsOperations.CheckSameInnClients(profile.PersonalDataAccessLevel, parameters.ObjectId, ddlLegalStatus, txtINN, ctrlLegalDefaultInfo2_TxtCompanyInn, ctrlLegalDefaultInfo2_TxtCompanyKpp);
-
-            return clientUtils;
+            return ClientUtilsOperations.CheckSameInnClients(profile.PersonalDataAccessLevel, parameters.ObjectId, ddlLegalStatus, txtINN, ctrlLegalDefaultInfo2_TxtCompanyInn, ctrlLegalDefaultInfo2_TxtCompanyKpp);
         }
 
         /// <summary>
@@ -89,9 +85,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             var DocumentType = (PassportType)valRes.Results["DocumentType"].LongValue.Value;
             var ctrlClientDocument_Passport = ClientUtilsOperations.GetPassport(valRes.Results["ctrlClientDocument"].StringValue, DocumentType);
             
-            var clientUtils = ClientUtilsOperations.CheckSamePassportClients(profile.PersonalDataAccessLevel, parameters.ObjectId, ddlLegalStatus, ctrlClientDocument_Passport, InsertedExistClientAfterCheckPassport);
-
-            return clientUtils;
+            return ClientUtilsOperations.CheckSamePassportClients(profile.PersonalDataAccessLevel, parameters.ObjectId, ddlLegalStatus, ctrlClientDocument_Passport, InsertedExistClientAfterCheckPassport);
         }
 
         /// <summary>
@@ -110,9 +104,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
             var profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
             var Phone = valRes.Results["Phone"].DeserializeValue<DRADELIN.Base.Modules.DtoFactory.Classes.JsonCollection.PhoneDto>();
 
-            var clientUtils = ClientUtilsOperations.CheckSamePhoneClients(profile.PersonalDataAccessLevel, parameters.ObjectId, Phone);
-
-            return clientUtils;
+            return ClientUtilsOperations.CheckSamePhoneClients(profile.PersonalDataAccessLevel, parameters.ObjectId, Phone);
         }
 
         /// <summary>
