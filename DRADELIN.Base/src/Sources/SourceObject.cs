@@ -429,8 +429,7 @@ namespace DRADELIN.Base.Sources
         {
             get
             {
-                // Code 0 is the cash desk code, the same value as KassaSourceCode.
-                if (Code == 0 || Code == SourcesManager.BankSourceCode || Code == SourcesManager.ClientBankCardCode
+                if (Code == SourcesManager.KassaSourceCode || Code == SourcesManager.BankSourceCode || Code == SourcesManager.ClientBankCardCode
                     || Code == SourcesManager.TerminalSoureCode || Code == SourcesManager.InnerSourceCode)
                     return true;
 
