@@ -190,8 +190,7 @@ namespace DRADELIN.Base.Notifications
                 else
                 {
                     LinkedObjectType = value.BaseObjectType;
-                    // BaseObjectId is cast to long, so it must fit in the LinkedObjectCode column.
-                    LinkedObjectCode = (long) value.BaseObjectId;
+                    LinkedObjectCode = value.BaseObjectId;
                     LinkedObjectName = value.BaseObjectName;
                 }
             }
@@ -296,7 +295,7 @@ namespace DRADELIN.Base.Notifications
                 else
                 {
                     SlaveObject1Type = value.BaseObjectType;
-                    SlaveObject1Code = (long) value.BaseObjectId;
+                    SlaveObject1Code = value.BaseObjectId;
                     SlaveObject1Name = value.BaseObjectName;
                 }
             }
