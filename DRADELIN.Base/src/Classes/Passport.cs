@@ -1,132 +1,146 @@
 using System;
-using System.Data.SqlClient;
-using OBBELOR.Libs;
 using LANBEREX.Fields;
+using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using System.Data.SqlClient;
 
 namespace DRADELIN.Base.Classes
 {
-    /// <summary>
-    /// Holds one instance of each passport kind. DocumentType selects which of them is current; the
-    /// others are kept but ignored.
-    /// </summary>
-    public class PassportContainer : JsonObject
+    // Класс содержащий данные паспорта
+    public class Passport : JsonObject
     {
-        public PassportType DocumentType { get; set; }
+        //Серия
+        public string Series = "";
+        //Номер
+        public string Number { get; set; } = "";
+        //Дата выдачи
+        public DateTime IssuedDate = new DateTime(1900, 1, 1);
 
         /// <summary>
-        /// The private properties are serialized explicitly so that all three documents survive a
-        /// round trip.
+        /// The warning state is fixed, so a passport never raises a warning whatever its contents.
         /// </summary>
-        [JsonProperty]
-        private PassportFull PassportRf { get; set; } = new PassportFull();
-
-        [JsonProperty]
-        private PassportForegin PassportForegin { get; set; } = new PassportForegin();
-
-        [JsonProperty]
-        private PassportResidence PassportResidence { get; set; } = new PassportResidence();
+        public override ObjectWarningState WarningState => ObjectWarningState.Normal;
 
         [JsonIgnore]
-        public IPassport RealPassport
+        public virtual string Citizenship
         {
             get
             {
-                switch (DocumentType)
-                {
-                    case PassportType.Rf:
-                        return PassportRf;
-                    case PassportType.Foregin:
-                        return PassportForegin;
-                    case PassportType.Residence:
-                        return PassportResidence;
-                    default:
-                        return null;
-                }
-            }
-            set
-            {
-                if (value is PassportFull)
-                {
-                    PassportRf = value as PassportFull;
-                    DocumentType = PassportType.Rf;
-                }
-                else if (value is PassportForegin)
-                {
-                    PassportForegin = value as PassportForegin;
-                    DocumentType = PassportType.Foregin;
-                }
-                else if (value is PassportResidence)
-                {
-                    PassportResidence = value as PassportResidence;
-                    DocumentType = PassportType.Residence;
-                }
+                // The value comes from the program region, not from stored data, and is not
+                // serialized.
+                return GetDefaultCitizenShip();
             }
         }
 
-        /// <summary>
-        /// Equal only when both containers have the same document type and their current documents
-        /// compare equal. An unknown type is never equal.
-        /// </summary>
-        public override bool CompareTo(JsonObject other)
+
+        [JsonIgnore]
+        public PassportType DocumentType
         {
-            switch(DocumentType)
+            get
             {
-                case PassportType.Rf:
-                    var passportRfContainer = other as PassportContainer;
-                    // Not equal if this container's current passport was nulled by Clear.
-                    return passportRfContainer != null && passportRfContainer.DocumentType == PassportType.Rf && PassportRf != null && PassportRf.CompareTo((other as PassportContainer).PassportRf);
-                case PassportType.Foregin:
-                    var passportForeginContainer = other as PassportContainer;
-                    return passportForeginContainer != null && passportForeginContainer.DocumentType == PassportType.Foregin && PassportForegin != null && PassportForegin.CompareTo((other as PassportContainer).PassportForegin);
-                case PassportType.Residence:
-                    var passportResidenceContainer = other as PassportContainer;
-                    return passportResidenceContainer != null && passportResidenceContainer.DocumentType == PassportType.Residence && PassportResidence != null && PassportResidence.CompareTo((other as PassportContainer).PassportResidence);
-                default:
-                    return false;
+                return PassportType.Rf;
             }
         }
 
+        // Определяет гражданство запрашиваемое при задании данных
+        public static string GetDefaultCitizenShip()
+        {
+            string result = "";
+            // Region "0" and any unknown region both give "РФ"; only "1" gives "РБ".
+            switch (Config.ProgramRegion)
+            {
+                // Россия
+                case "0":
+                    result = "РФ";
+                    break;
+                // Белоруссия
+                case "1":
+                    result = "РБ";
+                    break;
+                default:
+                    result = "РФ";
+                    break;
+            }
+            return result;
+        }
+
         /// <summary>
-        /// DocumentType is left unchanged, so RealPassport then returns null and IsEmpty becomes
-        /// true.
+        /// Двойная строка Серия паспорта и номер
         /// </summary>
+        [JsonIgnore]
+        public string SeriaNumberString
+        {
+            get
+            {
+                // Both parts are needed; with only one filled the placeholder is shown instead of
+                // a half string.
+                if (!string.IsNullOrEmpty(Series) && !string.IsNullOrEmpty(Number))
+                    return Series + ", №" + Number;
+                else
+                    return Config.EmptyDefaultString;
+            }
+        }
+
         public override void Clear()
         {
-            PassportRf = null;
-            PassportForegin = null;
-            PassportResidence = null;
+            Series = "";
+            Number = "";
+            IssuedDate = new DateTime(1900, 1, 1);
+        }
+
+        /// <summary>
+        /// Проверить являются ли введенные данные корректными паорт имеют заполненную серию, номер и дату выдачи
+        /// Паспорт может быть заполнен только частично, для определения его актуальности вместо IsValid можно использовать IsFullyCompleted 
+        /// </summary>
+        public override bool IsFullyCompleted
+        {
+            get
+            {
+                // The issue date counts only when later than MinSystemDate, so the initial
+                // 1900-01-01 value does not complete the passport unless MinSystemDate is earlier.
+                return !string.IsNullOrEmpty(Series) && !string.IsNullOrEmpty(Number) && IssuedDate > OBBELOR.Libs.DateTime2.MinSystemDate;
+            }
+        }
+
+        public override bool CompareTo(JsonObject other)
+        {
+            Passport pass = other as Passport;
+            if (pass != null)
+            {
+                // Equality here is field-wise on series, number and date only; any other type
+                // compares as unequal.
+                return this.Series == pass.Series && this.Number == pass.Number && this.IssuedDate == pass.IssuedDate;
+            }
+            return false;
         }
 
         public override bool Remove(SqlTransaction tran = null)
         {
+            // Removal only resets the fields in memory; the transaction is not used and the call
+            // always reports success.
             Clear();
             return true;
         }
 
-        public override ObjectWarningState WarningState
-        {
-            get
-            {
-                return ObjectWarningState.Normal;
-            }
-        }
-
         public override string ClassDescription
         {
-            get
-            {
-                return "Паспортные данные";
-            }
+            get { return "Паспорт РФ"; }
         }
 
         public override string ShortValue
         {
             get
             {
-                // Both the empty and the non-JsonObject case fall back to the default empty
-                // string.
-                return ((RealPassport as JsonObject) == null) ? Config.EmptyDefaultString : (RealPassport as JsonObject).ShortValue;
+                string ret = "";
+                if (!this.IsEmpty)
+                {
+                    ret = Series + " " + Number + ", " + IssuedDate.ToString(Config.DefaultDateFormat);
+                }
+                else
+                {
+                    ret = Config.EmptyDefaultString;
+                }
+                return ret;
             }
         }
 
@@ -134,7 +148,13 @@ namespace DRADELIN.Base.Classes
         {
             get
             {
-                return (RealPassport == null);
+                bool ret = false;
+                // Empty requires all three parts blank, and the date must equal MinSystemDate
+                // exactly, so a date left at the 1900-01-01 default keeps the passport non-empty
+                // if MinSystemDate differs.
+                if (string.IsNullOrEmpty(this.Number) && string.IsNullOrEmpty(this.Series) && this.IssuedDate == OBBELOR.Libs.DateTime2.MinSystemDate)
+                    ret = true;
+                return ret;
             }
         }
 
@@ -142,58 +162,82 @@ namespace DRADELIN.Base.Classes
         {
             get
             {
-                if (!IsEmpty)
-                {
-                    return (RealPassport as JsonObject) == null ? false : (RealPassport as JsonObject).IsValid;
-                }
-                else
-                {
-                    return false;
-                }
-            }
-        }
-
-        public override bool IsFullyCompleted
-        {
-            get
-            {
-                // Uses IsValid rather than any completeness check, so a valid passport counts as
-                // fully completed.
-                return (RealPassport as JsonObject) == null ? false : (RealPassport as JsonObject).IsValid;
+                // Validity checks the series and number formats only; the issue date is not
+                // checked here.
+                return (!this.IsEmpty && DRADELIN.Validator.Passport.RF.ValidateSeria(this.Series) && DRADELIN.Validator.Passport.RF.ValidateNumber(this.Number));
             }
         }
 
         public override void SetFieldsValues(FieldGroup group)
-        { }
+        {
+            //Дополняем данные из анкеты вендинг
+            if (group != null)
+            {
+                if (group.Fields != null)
+                {
+                    foreach (Field fld in group.Fields)
+                    {
+                        //серия
+                        switch (fld.Code)
+                        {
+                            case "pass_series":
+                                // A value that passes validation is stored trimmed; one that fails
+                                // is kept as typed, so the user still sees the wrong input.
+                                if (Validator.Passport.RF.ValidateSeria(fld.Value)) this.Series = fld.Value.Trim();
+                                else this.Series = fld.Value;
+                                continue;
+                            case "pass_number":
+                                if (Validator.Passport.RF.ValidateNumber(fld.Value)) this.Number = fld.Value.Trim();
+                                else this.Number = fld.Value;
+                                continue;
+                            case "pass_issueDate":
+                                // A field code that matches none of the cases is skipped, leaving
+                                // the property unchanged.
+                                IssuedDate = Base.Utils.CommonTools.GetDate(fld.Value, false);
+                                continue;
+                        }
+                    }
+                }
+            }
+        }
 
         public override FieldGroup GetFieldsValues()
         {
-            return null;
-        }
-    }
+            //Формирование полей для окна ввода данных
+            FieldGroup result = new FieldGroup();
 
-    /// <summary>
-    /// Adds nothing; it exists only as a separate type.
-    /// </summary>
-    public class PassportContainerFull : PassportContainer { }
+            result.Title = this.ClassDescription;
 
-    public static class PassportHelper
-    {
-        public static string ToBaseViewRepresentation(this PassportType type)
-        {
-            switch (type)
-            {
-                case PassportType.Rf:
-                    // The citizenship text comes from Passport.GetDefaultCitizenShip rather than
-                    // being fixed here.
-                    return "Паспорт гражданина " + Passport.GetDefaultCitizenShip();
-                case PassportType.Residence:
-                    return "Вид на жительство";
-                case PassportType.Foregin:
-                    return "Паспорт гражданина иностранного государства";
-                default:
-                    return "Неизвестно";
-            }
+
+            //паспорт серия
+            Field fld = new Field("Серия", this.Series);
+            fld.Code = "pass_series";
+            fld.FieldType = "input";
+            fld.Size = 1;
+            fld.IsRequired = true;
+            fld.Validator = "PassportRF.Series";
+            result.Fields.Add(fld);
+
+            //паспорт номер
+            fld = new Field("Номер", this.Number);
+            fld.Code = "pass_number";
+            fld.FieldType = "input";
+            fld.Size = 1;
+            fld.IsRequired = true;
+            fld.Validator = "PassportRF.Number";
+            result.Fields.Add(fld);
+
+            //паспорт дата
+            fld = new Field("Дата выдачи", IssuedDate > OBBELOR.Libs.DateTime2.MinSystemDate ? this.IssuedDate.ToString(Config.DefaultDateFormat) : "");
+            fld.Code = "pass_issueDate";
+            fld.FieldType = "date-string";
+            fld.Size = 1;
+            // The base passport leaves the date optional; PassportFull marks it required.
+            fld.IsRequired = false;
+            result.Fields.Add(fld);
+            return result;
         }
+
+
     }
 }
