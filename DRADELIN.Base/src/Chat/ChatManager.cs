@@ -452,26 +452,26 @@ namespace DRADELIN.Base.Chat
 				phones.Add(phoneInfo);
 				TransactionHelper.InTransaction(delegate(IDbTransaction t)
 				{
-					string text = "";
+					string messenger = "";
 					if (authorName.Contains("Avito"))
 					{
-						text = "Avito";
+						messenger = "Avito";
 					}
 					else if (authorName.Contains("Telegram"))
 					{
-						text = "Telegram";
+						messenger = "Telegram";
 					}
 					// The Telegram and Avito lookups apply only when the phone is empty. A phone,
 					// when present, takes precedence through the branches below.
-					if (!string.IsNullOrEmpty(text) && string.IsNullOrEmpty(phoneInfo.ClearingPhone) && text == "Telegram")
+					if (!string.IsNullOrEmpty(messenger) && string.IsNullOrEmpty(phoneInfo.ClearingPhone) && messenger == "Telegram")
 					{
-						Query query = ClientItemsFactory.GetByTelegramId(username);
-						clientInfo = query.QueryItems().Values.Select((Item x) => new ClientInfo(x)).ToList().FirstOrDefault();
+						Query telegramQuery = ClientItemsFactory.GetByTelegramId(username);
+						clientInfo = telegramQuery.QueryItems().Values.Select((Item x) => new ClientInfo(x)).ToList().FirstOrDefault();
 					}
-					else if (!string.IsNullOrEmpty(text) && string.IsNullOrEmpty(phoneInfo.ClearingPhone) && text == "Avito")
+					else if (!string.IsNullOrEmpty(messenger) && string.IsNullOrEmpty(phoneInfo.ClearingPhone) && messenger == "Avito")
 					{
-						Query query2 = ClientItemsFactory.GetByAvitoId(username);
-						clientInfo = query2.QueryItems().Values.Select((Item x) => new ClientInfo(x)).ToList().FirstOrDefault();
+						Query avitoQuery = ClientItemsFactory.GetByAvitoId(username);
+						clientInfo = avitoQuery.QueryItems().Values.Select((Item x) => new ClientInfo(x)).ToList().FirstOrDefault();
 					}
 					else if (Integration.Config.Teletype_Enabled == "1" && !string.IsNullOrEmpty(username))
 					{
@@ -483,14 +483,14 @@ namespace DRADELIN.Base.Chat
 					}
 					if (clientInfo == null)
 					{
-						if (!string.IsNullOrEmpty(text) && string.IsNullOrEmpty(phoneInfo.ClearingPhone))
+						if (!string.IsNullOrEmpty(messenger) && string.IsNullOrEmpty(phoneInfo.ClearingPhone))
 						{
 							// The username goes into a different parameter slot of
 							// CreateClientInfo depending on the channel: Telegram, Avito or the
 							// Teletype external code.
-							if (!(text == "Telegram"))
+							if (!(messenger == "Telegram"))
 							{
-								if (!(text == "Avito"))
+								if (!(messenger == "Avito"))
 								{
 									return;
 								}
@@ -557,8 +557,8 @@ namespace DRADELIN.Base.Chat
 						logs.Add(new Pair("process messages", "hookResult.message: " + Newtonsoft.Json.JsonConvert.SerializeObject(webhookMessage.message)));
 					}
 					Dictionary<long, ChatDialogInfo> dLogs = new Dictionary<long, ChatDialogInfo>();
-					List<ChatMessageInfo> list = new List<ChatMessageInfo>();
-					List<ChatDialogInfo> source = new List<ChatDialogInfo>();
+					List<ChatMessageInfo> insertedMessages = new List<ChatMessageInfo>();
+					List<ChatDialogInfo> dialogsToMarkRead = new List<ChatDialogInfo>();
 					UserLogItemsFactory userLogItemsFactory = new UserLogItemsFactory();
 					TaskFilter taskFilter = userLogItemsFactory.CreateFilter();
 					// Finds the lead JSON earlier logged under the result comment
@@ -580,17 +580,17 @@ namespace DRADELIN.Base.Chat
 					}
 					else
 					{
-						Exception ex2;
+						Exception leadsError;
 						// No logged lead was found, so it is fetched from Umnico. An empty result
 						// is reported before any fetch error.
-						webhookLeadInfo = DRADELIN.Base.Integration.Umnico.Manager.GetLeads(webhookMessage.leadId, out ex2).FirstOrDefault();
+						webhookLeadInfo = DRADELIN.Base.Integration.Umnico.Manager.GetLeads(webhookMessage.leadId, out leadsError).FirstOrDefault();
 						if (webhookLeadInfo == null)
 						{
 							throw new Exception("Не удалось получить созданное обращение Umnico из журнала действий, LeadID " + webhookMessage.leadId);
 						}
-						if (ex2 != null)
+						if (leadsError != null)
 						{
-							throw ex2;
+							throw leadsError;
 						}
 					}
 					WebhookMessageInfo message = webhookMessage.message;
@@ -616,47 +616,47 @@ namespace DRADELIN.Base.Chat
 						// Other channel types are only noted in the debug log.
 						if (!string.IsNullOrEmpty(message.sa.id) && (message.sa.ChannelType == ChannelType.whatsapp2 || message.sa.ChannelType == ChannelType.telegram))
 						{
-							string text = "Сообщение";
+							string phoneComment = "Сообщение";
 							PhoneInfo phoneInfo = null;
-							string text2 = "Не задано";
+							string authorName = "Не задано";
 							if (message.sa.ChannelType == ChannelType.whatsapp2)
 							{
-								text += " WhatsApp";
+								phoneComment += " WhatsApp";
 								phoneInfo = new PhoneInfo
 								{
 									Title = "Основной",
 									OriginalPhone = webhookLeadInfo.customer.login,
 									International = (PhoneNumberUtils.ParseNumber(webhookLeadInfo.customer.login)?.Item2 ?? false),
-									Comment = text
+									Comment = phoneComment
 								};
 								// The label uses the last 4 characters of the login, so
 								// "79001234567" gives "WhatsApp-4567". A login of 4 characters or
 								// fewer keeps "Не задано".
 								if (!string.IsNullOrEmpty(webhookLeadInfo.customer.login) && webhookLeadInfo.customer.login.Length > 4)
 								{
-									text2 = "WhatsApp-" + webhookLeadInfo.customer.login.Substring(webhookLeadInfo.customer.login.Length - 4, 4);
+									authorName = "WhatsApp-" + webhookLeadInfo.customer.login.Substring(webhookLeadInfo.customer.login.Length - 4, 4);
 								}
 							}
 							else if (message.sa.ChannelType == ChannelType.telegram)
 							{
-								text += " Telegram";
+								phoneComment += " Telegram";
 								phoneInfo = new PhoneInfo
 								{
 									Title = "Основной",
 									OriginalPhone = (webhookLeadInfo.customer.phone ?? "").Replace("+", ""),
 									International = (PhoneNumberUtils.ParseNumber((webhookLeadInfo.customer.phone ?? "").Replace("+", ""))?.Item2 ?? false),
-									Comment = text
+									Comment = phoneComment
 								};
 								// The Telegram username is kept only when the customer has no
 								// usable phone and the sender login is used for the label instead.
 								this._clientUsername = "";
 								if (!string.IsNullOrEmpty(webhookLeadInfo.customer.phone) && webhookLeadInfo.customer.phone.Length > 4)
 								{
-									text2 = "Telegram-" + webhookLeadInfo.customer.phone.Substring(webhookLeadInfo.customer.phone.Length - 4, 4);
+									authorName = "Telegram-" + webhookLeadInfo.customer.phone.Substring(webhookLeadInfo.customer.phone.Length - 4, 4);
 								}
 								else if (!string.IsNullOrEmpty(message.sender.login) && message.sender.login.Length > 4)
 								{
-									text2 = "Telegram-" + message.sender.login.Substring(message.sender.login.Length - 4, 4);
+									authorName = "Telegram-" + message.sender.login.Substring(message.sender.login.Length - 4, 4);
 									this._clientUsername = message.sender.login;
 								}
 							}
@@ -675,7 +675,7 @@ namespace DRADELIN.Base.Chat
 								{
 									logs.Add(new Pair("ready insert message", ""));
 								}
-								message.Client = this.GetClient(clients, phoneInfo, text2, this._clientUsername);
+								message.Client = this.GetClient(clients, phoneInfo, authorName, this._clientUsername);
 								bool dialogAdded;
 								ChatMessageInfo chatMessageInfo = this.InsertNewMessage(message, dFactory, mFactory, out currentDialog, out dialogAdded);
 								if (currentDialog != null)
@@ -685,16 +685,16 @@ namespace DRADELIN.Base.Chat
 									dLogs.Add(currentDialog.Id, currentDialog);
 									if (RequestsConfig.Instance.CreateRequestByInputDialogs && dialogAdded && message.Client != null && message.PhoneInfo != null)
 									{
-										bool flag = true;
+										bool createRequest = true;
 										// With the "only new clients" option on, a client with any
 										// contracts gets no automatic request.
 										if (RequestsConfig.Instance.CreateRequestByInputDialogsOnlyNewClients && message.Client.CountContracts > 0)
 										{
-											flag = false;
+											createRequest = false;
 										}
 										// A request is skipped when the client still has open
 										// contracts or open requests, so duplicates are avoided.
-										if (flag && message.Client.NonOpenedContracts && message.Client.NonOpenedRequests)
+										if (createRequest && message.Client.NonOpenedContracts && message.Client.NonOpenedRequests)
 										{
 											ChannelInfo channelInfo = DRADELIN.Base.Integration.Umnico.Manager.Chanells.FirstOrDefault((ChannelInfo x) => x.id == message.sa.id);
 											// The request source falls back to "Диалоги: " plus
@@ -706,7 +706,7 @@ namespace DRADELIN.Base.Chat
 								}
 								if (chatMessageInfo != null)
 								{
-									list.Add(chatMessageInfo);
+									insertedMessages.Add(chatMessageInfo);
 								}
 								if (Integration.Config.Umnico_EnableDebug == "1")
 								{
@@ -723,27 +723,27 @@ namespace DRADELIN.Base.Chat
 								{
 									logs.Add(new Pair("ReadStatusTypes.Sent Delivered Read process", ""));
 								}
-								bool flag2 = false;
+								bool statusUpdated = false;
 								try
 								{
-									flag2 = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, ReadStatusTypes.Sent, t));
+									statusUpdated = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, ReadStatusTypes.Sent, t));
 									if (Integration.Config.Umnico_EnableDebug == "1")
 									{
-										logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", flag2.ToString()));
+										logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", statusUpdated.ToString()));
 									}
 								}
-								catch (SqlException ex3)
+								catch (SqlException sqlError)
 								{
 									// SQL Server error 1205 means this transaction was chosen as a
 									// deadlock victim, and -2 is a client timeout. Both get
 									// exactly one more attempt. Any other SqlException, or a
 									// second failure, propagates to the per-message catch.
-									if (ex3.Number == 1205 || ex3.Number == -2)
+									if (sqlError.Number == 1205 || sqlError.Number == -2)
 									{
-										flag2 = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, ReadStatusTypes.Sent, t));
+										statusUpdated = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, ReadStatusTypes.Sent, t));
 										if (Integration.Config.Umnico_EnableDebug == "1")
 										{
-											logs.Add(new Pair("try second UpdateReadStatusByMessageId affected", flag2.ToString()));
+											logs.Add(new Pair("try second UpdateReadStatusByMessageId affected", statusUpdated.ToString()));
 										}
 									}
 									else
@@ -755,23 +755,23 @@ namespace DRADELIN.Base.Chat
 								// yet. It was sent from outside this system and is inserted here
 								// as an outgoing message. When sa.type is empty, the status is
 								// dropped.
-								if (!flag2 && !string.IsNullOrEmpty(message.sa.type))
+								if (!statusUpdated && !string.IsNullOrEmpty(message.sa.type))
 								{
 									if (Integration.Config.Umnico_EnableDebug == "1")
 									{
 										logs.Add(new Pair("no affected ready to process InsertNewMessage ready", ""));
 									}
-									message.Client = this.GetClient(clients, phoneInfo, text2, this._clientUsername);
+									message.Client = this.GetClient(clients, phoneInfo, authorName, this._clientUsername);
 									bool dialogAdded2;
 									ChatMessageInfo chatMessageInfo2 = this.InsertNewMessage(message, dFactory, mFactory, out currentDialog, out dialogAdded2);
 									if (currentDialog != null)
 									{
 										dLogs.Add(currentDialog.Id, currentDialog);
-										source.Add(currentDialog);
+										dialogsToMarkRead.Add(currentDialog);
 									}
 									if (chatMessageInfo2 != null)
 									{
-										list.Add(chatMessageInfo2);
+										insertedMessages.Add(chatMessageInfo2);
 									}
 									if (Integration.Config.Umnico_EnableDebug == "1")
 									{
@@ -784,7 +784,7 @@ namespace DRADELIN.Base.Chat
 								}
 								else if (Integration.Config.Umnico_EnableDebug == "1")
 								{
-									logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", flag2.ToString()));
+									logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", statusUpdated.ToString()));
 								}
 							}
 							if (Integration.Config.Umnico_EnableDebug == "1")
@@ -797,31 +797,31 @@ namespace DRADELIN.Base.Chat
 							logs.Add(new Pair("return with if #1", ""));
 						}
 					}
-					catch (Exception ex4)
+					catch (Exception messageError)
 					{
-						UserLogManager.Instance.AddErrorLog("Umnico hook proccess message error", ex4, (message != null) ? Newtonsoft.Json.JsonConvert.SerializeObject(message) : "object is null");
+						UserLogManager.Instance.AddErrorLog("Umnico hook proccess message error", messageError, (message != null) ? Newtonsoft.Json.JsonConvert.SerializeObject(message) : "object is null");
 					}
 					// Dialogs where an outgoing message was inserted get all their messages marked
 					// read, since a reply was sent from outside. A failure is logged per dialog so
 					// the others still run.
-					foreach (ChatDialogInfo dialog in source)
+					foreach (ChatDialogInfo dialog in dialogsToMarkRead)
 					{
-						Exception ex5 = null;
+						Exception markReadError = null;
 						ExceptionsEater.TryCallDefault(delegate
 						{
 							TransactionHelper.InTransaction(delegate(IDbTransaction t)
 							{
 								mFactory.MarkAllMessagesAsRead(dialog.Id, t);
 							});
-						}, out ex5);
-						if (ex5 != null)
+						}, out markReadError);
+						if (markReadError != null)
 						{
-							UserLogManager.Instance.AddErrorLog("Umnico hook", ex5, dialog.Id + ":" + dialog.Channel);
+							UserLogManager.Instance.AddErrorLog("Umnico hook", markReadError, dialog.Id + ":" + dialog.Channel);
 						}
 					}
 					// Each touched dialog's EndTime becomes the newest CreationTime among the
 					// messages inserted for it in this batch. A failed save is only logged.
-					foreach (IGrouping<long, ChatMessageInfo> item in from x in list
+					foreach (IGrouping<long, ChatMessageInfo> item in from x in insertedMessages
 					group x by x.DialogId)
 					{
 						if (dLogs.ContainsKey(item.Key))
@@ -889,8 +889,8 @@ namespace DRADELIN.Base.Chat
 				return;
 			}
 			Dictionary<long, ChatDialogInfo> dLogs = new Dictionary<long, ChatDialogInfo>();
-			List<ChatMessageInfo> list = new List<ChatMessageInfo>();
-			List<ChatDialogInfo> source = new List<ChatDialogInfo>();
+			List<ChatMessageInfo> insertedMessages = new List<ChatMessageInfo>();
+			List<ChatDialogInfo> dialogsToMarkRead = new List<ChatDialogInfo>();
 			inputMessage = hookMessagesResult.messages.FirstOrDefault();
 			// The age check uses only the first message. A stale first message drops the entire
 			// batch; later stale messages are still processed.
@@ -904,7 +904,7 @@ namespace DRADELIN.Base.Chat
 				try
 				{
 					ChatDialogInfo currentDialog = null;
-					string text = "Не задано";
+					string authorName = "Не задано";
 					// Only WhatsApp chats are handled in this format. Other chat types are skipped
 					// without a log.
 					if (!string.IsNullOrEmpty(message.chatId) && message.chatType == WazzupSettings.MessageChatTypeWhatsApp)
@@ -923,7 +923,7 @@ namespace DRADELIN.Base.Chat
 						if (!string.IsNullOrEmpty(message.chatId) && message.chatId.Length > 4)
 						{
 							// The start index is Length - 5.
-							text = "WhatsApp-" + message.chatId.Substring(message.chatId.Length - 5, 4);
+							authorName = "WhatsApp-" + message.chatId.Substring(message.chatId.Length - 5, 4);
 						}
 						message.PhoneInfo = phoneInfo;
 						if (message.status == 99)
@@ -931,7 +931,7 @@ namespace DRADELIN.Base.Chat
 							// type 0 or less has no mapped content and is not stored.
 							if (message.type > 0)
 							{
-								message.Client = GetClient(clients, phoneInfo, text, this._clientUsername);
+								message.Client = GetClient(clients, phoneInfo, authorName, this._clientUsername);
 								ChatMessageInfo chatMessageInfo = this.InsertNewMessage(message, dFactory, mFactory, out currentDialog);
 								if (currentDialog != null)
 								{
@@ -939,67 +939,67 @@ namespace DRADELIN.Base.Chat
 								}
 								if (chatMessageInfo != null)
 								{
-									list.Add(chatMessageInfo);
+									insertedMessages.Add(chatMessageInfo);
 								}
 							}
 						}
 						else if (message.status == 1 || message.status == 2 || message.status == 3)
 						{
-							bool flag = false;
+							bool statusUpdated = false;
 							try
 							{
-								flag = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, (ReadStatusTypes)message.status, t));
+								statusUpdated = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, (ReadStatusTypes)message.status, t));
 							}
-							catch (SqlException ex3)
+							catch (SqlException sqlError)
 							{
 								// This path retries only on deadlock (1205). A timeout (-2) is
 								// rethrown here, unlike in the V3, Umnico and Teletype handlers.
-								if (ex3.Number != 1205)
+								if (sqlError.Number != 1205)
 								{
 									throw;
 								}
-								flag = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, (ReadStatusTypes)message.status, t));
+								statusUpdated = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, (ReadStatusTypes)message.status, t));
 							}
 							// If the status touched no stored message and the hook has a type
 							// above 0, the message was sent elsewhere and is inserted as outgoing.
-							if (!flag && message.type > 0)
+							if (!statusUpdated && message.type > 0)
 							{
-								message.Client = GetClient(clients, phoneInfo, text, this._clientUsername);
+								message.Client = GetClient(clients, phoneInfo, authorName, this._clientUsername);
 								ChatMessageInfo chatMessageInfo2 = this.InsertNewMessage(message, dFactory, mFactory, out currentDialog);
 								if (currentDialog != null)
 								{
 									dLogs[currentDialog.Id] = currentDialog;
-									source.Add(currentDialog);
+									dialogsToMarkRead.Add(currentDialog);
 								}
 								if (chatMessageInfo2 != null)
 								{
-									list.Add(chatMessageInfo2);
+									insertedMessages.Add(chatMessageInfo2);
 								}
 							}
 						}
 					}
 				}
-				catch (Exception ex4)
+				catch (Exception messageError)
 				{
-					UserLogManager.Instance.AddErrorLog("wazzup proccess message error", ex4, (message != null) ? Newtonsoft.Json.JsonConvert.SerializeObject(message) : "objcet is null");
+					UserLogManager.Instance.AddErrorLog("wazzup proccess message error", messageError, (message != null) ? Newtonsoft.Json.JsonConvert.SerializeObject(message) : "objcet is null");
 				}
 			}
-			foreach (ChatDialogInfo dialog in source)
+			foreach (ChatDialogInfo dialog in dialogsToMarkRead)
 			{
-				Exception ex5 = null;
+				Exception markReadError = null;
 				ExceptionsEater.TryCallDefault(delegate
 				{
 					TransactionHelper.InTransaction(delegate(IDbTransaction t)
 					{
 						mFactory.MarkAllMessagesAsRead(dialog.Id, t);
 					});
-				}, out ex5);
-				if (ex5 != null)
+				}, out markReadError);
+				if (markReadError != null)
 				{
-					UserLogManager.Instance.AddErrorLog("Wazzup hook", ex5, dialog.Id + ":" + dialog.Channel);
+					UserLogManager.Instance.AddErrorLog("Wazzup hook", markReadError, dialog.Id + ":" + dialog.Channel);
 				}
 			}
-			foreach (IGrouping<long, ChatMessageInfo> item in from x in list
+			foreach (IGrouping<long, ChatMessageInfo> item in from x in insertedMessages
 			group x by x.DialogId)
 			{
 				if (dLogs.ContainsKey(item.Key))
@@ -1024,9 +1024,9 @@ namespace DRADELIN.Base.Chat
 		public void ProcessTeletypeMessage(string postContent, out List<Pair> logs)
 		{
 			Exception ex = null;
-			bool flag = Integration.Config.Teletype_EnabledDebug == "1";
+			bool debugEnabled = Integration.Config.Teletype_EnabledDebug == "1";
 			logs = new List<Pair>();
-			if (flag)
+			if (debugEnabled)
 			{
 				logs.Add(new Pair("input data", postContent));
 			}
@@ -1034,11 +1034,11 @@ namespace DRADELIN.Base.Chat
 			// After URL decoding, the value of the first key=value pair is taken as the event
 			// name. With "name=new message&payload={...}" this gives "new message". A body without
 			// '=' in its first pair throws IndexOutOfRangeException.
-			string text = postContent.Split('&')[0].Split('=')[1];
+			string eventName = postContent.Split('&')[0].Split('=')[1];
 			// The payload is everything from the first '{' to the end. A body with no '{' makes
 			// IndexOf return -1, and Substring then throws.
 			string data = postContent.Substring(postContent.IndexOf('{'));
-			HookResult hookResult = DRADELIN.Base.Integration.Teletype.Manager.ProcessMessage(text, data, out ex);
+			HookResult hookResult = DRADELIN.Base.Integration.Teletype.Manager.ProcessMessage(eventName, data, out ex);
 			if (hookResult == null)
 			{
 				if (ex != null)
@@ -1056,44 +1056,44 @@ namespace DRADELIN.Base.Chat
 				if (hookResult.Payload != null)
 				{
 					Dictionary<long, ChatDialogInfo> dLogs = new Dictionary<long, ChatDialogInfo>();
-					List<ChatMessageInfo> list = new List<ChatMessageInfo>();
-					List<ChatDialogInfo> source = new List<ChatDialogInfo>();
+					List<ChatMessageInfo> insertedMessages = new List<ChatMessageInfo>();
+					List<ChatDialogInfo> dialogsToMarkRead = new List<ChatDialogInfo>();
 					Dictionary<long, ClientInfo> clients = new Dictionary<long, ClientInfo>();
 					ChatDialogInfo currentDialog = null;
 					this._clientUsername = "";
 					PhoneInfo phoneInfo = null;
-					string text2 = "Не задано";
+					string authorName = "Не задано";
 					DRADELIN.Base.Integration.Teletype.Models.Message message = hookResult.Payload.Message;
 					ReadStatusTypes msgStatus = DRADELIN.Base.Integration.Teletype.Manager.GetStatus(message.Status);
 					logs.Add(new Pair("process current message", Newtonsoft.Json.JsonConvert.SerializeObject(message)));
 					// Only Telegram, WhatsApp, WhatsApp Business and Avito channels are processed.
 					if (!string.IsNullOrEmpty(message.Id) && (message.Channel.Type == Settings.ChannelTypeTelegram || message.Channel.Type == Settings.ChannelTypeWhatsApp || message.Channel.Type == Settings.ChannelTypeWhatsAppBusiness || message.Channel.Type == Settings.ChannelTypeAvito))
 					{
-						string text3 = "Сообщение";
-						string text4 = "";
+						string phoneComment = "Сообщение";
+						string channelName = "";
 						if (message.Channel.Type == Settings.ChannelTypeWhatsApp || message.Channel.Type == Settings.ChannelTypeWhatsAppBusiness)
 						{
-							text4 = " WhatsApp";
+							channelName = " WhatsApp";
 						}
 						else if (message.Channel.Type == Settings.ChannelTypeAvito)
 						{
-							text4 = " Avito";
+							channelName = " Avito";
 						}
 						else if (message.Channel.Type == Settings.ChannelTypeTelegram)
 						{
-							text4 = " Telegram";
+							channelName = " Telegram";
 						}
-						if (string.IsNullOrEmpty(text4))
+						if (string.IsNullOrEmpty(channelName))
 						{
 							throw new Exception($"ProcessTeletypeMessage: {message.Channel.Type} - неизвестный тип канала сообщения");
 						}
-						text3 = text3 + " " + text4;
+						phoneComment = phoneComment + " " + channelName;
 						if (message.User != null)
 						{
 							// The label is built from the first 4 characters of the user id. An id
 							// shorter than 4 characters throws here, and because nothing in this
 							// method catches it, the call fails.
-							text2 = text4 + "-" + message.User.Id.Substring(0, 4) + "-" + message.User.Name;
+							authorName = channelName + "-" + message.User.Id.Substring(0, 4) + "-" + message.User.Name;
 							this._clientUsername = message.User.Id;
 						}
 						// Teletype senders are identified by user id, not phone, so the phone
@@ -1103,14 +1103,14 @@ namespace DRADELIN.Base.Chat
 							Title = "Основной",
 							OriginalPhone = "",
 							International = false,
-							Comment = text3
+							Comment = phoneComment
 						};
 						message.PhoneInfo = phoneInfo;
-						if (flag)
+						if (debugEnabled)
 						{
 							logs.Add(new Pair("ReadStatusTypes.Inbound process", ""));
 						}
-						if (flag)
+						if (debugEnabled)
 						{
 							logs.Add(new Pair("ready insert message", ""));
 						}
@@ -1123,7 +1123,7 @@ namespace DRADELIN.Base.Chat
 							ClientInfo clientInfo = GetClientByDialogExternalId(message.DialogId);
 							if (clientInfo == null)
 							{
-								clientInfo = GetClient(clients, phoneInfo, text2, this._clientUsername);
+								clientInfo = GetClient(clients, phoneInfo, authorName, this._clientUsername);
 							}
 							message.Client = clientInfo;
 							bool dialogAdded;
@@ -1133,18 +1133,18 @@ namespace DRADELIN.Base.Chat
 								dLogs.Add(currentDialog.Id, currentDialog);
 								if (RequestsConfig.Instance.CreateRequestByInputDialogs && dialogAdded && message.Client != null && message.PhoneInfo != null)
 								{
-									bool flag2 = true;
+									bool createRequest = true;
 									if (RequestsConfig.Instance.CreateRequestByInputDialogsOnlyNewClients && message.Client.CountContracts > 0)
 									{
-										flag2 = false;
+										createRequest = false;
 									}
-									if (flag2 && message.Client.NonOpenedContracts && message.Client.NonOpenedRequests)
+									if (createRequest && message.Client.NonOpenedContracts && message.Client.NonOpenedRequests)
 									{
 										ChannelInfo channelInfo = DRADELIN.Base.Integration.Teletype.Manager.Chanells.FirstOrDefault((ChannelInfo x) => x.channelId == currentDialog.ChannelId);
 										string roistatId = "";
 										if (Integration.Config.Modules_Roistat_Enabled == "1")
 										{
-											int result3 = 0;
+											int roistatNumber = 0;
 											// Roistat visit number. The text is lower-cased and
 											// split at the first ':' after the marker, and spaces
 											// are removed. "Ваш номер: 123 456" gives "123456",
@@ -1160,23 +1160,23 @@ namespace DRADELIN.Base.Chat
 													if (input.Length > 0)
 													{
 														input = input.Replace(" ", "");
-														if (int.TryParse(input, out result3) && result3 > 0)
+														if (int.TryParse(input, out roistatNumber) && roistatNumber > 0)
 														{
-															roistatId = result3.ToString();
+															roistatId = roistatNumber.ToString();
 														}
 														else if (input.Length >= 6)
 														{
-															string text5 = "";
+															string firstSixChars = "";
 															for (int i = 0; i < 6; i++)
 															{
-																text5 += input[i];
+																firstSixChars += input[i];
 															}
 															// Only a positive int is accepted. Anything else, or
 															// an exception while cutting the text, leaves
 															// roistatId empty.
-															if (int.TryParse(text5, out result3) && result3 > 0)
+															if (int.TryParse(firstSixChars, out roistatNumber) && roistatNumber > 0)
 															{
-																roistatId = result3.ToString();
+																roistatId = roistatNumber.ToString();
 															}
 														}
 													}
@@ -1193,13 +1193,13 @@ namespace DRADELIN.Base.Chat
 							}
 							if (chatMessageInfo != null)
 							{
-								list.Add(chatMessageInfo);
+								insertedMessages.Add(chatMessageInfo);
 							}
-							if (flag)
+							if (debugEnabled)
 							{
 								logs.Add(new Pair("insert result", "current Dialog: " + ((currentDialog != null) ? currentDialog.Id.ToString() : "is null")));
 							}
-							if (flag)
+							if (debugEnabled)
 							{
 								logs.Add(new Pair("insert result 2", "current Message: " + ((chatMessageInfo != null) ? chatMessageInfo.Id.ToString() : "is null")));
 							}
@@ -1208,47 +1208,47 @@ namespace DRADELIN.Base.Chat
 						{
 							if (hookResult.Name == "success send" || hookResult.Name == "message status change")
 							{
-								if (flag)
+								if (debugEnabled)
 								{
 									logs.Add(new Pair("ReadStatusTypes.Sent Delivered Read process", ""));
 								}
-								bool flag3 = false;
+								bool statusUpdated = false;
 								try
 								{
-									flag3 = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.Id, msgStatus, t));
-									if (flag)
+									statusUpdated = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.Id, msgStatus, t));
+									if (debugEnabled)
 									{
-										logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", flag3.ToString()));
+										logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", statusUpdated.ToString()));
 									}
 								}
-								catch (SqlException ex3)
+								catch (SqlException sqlError)
 								{
 									// Retries once on deadlock (1205) or timeout (-2). There is no
 									// per-message catch in this method, so any other SQL error
 									// leaves ProcessTeletypeMessage.
-									if (ex3.Number != 1205 && ex3.Number != -2)
+									if (sqlError.Number != 1205 && sqlError.Number != -2)
 									{
 										throw;
 									}
-									flag3 = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.Id, msgStatus, t));
-									if (flag)
+									statusUpdated = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.Id, msgStatus, t));
+									if (debugEnabled)
 									{
-										logs.Add(new Pair("try second UpdateReadStatusByMessageId affected", flag3.ToString()));
+										logs.Add(new Pair("try second UpdateReadStatusByMessageId affected", statusUpdated.ToString()));
 									}
 								}
 								// Same fallback as for the other providers. A status for an
 								// unknown message id is turned into a new outgoing message in the
 								// dialog.
-								if (!flag3)
+								if (!statusUpdated)
 								{
-									if (flag)
+									if (debugEnabled)
 									{
 										logs.Add(new Pair("no affected ready to process InsertNewMessage ready", ""));
 									}
 									ClientInfo clientInfo2 = GetClientByDialogExternalId(message.DialogId);
 									if (clientInfo2 == null)
 									{
-										clientInfo2 = GetClient(clients, phoneInfo, text2, this._clientUsername);
+										clientInfo2 = GetClient(clients, phoneInfo, authorName, this._clientUsername);
 									}
 									message.Client = clientInfo2;
 									bool dialogAdded2;
@@ -1256,48 +1256,48 @@ namespace DRADELIN.Base.Chat
 									if (currentDialog != null)
 									{
 										dLogs.Add(currentDialog.Id, currentDialog);
-										source.Add(currentDialog);
+										dialogsToMarkRead.Add(currentDialog);
 									}
 									if (chatMessageInfo2 != null)
 									{
-										list.Add(chatMessageInfo2);
+										insertedMessages.Add(chatMessageInfo2);
 									}
-									if (flag)
+									if (debugEnabled)
 									{
 										logs.Add(new Pair("insert result 3", "current Dialog: " + ((currentDialog != null) ? currentDialog.Id.ToString() : "is null")));
 									}
-									if (flag)
+									if (debugEnabled)
 									{
 										logs.Add(new Pair("insert result 4", "current Message: " + ((chatMessageInfo2 != null) ? chatMessageInfo2.Id.ToString() : "is null")));
 									}
 								}
-								else if (flag)
+								else if (debugEnabled)
 								{
-									logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", flag3.ToString()));
+									logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", statusUpdated.ToString()));
 								}
 							}
-							if (flag)
+							if (debugEnabled)
 							{
 								logs.Add(new Pair("return with if #1", ""));
 							}
 						}
 					}
-					foreach (ChatDialogInfo dialog in source)
+					foreach (ChatDialogInfo dialog in dialogsToMarkRead)
 					{
-						Exception ex5 = null;
+						Exception markReadError = null;
 						ExceptionsEater.TryCallDefault(delegate
 						{
 							TransactionHelper.InTransaction(delegate(IDbTransaction t)
 							{
 								mFactory.MarkAllMessagesAsRead(dialog.Id, t);
 							});
-						}, out ex5);
-						if (ex5 != null)
+						}, out markReadError);
+						if (markReadError != null)
 						{
-							UserLogManager.Instance.AddErrorLog("Teletype hook", ex5, dialog.Id + ":" + dialog.Channel);
+							UserLogManager.Instance.AddErrorLog("Teletype hook", markReadError, dialog.Id + ":" + dialog.Channel);
 						}
 					}
-					foreach (IGrouping<long, ChatMessageInfo> item in from x in list
+					foreach (IGrouping<long, ChatMessageInfo> item in from x in insertedMessages
 					group x by x.DialogId)
 					{
 						if (dLogs.ContainsKey(item.Key))
@@ -1330,8 +1330,8 @@ namespace DRADELIN.Base.Chat
 			{
 				logs.Add(new Pair("input data", postContent));
 			}
-			HookMessagesResultV3 hookMessagesResultV = DRADELIN.Base.Integration.Wazzup24.Manager.ProcessMessagesV3(postContent, out ex);
-			if (hookMessagesResultV == null)
+			HookMessagesResultV3 hookResult = DRADELIN.Base.Integration.Wazzup24.Manager.ProcessMessagesV3(postContent, out ex);
+			if (hookResult == null)
 			{
 				if (ex != null)
 				{
@@ -1345,12 +1345,12 @@ namespace DRADELIN.Base.Chat
 			// message inside this lock.
 			lock (this._locker2)
 			{
-				if (hookMessagesResultV.statuses != null)
+				if (hookResult.statuses != null)
 				{
-					InputStatusV3 inputStatusV = hookMessagesResultV.statuses.FirstOrDefault();
+					InputStatusV3 firstStatus = hookResult.statuses.FirstOrDefault();
 					// Only the first status decides. If it is more than 3 days old, the method
 					// returns before any message in this hook is looked at.
-					if (inputStatusV != null && DateTools.GetUTCTime(inputStatusV.timestamp) < DateTools.GetUTCTime(DateTime.Now.AddDays(-3.0)))
+					if (firstStatus != null && DateTools.GetUTCTime(firstStatus.timestamp) < DateTools.GetUTCTime(DateTime.Now.AddDays(-3.0)))
 					{
 						if (Integration.Config.Wazzup24_EnabledDebug == "1")
 						{
@@ -1360,9 +1360,9 @@ namespace DRADELIN.Base.Chat
 					}
 					if (Integration.Config.Wazzup24_EnabledDebug == "1")
 					{
-						logs.Add(new Pair("process statusses", "hookResult.statuses: " + hookMessagesResultV.statuses.Count));
+						logs.Add(new Pair("process statusses", "hookResult.statuses: " + hookResult.statuses.Count));
 					}
-					foreach (InputStatusV3 status in hookMessagesResultV.statuses)
+					foreach (InputStatusV3 status in hookResult.statuses)
 					{
 						if (Integration.Config.Wazzup24_EnabledDebug == "1")
 						{
@@ -1376,21 +1376,21 @@ namespace DRADELIN.Base.Chat
 						});
 					}
 				}
-				if (hookMessagesResultV.messages == null)
+				if (hookResult.messages == null)
 				{
 					return;
 				}
 				if (Integration.Config.Wazzup24_EnabledDebug == "1")
 				{
-					logs.Add(new Pair("process messages", "hookResult.messages: " + hookMessagesResultV.messages.Count));
+					logs.Add(new Pair("process messages", "hookResult.messages: " + hookResult.messages.Count));
 				}
 				Dictionary<long, ChatDialogInfo> dLogs = new Dictionary<long, ChatDialogInfo>();
-				List<ChatMessageInfo> list = new List<ChatMessageInfo>();
-				List<ChatDialogInfo> source = new List<ChatDialogInfo>();
-				InputMessageV3 inputMessageV = hookMessagesResultV.messages.FirstOrDefault();
+				List<ChatMessageInfo> insertedMessages = new List<ChatMessageInfo>();
+				List<ChatDialogInfo> dialogsToMarkRead = new List<ChatDialogInfo>();
+				InputMessageV3 firstMessage = hookResult.messages.FirstOrDefault();
 				// The 3-day cutoff is checked on the first message only. All messages are then
 				// processed regardless of their own dates.
-				if (inputMessageV != null && DateTools.GetUTCTime(inputMessageV.dateTime) < DateTools.GetUTCTime(DateTime.Now.AddDays(-3.0)))
+				if (firstMessage != null && DateTools.GetUTCTime(firstMessage.dateTime) < DateTools.GetUTCTime(DateTime.Now.AddDays(-3.0)))
 				{
 					if (Integration.Config.Wazzup24_EnabledDebug == "1")
 					{
@@ -1399,7 +1399,7 @@ namespace DRADELIN.Base.Chat
 					return;
 				}
 				Dictionary<long, ClientInfo> clients = new Dictionary<long, ClientInfo>();
-				foreach (InputMessageV3 message in hookMessagesResultV.messages)
+				foreach (InputMessageV3 message in hookResult.messages)
 				{
 					try
 					{
@@ -1410,37 +1410,37 @@ namespace DRADELIN.Base.Chat
 						// Anything else is only logged in debug mode.
 						if (!string.IsNullOrEmpty(message.chatId) && (message.chatType == WazzupSettings.MessageChatTypeWhatsApp || message.chatType == WazzupSettings.MessageChatTypeWhatsAppBusiness || message.chatType == WazzupSettings.MessageChatTypeTelegram || message.chatType == WazzupSettings.MessageChatTypeAvito))
 						{
-							string text = "Сообщение";
+							string phoneComment = "Сообщение";
 							PhoneInfo phoneInfo = null;
-							string text2 = "Не задано";
+							string authorName = "Не задано";
 							if (message.chatType == WazzupSettings.MessageChatTypeWhatsApp || message.chatType == WazzupSettings.MessageChatTypeWhatsAppBusiness)
 							{
-								text += " WhatsApp";
+								phoneComment += " WhatsApp";
 								phoneInfo = new PhoneInfo
 								{
 									Title = "Основной",
 									OriginalPhone = message.chatId,
 									International = (PhoneNumberUtils.ParseNumber(message.chatId)?.Item2 ?? false),
-									Comment = text
+									Comment = phoneComment
 								};
 								if (!string.IsNullOrEmpty(message.chatId) && message.chatId.Length > 4)
 								{
-									text2 = "WhatsApp-" + message.chatId.Substring(message.chatId.Length - 4, 4);
+									authorName = "WhatsApp-" + message.chatId.Substring(message.chatId.Length - 4, 4);
 								}
 							}
 							else if (message.chatType == WazzupSettings.MessageChatTypeAvito)
 							{
-								text += " Avito";
+								phoneComment += " Avito";
 								phoneInfo = new PhoneInfo
 								{
 									Title = "Основной",
 									OriginalPhone = "",
 									International = false,
-									Comment = text
+									Comment = phoneComment
 								};
 								if (!string.IsNullOrEmpty(message.contact?.name))
 								{
-									text2 = "Avito-" + message.contact.name;
+									authorName = "Avito-" + message.contact.name;
 									// For Avito the chat id is the client's account, used for both
 									// client lookup and dialog matching, because there is no
 									// phone.
@@ -1456,38 +1456,38 @@ namespace DRADELIN.Base.Chat
 							}
 							else if (message.chatType == WazzupSettings.MessageChatTypeTelegram)
 							{
-								text += " Telegram";
+								phoneComment += " Telegram";
 								// The contact name is used when there is no phone. A contact
 								// without a contact object throws and is logged by the per-message
 								// catch.
-								string text3 = string.IsNullOrEmpty(message.contact.phone) ? message.contact.name : message.contact.phone;
+								string contactPhone = string.IsNullOrEmpty(message.contact.phone) ? message.contact.name : message.contact.phone;
 								// A value starting with 12 digits and longer than 11 characters is
 								// kept as is. Otherwise it is kept only if it validates as a phone
 								// for country code "7", and is emptied if not.
-								if (text3.Length <= 11 || !Regex.Match(text3, "^\\d{12}").Success)
+								if (contactPhone.Length <= 11 || !Regex.Match(contactPhone, "^\\d{12}").Success)
 								{
-									text3 = (DRADELIN.Validator.Phone.IsValid(text3, "7") ? text3 : "");
+									contactPhone = (DRADELIN.Validator.Phone.IsValid(contactPhone, "7") ? contactPhone : "");
 								}
 								phoneInfo = new PhoneInfo
 								{
 									Title = "Основной",
-									OriginalPhone = text3,
-									International = (PhoneNumberUtils.ParseNumber(text3)?.Item2 ?? false),
-									Comment = text
+									OriginalPhone = contactPhone,
+									International = (PhoneNumberUtils.ParseNumber(contactPhone)?.Item2 ?? false),
+									Comment = phoneComment
 								};
 								this._clientUsername = "";
 								if (!string.IsNullOrEmpty(message.contact.phone) && message.contact.phone.Length > 4)
 								{
-									text2 = "Telegram-" + message.contact.phone.Substring(message.contact.phone.Length - 4, 4);
+									authorName = "Telegram-" + message.contact.phone.Substring(message.contact.phone.Length - 4, 4);
 								}
 								else if (!string.IsNullOrEmpty(message.contact.username) && message.contact.username.Length > 4)
 								{
-									text2 = "Telegram-" + message.contact.username.Substring(message.contact.username.Length - 4, 4);
+									authorName = "Telegram-" + message.contact.username.Substring(message.contact.username.Length - 4, 4);
 									this._clientUsername = message.contact.username;
 								}
 								else if (!string.IsNullOrEmpty(message.contact.name) && message.contact.name.Length > 10)
 								{
-									text2 = "Telegram-" + message.contact.name.Substring(message.contact.name.Length - 4, 4);
+									authorName = "Telegram-" + message.contact.name.Substring(message.contact.name.Length - 4, 4);
 									this._clientUsername = message.contact.name;
 								}
 							}
@@ -1509,7 +1509,7 @@ namespace DRADELIN.Base.Chat
 									{
 										logs.Add(new Pair("ready insert message", ""));
 									}
-									message.Client = GetClient(clients, phoneInfo, text2, this._clientUsername);
+									message.Client = GetClient(clients, phoneInfo, authorName, this._clientUsername);
 									bool dialogAdded;
 									ChatMessageInfo chatMessageInfo = this.InsertNewMessage(message, dFactory, mFactory, out currentDialog, out dialogAdded);
 									if (currentDialog != null)
@@ -1517,18 +1517,18 @@ namespace DRADELIN.Base.Chat
 										dLogs[currentDialog.Id] = currentDialog;
 										if (RequestsConfig.Instance.CreateRequestByInputDialogs && dialogAdded && message.Client != null && message.PhoneInfo != null)
 										{
-											bool flag = true;
+											bool createRequest = true;
 											if (RequestsConfig.Instance.CreateRequestByInputDialogsOnlyNewClients && message.Client.CountContracts > 0)
 											{
-												flag = false;
+												createRequest = false;
 											}
-											if (flag && message.Client.NonOpenedContracts && message.Client.NonOpenedRequests)
+											if (createRequest && message.Client.NonOpenedContracts && message.Client.NonOpenedRequests)
 											{
 												ChannelInfo channelInfo = DRADELIN.Base.Integration.Wazzup24.Manager.Chanells.FirstOrDefault((ChannelInfo x) => x.channelId == currentDialog.ChannelId);
 												string roistatId = "";
 												if (Integration.Config.Modules_Roistat_Enabled == "1")
 												{
-													int result = 0;
+													int roistatNumber = 0;
 													// Same Roistat extraction as for Teletype. The
 													// digits after "ваш номер:" are taken whole, or
 													// failing that their first 6 characters are used,
@@ -1543,20 +1543,20 @@ namespace DRADELIN.Base.Chat
 															if (input.Length > 0)
 															{
 																input = input.Replace(" ", "");
-																if (int.TryParse(input, out result) && result > 0)
+																if (int.TryParse(input, out roistatNumber) && roistatNumber > 0)
 																{
-																	roistatId = result.ToString();
+																	roistatId = roistatNumber.ToString();
 																}
 																else if (input.Length >= 6)
 																{
-																	string text4 = "";
+																	string firstSixChars = "";
 																	for (int i = 0; i < 6; i++)
 																	{
-																		text4 += input[i];
+																		firstSixChars += input[i];
 																	}
-																	if (int.TryParse(text4, out result) && result > 0)
+																	if (int.TryParse(firstSixChars, out roistatNumber) && roistatNumber > 0)
 																	{
-																		roistatId = result.ToString();
+																		roistatId = roistatNumber.ToString();
 																	}
 																}
 															}
@@ -1573,7 +1573,7 @@ namespace DRADELIN.Base.Chat
 									}
 									if (chatMessageInfo != null)
 									{
-										list.Add(chatMessageInfo);
+										insertedMessages.Add(chatMessageInfo);
 									}
 									if (Integration.Config.Wazzup24_EnabledDebug == "1")
 									{
@@ -1599,47 +1599,47 @@ namespace DRADELIN.Base.Chat
 								{
 									logs.Add(new Pair("ReadStatusTypes.Sent Delivered Read process", ""));
 								}
-								bool flag2 = false;
+								bool statusUpdated = false;
 								try
 								{
-									flag2 = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, message.StatusType, t));
+									statusUpdated = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, message.StatusType, t));
 									if (Integration.Config.Wazzup24_EnabledDebug == "1")
 									{
-										logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", flag2.ToString()));
+										logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", statusUpdated.ToString()));
 									}
 								}
-								catch (SqlException ex3)
+								catch (SqlException sqlError)
 								{
-									if (ex3.Number != 1205 && ex3.Number != -2)
+									if (sqlError.Number != 1205 && sqlError.Number != -2)
 									{
 										throw;
 									}
-									flag2 = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, message.StatusType, t));
+									statusUpdated = TransactionHelper.InTransaction((IDbTransaction t) => mFactory.UpdateReadStatusByMessageId(message.messageId, message.StatusType, t));
 									if (Integration.Config.Wazzup24_EnabledDebug == "1")
 									{
-										logs.Add(new Pair("try second UpdateReadStatusByMessageId affected", flag2.ToString()));
+										logs.Add(new Pair("try second UpdateReadStatusByMessageId affected", statusUpdated.ToString()));
 									}
 								}
 								// A status whose message id is unknown means the message was
 								// written outside this system. When the hook gives a message type,
 								// the message is inserted instead of being lost.
-								if (!flag2 && !string.IsNullOrEmpty(message.type))
+								if (!statusUpdated && !string.IsNullOrEmpty(message.type))
 								{
 									if (Integration.Config.Wazzup24_EnabledDebug == "1")
 									{
 										logs.Add(new Pair("no affected ready to process InsertNewMessage ready", ""));
 									}
-									message.Client = GetClient(clients, phoneInfo, text2, this._clientUsername);
+									message.Client = GetClient(clients, phoneInfo, authorName, this._clientUsername);
 									bool dialogAdded2;
 									ChatMessageInfo chatMessageInfo2 = this.InsertNewMessage(message, dFactory, mFactory, out currentDialog, out dialogAdded2);
 									if (currentDialog != null)
 									{
 										dLogs[currentDialog.Id] = currentDialog;
-										source.Add(currentDialog);
+										dialogsToMarkRead.Add(currentDialog);
 									}
 									if (chatMessageInfo2 != null)
 									{
-										list.Add(chatMessageInfo2);
+										insertedMessages.Add(chatMessageInfo2);
 									}
 									if (Integration.Config.Wazzup24_EnabledDebug == "1")
 									{
@@ -1652,7 +1652,7 @@ namespace DRADELIN.Base.Chat
 								}
 								else if (Integration.Config.Wazzup24_EnabledDebug == "1")
 								{
-									logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", flag2.ToString()));
+									logs.Add(new Pair("try first UpdateReadStatusByMessageId affected", statusUpdated.ToString()));
 								}
 							}
 							else if (Integration.Config.Wazzup24_EnabledDebug == "1")
@@ -1665,27 +1665,27 @@ namespace DRADELIN.Base.Chat
 							logs.Add(new Pair("return with if #1", ""));
 						}
 					}
-					catch (Exception ex4)
+					catch (Exception messageError)
 					{
-						UserLogManager.Instance.AddErrorLog("Wazzup hook proccess message error", ex4, (message != null) ? Newtonsoft.Json.JsonConvert.SerializeObject(message) : "object is null");
+						UserLogManager.Instance.AddErrorLog("Wazzup hook proccess message error", messageError, (message != null) ? Newtonsoft.Json.JsonConvert.SerializeObject(message) : "object is null");
 					}
 				}
-				foreach (ChatDialogInfo dialog in source)
+				foreach (ChatDialogInfo dialog in dialogsToMarkRead)
 				{
-					Exception ex5 = null;
+					Exception markReadError = null;
 					ExceptionsEater.TryCallDefault(delegate
 					{
 						TransactionHelper.InTransaction(delegate(IDbTransaction t)
 						{
 							mFactory.MarkAllMessagesAsRead(dialog.Id, t);
 						});
-					}, out ex5);
-					if (ex5 != null)
+					}, out markReadError);
+					if (markReadError != null)
 					{
-						UserLogManager.Instance.AddErrorLog("Wazzup hook", ex5, dialog.Id + ":" + dialog.Channel);
+						UserLogManager.Instance.AddErrorLog("Wazzup hook", markReadError, dialog.Id + ":" + dialog.Channel);
 					}
 				}
-				foreach (IGrouping<long, ChatMessageInfo> item in from x in list
+				foreach (IGrouping<long, ChatMessageInfo> item in from x in insertedMessages
 				group x by x.DialogId)
 				{
 					if (dLogs.ContainsKey(item.Key))
