@@ -464,11 +464,11 @@ namespace DRADELIN.Base.Contracts
                 var depositCalcs =
                     DepositCalculations.Where(x => x.Direction == MoneyDirection.In).ToList();
 
-                var sum1 = depositCalcs.Sum(x => x.Sum);
-                var sum2 = depositCalcs.Sum(x => x.PaydSum);
+                var chargedSum = depositCalcs.Sum(x => x.Sum);
+                var paidSum = depositCalcs.Sum(x => x.PaydSum);
 
                 // With no incoming deposit charges both sums are 0 and the deposit counts as paid.
-                if (sum1 <= sum2)
+                if (chargedSum <= paidSum)
                 {
                     return true;
                 }

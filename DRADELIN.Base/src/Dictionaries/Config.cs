@@ -579,20 +579,20 @@ namespace DRADELIN.Base.Dictionaries
         /// "500") gives MinValue &lt; 500 and passes, while ("500", "500") fails because the left
         /// bound must be strictly smaller than the right.
         /// </summary>
-        private static string ValidateFunction(string dictCode, string s1, string s2)
+        private static string ValidateFunction(string dictCode, string leftBound, string rightBound)
         {
             // An interval with neither bound would cover every value, so at least one side must be
             // given.
-            if (string.IsNullOrEmpty(s1) && string.IsNullOrEmpty(s2))
+            if (string.IsNullOrEmpty(leftBound) && string.IsNullOrEmpty(rightBound))
             {
                 return "Хотя бы одна граница должна быть задана";
             }
 
-            long l1 = CommonTools.GetLong(s1, long.MinValue);
-            long l2 = CommonTools.GetLong(s2, long.MaxValue);
+            long left = CommonTools.GetLong(leftBound, long.MinValue);
+            long right = CommonTools.GetLong(rightBound, long.MaxValue);
 
             // Equal bounds are rejected as well, so every interval has a non-zero width.
-            if (l1 >= l2)
+            if (left >= right)
             {
                 return "Левая граница должна быть меньше правой";
             }
