@@ -1103,7 +1103,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
                         {
                             // A null main number is written as an empty string, so the row still
                             // counts as unfilled in a later run.
-                            cmdUpdate.Parameters.AddWithValue("@Phone", (object)phones.MainClearingNumber ?? string.Empty);
+                            cmdUpdate.Parameters.AddWithValue("@Phone", phones.MainClearingNumber ?? string.Empty);
                             cmdUpdate.Parameters.AddWithValue("@ItemId", item.Key);
                             cmdUpdate.ExecuteNonQuery();
                         }
