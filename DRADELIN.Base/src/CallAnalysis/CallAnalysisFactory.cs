@@ -714,8 +714,7 @@ namespace DRADELIN.Base.CallAnalysis
             f.AdditionalFilter += sb.ToString();
 
             // The query runs inside the given transaction.
-            var list = GetByFilter(f, transaction).ToList();
-            return list;
+            return GetByFilter(f, transaction).ToList();
         }
 
         /// <summary>

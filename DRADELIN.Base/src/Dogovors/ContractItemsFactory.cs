@@ -155,8 +155,7 @@ namespace DRADELIN.Base.Dogovors
 				filter.Condition((long) WellKnownContractTableFields.DogovorType, SearchSign.NotEqual, (long) DogovorState.ArchivedDogovor);
 			}
 
-			var dog = GetItemByFilter(filter, transaction);
-			return dog;
+			return GetItemByFilter(filter, transaction);
 		}
 
 		#endregion

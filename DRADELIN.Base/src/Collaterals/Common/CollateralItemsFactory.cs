@@ -47,14 +47,12 @@ namespace DRADELIN.Base.Collaterals.Common
         {
             // Relies on every concrete collateral having a public constructor that takes a
             // CollateralBase; without one this throws at runtime.
-            var result = (T)Activator.CreateInstance(typeof(T), value);
-            return result;
+            return (T)Activator.CreateInstance(typeof(T), value);
         }
 
         public virtual T Create<T>() where T : CollateralBase
         {
-            var result = Activator.CreateInstance<T>();
-            return result;
+            return Activator.CreateInstance<T>();
         }
 
         public virtual T CreateAndAdd<T>(IDbTransaction transaction) where T : CollateralBase

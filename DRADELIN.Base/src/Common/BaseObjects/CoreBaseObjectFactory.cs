@@ -39,8 +39,7 @@ namespace DRADELIN.Base.Common.BaseObjects
 
 		async Task<IEnumerable<IBaseObject>> IBaseObjectFactory.GetAllAsync(IDbTransaction transaction, CancellationToken ct)
 		{
-			var result = await GetAllAsync(transaction, ct);
-			return result;
+			return await GetAllAsync(transaction, ct);
 		}
 
 		IEnumerable<IBaseObject> IBaseObjectFactory.GetByFilter(object filter, IDbTransaction transaction)
@@ -50,8 +49,7 @@ namespace DRADELIN.Base.Common.BaseObjects
 
 		async Task<IEnumerable<IBaseObject>> IBaseObjectFactory.GetByFilterAsync(object filter, IDbTransaction transaction, CancellationToken ct)
 		{
-			var result = await GetByFilterAsync((Query)filter, transaction, ct);
-			return result;
+			return await GetByFilterAsync((Query)filter, transaction, ct);
 		}
 
 		IEnumerable<TItem> IBaseObjectFactory<TItem>.GetByFilter(object filter, IDbTransaction transaction)
@@ -61,8 +59,7 @@ namespace DRADELIN.Base.Common.BaseObjects
 
 		async Task<IEnumerable<TItem>> IBaseObjectFactory<TItem>.GetByFilterAsync(object filter, IDbTransaction transaction, CancellationToken ct)
 		{
-			var result = await GetByFilterAsync((Query)filter, transaction, ct);
-			return result;
+			return await GetByFilterAsync((Query)filter, transaction, ct);
 		}
 
 		long IBaseObjectFactory.GetCountByFilter(object filter, IDbTransaction transaction)
