@@ -58,107 +58,107 @@ namespace DRADELIN.Base.Dogovors
         {
             bool result = false;
             error = "";
-            string error1 = "";
+            string curError = "";
             #region Префиксы
 
             // Every setting is still attempted after a failure, so the returned error lists all
             // failing keys at once, each followed by "\r\n".
-            if (!DRADELIN.Base.Config.InitConfigurationValue("nonCheckUniqueDogovorNumber", out NonCheckUniqueDogovorNumber, "0", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("nonCheckUniqueDogovorNumber", out NonCheckUniqueDogovorNumber, "0", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
 
-            if (!DRADELIN.Base.Config.InitConfigurationValue("CheckOnlyStringNumberFromContract", out CheckOnlyStringNumberFromContract, "0", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("CheckOnlyStringNumberFromContract", out CheckOnlyStringNumberFromContract, "0", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
 
             // The loan family prefix defaults to empty, while buy-back and commission both default
             // to "A"; with defaults those two families share a prefix.
-            if (!DRADELIN.Base.Config.InitConfigurationValue("prefix_Zaym", out FamilyPrefix.Prefix_Zaym, "", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("prefix_Zaym", out FamilyPrefix.Prefix_Zaym, "", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
-            if (!DRADELIN.Base.Config.InitConfigurationValue("prefix_Vikup", out FamilyPrefix.Prefix_Vikup, "A", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("prefix_Vikup", out FamilyPrefix.Prefix_Vikup, "A", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
-            if (!DRADELIN.Base.Config.InitConfigurationValue("prefix_Komissia", out FamilyPrefix.Prefix_Komissia, "A", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("prefix_Komissia", out FamilyPrefix.Prefix_Komissia, "A", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
-            if (!DRADELIN.Base.Config.InitConfigurationValue("prefix_Third", out FamilyPrefix.Prefix_Third, "T", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("prefix_Third", out FamilyPrefix.Prefix_Third, "T", out curError))
             {
-                error = error + error1 + "\r\n";
+                error = error + curError + "\r\n";
             }
             // Contract-type prefixes default to empty, so numbers carry no type prefix unless the
             // configuration sets one.
-            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Dkpo", out DogovorTypePrefix.Prefix_Dkpo, "", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Dkpo", out DogovorTypePrefix.Prefix_Dkpo, "", out curError))
             {
-                error = "" + error + error1 + "\r\n";
+                error = "" + error + curError + "\r\n";
             }
-            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Dkpo_Pts", out DogovorTypePrefix.Prefix_Dkpo_Pts, "", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Dkpo_Pts", out DogovorTypePrefix.Prefix_Dkpo_Pts, "", out curError))
             {
-                error = error + error1 + "\r\n";
+                error = error + curError + "\r\n";
             }
-            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Zalog", out DogovorTypePrefix.Prefix_Zalog, "", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Zalog", out DogovorTypePrefix.Prefix_Zalog, "", out curError))
             {
-                error = "" + error + error1 + "\r\n";
+                error = "" + error + curError + "\r\n";
             }
-            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Zalog_Pts", out DogovorTypePrefix.Prefix_Zalog_Pts, "", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Zalog_Pts", out DogovorTypePrefix.Prefix_Zalog_Pts, "", out curError))
             {
-                error = error + error1 + "\r\n";
+                error = error + curError + "\r\n";
             }
-            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Bilet2", out DogovorTypePrefix.Prefix_Bilet2, "", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Bilet2", out DogovorTypePrefix.Prefix_Bilet2, "", out curError))
             {
-                error = "" + error + error1 + "\r\n";
+                error = "" + error + curError + "\r\n";
             }
-            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Bilet2Pts", out DogovorTypePrefix.Prefix_Bilet2Pts, "", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("Prefix_DogType_Bilet2Pts", out DogovorTypePrefix.Prefix_Bilet2Pts, "", out curError))
             {
-                error = error + error1 + "\r\n";
+                error = error + curError + "\r\n";
             }
 
 
             #endregion
 
 
-            if (!DRADELIN.Base.Config.InitConfigurationValue("DogovorNumber_AddNonResidentPrefix", out DogovorNumber_AddNonResidentPrefix, "0", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("DogovorNumber_AddNonResidentPrefix", out DogovorNumber_AddNonResidentPrefix, "0", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
 
          
 
-            if (!DRADELIN.Base.Config.InitConfigurationValue("DogovorNumber_IgnoreFilialForNumberValue", out DogovorNumber_IgnoreFilialForNumberValue, "0", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("DogovorNumber_IgnoreFilialForNumberValue", out DogovorNumber_IgnoreFilialForNumberValue, "0", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
 
-            if (!DRADELIN.Base.Config.InitConfigurationValue("indexType", out IndexType, "1", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("indexType", out IndexType, "1", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
 
-            if (!DRADELIN.Base.Config.InitConfigurationValue("dogNumberType", out DogNumberType, "0", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("dogNumberType", out DogNumberType, "0", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
 
-            if (!DRADELIN.Base.Config.InitConfigurationValue("viewIndexInDogNumber", out ViewPrefixInDogNumber, "0", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("viewIndexInDogNumber", out ViewPrefixInDogNumber, "0", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
 
             // The value is a .NET date format pattern; with "ddMMyy" the date 5 March 2024 becomes
             // "050324".
-            if (!DRADELIN.Base.Config.InitConfigurationValue("dogovorNumberDateFormat", out DogovorNumberDateFormat, "ddMMyy", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("dogovorNumberDateFormat", out DogovorNumberDateFormat, "ddMMyy", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
 
-            if (!DRADELIN.Base.Config.InitConfigurationValue("CountZeroSingInContractNumberValue", out CountZeroSingInContractNumberValue, "4", out error1))
+            if (!DRADELIN.Base.Config.InitConfigurationValue("CountZeroSingInContractNumberValue", out CountZeroSingInContractNumberValue, "4", out curError))
             {
-                error += error1 + "\r\n";
+                error += curError + "\r\n";
             }
 
             // The contract factory is created and true is returned only when every setting loaded
