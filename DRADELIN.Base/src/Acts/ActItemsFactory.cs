@@ -233,9 +233,9 @@ namespace DRADELIN.Base.Acts
 
                 // If the text parses as a positive number it is also tried as an exact id, e.g.
                 // "1234" matches field -8 equal to 1234 besides the substring matches.
-                var autoId2 = CommonTools.GetLong(smartFilter, false);
-                if (autoId2 > 0)
-                    autoCond.Condition(-8L, SearchSign.Equal, autoId2);
+                var smartFilterId = CommonTools.GetLong(smartFilter, false);
+                if (smartFilterId > 0)
+                    autoCond.Condition(-8L, SearchSign.Equal, smartFilterId);
 
                 filter = filter.And(autoCond);
             }

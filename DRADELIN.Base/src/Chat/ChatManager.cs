@@ -2267,20 +2267,20 @@ namespace DRADELIN.Base.Chat
 		{
 			TransactionHelper.InTransaction(delegate(IDbTransaction t)
 			{
-				SqlCommand sqlCommand = new SqlCommand("update ChatDialogs set DialogClientFio = @newName where DialogClientId = @clientId", t.Connection as SqlConnection)
+				SqlCommand dialogsCommand = new SqlCommand("update ChatDialogs set DialogClientFio = @newName where DialogClientId = @clientId", t.Connection as SqlConnection)
 				{
 					Transaction = (t as SqlTransaction)
 				};
-				sqlCommand.Parameters.AddWithValue("@newName", newName);
-				sqlCommand.Parameters.AddWithValue("@clientId", clientId);
-				sqlCommand.ExecuteNonQuery();
-				SqlCommand sqlCommand2 = new SqlCommand("update ChatMessages set DialogClientFio = @newName where DialogClientId = @clientId", t.Connection as SqlConnection)
+				dialogsCommand.Parameters.AddWithValue("@newName", newName);
+				dialogsCommand.Parameters.AddWithValue("@clientId", clientId);
+				dialogsCommand.ExecuteNonQuery();
+				SqlCommand messagesCommand = new SqlCommand("update ChatMessages set DialogClientFio = @newName where DialogClientId = @clientId", t.Connection as SqlConnection)
 				{
 					Transaction = (t as SqlTransaction)
 				};
-				sqlCommand2.Parameters.AddWithValue("@newName", newName);
-				sqlCommand2.Parameters.AddWithValue("@clientId", clientId);
-				sqlCommand2.ExecuteNonQuery();
+				messagesCommand.Parameters.AddWithValue("@newName", newName);
+				messagesCommand.Parameters.AddWithValue("@clientId", clientId);
+				messagesCommand.ExecuteNonQuery();
 			}, transaction);
 		}
 

@@ -42,13 +42,13 @@ namespace DRADELIN.Base.Contracts
         {
             // Ids that are zero or negative and duplicates are dropped. A null or empty list
             // returns an empty list without a query.
-            var ids2 = ids?.Where(x => x > 0).Distinct().ToList() ?? new List<long>();
-            if (ids2.Count == 0) return new List<ContractBigDataItem>();
+            var positiveIds = ids?.Where(x => x > 0).Distinct().ToList() ?? new List<long>();
+            if (positiveIds.Count == 0) return new List<ContractBigDataItem>();
 
             var filter = CreateFilter();
             // The ids are longs, so building the IN list by joining them does not let text reach
             // the SQL.
-            filter.AdditionalFilter = $" id in ({CommonTools.JoinSeparator(ids2, ",")})";
+            filter.AdditionalFilter = $" id in ({CommonTools.JoinSeparator(positiveIds, ",")})";
             filter.OrderQuery = $"order by id asc";
             filter.OrderColumnType = "long";
 

@@ -454,27 +454,27 @@ namespace DRADELIN.Base.Contracts
 
                 if (Filials.Config.FilialsBuffer.ContainsKey(filialId))
                 {
-                    string pref2 = "";
+                    string companyFilialPrefix = "";
                     if (Filials.Config.FilialsBuffer[filialId].FilialPrefix != "")
-                        pref2 = Filials.Config.FilialsBuffer[filialId].FilialPrefix;
+                        companyFilialPrefix = Filials.Config.FilialsBuffer[filialId].FilialPrefix;
 
                     if (companyId > 0
                         && Companies.Config.CompaniesBuffer.ContainsKey(companyId)
                         && Companies.Config.CompaniesBuffer[companyId].Prefix != "")
                     {
                         var curCompany = Companies.Config.CompaniesBuffer[companyId].Prefix;
-                        if (pref2 != "")
+                        if (companyFilialPrefix != "")
                         {
-                            pref2 = curCompany + "-" + pref2;
+                            companyFilialPrefix = curCompany + "-" + companyFilialPrefix;
                         }
                         else
                         {
-                            pref2 = curCompany;
+                            companyFilialPrefix = curCompany;
                         }
                     }
 
-                    if (!string.IsNullOrEmpty(pref2))
-                        dogNumber = pref2 + "-" + dogNumber;
+                    if (!string.IsNullOrEmpty(companyFilialPrefix))
+                        dogNumber = companyFilialPrefix + "-" + dogNumber;
                 }
                 if (!isResident && Dogovors.Config.DogovorNumber_AddNonResidentPrefix == "1")
                     dogNumber += Dogovors.Config.DogovorNumber_NonResidentPrefixValue;
@@ -492,31 +492,31 @@ namespace DRADELIN.Base.Contracts
 
             if (Dogovors.Config.ViewPrefixInDogNumber == DogovorNumberPrefixViewTypes.PREFIX_VIEW_1_DOGNUMBER)
             {
-                string pref2 = "";
+                string companyFilialPrefix = "";
                 if (Filials.Config.FilialsBuffer.ContainsKey(filialId))
                 {
                     if (Filials.Config.FilialsBuffer[filialId].FilialPrefix != "")
-                        pref2 = Filials.Config.FilialsBuffer[filialId].FilialPrefix;
+                        companyFilialPrefix = Filials.Config.FilialsBuffer[filialId].FilialPrefix;
 
                     if (companyId > 0
                         && Companies.Config.CompaniesBuffer.ContainsKey(companyId)
                         && Companies.Config.CompaniesBuffer[companyId].Prefix != "")
                     {
                         var curCompany = Companies.Config.CompaniesBuffer[companyId].Prefix;
-                        if (pref2 != "")
+                        if (companyFilialPrefix != "")
                         {
-                            pref2 = curCompany + "-" + pref2;
+                            companyFilialPrefix = curCompany + "-" + companyFilialPrefix;
                         }
                         else
                         {
-                            pref2 = curCompany;
+                            companyFilialPrefix = curCompany;
                         }
                     }
-                    pref2 = pref2.ToUpper();
+                    companyFilialPrefix = companyFilialPrefix.ToUpper();
                     // The prefix is only cut when it is followed by "-", so a number that merely
                     // starts with the same letters is kept whole.
-                    if (dogNumber.StartsWith(pref2 + "-"))
-                        dogNumber = dogNumber.Substring((pref2 + "-").Length, dogNumber.Length - (pref2 + "-").Length);
+                    if (dogNumber.StartsWith(companyFilialPrefix + "-"))
+                        dogNumber = dogNumber.Substring((companyFilialPrefix + "-").Length, dogNumber.Length - (companyFilialPrefix + "-").Length);
                 }
 
                 string pref = docPack.GetPrefixForDogovorType();

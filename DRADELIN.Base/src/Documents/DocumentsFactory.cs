@@ -491,10 +491,10 @@ namespace DRADELIN.Base.Documents
                 var docs = AdditionalDocNames.Where(x => !x.Hidden && x.GroupName == gr);
                 return docs.Select(x => x.Name).ToList();
             });
-            var docs2 = AdditionalDocNames.Where(x => !x.Hidden && x.GroupName == "");
+            var ungroupedDocs = AdditionalDocNames.Where(x => !x.Hidden && x.GroupName == "");
             // This key is always added, even with an empty list. It replaces any group that has
             // the same name.
-            r["Документы без группы"] = docs2.Select(x => x.Name).ToList();
+            r["Документы без группы"] = ungroupedDocs.Select(x => x.Name).ToList();
 
             return r;
         }

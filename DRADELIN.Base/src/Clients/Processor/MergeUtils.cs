@@ -101,15 +101,15 @@ namespace DRADELIN.Base.Clients.Processor
             // below turn into null items.
             switch (passport)
             {
-                case PassportFull passportFull1:
-                    registryAddress = passportFull1.RegisterAddress;
-                    passportCitizenship = passportFull1.Citizenship;
-                    passportSeries = passportFull1.Series;
-                    passportNumber = passportFull1.Number;
-                    passportIssueDate = passportFull1.IssuedDate;
-                    passportIssuePlace = passportFull1.IssuedPlace;
-                    passportIssuePlaceNo = passportFull1.IssuedPlaceNo;
-                    passportBirthplace = passportFull1.Birthplace;
+                case PassportFull passportFull:
+                    registryAddress = passportFull.RegisterAddress;
+                    passportCitizenship = passportFull.Citizenship;
+                    passportSeries = passportFull.Series;
+                    passportNumber = passportFull.Number;
+                    passportIssueDate = passportFull.IssuedDate;
+                    passportIssuePlace = passportFull.IssuedPlace;
+                    passportIssuePlaceNo = passportFull.IssuedPlaceNo;
+                    passportBirthplace = passportFull.Birthplace;
                     break;
                 case PassportResidence passportResidence:
                     registryAddress = passportResidence.RegisterAddress;
