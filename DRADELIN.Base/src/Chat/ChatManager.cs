@@ -1718,7 +1718,7 @@ namespace DRADELIN.Base.Chat
 				// A Teletype status of Inbound or the enum's zero value is stored as a client
 				// message. Any other status is stored as an outgoing "system" message carrying
 				// that status.
-				result = ((message.StatusType == ReadStatusTypes.Inbound || message.StatusType == 0) ? mFactory.AddMessageForClient(innerDialog.Id, innerDialog.FilialId, innerDialog.ChannelId, client.ID, client.DisplayName, null, message.Id, messageType, text, innerDialog.EmployeeId, innerDialog.EmployeeTitle, t) : mFactory.AddMessageForUser(int.MaxValue, "system", innerDialog.Id, innerDialog.FilialId, innerDialog.ChannelId, client.ID, client.DisplayName, message.Id, messageType, text, message.StatusType, t, ""));
+				result = ((message.StatusType == ReadStatusTypes.Inbound || message.StatusType == ReadStatusTypes.None) ? mFactory.AddMessageForClient(innerDialog.Id, innerDialog.FilialId, innerDialog.ChannelId, client.ID, client.DisplayName, null, message.Id, messageType, text, innerDialog.EmployeeId, innerDialog.EmployeeTitle, t) : mFactory.AddMessageForUser(int.MaxValue, "system", innerDialog.Id, innerDialog.FilialId, innerDialog.ChannelId, client.ID, client.DisplayName, message.Id, messageType, text, message.StatusType, t, ""));
 			}
 			return result;
 		}
