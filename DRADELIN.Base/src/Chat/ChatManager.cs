@@ -41,7 +41,7 @@ namespace DRADELIN.Base.Chat
 	{
 		protected Thread _worker = null;
 
-		protected object _locker2 = new object();
+		protected object _hookLocker = new object();
 
 		public long CurrentUserId { get; set; }
 
@@ -536,10 +536,10 @@ namespace DRADELIN.Base.Chat
 			WebhookMessage webhookMessage = DRADELIN.Base.Integration.Umnico.Manager.ProcessMessages(postContent, out result, out ex);
 			ChatDialogsFactory dFactory = new ChatDialogsFactory();
 			ChatMessagesFactory mFactory = new ChatMessagesFactory();
-			// _locker2 serialises hook processing on this instance. Besides the inserts, it guards
+			// _hookLocker serialises hook processing on this instance. Besides the inserts, it guards
 			// _clientUsername, an instance field that each message overwrites and that GetClient
 			// and InsertNewMessage read later.
-			lock (this._locker2)
+			lock (this._hookLocker)
 			{
 				// When the parser reports no result, the method does nothing and returns silently.
 				if (result)
@@ -1051,7 +1051,7 @@ namespace DRADELIN.Base.Chat
 			ChatMessagesFactory mFactory = new ChatMessagesFactory();
 			// Held for the whole payload, because _clientUsername is shared instance state used by
 			// GetClient and InsertNewTeletypeMessage.
-			lock (this._locker2)
+			lock (this._hookLocker)
 			{
 				if (hookResult.Payload != null)
 				{
@@ -1343,7 +1343,7 @@ namespace DRADELIN.Base.Chat
 			ChatMessagesFactory mFactory = new ChatMessagesFactory();
 			// Serialises V3 hook batches on this instance. _clientUsername is reset and reused per
 			// message inside this lock.
-			lock (this._locker2)
+			lock (this._hookLocker)
 			{
 				if (hookResult.statuses != null)
 				{
