@@ -122,8 +122,8 @@ namespace DRADELIN.Base.Bots.Telegram
             }
             else
             {
-                var flag = BotDialogCache[message.Chat.Id].RegistrationRequestSended;
-                await _client.SendTextMessageAsync(message.Chat.Id, "Пользователь не авторизован.", replyMarkup: flag ? GetButtons(false, false, false) : GetButtons(false, false, true));
+                var requestSent = BotDialogCache[message.Chat.Id].RegistrationRequestSended;
+                await _client.SendTextMessageAsync(message.Chat.Id, "Пользователь не авторизован.", replyMarkup: requestSent ? GetButtons(false, false, false) : GetButtons(false, false, true));
                 BotDialogCache.Remove(message.Chat.Id);
             }
         }
@@ -238,8 +238,8 @@ namespace DRADELIN.Base.Bots.Telegram
                         case "Выход":
                             {
                                 BotDialogCache[msg.Chat.Id].RegistrationRequestSended = false;
-                                var flag = BotDialogCache[msg.Chat.Id].RegistrationRequestSended;
-                                await _client.SendTextMessageAsync(msg.Chat.Id, "Пользователь не авторизован.", replyMarkup: flag ? GetButtons(false, false, false) : GetButtons(false, false, true));
+                                var requestSent = BotDialogCache[msg.Chat.Id].RegistrationRequestSended;
+                                await _client.SendTextMessageAsync(msg.Chat.Id, "Пользователь не авторизован.", replyMarkup: requestSent ? GetButtons(false, false, false) : GetButtons(false, false, true));
                                 BotDialogCache.Remove(msg.Chat.Id);
                                 break;
                             }
