@@ -22,7 +22,7 @@ namespace Back.Tests.CommonMigrations
 
             Assert.Equal(registered.Count, names.Count);
             Assert.Equal("XL.Base.DBMigrations.Payments.Actual.UpdatePaymentsDescription", names[0]);
-            // The collaterals migration (its routine in 018, its key under XL.Base) is both required and registered.
+            // The collaterals migration (its routine in DRADELIN.Common, its key under XL.Base) is both required and registered.
             Assert.Contains("XL.Base.DbMigrations.Collateral.Actual.IntroduceCollaterals", MigrationsManagment.GetRequiredMigrationNamesForClient());
             Assert.True(names.IndexOf("XL.Base.DbMigrations.Clients.Actual.IntroduceContacts") <
                         names.IndexOf("XL.Base.DbMigrations.Collateral.Actual.IntroduceCollaterals"));

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Back.Tests.Services
 {
-    /// <summary>Outside-service clients of 026, each pointed through its own settings at a listener on 127.0.0.1.</summary>
+    /// <summary>Outside-service clients of DRADELIN.Services, each pointed through its own settings at a listener on 127.0.0.1.</summary>
     public class DaDataApiTests
     {
         public class CleanAddress

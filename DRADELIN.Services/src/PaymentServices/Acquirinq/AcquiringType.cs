@@ -20,7 +20,7 @@ namespace DRADELIN.Services.PaymentServices.Acquirinq
 		AlphaKvell = 8,
 
 		/// <summary>
-		/// The names the contract layer (018, LKProcessor) reads the same processors under.
+		/// The names the contract layer (DRADELIN.Common, LKProcessor) reads the same processors under.
 		/// </summary>
 		none = None, ukassa = Ukassa, cloudpayments = Cloudpayments, tinkof = Tinkof, mandarin = Mandarin, moneta = Moneta, alphakvell = AlphaKvell
     }
