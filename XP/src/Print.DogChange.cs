@@ -314,23 +314,23 @@ public partial class Print
 		res.Add("CPIP-2", CPIP2);
 		#endregion
 
-		int s0, s1;
+		int rub, kop;
 
-		// SplitSum splits the sum into roubles (s0) and kopecks (s1). Kopecks are padded to two
+		// SplitSum splits the sum into roubles (rub) and kopecks (kop). Kopecks are padded to two
 		// digits, so 5 prints as "05" and 0 as "00".
-		DRADELIN.Base.Utils.CommonTools.SplitSum(di.DaylyPaymentSumm, out s0, out s1);
+		DRADELIN.Base.Utils.CommonTools.SplitSum(di.DaylyPaymentSumm, out rub, out kop);
 
-		res.Add("daylyPay", PrintedSumm(s0));
-		res.Add("daylyPayKop", (s1 == 0) ? "00" : (s1 < 10) ? "0" + s1 : "" + s1);
+		res.Add("daylyPay", PrintedSumm(rub));
+		res.Add("daylyPayKop", (kop == 0) ? "00" : (kop < 10) ? "0" + kop : "" + kop);
 
 		// This daily pay is 0.01% of the tariff's loan sum, rounded to kopecks. For example, 50000
 		// gives 5.00.
 		double zp = Math.Round(di.Tarif.DogovorSumm * 0.0001, 2);
 
-		DRADELIN.Base.Utils.CommonTools.SplitSum(zp, out s0, out s1);
+		DRADELIN.Base.Utils.CommonTools.SplitSum(zp, out rub, out kop);
 
-		res.Add("lp2daylyPay", PrintedSumm(s0));
-		res.Add("lp2daylyPayKop", (s1 == 0) ? "00" : (s1 < 10) ? "0" + s1 : "" + s1);
+		res.Add("lp2daylyPay", PrintedSumm(rub));
+		res.Add("lp2daylyPayKop", (kop == 0) ? "00" : (kop < 10) ? "0" + kop : "" + kop);
 
 
 		res.Add("fineDay", di.Tarif.DayPercent.ToString());
@@ -384,10 +384,10 @@ public partial class Print
 		if (epPps == 0)
 			epPps = tarif.DayPercent;
 
-		DRADELIN.Base.Utils.CommonTools.SplitSum(di.LegalPeriodDaylyPaymentSumm, out s0, out s1);
+		DRADELIN.Base.Utils.CommonTools.SplitSum(di.LegalPeriodDaylyPaymentSumm, out rub, out kop);
 
-		res.Add("legalPeriodDaylyPay", PrintedSumm(s0));
-		res.Add("legalPeriodDaylyPayKop", (s1 == 0) ? "00" : (s1 < 10) ? "0" + s1 : "" + s1);
+		res.Add("legalPeriodDaylyPay", PrintedSumm(rub));
+		res.Add("legalPeriodDaylyPayKop", (kop == 0) ? "00" : (kop < 10) ? "0" + kop : "" + kop);
 
 		res.Add("legalPeriodFine", epPps.ToString());
 		res.Add("legalPeriodFineWritting", OBBELOR.Libs.Text.Morfology.ConvertNumericToText(epPps, true).Trim());

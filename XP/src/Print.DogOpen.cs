@@ -327,14 +327,14 @@ public partial class Print
                     }
 
                     customPercentDayPercentData = "в день:^^^";
-                    int i1 = 0;
+                    int periodIndex = 0;
 
                     // Only the first three periods by DayBegin get their own CPIP tags; the rest
                     // appear only in customPercentDayPercent. "^^^" separates the lines, e.g. "в
                     // день:^^^ с 1 - 10: 1%^^^".
                     foreach (CustomPercentInfo cpi in dogData.CustomPercent.PercentData.OrderBy(x => x.DayBegin))
                     {
-                        switch (i1)
+                        switch (periodIndex)
                         {
                             case 0:
                                 strCPIP_1 = cpi.DayPercent + "%";
@@ -349,7 +349,7 @@ public partial class Print
                                 break;
                         }
 
-                        i1 = i1 + 1;
+                        periodIndex = periodIndex + 1;
                         customPercentDayPercentData += @" с " + cpi.DayBegin + " - " + cpi.DayEnd + ": " + cpi.DayPercent + "%" + @"^^^";
                     }
                 }

@@ -836,15 +836,15 @@ public partial class Print
             if (di.ContractTypeName == "bilet" || di.ContractTypeName == "bilet_pts"
                 || di.ContractTypeName == "bilet2" || di.ContractTypeName == "bilet2_pts")
             {
-                string value1 = "", value2 = "";
+                string biletDString = "", biletXString = "";
 
-                value1 = "Соглашение к З/Б серия " + fd.StringNumber;
+                biletDString = "Соглашение к З/Б серия " + fd.StringNumber;
 
-                value2 = fd.GetOpenedDate().ToString(Config.DefaultDateFormat) + " г. по З/Б " +
+                biletXString = fd.GetOpenedDate().ToString(Config.DefaultDateFormat) + " г. по З/Б " +
                          fd.StringNumber + " " + di.Client.FIO.ShortValue;
 
-                tags.Add("biletDString", value1);
-                tags.Add("biletXString", value2);
+                tags.Add("biletDString", biletDString);
+                tags.Add("biletXString", biletXString);
 
                 tags.Add("V1-biletDString", "СОГЛАШЕНИЕ К З/Б " + fd.StringNumber);
 

@@ -331,9 +331,9 @@ r.TotalCloseSum = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
 decimal calcXbase = new decimal ( 0 );
 
 if ( k + 1 < graph.PrintedGraphVersion.Items.Count ) {
-for ( int i1 = k + 1 ; i1 < graph.PrintedGraphVersion.Items.Count ; i1 ++ ) {
-var r1 = graph.PrintedGraphVersion . Items[i1];
-calcXbase = calcXbase + r1.XBaseSum + r1.XBaseSum2 + r1.XBaseSumNds;
+for ( int laterIndex = k + 1 ; laterIndex < graph.PrintedGraphVersion.Items.Count ; laterIndex ++ ) {
+var laterRow = graph.PrintedGraphVersion . Items[laterIndex];
+calcXbase = calcXbase + laterRow.XBaseSum + laterRow.XBaseSum2 + laterRow.XBaseSumNds;
 }
 }
 
@@ -614,29 +614,29 @@ r.PreviousSaldo = PrintedSumm ( di . ContractSum );
 rows . Add ( r );
 
 for ( int i = 2 ; i <= MaxCountPayment ; i ++ ) {
-var r1 = new PaymentGraphPrintRow ();
+var emptyRow = new PaymentGraphPrintRow ();
 
-r1.NumberPayment = i;
-r1.NumberPaymentString = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
-r1.PaymentDate = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
-r1.IntervalBeginDate = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
-r1.PaymentDateM3 = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
+emptyRow.NumberPayment = i;
+emptyRow.NumberPaymentString = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
+emptyRow.PaymentDate = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
+emptyRow.IntervalBeginDate = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
+emptyRow.PaymentDateM3 = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
 
-r1.SaldoAndPaymentSum = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
+emptyRow.SaldoAndPaymentSum = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
 
-r1.BaseSumm = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
+emptyRow.BaseSumm = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
 
-r1.PercentSumm = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
+emptyRow.PercentSumm = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
 
-r1.PaymentSumm = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
+emptyRow.PaymentSumm = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
 
-r1.Saldo = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
+emptyRow.Saldo = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
 
-r1.PreviousSaldo = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
+emptyRow.PreviousSaldo = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
 
-r1.TotalCloseSum = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
+emptyRow.TotalCloseSum = PaymentGraphConfig . PaymentGraph_EmptyCellSeparator;
 
-rows . Add ( r1 );
+rows . Add ( emptyRow );
 }
 
 

@@ -77,19 +77,19 @@ namespace XP.Srv.Printer
                             {
                                 // Capture the run's text before the children are removed, because
                                 // InnerText is rebuilt from those children.
-                                string s1 = run.InnerText;
+                                string remaining = run.InnerText;
                                 // Only Text and Break children are removed. Other children, such
                                 // as tabs or formatting, stay in place, and the rebuilt content is
                                 // appended after them.
                                 run.RemoveAllChildren<Text>();
                                 run.RemoveAllChildren<Break>();
-                                while (s1 != string.Empty)
+                                while (remaining != string.Empty)
                                 {
-                                    int pos = s1.IndexOf("###");
+                                    int pos = remaining.IndexOf("###");
                                     if (pos != -1)
                                     {
-                                        string s2 = s1.Substring(0, pos);
-                                        if (s2 != string.Empty)
+                                        string segment = remaining.Substring(0, pos);
+                                        if (segment != string.Empty)
                                         {
                                             // A tab goes only before a non-empty segment that ends
                                             // in a marker. Trailing text after the last marker
@@ -97,19 +97,19 @@ namespace XP.Srv.Printer
                                             // breaks.
                                             if (insertTab)
                                                 run.AppendChild(new TabChar());
-                                            run.AppendChild(new Text(s2));
+                                            run.AppendChild(new Text(segment));
                                         }
                                         run.AppendChild(new Break());
                                         // Skip past the three-character marker. "A###B" yields
                                         // Text "A", Break, Text "B"; "A###" yields Text "A", Break
-                                        // and nothing after, since the loop stops once s1 is
+                                        // and nothing after, since the loop stops once remaining is
                                         // empty.
-                                        s1 = s1.Substring(s1.IndexOf("###") + 3);
+                                        remaining = remaining.Substring(remaining.IndexOf("###") + 3);
                                     }
                                     else
                                     {
-                                        run.AppendChild(new Text(s1));
-                                        s1 = string.Empty;
+                                        run.AppendChild(new Text(remaining));
+                                        remaining = string.Empty;
                                     }
                                 }
 
@@ -151,26 +151,26 @@ namespace XP.Srv.Printer
                             docText = run.InnerText.Replace("^^^", "");
                             if (docText != run.InnerText)
                             {
-                                string s1 = run.InnerText;
+                                string remaining = run.InnerText;
                                 run.RemoveAllChildren<Text>();
                                 run.RemoveAllChildren<Break>();
-                                while (s1 != string.Empty)
+                                while (remaining != string.Empty)
                                 {
-                                    int pos = s1.IndexOf("^^^");
+                                    int pos = remaining.IndexOf("^^^");
                                     if (pos != -1)
                                     {
-                                        string s2 = s1.Substring(0, pos);
-                                        if (s2 != string.Empty)
+                                        string segment = remaining.Substring(0, pos);
+                                        if (segment != string.Empty)
                                         {
-                                            run.AppendChild(new Text(s2));
+                                            run.AppendChild(new Text(segment));
                                         }
                                         run.AppendChild(new Break());
-                                        s1 = s1.Substring(s1.IndexOf("^^^") + 3);
+                                        remaining = remaining.Substring(remaining.IndexOf("^^^") + 3);
                                     }
                                     else
                                     {
-                                        run.AppendChild(new Text(s1));
-                                        s1 = string.Empty;
+                                        run.AppendChild(new Text(remaining));
+                                        remaining = string.Empty;
                                     }
                                 }
                             }
