@@ -108,21 +108,21 @@ namespace Tortalor.Aquilon2.Core
             }
             set
             {
-                bool l = false;
-                if (bool.TryParse(value, out l))
+                bool parsedBool = false;
+                if (bool.TryParse(value, out parsedBool))
                 {
-                    TypedValue = l;
+                    TypedValue = parsedBool;
                 }
                 else
                 {
-                    long l2 = 0;
-                    if (long.TryParse(value, out l2))
+                    long parsedLong = 0;
+                    if (long.TryParse(value, out parsedLong))
                     {
-                        if (_longValue != l2)
+                        if (_longValue != parsedLong)
                         {
                             IsChanged = true;
                         }
-                        _longValue = l2;
+                        _longValue = parsedLong;
                     }
                 }
             }

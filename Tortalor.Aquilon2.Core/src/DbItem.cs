@@ -422,15 +422,15 @@ namespace Tortalor.Aquilon2.Core
         public int MassCopy(FilterManager fm, string fieldsForInsert, string fieldsForSelect, IDbTransaction tran)
         {
             string tableName = string.IsNullOrEmpty(LastInteractionTableName) ? ORM.Core.GetDefaultTableName(this) : LastInteractionTableName;
-            string q = string.Format(@" insert into {0} ({1}, {2})", tableName, "{Names:*}", fieldsForInsert);
-            q = ORM.Core.MetaQueryToSql(q, this, GetType());
-            q = q.Replace("ID, ", "");
+            string insertQuery = string.Format(@" insert into {0} ({1}, {2})", tableName, "{Names:*}", fieldsForInsert);
+            insertQuery = ORM.Core.MetaQueryToSql(insertQuery, this, GetType());
+            insertQuery = insertQuery.Replace("ID, ", "");
 
-            string q2 = string.Format(@" select {1}, {4} from {0} maintable with (updlock) {2} where 1=1 {3}", tableName, "{Names:maintable.*}", fm.GetAddTablesString(), fm.GetFilterSqlString(), fieldsForSelect);
-            q2 = ORM.Core.MetaQueryToSql(q2, this, GetType());
-            q2 = q2.Replace("ID, ", "");
+            string selectQuery = string.Format(@" select {1}, {4} from {0} maintable with (updlock) {2} where 1=1 {3}", tableName, "{Names:maintable.*}", fm.GetAddTablesString(), fm.GetFilterSqlString(), fieldsForSelect);
+            selectQuery = ORM.Core.MetaQueryToSql(selectQuery, this, GetType());
+            selectQuery = selectQuery.Replace("ID, ", "");
 
-            return ORM.DataQueries.Command(q + q2, tran);
+            return ORM.DataQueries.Command(insertQuery + selectQuery, tran);
         }
 
         #region Standard Properties

@@ -708,21 +708,21 @@ namespace Tortalor.Aquilon2.Core
                     else
                         //если свойство локальное меняем значения в таблице ItemData по колонке FloatData...
                     {
-                        string cs1 = "";
+                        string updateQuery = "";
                         if (IsLingual)
                             //для ligual  меняем еще LanguageId
-                            cs1 = "UPDATE ItemData_" + CatalogId +
+                            updateQuery = "UPDATE ItemData_" + CatalogId +
                                 " SET " + _systemColumnType + " = @Value " +
                                 " WHERE ItemId = " + HolderId + " AND PropertyId = " + ID + " AND LanguageId = " + CurrentLanguage.ID;
                         else
-                            cs1 = "UPDATE ItemData_" + CatalogId +
+                            updateQuery = "UPDATE ItemData_" + CatalogId +
                                 " SET " + _systemColumnType + " = @Value " +
                                 " WHERE ItemId = " + HolderId + " AND PropertyId = " + ID;
 
                         if (_systemColumnType == "FloatData")
-                        cs1 = cs1.Replace("@Value", " cast(@Value as float) ");
+                        updateQuery = updateQuery.Replace("@Value", " cast(@Value as float) ");
                         
-                        IDbCommand c = ORM.DataProvider.GetNewDbCommand(cs1, transaction);
+                        IDbCommand c = ORM.DataProvider.GetNewDbCommand(updateQuery, transaction);
                         IDataParameter sqlpar = c.CreateParameter();
                        
                         sqlpar.Value = ObjectValue;

@@ -66,21 +66,21 @@ namespace Tortalor.Aquilon2.Core
                 while (strForWrite.Contains(" xmlns"))
                 {
                     // xmlns:xsi="http://www.w3.org/2001/XMLSchema-instance" xmlns:xsd="http://www.w3.org/2001/XMLSchema">
-                    int stI = strForWrite.IndexOf(" xmlns"); // start of string " xmlns = "
+                    int start = strForWrite.IndexOf(" xmlns"); // start of string " xmlns = "
                     // For a namespace attribute followed by another attribute, the next space ends
                     // it; for the last attribute the closing '>' does, and that bracket itself is
                     // kept.
-                    int enI = strForWrite.IndexOf(" ", stI + 1); // first space
-                    int enI2 = strForWrite.IndexOf(">", stI + 1); // end of tag
-                    // If no space follows, enI is -1 and is less than enI2, so Remove gets a
+                    int nextSpace = strForWrite.IndexOf(" ", start + 1); // first space
+                    int tagEnd = strForWrite.IndexOf(">", start + 1); // end of tag
+                    // If no space follows, nextSpace is -1 and is less than tagEnd, so Remove gets a
                     // negative count and throws, which the catch turns into false.
-                    if (enI < enI2)
+                    if (nextSpace < tagEnd)
                     {   // remove a atribute
-                        strForWrite = strForWrite.Remove(stI, enI - stI);
+                        strForWrite = strForWrite.Remove(start, nextSpace - start);
                     }
                     else
                     {
-                        strForWrite = strForWrite.Remove(stI, enI2 - stI);
+                        strForWrite = strForWrite.Remove(start, tagEnd - start);
                     }
                 }
 
