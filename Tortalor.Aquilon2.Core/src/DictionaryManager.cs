@@ -167,7 +167,7 @@ namespace Tortalor.Aquilon2.Core
             {
                 System.Data.SqlClient.SqlParameter[] parameters = new System.Data.SqlClient.SqlParameter[]
                     {
-                        new System.Data.SqlClient.SqlParameter("@title", (object)value.DisplayValue ?? string.Empty)
+                        new System.Data.SqlClient.SqlParameter("@title", value.DisplayValue ?? string.Empty)
                     };
                 // Counts rows with this title in the value's language column within this group;
                 // for example language 2 and catalogue 5 read Items_5.Title_2.

@@ -222,8 +222,8 @@ namespace Tortalor.Aquilon2.Core
             }
             System.Data.SqlClient.SqlParameter[] parameters = new System.Data.SqlClient.SqlParameter[]
                 {
-                    new System.Data.SqlClient.SqlParameter("@newValue", (object)DisplayValue ?? string.Empty),
-                    new System.Data.SqlClient.SqlParameter("@oldValue", (object)_old_value ?? string.Empty)
+                    new System.Data.SqlClient.SqlParameter("@newValue", DisplayValue ?? string.Empty),
+                    new System.Data.SqlClient.SqlParameter("@oldValue", _old_value ?? string.Empty)
                 };
             // All statements run as one batch; when no catalogue exists, qb is empty.
             DataQueries.Command(qb.ToString(), parameters, UpdateDictTran);
