@@ -247,8 +247,7 @@ namespace Tortalor.Aquilon2.Core
             // The author, owner and group objects are passed as null, and only their ids are
             // carried over. The text fields are copied through Clone, so they must be non-null, or
             // this call throws NullReferenceException.
-            DateTimeProperty result = new DateTimeProperty(this._ID, _title.Clone().ToString(), _description.Clone().ToString(), _metaTitle.Clone().ToString(), _metaDescription.Clone().ToString(), _metaKeywords.Clone().ToString(), _creationDate, _currentLanguage, null, _lastChangeAuthorId, _lastModification, null, _ownerId, _sortIndex, this._metaStatus, this._catalogId, this._propertiesGroupId, this._ptype, this._value, null, this._isGlobal, this._isLingual, this._isMain, this._isGroup, this._holderId, this._additionalInfo, this._systemDefaultValue, this._alias, this._isRequired, this._isUnique, this._isSystem);
-            return result;
+            return new DateTimeProperty(this._ID, _title.Clone().ToString(), _description.Clone().ToString(), _metaTitle.Clone().ToString(), _metaDescription.Clone().ToString(), _metaKeywords.Clone().ToString(), _creationDate, _currentLanguage, null, _lastChangeAuthorId, _lastModification, null, _ownerId, _sortIndex, this._metaStatus, this._catalogId, this._propertiesGroupId, this._ptype, this._value, null, this._isGlobal, this._isLingual, this._isMain, this._isGroup, this._holderId, this._additionalInfo, this._systemDefaultValue, this._alias, this._isRequired, this._isUnique, this._isSystem);
         }
         #endregion
     }

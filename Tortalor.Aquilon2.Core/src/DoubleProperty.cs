@@ -118,7 +118,7 @@ namespace Tortalor.Aquilon2.Core
 
 		public override object Clone()
 		{
-			DoubleProperty property = new DoubleProperty(_ID,  _title.Clone().ToString(), _description.Clone().ToString(), 
+			return new DoubleProperty(_ID,  _title.Clone().ToString(), _description.Clone().ToString(), 
 				_metaTitle.Clone().ToString(),  _metaDescription.Clone().ToString(),  _metaKeywords.Clone().ToString(), 
 				_creationDate,  _currentLanguage, null,  _lastChangeAuthorId,  
 				_lastModification, null,  _ownerId,  _sortIndex , 
@@ -130,7 +130,6 @@ namespace Tortalor.Aquilon2.Core
 				 _isMain,	 _isGroup,
 				_holderId,   _additionalInfo,  _systemDefaultValue,  _alias, 
 				_isRequired,  _isUnique, _isSystem);
-			return property;
 		}
 	}
 }

@@ -269,14 +269,12 @@ namespace Tortalor.Aquilon2.Core
 		public override object Clone()
 		{
 			// Author, owner and group objects are passed as null; only their IDs are carried over.
-			GeoProperty res = new GeoProperty(_ID, _title.Clone().ToString(), _description.Clone().ToString(), _metaTitle.Clone().ToString(), _metaDescription.Clone().ToString(), _metaKeywords.Clone().ToString(),
+			return new GeoProperty(_ID, _title.Clone().ToString(), _description.Clone().ToString(), _metaTitle.Clone().ToString(), _metaDescription.Clone().ToString(), _metaKeywords.Clone().ToString(),
 							_creationDate, _currentLanguage, null, _lastChangeAuthorId, _lastModification,
 							null, _ownerId, _sortIndex, _metaStatus,
 							_catalogId, _propertiesGroupId, _ptype, _value, null,
 							_isGlobal, _isLingual, _isMain, _isGroup, _holderId,
 							_additionalInfo, _systemDefaultValue, _alias, _isRequired, _isUnique, _isSystem);
-
-			return res;
 		}
 		#endregion Clonable
 	}

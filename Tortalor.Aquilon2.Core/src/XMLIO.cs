@@ -138,8 +138,7 @@ namespace Tortalor.Aquilon2.Core
             rr.ConformanceLevel = ConformanceLevel.Auto;
             rr.IgnoreWhitespace = true;
 
-            T tempVal = serializer.Deserialize(_xw);
-            return tempVal;
+            return serializer.Deserialize(_xw);
         }
     }
 

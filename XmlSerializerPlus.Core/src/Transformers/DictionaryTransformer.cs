@@ -99,8 +99,7 @@ namespace XmlSerializerPlus.Core.Transformers
         public Type GetMorphedTargetType(Type morphedSourceType)
         {
             Type tupleType = GetTupleType(morphedSourceType);
-            Type listType = typeof(List<>).GetGenericTypeDefinition().MakeGenericType(tupleType);
-            return listType;
+            return typeof(List<>).GetGenericTypeDefinition().MakeGenericType(tupleType);
         }
 
 
