@@ -119,7 +119,7 @@ protected static void AddTagsForBonuses(DogovorInfo di, Dictionary<string, strin
 /// The sign is discarded, so -1500.50 and 1500.50 print the same. Four tags are added: digits,
 /// words (suffix "W"), and two words-with-kopecks variants.
 /// </summary>
-protected static void AddForagsForSum(Dictionary<string, string> tags, string tagName, decimal value)
+protected static void AddTagsForSum(Dictionary<string, string> tags, string tagName, decimal value)
 {
   tags.Add(tagName, PrintedSumm(Convert.ToDouble(Math.Abs(value))));
   tags.Add(tagName + "W", PrintedLetterSum(Math.Abs(value)));

@@ -161,12 +161,12 @@ public partial class Print
 
 		// These tags are always written, even when operation is null, so templates always find
 		// them.
-		AddForagsForSum(res, "deltaZaimSum", Convert.ToDecimal(deltaSum));
+		AddTagsForSum(res, "deltaZaimSum", Convert.ToDecimal(deltaSum));
 			
-		AddForagsForSum(res, "debitBaseSumBeforeChange", Convert.ToDecimal(debitBaseSumBeforeChange));
-		AddForagsForSum(res, "debitPercentSumBeforeChange", Convert.ToDecimal(debitPercentSumBeforeChange));
-		AddForagsForSum(res, "debitPenySumBeforeChange", Convert.ToDecimal(debitPenySumBeforeChange));
-		AddForagsForSum(res, "totalDebitSumBeforeChange", Convert.ToDecimal(totalDebitSumBeforeChange));
+		AddTagsForSum(res, "debitBaseSumBeforeChange", Convert.ToDecimal(debitBaseSumBeforeChange));
+		AddTagsForSum(res, "debitPercentSumBeforeChange", Convert.ToDecimal(debitPercentSumBeforeChange));
+		AddTagsForSum(res, "debitPenySumBeforeChange", Convert.ToDecimal(debitPenySumBeforeChange));
+		AddTagsForSum(res, "totalDebitSumBeforeChange", Convert.ToDecimal(totalDebitSumBeforeChange));
 
 
 		// Without sale info the sale tags are still added, as empty strings, so template fields

@@ -198,10 +198,10 @@ public partial class Print
         result.Add("kop_priceWithotAddServicesEx", PrintedSummWithKopEx(priceWithotAddServices));
         result.Add("priceWithotAddServicesWriting", PrintedLetterSum(priceWithotAddServices));
         result.Add("kop_priceWithotAddServicesWriting", PrintedLetterSummWithKop(priceWithotAddServices, false, false));
-        AddForagsForSum(result, "additionalComissionSum", bizDog.AdditionalComissionSum);
+        AddTagsForSum(result, "additionalComissionSum", bizDog.AdditionalComissionSum);
         // This extracts the 5 % share already included in a commission. Example: 1050 * 5 / 105 =
         // 50.00.
-        AddForagsForSum(result, "additionalComissionSum5Percent", Math.Round(bizDog.AdditionalComissionSum * 5 / 105, 2));
+        AddTagsForSum(result, "additionalComissionSum5Percent", Math.Round(bizDog.AdditionalComissionSum * 5 / 105, 2));
         // acp is the full debt without the base amount.
         double acp = debt_sum + debt_sum_days + paydFinePeny + banSumm - discountSumm - actDiscountSumm + addServicesSumm;
         result.Add("penySumm", PrintedSumm(acp));

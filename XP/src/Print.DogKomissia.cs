@@ -115,17 +115,17 @@ public partial class Print
         // CalculateProfit also returns the calculation rows through calcDates, and the refund sums
         // below are taken from them.
         var profit = di.CommisionContractValues.CalculateProfit(di, out calcDates);
-        AddForagsForSum(tags, "commisionProfitSum", (decimal)profit);
+        AddTagsForSum(tags, "commisionProfitSum", (decimal)profit);
         // The rows are summed with the sign flipped. For example, rows of -700 and -300 give a
         // returned sum of 1000.
         var clientReturned = -1 * calcDates.CalculationsSum();
-        AddForagsForSum(tags, "commisionClientReturnedSum", (decimal)clientReturned);
+        AddTagsForSum(tags, "commisionClientReturnedSum", (decimal)clientReturned);
         // Only the client balance flow rows are counted here, with the sign flipped as above.
         var clientReturn = -1 * calcDates.Where(x => x.CategoryId == PaysStandartCategories.ClientBalanceFlow).CalculationsSum();
-        AddForagsForSum(tags, "commisionClientReturnBaseSum", (decimal)clientReturn);
+        AddTagsForSum(tags, "commisionClientReturnBaseSum", (decimal)clientReturn);
         // The additional services sum keeps its sign as stored, unlike the two refund sums above.
         var clientAddServices = calcDates.Where(x => x.CategoryId == DRADELIN.Base.PaymentCategories.Config.PaysCategoryAddServices).CalculationsSum();
-        AddForagsForSum(tags, "commisionClientAddServicesSum", (decimal)clientAddServices);
+        AddTagsForSum(tags, "commisionClientAddServicesSum", (decimal)clientAddServices);
 
         tags.Add("openedDate", di.CreationDate.ToString("dd.MM.yyyy") + " г.");
         tags.Add("oDate", di.CreationDate.ToString("dd.MM.yyyy"));

@@ -187,10 +187,10 @@ public partial class Print
         tags.Add("priceWithotAddServicesWriting", PrintedLetterSum(priceWithotAddService));
         tags.Add("kop_priceWithotAddServicesWriting", PrintedLetterSummWithKop(priceWithotAddService));
 
-        AddForagsForSum(tags, "additionalComissionSum", dogData.AdditionalComissionSum);
+        AddTagsForSum(tags, "additionalComissionSum", dogData.AdditionalComissionSum);
         // This is the 5% share contained in a sum that already includes it. For example, 1050 * 5
         // / 105 = 50.00, rounded to kopecks.
-        AddForagsForSum(tags, "additionalComissionSum5Percent", Math.Round(dogData.AdditionalComissionSum * 5 / 105, 2));
+        AddTagsForSum(tags, "additionalComissionSum5Percent", Math.Round(dogData.AdditionalComissionSum * 5 / 105, 2));
 
         //если договор создавался при поступлении заявки, тогда в тэги вносим
         //дополнительный таг linkedRequestNumber

@@ -172,7 +172,7 @@ public partial class Print
         if (di.CurrentCalculationsDebitSumSt < 0)
             topDebit = di.CurrentCalculationsDebitSumSt * (-1);
 
-        AddForagsForSum(tags, "debitSum", topDebit);
+        AddTagsForSum(tags, "debitSum", topDebit);
         string overdueDatesString = "";
         string overdueDatesWithCurrentDateString = "";
         string firstOverdueDate = "";
@@ -275,31 +275,31 @@ public partial class Print
         tags.Add("overdueDatesString", overdueDatesString);
         tags.Add("firstOverdueDate", firstOverdueDate);
 
-        AddForagsForSum(tags, "todayPaymentBaseSum", todayPaymentBaseSum);
-        AddForagsForSum(tags, "todayPaymentSaldoSum", todayPaymentSaldoSum);
-        AddForagsForSum(tags, "todayPaymentBaseAndSaldoSum", todayPaymentBaseAndSaldoSum);
-        AddForagsForSum(tags, "todayPaymentPercentSum", todayPaymentPercentSum);
-        AddForagsForSum(tags, "todayPaymentPenySum", todayPaymentPenySum);
-        AddForagsForSum(tags, "todayPaymentBaseAndPercentSum", todayPaymentBaseAndPercentSum);
-        AddForagsForSum(tags, "todayPaymentBaseAndSaldoAndPercentSum", todayPaymentBaseAndSaldoAndPercentSum);
-        AddForagsForSum(tags, "todayPaymentBaseAndPercentAndPenySum", todayPaymentBaseAndPercentAndPenySum);
-        AddForagsForSum(tags, "todayPaymentBaseAndSaldoAndPercentAndPenySum", todayPaymentBaseAndSaldoAndPercentAndPenySum);
-        AddForagsForSum(tags, "todayPaymentPercentAndPenySum", todayPaymentPercentAndPenySum);
+        AddTagsForSum(tags, "todayPaymentBaseSum", todayPaymentBaseSum);
+        AddTagsForSum(tags, "todayPaymentSaldoSum", todayPaymentSaldoSum);
+        AddTagsForSum(tags, "todayPaymentBaseAndSaldoSum", todayPaymentBaseAndSaldoSum);
+        AddTagsForSum(tags, "todayPaymentPercentSum", todayPaymentPercentSum);
+        AddTagsForSum(tags, "todayPaymentPenySum", todayPaymentPenySum);
+        AddTagsForSum(tags, "todayPaymentBaseAndPercentSum", todayPaymentBaseAndPercentSum);
+        AddTagsForSum(tags, "todayPaymentBaseAndSaldoAndPercentSum", todayPaymentBaseAndSaldoAndPercentSum);
+        AddTagsForSum(tags, "todayPaymentBaseAndPercentAndPenySum", todayPaymentBaseAndPercentAndPenySum);
+        AddTagsForSum(tags, "todayPaymentBaseAndSaldoAndPercentAndPenySum", todayPaymentBaseAndSaldoAndPercentAndPenySum);
+        AddTagsForSum(tags, "todayPaymentPercentAndPenySum", todayPaymentPercentAndPenySum);
 
-        AddForagsForSum(tags, "todayPaymentTotalSum", todayPaymentTotalSum);
-        AddForagsForSum(tags, "todayPaymentTotalAndSaldoSum", todayPaymentTotalAndSaldoSum);
-        AddForagsForSum(tags, "todayPaymentTotalWithDebitSum", todayPaymentTotalWithDebitSum);
-        AddForagsForSum(tags, "todayPaymentTotalAndSaldoWithDebitSum", todayPaymentTotalAndSaldoWithDebitSum);
+        AddTagsForSum(tags, "todayPaymentTotalSum", todayPaymentTotalSum);
+        AddTagsForSum(tags, "todayPaymentTotalAndSaldoSum", todayPaymentTotalAndSaldoSum);
+        AddTagsForSum(tags, "todayPaymentTotalWithDebitSum", todayPaymentTotalWithDebitSum);
+        AddTagsForSum(tags, "todayPaymentTotalAndSaldoWithDebitSum", todayPaymentTotalAndSaldoWithDebitSum);
 
-        AddForagsForSum(tags, "fullClosePaymentBaseSum", fullClosePaymentBaseSum);
-        AddForagsForSum(tags, "fullClosePaymentPercentSum", fullClosePaymentPercentSum);
-        AddForagsForSum(tags, "fullClosePaymentPenySum", fullClosePaymentPenySum);
-        AddForagsForSum(tags, "fullClosePaymentBaseAndPercentSum", fullClosePaymentBaseAndPercentSum);
+        AddTagsForSum(tags, "fullClosePaymentBaseSum", fullClosePaymentBaseSum);
+        AddTagsForSum(tags, "fullClosePaymentPercentSum", fullClosePaymentPercentSum);
+        AddTagsForSum(tags, "fullClosePaymentPenySum", fullClosePaymentPenySum);
+        AddTagsForSum(tags, "fullClosePaymentBaseAndPercentSum", fullClosePaymentBaseAndPercentSum);
         tags.Add("fullClosePaymentBaseAndPercentSumNdsString", PrintNDSSum(Convert.ToDouble(fullClosePaymentBaseAndPercentSum), di.Company, false));
-        AddForagsForSum(tags, "fullClosePaymentBaseAndPercentAndPenySum", fullClosePaymentBaseAndPercentAndPenySum);
-        AddForagsForSum(tags, "fullClosePaymentPercentAndPenySum", fullClosePaymentPercentAndPenySum);
-        AddForagsForSum(tags, "fullClosePaymentTotalSum", fullClosePaymentTotalSum);
-        AddForagsForSum(tags, "fullClosePaymentTotalWithDebitSum", fullClosePaymentTotalWithDebitSum);
+        AddTagsForSum(tags, "fullClosePaymentBaseAndPercentAndPenySum", fullClosePaymentBaseAndPercentAndPenySum);
+        AddTagsForSum(tags, "fullClosePaymentPercentAndPenySum", fullClosePaymentPercentAndPenySum);
+        AddTagsForSum(tags, "fullClosePaymentTotalSum", fullClosePaymentTotalSum);
+        AddTagsForSum(tags, "fullClosePaymentTotalWithDebitSum", fullClosePaymentTotalWithDebitSum);
         tags.Add("currentPaymentDate+10d", di.PaymentDateSt.AddDays(10).ToString(Config.DefaultDateFormat));
         tags.Add("currentPaymentDate+7d", di.PaymentDateSt.AddDays(7).ToString(Config.DefaultDateFormat));
         tags.Add("currentPaymentDate+5d", di.PaymentDateSt.AddDays(5).ToString(Config.DefaultDateFormat));
@@ -412,10 +412,10 @@ public partial class Print
         tags.Add("priceWithotAddServicesWriting", PrintedLetterSum(priceWithotAddServices));
         tags.Add("kop_priceWithotAddServicesWriting", PrintedLetterSummWithKop(priceWithotAddServices));
 
-        AddForagsForSum(tags, "additionalComissionSum", di.AdditionalComissionSum);
+        AddTagsForSum(tags, "additionalComissionSum", di.AdditionalComissionSum);
         // This extracts the 5% share already included in the commission. For example, 1050 * 5 /
         // 105 = 50, rounded to kopecks.
-        AddForagsForSum(tags, "additionalComissionSum5Percent", Math.Round(di.AdditionalComissionSum * 5 / 105, 2));
+        AddTagsForSum(tags, "additionalComissionSum5Percent", Math.Round(di.AdditionalComissionSum * 5 / 105, 2));
 
         tags.Add("dogovorSumm", PrintedSumm(di.EndPaymentsSumm));
         tags.Add("dSumm", PrintedSumm(di.EndPaymentsSumm));

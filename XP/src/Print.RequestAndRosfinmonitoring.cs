@@ -626,20 +626,20 @@ public partial class Print
 
         tags.Add(prefix + "commisionBeforeDate", val);
 
-        AddForagsForSum(tags, prefix + "commisionBeginContractSum", (decimal)commissionVals.BeginContractSum);
+        AddTagsForSum(tags, prefix + "commisionBeginContractSum", (decimal)commissionVals.BeginContractSum);
         tags.Add(prefix + "commisionCalculationTypeTitle", commissionVals.CalculationTypeTitle);
         tags.Add(prefix + "commisionProfitTypeString", commissionVals.CommissionProfitTypeString_Full);
-        AddForagsForSum(tags, prefix + "commisionCurrentContractSum", (decimal)commissionVals.ContractSum);
+        AddTagsForSum(tags, prefix + "commisionCurrentContractSum", (decimal)commissionVals.ContractSum);
         tags.Add(prefix + "commisionCountMonthString", commissionVals.CountMonthString);
         tags.Add(prefix + "commisionBeginContractDate", commissionVals.OpenedDate.ToString(Config.DefaultDateFormat));
         // Converted through double before decimal, so the value must be convertible to double. A
         // value outside the decimal range throws OverflowException.
-        AddForagsForSum(tags, prefix + "commisionMinimalComissionProfitSum", (decimal)(double)commissionVals.MinimalComissionProfitSum);
-        AddForagsForSum(tags, prefix + "commisionParkingCost", (decimal)(double)commissionVals.ParkingCost);
-        AddForagsForSum(tags, prefix + "commisionParkingCostAfterClosedContract", (decimal)(double)commissionVals.ParkingCostAfterClosedContract);
+        AddTagsForSum(tags, prefix + "commisionMinimalComissionProfitSum", (decimal)(double)commissionVals.MinimalComissionProfitSum);
+        AddTagsForSum(tags, prefix + "commisionParkingCost", (decimal)(double)commissionVals.ParkingCost);
+        AddTagsForSum(tags, prefix + "commisionParkingCostAfterClosedContract", (decimal)(double)commissionVals.ParkingCostAfterClosedContract);
         tags.Add(prefix + "commisionPeriodTypeTitle", commissionVals.PeriodTypeTitle);
-        AddForagsForSum(tags, prefix + "commisionTerminationPenalty", (decimal)(double)commissionVals.TerminationPenalty);
-        AddForagsForSum(tags, prefix + "commisionConditionPenalty", (decimal)(double)commissionVals.ConditionPenalty);
+        AddTagsForSum(tags, prefix + "commisionTerminationPenalty", (decimal)(double)commissionVals.TerminationPenalty);
+        AddTagsForSum(tags, prefix + "commisionConditionPenalty", (decimal)(double)commissionVals.ConditionPenalty);
     }
 
 }
