@@ -185,59 +185,59 @@ public partial class Print
             // Schedule rows with OperationId <= 0 have no linked operation. Those dated before
             // today are listed as overdue, in the order the schedule yields them, and
             // firstOverdueDate is the first of that list.
-            List<DateTime> fm1 = di.CurrentPaymentGraph.Items.Where(x => x.OperationId <= 0 && x.PaymentDate < DateTime.Now.Date).Select(x => x.PaymentDate).ToList();
+            List<DateTime> overdueDates = di.CurrentPaymentGraph.Items.Where(x => x.OperationId <= 0 && x.PaymentDate < DateTime.Now.Date).Select(x => x.PaymentDate).ToList();
 
-            if (fm1.Count > 0)
+            if (overdueDates.Count > 0)
             {
-                overdueDatesString = string.Join(",", fm1.Select(x => x.ToString(Config.DefaultDateFormat)));
-                firstOverdueDate = fm1.First().ToString(Config.DefaultDateFormat);
+                overdueDatesString = string.Join(",", overdueDates.Select(x => x.ToString(Config.DefaultDateFormat)));
+                firstOverdueDate = overdueDates.First().ToString(Config.DefaultDateFormat);
             }
 
             // The "with current date" list is the overdue dates plus the first date still open
             // from today on. If nothing is open from today, that tag stays empty even when overdue
             // dates exist.
-            List<DateTime> fm2 = di.CurrentPaymentGraph.Items.Where(x => x.OperationId <= 0 && x.PaymentDate >= DateTime.Now.Date).Select(x => x.PaymentDate).ToList();
+            List<DateTime> openDates = di.CurrentPaymentGraph.Items.Where(x => x.OperationId <= 0 && x.PaymentDate >= DateTime.Now.Date).Select(x => x.PaymentDate).ToList();
 
-            if (fm2.Count > 0)
+            if (openDates.Count > 0)
             {
                 List<DateTime> comList = new List<DateTime>();
 
-                comList.AddRange(fm1);
-                comList.Add(fm2.First());
+                comList.AddRange(overdueDates);
+                comList.Add(openDates.First());
 
                 overdueDatesWithCurrentDateString = string.Join(",", comList.Select(x => x.ToString(Config.DefaultDateFormat)));
             }
 
-            List<KassaPaymentInfo> fm5 = di.GetPaymentsForGraph(di.CurrentPaymentGraph, DateTools.AppenCurrentTimeToDate(operationDate));
+            List<KassaPaymentInfo> kassaPayments = di.GetPaymentsForGraph(di.CurrentPaymentGraph, DateTools.AppenCurrentTimeToDate(operationDate));
 
             // Cash-desk entries are matched by their exact Russian titles. Renaming either title
             // elsewhere silently leaves these sums at zero.
-            KassaPaymentInfo pm1 = fm5.FirstOrDefault(x => x.PaymentTitle == "Оплатить текущий период");
+            KassaPaymentInfo todayPayment = kassaPayments.FirstOrDefault(x => x.PaymentTitle == "Оплатить текущий период");
 
-            if (pm1 != null)
+            if (todayPayment != null)
             {
                 // SetCurrentSum recalculates the entry before its sums are read, so it must come
                 // first. Its flags come from the payment-graph config values "1", and VAT is 0
                 // when there is no company.
-                pm1.SetCurrentSum(pm1.TotalCalculationSum + pm1.RecalculationSumm, di.CurrentPaymentGraph, RennoLio.Config.PaymentGraph.PaymentGraph_ClosePeriodWithPeny == "1", di.Company?.NDS ?? 0, RennoLio.Config.PaymentGraph.PaymentGraph_CalcNDSUpper == "1");
+                todayPayment.SetCurrentSum(todayPayment.TotalCalculationSum + todayPayment.RecalculationSumm, di.CurrentPaymentGraph, RennoLio.Config.PaymentGraph.PaymentGraph_ClosePeriodWithPeny == "1", di.Company?.NDS ?? 0, RennoLio.Config.PaymentGraph.PaymentGraph_CalcNDSUpper == "1");
 
                 // In these tags the "Percent" sum includes the extra interest charged for overdue
                 // days. The "Peny" sum is the penalty kept separate.
-                decimal pPenySumm = pm1.PercentSumm + pm1.InputSumms.AdditionalPercentForOverdue;
+                decimal pPenySumm = todayPayment.PercentSumm + todayPayment.InputSumms.AdditionalPercentForOverdue;
 
-                todayPaymentBaseSum = pm1.TotalBaseSumm;
-                todayPaymentSaldoSum = pm1.ResultSaldo;
-                todayPaymentBaseAndSaldoSum = pm1.TotalBaseSumm + pm1.ResultSaldo;
+                todayPaymentBaseSum = todayPayment.TotalBaseSumm;
+                todayPaymentSaldoSum = todayPayment.ResultSaldo;
+                todayPaymentBaseAndSaldoSum = todayPayment.TotalBaseSumm + todayPayment.ResultSaldo;
                 todayPaymentPercentSum = pPenySumm;
-                todayPaymentPenySum = pm1.InputSumms.PenySumm;
-                todayPaymentBaseAndPercentSum = pPenySumm + pm1.TotalBaseSumm;
-                todayPaymentBaseAndSaldoAndPercentSum = pPenySumm + pm1.ResultSaldo + pm1.TotalBaseSumm;
-                todayPaymentBaseAndPercentAndPenySum = pm1.TotalBaseSumm + pPenySumm + pm1.InputSumms.PenySumm;
-                todayPaymentBaseAndSaldoAndPercentAndPenySum = pm1.TotalBaseSumm + pm1.ResultSaldo + pPenySumm + pm1.InputSumms.PenySumm;
-                todayPaymentPercentAndPenySum = pPenySumm + pm1.InputSumms.PenySumm;
+                todayPaymentPenySum = todayPayment.InputSumms.PenySumm;
+                todayPaymentBaseAndPercentSum = pPenySumm + todayPayment.TotalBaseSumm;
+                todayPaymentBaseAndSaldoAndPercentSum = pPenySumm + todayPayment.ResultSaldo + todayPayment.TotalBaseSumm;
+                todayPaymentBaseAndPercentAndPenySum = todayPayment.TotalBaseSumm + pPenySumm + todayPayment.InputSumms.PenySumm;
+                todayPaymentBaseAndSaldoAndPercentAndPenySum = todayPayment.TotalBaseSumm + todayPayment.ResultSaldo + pPenySumm + todayPayment.InputSumms.PenySumm;
+                todayPaymentPercentAndPenySum = pPenySumm + todayPayment.InputSumms.PenySumm;
 
-                todayPaymentTotalSum = pm1.TotalPaymentSumm;
-                todayPaymentTotalAndSaldoSum = pm1.TotalPaymentSumm + pm1.ResultSaldo;
+                todayPaymentTotalSum = todayPayment.TotalPaymentSumm;
+                todayPaymentTotalAndSaldoSum = todayPayment.TotalPaymentSumm + todayPayment.ResultSaldo;
                 // The WithDebit totals add the outstanding negative balance (topDebit) to the
                 // period payment. For example, a payment of 3000 with a balance of -500 gives
                 // 3500.
@@ -245,28 +245,28 @@ public partial class Print
                 todayPaymentTotalAndSaldoWithDebitSum = todayPaymentTotalAndSaldoSum + topDebit;
             }
 
-            KassaPaymentInfo pm2 = fm5.FirstOrDefault(x => x.PaymentTitle == "Полное закрытие");
+            KassaPaymentInfo fullClosePayment = kassaPayments.FirstOrDefault(x => x.PaymentTitle == "Полное закрытие");
 
             // When no full-closing entry exists, the full-close tags are filled from the
             // current-period entry. That entry then has SetCurrentSum applied a second time, with
             // the same arguments.
-            if (pm2 == null)
-                pm2 = fm5.FirstOrDefault(x => x.PaymentTitle == "Оплатить текущий период");
+            if (fullClosePayment == null)
+                fullClosePayment = kassaPayments.FirstOrDefault(x => x.PaymentTitle == "Оплатить текущий период");
 
-            if (pm2 != null)
+            if (fullClosePayment != null)
             {
-                pm2.SetCurrentSum(pm2.TotalCalculationSum + pm2.RecalculationSumm, di.CurrentPaymentGraph, RennoLio.Config.PaymentGraph.PaymentGraph_ClosePeriodWithPeny == "1", di.Company?.NDS ?? 0, RennoLio.Config.PaymentGraph.PaymentGraph_CalcNDSUpper == "1");
+                fullClosePayment.SetCurrentSum(fullClosePayment.TotalCalculationSum + fullClosePayment.RecalculationSumm, di.CurrentPaymentGraph, RennoLio.Config.PaymentGraph.PaymentGraph_ClosePeriodWithPeny == "1", di.Company?.NDS ?? 0, RennoLio.Config.PaymentGraph.PaymentGraph_CalcNDSUpper == "1");
 
-                decimal pPenySumm = pm2.PercentSumm + pm2.InputSumms.AdditionalPercentForOverdue;
+                decimal pPenySumm = fullClosePayment.PercentSumm + fullClosePayment.InputSumms.AdditionalPercentForOverdue;
 
-                fullClosePaymentBaseSum = pm2.TotalBaseSumm;
+                fullClosePaymentBaseSum = fullClosePayment.TotalBaseSumm;
                 fullClosePaymentPercentSum = pPenySumm;
-                fullClosePaymentPenySum = pm2.InputSumms.PenySumm;
-                fullClosePaymentBaseAndPercentSum = pPenySumm + pm2.TotalBaseSumm;
-                fullClosePaymentBaseAndPercentAndPenySum = pm2.TotalBaseSumm + pPenySumm + pm2.InputSumms.PenySumm;
-                fullClosePaymentPercentAndPenySum = pPenySumm + pm2.InputSumms.PenySumm;
+                fullClosePaymentPenySum = fullClosePayment.InputSumms.PenySumm;
+                fullClosePaymentBaseAndPercentSum = pPenySumm + fullClosePayment.TotalBaseSumm;
+                fullClosePaymentBaseAndPercentAndPenySum = fullClosePayment.TotalBaseSumm + pPenySumm + fullClosePayment.InputSumms.PenySumm;
+                fullClosePaymentPercentAndPenySum = pPenySumm + fullClosePayment.InputSumms.PenySumm;
 
-                fullClosePaymentTotalSum = pm2.TotalPaymentSumm;
+                fullClosePaymentTotalSum = fullClosePayment.TotalPaymentSumm;
                 fullClosePaymentTotalWithDebitSum = fullClosePaymentTotalSum + topDebit;
             }
         }
@@ -736,26 +736,26 @@ public partial class Print
             ptsTxt = "Документа";
         }
 
-        string ft1 = ptsTxt + " №" + ptsNumber + ", выданного " + ptsMadeByFull + ", " + ptsInMadeByTextFull;
+        string fullOwnerString = ptsTxt + " №" + ptsNumber + ", выданного " + ptsMadeByFull + ", " + ptsInMadeByTextFull;
 
         AttorneyLetter al = di.AttorneyLetter;
 
         if (al != null && !al.IsEmpty)
         {
             // An attorney letter with no date prints MinSystemDate in its place.
-            ft1 += ", Доверенности №" + al.SeriesNumber + " зарегистрированной в реестре за № " + al.RegistryNumber + ", нотариус " + al.NotaryName + ", " + (al.Date.HasValue ? al.Date.Value : OBBELOR.Libs.DateTime2.MinSystemDate).ToString(Config.DefaultDateFormat) + " года";
+            fullOwnerString += ", Доверенности №" + al.SeriesNumber + " зарегистрированной в реестре за № " + al.RegistryNumber + ", нотариус " + al.NotaryName + ", " + (al.Date.HasValue ? al.Date.Value : OBBELOR.Libs.DateTime2.MinSystemDate).ToString(Config.DefaultDateFormat) + " года";
         }
 
         SaleContract sc = dt?.SaleContract;
 
         if (sc != null)
         {
-            ft1 += ", " + sc.DocumentTitle + " №" + sc.Number + " от " + (sc.DateFrom.HasValue ? sc.DateFrom.Value.ToString(Config.DefaultDateFormat) : "") + " года";
+            fullOwnerString += ", " + sc.DocumentTitle + " №" + sc.Number + " от " + (sc.DateFrom.HasValue ? sc.DateFrom.Value.ToString(Config.DefaultDateFormat) : "") + " года";
         }
 
-        ft1 += ".";
+        fullOwnerString += ".";
 
-        tags.Add("fullOwnerString", ft1);
+        tags.Add("fullOwnerString", fullOwnerString);
 
         string fullAutoOwnerName = "";
         string fullAutoOwnerAddress = "";
