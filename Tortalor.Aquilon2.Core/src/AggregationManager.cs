@@ -69,7 +69,7 @@ namespace Tortalor.Aquilon2.Core
                         if (prop.IsGlobal)						
                             WorkOutGlobalProperty(fld, ref sb);							
                         else												
-                            WorkOutLocalProperty1(fld, ref sb);							
+                            WorkOutLocalPropertyColumn(fld, ref sb);							
 
                     } 
                     else
@@ -104,7 +104,7 @@ namespace Tortalor.Aquilon2.Core
 				fm.GetAddTablesString()
             );
 
-            WorkOutLocalProperty2(localFields, ref sb);
+            WorkOutLocalPropertyJoins(localFields, ref sb);
             string filter = fm.GetFilterSqlString();
 
             // WHERE is emitted only if at least one condition follows.
@@ -215,9 +215,9 @@ namespace Tortalor.Aquilon2.Core
         }
         /// <summary>
         /// Reads the local value column, named by the property's column type, from the join alias
-        /// Local_{id} added by WorkOutLocalProperty2.
+        /// Local_{id} added by WorkOutLocalPropertyJoins.
         /// </summary>
-        static void WorkOutLocalProperty1(AggrField fld, ref StringBuilder sb)
+        static void WorkOutLocalPropertyColumn(AggrField fld, ref StringBuilder sb)
         {
             sb.AppendFormat
             (
@@ -228,10 +228,10 @@ namespace Tortalor.Aquilon2.Core
             );
         }
         /// <summary>
-        /// Adds one join per local field; must stay in step with WorkOutLocalProperty1 so every
+        /// Adds one join per local field; must stay in step with WorkOutLocalPropertyColumn so every
         /// Local_{id} alias it references exists.
         /// </summary>
-        static void WorkOutLocalProperty2(List<AggrField> flds, ref StringBuilder sb)
+        static void WorkOutLocalPropertyJoins(List<AggrField> flds, ref StringBuilder sb)
         {
             foreach (AggrField fld in flds)
             {

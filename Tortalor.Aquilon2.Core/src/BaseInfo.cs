@@ -430,7 +430,7 @@ namespace Tortalor.Aquilon2.Core
                 DbInfo.AddValue("SystemSettings", "UserCatalogId", userCatalog.ID.ToString());
                 DbInfo.AddValue("SystemSettings", "RoleCatalogId", roleCatalog.ID.ToString());
 
-                // Each catalog gets its own global group. group.ID and group1.ID are filled in by
+                // Each catalog gets its own global group. group.ID and roleGroup.ID are filled in by
                 // InsertIdentity, and later inserts use them as PropertiesGroupId.
                 PropertiesGroup group = new PropertiesGroup();
                 group.CurrentLanguage = langs[0];
@@ -442,15 +442,15 @@ namespace Tortalor.Aquilon2.Core
                 group.LastChangeAuthorId = SysUser.ID;
                 group.InsertIdentity();
 
-                PropertiesGroup group1 = new PropertiesGroup();
-                group1.CurrentLanguage = langs[0];
-                group1.CatalogId = roleCatalog.ID;
-                group1.Title = "Основные свойства";
-                group1.IsGlobal = true;
-                group1.IsGroup = false;
-                group1.OwnerId = SysUser.ID;
-                group1.LastChangeAuthorId = SysUser.ID;
-                group1.InsertIdentity();
+                PropertiesGroup roleGroup = new PropertiesGroup();
+                roleGroup.CurrentLanguage = langs[0];
+                roleGroup.CatalogId = roleCatalog.ID;
+                roleGroup.Title = "Основные свойства";
+                roleGroup.IsGlobal = true;
+                roleGroup.IsGroup = false;
+                roleGroup.OwnerId = SysUser.ID;
+                roleGroup.LastChangeAuthorId = SysUser.ID;
+                roleGroup.InsertIdentity();
 
                 // Each standard user field is created in the users catalog, and its ID is then
                 // stored in DbInfo under the key that the matching ConfigSettings getter reads.
@@ -581,7 +581,7 @@ namespace Tortalor.Aquilon2.Core
                     IsSystem = true,
                     Title = "CMS Settings",
                     Alias = "CMSSettings",
-                    PropertiesGroupId = group1.ID
+                    PropertiesGroupId = roleGroup.ID
                 }.InsertIdentity();
 
                 StringBuilder sqlQuery = new StringBuilder();

@@ -292,15 +292,15 @@ namespace Tortalor.Aquilon2.Core
         }
 
         static int number = 0;
-        private static bool SetTags(ICollection<IEnumerable<string>> tags1, FilterManager filterManager, long catalogId, string tablename, IDbTransaction tran)
+        private static bool SetTags(ICollection<IEnumerable<string>> tagGroups, FilterManager filterManager, long catalogId, string tablename, IDbTransaction tran)
         {
-            if (tags1.Count > 0)
+            if (tagGroups.Count > 0)
             {
                 StringBuilder absentTagsItem = new StringBuilder();
 
                 List<List<long>> tagsIds = new List<List<long>>();
                 bool isEqual = false;
-                foreach (IEnumerable<string> tg in tags1)
+                foreach (IEnumerable<string> tg in tagGroups)
                 {
                     List<long> tags_ids = new List<long>();
                     foreach (string tag in tg)

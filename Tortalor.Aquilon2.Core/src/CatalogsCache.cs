@@ -10,11 +10,11 @@ namespace Tortalor.Aquilon2.Core
     /// </summary>
     public static class CatalogsCache
     {
-        static IDbTransaction _transaction1 = null;
+        static IDbTransaction _transaction = null;
         /// <summary>
         /// Transaction for catalogs cache
         /// </summary>
-        public static IDbTransaction Transaction { get { return _transaction1; } set { _transaction1 = value; } }
+        public static IDbTransaction Transaction { get { return _transaction; } set { _transaction = value; } }
         /// <summary>
         /// Is cache actual
         /// </summary>
@@ -107,23 +107,23 @@ namespace Tortalor.Aquilon2.Core
         /// </summary>
         public static void LoadCache()
         {
-            if (_transaction1 == null || _transaction1.Connection ==null || _transaction1.Connection.State != ConnectionState.Open)
+            if (_transaction == null || _transaction.Connection ==null || _transaction.Connection.State != ConnectionState.Open)
             {
                 using (IDbConnection conn = KORM.ORM.DataProvider.GetNewDbConnection())
                 {
                     try
                     {
-                        _transaction1 = null;
+                        _transaction = null;
                         conn.Open();
-                        _transaction1 = conn.BeginTransaction();
-                        LoadCache(_transaction1);
-                        _transaction1.Commit();
+                        _transaction = conn.BeginTransaction();
+                        LoadCache(_transaction);
+                        _transaction.Commit();
                     }
                     catch (Exception e)
                     {
                         e.ToString();
-                        if (_transaction1 != null)
-                            _transaction1.Rollback();
+                        if (_transaction != null)
+                            _transaction.Rollback();
                         throw;
                     }
                     finally
@@ -135,10 +135,10 @@ namespace Tortalor.Aquilon2.Core
             }
             else
             {
-                LoadCache(_transaction1);
+                LoadCache(_transaction);
             }
 
-            _transaction1 = null;
+            _transaction = null;
         }
 
         /// <summary>

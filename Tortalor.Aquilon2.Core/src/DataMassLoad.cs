@@ -457,10 +457,10 @@ namespace Tortalor.Aquilon2.Core
         {
             // из-за ограничения в 10 тыс. записей невозможно корректно считать данные - больше не обрабатывается
             Dictionary<long, Item> items = Item.GetItems(cl, catalogId, groupId, HolderStatus.All, LoadingType.AllProperties);
-            foreach (Item item1 in items.Values)
+            foreach (Item item in items.Values)
             {
-                XMLIO.SaveObjectsToXML(item1, srw, true);
-                foreach (Property property in item1.Properties.Values)
+                XMLIO.SaveObjectsToXML(item, srw, true);
+                foreach (Property property in item.Properties.Values)
                 {
                     typeof(XMLIO).GetMethod("SaveObjectsToXML").MakeGenericMethod(property.GetType()).Invoke(null, new object[] { property, srw, true });
                     if (property is LinkCollectionProperty)

@@ -241,9 +241,9 @@ namespace Tortalor.Aquilon2.Core
                 sb.AppendFormat("\n\t{0} (", firstlogOp);
 
                 bool first = true;
-                foreach (SearchCondition sc2 in sc.SubConditions)
+                foreach (SearchCondition subCondition in sc.SubConditions)
                 {
-                    WorkOutSearchCondition(sc2, ref sb, first);
+                    WorkOutSearchCondition(subCondition, ref sb, first);
                     first = false;
                 }
 

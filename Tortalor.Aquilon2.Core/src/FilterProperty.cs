@@ -398,7 +398,7 @@ namespace Tortalor.Aquilon2.Core
             StringBuilder sb = new StringBuilder();
             foreach (char ch in lang)
             {
-                char ch1;
+                char outChar;
                 switch (s)
                 {
                     case 0:
@@ -410,19 +410,19 @@ namespace Tortalor.Aquilon2.Core
                         {
                             s = 1;
                         }
-                        ch1 = Char.ToLower(ch);
+                        outChar = Char.ToLower(ch);
                         break;
                     case 1:
                         if (ch == '\'')
                         {
                             s = 0;
                         }
-                        ch1 = ch;
+                        outChar = ch;
                         break;
                     default:
                         throw new Exception();
                 }
-                sb.Append(ch1);
+                sb.Append(outChar);
             }
             return sb.ToString();
         }
