@@ -406,17 +406,17 @@ namespace Tortalor.KORM {
                             if (splitColumnName.Length == 2) {
                                 var propertyInfo = iteratedObjectClassType.GetProperty(splitColumnName[0]);
                                 if (propertyInfo == null) {
-                                    var propertyInfo2 = iteratedObjectClassType.GetField(splitColumnName[0]).FieldType.GetProperty(splitColumnName[1]);
-                                    if (propertyInfo2 !=null)
+                                    var nestedProperty = iteratedObjectClassType.GetField(splitColumnName[0]).FieldType.GetProperty(splitColumnName[1]);
+                                    if (nestedProperty !=null)
                                     {
-                                        result.Add(dataReader.GetName(i), propertyInfo2);
+                                        result.Add(dataReader.GetName(i), nestedProperty);
                                     }
                                 }
                                 else {
-                                    var propertyInfo2 = propertyInfo.PropertyType.GetProperty(splitColumnName[1]);
-                                    if (propertyInfo2 != null)
+                                    var nestedProperty = propertyInfo.PropertyType.GetProperty(splitColumnName[1]);
+                                    if (nestedProperty != null)
                                     {
-                                        result.Add(dataReader.GetName(i), propertyInfo2);
+                                        result.Add(dataReader.GetName(i), nestedProperty);
                                     }
                                 }
                             }
