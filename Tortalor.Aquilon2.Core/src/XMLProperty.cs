@@ -296,14 +296,14 @@ namespace Tortalor.Aquilon2.Core
 
             if (!string.IsNullOrEmpty(str))
             {// keep only the part from <root> to </root>
-                int pos1 = str.IndexOf("<root>");
-                int pos2 = str.IndexOf("</root>");
+                int rootStart = str.IndexOf("<root>");
+                int rootEnd = str.IndexOf("</root>");
 
                 // Text without both tags is cleared to empty; an empty <root/> has no </root> and
                 // is also cleared.
-                if (pos1 >= 0 && pos2 >= 0)
+                if (rootStart >= 0 && rootEnd >= 0)
                 {
-                    str = str.Substring(pos1, pos2 - pos1 + "</root>".Length);
+                    str = str.Substring(rootStart, rootEnd - rootStart + "</root>".Length);
                     if (!string.IsNullOrEmpty(str))
                     {
                         str = "<?xml version=\"1.0\" encoding=\"utf-16\"?>" + str;
