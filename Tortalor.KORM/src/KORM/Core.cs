@@ -618,7 +618,7 @@ namespace Tortalor.KORM
                 }
                 if (orderbyExpression != null && orderbyExpression.Length > 0)
                 {
-                    sb.Append(" ORDER BY " + (orderbyExpression.Length == 0 ? GetOrderByExpression((Dictionary<string, PropertyInfo>)binding) : orderbyExpression));
+                    sb.Append(" ORDER BY " + (orderbyExpression.Length == 0 ? GetOrderByExpression(binding) : orderbyExpression));
                 }
                 return sb.ToString();
             }
@@ -641,7 +641,7 @@ namespace Tortalor.KORM
 
                         for (int i = 0; i < attributes.Length; i++)
                         {
-                            tag = (PropertyMap)attributes[i];
+                            tag = attributes[i];
                             if (tag.OrderBy != OrderByType.None)
                             {
                                 return " ORDER BY " + pair.Key + " " + tag.OrderBy.ToString();

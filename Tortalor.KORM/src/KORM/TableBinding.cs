@@ -163,7 +163,7 @@ namespace Tortalor.KORM
 
             // * check for column in class
             property = classType.GetProperty(propertyName);
-            if (property == (PropertyInfo)null)
+            if (property == null)
                 throw new ArgumentException("Wrong value of argument 'columnName'. There is no property with the same name.");
 
             // * tableName can not be null
@@ -360,7 +360,7 @@ namespace Tortalor.KORM
 
             // * check for column in class
             property = classType.GetProperty(propertyName);
-            if (property == (PropertyInfo)null)
+            if (property == null)
                 throw new ArgumentException("Wrong value of argument 'columnName'. There is no property with the same name.");
 
             // * tableName can not be null
@@ -545,7 +545,7 @@ namespace Tortalor.KORM
 
             // * check for column in class
             property = classType.GetProperty(propertyName);
-            if (property == (PropertyInfo)null)
+            if (property == null)
                 throw new ArgumentException("Wrong value of argument 'columnName'. There is no property with the same name.");
 
             // * tableName can not be null
@@ -729,7 +729,7 @@ namespace Tortalor.KORM
 
             // * check for column in class
             property = classType.GetProperty(propertyName);
-            if (property == (PropertyInfo)null)
+            if (property == null)
                 throw new ArgumentException("Wrong value of argument 'columnName'. There is no property with the same name.");
 
             // * tableName can not be null
@@ -915,7 +915,7 @@ namespace Tortalor.KORM
 
             // * check for column in class
             property = classType.GetProperty(propertyName);
-            if (property == (PropertyInfo)null)
+            if (property == null)
                 throw new ArgumentException("Wrong value of argument 'columnName'. There is no property with the same name.");
 
             // * tableName can not be null
@@ -1095,7 +1095,7 @@ namespace Tortalor.KORM
 
             // * check for column in class
             property = classType.GetProperty(propertyName);
-            if (property == (PropertyInfo)null)
+            if (property == null)
                 throw new ArgumentException("Wrong value of argument 'columnName'. There is no property with the same name.");
 
             // * tableName can not be null
@@ -1129,7 +1129,7 @@ namespace Tortalor.KORM
         public static List<object> SelectAll(Type classType)
         {
             // * check classType is not null
-            if (classType == (Type)null)
+            if (classType == null)
                 throw new ArgumentNullException("classType");
 
             // * checking for DefaultTableName setted in ClassMap attribute
@@ -1190,7 +1190,7 @@ namespace Tortalor.KORM
         protected static List<object> SelectSetAll(Type classType, string setName)
         {
             // * check classType is not null
-            if (classType == (Type)null)
+            if (classType == null)
                 throw new ArgumentNullException("classType");
 
             // * checking for DefaultTableName setted in ClassMap attribute
