@@ -131,7 +131,7 @@ namespace Tortalor.Aquilon2.Core
 				try
 				{
 					conn.Open();
-					tran = (IDbTransaction)conn.BeginTransaction();
+					tran = conn.BeginTransaction();
 
 					InsertIdentity(tran, IsUseID);
 					tran.Commit();
@@ -337,7 +337,7 @@ namespace Tortalor.Aquilon2.Core
 						if (prop.IsGlobal)
 						{
 							// если свойство лингвистическое или языком контента по умолчанию является текущий язык, то изменяем таблицу Groups_id
-							if (prop.IsLingual || this.ID == (BaseInfo.ConfigSettings.DefaultLanguage as ContentLanguage).ID)
+							if (prop.IsLingual || this.ID == BaseInfo.ConfigSettings.DefaultLanguage.ID)
 							{
 								if (!prop.IsGroup)
 								{
@@ -353,7 +353,7 @@ namespace Tortalor.Aquilon2.Core
 						}
 						else // если свойство не глобальное, то обновляем ItemData
 						{
-							if (prop.IsLingual || this.ID == (BaseInfo.ConfigSettings.DefaultLanguage as ContentLanguage).ID)
+							if (prop.IsLingual || this.ID == BaseInfo.ConfigSettings.DefaultLanguage.ID)
 							{
 								// This adds one ItemData row per item and per non-global property
 								// whose properties group is linked to the item's group. Each row
@@ -418,14 +418,14 @@ namespace Tortalor.Aquilon2.Core
 				{
 					conn.Open();
 					// определяем язык по умолчанию
-					ContentLanguage CurrentLanguage = BaseInfo.ConfigSettings.DefaultLanguage as ContentLanguage;
+					ContentLanguage CurrentLanguage = BaseInfo.ConfigSettings.DefaultLanguage;
 					// The catalog list is read before the transaction begins, in the default
 					// language.
 					Dictionary<long, Catalog> catalogsIds = Catalog.GetAllCatalogs(CurrentLanguage);
 
 					// The language row and every column drop share this transaction, so a failed
 					// drop rolls back the row deletion too.
-					LangTran = (IDbTransaction)conn.BeginTransaction();
+					LangTran = conn.BeginTransaction();
 
 					// удаление языка вместе с колонками
 					base.Delete(LangTran);
@@ -612,13 +612,13 @@ namespace Tortalor.Aquilon2.Core
 			if (tran != null)
 			{
 				// Both this query and min(id) pick the lowest ID, so the returned row matches ID.
-				lang = ((List<object>)ORM.ObjectFactory.GetObjects("select top 1 * from Languages order by id",
-					lang, tran))[0] as ContentLanguage;
+				lang = ORM.ObjectFactory.GetObjects("select top 1 * from Languages order by id",
+					lang, tran)[0] as ContentLanguage;
 			}
 			else
 			{
-				lang = ((List<object>)ORM.ObjectFactory.GetObjects("select top 1 * from Languages order by id",
-					lang))[0] as ContentLanguage;
+				lang = ORM.ObjectFactory.GetObjects("select top 1 * from Languages order by id",
+					lang)[0] as ContentLanguage;
 			}
 			// Reading the in-memory language list by index throws if the language has not been
 			// loaded there yet.
@@ -655,7 +655,7 @@ namespace Tortalor.Aquilon2.Core
 				command.Connection.Open();
 
 				lget = ORM.Core.GetNewDictionary<long, ContentLanguage>(
-					(Dictionary<object, object>)ORM.ObjectFactory.GetIndexedObjects(command, "Id", typeof(ContentLanguage), s));
+					ORM.ObjectFactory.GetIndexedObjects(command, "Id", typeof(ContentLanguage), s));
 
 				foreach (ContentLanguage lg in lget.Values)
 				{
@@ -705,7 +705,7 @@ namespace Tortalor.Aquilon2.Core
 
 			Dictionary<long, ContentLanguage> lget = null;
 			lget = ORM.Core.GetNewDictionary<long, ContentLanguage>(
-				(Dictionary<object, object>)ORM.ObjectFactory.GetIndexedObjects(command, "Id", typeof(ContentLanguage), s));
+				ORM.ObjectFactory.GetIndexedObjects(command, "Id", typeof(ContentLanguage), s));
 
 			foreach (ContentLanguage lg in lget.Values)
 			{

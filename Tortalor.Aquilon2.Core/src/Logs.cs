@@ -56,17 +56,17 @@ namespace Tortalor.Aquilon2.Core
 
         public Dictionary<long, Logs> GetLogsByUser(long userId)
         {
-            return KORM.ORM.Core.GetNewDictionary<long, Logs>((Dictionary<object, object>)KORM.ORM.ObjectFactory.GetIndexedObjects(string.Format("select * from logs where UserId = {0}", userId), "ID", typeof(Logs)));
+            return KORM.ORM.Core.GetNewDictionary<long, Logs>(KORM.ORM.ObjectFactory.GetIndexedObjects(string.Format("select * from logs where UserId = {0}", userId), "ID", typeof(Logs)));
         }
 
         public Dictionary<long, Logs> FindInLogs(string StrToFind)
         {
-            return KORM.ORM.Core.GetNewDictionary<long, Logs>((Dictionary<object, object>)KORM.ORM.ObjectFactory.GetIndexedObjects(string.Format("select * from logs where Message LIKE '%{0}%'", (StrToFind ?? "").Replace("'", "''")), "ID", typeof(Logs)));
+            return KORM.ORM.Core.GetNewDictionary<long, Logs>(KORM.ORM.ObjectFactory.GetIndexedObjects(string.Format("select * from logs where Message LIKE '%{0}%'", (StrToFind ?? "").Replace("'", "''")), "ID", typeof(Logs)));
         }
 
         public Dictionary<long, Logs> FindInLogs(string StrToFind, long userId)
         {
-            return KORM.ORM.Core.GetNewDictionary<long, Logs>((Dictionary<object, object>)KORM.ORM.ObjectFactory.GetIndexedObjects(string.Format("select * from logs where UserId = {0} and Message LIKE '%{1}%'", userId, (StrToFind ?? "").Replace("'", "''")), "ID", typeof(Logs)));
+            return KORM.ORM.Core.GetNewDictionary<long, Logs>(KORM.ORM.ObjectFactory.GetIndexedObjects(string.Format("select * from logs where UserId = {0} and Message LIKE '%{1}%'", userId, (StrToFind ?? "").Replace("'", "''")), "ID", typeof(Logs)));
         }
     }
 }

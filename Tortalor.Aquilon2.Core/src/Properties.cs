@@ -193,9 +193,9 @@ namespace Tortalor.Aquilon2.Core
         	{ 
         		// The image name is the raw stored value of Extension, cached from the first
         		// ImageInfo on first read.
-        		if ((_extension == null) && base.TypedValue != null && ((List<XMLItem>)base.TypedValue).Count > 0)
+        		if ((_extension == null) && base.TypedValue != null && base.TypedValue.Count > 0)
         		{
-        			_extension = ((ImageInfo)((List<XMLItem>)base.TypedValue)[0]).Extension;
+        			_extension = ((ImageInfo)base.TypedValue[0]).Extension;
         		}
         		return _extension;
         	}
@@ -274,9 +274,9 @@ namespace Tortalor.Aquilon2.Core
         	{ 
         		// Cached fields are filled lazily from the first ImageInfo; a missing value reads
         		// as 0.
-        		if ((_width == null )&& base.TypedValue != null && ((List<XMLItem>)base.TypedValue).Count > 0) 
+        		if ((_width == null )&& base.TypedValue != null && base.TypedValue.Count > 0) 
         		{
-        			_width = ((ImageInfo)((List<XMLItem>)base.TypedValue)[0]).Width;
+        			_width = ((ImageInfo)base.TypedValue[0]).Width;
         		}
         		return (_width == null ? 0 : (int)_width);
         	}
@@ -293,11 +293,11 @@ namespace Tortalor.Aquilon2.Core
         		 }
         		 // Every setter guarantees the list holds at least one ImageInfo and writes only
         		 // to index 0, keeping the field and the XML item in step.
-        		 if (((List<XMLItem>)base.TypedValue).Count == 0) 
+        		 if (base.TypedValue.Count == 0) 
         		 {
-        		 	((List<XMLItem>)base.TypedValue).Add(new ImageInfo());
+        		 	base.TypedValue.Add(new ImageInfo());
         		 }
-        		 ((ImageInfo)((List<XMLItem>)base.TypedValue)[0]).Width = value;
+        		 ((ImageInfo)base.TypedValue[0]).Width = value;
         		 ObjectIsLast = true;
         	}
         } 
@@ -307,9 +307,9 @@ namespace Tortalor.Aquilon2.Core
         {
         	get 
         	{ 
-        		if ((_height == null) && base.TypedValue != null && ((List<XMLItem>)base.TypedValue).Count > 0)
+        		if ((_height == null) && base.TypedValue != null && base.TypedValue.Count > 0)
         		{
-        			_height = ((ImageInfo)((List<XMLItem>)base.TypedValue)[0]).Height;
+        			_height = ((ImageInfo)base.TypedValue[0]).Height;
         		}
         		return (_height == null ? 0 : (int)_height);
         	}
@@ -324,11 +324,11 @@ namespace Tortalor.Aquilon2.Core
         		 {
         		 	base.TypedValue = new List<XMLItem>();
         		 }
-        		 if (((List<XMLItem>)base.TypedValue).Count == 0) 
+        		 if (base.TypedValue.Count == 0) 
         		 {
-        		 	((List<XMLItem>)base.TypedValue).Add(new ImageInfo());
+        		 	base.TypedValue.Add(new ImageInfo());
         		 }
-        		 ((ImageInfo)((List<XMLItem>)base.TypedValue)[0]).Height = value;
+        		 ((ImageInfo)base.TypedValue[0]).Height = value;
         		 ObjectIsLast = true;
         		
         	}
@@ -339,9 +339,9 @@ namespace Tortalor.Aquilon2.Core
         {
         	get 
         	{
-        		if ((_alt == null) && base.TypedValue != null && ((List<XMLItem>)base.TypedValue).Count > 0)
+        		if ((_alt == null) && base.TypedValue != null && base.TypedValue.Count > 0)
         		{
-        			_alt = ((ImageInfo)((List<XMLItem>)base.TypedValue)[0]).Alt;
+        			_alt = ((ImageInfo)base.TypedValue[0]).Alt;
         		}
         		return _alt;
         	}
@@ -356,11 +356,11 @@ namespace Tortalor.Aquilon2.Core
         		 {
         		 	base.TypedValue = new List<XMLItem>();
         		 }
-        		 if (((List<XMLItem>)base.TypedValue).Count == 0) 
+        		 if (base.TypedValue.Count == 0) 
         		 {
-        		 	((List<XMLItem>)base.TypedValue).Add(new ImageInfo());
+        		 	base.TypedValue.Add(new ImageInfo());
         		 }
-        		 ((ImageInfo)((List<XMLItem>)base.TypedValue)[0]).Alt = value;
+        		 ((ImageInfo)base.TypedValue[0]).Alt = value;
         		 ObjectIsLast = true;
         	}
         }
@@ -378,9 +378,9 @@ namespace Tortalor.Aquilon2.Core
 	        		}
 	        		// The item is type-checked here, unlike the other getters, which cast directly
 	        		// and throw on any other XMLItem.
-	        		if (base.TypedValue != null && ((List<XMLItem>)base.TypedValue).Count > 0 && ((List<XMLItem>)base.TypedValue)[0] is ImageInfo)
+	        		if (base.TypedValue != null && base.TypedValue.Count > 0 && base.TypedValue[0] is ImageInfo)
 	        		{
-	        			_extension = ((ImageInfo)((List<XMLItem>)base.TypedValue)[0]).Extension;
+	        			_extension = ((ImageInfo)base.TypedValue[0]).Extension;
 	        		}
         		}
         		string tmp = "";
@@ -407,11 +407,11 @@ namespace Tortalor.Aquilon2.Core
         		 {
         		 	base.TypedValue = new List<XMLItem>();
         		 }
-        		 if (((List<XMLItem>)base.TypedValue).Count == 0) 
+        		 if (base.TypedValue.Count == 0) 
         		 {
-        		 	((List<XMLItem>)base.TypedValue).Add(new ImageInfo());
+        		 	base.TypedValue.Add(new ImageInfo());
         		 }
-        		 ((ImageInfo)((List<XMLItem>)base.TypedValue)[0]).Extension = _extension;
+        		 ((ImageInfo)base.TypedValue[0]).Extension = _extension;
         		 ObjectIsLast = true;
         	}
         }

@@ -1028,7 +1028,7 @@ namespace Tortalor.Aquilon2.Core
                     command.Transaction = tran;
                     command.Connection = tran.Connection;
                     IDataReader reader = ORM.Core.ExecuteDataReader(command);
-                    resultSet = ORM.Core.GetNewDictionary<long, Property>((Dictionary<object, object>)ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
+                    resultSet = ORM.Core.GetNewDictionary<long, Property>(ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
                     {
                         return Property.GetPropertyObject(((PropertyType)mappedData["Ptype"]).ToString());
                     }), ORM.Core.ModifyDynamicalBindings(typeof(Property), ORM.Core.GetMappingByAttributes(typeof(Property)), filter)));
@@ -1040,7 +1040,7 @@ namespace Tortalor.Aquilon2.Core
                     {
                         command.Connection.Open();
                         IDataReader reader = ORM.Core.ExecuteDataReader(command);
-                        resultSet = ORM.Core.GetNewDictionary<long, Property>((Dictionary<object, object>)ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
+                        resultSet = ORM.Core.GetNewDictionary<long, Property>(ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
                         {
                             return Property.GetPropertyObject(((PropertyType)mappedData["Ptype"]).ToString());
                         }), ORM.Core.ModifyDynamicalBindings(typeof(Property), ORM.Core.GetMappingByAttributes(typeof(Property)), filter)));
@@ -1092,7 +1092,7 @@ namespace Tortalor.Aquilon2.Core
                     command.Transaction = tran;
                     command.Connection = tran.Connection;
                     IDataReader reader = ORM.Core.ExecuteDataReader(command);
-                    resultSet = ORM.Core.GetNewDictionary<long, Property>((Dictionary<object, object>)ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
+                    resultSet = ORM.Core.GetNewDictionary<long, Property>(ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
                     {
                         return Property.GetPropertyObject(((PropertyType)mappedData["Ptype"]).ToString());
                     }), ORM.Core.ModifyDynamicalBindings(typeof(Property), ORM.Core.GetMappingByAttributes(typeof(Property)), filter)));
@@ -1104,7 +1104,7 @@ namespace Tortalor.Aquilon2.Core
                     {
                         command.Connection.Open();
                         IDataReader reader = ORM.Core.ExecuteDataReader(command);
-                        resultSet = ORM.Core.GetNewDictionary<long, Property>((Dictionary<object, object>)ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
+                        resultSet = ORM.Core.GetNewDictionary<long, Property>(ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
                         {
                             return Property.GetPropertyObject(((PropertyType)mappedData["Ptype"]).ToString());
                         }), ORM.Core.ModifyDynamicalBindings(typeof(Property), ORM.Core.GetMappingByAttributes(typeof(Property)), filter)));
@@ -1152,7 +1152,7 @@ namespace Tortalor.Aquilon2.Core
                     command.Transaction = tran;
                     command.Connection = tran.Connection;
                     IDataReader reader = ORM.Core.ExecuteDataReader(command);
-                    resultSet = ORM.Core.GetNewDictionary<long, Property>((Dictionary<object, object>)ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
+                    resultSet = ORM.Core.GetNewDictionary<long, Property>(ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
                     {
                         return Property.GetPropertyObject(((PropertyType)mappedData["Ptype"]).ToString());
                     }), ORM.Core.ModifyDynamicalBindings(typeof(Property), ORM.Core.GetMappingByAttributes(typeof(Property)), filter)));
@@ -1164,7 +1164,7 @@ namespace Tortalor.Aquilon2.Core
                     {
                         command.Connection.Open();
                         IDataReader reader = ORM.Core.ExecuteDataReader(command);
-                        resultSet = ORM.Core.GetNewDictionary<long, Property>((Dictionary<object, object>)ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
+                        resultSet = ORM.Core.GetNewDictionary<long, Property>(ORM.Core.CreateObjectsByDataReader(reader, "ID", typeof(Property), new CustomObjectInitializer((mappedData, unassigmentData) =>
                         {
                             return Property.GetPropertyObject(((PropertyType)mappedData["Ptype"]).ToString());
                         }), ORM.Core.ModifyDynamicalBindings(typeof(Property), ORM.Core.GetMappingByAttributes(typeof(Property)), filter)));
