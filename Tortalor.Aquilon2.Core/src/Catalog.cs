@@ -930,7 +930,7 @@ namespace Tortalor.Aquilon2.Core
         {
             // Item-level global property: IsGlobal is true and IsGroup is false. The configuration
             // delegate runs last, so it can override any of these values before the insert.
-            T prop = (T)new T();
+            T prop = new T();
             prop.Title = title;
             prop.OwnerId = this.OwnerId;
             prop.IsGlobal = true;
@@ -952,7 +952,7 @@ namespace Tortalor.Aquilon2.Core
             {
                 pg.Properties.Add(prop.ID, prop);
             }
-            return (T)prop;
+            return prop;
         }
 
         /// <summary>
@@ -1221,7 +1221,7 @@ namespace Tortalor.Aquilon2.Core
                                     else
                                     {
                                         cat.InsertIdentity(tran);
-                                        catalogId = (long)cat.ID;
+                                        catalogId = cat.ID;
                                     }
                                     break;
                                 }
@@ -1252,9 +1252,9 @@ namespace Tortalor.Aquilon2.Core
                                         // attached to. Only its first occurrence is inserted, and
                                         // the flag set below skips the Property blocks that follow
                                         // the repeats.
-                                        if (!loadedPropsGroups.ContainsKey((long)propGroup.ID))
+                                        if (!loadedPropsGroups.ContainsKey(propGroup.ID))
                                         {
-                                            loadedPropsGroups.Add((long)propGroup.ID, propGroup);
+                                            loadedPropsGroups.Add(propGroup.ID, propGroup);
                                             propGroup.InsertIdentity(tran, true);
                                         }
                                         else
@@ -1268,7 +1268,7 @@ namespace Tortalor.Aquilon2.Core
                                     // properties group, because group would be null otherwise. The
                                     // link row is added only when it is missing, so repeats do not
                                     // create duplicate links.
-                                    if (!(propGroup.IsGlobal) && (!(group.LocalPropertiesGroups.ContainsKey((long)propGroup.ID))))
+                                    if (!(propGroup.IsGlobal) && (!(group.LocalPropertiesGroups.ContainsKey(propGroup.ID))))
                                     {
                                         group.AddPropertiesGroup(propGroup, tran);
                                     }

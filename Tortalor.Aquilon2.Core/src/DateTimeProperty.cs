@@ -193,7 +193,7 @@ namespace Tortalor.Aquilon2.Core
             {
                 // The value is boxed, so a change to the returned object never reaches the stored
                 // field.
-                return (Object)_datetimeValue;
+                return _datetimeValue;
             }
         }
 

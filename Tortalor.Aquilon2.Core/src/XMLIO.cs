@@ -55,7 +55,7 @@ namespace Tortalor.Aquilon2.Core
 
                 using (XmlWriter writer = XmlWriter.Create(strBld, xs))
                 {
-                    serializer.Serialize(writer, (T)objects);
+                    serializer.Serialize(writer, objects);
                 }
                 // Replace only matches the declaration written with this exact text and quoting;
                 // any other form stays in the output.

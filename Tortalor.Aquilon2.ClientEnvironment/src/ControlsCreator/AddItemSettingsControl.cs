@@ -253,7 +253,7 @@ namespace Tortalor.Aquilon2.ClientEnvironment.ControlsCreator
                                     if (settingsString[8] == "0")
                                     {
                                         fieldTemplate += "<asp:Repeater runat=\"server\" DataSource=\"<%# (_item.Properties[" + property.ID + "] as Core.{1}).LinkedItems.Values %>\" id=\"rpt_{0}\">\r\n<ItemTemplate>\r\n<%# (Container.DataItem as Core.Item).Title %>\r\n</ItemTemplate>\r\n</asp:Repeater>\r\n";
-                                        fieldTemplate = String.Format(fieldTemplate, property.ID, (property as Property) is LinkCollectionProperty ? "LinkCollectionProperty" : "LinkProperty");
+                                        fieldTemplate = String.Format(fieldTemplate, property.ID, property is LinkCollectionProperty ? "LinkCollectionProperty" : "LinkProperty");
                                     }
                                     else if (settingsString[8] == "1")
                                     {
