@@ -188,7 +188,7 @@ namespace DRADELIN.Images
 
         protected Image ResizeImage(Image image, Size size, bool preserveAspectRatio, out string error)
         {
-            Image newImage = (Image)null;
+            Image newImage = null;
             error = "";
             try
             {
@@ -210,7 +210,7 @@ namespace DRADELIN.Images
                     height = size.Height;
 
                 }
-                newImage = (Image)new Bitmap(width, height);
+                newImage = new Bitmap(width, height);
                 using (Graphics graphics = Graphics.FromImage(newImage))
                 {
                     graphics.InterpolationMode = InterpolationMode.HighQualityBicubic;

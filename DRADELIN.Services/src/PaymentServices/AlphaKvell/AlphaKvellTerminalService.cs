@@ -279,7 +279,7 @@ namespace DRADELIN.Services.PaymentServices.AlphaKvell
                     RsaPrivateCrtKeyParameters key = keyPair.Private as RsaPrivateCrtKeyParameters;
                     if (key != null)
                     {
-                        return (RSA)DotNetUtilities.ToRSA(key); 
+                        return DotNetUtilities.ToRSA(key); 
                     }
                 }
                 return null;

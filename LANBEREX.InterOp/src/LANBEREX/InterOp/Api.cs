@@ -219,13 +219,13 @@ namespace LANBEREX.InterOp
                     switch (stepNumber)
                     {
                       case 0:
-                        st = (Step)(JsonConvert.DeserializeObject(obj.ToString(), typeof(Step_Base)) as Step_Base);
+                        st = JsonConvert.DeserializeObject(obj.ToString(), typeof(Step_Base)) as Step_Base;
                         break;
                       case 1:
-                        st = (Step)(JsonConvert.DeserializeObject(obj.ToString(), typeof(Step_Body)) as Step_Body);
+                        st = JsonConvert.DeserializeObject(obj.ToString(), typeof(Step_Body)) as Step_Body;
                         break;
                       case 2:
-                        st = (Step)(JsonConvert.DeserializeObject(obj.ToString(), typeof(Step_Salon)) as Step_Salon);
+                        st = JsonConvert.DeserializeObject(obj.ToString(), typeof(Step_Salon)) as Step_Salon;
                         break;
                       // A step 3 becomes a Step_Result only if OtherSteps holds a Step_Body that
                       // itself parses to a step. Otherwise step 3 is left out of the list.
