@@ -48,7 +48,7 @@ namespace DRADELIN.Base {
                         action = new Action(_actionItem);
                     }
                     else {
-                        ((TableBinding)_actionItem).Delete();
+                        _actionItem.Delete();
                         _actionItem.Erase();
                     }
                 }
@@ -325,7 +325,7 @@ namespace DRADELIN.Base {
             {
                 bool success = false;
 
-                success = ((TableBinding)_item).Delete();
+                success = _item.Delete();
                 if (success) {
                     success = _item.Erase();
                 }

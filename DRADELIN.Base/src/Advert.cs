@@ -500,7 +500,7 @@ namespace DRADELIN.Base
                             // either leaves both undone; any exception also yields false.
                             SqlTransaction transaction = connection.BeginTransaction();
 
-                            if (((TableBinding)_sourceObj).Delete(transaction) == true && _sourceObj.Erase(transaction) == true)
+                            if (_sourceObj.Delete(transaction) == true && _sourceObj.Erase(transaction) == true)
                             {
                                 transaction.Commit();
                                 success = true;

@@ -76,9 +76,9 @@ namespace DRADELIN.Base.AddServices
                 {
                     AddServicesBaseGroup = new Group(BaseInfo.ConfigSettings.DefaultLanguage, 17L);
                     AddServicesBaseGroup.ParentId = 0;
-                    (AddServicesBaseGroup as DbItem).Title = "Дополнительные услуги";
-                    (AddServicesBaseGroup as DbItem).Alias = groupAlias;
-                    if ((AddServicesBaseGroup as Tortalor.KORM.TableBinding).InsertIdentity(t) == null)
+                    AddServicesBaseGroup.Title = "Дополнительные услуги";
+                    AddServicesBaseGroup.Alias = groupAlias;
+                    if (AddServicesBaseGroup.InsertIdentity(t) == null)
                     {
                         AddServicesBaseGroup = null;
                     }

@@ -148,7 +148,7 @@ namespace DRADELIN.Base.Investors
         public bool Delete()
         {
             bool ok = false;
-            ok = ((TableBinding) this._item).Delete();
+            ok = this._item.Delete();
             if (ok)
             {
                 ok = this._item.Erase();

@@ -230,7 +230,7 @@ namespace DRADELIN.Base.PaymentCategories
             if (_item != null)
             {
                 // Uses non-short-circuit &, so Erase runs even if the table delete fails.
-                result = ((TableBinding) _item).Delete() & _item.Erase();
+                result = _item.Delete() & _item.Erase();
             }
             return result;
         }

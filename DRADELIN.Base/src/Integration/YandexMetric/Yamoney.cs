@@ -72,8 +72,7 @@ namespace DRADELIN.Base.Integration.YandexMetric
                 this.FullName = rgx.Replace(this.FullName, "");
             }
 
-            // Assumes DBItem is a DbItem; any other type throws an InvalidCastException.
-            this.DateCreated = ((Tortalor.Aquilon2.Core.DbItem)client.DBItem).CreationDate;
+            this.DateCreated = client.DBItem.CreationDate;
             this.DateUpdated = DateTime.Now;
 
             ClientIds = null;
