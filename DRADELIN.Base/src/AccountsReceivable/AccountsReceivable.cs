@@ -508,7 +508,7 @@ namespace DRADELIN.Base.AccountsReceivable
                 ObjectType = this.GetType().FullName,
                 ObjectValue = this,
                 CurrentUserFio = ClientSession.Instance.User.FistName + " " + ClientSession.Instance.User.LastName,
-                CurrentUserId = ((DataElement)ClientSession.Instance.User).ID.ToString(),
+                CurrentUserId = ClientSession.Instance.User.ID.ToString(),
                 Groups = this.SalesSteps != null ? this.SalesSteps.Steps : new List<FieldGroup>()
             };
         }
@@ -1036,7 +1036,7 @@ namespace DRADELIN.Base.AccountsReceivable
                 // otherwise TransactionHelper provides one.
                 Common.Transactions.TransactionHelper.InTransaction(t =>
                 {
-                    Notification notification = ClientSession.Instance.NotificationManager.GetLastNotificationForObject((IBaseObject)this, t);
+                    Notification notification = ClientSession.Instance.NotificationManager.GetLastNotificationForObject(this, t);
 
                     if (notification == null)
                     {
@@ -1063,7 +1063,7 @@ namespace DRADELIN.Base.AccountsReceivable
 
                             // The last notification was not a feedback one, so the latest feedback
                             // notification is looked up separately for the feedback reminder.
-                            notification = ClientSession.Instance.NotificationManager.GetLastNotificationForObject((IBaseObject)this, NotificationEventTypes.FeedBack, t);
+                            notification = ClientSession.Instance.NotificationManager.GetLastNotificationForObject(this, NotificationEventTypes.FeedBack, t);
                             if (notification == null)
                             {
                                 this.FeedBackReminderTime = (this.Status == AccountReceivableStates.New) ? OBBELOR.Libs.DateTime2.MinSystemDate : OBBELOR.Libs.DateTime2.MaxSystemDate;
@@ -1108,7 +1108,7 @@ namespace DRADELIN.Base.AccountsReceivable
             result += "Клиент: " + this.AccountClientFIO + lineSeparator;
             result += "Договор: " + this.AccountContractStringNumber + lineSeparator;
             // The feedback section is added only when the latest feedback notification has a time.
-            var target = ClientSession.Instance.NotificationManager.GetLastNotificationForObject((IBaseObject)this, NotificationEventTypes.FeedBack);
+            var target = ClientSession.Instance.NotificationManager.GetLastNotificationForObject(this, NotificationEventTypes.FeedBack);
             if (target != null && target.NotificationTime != null)
             {
                 result += lineSeparator;

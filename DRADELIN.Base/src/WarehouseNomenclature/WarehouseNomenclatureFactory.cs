@@ -257,7 +257,7 @@ namespace DRADELIN.Base.WarehouseNomenclature
                 var doc = new WarehouseDocument.WarehouseDocument()
                 {
                     AccountingDate = DateTime.Now,
-                    DogovorAuthorId = ((DataElement)ClientSession.Instance.User).ID,
+                    DogovorAuthorId = ClientSession.Instance.User.ID,
                     DogovorAuthorFio = ClientSession.Instance.User.FIO,
                     DocumentType = WarehouseDocumentType.Moving,
                     ContractId = contractId,
@@ -355,7 +355,7 @@ namespace DRADELIN.Base.WarehouseNomenclature
                 var doc = new WarehouseDocument.WarehouseDocument()
                 {
                     AccountingDate = DateTime.Now,
-                    DogovorAuthorId = ((DataElement)ClientSession.Instance.User).ID,
+                    DogovorAuthorId = ClientSession.Instance.User.ID,
                     DogovorAuthorFio = ClientSession.Instance.User.FIO,
                     DocumentType = WarehouseDocumentType.Moving,
                     ContractId = contractId,

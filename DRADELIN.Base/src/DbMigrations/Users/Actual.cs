@@ -62,15 +62,15 @@ namespace DRADELIN.Base.DbMigrations.Users
                     var passport = new PassportFull();
                     passport.Birthplace = user.CurrentItem.AliasProperties["birthdayPlace"].StringValue;
                     passport.Series = user.CurrentItem.AliasProperties["Seriya"].StringValue;
-                    passport.Number = ((DataElement)user).GetItem().AliasProperties["Nomer"].StringValue;
-                    passport.IssuedPlaceNo = ((DataElement) user).GetItem().AliasProperties["Kod_podrazdeleniya"].StringValue;
-                    passport.IssuedPlace   = ((DataElement)user).GetItem().AliasProperties["Kem_vydan"].StringValue;
+                    passport.Number = user.GetItem().AliasProperties["Nomer"].StringValue;
+                    passport.IssuedPlaceNo = user.GetItem().AliasProperties["Kod_podrazdeleniya"].StringValue;
+                    passport.IssuedPlace   = user.GetItem().AliasProperties["Kem_vydan"].StringValue;
                     // Reads the typed date value, so the issue date keeps its date type rather
                     // than text.
-                    passport.IssuedDate = ((DateProperty) ((DataElement)user).GetItem().AliasProperties["Data_vydachi"]).TypedValue;
+                    passport.IssuedDate = ((DateProperty) user.GetItem().AliasProperties["Data_vydachi"]).TypedValue;
                     passport.RegisterAddress = new Address()
                     {
-                        source = ((DataElement) user).GetItem().AliasProperties["Zaregistrirovan_po_adresu"].StringValue
+                        source = user.GetItem().AliasProperties["Zaregistrirovan_po_adresu"].StringValue
                     };
                     user.SetPassport(passport);
 
