@@ -443,7 +443,7 @@ namespace DRADELIN.Base.Dictionaries
                                                 var groupQuery =
                                                     new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17L)
                                                         .Condition(DbItemField.Alias,
-                                                                   (object)BaseGroupAlias);
+                                                                   BaseGroupAlias);
                                                 groupQuery.Transaction = t;
                                                 BaseGroup = groupQuery.QueryGroup();
                                                 // On first start the root group does not exist yet.

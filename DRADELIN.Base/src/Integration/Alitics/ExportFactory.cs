@@ -28,7 +28,7 @@ namespace DRADELIN.Base.Integration.Alitics
 			foreach (var items in splitItems)
 			{
 				var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 14);
-				query.Condition(DbItemField.ID, SearchSign.In, (object) items);
+				query.Condition(DbItemField.ID, SearchSign.In, items);
 				requests.AddRange(new RequestItemsFactory().GetByFilter(query, null));
 			}
 		    // Newest log entry first, so the dictionary below keeps the latest state change of
