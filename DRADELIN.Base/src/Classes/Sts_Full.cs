@@ -56,7 +56,7 @@ namespace DRADELIN.Base.Classes
 
 			// The address travels as JSON in the field value; the FieldType string names the type
 			// and the UI control used to edit it.
-			field = new Field("Адрес", Address != null ? ((ClonnableJsonObject)Address).Json : ((ClonnableJsonObject)new Address()).Json);
+			field = new Field("Адрес", Address != null ? Address.Json : new Address().Json);
 			field.Code = "sts_address";
 			field.FieldType = "complex_XL.Base|Classes.Address, DRADELIN.Base.UI|Classes.Address.ctrlAddress";
 			field.Lng = "ru";

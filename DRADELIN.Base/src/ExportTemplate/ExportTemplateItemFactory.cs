@@ -161,7 +161,7 @@ namespace DRADELIN.Base.ExportTemplate
                 };
                 query.Condition(DbItemField.ID, SearchSign.Equal, id);
                 var item = query.QueryItem(GroupId);
-                result = item != null ? new ExportTemplateItem(item as Item) : null;
+                result = item != null ? new ExportTemplateItem(item) : null;
             }, transaction);
             return result;
         }
@@ -178,7 +178,7 @@ namespace DRADELIN.Base.ExportTemplate
                 // With no templates the result is an empty list, never null.
                 result = query.Condition(ExportTemplateItem.COMPANY_ID_ALIAS, SearchSign.Equal, companyId)
                     .QueryItems(GroupId).Values
-                    .Select(x => new ExportTemplateItem(x as Item)).ToList();
+                    .Select(x => new ExportTemplateItem(x)).ToList();
             }, transaction);
             return result;
         }
@@ -197,7 +197,7 @@ namespace DRADELIN.Base.ExportTemplate
                     .QueryItem(GroupId);
                 // Returns null when the company has no template of this format; if several match,
                 // only one is returned.
-                result = item != null ? new ExportTemplateItem(item as Item) : null;
+                result = item != null ? new ExportTemplateItem(item) : null;
             }, transaction);
             return result;
         }

@@ -34,7 +34,7 @@ namespace DRADELIN.Base.Flags
             {
                 // The core item is created with type 17 under the flags base group; the same type
                 // and group are used by CheckFlagExistsByCode.
-                FlagTemplate = new Flags.FlagTemplate((Item)DRADELIN.Base.Common.CoreLink.CoreValues.AddCoreItem(17L, Config.FlagsBaseGroup.ID, tran));
+                FlagTemplate = new Flags.FlagTemplate(DRADELIN.Base.Common.CoreLink.CoreValues.AddCoreItem(17L, Config.FlagsBaseGroup.ID, tran));
             }
 
             return FlagTemplate;

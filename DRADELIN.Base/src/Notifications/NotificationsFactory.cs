@@ -147,7 +147,7 @@ namespace DRADELIN.Base.Notifications
             {
                 long? skip = (pageNumber - 1) * pageSize;
                 long? take = pageSize;
-                filter = filter.ApplyPagingCommon((int)skip, (int)take) as TaskFilter;
+                filter = filter.ApplyPagingCommon((int)skip, (int)take);
 
             }
             filter.TableHint = "nolock";

@@ -225,7 +225,7 @@ namespace DRADELIN.Base.Strategy
             if (!string.IsNullOrEmpty(orderProperty) && orderDirection != null)
             {
                 // Direction is encoded as 1 for ascending and 0 for anything else.
-                query = BaseObjectHelper.ApplySortingCommon(query, new List<Tuple<string, int, int>> { new Tuple<string, int, int>(orderProperty, orderDirection == SortModes.ASC ? 1 : 0, -1) }) as Query;
+                query = BaseObjectHelper.ApplySortingCommon(query, new List<Tuple<string, int, int>> { new Tuple<string, int, int>(orderProperty, orderDirection == SortModes.ASC ? 1 : 0, -1) });
             }
 
             return query;

@@ -443,7 +443,7 @@ namespace DRADELIN.Base.Common.CoreLink
             DateTime retVal = DateTime2.MinSystemDate;
 
             if (_item != null)
-                retVal = ((DateProperty)(_item.Properties[propertyId] as DateProperty)).TypedValue;
+                retVal = (_item.Properties[propertyId] as DateProperty).TypedValue;
 
             return retVal;
         }
@@ -452,7 +452,7 @@ namespace DRADELIN.Base.Common.CoreLink
         {
             DateTime retVal = DateTime2.MinSystemDate;
             if (_item != null)
-                retVal = ((DateProperty)(_item.AliasProperties[alias] as DateProperty)).TypedValue;
+                retVal = (_item.AliasProperties[alias] as DateProperty).TypedValue;
 
             return retVal;
         }
@@ -668,7 +668,7 @@ namespace DRADELIN.Base.Common.CoreLink
                         retVal = true;
                     break;
                 case PropertyType.DateProperty:
-                    DateTime date = ((DateProperty)(item.Properties[propertyId] as DateProperty)).TypedValue;
+                    DateTime date = (item.Properties[propertyId] as DateProperty).TypedValue;
                     // newValue must be a boxed DateTime, or the cast throws.
                     if (date > DateTime2.MinSystemDate && (date != (DateTime)newValue))
                         retVal = true;

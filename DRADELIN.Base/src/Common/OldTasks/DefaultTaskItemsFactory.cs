@@ -397,7 +397,7 @@ namespace DRADELIN.Base.Common.OldTasks
                     {
                         // Update returns false on any exception, so the original cause is lost and
                         // only InvalidOperationException reaches the caller.
-                        if (!((DRADELIN.Base.Common.OldTasks.SmartTask)item).Update(t))
+                        if (!item.Update(t))
                             throw new InvalidOperationException();
                     },
                     transaction
