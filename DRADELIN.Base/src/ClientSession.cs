@@ -321,7 +321,7 @@ namespace DRADELIN.Base
         public CommonPermitionLevels GetCurrentUserPersonalDataAccessLevel()
         {
             // When there is no user, the level is 0.
-            var dataLevel = (CommonPermitionLevels)(User?.GetPersonalDataAccessLevel() ?? 0);
+            var dataLevel = User?.GetPersonalDataAccessLevel() ?? 0;
             // The "support" login, compared case-insensitively, always gets the basic level,
             // whatever level is stored for it.
             if (CurrentUserLogin.ToLower() == "support")

@@ -807,8 +807,8 @@ namespace DRADELIN.Base.Calculations
             IBaseObject firstSlaveObject = null;
             IBaseObject secondSlaveObject = null;
 
-            PrimaryObjectType = (BaseObjectTypes)(primary != null ? primary.BaseObjectType : 0);
-            SecondaryObjectType = (BaseObjectTypes)(secondary != null ? secondary.BaseObjectType : 0);
+            PrimaryObjectType = primary != null ? primary.BaseObjectType : 0;
+            SecondaryObjectType = secondary != null ? secondary.BaseObjectType : 0;
 
             MoneyHelpers.GetSortedBaseObjectsInMoney(primary, secondary, out firstSlaveObject, out secondSlaveObject);
 

@@ -370,8 +370,8 @@ namespace DRADELIN.Base.Clients
 				ClientAccountBalanceSumSt = account;
 				ClientBonusesBalanceSumSt = InitialClientBonuses +
 					GetPaymentsBalance(PaymentCategories.Config.PaysCategoryClientBonus, -1, DateTime2.MinSystemDate, DateTime2.MinSystemDate, t);
-				OperationBalanceSumSt = contracts.Sum(c => (decimal)c.OperationBalanceSumSt);
-				TotalBalanceSumSt = account + contracts.Sum(c => (decimal)c.TotalBalanceSumSt);
+				OperationBalanceSumSt = contracts.Sum(c => c.OperationBalanceSumSt);
+				TotalBalanceSumSt = account + contracts.Sum(c => c.TotalBalanceSumSt);
 
 				if (!_item.Update(t))
 					throw new Exception("ошибка сохранения баланса клиента");

@@ -219,7 +219,7 @@ namespace DRADELIN.Base.Integration
 			}
 			// The id is formatted as a plain integer string, for example 42 becomes "42".
 			var res = new ClientInfo() {
-				id = ((long)client.ItemID).ToString("D"),
+				id = client.ItemID.ToString("D"),
 				name = clientName,
 				phone = client.Phones?.FirstPhone?.ClearingPhone ?? "",
 				email = "",

@@ -104,7 +104,7 @@ namespace DRADELIN.Base.Money.Processor
                 client, sum, operationDescription, "", 0, "", "", -1, true, null, false, "", transaction);
 
             //создание платежа эмиссии бонусов
-            PayTask payTask = new PaymentItemsFactory().AddPayment((MoneyDirection)(direction == MoneyDirection.In ? MoneyDirection.Out : MoneyDirection.In),
+            PayTask payTask = new PaymentItemsFactory().AddPayment(direction == MoneyDirection.In ? MoneyDirection.Out : MoneyDirection.In,
                 "", null, null, null, DateTime.Now, null, PaymentCategories.Config.PaysCategoryClientBonus,
                 "", userId, userName, emissionPaymentDescription, sum, 1, "", SourcesManager.InnerSource, filial.ID, company.ItemID, true, null, false,
                 operation.Id, -1, transaction);

@@ -351,7 +351,7 @@ namespace DRADELIN.Base.Telephony.Processor
 							callId,
 							fields["FilialCode"].LongValue.Value,
 							fields["txtComment"].StringValue,
-							!fields["CallSubject"].IsValid ? (CallSubject?)null : (CallSubject)DtoUtils.ParseEnum<CallSubject>(fields["CallSubject"].IntValue.Value),
+							!fields["CallSubject"].IsValid ? (CallSubject?)null : DtoUtils.ParseEnum<CallSubject>(fields["CallSubject"].IntValue.Value),
 							fields["FlagsChanged"].BoolValue.Value,
 							flagInfos,
 							fields["chbNotClient"].BoolValue.Value,

@@ -107,7 +107,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.CallAnalysis
                 FieldId = "ddlEstimationManager",
                 FieldTitle = "Оценка менеджера",
                 FieldType = FilterFieldTypes.Combobox,
-                CurrentValue = ((int)item.EstimationManager).ToString(),
+                CurrentValue = item.EstimationManager.ToString(),
                 Values = new List<FilterFieldValueDto>(),
             };
             // One option is added for each EstimationManager value. None gets a single space as
@@ -154,7 +154,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.CallAnalysis
                 FieldId = "ddlEstimationRop",
                 FieldTitle = "Оценка РОП",
                 FieldType = FilterFieldTypes.Combobox,
-                CurrentValue = ((int)item.EstimationRop).ToString(),
+                CurrentValue = item.EstimationRop.ToString(),
                 Values = new List<FilterFieldValueDto>(),
             };
             var estimationRops = EnumExtensions.GetList<EstimationRop>();
