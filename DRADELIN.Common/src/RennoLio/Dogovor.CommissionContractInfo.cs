@@ -210,7 +210,7 @@ namespace RennoLio
                     // Parking cost is per day; e.g. 12 days at 50 gives 600.
                     calc.Sum = contract.SalonCountDays * ParkingCost;
                     calc.Amount = contract.SalonCountDays;
-                    calc.AmountTitle = CommonTools.GetPeriodLengthString((int)contract.SalonCountDays, PayPeriodType.Day, 1, false);
+                    calc.AmountTitle = CommonTools.GetPeriodLengthString(contract.SalonCountDays, PayPeriodType.Day, 1, false);
                     calc.MoneyDescription = "Оплата парковки ТС по договору комиссии " + contract.StringNumber + " от " + contract.CreationDate.ToString(DRADELIN.Base.Config.DefaultDateFormat);
                     calculations.Add(calc);
                 }

@@ -73,7 +73,7 @@ namespace RennoLio
                     try
                     {
                         // копируем договор
-                        var copyItem = (Item)DBItem.Copy(0, tran);
+                        var copyItem = DBItem.Copy(0, tran);
                         //  выбираем нашу новую копию
                         copyItem.Select(LoadingType.Full, tran);
                         // A copy that failed to get an id is reported as a copy error, and
@@ -738,7 +738,7 @@ namespace RennoLio
                         if (countDay > 0)
                         {
                             // -//********************  РАСЧЕТ ПЕНИ ДЛЯ КОРОТКОСРОЧНОГО ДОГОВОРА ******************
-                            penyPercentSum = (decimal)penyPercentSum + DRADELIN.Base.Utils.CommonTools.GetPercentSummWithKop(this.Tarif.DogovorSumm, countDay * day);
+                            penyPercentSum = penyPercentSum + DRADELIN.Base.Utils.CommonTools.GetPercentSummWithKop(this.Tarif.DogovorSumm, countDay * day);
                         }
 
                         penySum = Convert.ToDouble(penyPercentSum);

@@ -180,7 +180,7 @@ namespace DRADELIN.Common.Contracts.Processor
                                 var op = new OperationItemsFactory().GetById(paid.ExpPayTaskId(), t);
 
                                 op.SetExpirationDate(paid.PaymentDate);
-                                op.AsDate((OperationBigDataItem)bdItem);
+                                op.AsDate(bdItem);
                                 LogManager.WriteSectionPart("-- Установка сроков выполнения --", "WPPayOFS", 1);
                                 if (op.Update(t) == false)
                                 {
@@ -192,7 +192,7 @@ namespace DRADELIN.Common.Contracts.Processor
                                 var opOFSRetry = new OperationItemsFactory().GetById(paid.ExpPayTaskId(), t);
 
                                 opOFSRetry.SetExpirationDate(paid.PaymentDate);
-                                opOFSRetry.AsDate((OperationBigDataItem)bdItem);
+                                opOFSRetry.AsDate(bdItem);
 
                                 LogManager.WriteSectionPart("-- Установка сроков выполнения --", "WPPayOFS", 1);
                                 if (opOFSRetry.Update(t) == false)
@@ -208,7 +208,7 @@ namespace DRADELIN.Common.Contracts.Processor
                                 {
                                     childOperation1.SetExpirationDate(paid.PaymentDate);
 
-                                    childOperation1.AsDate((OperationBigDataItem)bdItem);
+                                    childOperation1.AsDate(bdItem);
 
                                     LogManager.WriteSectionPart("-- Установка сроков выполнения дочерней задачи --", "WPPayOFS", 1);
                                     if (childOperation1.Update(t) == false)

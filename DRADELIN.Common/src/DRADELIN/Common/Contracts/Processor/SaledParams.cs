@@ -114,7 +114,7 @@ namespace DRADELIN.Common.Contracts.Processor
                     // It looks for the Saled-category calculation with the "Авансовый платеж"
                     // subcategory that belongs to the buyer. If none exists, FirstOrDefault
                     // returns null and the next line throws.
-                    calc = (CalculationInfo)contract.GetAllContractCalculations(true, t).Where(x => x.CalculationClientId == contract.CarSaleInfo.ClientId && x.CategoryId == PaysStandartCategories.Saled && x.SubCategory == "Авансовый платеж").FirstOrDefault();
+                    calc = contract.GetAllContractCalculations(true, t).Where(x => x.CalculationClientId == contract.CarSaleInfo.ClientId && x.CategoryId == PaysStandartCategories.Saled && x.SubCategory == "Авансовый платеж").FirstOrDefault();
 
                     calc.SetCalculationSum(parms.DogovorSaleSumm, calc.PartnerId, calc.PartnerName, calc.PartnerPercent);
 
