@@ -42,7 +42,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             var contract = global::DRADELIN.Common.Contracts.Processor.MoveToRealisation.Execute
             (
-                ((DataElement)parameters.CurrentUser).ID,
+                parameters.CurrentUser.ID,
                 parameters.CurrentUser.FIO,
                 parameters.ContractId,
                 parameters.RealisationDate,
@@ -83,7 +83,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
             {
                 contract = global::DRADELIN.Common.Contracts.Processor.MoveToArchive.Execute
                 (
-                    ((DataElement)parameters.CurrentUser).ID,
+                    parameters.CurrentUser.ID,
                     parameters.CurrentUser.FIO,
                     parameters.ObjectId,
                     true,
@@ -95,7 +95,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                                                  UserActionType.Delete,
                                                  "Перемещение договора в архив " + contract.StringNumber,
                                                  null,
-                                                 "", ((DataElement)parameters.CurrentUser).ID, parameters.CurrentUser.FIO,
+                                                 "", parameters.CurrentUser.ID, parameters.CurrentUser.FIO,
                                                  "дата: " + contract.CreationDate.ToString(Config.DefaultDateFormat) + Environment.NewLine +
                                                  "клиент: " + contract.ClientFIO + Environment.NewLine, "", ""
                                                 );
@@ -135,7 +135,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
             {
                 contract = global::DRADELIN.Common.Contracts.Processor.RemoveContract.Execute
                 (
-                    ((DataElement)parameters.CurrentUser).ID,
+                    parameters.CurrentUser.ID,
                     parameters.CurrentUser.FIO,
                     parameters.ObjectId, t
                 );
@@ -146,7 +146,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                                                  "Удаление договора "+contract.StringNumber,
 
                                                  null, "",
-                                                 ((DataElement)parameters.CurrentUser).ID, parameters.CurrentUser.FIO,
+                                                 parameters.CurrentUser.ID, parameters.CurrentUser.FIO,
                                                  "дата: " + contract.CreationDate.ToString(Config.DefaultDateFormat) + Environment.NewLine +
                                                  "клиент: " + contract.ClientFIO + Environment.NewLine, "", ""
                                                 );
@@ -181,7 +181,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             BaseDogovor contract = global::DRADELIN.Common.Contracts.Processor.ChangeClientInContract.Execute
             (
-                ((DataElement)parameters.CurrentUser).ID, parameters.CurrentUser.FIO,
+                parameters.CurrentUser.ID, parameters.CurrentUser.FIO,
                 parameters.ObjectId,
                 validateResponse.Results["ClientId"].LongValue.Value, null
             );
@@ -393,7 +393,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (global::DRADELIN.Base.Security.Config.OptimizeListQuery == "1")
             {
-                StrategyHelper.Instance.SyncItemToGlobalContractsCache.Invoke((BaseDogovor)contract);
+                StrategyHelper.Instance.SyncItemToGlobalContractsCache.Invoke(contract);
             }
 
             return new VoidRequestParams();
@@ -424,7 +424,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
             global::DRADELIN.Common.Contracts.Processor.Comments.Add
             (
                 parameters.ObjectId,
-                ((DataElement)parameters.CurrentUser).ID,
+                parameters.CurrentUser.ID,
                 parameters.CurrentUser.FIO,
                 validateResponse.Results
             );
@@ -523,7 +523,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
 
             if (global::DRADELIN.Base.Security.Config.OptimizeListQuery == "1")
             {
-                StrategyHelper.Instance.SyncItemToGlobalContractsCache.Invoke((BaseDogovor)contract);
+                StrategyHelper.Instance.SyncItemToGlobalContractsCache.Invoke(contract);
             }
 
             return new VoidRequestParams();

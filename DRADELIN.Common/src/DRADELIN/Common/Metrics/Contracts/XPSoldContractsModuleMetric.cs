@@ -162,7 +162,7 @@ namespace DRADELIN.Common.Metrics.Contracts
         /// Evaluated once per instance when it is constructed, by creating a contract factory and
         /// reading its table name.
         /// </summary>
-        protected override string TableNameString { get; } = ((DefaultCoreItemsFactory<BaseDogovor>) new XLContractItemsFactory()).TableName;
+        protected override string TableNameString { get; } = new XLContractItemsFactory().TableName;
 
         public override string ModuleListId => "SearchContracts";
 

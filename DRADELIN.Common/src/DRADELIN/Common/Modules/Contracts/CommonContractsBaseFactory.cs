@@ -1490,32 +1490,32 @@ namespace DRADELIN.Common.Modules.Contracts
             field.Values.Add(new FilterFieldValueDto
             {
                 Value = ((int)DogovorFamily.Loan).ToString(),
-                Title = ((DogovorFamily)DogovorFamily.Loan).ToBaseViewRepresentation()
+                Title = DogovorFamily.Loan.ToBaseViewRepresentation()
             });
             field.Values.Add(new FilterFieldValueDto
             {
                 Value = ((int)DogovorFamily.Registration).ToString(),
-                Title = ((DogovorFamily)DogovorFamily.Registration).ToBaseViewRepresentation()
+                Title = DogovorFamily.Registration.ToBaseViewRepresentation()
             });
             field.Values.Add(new FilterFieldValueDto
             {
                 Value = ((int)DogovorFamily.Invest).ToString(),
-                Title = ((DogovorFamily)DogovorFamily.Invest).ToBaseViewRepresentation()
+                Title = DogovorFamily.Invest.ToBaseViewRepresentation()
             });
             field.Values.Add(new FilterFieldValueDto
             {
                 Value = ((int)DogovorFamily.Purchase).ToString(),
-                Title = ((DogovorFamily)DogovorFamily.Purchase).ToBaseViewRepresentation()
+                Title = DogovorFamily.Purchase.ToBaseViewRepresentation()
             });
             field.Values.Add(new FilterFieldValueDto
             {
                 Value = ((int) DogovorFamily.KpNoIndecs).ToString(),
-                Title = ((DogovorFamily)DogovorFamily.KpNoIndecs).ToBaseViewRepresentation()
+                Title = DogovorFamily.KpNoIndecs.ToBaseViewRepresentation()
             });            
             field.Values.Add(new FilterFieldValueDto
             {
                 Value = ((int)DogovorFamily.Lease).ToString(),
-                Title = ((DogovorFamily)DogovorFamily.Lease).ToBaseViewRepresentation()
+                Title = DogovorFamily.Lease.ToBaseViewRepresentation()
             });
             // The default "-1" selects the "Неважно" entry added first.
             field.DefaultValue = "-1";
