@@ -72,7 +72,7 @@ namespace DRADELIN.Common
 
             var item = new ExportTemplateItemFactory().GetTemplate(contract.CompanyId, format);
             if (item == null)
-                throw new Exception(string.Format("Не найден подходящий шаблон выгрузки.\nФормат: {0}\nЮр.лицо: {1}, ID:{2}", format.ToBaseViewRepresentation(), (object)contract.Company, contract.CompanyId));
+                throw new Exception(string.Format("Не найден подходящий шаблон выгрузки.\nФормат: {0}\nЮр.лицо: {1}, ID:{2}", format.ToBaseViewRepresentation(), contract.Company, contract.CompanyId));
 
             return Render(contract, item, user);
         }

@@ -39,10 +39,10 @@ namespace DRADELIN.Common
 
                         conn.Open();
 
-                        long numberProp = ((Tortalor.Aquilon2.Core.DbItem)Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[((Tortalor.Aquilon2.Core.DbItem)Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage).ID][16].AliasProperties["DogovorFullNumber"]).ID;
-                        long clientProp = ((Tortalor.Aquilon2.Core.DbItem)Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[((Tortalor.Aquilon2.Core.DbItem)Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage).ID][16].AliasProperties["fullClientFIO"]).ID;
-                        long dayPercentProp = ((Tortalor.Aquilon2.Core.DbItem)Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[((Tortalor.Aquilon2.Core.DbItem)Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage).ID][16].AliasProperties["dayPercent"]).ID;
-                        long autoTypeProp = ((Tortalor.Aquilon2.Core.DbItem)Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[((Tortalor.Aquilon2.Core.DbItem)Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage).ID][16].AliasProperties["auto_type"]).ID;
+                        long numberProp = Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage.ID][16].AliasProperties["DogovorFullNumber"].ID;
+                        long clientProp = Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage.ID][16].AliasProperties["fullClientFIO"].ID;
+                        long dayPercentProp = Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage.ID][16].AliasProperties["dayPercent"].ID;
+                        long autoTypeProp = Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage.ID][16].AliasProperties["auto_type"].ID;
                         // Contract property ids for number, client name, daily percent and auto
                         // type are looked up by alias, so the column names are built at runtime.
                         // The other columns use fixed property numbers.

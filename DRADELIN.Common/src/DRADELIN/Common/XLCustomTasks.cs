@@ -130,7 +130,7 @@ namespace DRADELIN.Common
 				var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, (long)ItemTypes.Request);
 				query.Condition("NeedCheckState", true);
 
-				var requestsItems = new RequestItemsFactory().GetByFilter(query, null) as IEnumerable<Request>;
+				var requestsItems = new RequestItemsFactory().GetByFilter(query, null);
 				var reqCount = requestsItems.Count();
 
 				if (reqCount > 0)
@@ -800,7 +800,7 @@ namespace DRADELIN.Common
 
 				var contractFactory = new ContractItemsFactory();
 
-				Query getObserversQuery = contractFactory.CreateNewEmptyFilter() as Query;
+				Query getObserversQuery = contractFactory.CreateNewEmptyFilter();
 				getObserversQuery = getObserversQuery.Condition(DogovorStateFieldId, SearchSign.In, new List<long>
 				{
 					(long)DogovorState.Opened,
@@ -1144,7 +1144,7 @@ namespace DRADELIN.Common
 
 			ExceptionsEater.TryCallDefault(() =>
 			{
-				var contractFactory = new XLContractItemsFactory() as XLContractItemsFactory;
+				var contractFactory = new XLContractItemsFactory();
 				var contractsFilter = contractFactory.CreateNewEmptyFilter();
 				contractsFilter = contractsFilter.Or();
 				contractsFilter = contractsFilter.Condition(DogovorStateFieldId, (long)DogovorState.Opened);

@@ -26,7 +26,7 @@ namespace DRADELIN.Common.Helpers
             if (instance == null)
                 return "";
             // A missing date is printed as MinSystemDate rather than left empty.
-            var date = (System.DateTime?)instance.Date ?? DateTime2.MinSystemDate;
+            var date = instance.Date ?? DateTime2.MinSystemDate;
             return "«" + date.ToString("dd") + "» " + DateTime2.GetMonthTitle(date, true) + " " + date.Year + " г.";
         }
 

@@ -397,8 +397,7 @@ public static class XLStrategy
 					new List<Tuple<string,/* propertyCode*/ int,/* orderDirection*/ int /* sortNumber*/>>
 					{
 						new Tuple<string, int, int>(orderProperty, orderDirection == SortModes.ASC ? 1 : 0, -1)
-					})
-				as Query;
+					});
 		}
 
 		return filter;

@@ -429,7 +429,7 @@ namespace DRADELIN.Common.DbMigrations.UserRoles
                     user.SetUserMigrationVersion(1);
                     // A failed update throws, so the migration ends before the remaining users and
                     // the cache reload.
-                    if (!((TableBinding)user.CurrentItem).Update(t))
+                    if (!user.CurrentItem.Update(t))
                     {
                         throw new Exception("FAIL");
                     }

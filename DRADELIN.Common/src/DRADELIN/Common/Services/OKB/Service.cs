@@ -522,7 +522,7 @@ namespace DRADELIN.Common.Services.OKB
                 // Пол (Мужской - 1; женский - 2; не определен - 9)
                 new OKBField(OKBFieldType.String, client.ClientFio.Gender == Gender.Unknown ? "9" : $"{(int)client.ClientFio.Gender}", 1).ToXMLField(doc, "sex", "a", "n"),
                 // Гражданство
-                new OKBField(OKBFieldType.String, ((Passport)client.Passport).Citizenship, 2).ToXMLField(doc, "nationality", "a", "n"),
+                new OKBField(OKBFieldType.String, client.Passport.Citizenship, 2).ToXMLField(doc, "nationality", "a", "n"),
                 // Имя Физического лица
                 new OKBField(OKBFieldType.String, client.ClientFio.FirstName, 100).ToXMLField(doc, "name1", "a", "n"),
                 // Среднее имя Физического лица
