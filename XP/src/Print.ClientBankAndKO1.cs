@@ -349,7 +349,7 @@ public partial class Print
                 Operation op = new Operation(pmo.OperationId);
                 if (op != null && op.DogovorIdEnd > 0)
                 {
-                    BaseDogovor dogovor = (BaseDogovor)new ContractItemsFactory().GetById(op.DogovorIdEnd);
+                    BaseDogovor dogovor = new ContractItemsFactory().GetById(op.DogovorIdEnd);
 
                     if (dogovor != null && dogovor.Client != null)
                     {
@@ -369,7 +369,7 @@ public partial class Print
             return null;
         }
 
-        return (PayOrder)new PayOrderItemsFactory().GetById(id);
+        return new PayOrderItemsFactory().GetById(id);
     }
 
     public static Dictionary<string, string> GetTagsForKO1(long documentObjectId, Item dog, DateTime date, long docNumber, string docStringNumber, string accountNumber, double summ, bool isNds, string osn, string osn2, ClientInfo ci, DateTime operationDate, string kassirFio)
@@ -381,7 +381,7 @@ public partial class Print
         // Without a calculation operation the original-sum tag holds a literal word, not a number.
         if (pmo.CalcOperationId > 0)
         {
-            op = (Operation)new OperationItemsFactory().GetById(pmo.CalcOperationId);
+            op = new OperationItemsFactory().GetById(pmo.CalcOperationId);
             tags.Add("calcOperationOriginalSum", PrintedSumm(op.DirectionSum));
         }
         else

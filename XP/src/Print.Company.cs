@@ -127,7 +127,7 @@ public partial class Print {
 			// buffer. Otherwise none of the _PB tags exist.
 			nDs = companyData.NDS.ToString();
 			// данные ФА
-			if (companyData.PublicBrandCompanyId > 0 && DRADELIN.Base.Companies.Config.CompaniesBuffer.ContainsKey((long)companyData.PublicBrandCompanyId))
+			if (companyData.PublicBrandCompanyId > 0 && DRADELIN.Base.Companies.Config.CompaniesBuffer.ContainsKey(companyData.PublicBrandCompanyId))
 			{
 				var publicBrandCompany = DRADELIN.Base.Companies.Config.CompaniesBuffer[companyData.PublicBrandCompanyId];
 				tags.Add("nameLLC_PB", publicBrandCompany.CompanyName);

@@ -188,7 +188,7 @@ public partial class Print
         // When there is no open services list, the services sum is 0 and the price without
         // services equals the contract sum.
         decimal addServicesSum = bizDog.OpenedServicesList != null ? bizDog.OpenedServicesList.Sum(x => x.Summ) : 0;
-        result.Add("addServicesSumX", PrintedSumm((decimal)addServicesSum));
+        result.Add("addServicesSumX", PrintedSumm(addServicesSum));
         result.Add("addServicesSumXWriting", PrintedLetterSummWithKop(addServicesSum, false, false));
         // The services sum is truncated to whole units before it is subtracted. Example: contract
         // 5000 with services 120.50 gives 4880.

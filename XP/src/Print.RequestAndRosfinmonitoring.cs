@@ -634,12 +634,12 @@ public partial class Print
         tags.Add(prefix + "commisionBeginContractDate", commissionVals.OpenedDate.ToString(Config.DefaultDateFormat));
         // Converted through double before decimal, so the value must be convertible to double. A
         // value outside the decimal range throws OverflowException.
-        AddTagsForSum(tags, prefix + "commisionMinimalComissionProfitSum", (decimal)(double)commissionVals.MinimalComissionProfitSum);
-        AddTagsForSum(tags, prefix + "commisionParkingCost", (decimal)(double)commissionVals.ParkingCost);
-        AddTagsForSum(tags, prefix + "commisionParkingCostAfterClosedContract", (decimal)(double)commissionVals.ParkingCostAfterClosedContract);
+        AddTagsForSum(tags, prefix + "commisionMinimalComissionProfitSum", (decimal)commissionVals.MinimalComissionProfitSum);
+        AddTagsForSum(tags, prefix + "commisionParkingCost", (decimal)commissionVals.ParkingCost);
+        AddTagsForSum(tags, prefix + "commisionParkingCostAfterClosedContract", (decimal)commissionVals.ParkingCostAfterClosedContract);
         tags.Add(prefix + "commisionPeriodTypeTitle", commissionVals.PeriodTypeTitle);
-        AddTagsForSum(tags, prefix + "commisionTerminationPenalty", (decimal)(double)commissionVals.TerminationPenalty);
-        AddTagsForSum(tags, prefix + "commisionConditionPenalty", (decimal)(double)commissionVals.ConditionPenalty);
+        AddTagsForSum(tags, prefix + "commisionTerminationPenalty", (decimal)commissionVals.TerminationPenalty);
+        AddTagsForSum(tags, prefix + "commisionConditionPenalty", (decimal)commissionVals.ConditionPenalty);
     }
 
 }

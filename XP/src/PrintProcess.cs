@@ -509,7 +509,7 @@ public partial class Print : System.Web.UI.Page
         DRADELIN.Base.Clients.ClientInfo client = null;
         if (clientId > 0)
         {
-            client = ((DRADELIN.Base.Common.Core.DefaultCoreItemsFactory<DRADELIN.Base.Clients.ClientInfo>)new DRADELIN.Base.Clients.ClientItemsFactory()).GetById(clientId, (System.Data.IDbTransaction)null);
+            client = new DRADELIN.Base.Clients.ClientItemsFactory().GetById(clientId, (System.Data.IDbTransaction)null);
             AddTagForFizLico(tags, null, client, null, null, "");
             AddTagsForContactsPersons(tags, null, client);
         }
