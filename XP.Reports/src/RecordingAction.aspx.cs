@@ -256,7 +256,7 @@ public partial class reports_RecordingAction : Page
     {
         get
         {
-            return (HttpApplication)this.Context.ApplicationInstance;
+            return this.Context.ApplicationInstance;
         }
     }
 
