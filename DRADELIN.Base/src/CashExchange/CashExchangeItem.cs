@@ -228,7 +228,7 @@ namespace DRADELIN.Base.CashExchange
 		public List<DRADELIN.Base.Operations.Operation> CashOperations
 		{
 			get {
-				return Operations?.Where(x => x.SourceCode == 0).ToList();
+				return Operations?.Where(x => x.SourceCode == DRADELIN.Base.Sources.SourcesManager.KassaSourceCode).ToList();
 			}
 		}
 

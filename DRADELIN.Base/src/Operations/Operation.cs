@@ -347,7 +347,7 @@ namespace DRADELIN.Base.Operations
                     // Payments from source 101 are internal transfers; taken as signed sums they
                     // must net to zero. A result of 500 in and 500 out passes, while 500 in and
                     // 300 out throws.
-                    if (Math.Round(ps.Where(x => x.SourceTypeId == 101).Sum(x => x.Direction == MoneyDirection.In ? x.Sum : x.Sum*-1), 2) != 0)
+                    if (Math.Round(ps.Where(x => x.SourceTypeId == SourcesManager.InnerSourceCode).Sum(x => x.Direction == MoneyDirection.In ? x.Sum : x.Sum*-1), 2) != 0)
                         throw new Exception("сумма внутренних перемещений в платежной операции должна быть равна 0");
 
                     // For a money move with no source, the operation takes the sum of its first
@@ -362,7 +362,7 @@ namespace DRADELIN.Base.Operations
                             _direction = MoneyDirection.Internal;
                         }
                     }
-                    else if (SourceCode != 101)
+                    else if (SourceCode != SourcesManager.InnerSourceCode)
                     {
                         // For an ordinary source, the signed total of counted payments, leaving
                         // out acquiring commission, gives both the direction and the amount. For
@@ -843,8 +843,8 @@ namespace DRADELIN.Base.Operations
                 // Before cancelling, the net sum from real sources is recorded (leaving out
                 // commission and internal source 101), so that it can be posted again as one new
                 // payment operation against the updated charges.
-                var opToRCsum = opToRCs.Where(x=>x.CategoryId != PaymentCategories.Config.PaysCategoryAcquiringCommission && x.SourceTypeId != 101).PaymentsSum();
-                var srcIds = opToRCs.Where(x=>x.SourceTypeId != 101).Select(x => x.SourceTypeId).Distinct().ToList();
+                var opToRCsum = opToRCs.Where(x=>x.CategoryId != PaymentCategories.Config.PaysCategoryAcquiringCommission && x.SourceTypeId != SourcesManager.InnerSourceCode).PaymentsSum();
+                var srcIds = opToRCs.Where(x=>x.SourceTypeId != SourcesManager.InnerSourceCode).Select(x => x.SourceTypeId).Distinct().ToList();
                 opr.CancelOperation(tran, false);
                 if (opToRCsum!=0)
                 {

@@ -292,7 +292,7 @@ namespace DRADELIN.Base.OperationsExchange
             }
             else throw new Exception("тип операционной смены не поддерживается");
             // Source code 101 is always excluded, whatever the shift type.
-            return sources.Where(x => x.Code != 101).ToList();
+            return sources.Where(x => x.Code != SourcesManager.InnerSourceCode).ToList();
         }
 
         /// <summary>

@@ -527,7 +527,7 @@ namespace DRADELIN.Base.Payments
             // with the switch off every source is considered. If no branch runs, CalculatedBonuses
             // is reset to zero.
             CalculatedBonuses = 0;
-            if (!Money.Config.DisableInnerSourcesBonuses || SourceTypeId != 101L)
+            if (!Money.Config.DisableInnerSourcesBonuses || SourceTypeId != SourcesManager.InnerSourceCode)
             {
                 if (MoneyHelpers.NeedCalculateBonuses(Direction, CategoryId, ClientLegalStatus,
                     ClientBonusPercentForCalculation))

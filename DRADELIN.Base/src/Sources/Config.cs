@@ -67,7 +67,7 @@ namespace DRADELIN.Base.Sources
                 result = true;
                 // intValue0 carries the source code. It is set after Select so that the update
                 // writes onto the freshly inserted row.
-                if (!SourcesManager.SourcesBuffer.ContainsKey(0))
+                if (!SourcesManager.SourcesBuffer.ContainsKey(SourcesManager.KassaSourceCode))
                 {
                     var source = new Item(ConfigSettings.DefaultLanguage, 17L);
                     source.GroupId = SourcesBaseGroup.ID;
@@ -75,11 +75,11 @@ namespace DRADELIN.Base.Sources
                     if (source.InsertIdentity() != null)
                     {
                         source.Select();
-                        source.AliasProperties["intValue0"].ObjectValue = 0L;
+                        source.AliasProperties["intValue0"].ObjectValue = SourcesManager.KassaSourceCode;
 
                         if (CoreValues.UpdateCoreItem(source, null))
                         {
-                            SourcesManager.SourcesBuffer.Add(0, new SourceObject(source));
+                            SourcesManager.SourcesBuffer.Add(SourcesManager.KassaSourceCode, new SourceObject(source));
                         }
                         else
                         {
@@ -97,7 +97,7 @@ namespace DRADELIN.Base.Sources
                 if (result)
                 {
                     // выводим в отдельное условие, чтобы не создавалась никакая лабудень и выходила ошибка со стороны приложествия
-                    if (!SourcesManager.SourcesBuffer.ContainsKey(1))
+                    if (!SourcesManager.SourcesBuffer.ContainsKey(SourcesManager.BankSourceCode))
                     {
                         var source = new Item(ConfigSettings.DefaultLanguage, 17L);
                         source.GroupId = SourcesBaseGroup.ID;
@@ -105,11 +105,11 @@ namespace DRADELIN.Base.Sources
                         if (source.InsertIdentity() != null)
                         {
                             source.Select();
-                            source.AliasProperties["intValue0"].ObjectValue = 1L;
+                            source.AliasProperties["intValue0"].ObjectValue = SourcesManager.BankSourceCode;
 
                             if (CoreValues.UpdateCoreItem(source, null))
                             {
-                                SourcesManager.SourcesBuffer.Add(1, new SourceObject(source));
+                                SourcesManager.SourcesBuffer.Add(SourcesManager.BankSourceCode, new SourceObject(source));
                             }
                             else
                             {
@@ -126,7 +126,7 @@ namespace DRADELIN.Base.Sources
                 if (result)
                 {
                     // выводим в отдельное условие, чтобы не создавалась никакая лабудень и выходила ошибка со стороны приложествия
-                    if (!SourcesManager.SourcesBuffer.ContainsKey(2))
+                    if (!SourcesManager.SourcesBuffer.ContainsKey(SourcesManager.ClientBankCardCode))
                     {
                         var source = new Item(ConfigSettings.DefaultLanguage, 17L);
                         source.GroupId = SourcesBaseGroup.ID;
@@ -137,17 +137,17 @@ namespace DRADELIN.Base.Sources
                             // Code 2 is an incoming-only, blocked source linked to source 1, and
                             // hidden in filters.
                             var src = new SourceObject(source);
-                            src.Code = 2;
+                            src.Code = SourcesManager.ClientBankCardCode;
                             src.UseInClientOperations = true;
                             src.UseInKassaOperations = true;
                             src.HideInFilters = true;
                             src.Direction = SourceDirection.In;
                             src.IsBlocked = true;
-                            src.LinkedSourceId = 1;
+                            src.LinkedSourceId = SourcesManager.BankSourceCode;
 
                             if (CoreValues.UpdateCoreItem(src.DBItem, null))
                             {
-                                SourcesManager.SourcesBuffer.Add(2, src);
+                                SourcesManager.SourcesBuffer.Add(SourcesManager.ClientBankCardCode, src);
                             }
                             else
                             {
@@ -164,7 +164,7 @@ namespace DRADELIN.Base.Sources
                 if (result)
                 {
                     // выводим в отдельное условие, чтобы не создавалась никакая лабудень и выходила ошибка со стороны приложествия
-                    if (!SourcesManager.SourcesBuffer.ContainsKey(100))
+                    if (!SourcesManager.SourcesBuffer.ContainsKey(SourcesManager.TerminalSoureCode))
                     {
                         var source = new Item(ConfigSettings.DefaultLanguage, 17L);
                         source.GroupId = SourcesBaseGroup.ID;
@@ -173,7 +173,7 @@ namespace DRADELIN.Base.Sources
                         {
                             source.Select();
                             var src = new SourceObject(source);
-                            src.Code = 100;
+                            src.Code = SourcesManager.TerminalSoureCode;
                             src.UseInClientOperations = false;
                             src.UseInKassaOperations = false;
                             src.HideInFilters = false;
@@ -182,7 +182,7 @@ namespace DRADELIN.Base.Sources
 
                             if (CoreValues.UpdateCoreItem(src.DBItem, null))
                             {
-                                SourcesManager.SourcesBuffer.Add(100, src);
+                                SourcesManager.SourcesBuffer.Add(SourcesManager.TerminalSoureCode, src);
                             }
                             else
                             {
@@ -197,7 +197,7 @@ namespace DRADELIN.Base.Sources
                 }
 
                 // это костылик в расчёте баланса (BG-2841)
-                if (result && !SourcesManager.SourcesBuffer.ContainsKey(101))
+                if (result && !SourcesManager.SourcesBuffer.ContainsKey(SourcesManager.InnerSourceCode))
                 {
                     var source = new Item(ConfigSettings.DefaultLanguage, 17L);
                     source.GroupId = SourcesBaseGroup.ID;
@@ -206,7 +206,7 @@ namespace DRADELIN.Base.Sources
                     {
                         source.Select();
                         var src = new SourceObject(source);
-                        src.Code = 101;
+                        src.Code = SourcesManager.InnerSourceCode;
                         src.CalcBalanceByCompany = true;
                         src.CalcBalanceByFilial = true;
                         src.UseInClientOperations = false;
@@ -217,7 +217,7 @@ namespace DRADELIN.Base.Sources
 
                         if (CoreValues.UpdateCoreItem(src.DBItem, null))
                         {
-                            SourcesManager.SourcesBuffer.Add(101, src);
+                            SourcesManager.SourcesBuffer.Add(SourcesManager.InnerSourceCode, src);
                         }
                         else
                         {
@@ -229,19 +229,19 @@ namespace DRADELIN.Base.Sources
                         result = false;
                     }
                 }
-                else if (SourcesManager.SourcesBuffer.ContainsKey(101) && (!SourcesManager.SourcesBuffer[101].CalcBalanceByFilial || !SourcesManager.SourcesBuffer[101].CalcBalanceByCompany))
+                else if (SourcesManager.SourcesBuffer.ContainsKey(SourcesManager.InnerSourceCode) && (!SourcesManager.SourcesBuffer[SourcesManager.InnerSourceCode].CalcBalanceByFilial || !SourcesManager.SourcesBuffer[SourcesManager.InnerSourceCode].CalcBalanceByCompany))
                 {
-                    SourcesManager.SourcesBuffer[101].CalcBalanceByFilial = true;
-                    SourcesManager.SourcesBuffer[101].CalcBalanceByCompany = true;
+                    SourcesManager.SourcesBuffer[SourcesManager.InnerSourceCode].CalcBalanceByFilial = true;
+                    SourcesManager.SourcesBuffer[SourcesManager.InnerSourceCode].CalcBalanceByCompany = true;
 
-                    SourcesManager.SourcesBuffer[101].Update();
+                    SourcesManager.SourcesBuffer[SourcesManager.InnerSourceCode].Update();
                 }
 
-                SourcesManager.KassaSource = SourcesManager.SourcesBuffer.Values.Where(x => x.Code == 0).FirstOrDefault();
-                SourcesManager.BankSource = SourcesManager.SourcesBuffer.Values.Where(x => x.Code == 1).FirstOrDefault();
-                SourcesManager.ClientBankCard = SourcesManager.SourcesBuffer.Values.Where(x => x.Code == 2).FirstOrDefault();
-                SourcesManager.TerminalSource = SourcesManager.SourcesBuffer.Values.Where(x => x.Code == 100).FirstOrDefault();
-                SourcesManager.InnerSource = SourcesManager.SourcesBuffer.Values.Where(x => x.Code == 101).FirstOrDefault();
+                SourcesManager.KassaSource = SourcesManager.SourcesBuffer.Values.Where(x => x.Code == SourcesManager.KassaSourceCode).FirstOrDefault();
+                SourcesManager.BankSource = SourcesManager.SourcesBuffer.Values.Where(x => x.Code == SourcesManager.BankSourceCode).FirstOrDefault();
+                SourcesManager.ClientBankCard = SourcesManager.SourcesBuffer.Values.Where(x => x.Code == SourcesManager.ClientBankCardCode).FirstOrDefault();
+                SourcesManager.TerminalSource = SourcesManager.SourcesBuffer.Values.Where(x => x.Code == SourcesManager.TerminalSoureCode).FirstOrDefault();
+                SourcesManager.InnerSource = SourcesManager.SourcesBuffer.Values.Where(x => x.Code == SourcesManager.InnerSourceCode).FirstOrDefault();
 
                 // Init succeeds only when all five shortcuts resolve, whichever way they were
                 // obtained.

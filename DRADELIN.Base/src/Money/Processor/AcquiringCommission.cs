@@ -116,7 +116,7 @@ namespace DRADELIN.Base.Money.Processor {
       var direction = MoneyHelpers.GetDirectionBySum(paymentSum);
       // Source code 101 never gets a commission; for it, and for a zero rate on the relevant side,
       // null is returned.
-      if (originalSource.Code != 101) { // комиссии начисляются только для внешних источников
+      if (originalSource.Code != SourcesManager.InnerSourceCode) { // комиссии начисляются только для внешних источников
         // The payment is booked on the linked source unless the balance is moved to it; the rates
         // and the title are still read from the original source.
         var originalSourceToWork = originalSource.LinkedSource != null && !originalSource.MoveBalanceToLinkedSource

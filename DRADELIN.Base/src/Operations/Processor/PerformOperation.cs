@@ -73,7 +73,7 @@ namespace DRADELIN.Base.Operations.Processor
                 // none when its source code is not positive.
                 if (item.OperationType == OperationTypes.MoneyMove && item.SourceCode <= 0)
                     sourceAsigneToOperation = false;
-                else if (item.SourceCode == 101 || item.IsPaymentOperation == false)
+                else if (item.SourceCode == SourcesManager.InnerSourceCode || item.IsPaymentOperation == false)
                     sourceAsigneToOperation = false;
 
                 // -1 in ddlSources means no source was chosen; the validator lets only -1 or
@@ -82,7 +82,7 @@ namespace DRADELIN.Base.Operations.Processor
                     throw new Exception("Не выбран источник денежных средств. Продолжение операции невозможно.");
 
                 //Для внутреннего перемещения надо проверить, что сумма всех платежей равна нулю
-                if (item.SourceCode == 101 && item.IsPaymentOperation)
+                if (item.SourceCode == SourcesManager.InnerSourceCode && item.IsPaymentOperation)
                 {
                     // Payment directions must cancel out, for example +500 and -500 sum to 0 and
                     // pass, while +500 and -300 sum to 200 and fail.

@@ -329,7 +329,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
 
             // The null-conditional is redundant after the null check; documents count as
             // undelivered for a missing source or source code 101.
-            bool undelivered = source == null || source?.Code == 101;
+            bool undelivered = source == null || source?.Code == SourcesManager.InnerSourceCode;
             StrategyHelper.Instance.CreatePaymentDocumentsStrategy.Invoke(userId, userFio, resultOperation, client, contract, undelivered,
                 false, transaction);
         }

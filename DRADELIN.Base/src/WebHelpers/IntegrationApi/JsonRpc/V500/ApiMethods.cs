@@ -224,7 +224,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V500
 						debugLogMessage += "Get paymentContext: " + (DateTime.Now - stepStart).TotalSeconds + Environment.NewLine;
 					}
 				}
-				var noDelta = source == null || source?.Code == 101;
+				var noDelta = source == null || source?.Code == SourcesManager.InnerSourceCode;
 
 				stepStart = DateTime.Now;
 				var createDocMessage = StrategyHelper.Instance.CreatePaymentDocumentsStrategy(input.UserId, input.UserName, resultOperation, client, paymetContext, noDelta, false, t);
