@@ -127,7 +127,7 @@ namespace DRADELIN.Common
                 // Payments with SourceTypeId 101 are dropped here. Every sum below is computed
                 // from this filtered list. The unfiltered payAll is read only in the Opened and
                 // Prolongated branches.
-                payAllWithoutFine = payAll.Where(x => x.SourceTypeId != 101).ToList();
+                payAllWithoutFine = payAll.Where(x => x.SourceTypeId != SourcesManager.InnerSourceCode).ToList();
                 
                 bsFactSumm = payAllWithoutFine.Where(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay).PaymentsSum();
                 prSumm = payAllWithoutFine.Where(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay).PaymentsSum();

@@ -1850,7 +1850,7 @@ namespace DRADELIN.Common.Services.Ascort
                     {
                         // Only payments of this source type whose payment operation also holds a
                         // client bonus payment of the same sum are treated as bonus-covered.
-                        if (pay.SourceTypeId == 101)
+                        if (pay.SourceTypeId == SourcesManager.InnerSourceCode)
                         {
                             var tempOperation = new OperationItemsFactory().GetById(pay.PaymentOperationId);
                             var tempRelatedCalcSum = tempOperation.GetPayments(null).Where(x => x.CategoryId == DRADELIN.Base.PaymentCategories.Config.PaysCategoryClientBonus
@@ -1946,7 +1946,7 @@ namespace DRADELIN.Common.Services.Ascort
                     {
                         // For the extension fee every payment of this source type counts as bonus,
                         // with no cross-check of the payment operation.
-                        if (pay.SourceTypeId == 101)
+                        if (pay.SourceTypeId == SourcesManager.InnerSourceCode)
                         {
                             priorSaleSum += pay.Sum;
                         }
