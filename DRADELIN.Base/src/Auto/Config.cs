@@ -9,8 +9,7 @@ namespace DRADELIN.Base.Auto
    public class Config
    {
       /// <summary>
-      /// Catalog id of vehicle items; VehicleItemsFactory and AddAuto pass the same literal 12, so
-      /// the three must stay in step.
+      /// Catalog id of vehicle items, used by VehicleItemsFactory and its AddAuto.
       /// </summary>
       public const long CatalogId = 12;
 

@@ -16,7 +16,7 @@ namespace DRADELIN.Base.Auto
    public class VehicleItemsFactory : CoreBaseObjectFactory<AutoInfo>
    {
       public VehicleItemsFactory()
-         : base(12)
+         : base(Config.CatalogId)
       {
       }
 
@@ -106,7 +106,7 @@ namespace DRADELIN.Base.Auto
       /// </summary>
       public AutoInfo AddAuto(IDbTransaction tran)
       {
-         var item = CoreValues.AddCoreItem(12, 0, tran);
+         var item = CoreValues.AddCoreItem(Config.CatalogId, 0, tran);
          if (Config.AutoType == null)
          {
             return new AutoInfo(item);
