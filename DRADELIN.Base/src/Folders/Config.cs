@@ -43,14 +43,14 @@ namespace DRADELIN.Base.Folders
             {
                 // The root group is found by its alias in table 17; FoldersFactory uses the same
                 // table.
-                Query qBaseFolders = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 17).Condition(DbItemField.Alias, FOLDERS_BASEGROUP_ALIAS);
+                Query qBaseFolders = new Query(BaseInfo.ConfigSettings.DefaultLanguage, FoldersFactory.FoldersTableId).Condition(DbItemField.Alias, FOLDERS_BASEGROUP_ALIAS);
                 qBaseFolders.Transaction = t;
                 FoldersBaseGroup = qBaseFolders.QueryGroup();
                 // On first run the root group does not exist yet and is created here within the
                 // same transaction.
                 if (FoldersBaseGroup == null)
                 {
-                    FoldersBaseGroup = new Group(BaseInfo.ConfigSettings.DefaultLanguage, 17);
+                    FoldersBaseGroup = new Group(BaseInfo.ConfigSettings.DefaultLanguage, FoldersFactory.FoldersTableId);
                     FoldersBaseGroup.ParentId = 0;
                     FoldersBaseGroup.Title = "Папки";
                     FoldersBaseGroup.Alias = FOLDERS_BASEGROUP_ALIAS;
