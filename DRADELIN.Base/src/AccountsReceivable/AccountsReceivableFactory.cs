@@ -367,7 +367,7 @@ namespace DRADELIN.Base.AccountsReceivable
                 // item types 16 and 15. The updates below write that column in items_16
                 // (contracts) and items_15 (clients).
                 long propertyIdDogovorLink =  (CoreValues.GetPropertyId(16, "AccountsReceivableId"));
-                long propertyIdClientLink = (CoreValues.GetPropertyId(15, "AccountsReceivableId"));
+                long propertyIdClientLink = (CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "AccountsReceivableId"));
 
 
                 // Case, client and contract ids are built into the SQL text. They are long values,

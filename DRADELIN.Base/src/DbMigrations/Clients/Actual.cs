@@ -77,7 +77,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
             {
                 // The column name is built from the property id, so the id is looked up at run
                 // time and not hard-coded.
-                var p_urKpp = CoreValues.GetPropertyId(15, "urKpp");
+                var p_urKpp = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "urKpp");
 
                 // Only the exact text '0' is matched; '00', ' 0' and NULL are left as they are.
                 // Both format slots get the same id.
@@ -720,7 +720,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
         {
             TransactionHelper.InTransaction(t =>
             {
-                var query = new Query(ConfigSettings.DefaultLanguage, 15) { ThrowExceptions = true, Transaction = t };
+                var query = new Query(ConfigSettings.DefaultLanguage, ClientItemsFactory.ClientsTableId) { ThrowExceptions = true, Transaction = t };
                 query.Condition("ClientObjectType", (int)DRADELIN.Base.Model.Clients.ClientObjectTypes.Contractor).Condition((long)ClientInfo.ClientPropertyCodes.contractsListJson, SearchSign.Equal, 0);
                 var clients = ClientItemsFactory.GetClients(query);
                 foreach (var client in clients)
@@ -740,7 +740,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
         {
             TransactionHelper.InTransaction(t =>
             {
-                var p_ClientGroupCodesString = CoreValues.GetPropertyId(15, "ClientGroupCodesString");
+                var p_ClientGroupCodesString = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ClientGroupCodesString");
 
                 using (var cmd = new SqlCommand(string.Format("update items_15 set property_1_{0} = '[\"client\"]'", p_ClientGroupCodesString), t.Connection as SqlConnection, t as SqlTransaction))
                     cmd.ExecuteNonQuery();
@@ -755,7 +755,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
         {
             TransactionHelper.InTransaction(t =>
             {
-                var query = new Query(ConfigSettings.DefaultLanguage, 15) { ThrowExceptions = true, Transaction = t };
+                var query = new Query(ConfigSettings.DefaultLanguage, ClientItemsFactory.ClientsTableId) { ThrowExceptions = true, Transaction = t };
                 query.Condition((long)ClientInfo.ClientPropertyCodes.contractsListJson, SearchSign.Equal, 0);
                 var clients = ClientItemsFactory.GetClients(query);
                 foreach (var client in clients)
@@ -774,7 +774,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
         {
             TransactionHelper.InTransaction(t =>
             {
-                var query = new Query(ConfigSettings.DefaultLanguage, 15) { ThrowExceptions = true, Transaction = t };
+                var query = new Query(ConfigSettings.DefaultLanguage, ClientItemsFactory.ClientsTableId) { ThrowExceptions = true, Transaction = t };
                 query.Condition("FilialIds", SearchSign.NotEqual, "");
                 var clients = ClientItemsFactory.GetClients(query);
                 foreach (var client in clients)
@@ -1009,7 +1009,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
         {
             TransactionHelper.InTransaction(t =>
             {
-                var urINNId = CoreValues.GetPropertyId(15, "INN");
+                var urINNId = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "INN");
 
                 using (SqlCommand cmd =
                     new SqlCommand(
@@ -1069,7 +1069,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
         {
             TransactionHelper.InTransaction(t =>
             {
-                var p_ClearedPrimaryPhone = CoreValues.GetPropertyId(15, "ClearedPrimaryPhone");
+                var p_ClearedPrimaryPhone = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ClearedPrimaryPhone");
                 var cmd = new SqlCommand($"select id, property_1_23 from items_15 where property_1_23 <> '' and property_1_{p_ClearedPrimaryPhone} = ''", t.Connection as SqlConnection) { Transaction = t as SqlTransaction };
 
                 var items = new List<KeyValuePair<long, string>>();
@@ -1120,9 +1120,9 @@ namespace DRADELIN.Base.DbMigrations.Clients
         {
             // Property ids are looked up once outside the transaction, because both steps need
             // them.
-            var propIdClearedPhone1 = CoreValues.GetPropertyId(15, "ClearedPhone1");
-            var propIdClearedPhone2 = CoreValues.GetPropertyId(15, "ClearedPhone2");
-            var propIdClearedPhone3 = CoreValues.GetPropertyId(15, "ClearedPhone3");
+            var propIdClearedPhone1 = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ClearedPhone1");
+            var propIdClearedPhone2 = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ClearedPhone2");
+            var propIdClearedPhone3 = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ClearedPhone3");
 
             TransactionHelper.InTransaction(t =>
             {
@@ -1211,7 +1211,7 @@ namespace DRADELIN.Base.DbMigrations.Clients
         /// </summary>
         public static void InitCountRequest(IDbTransaction transaction = null)
         {
-            var propRequestCount = CoreValues.GetPropertyId(15, "CountRequest");
+            var propRequestCount = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "CountRequest");
             var p_client14Id = CoreValues.GetPropertyId(14, "dealTypeId");
             // property_1_23 is used here as the client-id column of items_14 and joined to
             // items_15.id.
@@ -1242,8 +1242,8 @@ namespace DRADELIN.Base.DbMigrations.Clients
         /// </summary>
         public static void UpdateClientCountPhoneColumn(IDbTransaction transaction = null)
         {
-            var propCountPhone = CoreValues.GetPropertyId(15, "CountPhone");
-            var propClearingPhonesRedundancy = CoreValues.GetPropertyId(15, "ClearingPhonesRedundancy");
+            var propCountPhone = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "CountPhone");
+            var propClearingPhonesRedundancy = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ClearingPhonesRedundancy");
             // This runs directly in the given transaction, or in none if it is null, and does not
             // go through TransactionHelper.
             OBBELOR.Libs.DB.Exec.ExecuteNoQuery($"update items_15 set property_1_{propCountPhone} = (LEN(property_1_{propClearingPhonesRedundancy}) - LEN(REPLACE(property_1_{propClearingPhonesRedundancy}, ':', '')) - 1)", transaction as SqlTransaction);

@@ -246,7 +246,7 @@ namespace DRADELIN.Base.DBMigrations.Clients
 
       query.ThrowExceptions = true;
       query.Transaction = transaction;
-      query.CatalogID = 15;
+      query.CatalogID = ClientItemsFactory.ClientsTableId;
       query.CurrentLanguage = ContentLanguage.GetDefaultFromDB(transaction);
 
       // Finds clients whose ContactPersons JSON contains this client code. The trailing comma in

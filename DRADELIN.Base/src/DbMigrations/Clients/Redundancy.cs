@@ -30,7 +30,7 @@ namespace DRADELIN.Base.DBMigrations.Clients
       {
         var query = new Query();
         query.CurrentLanguage = ContentLanguage.GetDefaultFromDB(t);
-        query.CatalogID = 15;
+        query.CatalogID = ClientItemsFactory.ClientsTableId;
         query.ThrowExceptions = true;
         query.Transaction = t;
 

@@ -35,7 +35,7 @@ namespace DRADELIN.Base.DbMigrations.Contracts {
 			// birthday column is taken as the fixed property 8.
 			var contractClientGenderPropertyId = CoreValues.GetPropertyId(16, "ClientGender");
 			var contractClientBirthdayPropertyId = CoreValues.GetPropertyId(16, "ClientBirthday");
-			var clientGenderPropertyId = CoreValues.GetPropertyId(15, "GenderType");
+			var clientGenderPropertyId = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "GenderType");
 			var clientBirthdayPropertyId = 8L;
 
 			TransactionHelper.InTransaction(

@@ -5,6 +5,7 @@ using System.Data;
 using System.Data.SqlClient;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Transactions;
+using DRADELIN.Base.Clients;
 using DRADELIN.Base.Dogovors;
 
 namespace DRADELIN.Base.DbMigrations.Money
@@ -134,8 +135,8 @@ namespace DRADELIN.Base.DbMigrations.Money
             {
                 // Both property ids must resolve to a positive value, otherwise the step throws
                 // and nothing is written.
-                var legalTypePropId = CoreValues.GetPropertyId(15, "ClietntLegalType");
-                var loyaltyStatusPropId = CoreValues.GetPropertyId(15, "ContractsCountClientType");
+                var legalTypePropId = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ClietntLegalType");
+                var loyaltyStatusPropId = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ContractsCountClientType");
 
                 if (legalTypePropId > 0 && loyaltyStatusPropId > 0)
                 {

@@ -7,6 +7,7 @@ using OBBELOR.Libs;
 using OBBELOR.Libs.DB;
 using Tortalor.Aquilon2.Core;
 using Newtonsoft.Json;
+using DRADELIN.Base.Clients;
 using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.MyTasks;
 using DRADELIN.Base.Common.Transactions;
@@ -55,8 +56,8 @@ namespace DRADELIN.Base.DbMigrations.PhoneCalls {
 				t => {
 					// A missing property id is returned as 0 or below. In that case the method
 					// throws instead of writing to property_1_0.
-					var clientLegalPropId = CoreValues.GetPropertyId(15, "ClietntLegalType");
-					var clientLoyaltyPropId = CoreValues.GetPropertyId(15, "ContractsCountClientType");
+					var clientLegalPropId = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ClietntLegalType");
+					var clientLoyaltyPropId = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ContractsCountClientType");
 
 					if(clientLegalPropId > 0 && clientLoyaltyPropId > 0) {
 						var command = new SqlCommand(

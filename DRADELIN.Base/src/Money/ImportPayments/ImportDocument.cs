@@ -107,7 +107,7 @@ namespace DRADELIN.Base.Money.ImportPayments
                 // InternalId stays unset and LoadPayments will create a new client for them.
                 if (!string.IsNullOrEmpty(tmpContragent.Inn))
                 {
-                    Query clientQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 15);
+                    Query clientQuery = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ClientItemsFactory.ClientsTableId);
                     clientQuery.Condition(35, tmpContragent.Inn);
 
                     // If several clients share the tax number, only the first one returned is
@@ -460,7 +460,7 @@ namespace DRADELIN.Base.Money.ImportPayments
                                                                         .SplitArray(50);
 
                 //отсутствующие в локальном буфере клиенты
-                long PropertyDisplayNameStId = DRADELIN.Base.Common.CoreLink.CoreValues.GetPropertyId(15, "DisplayNameSt");
+                long PropertyDisplayNameStId = DRADELIN.Base.Common.CoreLink.CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "DisplayNameSt");
                 // The column name is built from this property ID, so the lookup has to succeed
                 // before any query is run.
                 if (PropertyDisplayNameStId <= 0)

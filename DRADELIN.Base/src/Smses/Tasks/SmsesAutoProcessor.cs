@@ -136,7 +136,7 @@ namespace DRADELIN.Base.Smses.Tasks
                                     // after the reference year so it stays after beginDate.
                                     endDate = new DateTime(DateTime2.MaxSystemDate.Year - 2 + (endDate.Year - beginDate.Year), endDate.Month, endDate.Day);
                                     beginDate = new DateTime(DateTime2.MaxSystemDate.Year - 2, beginDate.Month, beginDate.Day);
-                                    long dateBirdayPropertyId = CoreValues.GetPropertyId(15, "BirthdayWithoutYear");
+                                    long dateBirdayPropertyId = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "BirthdayWithoutYear");
 
                                     // The saved query must already hold both a Great and a Less
                                     // condition on the year-less birthday property; their values
@@ -162,7 +162,7 @@ namespace DRADELIN.Base.Smses.Tasks
 
                             // The filter manager is given the edited conditions before the client
                             // search, so the recomputed birthday bounds apply on every run.
-                            Query q = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 15);
+                            Query q = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ClientItemsFactory.ClientsTableId);
                             q.GetFilterManager().Conditions = conditions;
                             q.GetFilterManager().GetFilterSqlString();
 

@@ -826,7 +826,7 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 
 							// Raises the client's request counter inside the same transaction, so
 							// the first-request-only check sees this new request.
-							long CountRequestID = CoreValues.GetPropertyId(15, "CountRequest");
+							long CountRequestID = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "CountRequest");
 
 							string updateCountSql = @"update items_15 set " + $@"property_1_{CountRequestID} = property_1_{CountRequestID} + 1 " + $@"where id = {client.ID}";
 
