@@ -798,8 +798,8 @@ namespace DRADELIN.Common.DbMigrations.Contracts
 		{
 			long contractClientLegalStatusPropertyId = CoreValues.GetPropertyId(ContractItemsFactory.TableIdConst, "ClientLegalStatus");
 			long contractClientLoyaltyStatusPropertyId = CoreValues.GetPropertyId(ContractItemsFactory.TableIdConst, "ClientLoyaltyStatus");
-			long clientClietntLegalTypePropertyId = CoreValues.GetPropertyId(15, "ClietntLegalType");
-			long clientContractsCountClientTypePropertyId = CoreValues.GetPropertyId(15, "ContractsCountClientType");
+			long clientClietntLegalTypePropertyId = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ClietntLegalType");
+			long clientContractsCountClientTypePropertyId = CoreValues.GetPropertyId(ClientItemsFactory.ClientsTableId, "ContractsCountClientType");
 
 			TransactionHelper.InTransaction((t) =>
 			{
