@@ -212,12 +212,12 @@ namespace DRADELIN.Base.Strategy
             long cancelState = 17L;
 
             var query = new Query(ConfigSettings.DefaultLanguage, 16L)
-                .Condition(11L, SearchSign.Equal, clientId)
-                .Condition(48L, SearchSign.GreaterOrEqual, state)
+                .Condition((long)WellKnownContractTableFields.ClientId, SearchSign.Equal, clientId)
+                .Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.GreaterOrEqual, state)
                 .Condition("BaseDogovorId", SearchSign.LowerOrEqual, 0);
             if (!loadParentContracts)
             {
-                query.Condition(48L, SearchSign.NotEqual, cancelState);
+                query.Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.NotEqual, cancelState);
             }
 
             // Sorting is applied only when both a property and a direction are given. Otherwise
