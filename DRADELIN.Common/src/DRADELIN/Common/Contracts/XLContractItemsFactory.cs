@@ -536,8 +536,8 @@ namespace DRADELIN.Common.Contracts
 				// or status -2.
 				if (currentContractStates.Count == 1 && currentContractStates.Count(x => x == "-1" || string.IsNullOrEmpty(x)) > 0)
 				{
-					logicalAndCondition = logicalAndCondition.Condition(48L, SearchSign.GreaterOrEqual, 8L)
-						.Condition(48L, SearchSign.Equal, -2L);
+					logicalAndCondition = logicalAndCondition.Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.GreaterOrEqual, 8L)
+						.Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.Equal, -2L);
 				}
 				else
 				{
@@ -582,7 +582,7 @@ namespace DRADELIN.Common.Contracts
 
 					foreach (var stat in status)
 					{
-						logicalAndCondition = logicalAndCondition.Condition(48L, stat);
+						logicalAndCondition = logicalAndCondition.Condition((long)WellKnownContractTableFields.DogovorType, stat);
 					}
 				}
 
@@ -591,8 +591,8 @@ namespace DRADELIN.Common.Contracts
 			else
 			{
 				var logicalAndCondition = new Query().Or();
-				logicalAndCondition = logicalAndCondition.Condition(48L, SearchSign.GreaterOrEqual, 8L)
-						.Condition(48L, SearchSign.Equal, -2L);
+				logicalAndCondition = logicalAndCondition.Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.GreaterOrEqual, 8L)
+						.Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.Equal, -2L);
 
 				filter.And(logicalAndCondition);
 			}
@@ -708,7 +708,7 @@ namespace DRADELIN.Common.Contracts
 
 			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
-			filter.Condition(48L, 13L);
+			filter.Condition((long)WellKnownContractTableFields.DogovorType, 13L);
 
 			filter = Dogovor.AddConditionsToQuery(filter,
 				currentUser.GetModuleFunctionsAccessLevel("SaledContractsModule"),
@@ -764,7 +764,7 @@ namespace DRADELIN.Common.Contracts
 
 			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
-			filter.Condition(48L, 10L);
+			filter.Condition((long)WellKnownContractTableFields.DogovorType, 10L);
 
 			if (circleCheckFlag == true)
 			{
@@ -832,7 +832,7 @@ namespace DRADELIN.Common.Contracts
 
 			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
-			filter.And(new Query().Or().Condition(48L, 8L).Condition(48L, 11L).Condition(48L, 18L));
+			filter.And(new Query().Or().Condition((long)WellKnownContractTableFields.DogovorType, 8L).Condition((long)WellKnownContractTableFields.DogovorType, 11L).Condition((long)WellKnownContractTableFields.DogovorType, 18L));
 			filter.Condition(70L, SearchSign.Equal, "plainLeasing");
 
 			filter = Dogovor.AddConditionsToQuery(filter,
@@ -945,7 +945,7 @@ namespace DRADELIN.Common.Contracts
 
 			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
-			filter.And(new Query().Or().Condition(48L, 8L).Condition(48L, 11L).Condition(48L, 18L));
+			filter.And(new Query().Or().Condition((long)WellKnownContractTableFields.DogovorType, 8L).Condition((long)WellKnownContractTableFields.DogovorType, 11L).Condition((long)WellKnownContractTableFields.DogovorType, 18L));
 			filter.Condition(70L, SearchSign.NotEqual, "plainLeasing");
 
 			filter = Dogovor.AddConditionsToQuery(filter,
@@ -1167,7 +1167,7 @@ namespace DRADELIN.Common.Contracts
 		  var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 		  // Archive contracts are those with status -4, 7 or 6 and a value of zero or less in
 		  // field 111.
-		  filter.Condition(48L,
+		  filter.Condition((long)WellKnownContractTableFields.DogovorType,
 		                   SearchSign.In, new List<long>() {-4, 7, 6});
 		  filter.Condition(111L, SearchSign.LowerOrEqual, 0);
 
@@ -1221,8 +1221,8 @@ namespace DRADELIN.Common.Contracts
 
 			var filter = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst);
 
-			filter.And(new Query().Or().Condition(48L,
-							   20L).Condition(48L, 19L).Condition(48L, 9L).Condition(48L, 17L));
+			filter.And(new Query().Or().Condition((long)WellKnownContractTableFields.DogovorType,
+							   20L).Condition((long)WellKnownContractTableFields.DogovorType, 19L).Condition((long)WellKnownContractTableFields.DogovorType, 9L).Condition((long)WellKnownContractTableFields.DogovorType, 17L));
 
 			filter = Dogovor.AddConditionsToQuery(filter,
 				currentUser.GetModuleFunctionsAccessLevel("ClosedContractsModule"),
@@ -1536,7 +1536,7 @@ namespace DRADELIN.Common.Contracts
 			isfl.Or()
 				// Фио заемщика
 				.Condition("fullClientFIO", SearchSign.LIKE, s)
-				.Condition(133L, SearchSign.LIKE, s)
+				.Condition((long)WellKnownContractTableFields.StringNumber, SearchSign.LIKE, s)
 				.Condition(97L, SearchSign.LIKE, s)
 				.Condition(85L, SearchSign.LIKE, s)
 				.Condition(7L, SearchSign.LIKE, s)
@@ -1602,7 +1602,7 @@ namespace DRADELIN.Common.Contracts
 			if (contractNumber > 0)
 			{
 				// Поиск по договорам
-				isfl.Or().Condition(94L, contractNumber);
+				isfl.Or().Condition(DogovorFields.INDEX, contractNumber);
 			}
 
 			// Добавление нового фильтра в основной
@@ -1639,8 +1639,8 @@ namespace DRADELIN.Common.Contracts
 			// opened on or before the date, and its close date is either unset (the minimum system
 			// date) or later than the date.
 			var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, ContractItemsFactory.TableIdConst)
-				.Condition(48L, SearchSign.GreaterOrEqual, 8L) // Только открытые договора
-				.Condition(48L, SearchSign.NotEqual, 30L)
+				.Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.GreaterOrEqual, 8L) // Только открытые договора
+				.Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.NotEqual, 30L)
 				.Condition(DbItemField.CreationDate, SearchSign.LowerOrEqual, rightIntervalDate);
 
 			// An empty family code means no family condition, so contracts of every family are
@@ -1659,7 +1659,7 @@ namespace DRADELIN.Common.Contracts
 
 			if (filialIds != null && filialIds.Count > 0)
 			{
-				query.Condition(52L, SearchSign.In, filialIds);
+				query.Condition(DogovorFields.FILIAL, SearchSign.In, filialIds);
 			}
 
 			if (companyIds != null && companyIds.Count > 0)
@@ -1669,12 +1669,12 @@ namespace DRADELIN.Common.Contracts
 
 			if (contractNumbers != null && contractNumbers.Count > 0)
 			{
-				query.Condition(133L, SearchSign.In, contractNumbers);
+				query.Condition((long)WellKnownContractTableFields.StringNumber, SearchSign.In, contractNumbers);
 			}
 
 			if (clientId > 0)
 			{
-				query.Condition(11L, clientId);
+				query.Condition((long)WellKnownContractTableFields.ClientId, clientId);
 			}
 
 			query.OrderBy(DbItemField.CreationDate, SortModes.ASC);

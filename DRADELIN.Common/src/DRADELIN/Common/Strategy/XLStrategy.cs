@@ -379,13 +379,13 @@ public static class XLStrategy
 		var filter =
 			new ContractItemsFactory()
 				.CreateNewFilter()
-				.Condition(11L, clientId)
-				.Condition(48L, SearchSign.GreaterOrEqual, (long)DogovorState.ReadyToSign);
+				.Condition((long)WellKnownContractTableFields.ClientId, clientId)
+				.Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.GreaterOrEqual, (long)DogovorState.ReadyToSign);
 
 		if (!loadParentContracts)
 		{
 			filter = filter
-				.Condition(48L, SearchSign.NotEqual, (long)DogovorState.ExtendedClosed);
+				.Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.NotEqual, (long)DogovorState.ExtendedClosed);
 		}
 
 		filter = filter.Condition("BaseDogovorId", SearchSign.Equal, 0);
