@@ -104,7 +104,7 @@ namespace DRADELIN.Base.Calculations.Processor
                 IBaseObject secondaryObj = null;
                 // Project type 0 takes the secondary object from the form. Other project types
                 // derive it from the master object's first slave and ignore the form value.
-                if ((int)Config.CurrentProjectType == 0)
+                if (Config.CurrentProjectType == Strategy.ProjectType.EProkat)
                 {
                     secondaryObj = secondaryBaseObj;
                 }

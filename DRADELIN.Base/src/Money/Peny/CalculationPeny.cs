@@ -66,7 +66,7 @@ namespace DRADELIN.Base.Money.Peny
                     double penySum = 0;
                     // The taxable base is either the outstanding amount or the full charge amount,
                     // depending on configuration.
-                    double sumCalculatedPeny = (int)Config.TypeTaxableSumPeny == 0
+                    double sumCalculatedPeny = Config.TypeTaxableSumPeny == TypeTaxableSum.ToPayment
                      ? cur.ToPaymentSum : cur.Sum;
 
                     if (Config.PenyCalculationMethod == CalculationMethodPeny.SumInterval)

@@ -333,13 +333,13 @@ namespace DRADELIN.Base.Modules.DtoFactory.AccountsReceivable
             cell.CellType = TableCellTypes.Text;
             // A status of 0 counts as unset and is shown as an empty cell, never passed to the
             // text converter.
-            cell.Value = (int)accountsReceivableTmp.Status == 0 ? "" : AccountsReceivableUtils.ToBaseViewRepresentation(accountsReceivableTmp.Status);
+            cell.Value = accountsReceivableTmp.Status == AccountReceivableStates.None ? "" : AccountsReceivableUtils.ToBaseViewRepresentation(accountsReceivableTmp.Status);
             tableRow.Cells.Add(cell);
 
             cell = new TableCellDto();
             cell.ColumnId = "05D2D92F-2568-4A5A-9C14-3E1C65C7A074";
             cell.CellType = TableCellTypes.Text;
-            cell.Value = (int)accountsReceivableTmp.StatusCompletion == 0 ? "" : AccountsReceivableUtils.ToBaseViewRepresentation(accountsReceivableTmp.StatusCompletion);
+            cell.Value = accountsReceivableTmp.StatusCompletion == AccountsReceivableCompletionStatuses.None ? "" : AccountsReceivableUtils.ToBaseViewRepresentation(accountsReceivableTmp.StatusCompletion);
             tableRow.Cells.Add(cell);
             cell = new TableCellDto();
             cell.ColumnId = "1470115E-E54C-4A4E-AD05-B4800ACC8FB3";

@@ -155,7 +155,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.WarehouseDocuments
             {
                 // The enum member with value zero is left out of the choices. Only the nonzero
                 // document types can be picked.
-                if ((long)type == 0)
+                if (type == WarehouseDocumentType.None)
                     continue;
 
                 // Each option's value is the enum's numeric value written as a string, for example
