@@ -59,7 +59,7 @@ public class WordHandler : IHttpHandler
 
             string exceptionText;
             if (!OpenXML.CreteWordFile(doc.DocumentTemplateFilePath, filePath, tags, out exceptionText)
-                || !OpenXML.InsertBreak2(filePath, true, out exceptionText)
+                || !OpenXML.InsertBreak(filePath, true, out exceptionText)
                 || !OpenXML.InsertBreakWithoutTab(filePath, out exceptionText))
                 throw new Exception(exceptionText);
 

@@ -27,7 +27,7 @@ namespace Back.Tests.XP
             var tags = new Dictionary<string, string> { { "dogNumber", "XL-15" }, { "dogDate", "01.02.2026" }, { "clientFio", "Иванов И. И." } };
 
             Assert.True(OpenXML.CreteWordFile(template, result, tags, out string error), error);
-            Assert.True(OpenXML.InsertBreak2(result, true, out error), error);
+            Assert.True(OpenXML.InsertBreak(result, true, out error), error);
 
             using (var doc = WordprocessingDocument.Open(result, false))
             {

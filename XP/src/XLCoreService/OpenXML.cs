@@ -69,7 +69,7 @@ namespace XLCoreService
         /// Splits runs on "###" into breaks, putting a tab before each non-empty segment that
         /// precedes a marker; the trailing segment after the last marker gets no tab.
         /// </summary>
-        static public Boolean InsertBreak2(String fileName, out String exceptionText)
+        static public Boolean InsertBreak(String fileName, out String exceptionText)
         {
             exceptionText = "";
             Boolean retValue = false;
@@ -182,7 +182,7 @@ namespace XLCoreService
                         //<w:r>
                         foreach (var run in para.Descendants<Run>())
                         {
-                            // Same splitting as InsertBreak2 but on "^^^" and without tabs;
+                            // Same splitting as InsertBreak but on "^^^" and without tabs;
                             // documents with no marker are opened and saved unchanged.
                             s = run.InnerText.Replace("^^^", "");
                             //нашли строку, которая содержит маркер отсутпа для перевода строки

@@ -57,7 +57,7 @@ namespace XP.Srv.Printer
 
         }
 
-        public static bool InsertBreak2(string fileName,bool insertTab, out string exceptionText)
+        public static bool InsertBreak(string fileName,bool insertTab, out string exceptionText)
         {
             exceptionText = "";
             bool ret = false;
@@ -132,7 +132,7 @@ namespace XP.Srv.Printer
         }
 
         /// <summary>
-        /// Same as InsertBreak2 without tabs, using "^^^" as the marker, so both marker kinds can
+        /// Same as InsertBreak without tabs, using "^^^" as the marker, so both marker kinds can
         /// be processed on one file in separate calls.
         /// </summary>
         public static bool InsertBreakWithoutTab(string fileName, out string exceptionText)
