@@ -1684,12 +1684,12 @@ namespace DRADELIN.Common.CircleCheck
 
             //договора в нужных состояниях + закрытые и отказанные за период.
 
-            var inContractStates = new List<long>() { 8, 11, 18, 10 };
+            var inContractStates = new List<long>() { (long)DogovorState.Opened, (long)DogovorState.Extended, (long)DogovorState.ExtendedOpened, (long)DogovorState.Realisation };
 
             Query queryState = new Query(ConfigSettings.DefaultLanguage, 16L);
 
             queryState.Or();
-            queryState.Condition(48L, SearchSign.In, inContractStates);
+            queryState.Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.In, inContractStates);
 
 
             //обработка закрытых договоров в закрытом месяце
@@ -1697,7 +1697,7 @@ namespace DRADELIN.Common.CircleCheck
             {
                 Query closedCondition = new Query(ConfigSettings.DefaultLanguage, 16L);
                 closedCondition.And();
-                closedCondition.Condition(48L, 9L);
+                closedCondition.Condition((long)WellKnownContractTableFields.DogovorType, (long)DogovorState.Closed);
                 closedCondition.Condition(78L, SearchSign.GreaterOrEqual, DateTime.Now.AddDays(-1 * days));
 
                 queryState.Or(closedCondition);
@@ -1708,7 +1708,7 @@ namespace DRADELIN.Common.CircleCheck
             {
                 Query closedCondition = new Query(ConfigSettings.DefaultLanguage, 16L);
                 closedCondition.And();
-                closedCondition.Condition(48L, -2L);
+                closedCondition.Condition((long)WellKnownContractTableFields.DogovorType, (long)DogovorState.Rejected);
                 closedCondition.Condition(DbItemField.CreationDate, SearchSign.GreaterOrEqual, DateTime.Now.AddDays(-1 * daysRejected));
 
                 queryState.Or(closedCondition);
@@ -1720,7 +1720,7 @@ namespace DRADELIN.Common.CircleCheck
             {
                 Query soldCondition = new Query(ConfigSettings.DefaultLanguage, 16L);
                 soldCondition.And();
-                soldCondition.Condition(48L, 13L);
+                soldCondition.Condition((long)WellKnownContractTableFields.DogovorType, (long)DogovorState.Sold);
                 // Sold contracts are selected only if they were checked within the last 30 days.
                 soldCondition.Condition("CircleCheckLastDate", SearchSign.GreaterOrEqual, DateTime.Now.AddDays(-30));
 
