@@ -9,6 +9,7 @@ using DRADELIN.Base.Common.CoreLink;
 using DRADELIN.Base.Common.Utils.Enumerable;
 using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Contacts;
+using DRADELIN.Base.Dogovors;
 using DRADELIN.Base.Metrics.Common;
 using DRADELIN.Base.UserRoles.RoleModuleSettings;
 using DRADELIN.Base.Users;
@@ -96,9 +97,9 @@ namespace DRADELIN.Common.Metrics.Contracts
 
             // только рабочие договора
             query.And(new Query().Or()
-                .Condition(48, 8L)
-                .Condition(48, 11L)
-                .Condition(48, 18L));
+                .Condition((long)WellKnownContractTableFields.DogovorType, (long)DogovorState.Opened)
+                .Condition((long)WellKnownContractTableFields.DogovorType, (long)DogovorState.Extended)
+                .Condition((long)WellKnownContractTableFields.DogovorType, (long)DogovorState.ExtendedOpened));
 
             // задан диапазон дат открытия договора
             if (dateBegin > DateTime2.MinSystemDate || dateEnd > DateTime2.MinSystemDate)

@@ -8,6 +8,7 @@ using DRADELIN.Base.Common.Utils;
 using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Contacts;
 using DRADELIN.Base.Documents;
+using DRADELIN.Base.Dogovors;
 using static DRADELIN.Base.Filials.Config;
 using DRADELIN.Base.Metrics.Common;
 using DRADELIN.Base.Metrics.Contracts;
@@ -45,7 +46,7 @@ namespace DRADELIN.Common.Metrics.Contracts
 
             var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 16L);
             // Same state column as the sold filter, with the realisation value.
-            query.Condition(48L, 10L);
+            query.Condition((long)WellKnownContractTableFields.DogovorType, (long)DogovorState.Realisation);
 
             var filialIds = new List<long>();
             // Branch limit applies only when the option is set and the user cannot view all

@@ -247,7 +247,7 @@ namespace DRADELIN.Common.Metrics.Contracts
             var query = new Query(BaseInfo.ConfigSettings.DefaultLanguage, 16L);
             // Selects contracts with the sold state; the realisation filter uses the same column
             // with a different value.
-            query.Condition(48L, 13L);
+            query.Condition((long)WellKnownContractTableFields.DogovorType, (long)DogovorState.Sold);
 
             // An empty list is passed when the user sees all branches or the option is off.
             var filialIds = new List<long>();
