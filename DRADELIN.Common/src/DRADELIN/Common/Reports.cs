@@ -823,11 +823,11 @@ namespace DRADELIN.Common
                 dt1 = DateTime.Now;
 
                 Tortalor.Aquilon2.Core.Query q = new Tortalor.Aquilon2.Core.Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, 16);
-                q.Condition(48L, Tortalor.Aquilon2.Core.SearchSign.In, new List<long>() { (int)DRADELIN.Base.Dogovors.DogovorState.Realisation, (int)DRADELIN.Base.Dogovors.DogovorState.Realisation });
+                q.Condition((long)DRADELIN.Base.Dogovors.WellKnownContractTableFields.DogovorType, Tortalor.Aquilon2.Core.SearchSign.In, new List<long>() { (int)DRADELIN.Base.Dogovors.DogovorState.Realisation, (int)DRADELIN.Base.Dogovors.DogovorState.Realisation });
                 q.Condition(78L, Tortalor.Aquilon2.Core.SearchSign.LowerOrEqual, EndDate);
                 if (FilialId > 0)
                 {
-                    q.Condition(52L, FilialId);
+                    q.Condition(DRADELIN.Base.Dogovors.DogovorFields.FILIAL, FilialId);
                 }
                 var salonItems = q.QueryItems();
 
@@ -896,7 +896,7 @@ namespace DRADELIN.Common
                             // false.
                             if (dog.State == DRADELIN.Base.Dogovors.DogovorState.Closed || dog.State == DRADELIN.Base.Dogovors.DogovorState.Terminated || dog.State == DRADELIN.Base.Dogovors.DogovorState.Terminated)
                             {
-                                if (!((Tortalor.Aquilon2.Core.BooleanProperty)dog.DBItem.Properties[102]).TypedValue)
+                                if (!((Tortalor.Aquilon2.Core.BooleanProperty)dog.DBItem.Properties[DRADELIN.Base.Dogovors.DogovorFields.CASH_STATUS]).TypedValue)
                                 {
                                     //Прогнозируемые к оплате
                                     if (dog.CurrentPaymentGraph == null)
