@@ -119,7 +119,7 @@ namespace DRADELIN.Common
             // date part.
             DateTime accountDate = DateTime.Now;
             Query q = new Query(Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage, 16);
-            q.Condition(48L, SearchSign.In, new List<long> { 8, 11, 18, 10 });
+            q.Condition((long)WellKnownContractTableFields.DogovorType, SearchSign.In, new List<long> { (long)DogovorState.Opened, (long)DogovorState.Extended, (long)DogovorState.ExtendedOpened, (long)DogovorState.Realisation });
             // Only contracts whose HistoryGetDate is on or before today are picked. Each one saved
             // in the transaction below gets HistoryGetDate set to now, so the filter
             // (HistoryGetDate <= today) still matches it on every later half-hour run this evening

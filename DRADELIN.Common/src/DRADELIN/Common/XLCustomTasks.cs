@@ -57,7 +57,7 @@ namespace DRADELIN.Common
 	{
 		protected int HourCountDelay = 3;
 
-		private const long DogovorStateFieldId = 48;
+		private const long DogovorStateFieldId = (long)WellKnownContractTableFields.DogovorType;
 
 		protected DateTime? LastLaunchTime { get; set; }
 
@@ -367,7 +367,7 @@ namespace DRADELIN.Common
 							.Condition(DogovorStateFieldId, (long)DogovorState.ExtendedOpened)
 					);
 					// Field 102 must be false for a contract to be moved.
-					query = query.Condition(102L, false);
+					query = query.Condition(DogovorFields.CASH_STATUS, false);
 
 					var items = query.QueryItems();
 
