@@ -69,8 +69,8 @@ public partial class Print
 		// real date; otherwise, and for every other prolongation type, the creation date is used.
 		if (di.ProlongationType == "1")
 		{
-			if ((di.DBItem.Properties[57] as DateTimeProperty).TypedValue != OBBELOR.Libs.DateTime2.MinSystemDate)
-				AddTagDate(res, (di.DBItem.Properties[57] as DateTimeProperty).TypedValue);
+			if ((di.DBItem.Properties[DogovorFields.DATE] as DateTimeProperty).TypedValue != OBBELOR.Libs.DateTime2.MinSystemDate)
+				AddTagDate(res, (di.DBItem.Properties[DogovorFields.DATE] as DateTimeProperty).TypedValue);
 			else
 				AddTagDate(res, di.CreationDate);
 		}

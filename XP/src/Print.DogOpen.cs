@@ -49,10 +49,10 @@ public partial class Print
             // The first-open date is used only when it has been set; an unset value equals
             // MinSystemDate. Otherwise the creation date is printed, as for non-prolongation
             // contracts.
-            if ((dogData.DBItem.Properties[57L] as Tortalor.Aquilon2.Core.DateTimeProperty).TypedValue != OBBELOR.Libs.DateTime2.MinSystemDate)
+            if ((dogData.DBItem.Properties[DogovorFields.DATE] as Tortalor.Aquilon2.Core.DateTimeProperty).TypedValue != OBBELOR.Libs.DateTime2.MinSystemDate)
             {
                 //Дата первого открытия договора
-                AddTagDate(tags, (dogData.DBItem.Properties[57L] as Tortalor.Aquilon2.Core.DateTimeProperty).TypedValue, "");
+                AddTagDate(tags, (dogData.DBItem.Properties[DogovorFields.DATE] as Tortalor.Aquilon2.Core.DateTimeProperty).TypedValue, "");
             }
             else
             {

@@ -52,8 +52,8 @@ public partial class Print
         // contract creation date is used instead.
         if (di.ProlongationType == "1")
         {
-            if (((DateTimeProperty)di.DBItem.Properties[57L]).TypedValue != OBBELOR.Libs.DateTime2.MinSystemDate)
-                AddTagDate(tags, ((DateTimeProperty)di.DBItem.Properties[57L]).TypedValue);
+            if (((DateTimeProperty)di.DBItem.Properties[DogovorFields.DATE]).TypedValue != OBBELOR.Libs.DateTime2.MinSystemDate)
+                AddTagDate(tags, ((DateTimeProperty)di.DBItem.Properties[DogovorFields.DATE]).TypedValue);
             else
                 AddTagDate(tags, di.CreationDate);
         }
