@@ -34,7 +34,7 @@ namespace DRADELIN.Common.Tarifs
                     , ((DoubleProperty)dog.AliasProperties["LegalPeriodDayPercent"]).TypedValue
                     , cInfo.CustomPercent
                     , System.Convert.ToInt32(((IntegerProperty)dog.Properties[81L]).TypedValue)
-                    , ((IntegerProperty)dog.Properties[52L]).TypedValue
+                    , ((IntegerProperty)dog.Properties[DRADELIN.Base.Dogovors.DogovorFields.FILIAL]).TypedValue
                     , CarTypes.GetCarTypeByStringIndex(dog.AliasProperties["auto_type"].StringValue)
                     , !String.IsNullOrEmpty(documentsPackName)?documentsPackName: dog.Description
                     , cInfo.CurrentPaymentGraph);

@@ -69,9 +69,9 @@ namespace DRADELIN.Common.Contracts.Processor
 						long paidAutoExpenses = Convert.ToInt64(lombardMoneyInfo.AutoExpenses.PaymentsSum());
 						long salePrice = contractSum;
 						double value = RennoLio.Config.MoveSalonMoneyFixValue.GetDouble();
-						contract.DBItem.Properties[102L].ObjectValue = false;
+						contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false;
 						contract.DBItem.Properties[78L].ObjectValue = realisationDate.Date;
-						contract.DBItem.Properties[48L].ObjectValue = (long)DogovorState.Closed;
+						contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.Closed;
 						contract.DBItem.Properties[132L].ObjectValue = true;
 						if (!contract.Update(t))
 						{
@@ -112,8 +112,8 @@ namespace DRADELIN.Common.Contracts.Processor
 							salePrice += paidAutoExpenses;
 						}
 						item.Properties[72L].ObjectValue = salePrice;
-						item.Properties[48L].ObjectValue = (long)DogovorState.Realisation;
-						item.Properties[94L].ObjectValue = contract.Number;
+						item.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.Realisation;
+						item.Properties[DogovorFields.INDEX].ObjectValue = contract.Number;
 						item.AliasProperties["linkedDogIdForClosed"].ObjectValue = contract.DBItem.ID;
 						item.Properties[76L].ObjectValue = ClientSession.Instance.CurrentUserId;
 						item.Properties[84L].ObjectValue = "";
@@ -130,9 +130,9 @@ namespace DRADELIN.Common.Contracts.Processor
 						{
 							throw new Exception("недопустимый статус договора для проведения дефолта при опции создания нового договора");
 						}
-						contract.DBItem.Properties[102L].ObjectValue = false;
+						contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false;
 						contract.DBItem.Properties[78L].ObjectValue = realisationDate.Date;
-						contract.DBItem.Properties[48L].ObjectValue = newContractState;
+						contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = newContractState;
 						// Default in mode "0" resets the sale date to the system minimum and
 						// clears the sale flag.
 						contract.MoveToRealisationDateSt = OBBELOR.Libs.DateTime2.MinSystemDate;
@@ -144,9 +144,9 @@ namespace DRADELIN.Common.Contracts.Processor
 					}
 					break;
 				case "1":
-					contract.DBItem.Properties[102L].ObjectValue = false;
+					contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false;
 					contract.DBItem.Properties[78L].ObjectValue = realisationDate.Date;
-					contract.DBItem.Properties[48L].ObjectValue = newContractState;
+					contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = newContractState;
 					if (newContractState == DogovorState.Realisation)
 					{
 						contract.MoveToRealisationDateSt = realisationDate.Date;

@@ -41,8 +41,8 @@ namespace DRADELIN.Common.Contracts.Processor
                 var oldValue = dogovor.GetPrimaryParams(Environment.NewLine);
                 // The stored branch and number are read before they are overwritten, because the
                 // later branch and number checks depend on the old values.
-                var filialIdDog = (dogovor.DBItem.Properties[52L] as IntegerProperty).TypedValue;
-                var oldNumber = dogovor.DBItem.Properties[133L].StringValue;
+                var filialIdDog = (dogovor.DBItem.Properties[DogovorFields.FILIAL] as IntegerProperty).TypedValue;
+                var oldNumber = dogovor.DBItem.Properties[(long)WellKnownContractTableFields.StringNumber].StringValue;
 
                 // The number is propagated only on a real change. Comparison is ordinal and
                 // case-sensitive, so a case-only edit also triggers the rewrite.
@@ -110,8 +110,8 @@ namespace DRADELIN.Common.Contracts.Processor
                 }
 
                 // The key 133 holds the number and 52 holds the branch, matching the reads above.
-                dogovor.DBItem.Properties[133L].ObjectValue = contractNumber;
-                dogovor.DBItem.Properties[52L].ObjectValue = filialId;
+                dogovor.DBItem.Properties[(long)WellKnownContractTableFields.StringNumber].ObjectValue = contractNumber;
+                dogovor.DBItem.Properties[DogovorFields.FILIAL].ObjectValue = filialId;
                 dogovor.DBItem.Description = packAlias;
 
                 // Company data changes only when the company id differs, so re-sending the same id
