@@ -123,7 +123,7 @@ namespace RennoLio {
                         // These property reads assume the stored property has the expected type. A
                         // property of a different type makes the cast return null, and reading
                         // TypedValue then throws.
-                        return (_item.Properties[102L] as BooleanProperty).TypedValue;
+                        return (_item.Properties[DogovorFields.CASH_STATUS] as BooleanProperty).TypedValue;
                     }
                     return false;
                 }
@@ -729,7 +729,7 @@ namespace RennoLio {
             public long Number {
                 get {
                     if (_item != null) {
-                        return (_item.Properties[94L] as IntegerProperty).TypedValue;
+                        return (_item.Properties[DogovorFields.INDEX] as IntegerProperty).TypedValue;
                     }
                     return 0;
                 }

@@ -62,8 +62,8 @@ namespace RennoLio
                             contract.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
                             // -1 unlinks the closing manager. Property 78 goes back to the minimum
                             // system date, which stands for "not closed".
-                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            contract.DBItem.Properties[102].ObjectValue = false;
+                            contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false;
                             contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
                             // The balance is recalculated after the fields change so it reflects
                             // the restored status.
@@ -72,14 +72,14 @@ namespace RennoLio
                         case DogovorState.KomissionClose:
                             // вернуть закрытый комиссионный договор в текущие
                             contract.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
-                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            contract.DBItem.Properties[102].ObjectValue = false;
+                            contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false;
                             contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
                             contract.RecalcCurrentBalance(t, true, false);
                             break;
                         case DogovorState.Realisation:
-                            contract.DBItem.Properties[48].ObjectValue = (long)prevState; // переход к предыдущему статусу
-                            contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                            contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)prevState; // переход к предыдущему статусу
+                            contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false; //несбалансированный?
                             // Besides the status, the sale details recorded for the contract are
                             // cleared.
                             contract.ResetSaledInfo();
@@ -89,7 +89,7 @@ namespace RennoLio
                             if (contract.CurrentPaymentGraph != null &&
                                 (!String.IsNullOrEmpty(this.prevData) || contract.CurrentPaymentGraph.KassaPayment != null))
                             {
-                                contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false; //несбалансированный?
                                 if (!String.IsNullOrEmpty(this.prevData))
                                 {
                                     // тут объект, для того чтобы восстановить конкретную информацию из json, считанного из бд
@@ -118,7 +118,7 @@ namespace RennoLio
                                 // than in prevState.
                                 if (this.operationType == OperationTypes.Recalc)
                                 {
-                                    contract.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
+                                    contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.badDebt;
                                 }
                                 if (this.operationType == OperationTypes.ExtendContract && Config.EnableSaveSummaryPaymentGraph == "1")
                                 {
@@ -148,9 +148,9 @@ namespace RennoLio
                                 // saved data nor a cash payment. The fields are cleared and the
                                 // state is forced to badDebt.
                                 contract.DBItem.Properties[84].ObjectValue = "";
-                                contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false; //несбалансированный?
                                 contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
-                                contract.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
+                                contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.badDebt;
                             }
 
                             contract.RecalcCurrentBalance(t, true, false);
@@ -158,8 +158,8 @@ namespace RennoLio
                         case DogovorState.Extended:
                             // вернуть продленный договор в текущие
                             contract.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
-                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            contract.DBItem.Properties[102].ObjectValue = false;
+                            contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false;
                             contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
 
                             // возвращаем к предыдущему графику
@@ -195,8 +195,8 @@ namespace RennoLio
 
                                     // исправляем статус (не получилось использовать MoveToPrevContractState, его надо
                                     // переорганизовать)
-                                    contract.DBItem.Properties[48].ObjectValue = (long)prevState;
-                                    contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                    contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)prevState;
+                                    contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false; //несбалансированный?
 
                                     if (contract.IsUsingSubContracts)
                                     {
@@ -251,8 +251,8 @@ namespace RennoLio
                                     else
                                     {
                                         //это старый формат договоров , где не фиксировалось продление
-                                        contract.DBItem.Properties[48].ObjectValue = DogovorState.execution;
-                                        contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                        contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = DogovorState.execution;
+                                        contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false; //несбалансированный?
                                         contract.RecalcCurrentBalance(t, true);
                                     }
                                 }
@@ -290,7 +290,7 @@ namespace RennoLio
                                     if (!CoreValues.DeleteCoreItem(chContract.DBItem, t))
                                         throw new SimpleErrorMessageException("ошибка удаления дочернего договора");
 
-                                    contract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                                    contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)prevState;
                                     contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
                                     contract.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
                                     contract.RecalcCurrentBalance(t, true, false);
@@ -326,7 +326,7 @@ namespace RennoLio
                                         throw new SimpleErrorMessageException("ошибка удаления текущего договора");
 
                                     BaseDogovor chContract = new ContractItemsFactory().GetById(chId, t);
-                                    chContract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                                    chContract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)prevState;
                                     chContract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
                                     chContract.DBItem.AliasProperties["closedDogovorManager"].ObjectValue = -1;
                                     chContract.RecalcCurrentBalance(t, true, false);
@@ -336,8 +336,8 @@ namespace RennoLio
                             }
                             break;
                         case DogovorState.annuled:
-                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            contract.DBItem.Properties[102].ObjectValue = false;
+                            contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false;
                             contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
 
                             contract.RecalcCurrentBalance(t, true, false);
@@ -347,8 +347,8 @@ namespace RennoLio
                         case DogovorState.cancelled:
                         case DogovorState.closedByUser:
                         case DogovorState.forCancellation:
-                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            contract.DBItem.Properties[102].ObjectValue = false;
+                            contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false;
                             contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
                             contract.RecalcCurrentBalance(t, true, false);
                             break;
@@ -380,10 +380,10 @@ namespace RennoLio
                                     // Other credit and commission cases drop property 84, the
                                     // closing date and the realisation date, and end in badDebt.
                                     contract.DBItem.Properties[84].ObjectValue = "";
-                                    contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                    contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false; //несбалансированный?
                                     contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
                                     contract.MoveToRealisationDateSt = DateTime2.MinSystemDate;
-                                    contract.DBItem.Properties[48].ObjectValue = (long)DogovorState.badDebt;
+                                    contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.badDebt;
                                 }
 
                                 contract.RecalcCurrentBalance(t, true, false);
@@ -421,10 +421,10 @@ namespace RennoLio
                                         break;
                                 }
 
-                                workedContract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                                workedContract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false; //несбалансированный?
                                 workedContract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
                                 workedContract.MoveToRealisationDateSt = DateTime2.MinSystemDate;
-                                workedContract.DBItem.Properties[48].ObjectValue = (long)prevState;
+                                workedContract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)prevState;
                                 workedContract.RecalcCurrentBalance(t, true, false);
 
                                 // When the earlier contract was restored, the current one only
@@ -441,8 +441,8 @@ namespace RennoLio
                         // Any state not listed is simply returned to prevState, with the closing
                         // date and the unbalanced flag cleared.
                         default:
-                            contract.DBItem.Properties[48].ObjectValue = (long)prevState;
-                            contract.DBItem.Properties[102].ObjectValue = false; //несбалансированный?
+                            contract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)prevState;
+                            contract.DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false; //несбалансированный?
                             contract.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
                             contract.RecalcCurrentBalance(t, true, false);
                             break;

@@ -1047,9 +1047,9 @@ namespace RennoLio
                     TransactionHelper.InTransaction(t =>
                    {
                        DBItem.Properties[84L].ObjectValue = "";
-                       DBItem.Properties[102L].ObjectValue = false;
+                       DBItem.Properties[DogovorFields.CASH_STATUS].ObjectValue = false;
                        DBItem.Properties[78L].ObjectValue = DateTime2.MinSystemDate;
-                       DBItem.Properties[48L].ObjectValue = -4L;
+                       DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.ArchivedDogovor;
 
                        // The task rows are removed inside the same transaction, so a failed Update
                        // rolls the deletion back along with the field changes.

@@ -46,7 +46,7 @@ namespace RennoLio
                 // A change is allowed only for an unpaid ban while contract property 102 is false.
                 if (prolong.IsBan
                     && !ProlongationPayd(prolong)
-                    && !((BooleanProperty)_di.DBItem.Properties[102L]).TypedValue)
+                    && !((BooleanProperty)_di.DBItem.Properties[DogovorFields.CASH_STATUS]).TypedValue)
                 {
                     result = true;
                 }
@@ -118,7 +118,7 @@ namespace RennoLio
                                 if (pi.IsBan)
                                 {
                                     if (ContainsNextProlongations(pi) &&
-                                        !(((BooleanProperty)_di.DBItem.Properties[102L]).TypedValue))
+                                        !(((BooleanProperty)_di.DBItem.Properties[DogovorFields.CASH_STATUS]).TypedValue))
                                     {
                                         result = true;
                                     }
@@ -133,7 +133,7 @@ namespace RennoLio
                                     }
                                     else
                                     {
-                                        if (!((BooleanProperty)_di.DBItem.Properties[102L]).TypedValue)
+                                        if (!((BooleanProperty)_di.DBItem.Properties[DogovorFields.CASH_STATUS]).TypedValue)
                                         {
                                             result = true;
                                         }

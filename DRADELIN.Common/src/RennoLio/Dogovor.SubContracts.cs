@@ -74,7 +74,7 @@ namespace RennoLio
                         // date in properties 48 and 78. They briefly take the base contract's
                         // values so that InitKassaPrintArgs computes documents for the base
                         // contract's current state.
-                        subDog.DBItem.Properties[48].ObjectValue = DBItem.Properties[48].ObjectValue;
+                        subDog.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue;
                         subDog.DBItem.Properties[78].ObjectValue = DBItem.Properties[78].ObjectValue;
                         KassaDocuments.InitKassaPrintArgs(userId, operation, paymentOperation, sourceType, subDog, client, subDog.State, transaction, out pa_acceptCost, out pa_acceptKorrectCost, out pa_giveCost, out pa_recordActionCorrect);
                         if (pa_acceptCost != null)
@@ -118,7 +118,7 @@ namespace RennoLio
                     // values persist.
                     foreach (DogovorInfo subDog in subDogs)
                     {
-                        subDog.DBItem.Properties[48].ObjectValue = -5L;
+                        subDog.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.AdditionalDogovor;
                         subDog.DBItem.Properties[78].ObjectValue = DateTime2.MinSystemDate;
                     }
 
@@ -231,9 +231,9 @@ namespace RennoLio
                         // GetPaymentSumm depends on the contract state, so the sub-contract
                         // temporarily takes the base state and returns to the placeholder -5 right
                         // after.
-                        subDog.DBItem.Properties[48].ObjectValue = (long)this.State;
+                        subDog.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)this.State;
                         double pSumm = subDog.GetPaymentSumm(true, out empty2, out empty5, out onlyPercent, out onlyCosts, out empty7, out empty9, out empty15, factOperationDate, false, tran);
-                        subDog.DBItem.Properties[48].ObjectValue = -5L;
+                        subDog.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.AdditionalDogovor;
                         // The integer out value from GetPaymentSumm is subtracted from the total
                         // before accumulating. The totals gathered here are not used further in
                         // this method.
@@ -261,9 +261,9 @@ namespace RennoLio
                     {
                         if (this.PrimarySubContract != null)
                         {
-                            this.PrimarySubContract.DBItem.Properties[48].ObjectValue = (long)this.State;
+                            this.PrimarySubContract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)this.State;
                             (this.PrimarySubContract as DogovorInfo).GetPaymentSumm(true, out empty2, out empty5, out onlyPercent, out onlyCosts, out empty7, out empty9, out empty15, factOperationDate, false, tran);
-                            this.PrimarySubContract.DBItem.Properties[48].ObjectValue = -5L;
+                            this.PrimarySubContract.DBItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.AdditionalDogovor;
 
                             // Unlike the secondary sub-contracts, the primary one also passes the
                             // additional amounts from GetPaymentSumm in place of zeros.
@@ -360,7 +360,7 @@ namespace RennoLio
                                     {
                                         subDog1 = (Item)subDog1.Select(LoadingType.Full, tran);
                                         subDog1.AliasProperties["dogFlags"].ObjectValue = "";
-                                        subDog1.Properties[48].ObjectValue = -5L;
+                                        subDog1.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.AdditionalDogovor;
                                         subDog1.Properties[baseDogProp].ObjectValue = _item.ID;
                                         subDog1.AliasProperties["minPay"].ObjectValue = 0;
                                         subDog1.AliasProperties["paymentSumm"].ObjectValue = 0;
@@ -381,7 +381,7 @@ namespace RennoLio
                                         // Number suffixes order the scheme: "-1" is the pledge
                                         // sub-contract, "-2" onward are the microloans, and the
                                         // fixing contract takes the next number.
-                                        subDog1.Properties[133].ObjectValue = subDog1.Properties[133].StringValue + "-1";
+                                        subDog1.Properties[(long)WellKnownContractTableFields.StringNumber].ObjectValue = subDog1.Properties[(long)WellKnownContractTableFields.StringNumber].StringValue + "-1";
                                         // Выставляем для договора залога признак главного в схеме
                                         long mainInSubDocsId = Tortalor.Aquilon2.Core.CatalogsCache.Catalogs[Tortalor.Aquilon2.Core.BaseInfo.ConfigSettings.DefaultLanguage.ID][(long)Tortalor.Aquilon2.Core.ItemTypes.Contract].AliasProperties["IsMainInSubDocs"].ID;
                                         subDog1.Properties[mainInSubDocsId].ObjectValue = true;
@@ -416,7 +416,7 @@ namespace RennoLio
                                             subDog = (Item)subDog.Select(LoadingType.Full, tran);
                                             subDog.AliasProperties["dogFlags"].ObjectValue = "";
                                             subDog.Properties[128].ObjectValue = 0;
-                                            subDog.Properties[48].ObjectValue = -5L;
+                                            subDog.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.AdditionalDogovor;
                                             subDog.Properties[baseDogProp].ObjectValue = _item.ID;
                                             subDog.AliasProperties["minPay"].ObjectValue = 0;
                                             subDog.AliasProperties["paymentSumm"].ObjectValue = 0;
@@ -430,7 +430,7 @@ namespace RennoLio
                                                 subDog.AliasProperties["dayPercent"].ObjectValue = Math.Round(tarifFloat / Tarif.CountPeriods, 4);
                                             }
 
-                                            subDog.Properties[133].ObjectValue = subDog.Properties[133].StringValue + "-" + (i + 2);
+                                            subDog.Properties[(long)WellKnownContractTableFields.StringNumber].ObjectValue = subDog.Properties[(long)WellKnownContractTableFields.StringNumber].StringValue + "-" + (i + 2);
 
                                             if (!subDog.Update(tran))
                                             {
@@ -463,7 +463,7 @@ namespace RennoLio
                                             subDog = (Item)subDog.Select(LoadingType.Full, tran);
                                             subDog.AliasProperties["dogFlags"].ObjectValue = "";
                                             subDog.Properties[128].ObjectValue = 0;
-                                            subDog.Properties[48].ObjectValue = -5L;
+                                            subDog.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.AdditionalDogovor;
                                             subDog.Properties[baseDogProp].ObjectValue = _item.ID;
                                             subDog.AliasProperties["minPay"].ObjectValue = 0;
                                             subDog.AliasProperties["paymentSumm"].ObjectValue = 0;
@@ -477,7 +477,7 @@ namespace RennoLio
                                                 subDog.AliasProperties["dayPercent"].ObjectValue = Math.Round(tarifFloat / Tarif.CountPeriods, 4);
                                             }
 
-                                            subDog.Properties[133].ObjectValue = subDog.Properties[133].StringValue + "-" + (subDogs.Count + 1);
+                                            subDog.Properties[(long)WellKnownContractTableFields.StringNumber].ObjectValue = subDog.Properties[(long)WellKnownContractTableFields.StringNumber].StringValue + "-" + (subDogs.Count + 1);
 
                                             if (!subDog.Update(tran))
                                             {

@@ -86,18 +86,18 @@ namespace RennoLio
                             copyItem.Description = DBItem.Description;
                             // The new contract's date is today, not dateBegin. dateBegin is
                             // written later, only into the creation date column.
-                            copyItem.Properties[57].ObjectValue = System.DateTime.Now.Date;
+                            copyItem.Properties[DogovorFields.DATE].ObjectValue = System.DateTime.Now.Date;
 
                             // Stamps the copy's last change time as the current moment, including
                             // the time of day.
                             copyItem.AliasProperties["LastChangeTimeBeforeActualizationContract"].ObjectValue = DateTime.Now;
 
-                            copyItem.Properties[94].ObjectValue = nextDogIndex;
-                            copyItem.Properties[133].StringValue = dogNumber;
+                            copyItem.Properties[DogovorFields.INDEX].ObjectValue = nextDogIndex;
+                            copyItem.Properties[(long)WellKnownContractTableFields.StringNumber].StringValue = dogNumber;
 
                             // The copy starts in Prolongation state, not in the parent's state, so
                             // it does not count as active until something else changes that state.
-                            copyItem.Properties[48].ObjectValue = (long)DogovorState.Extended;
+                            copyItem.Properties[(long)WellKnownContractTableFields.DogovorType].ObjectValue = (long)DogovorState.Extended;
 
                             //назначаем свойство родителя
                             copyItem.Properties[111].ObjectValue = DBItem.ID;
