@@ -5,7 +5,6 @@ using Xunit;
 
 namespace Back.Tests.CommonMigrations
 {
-    [Collection("MigrationLManager")]
     public class MigrationsManagmentTests
     {
         [Fact]

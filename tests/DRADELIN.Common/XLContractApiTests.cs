@@ -14,7 +14,6 @@ namespace Back.Tests.CommonXL
     /// The XL methods of the JSON-RPC API: their registration as the product's start hands them on, and the form
     /// checks of the XL contract actions through XLContractApi.Validate.
     /// </summary>
-    [Collection("JsonRpc")]
     public class XLContractApiTests
     {
         [Fact]

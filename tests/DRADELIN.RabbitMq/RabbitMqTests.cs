@@ -25,14 +25,28 @@ namespace Back.Tests.RabbitMq
 
         private static readonly TimeSpan Wait = TimeSpan.FromSeconds(30);
 
-        private static void DeleteQueue(string exchange, string queue)
+        /// <summary>Runs work on a channel of a connection of its own, apart from the managers under test.</summary>
+        private static void OnChannel(Action<IModel> work)
         {
             using (var connection = new ConnectionFactory { Uri = new Uri(Url) }.CreateConnection())
             using (var channel = connection.CreateModel())
+                work(channel);
+        }
+
+        private static QueueDeclareOk Declared(string queue)
+        {
+            QueueDeclareOk declared = null;
+            OnChannel(channel => declared = channel.QueueDeclarePassive(queue));
+            return declared;
+        }
+
+        private static void DeleteQueue(string exchange, string queue)
+        {
+            OnChannel(channel =>
             {
                 channel.QueueDelete(queue);
                 channel.ExchangeDelete(exchange);
-            }
+            });
         }
 
         [Fact]
@@ -56,13 +70,6 @@ namespace Back.Tests.RabbitMq
             DeleteQueue(name + "-x", name);
         }
 
-        private static uint Consumers(string queue)
-        {
-            using (var connection = new ConnectionFactory { Uri = new Uri(Url) }.CreateConnection())
-            using (var channel = connection.CreateModel())
-                return channel.QueueDeclarePassive(queue).ConsumerCount;
-        }
-
         [Fact]
         public async Task ManagerUnconsumeCancelsTheConsumerOnTheBroker()
         {
@@ -72,13 +79,13 @@ namespace Back.Tests.RabbitMq
                 manager.Bind(Url, name + "-x");
                 manager.SendMessage(name, new Note { MessageId = "0", Text = "declare" });
                 manager.ConsumeQueue<Note>(name, (note, ct) => Task.FromResult<bool?>(true));
-                for (var i = 0; i < 100 && Consumers(name) == 0; i++)
+                for (var i = 0; i < 100 && Declared(name).ConsumerCount == 0; i++)
                     await Task.Delay(100);
-                Assert.Equal(1u, Consumers(name));
+                Assert.Equal(1u, Declared(name).ConsumerCount);
 
                 manager.UnconsumeQueue(name);
 
-                Assert.Equal(0u, Consumers(name));
+                Assert.Equal(0u, Declared(name).ConsumerCount);
             }
             DeleteQueue(name + "-x", name);
         }
@@ -87,9 +94,7 @@ namespace Back.Tests.RabbitMq
         public void QueuesManagerSendsAgainAfterTheBrokerClosedItsChannel()
         {
             var name = "test-" + Guid.NewGuid().ToString("N");
-            using (var connection = new ConnectionFactory { Uri = new Uri(Url) }.CreateConnection())
-            using (var channel = connection.CreateModel())
-                channel.QueueDeclare(name + "-other", false, false, false, null);
+            OnChannel(channel => channel.QueueDeclare(name + "-other", false, false, false, null));
             using (var manager = RabbitMqQueuesManager.GetInstance())
             {
                 manager.Bind(Url, name + "-x");
@@ -98,12 +103,8 @@ namespace Back.Tests.RabbitMq
 
                 manager.SendMessage(name, new Note { MessageId = "2", Text = "sent" });
             }
-            using (var connection = new ConnectionFactory { Uri = new Uri(Url) }.CreateConnection())
-            using (var channel = connection.CreateModel())
-            {
-                channel.QueueDelete(name + "-other");
-                Assert.Equal(1u, channel.QueueDeclarePassive(name).MessageCount);
-            }
+            OnChannel(channel => channel.QueueDelete(name + "-other"));
+            Assert.Equal(1u, Declared(name).MessageCount);
             DeleteQueue(name + "-x", name);
         }
 
@@ -153,9 +154,7 @@ namespace Back.Tests.RabbitMq
                 for (var i = 0; i < 100 && left > 0; i++)
                 {
                     await Task.Delay(100);
-                    using (var connection = new ConnectionFactory { Uri = new Uri(Url) }.CreateConnection())
-                    using (var channel = connection.CreateModel())
-                        left = channel.QueueDeclarePassive(name).MessageCount;
+                    left = Declared(name).MessageCount;
                 }
                 manager.UnconsumeQueue(name);
                 Assert.Equal(0u, left);

@@ -58,31 +58,21 @@ namespace Back.Tests.MangoCalls
             Assert.Null(pushed.ConvertToCallRecord());
         }
 
-        [Fact]
-        public void MakeCallPostsToSubscriberWithToken()
+        [Theory]
+        [InlineData("79161234567", "79161234567")]
+        [InlineData("+79161234567", "%2B79161234567")]
+        public void MakeCallPostsToSubscriberWithToken(string number, string sentNumber)
         {
             using (var server = new LocalServer(request =>
                 LocalServer.Reply(request.Headers.TryGetValue("X-MPBX-API-AUTH-TOKEN", out var token) && token == "tok" ? 200 : 401, "")))
             {
                 var manager = new MirerelApiManager(new MirerelSettings { BaseUrl = server.BaseUrl + "v1", Token = "tok", UserNumber = "9001112233" });
 
-                var result = manager.MakeCall("79161234567");
+                var result = manager.MakeCall(number);
 
                 Assert.True(result.Item1);
                 Assert.Null(result.Item2);
-                Assert.Equal("POST /v1/abonents/9001112233/call?phoneNumber=79161234567", server.Requests[0].Method + " " + server.Requests[0].PathAndQuery);
-            }
-        }
-
-        [Fact]
-        public void MakeCallKeepsThePlusOfAnInternationalNumber()
-        {
-            using (var server = new LocalServer(request => LocalServer.Reply(200, "")))
-            {
-                var manager = new MirerelApiManager(new MirerelSettings { BaseUrl = server.BaseUrl + "v1", Token = "tok", UserNumber = "9001112233" });
-
-                Assert.True(manager.MakeCall("+79161234567").Item1);
-                Assert.Equal("/v1/abonents/9001112233/call?phoneNumber=%2B79161234567", server.Requests[0].PathAndQuery);
+                Assert.Equal("POST /v1/abonents/9001112233/call?phoneNumber=" + sentNumber, server.Requests[0].Method + " " + server.Requests[0].PathAndQuery);
             }
         }
 

@@ -41,6 +41,7 @@ namespace Back.Tests.Aquilon2
             Assert.Equal("Ford%", parameters[0].Value);
             Assert.Equal(7L, parameters[1].Value);
         }
+
         [Fact]
         public void InConditionWithAnEmptyListMatchesNoRowInItsSql()
         {
@@ -62,7 +63,7 @@ namespace Back.Tests.Aquilon2
             Assert.Contains("maintable.Description_1 = (maintable.ID)", q.GetFilterManager().LastExecQuery);
         }
 
-            [Fact]
+        [Fact]
         public void CatalogSchemaHasItsTablesWithColumnsPerLanguage()
         {
             string sql = Catalog.CreateTablesSql(7);

@@ -49,7 +49,6 @@ namespace Back.Tests.XP
     /// handlers/chathook.ashx hands the posted body to the ChatManager processor of the messenger named in its query
     /// and writes the processor's logs and failure to the program's log (log4net's "DRADELIN"); the messenger gets 200.
     /// </summary>
-    [Collection("Messengers")]
     public class ChatHookHandlerTests : IDisposable
     {
         private readonly string[] saved = { IntegrationSettings.Wazzup24_ApiVersion, IntegrationSettings.Umnico_EnableDebug };
@@ -96,7 +95,6 @@ namespace Back.Tests.XP
     /// handlers/callanalysis.ashx, the recording link of the telephony cards: the token is the JSON-RPC API's
     /// integration key, and getLink loads the call to redirect to its recording.
     /// </summary>
-    [Collection("JsonRpc")]
     public class CallAnalysisHandlerTests
     {
         private static PostedRequest Get(string query) => new PostedRequest(new CallAnalysisHandler(), "handlers/callanalysis.ashx", query, "");

@@ -14,7 +14,6 @@ namespace Back.Tests.Base.Api
     /// The JSON-RPC endpoint's helper, set up as the web program's start does: the methods InitWebApi registers,
     /// their validations, and the integration key the requests carry.
     /// </summary>
-    [Collection("JsonRpc")]
     public class JsonRpcTests
     {
         static JsonRpcTests()
@@ -26,9 +25,9 @@ namespace Back.Tests.Base.Api
             ConfigurationManager.DbInfoKeys["AZ_IntegrationApiKey"] = "test-key";
         }
 
-        private static JObject Post(string body)
+        private static JObject Post(string body, string query = "")
         {
-            var request = new HttpRequest("", "http://127.0.0.1/handlers/IntegrationApi/JsonRpc.ashx", "");
+            var request = new HttpRequest("", "http://127.0.0.1/handlers/IntegrationApi/JsonRpc.ashx", query);
             return JObject.Parse(Helper.GetResultString(new MemoryStream(Encoding.UTF8.GetBytes(body)), request));
         }
 
@@ -54,9 +53,8 @@ namespace Back.Tests.Base.Api
         {
             // A body-less request carries its JSON in inputData; the text "100%22" in a value must stay as it is.
             var json = "{\"ApiKey\":\"test-key\",\"ApiVersion\":\"500\",\"Method\":\"GetDictionaries\",\"Parameters\":{},\"Comment\":\"100%22\"}";
-            var request = new HttpRequest("", "http://127.0.0.1/handlers/IntegrationApi/JsonRpc.ashx", "inputData=" + HttpUtility.UrlEncode(json));
 
-            var answer = JObject.Parse(Helper.GetResultString(new MemoryStream(), request));
+            var answer = Post("", "inputData=" + HttpUtility.UrlEncode(json));
 
             Assert.Equal("GetDictionaries", (string)answer["Method"]);
         }

@@ -17,7 +17,6 @@ namespace Back.Tests.Base.Comms
     /// A chat message goes out through ChatManager to the messenger switched on in the settings (Wazzup24,
     /// Teletype or Umnico); each messenger API here is a listener on 127.0.0.1.
     /// </summary>
-    [Collection("Messengers")]
     public class MessengerTests : IDisposable
     {
         private readonly string[] saved = { IntegrationConfig.Wazzap24_Enabled, IntegrationConfig.Wazzup24_ApiVersion, IntegrationConfig.Teletype_Enabled, IntegrationConfig.Umnico_Enabled, Wazzup.ApiUrl, Teletype.ApiUrl, Umnico.ApiUrl };
@@ -97,12 +96,16 @@ namespace Back.Tests.Base.Comms
             }
         }
 
+        /// <summary>The Teletype channel list: one active WhatsApp channel.</summary>
+        private const string TeletypeChannels =
+            "{\"success\":true,\"data\":{\"totalItems\":1,\"items\":[{\"id\":\"ch-1\",\"type\":\"whatsapp_teletype\",\"state\":\"active\",\"source\":{\"phone\":\"79001234567\"}}]}}";
+
         [Fact]
         public void TeletypeSendsToTheDialogWithItsTokenAndAnErrorListThrows()
         {
             using (var server = new LocalServer(r =>
                 r.PathAndQuery.StartsWith("/api/channels")
-                    ? LocalServer.Reply(200, "{\"success\":true,\"data\":{\"totalItems\":1,\"items\":[{\"id\":\"ch-1\",\"type\":\"whatsapp_teletype\",\"state\":\"active\",\"source\":{\"phone\":\"79001234567\"}}]}}", "application/json")
+                    ? LocalServer.Reply(200, TeletypeChannels, "application/json")
                     : r.Body.StartsWith("dialogId=closed")
                         ? LocalServer.Reply(200, "{\"success\":false,\"errors\":[{\"code\":3,\"message\":\"dialog is closed\"}]}", "application/json")
                         : LocalServer.Reply(200, "{\"success\":true,\"data\":{\"ids\":[\"msg-7\"]}}", "application/json")))
@@ -132,7 +135,7 @@ namespace Back.Tests.Base.Comms
         {
             using (var server = new LocalServer(r =>
                 r.PathAndQuery.StartsWith("/api/channels")
-                    ? LocalServer.Reply(200, "{\"success\":true,\"data\":{\"totalItems\":1,\"items\":[{\"id\":\"ch-1\",\"type\":\"whatsapp_teletype\",\"state\":\"active\",\"source\":{\"phone\":\"79001234567\"}}]}}", "application/json")
+                    ? LocalServer.Reply(200, TeletypeChannels, "application/json")
                     : LocalServer.Reply(200, "{\"success\":true,\"data\":{\"id\":\"dlg-9\"}}", "application/json")))
             {
                 Teletype.ApiUrl = server.BaseUrl + "api";

@@ -6,7 +6,6 @@ using Xunit;
 namespace Back.Tests.Base.Core
 {
     // The registry is one for the program: the tests that fill it run one after another.
-    [Collection("MigrationLManager")]
     public class MigrationsTests
     {
         private class NamedMigration : IMigration, INamed
