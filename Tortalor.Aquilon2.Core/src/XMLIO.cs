@@ -103,7 +103,7 @@ namespace Tortalor.Aquilon2.Core
         {
             // Create an XmlReader
             XmlReader xw = XmlReader.Create(stream);
-            T ret = LoadObjectsFromXML<T>(xw, isData);
+            T ret = LoadObjectsFromXmlReader<T>(xw, isData);
             xw.Close();
 
 
@@ -114,7 +114,7 @@ namespace Tortalor.Aquilon2.Core
         /// Must be called with the same isData as the save so the member selection matches what was
         /// written.
         /// </summary>
-        public static T LoadObjectsFromXML<T>(XmlReader _xw, bool isData)
+        public static T LoadObjectsFromXmlReader<T>(XmlReader _xw, bool isData)
         {
             // Create the Serializer Setting Class
             var settings = new SerializerSettings();
