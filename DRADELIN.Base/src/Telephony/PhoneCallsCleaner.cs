@@ -22,8 +22,6 @@ namespace DRADELIN.Base.Telephony
 
         private PhoneCallsCleaner()
         {
-            // Background thread, so it does not keep the process alive.
-            Cleaner = new Thread(Clean) {IsBackground = true};
         }
 
         private void Clean()
@@ -53,6 +51,7 @@ namespace DRADELIN.Base.Telephony
                 // Only the call that turns the flag from false to true starts the thread.
                 if (Started.SetValueInCondition(value => !value, true))
                 {
+                    // Background thread, so it does not keep the process alive.
                     Cleaner = new Thread(Clean) {IsBackground = true};
                     Cleaner.Start();
                 }

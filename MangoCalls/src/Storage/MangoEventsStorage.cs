@@ -16,11 +16,6 @@ namespace MangoCalls.Storage
         private RwLockedContainer<bool> Started { get; } = new RwLockedContainer<bool>();
         private MangoEventsStorageCleaner()
         {
-            // As a background thread it does not keep the process alive on exit.
-            StorageCleaner = new Thread(ClearStorage)
-            {
-                IsBackground = true
-            };
         }
 
         public static MangoEventsStorageCleaner Instance => _instance ?? (_instance = new MangoEventsStorageCleaner());
@@ -49,6 +44,7 @@ namespace MangoCalls.Storage
                 if (Started.SetValueInCondition(v => !v, true))
                 {
                     _stopSignal.Reset();
+                    // As a background thread it does not keep the process alive on exit.
                     StorageCleaner = new Thread(ClearStorage)
                     {
                         IsBackground = true

@@ -23,8 +23,6 @@ namespace DRADELIN.Base.Telephony.Processing
 
         private PhoneCallsDbProcessor()
         {
-            // Background, so this thread alone does not keep the process running.
-            VatsRequestor = new Thread(ProcessCalls) { IsBackground = true };
         }
 
         public static PhoneCallsDbProcessor Instance => _instance ?? (_instance = new PhoneCallsDbProcessor());
@@ -171,6 +169,7 @@ namespace DRADELIN.Base.Telephony.Processing
             {
                 if (Started.SetValueInCondition(v => !v, true))
                 {
+                    // Background, so this thread alone does not keep the process running.
                     VatsRequestor = new Thread(ProcessCalls) { IsBackground = true };
                     VatsRequestor.Start();
                 }
