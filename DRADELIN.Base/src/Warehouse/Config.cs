@@ -54,8 +54,7 @@ namespace DRADELIN.Base.Warehouse
                 {
                     if (WarehouseConfigGroup == null)
                     {
-                        Group createdGroup = null;
-                        TransactionHelper.InTransaction(t =>
+                        WarehouseConfigGroup = TransactionHelper.InTransaction(t =>
                                                         {
                                                             var err = string.Empty;
                                                             // The group is created and then updated inside one
@@ -70,9 +69,8 @@ namespace DRADELIN.Base.Warehouse
                                                                 err = !string.IsNullOrEmpty(err) ? err : "unknown error";
                                                                 throw new Exception("ошибка обновления группы warehouse_config: " + err);
                                                             }
-                                                            createdGroup = group;
+                                                            return group;
                                                         });
-                        WarehouseConfigGroup = createdGroup;
                     }
 
                     //Выборка конфигурации складов в буффер для кэширования
