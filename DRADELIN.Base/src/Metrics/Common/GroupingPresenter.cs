@@ -45,21 +45,18 @@ namespace DRADELIN.Base.Metrics.Common
             }
 
             var result = new GroupingPresenter<T>();
-            var i = startIndex;
+            if ((expectedLength - 1) == startIndex)
             {
-                if ((expectedLength - 1) == i)
+                foreach (var d in data)
                 {
-                    foreach (var d in data)
-                    {
-                        result.AddData(d.Item2[i], d.Item1);
-                    }
+                    result.AddData(d.Item2[startIndex], d.Item1);
                 }
-                else
+            }
+            else
+            {
+                foreach (var g in data.GroupBy(d => d.Item2[startIndex]))
                 {
-                    foreach (var g in data.GroupBy(d => d.Item2[i]))
-                    {
-                        result.AddChild(g.Key, CreateFromPlainData(g.ToList(), i + 1));
-                    }
+                    result.AddChild(g.Key, CreateFromPlainData(g.ToList(), startIndex + 1));
                 }
             }
 
