@@ -36,35 +36,32 @@ namespace DRADELIN.Base.Money.Processor
 
             // The default description is used only when none is passed. The refund balance
             // check and removedPrepayments apply to every negative sum.
-            if (sum != 0)
+            if (sum > 0)
             {
-                if (sum > 0)
+                description = string.IsNullOrEmpty(description) ? $"Предоплата по договору {contract.BaseObjectName}" : description;
+            }
+            else if (sum < 0)
+            {
+                var before = contract.GetMoneyInfo(transaction).ContractPrePaymentsSum;
+                // Example: with 500 of prepayment left, a refund of -600 is rejected and a
+                // refund of -500 is allowed.
+                if (Math.Abs(Convert.ToDouble(sum)) > before)
                 {
-                    description = string.IsNullOrEmpty(description) ? $"Предоплата по договору {contract.BaseObjectName}" : description;
+                    throw new Exception(
+                            $"Операция не может быть выполнена, так как сумма возвращаемой предоплаты ({sum}) больше текущего остатка предпоплаты ({before})");
                 }
-                else if (sum < 0)
+                description = string.IsNullOrEmpty(description) ? $"Возврат предоплаты по договору {contract.BaseObjectName}" : description;
+                removedPrepayments = new List<InnerSumInfo>
                 {
-                    var before = contract.GetMoneyInfo(transaction).ContractPrePaymentsSum;
-                    // Example: with 500 of prepayment left, a refund of -600 is rejected and a
-                    // refund of -500 is allowed.
-                    if (Math.Abs(Convert.ToDouble(sum)) > before)
+                    new InnerSumInfo
                     {
-                        throw new Exception(
-                                $"Операция не может быть выполнена, так как сумма возвращаемой предоплаты ({sum}) больше текущего остатка предпоплаты ({before})");
+                        BeforeSum = before,
+                        FlowSum = Convert.ToDouble(sum),
+                        Enabled = true,
+                        SourceType = InnerSourceTypes.ContractPrepayment,
+                        IsLast = true
                     }
-                    description = string.IsNullOrEmpty(description) ? $"Возврат предоплаты по договору {contract.BaseObjectName}" : description;
-                    removedPrepayments = new List<InnerSumInfo>
-                    {
-                        new InnerSumInfo
-                        {
-                            BeforeSum = before,
-                            FlowSum = Convert.ToDouble(sum),
-                            Enabled = true,
-                            SourceType = InnerSourceTypes.ContractPrepayment,
-                            IsLast = true
-                        }
-                    };
-                }
+                };
             }
 
             string retDirect;
