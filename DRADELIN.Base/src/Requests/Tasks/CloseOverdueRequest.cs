@@ -70,7 +70,7 @@ namespace DRADELIN.Base.Requests.Tasks
                         DRADELIN.Base.UserLogs.UserLogManager.Instance.AddErrorLog("Автоматическое закрытие заявок", e, "");
                         break;
                     }
-                } while (requests.Count() > 0 && success.Count > done);
+                } while (success.Count > done);
 
                 string message = "";
                 // For example, "Успешно: 120\nНеудачно: 2 (15,16)" when requests 15 and 16 failed.
