@@ -386,18 +386,17 @@ namespace DRADELIN.Base.Telephony.Processor
 				throw new ArgumentNullException(nameof(transaction));
 			}
 
+			// For an existing client the phones are replaced; a new or existing client gets the
+			// merged contact persons.
 			if (client == null)
 			{
-				// A new client gets the merged contact persons. For an existing client the
-				// phones are replaced and the contact persons are merged.
 				client = ClientItemsFactory.CreateClientInfo(name, phones, transaction: transaction) ?? throw new SimpleErrorMessageException("Не удалось сохранить клиента");
-				client.MergeContactPersons(persons);
 			}
 			else
 			{
 				client.Phones = phones;
-				client.MergeContactPersons(persons);
 			}
+			client.MergeContactPersons(persons);
 
 			if (!client.Update(transaction))
 			{
