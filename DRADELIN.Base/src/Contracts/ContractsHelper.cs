@@ -619,10 +619,8 @@ namespace DRADELIN.Base.Contracts
                 query = query.Condition(DbItemField.ID, SearchSign.NotEqual, currentDogovorId);
             }
 
+            // The document pack, for the index type that numbers by pack, is already part of the query.
             query = query.Condition(DogovorFields.INDEX, currentIndex);
-
-            if (Dogovors.Config.IndexType == IndexTypeNames.INDEX_TYPE_3_BY_DOGPACK)
-                query = query.Condition(DogovorFields.DOCPACK, docPack);
 
             return 0 < query.Count();
         }
