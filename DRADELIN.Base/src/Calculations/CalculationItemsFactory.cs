@@ -509,12 +509,9 @@ namespace DRADELIN.Base.Calculations
 						break;
 
 					case "dateMoneyMoveEnd":
+						// The restored date has no time part; GetCalculationsFilter already includes
+						// that whole day.
 						dateEnd = DtoUtils.RestoreDate(filterString);
-						// An end date with a time part is moved to the next day. A bare date is
-						// kept, since GetCalculationsFilter already includes that whole day.
-						if (dateEnd.HasValue == false) { break; }
-						var tmpDate = dateEnd.Value;
-						dateEnd = tmpDate.TimeOfDay == TimeSpan.Zero ? tmpDate : tmpDate.AddDays(1);
 						break;
 
 					case "dateContractBegin":
