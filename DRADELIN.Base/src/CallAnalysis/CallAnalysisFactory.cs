@@ -729,11 +729,9 @@ namespace DRADELIN.Base.CallAnalysis
 			var sb = new StringBuilder();
 
             // The ids are joined straight into an IN list. An empty sequence returns an empty
-            // result. The condition is joined with " and " when the filter is already non-empty.
+            // result.
             if (!exIds.Any())
                 return new List<CallAnalysisItem>();
-            if (!string.IsNullOrEmpty(f.AdditionalFilter))
-                sb.Append(" and ");
             sb.Append($" (ExternalCallId IN ({String.Join(",", exIds)}))");
             f.AdditionalFilter += sb.ToString();
 
