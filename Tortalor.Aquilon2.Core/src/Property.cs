@@ -594,15 +594,14 @@ namespace Tortalor.Aquilon2.Core
             //Сохраняем свойство в таблице Properties.
             if (HolderId == -1)
             {
-                base.Update(transaction);
-
-
                 //Если меняется первоначальное значение Property (Занчение которое прописывается в ALTER TABLE)
                 //при этом значение не null!Меняем дефолтное значение колонки и сохраняем в базе
-                if (_systemDefaultValue != DefaultValueStr)
+                bool defaultValueChanged = _systemDefaultValue != DefaultValueStr;
+                _systemDefaultValue = DefaultValueStr;
+                base.Update(transaction);
+
+                if (defaultValueChanged)
                 {
-                    _systemDefaultValue = DefaultValueStr;
-                    base.Update(transaction);
                     if (!IsLingual)
                     {
                         foreach (long Language in BaseInfo.ContentLanguages.Keys)
