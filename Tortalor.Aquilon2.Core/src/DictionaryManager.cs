@@ -140,28 +140,13 @@ namespace Tortalor.Aquilon2.Core
         public bool AddValue(DictionaryValue value)
         {
             value.DictionaryId = ID;
+            // A new title in the cached language is added here; a value in another language, or a
+            // title already cached, is checked against the database in the other branch.
             if (!DictionaryValues.ContainsKey(value.DisplayValue) && value.CurrentLanguage.ID == CurrentLanguage.ID)
             {
-                // Same title in the cached language means a duplicate; a different language is
-                // checked against the database in the other branch.
-                if (value.CurrentLanguage.ID == CurrentLanguage.ID)
-                {
-                    value.InsertIdentity();
-                    DictionaryValues.Add(value.DisplayValue, value);
-                    return true;
-                }
-                else
-                {
-                    if (Logs.LoggingType == Logs.LogsType.ThrowOut)
-                    {
-                        throw new Exception("Cannot add new value to dictionary, value alredy exist");
-                    }
-                    else
-                    {
-                        new Logs(1, "Cannot add new value to dictionary, value alredy exist").InsertIdentity();
-                        return false;
-                    }
-                }
+                value.InsertIdentity();
+                DictionaryValues.Add(value.DisplayValue, value);
+                return true;
             }
             else
             {
