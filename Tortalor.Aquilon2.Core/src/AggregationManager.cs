@@ -29,7 +29,6 @@ namespace Tortalor.Aquilon2.Core
         {
             long retVal = -1;
             List<AggrField> selectedFields = new List<AggrField>();
-            List<AggrField> localFields = new List<AggrField>();
             StringBuilder sb = new StringBuilder();			
 
             // Only items and groups have tables this query can be built against.
@@ -64,8 +63,6 @@ namespace Tortalor.Aquilon2.Core
                     if (entity == DbItems.Item)
                     {
                         selectedFields.Add(fld);
-                        if (!prop.IsGlobal)
-                            localFields.Add(fld);
                         if (prop.IsGlobal)						
                             WorkOutGlobalProperty(fld, ref sb);							
                         else												
@@ -104,7 +101,9 @@ namespace Tortalor.Aquilon2.Core
 				fm.GetAddTablesString()
             );
 
-            WorkOutLocalPropertyJoins(localFields, ref sb);
+            // Only the selected fields get joins (the join skips global ones), so a skipped field
+            // adds no join.
+            WorkOutLocalPropertyJoins(selectedFields, ref sb);
             string filter = fm.GetFilterSqlString();
 
             // WHERE is emitted only if at least one condition follows.
