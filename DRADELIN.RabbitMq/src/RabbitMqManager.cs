@@ -389,7 +389,6 @@ namespace DRADELIN.RabbitMq
             if (channel == null)
             {
                 Logger.Instance.Warning($"{nameof(RabbitMqManager)} {nameof(ProcessQueue)} channel is null");
-                await Task.Delay(1000, ct);
                 throw new InvalidOperationException();
             }
 
@@ -403,7 +402,6 @@ namespace DRADELIN.RabbitMq
             if (queueException != null)
             {
                 Logger.Instance.Error($"{nameof(RabbitMqManager)} {nameof(ProcessQueue)} queue creation failed", queueException);
-                await Task.Delay(1000, ct);
                 throw queueException;
             }
 
