@@ -52,11 +52,6 @@ namespace DRADELIN.Common
         private User User { get; set; }
 
         /// <summary>
-        /// Подписант клиента-компании, выводимый вместо клиента договора
-        /// </summary>
-        private ClientInfo SignerClient { get; set; }
-
-        /// <summary>
         /// Сгенерировать выгрузку по договору и формату по компании, указанной в договоре.
         /// </summary>
         /// <param name="contract">Договор</param>
@@ -784,12 +779,13 @@ namespace DRADELIN.Common
             }
         }
 
-        private string ClientToFinmonitoring_1_2(bool skipBirthPlace = false, bool renderHeader = true, bool skipPhone = false, bool skipIndexInAddress = false)
+        /// <param name="signer">Подписант клиента-компании, выводимый вместо клиента договора</param>
+        private string ClientToFinmonitoring_1_2(bool skipBirthPlace = false, bool renderHeader = true, bool skipPhone = false, bool skipIndexInAddress = false, ClientInfo signer = null)
         {
             string companyBlock = "";
             string dogovorClientBlock = "";
             string uchType = "";
-            var client = SignerClient ?? Contract.Client;
+            var client = signer ?? Contract.Client;
 
             // Individuals get participant type 2 and companies get type 1. The type is used only
             // in the header block.
@@ -973,16 +969,7 @@ namespace DRADELIN.Common
                         {
                             if (signerClient.LegalClientType == ClientLegalStatusTypes.Person)
                             {
-                                string signerBlock;
-                                SignerClient = signerClient;
-                                try
-                                {
-                                    signerBlock = this.ClientToFinmonitoring_1_2(skipBirthPlace: true, renderHeader: false);
-                                }
-                                finally
-                                {
-                                    SignerClient = null;
-                                }
+                                string signerBlock = this.ClientToFinmonitoring_1_2(skipBirthPlace: true, renderHeader: false, signer: signerClient);
                                 companyBlock = $@"
                                 <УчастникОп>
                                     <СтатусУчастника>4</СтатусУчастника>
