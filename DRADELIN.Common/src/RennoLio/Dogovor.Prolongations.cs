@@ -450,6 +450,20 @@ namespace RennoLio
                 get { return _lastProlongation; }
             }
 
+            /// <summary>
+            /// Tracks the non-ban entry with the greatest end date, which need not be the last in
+            /// stored order.
+            /// </summary>
+            private void TrackLast(ProlongationInfo pi)
+            {
+                if (pi.ProlongationToDate > _lastToDate && pi.IsBan == false)
+                {
+                    _lastToDate = pi.ProlongationToDate;
+                    _lastFromDate = pi.ProngationDate;
+                    _lastProlongation = pi;
+                }
+            }
+
             public void Init()
             {
                 // _lastFromDate and _lastProlongation are not reset here, so a re-run on empty XML
@@ -473,14 +487,7 @@ namespace RennoLio
                             // order below covers only valid entries.
                             if (pi.IsValid)
                             {
-                                // Tracks the non-ban entry with the greatest end date, which need
-                                // not be the last in stored order.
-                                if (pi.ProlongationToDate > _lastToDate && pi.IsBan == false)
-                                {
-                                    _lastToDate = pi.ProlongationToDate;
-                                    _lastFromDate = pi.ProngationDate;
-                                    _lastProlongation = pi;
-                                }
+                                TrackLast(pi);
                                 PList.Add(pi);
                             }
                         }
@@ -581,12 +588,7 @@ namespace RennoLio
                 // Links the new item with the previous one in both directions.
                 PList.Add(result);
 
-                if (result.ProlongationToDate > _lastToDate && result.IsBan == false)
-                {
-                    _lastToDate = result.ProlongationToDate;
-                    _lastFromDate = result.ProngationDate;
-                    _lastProlongation = result;
-                }
+                TrackLast(result);
 
                 //Прописываем у пролонгаций порядок
                 if (PList.Count > 1)
