@@ -36,12 +36,7 @@ public partial class reports_RecordingAction : Page
     {
         try
         {
-            string ip = Request.ServerVariables["REMOTE_ADDR"];
-            if (string.IsNullOrEmpty(ip))
-            {
-                ip = Request.ServerVariables["REMOTE_ADDR"];
-            }
-            return ip;
+            return Request.ServerVariables["REMOTE_ADDR"];
         }
         catch
         {
