@@ -58,6 +58,20 @@ namespace DRADELIN.Common.IntegrationApi.V100
         }
         #endregion
 
+        /// <summary>
+        /// Archiving, removing a contract and cleaning its sale parameters need the full drop level
+        /// on contracts.
+        /// </summary>
+        private static void CheckContractDropAccess(User user)
+        {
+            var profile = UserProfileFactory.Instance.GetUserProfile(user, true);
+            var level = profile.UserModuleManager.GetDataDropAccessLevel(BaseObjectTypes.Contract);
+            if ((int)level < 30000)
+            {
+                throw new Exception("У вас недостаточно прав для совершения операции");
+            }
+        }
+
         #region MoveToArchive
         public VoidRequestParams MoveToArchive(ValidateObjectInputParams parameters)
         {
@@ -71,12 +85,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
-            var profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
-            var level = profile.UserModuleManager.GetDataDropAccessLevel(BaseObjectTypes.Contract);
-            if ((int)level < 30000)
-            {
-                throw new Exception("У вас недостаточно прав для совершения операции");
-            }
+            CheckContractDropAccess(parameters.CurrentUser);
 
             BaseDogovor contract = null;
             TransactionHelper.InTransaction(t =>
@@ -123,12 +132,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
 
-            var profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
-            var level = profile.UserModuleManager.GetDataDropAccessLevel(BaseObjectTypes.Contract);
-            if ((int)level < 30000)
-            {
-                throw new Exception("У вас недостаточно прав для совершения операции");
-            }
+            CheckContractDropAccess(parameters.CurrentUser);
 
             BaseDogovor contract = null;
             TransactionHelper.InTransaction(t =>
@@ -248,12 +252,7 @@ namespace DRADELIN.Common.IntegrationApi.V100
                 throw new InteractionApiException(ErrorCodes.ValidationError, "код договора должен быть > 0");
             }
             
-            var profile = UserProfileFactory.Instance.GetUserProfile(parameters.CurrentUser, true);
-            var level = profile.UserModuleManager.GetDataDropAccessLevel(BaseObjectTypes.Contract);
-            if ((int)level < 30000)
-            {
-                throw new Exception("У вас недостаточно прав для совершения операции");
-            }
+            CheckContractDropAccess(parameters.CurrentUser);
 
             BaseDogovor contract = SaledParams.Clean
             (
