@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.Data.SqlClient;
+using System.Linq;
 using Tortalor.Aquilon2.Core;
 using DRADELIN.Base.Common.Utils.Json;
 using DRADELIN.Base.Metrics.Contracts;
@@ -33,6 +35,15 @@ namespace DRADELIN.Base.Metrics.Common
         object IMetricFilter.CreateFilter(long userIdForFiltering, string userFilterField, DateTime? dateFrom, DateTime? dateTo, string slider, string specialKey, object contextData, Dictionary<string, string> contextMapRules)
         {
             return CreateFilter(userIdForFiltering, userFilterField, dateFrom, dateTo, slider, specialKey, contextData, contextMapRules);
+        }
+
+        /// <summary>
+        /// Quotes each dotted part of a column name on its own, so "t.col" becomes [t].[col].
+        /// </summary>
+        protected static string QuoteColumnName(string columnName)
+        {
+            var builder = new SqlCommandBuilder();
+            return string.Join(".", columnName.Split('.').Select(part => builder.QuoteIdentifier(part)));
         }
 
         private string _filterDataString;

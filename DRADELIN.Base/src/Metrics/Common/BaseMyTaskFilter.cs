@@ -85,11 +85,5 @@ namespace DRADELIN.Base.Metrics.Common
             filter.AdditionalFilter = filterString.ToString();
             return filter;
         }
-
-        private static string QuoteColumnName(string columnName)
-        {
-            var builder = new SqlCommandBuilder();
-            return string.Join(".", columnName.Split('.').Select(part => builder.QuoteIdentifier(part)));
-        }
     }
 }

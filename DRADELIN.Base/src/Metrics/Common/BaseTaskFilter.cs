@@ -43,11 +43,7 @@ namespace DRADELIN.Base.Metrics.Common
             }
 
             var additionalFilter = new StringBuilder(filter.AdditionalFilter ?? string.Empty);
-            string quotedSlider;
-            using (var builder = new SqlCommandBuilder())
-            {
-                quotedSlider = builder.QuoteIdentifier(slider);
-            }
+            string quotedSlider = QuoteColumnName(slider);
             if (dateFrom.HasValue)
             {
                 if (0 < additionalFilter.Length)
