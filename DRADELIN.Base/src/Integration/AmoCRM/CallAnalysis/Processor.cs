@@ -177,9 +177,9 @@ namespace DRADELIN.Base.Integration.AmoCRM.CallAnalysis
                             phoneCall.CreatedDateTime = phoneCall.AppearedDateTime;
                             phoneCall.LinkToFileStr = noteResponse.parameters.link;
                             phoneCall.ExternalCallId = noteResponse.id;
-                            var callData = new CallData { EntityType = e.entity_type };
-                            // The entity type is kept with the call so notes can later be posted
-                            // to the same entity kind.
+                            var callData = new CallData { EntityType = e.entity_type, EntityId = e.entity_id };
+                            // The entity type and id are kept with the call so notes can later be
+                            // posted to the same entity.
                             phoneCall.ExternalCallData = JsonConvert.SerializeObject(callData);
                             UserResponse userResp = GetUser(e.created_by);
                             phoneCall.UserName = userResp.name;
@@ -320,7 +320,7 @@ namespace DRADELIN.Base.Integration.AmoCRM.CallAnalysis
                                         }
                                     });
                                     // отправляем в amoCRM
-                                    var uri = $"/api/v4/{callData.EntityType}s/{phoneCall.ExternalCallId}/notes";
+                                    var uri = $"/api/v4/{callData.EntityType}s/{callData.EntityId}/notes";
                                     var postData = notes.Serialize();
                                     var req = new SimpleRequest($"{BaseURL}{uri}",
                                         HttpMetod.POST, null, Timeout.Infinite,

@@ -8,5 +8,6 @@ namespace DRADELIN.Base.Integration.AmoCRM.CallAnalysis.Models
     public class CallData
     {
         public string EntityType { get; set; }
+        public int EntityId { get; set; }
     }
 }
