@@ -20,7 +20,7 @@ namespace DRADELIN.Base.Integration
             // Without a configured client key nothing is sent.
             if (string.IsNullOrEmpty(Client)) return;
 
-            // Success and Complete give an empty status, which is still sent.
+            // A state outside the listed cases gives an empty status, which is still sent.
             var status = GetSrviceStatus(request);
             // A fixed amount of 2500 is sent for every request, whatever its deal sum.
             var cost = 2500;
@@ -66,6 +66,11 @@ namespace DRADELIN.Base.Integration
                 case RequestWorkingState.ClientLoss:
                 case RequestWorkingState.ProcessingCancel:
                     status = "DeclinedRequest"; //Received a declined request
+                    break;
+
+                case RequestWorkingState.Success:
+                case RequestWorkingState.Complete:
+                    status = "ApprovedRequest"; //Received an approved request
                     break;
             }
 
