@@ -391,9 +391,8 @@ namespace DRADELIN.Base.Modules.DtoFactory.PaymentRequests
             cell = new TableCellDto();
             cell.ColumnId = "f8a76a61-541b-459c-9e2c-8fc55c7e9f1e";
             cell.CellType = TableCellTypes.Text;
-            // The approval column is filled with the request description, the same value as the
-            // "Основание" cell.
-            cell.Value = paymentRequest.MoneyDescription;
+            // The approval column shows the request's aggregated approval status.
+            cell.Value = paymentRequest.AggregatedSecurityStatusString;
             result.Cells.Add(cell);
 
             //  Утвердил
