@@ -13,8 +13,8 @@ namespace DRADELIN.Base.PaymentRequests.Tasks
     {
         public static void Run()
         {
-            // All copies are made in one transaction; a failure for one request is caught and
-            // logged below, so the others still go through.
+            // All copies are made in one transaction; a failure for one request is caught, rolled
+            // back to the savepoint taken before it and logged below, so the others still go through.
             TransactionHelper.InTransaction(t =>
             {
                 var errors = "";
@@ -28,6 +28,7 @@ namespace DRADELIN.Base.PaymentRequests.Tasks
                 {
                     try
                     {
+                        ((SqlTransaction)t).Save("regPaymentRequest");
                         var newPaymentRequest = factory.AddPaymentRequest(regPaymentRequest.PrimaryObject, null,
                             regPaymentRequest.AccountingDate, regPaymentRequest.CategoryId, regPaymentRequest.SubCategory, regPaymentRequest.OwnerId, regPaymentRequest.OwnerTitle,
                             regPaymentRequest.MoneyDescription, regPaymentRequest.Sum, 1, "", regPaymentRequest.TransferMoneyType, regPaymentRequest.FilialId,
@@ -81,6 +82,7 @@ namespace DRADELIN.Base.PaymentRequests.Tasks
                     }
                     catch (Exception ex)
                     {
+                        ((SqlTransaction)t).Rollback("regPaymentRequest");
                         // Errors are collected as text and written once after the loop, one line
                         // per failed request.
                         errors += $"Возникла ошибка при попытке создать регулярную заявку на основе текущей Id: {regPaymentRequest.Id}, ошибка: {ex.Message}{Environment.NewLine}";
