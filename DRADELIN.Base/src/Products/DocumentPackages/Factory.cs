@@ -89,7 +89,7 @@ namespace DRADELIN.Base.Products.DocumentPackages
 			error = "";
 			DocumentPackageGroup result = null;
 
-			var documentPackageOperationGroup = CoreGroup.AddCoreGroup(17L, parent.GroupID, out error);
+			var documentPackageOperationGroup = CoreGroup.AddCoreGroup(17L, parent.GroupID, out error, tran);
 
 			if (documentPackageOperationGroup != null)
 			{
@@ -133,7 +133,7 @@ namespace DRADELIN.Base.Products.DocumentPackages
 				conn.Open();
 				tran = conn.BeginTransaction();
 
-				var documentPackageGroup = CoreGroup.AddCoreGroup(17L, Config.BaseGroup.ID, out error);
+				var documentPackageGroup = CoreGroup.AddCoreGroup(17L, Config.BaseGroup.ID, out error, tran);
 
 				if (documentPackageGroup != null)
 				{
