@@ -114,15 +114,19 @@ namespace DRADELIN.Base.Requests.Processor
 
                         Integration.Mango.AddDeals(deals);
 
-                        foreach (var request in chunk)
-                        {
-                            // The flag is cleared only after AddDeals returns for the whole chunk,
-                            // so a chunk that fails to send stays pending and is picked up on the
-                            // next run.
-                            request.NeedUploadedToExternalSystem = false;
-                            if (!request.DBItem.Update())
-                                throw new Exception("ошибка обновления статуса заявки");
-                        }
+                        // Roistat and SmartAnalytics select by the same flag after this block, so
+                        // when either of them runs, the flag is left for it to clear.
+                        if ((Integration.Config.Modules_Roistat_Enabled != "1" || !DRADELIN.Services.Roistat.Processor.RoistatConfigReady())
+                            && (Integration.Config.Modules_SmartAnalytics_Enabled != "1" || !DRADELIN.Services.SmartAnalytics.Processor.SmartAnalyticsConfigReady()))
+                            foreach (var request in chunk)
+                            {
+                                // The flag is cleared only after AddDeals returns for the whole chunk,
+                                // so a chunk that fails to send stays pending and is picked up on the
+                                // next run.
+                                request.NeedUploadedToExternalSystem = false;
+                                if (!request.DBItem.Update())
+                                    throw new Exception("ошибка обновления статуса заявки");
+                            }
                     }
                     catch (Exception e)
                     {
@@ -192,11 +196,14 @@ namespace DRADELIN.Base.Requests.Processor
                         Integration.Roistat.AddClients(clientsInfo);
                         Integration.Roistat.AddOrders(orders);
 
-                        foreach (var request in chunk)
-                        {
-                            request.NeedUploadedToExternalSystem = false;
-                            request.DBItem.Update();
-                        }
+                        // SmartAnalytics selects by the same flag after this block, so when it
+                        // runs, the flag is left for it to clear.
+                        if (Integration.Config.Modules_SmartAnalytics_Enabled != "1" || !DRADELIN.Services.SmartAnalytics.Processor.SmartAnalyticsConfigReady())
+                            foreach (var request in chunk)
+                            {
+                                request.NeedUploadedToExternalSystem = false;
+                                request.DBItem.Update();
+                            }
                     }
                     catch (Exception e)
                     {
