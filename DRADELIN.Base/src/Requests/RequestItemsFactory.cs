@@ -447,9 +447,9 @@ namespace DRADELIN.Base.Requests
                 var filial = CreateNewEmptyFilter().Or();
                 foreach (var id in filialIdsList)
                 {
-                    // Additional branch ids are matched as '#id' followed by any characters and
-                    // then another '#'. The primary branch, field 12, is ORed in through In.
-                    filial = filial.Condition("AdditionalFilials", SearchSign.LIKE, string.Format("%#{0}%#", id));
+                    // Additional branch ids are stored as '#id#', so the whole '#id#' is matched.
+                    // The primary branch, field 12, is ORed in through In.
+                    filial = filial.Condition("AdditionalFilials", SearchSign.LIKE, string.Format("%#{0}#%", id));
                 }
                 filial = filial.Condition(12L, SearchSign.In, filialIdsList);
                 query = query.And(filial);
@@ -891,7 +891,7 @@ namespace DRADELIN.Base.Requests
                 var filial = CreateNewEmptyFilter().Or();
                 foreach (var id in filialIdsList)
                 {
-                    filial = filial.Condition("AdditionalFilials", SearchSign.LIKE, string.Format("%#{0}%#", id));
+                    filial = filial.Condition("AdditionalFilials", SearchSign.LIKE, string.Format("%#{0}#%", id));
                 }
                 filial = filial.Condition(12L, SearchSign.In, filialIdsList);
                 query = query.And(filial);
