@@ -453,12 +453,10 @@ namespace Tortalor.Aquilon2.Core
         public Query ConstrainPageSize(int itemsOnPage)
         {
             _pageSize = itemsOnPage;
-            // When no number has been given yet, it defaults to 10, not 1, so setting only the
-            // size asks for the tenth page. For example, a size of 20 alone returns records
-            // 181–200.
+            // When no number has been given yet, it defaults to the first page.
             if (!_pageNumber.HasValue)
             {
-                _pageNumber = 10;
+                _pageNumber = 1;
             }
             return this;
         }

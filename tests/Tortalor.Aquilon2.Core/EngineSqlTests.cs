@@ -43,6 +43,14 @@ namespace Back.Tests.Aquilon2
         }
 
         [Fact]
+        public void PageSizeAloneAsksForTheFirstPage()
+        {
+            var q = new Query(Rus, 5).ConstrainPageSize(20);
+
+            Assert.Equal(1, q.PageNumber);
+        }
+
+        [Fact]
         public void InConditionWithAnEmptyListMatchesNoRowInItsSql()
         {
             var q = new Query(Rus, 5).Condition(DbItemField.ID, SearchSign.In, new List<long>());
