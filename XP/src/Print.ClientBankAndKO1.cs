@@ -379,7 +379,7 @@ public partial class Print
         Operation op = null;
 
         // Without a calculation operation the original-sum tag holds a literal word, not a number.
-        if (pmo.CalcOperationId > 0)
+        if (pmo != null && pmo.CalcOperationId > 0)
         {
             op = new OperationItemsFactory().GetById(pmo.CalcOperationId);
             tags.Add("calcOperationOriginalSum", PrintedSumm(op.DirectionSum));
@@ -615,7 +615,7 @@ public partial class Print
         // For this installation the nds line set just above is replaced whenever the payment order
         // has an operation. The VAT is then taken from the absolute total of that operation's
         // contract percent payments, not from summ.
-        if (DRADELIN.Base.Config.RegKey.ToLower() == "00000000-0000-0000-0000-000000000002" && pmo.OperationId > 0)
+        if (DRADELIN.Base.Config.RegKey.ToLower() == "00000000-0000-0000-0000-000000000002" && pmo != null && pmo.OperationId > 0)
         {
             Operation opDirection = new OperationItemsFactory().GetById(pmo.OperationId);
             List<PayTask> opDirectionPays = opDirection.GetPayments(null).Where(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay).ToList();
@@ -631,7 +631,7 @@ public partial class Print
         // Director, accountant and kassir come from the payment order. The payment and signing
         // users come from its owner and contract signer ids, and -1 yields empty puFIO and suFIO
         // tags.
-        AddTagsForDirector(tags, pmo.Director, pmo.Accountant, kassirFio, pmo != null ? pmo.OwnerId : -1, pmo != null ? pmo.DogovorSignUserId : -1);
+        AddTagsForDirector(tags, pmo != null ? pmo.Director : "", pmo != null ? pmo.Accountant : "", kassirFio, pmo != null ? pmo.OwnerId : -1, pmo != null ? pmo.DogovorSignUserId : -1);
 
         return tags;
     }
@@ -643,7 +643,7 @@ public partial class Print
     public static Dictionary<string, string> GetTagsForKO1_Inner(long documentObjectId, long filialId, DateTime date, long docNumber, string docStringNumber, string accountNumber, double summ, string osn, string osn2, string companyName, string companyShortName, string structTitle, string director, string accountant, string kassir, string okpo, DateTime operationDate)
     {
         PayOrder pmo = GetPaymentOrder(documentObjectId);
-        DogovorInfo di = (DogovorInfo)new ContractItemsFactory().GetById(pmo.DogovorId);
+        DogovorInfo di = pmo != null ? (DogovorInfo)new ContractItemsFactory().GetById(pmo.DogovorId) : null;
         Dictionary<string, string> tags = new Dictionary<string, string>();
         AddTagForCurrentDate(tags);
 
