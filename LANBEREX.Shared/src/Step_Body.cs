@@ -115,12 +115,11 @@ namespace LANBEREX.Shared
                 {
                     foreach (CarPart part in Parts)
                     {
-                        // A part counts here if any damage is not "Замена", so a part with both
-                        // kinds of damage adds its DetailCost to both this total and
-                        // TotalReplacementSumm. This total also uses DetailCost, not WorkCost.
+                        // A part counts here if any damage is not "Замена"; it adds its WorkCost,
+                        // while TotalReplacementSumm takes the DetailCost of replaced parts.
                         if (part.Damages.Count(x => x.RepairType.ToLower() != "замена") > 0)
                         {
-                            total += part.DetailCost;
+                            total += part.WorkCost;
                         }
                     }
                 }
