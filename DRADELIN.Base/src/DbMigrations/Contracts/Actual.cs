@@ -137,20 +137,18 @@ namespace DRADELIN.Base.DbMigrations.Contracts {
 
 			TransactionHelper.InTransaction(
 				t => {
-					// These statements match UpdateOpenedContractManager exactly. KPIManagerId is
-					// looked up but never used in the SQL.
 					new SqlCommand(
-						"update a2_tasks set a2_tasks.openedContractManagerId = contracts.property_1_49 " +
+						$"update a2_tasks set a2_tasks.kpiManagerId = contracts.property_1_{KPIManagerId} " +
 						"from a2_tasks payments " +
 						"left join items_16 contracts on ((payments.dogId = contracts.id and payments.baseObjectType = 2) or (payments.SecondaryObjectId = contracts.id and payments.SecondaryObjectType = 2)) " +
 						"where payments.dogId is not null and contracts.id is not null",
 						t.Connection as SqlConnection) {Transaction = (t as SqlTransaction), CommandTimeout = 300}.ExecuteNonQuery();
 
 					new SqlCommand(
-						"update a2_tasks set openedContractManagerName = users.property_1_5 " +
+						"update a2_tasks set kpiManagerName = users.property_1_5 " +
 						"from a2_tasks pays " +
-						"left join items_1 users on (pays.openedContractManagerId = users.id) " +
-						"where pays.openedContractManagerId > 0 and users.id is not null",
+						"left join items_1 users on (pays.kpiManagerId = users.id) " +
+						"where pays.kpiManagerId > 0 and users.id is not null",
 						t.Connection as SqlConnection) {Transaction = (t as SqlTransaction), CommandTimeout = 300}.ExecuteNonQuery();
 				}, transaction);
 		}
