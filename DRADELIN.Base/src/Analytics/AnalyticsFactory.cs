@@ -174,7 +174,7 @@ namespace DRADELIN.Base.Analytics
             // an end of 31.01 becomes "before 01.02".
             if (beginDate > DateTime2.MinSystemDate)
             {
-                qr.Condition("BeginPeriodDateTime", SearchSign.Greater, beginDate);
+                qr.Condition("BeginPeriodDateTime", SearchSign.GreaterOrEqual, beginDate);
             }
 
             if (endDate > DateTime2.MinSystemDate)
