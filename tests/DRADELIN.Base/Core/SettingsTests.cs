@@ -30,6 +30,32 @@ namespace Back.Tests.Base.Core
         }
 
         [Fact]
+        public void ServerVariablesLeaveOutTheConnectionString()
+        {
+            var user = (Tortalor.Aquilon2.Core.User)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Tortalor.Aquilon2.Core.User));
+            // the web program's appSettings hold these two; the tests have no config file, so they are put into
+            // the configuration that Mono's ConfigurationManager keeps (it builds AppSettings from it on each read;
+            // the first read sets that configuration up)
+            Assert.Null(System.Configuration.ConfigurationManager.AppSettings["connectionString"]);
+            var configSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
+            var appSettings = ((System.Configuration.Configuration)configSystem.GetType().GetProperty("Configuration", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(configSystem)).AppSettings.Settings;
+            appSettings.Add("connectionString", "Data Source=127.0.0.1;User ID=back;Password=back");
+            appSettings.Add("rootPath", "/");
+            try
+            {
+                var vars = new ServerApi().GetServerVars(new GetServerVarsInputDto { CurrentUser = user, Keys = { "connectionString", "rootPath" } });
+
+                Assert.Null(vars["connectionString"]);
+                Assert.Equal("/", vars["rootPath"]);
+            }
+            finally
+            {
+                appSettings.Remove("connectionString");
+                appSettings.Remove("rootPath");
+            }
+        }
+
+        [Fact]
         public void StoredSettingIsTakenFromTheLoadedKeys()
         {
             var keys = StoredSettings.DbInfoKeys;

@@ -11,6 +11,11 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
     public class ServerApi
     {
         /// <summary>
+        /// Ключи конфигурации с секретами сервера (строки подключения к БД, ключ антикапчи), их значения не отдаются
+        /// </summary>
+        private static readonly HashSet<string> SecretKeys = new HashSet<string>(StringComparer.OrdinalIgnoreCase) { "connectionString", "tl_connectionString", "antigateKey" };
+
+        /// <summary>
         /// Возвращает параметры по списку ключей из конфигурации сервера приложений
         /// </summary>
         public Dictionary<string, string> GetServerVars(GetServerVarsInputDto parameters)
@@ -35,7 +40,7 @@ namespace DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100
                     }
                     else if (!result.ContainsKey(key))
                     {
-                        var configValue = ConfigurationManager.AppSettings[key];
+                        var configValue = SecretKeys.Contains(key) ? null : ConfigurationManager.AppSettings[key];
 
                         result.Add(key, configValue);
                     }
