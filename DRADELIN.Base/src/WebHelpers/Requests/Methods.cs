@@ -465,6 +465,14 @@ namespace DRADELIN.Base.WebHelpers.Requests
                     if (!Uri.TryCreate(link, UriKind.Absolute, out var linkUri)
                         || (linkUri.Scheme != Uri.UriSchemeHttp && linkUri.Scheme != Uri.UriSchemeHttps))
                         throw new SimpleErrorMessageException("2");
+                    // ссылки на адреса локальной и внутренней сети не загружаются
+                    foreach (var address in await Dns.GetHostAddressesAsync(linkUri.DnsSafeHost))
+                    {
+                        var b = (address.IsIPv4MappedToIPv6 ? address.MapToIPv4() : address).GetAddressBytes();
+                        if (b.Length == 4 ? b[0] == 0 || b[0] == 10 || b[0] == 127 || (b[0] == 169 && b[1] == 254) || (b[0] == 172 && (b[1] & 0xf0) == 16) || (b[0] == 192 && b[1] == 168)
+                            : IPAddress.IsLoopback(address) || address.IsIPv6LinkLocal || address.IsIPv6SiteLocal || (b[0] & 0xfe) == 0xfc || address.Equals(IPAddress.IPv6Any))
+                            throw new SimpleErrorMessageException("2");
+                    }
 
                     byte[] data;
                     using (WebClient wClient = new WebClient())
