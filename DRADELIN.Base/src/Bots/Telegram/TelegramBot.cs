@@ -403,6 +403,9 @@ namespace DRADELIN.Base.Bots.Telegram
                         if (requestNumber != 0)
                         {
                             request = new Requests.RequestItemsFactory().GetById(requestNumber);
+                            // партнеру показываются только его заявки
+                            if (request != null && request.PartnerId != BotDialogCache[msg.Chat.Id].user.ID)
+                                request = null;
                         }
                         else
                         {
