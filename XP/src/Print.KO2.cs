@@ -280,7 +280,7 @@ public partial class Print
         result.Add("osn2", osn2);
 
         //В любом случае кассиром подставляем инициировавшего.
-        AddTagsForDirector(result, payOrder.Director, payOrder.Accountant, kassirFio, 
+        AddTagsForDirector(result, payOrder?.Director ?? "", payOrder?.Accountant ?? "", kassirFio, 
             payOrder?.OwnerId ?? -1, payOrder?.DogovorSignUserId ?? -1);
 
         return result;
@@ -300,7 +300,7 @@ public partial class Print
 
         // The result of GetById is cast directly. An id with no contract is guarded by the null
         // check below, so "contractNumber" becomes empty.
-        DogovorInfo di = (DogovorInfo)(new ContractItemsFactory().GetById(payOrder.DogovorId));
+        DogovorInfo di = payOrder != null ? (DogovorInfo)(new ContractItemsFactory().GetById(payOrder.DogovorId)) : null;
         if (date == DateTime2.MinSystemDate)
             date = DateTime.Now.Date;
 

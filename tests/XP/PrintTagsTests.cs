@@ -19,5 +19,14 @@ namespace Back.Tests.XP
             Assert.Equal("", tags["puFIO"]);
             Assert.Equal("", tags["suFIO"]);
         }
+
+        [Fact]
+        public void KO2InnerWithoutPaymentOrderGivesAnEmptyContractNumber()
+        {
+            var tags = global::Print.GetTagsForKO2_Inner(0, -1, new DateTime(2026, 2, 1), 0, "", "50.01:КАССА", 1500, "Выдача", "ООО Пример", "Пример", "Касса",
+                "", "", "", "123", new DateTime(2026, 2, 1));
+
+            Assert.Equal("", tags["contractNumber"]);
+        }
     }
 }
