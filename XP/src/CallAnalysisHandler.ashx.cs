@@ -3,11 +3,13 @@ using System.Web;
 
 using DRADELIN.Base.Modules.Configs.Integration;
 using DRADELIN.Base.Telephony;
+using DRADELIN.Base.Users;
 
 /// <summary>
 /// The call recording link of the telephony cards
-/// (handlers/callanalysis.ashx?token=&lt;IntegrationApiKey&gt;&amp;operation=getLink&amp;callid=&lt;call id&gt;).
-/// The token must be the integration key, as for the JSON-RPC API; getLink redirects to the address
+/// (handlers/callanalysis.ashx?token=&lt;user key&gt;&amp;operation=getLink&amp;callid=&lt;call id&gt;).
+/// The token must be the integration key or a user's key, as ApiKey and UserKey of the JSON-RPC API; the
+/// cards put the viewing user's own key in the link. getLink redirects to the address
 /// of the call's recording. A bad token, another operation, an unknown call or a failure is answered
 /// with its message and no redirect.
 /// </summary>
@@ -22,7 +24,10 @@ public class CallAnalysisHandler : IHttpHandler
     {
         context.Response.ContentType = "text/plain";
         string key = IntegrationConfig.Instance.IntegrationApiKey;
-        if (string.IsNullOrEmpty(key) || key != context.Request.QueryString["token"])
+        string token = context.Request.QueryString["token"];
+        Guid userKey;
+        if ((string.IsNullOrEmpty(key) || key != token)
+            && (!Guid.TryParse(token, out userKey) || UserItemsFactory.Instance.GetUser(token) == null))
         {
             context.Response.StatusCode = 403;
             context.Response.Write("неверный токен");

@@ -6,7 +6,11 @@ using System.Web;
 using System.Web.Hosting;
 using Back.Tests.Libs;
 using DRADELIN.Base.ConfigurationManagment;
+using DRADELIN.Base.Modules.DtoFactory.Classes.FieldsView;
+using DRADELIN.Base.Modules.DtoFactory.Telephony;
 using DRADELIN.Base.Telephony;
+using DRADELIN.Base.Users;
+using DRADELIN.Base.Users.Dto;
 using log4net;
 using log4net.Appender;
 using log4net.Config;
@@ -93,11 +97,39 @@ namespace Back.Tests.XP
 
     /// <summary>
     /// handlers/callanalysis.ashx, the recording link of the telephony cards: the token is the JSON-RPC API's
-    /// integration key, and getLink loads the call to redirect to its recording.
+    /// integration key or a user's key (the cards give the viewing user's own), and getLink loads the call to
+    /// redirect to its recording.
     /// </summary>
     public class CallAnalysisHandlerTests
     {
+        private const string ViewerKey = "6f1f5b3e-2a59-4c1e-9d1a-0b6d1c0f4e21";
+
         private static PostedRequest Get(string query) => new PostedRequest(new CallAnalysisHandler(), "handlers/callanalysis.ashx", query, "");
+
+        private static PhoneCall RecordedCall() => new PhoneCall { Recording = new TalkRecordingData { RecordingId = "rec-1" } };
+
+        private static UserProfileDto Viewer() => new UserProfileDto { CurrentUserToken = ViewerKey };
+
+        /// <summary>
+        /// The card's link carries the viewer's key, not the integration key, and the handler takes it to the
+        /// user's lookup (which fails here without SQL Server) instead of refusing it.
+        /// </summary>
+        private static void AssertTheLinkCarriesTheViewersKey(GroupViewDto callInfo)
+        {
+            var link = (string)callInfo.Fields.Single(f => f.Code == "Link").Value;
+            Assert.Equal("handlers/callanalysis.ashx?token=" + ViewerKey + "&operation=getLink&callid=0", link);
+
+            var lookup = Assert.ThrowsAny<Exception>(() => UserItemsFactory.Instance.GetUser(ViewerKey));
+            var handled = Assert.ThrowsAny<Exception>(() => Get(link.Split('?')[1]));
+            Assert.Equal(lookup.Message, handled.Message);
+        }
+
+        [Fact]
+        public void ThePrimaryCardsLinkCarriesTheViewersKey()
+        {
+            ConfigurationManager.DbInfoKeys["AZ_IntegrationApiKey"] = "test-key";
+            AssertTheLinkCarriesTheViewersKey(new PrimaryTelephonyDto(RecordedCall(), Viewer()).CallInfo);
+        }
 
         [Fact]
         public void TheLinkIsRefusedWithoutTheKeyAndOtherwiseGoesToTheCallsLoad()
