@@ -132,6 +132,13 @@ namespace Back.Tests.XP
         }
 
         [Fact]
+        public void TheLiteCardsLinkCarriesTheViewersKey()
+        {
+            ConfigurationManager.DbInfoKeys["AZ_IntegrationApiKey"] = "test-key";
+            AssertTheLinkCarriesTheViewersKey(new LiteViewTelephonyDto(RecordedCall(), Viewer()).CallInfo);
+        }
+
+        [Fact]
         public void TheLinkIsRefusedWithoutTheKeyAndOtherwiseGoesToTheCallsLoad()
         {
             ConfigurationManager.DbInfoKeys["AZ_IntegrationApiKey"] = "test-key";

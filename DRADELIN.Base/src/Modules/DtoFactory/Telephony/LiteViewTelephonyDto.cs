@@ -6,7 +6,6 @@ using DRADELIN.Base.Users.Dto;
 using DRADELIN.Base.Telephony;
 using DRADELIN.Base.Telephony.Extensions;
 using DRADELIN.Base.Utils;
-using DRADELIN.Base.Modules.Configs.Integration;
 
 
 namespace DRADELIN.Base.Modules.DtoFactory.Telephony
@@ -84,7 +83,7 @@ namespace DRADELIN.Base.Modules.DtoFactory.Telephony
 
                 modf = new FieldViewDto{Code = "Link", Title = "", Value = ""};
                 if (!String.IsNullOrEmpty(item.Recording.RecordingId))
-                    modf.Value = string.Format("handlers/callanalysis.ashx?token={0}&operation=getLink&callid={1}", IntegrationConfig.Instance.IntegrationApiKey, item.Id);
+                    modf.Value = string.Format("handlers/callanalysis.ashx?token={0}&operation=getLink&callid={1}", userProfile?.CurrentUserToken, item.Id);
                 this.CallInfo.Fields.Add(modf);
 
 
