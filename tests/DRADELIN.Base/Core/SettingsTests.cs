@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using DRADELIN.Base.Modules.Configs.Telephony;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Server;
 using Xunit;
@@ -67,6 +68,32 @@ namespace Back.Tests.Base.Core
                 Assert.Equal("77", value);
                 Assert.Equal("", error);
                 Assert.Null(BaseConfig.GetConfigurationValue("regKey"));
+            }
+            finally
+            {
+                StoredSettings.DbInfoKeys = keys;
+            }
+        }
+
+        [Fact]
+        public void TheTelephonySettingsCopyKeepsTheValuesItWasTakenWith()
+        {
+            var keys = StoredSettings.DbInfoKeys;
+            try
+            {
+                StoredSettings.DbInfoKeys = new Dictionary<string, string>
+                {
+                    { "AZ_Enabled", "1" }, { "AZ_MangoKey", "key-1" },
+                    { "AZ_TelephonyRabbitMqConnectionString", "amqp://broker-1/" }, { "AZ_TelephonyExchange", "exchange-1" },
+                };
+                // what ApiService.InitConfiguration takes before a reload, to compare with after it
+                var old = new TelephonyConfigProxy(TelephonyConfig.Instance);
+                StoredSettings.DbInfoKeys = new Dictionary<string, string>();
+
+                Assert.True(old.Enabled);
+                Assert.Equal("key-1", old.MangoKey);
+                Assert.Equal("amqp://broker-1/", old.RabbitMqConnectionString);
+                Assert.Equal("exchange-1", old.TelephonyExchange);
             }
             finally
             {

@@ -11,10 +11,14 @@ namespace DRADELIN.Base.Modules.Configs.Telephony
     public class TelephonyConfigProxy : Proxy<ITelephonyConfig>, ITelephonyConfig
     {
         /// <summary>
-        /// The wrapped configuration is handed to the Proxy base. The constructor assigns none of
-        /// the properties below, so each starts at its type's default.
+        /// The wrapped configuration is handed to the Proxy base, which copies it through the
+        /// setters below; the two get-only properties have none, so they are copied here.
         /// </summary>
-        public TelephonyConfigProxy(ITelephonyConfig origin) : base(origin) {}
+        public TelephonyConfigProxy(ITelephonyConfig origin) : base(origin)
+        {
+            RabbitMqConnectionString = origin.RabbitMqConnectionString;
+            TelephonyExchange = origin.TelephonyExchange;
+        }
 
         public bool Enabled { get; set; }
         public bool UseAPIForCallInfo { get; set; }
