@@ -19,9 +19,9 @@ namespace DRADELIN.Base.Telephony.Extensions
                 case CallSubject.Commission:
                     return "Консультация по услугам компании";
                 case CallSubject.Common:
-                    return "Перевод звонка на другого сотрудника";
-                case CallSubject.Consultation:
                     return "Общий звонок";
+                case CallSubject.Consultation:
+                    return "Перевод звонка на другого сотрудника";
                 case CallSubject.EmployeesCall:
                     return "Разговор сотрудников";
                 case CallSubject.Loan:
