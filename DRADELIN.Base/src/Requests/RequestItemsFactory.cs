@@ -730,11 +730,12 @@ namespace DRADELIN.Base.Requests
         /// </summary>
         /// <param name="t">Транзакция.</param>
         /// <param name="requestTypes">Типы заявок для выгрузки.</param>
+        /// <param name="flag">Флаг выгрузки, по которому выбираются заявки.</param>
         /// <returns>Список заявок.</returns>
-        public List<Request> GetRequestsForExternalServices(IEnumerable<DealType> requestTypes, IDbTransaction t = null)
+        public List<Request> GetRequestsForExternalServices(IEnumerable<DealType> requestTypes, IDbTransaction t = null, string flag = "UploadedToExternalSystem")
         {
             Query query = CreateNewFilter();
-            query.Condition("UploadedToExternalSystem", true);
+            query.Condition(flag, true);
             // requestTypes is checked against null twice. An empty sequence adds no type filter,
             // so all uploaded requests are returned.
             if (requestTypes != null && requestTypes != null && requestTypes.Count() > 0)

@@ -32,9 +32,9 @@ namespace DRADELIN.Base.Requests.Processor
                 if (Integration.Config.Modules_YandexMetric_Enabled != "1" || string.IsNullOrEmpty(Integration.Config.Modules_YandexMetric_CounterNumber) || string.IsNullOrEmpty(Integration.Config.Modules_YandexMetric_ApiKey))
                     return;
 
-                // Each service reloads the pending requests itself, so flags cleared by an earlier
-                // block in this run affect what is selected here.
-                var requests = factory.GetRequestsForExternalServices(listDealTypeForRequests);
+                // Each service reloads the pending requests itself; Yandex selects by its own flag,
+                // NeedUploadedToExternalSystem2, which it clears below.
+                var requests = factory.GetRequestsForExternalServices(listDealTypeForRequests, null, "UploadedToExternalSystem2");
 
                 if (requests.Count() == 0)
                     return;
