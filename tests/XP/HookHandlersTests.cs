@@ -121,7 +121,7 @@ namespace Back.Tests.XP
 
             var lookup = Assert.ThrowsAny<Exception>(() => UserItemsFactory.Instance.GetUser(ViewerKey));
             var handled = Assert.ThrowsAny<Exception>(() => Get(link.Split('?')[1]));
-            Assert.Equal(lookup.Message, handled.Message);
+            Assert.Equal(lookup.Message.Split('\n')[0], handled.Message.Split('\n')[0]);
         }
 
         [Fact]

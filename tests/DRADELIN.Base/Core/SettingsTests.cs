@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using DRADELIN.Base.Modules.Configs.Telephony;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100;
 using DRADELIN.Base.WebHelpers.IntegrationApi.JsonRpc.V100.Dto.Params.Server;
@@ -30,18 +31,26 @@ namespace Back.Tests.Base.Core
             Assert.Throws<UnauthorizedAccessException>(() => new ServerApi().GetServerVars(input));
         }
 
+        /// <summary>
+        /// The application's appSettings as a configuration that holds only them (the tests have no config file).
+        /// </summary>
+        private class AppSettingsOnly : System.Configuration.Internal.IInternalConfigSystem
+        {
+            public NameValueCollection Settings { get; } = new NameValueCollection();
+            public object GetSection(string configKey) => configKey == "appSettings" ? Settings : null;
+            public void RefreshConfig(string sectionName) { }
+            public bool SupportsUserConfig => false;
+        }
+
         [Fact]
         public void ServerVariablesLeaveOutTheConnectionString()
         {
             var user = (Tortalor.Aquilon2.Core.User)System.Runtime.Serialization.FormatterServices.GetUninitializedObject(typeof(Tortalor.Aquilon2.Core.User));
-            // the web program's appSettings hold these two; the tests have no config file, so they are put into
-            // the configuration that Mono's ConfigurationManager keeps (it builds AppSettings from it on each read;
-            // the first read sets that configuration up)
+            // the web program's appSettings hold both keys; the first read sets up the configuration that is put back after
             Assert.Null(System.Configuration.ConfigurationManager.AppSettings["connectionString"]);
-            var configSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic).GetValue(null);
-            var appSettings = ((System.Configuration.Configuration)configSystem.GetType().GetProperty("Configuration", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(configSystem)).AppSettings.Settings;
-            appSettings.Add("connectionString", "Data Source=127.0.0.1;User ID=back;Password=back");
-            appSettings.Add("rootPath", "/");
+            var configSystem = typeof(System.Configuration.ConfigurationManager).GetField("configSystem", System.Reflection.BindingFlags.Static | System.Reflection.BindingFlags.NonPublic);
+            var saved = configSystem.GetValue(null);
+            configSystem.SetValue(null, new AppSettingsOnly { Settings = { { "connectionString", "Data Source=127.0.0.1;User ID=back;Password=back" }, { "rootPath", "/" } } });
             try
             {
                 var vars = new ServerApi().GetServerVars(new GetServerVarsInputDto { CurrentUser = user, Keys = { "connectionString", "rootPath" } });
@@ -51,8 +60,7 @@ namespace Back.Tests.Base.Core
             }
             finally
             {
-                appSettings.Remove("connectionString");
-                appSettings.Remove("rootPath");
+                configSystem.SetValue(null, saved);
             }
         }
 
