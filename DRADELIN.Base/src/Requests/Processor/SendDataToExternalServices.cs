@@ -23,6 +23,10 @@ namespace DRADELIN.Base.Requests.Processor
             // TypesForAnalytics are exported.
             var listDealTypeForRequests = Config.DealTypesBuffer.Values.Where(x => x.DealTypeBaseType == 0 || x.DealTypeBaseType == BaseObjectTypes.Request);
             listDealTypeForRequests = listDealTypeForRequests.Where(x => RequestsConfig.Instance.TypesForAnalytics.Contains(x.Title));
+            // Mango, Roistat and SmartAnalytics select by the same flag, in this order; only the last
+            // of them that runs clears it.
+            var roistatRuns = Integration.Config.Modules_Roistat_Enabled == "1" && DRADELIN.Services.Roistat.Processor.RoistatConfigReady();
+            var smartAnalyticsRuns = Integration.Config.Modules_SmartAnalytics_Enabled == "1" && DRADELIN.Services.SmartAnalytics.Processor.SmartAnalyticsConfigReady();
 
             Exception ex;
             // Each service runs in its own guarded block, so a failure in one does not stop the
@@ -114,10 +118,7 @@ namespace DRADELIN.Base.Requests.Processor
 
                         Integration.Mango.AddDeals(deals);
 
-                        // Roistat and SmartAnalytics select by the same flag after this block, so
-                        // when either of them runs, the flag is left for it to clear.
-                        if ((Integration.Config.Modules_Roistat_Enabled != "1" || !DRADELIN.Services.Roistat.Processor.RoistatConfigReady())
-                            && (Integration.Config.Modules_SmartAnalytics_Enabled != "1" || !DRADELIN.Services.SmartAnalytics.Processor.SmartAnalyticsConfigReady()))
+                        if (!roistatRuns && !smartAnalyticsRuns)
                             foreach (var request in chunk)
                             {
                                 // The flag is cleared only after AddDeals returns for the whole chunk,
@@ -196,9 +197,7 @@ namespace DRADELIN.Base.Requests.Processor
                         Integration.Roistat.AddClients(clientsInfo);
                         Integration.Roistat.AddOrders(orders);
 
-                        // SmartAnalytics selects by the same flag after this block, so when it
-                        // runs, the flag is left for it to clear.
-                        if (Integration.Config.Modules_SmartAnalytics_Enabled != "1" || !DRADELIN.Services.SmartAnalytics.Processor.SmartAnalyticsConfigReady())
+                        if (!smartAnalyticsRuns)
                             foreach (var request in chunk)
                             {
                                 request.NeedUploadedToExternalSystem = false;
