@@ -25,9 +25,8 @@ public class CallAnalysisHandler : IHttpHandler
         context.Response.ContentType = "text/plain";
         string key = IntegrationConfig.Instance.IntegrationApiKey;
         string token = context.Request.QueryString["token"];
-        Guid userKey;
         if ((string.IsNullOrEmpty(key) || key != token)
-            && (!Guid.TryParse(token, out userKey) || UserItemsFactory.Instance.GetUser(token) == null))
+            && (!Guid.TryParse(token, out _) || UserItemsFactory.Instance.GetUser(token) == null))
         {
             context.Response.StatusCode = 403;
             context.Response.Write("неверный токен");
