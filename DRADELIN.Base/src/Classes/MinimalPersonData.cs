@@ -44,9 +44,9 @@ namespace DRADELIN.Base.Classes
                 // all required.
                 if (string.IsNullOrEmpty(CompanyName))
                     return ClientFio != null && ClientFio.IsValid && Passport != null && Passport.IsValid && Birtday > DateTime2.MinSystemDate;
-                // For a company, name, INN and OGRN are required and OKATO must be empty.
+                // For a company, name, INN, OGRN and OKATO are required.
                 return !string.IsNullOrEmpty(CompanyName) && !string.IsNullOrEmpty(CompanyINN)
-                                  && !string.IsNullOrEmpty(CompanyOgrn) && string.IsNullOrEmpty(CompanyOkato);
+                                  && !string.IsNullOrEmpty(CompanyOgrn) && !string.IsNullOrEmpty(CompanyOkato);
             }
         }
 

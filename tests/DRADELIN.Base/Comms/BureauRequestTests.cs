@@ -64,5 +64,13 @@ namespace Back.Tests.Base.Comms
             Assert.Equal("45", request.CompanyOkato);
             Assert.Throws<ArgumentNullException>(() => NbkiService.CreateCreditHistoryRequest(new NbkiUser(), null, name, DateTime.Today, Passport()));
         }
+
+        [Fact]
+        public void ACompanyWithNameInnOgrnAndOkatoIsValid()
+        {
+            var company = new MinimalPersonData { CompanyName = "ООО Ромашка", CompanyINN = "7707083893", CompanyOgrn = "1027700132195", CompanyOkato = "45" };
+
+            Assert.True(company.IsValid);
+        }
     }
 }
