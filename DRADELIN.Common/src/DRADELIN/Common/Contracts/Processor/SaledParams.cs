@@ -59,8 +59,9 @@ namespace DRADELIN.Common.Contracts.Processor
                 contract.CarSaleInfo.FirstPaySumm = 0;
                 contract.CarSaleInfo.SaleAdditionalServices = new List<ServicePriceItem>();
 
-                // This update runs without the transaction, before the transactional update below.
-                contract.DBItem.Update();
+                // This update runs in the same transaction as the update below, so a rollback undoes
+                // both.
+                contract.DBItem.Update(t);
                 
                 if (!contract.DBItem.Update(t))
                 {
