@@ -113,13 +113,13 @@ namespace DRADELIN.Common.Contracts.Processor
                     CalculationInfo calc = new CalculationInfo();
 
                     // It looks for the Saled-category calculation with the "Авансовый платеж"
-                    // subcategory that belongs to the buyer. If none exists, FirstOrDefault
-                    // returns null and the next line throws.
+                    // subcategory that belongs to the buyer. If none exists, there is nothing to
+                    // update and the sale is saved without it.
                     calc = contract.GetAllContractCalculations(true, t).Where(x => x.CalculationClientId == contract.CarSaleInfo.ClientId && x.CategoryId == PaysStandartCategories.Saled && x.SubCategory == "Авансовый платеж").FirstOrDefault();
 
-                    calc.SetCalculationSum(parms.DogovorSaleSumm, calc.PartnerId, calc.PartnerName, calc.PartnerPercent);
+                    calc?.SetCalculationSum(parms.DogovorSaleSumm, calc.PartnerId, calc.PartnerName, calc.PartnerPercent);
 
-                    if (calc.Update(t) != true)
+                    if (calc != null && calc.Update(t) != true)
                     {
                         throw new Exception("не удалось сохранить 'Авансовый платеж' продажи");
                     }
