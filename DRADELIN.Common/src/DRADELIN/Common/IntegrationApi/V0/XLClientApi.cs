@@ -80,6 +80,11 @@ namespace DRADELIN.Common.IntegrationApi.V0
 
                 var paymentInfo = contract.GetPaymentsForGraph(contract.CurrentPaymentGraph, null, false, t).FirstOrDefault(x => x.PaymentType == paymentType);
 
+                // The payment is recorded in full: its calculated total plus recalculation, the sum
+                // the contract's current payments show the client.
+                paymentInfo.SetCurrentSum(paymentInfo.TotalCalculationSum + paymentInfo.RecalculationSumm, contract.CurrentPaymentGraph,
+                    RennoLio.Config.PaymentGraph.PaymentGraph_ClosePeriodWithPeny == "1", contract.Company?.NDS ?? 0, RennoLio.Config.PaymentGraph.PaymentGraph_CalcNDSUpper == "1");
+
 
                 var paymentMessage =
                     $"Внесено через Личный кабинет в качестве \"Текущие обязательства по договору\".";
