@@ -140,6 +140,19 @@ namespace Back.Tests.Images
         }
 
         [Fact]
+        public void FileTheServerDoesNotTakeIsAnErrorFile()
+        {
+            string picture = Picture("lost.png", 64, 48);
+            Config.Init(_url + "missing.ashx", Path.Combine(_root, "local"), "/images/", false);
+
+            string[] errorFiles;
+            var images = Uploader.Upload("7", "car", "44", new[] { picture }, out errorFiles);
+
+            Assert.Empty(images);
+            Assert.Equal(new[] { picture }, errorFiles);
+        }
+
+        [Fact]
         public void OlderUploadMakesSmallAndMediumCopies()
         {
             string picture = Picture("old.png", 640, 480);

@@ -238,6 +238,10 @@ namespace DRADELIN.Images.Web
                             lstErrorFiles.Add(fileName);
                         }
                     }
+                    else
+                    {
+                        lstErrorFiles.Add(fileName);
+                    }
                 }
             }
 
