@@ -1,6 +1,8 @@
 using System;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
 using Back.Tests.Libs;
 using DRADELIN.Services.DaData;
 using DRADELIN.Services.Nbki;
@@ -168,6 +170,25 @@ namespace Back.Tests.Services
             Assert.Equal(new DateTime(2026, 1, 15), payment.DatePayment);
             Assert.Equal(1500.5, payment.Value);
             Assert.Empty(result.Prohibitions);
+        }
+    }
+
+    public class AvtotekaServiceTests
+    {
+        [Fact]
+        public async Task SendsTheFetchedTokenWithTheReportRequest()
+        {
+            using (var server = new LocalServer(r => r.PathAndQuery == "/token/"
+                ? LocalServer.Reply(200, "{\"access_token\":\"tok-1\"}", "application/json")
+                : LocalServer.Reply(200, "{\"error\":{\"message\":\"no\"}}", "application/json")))
+            {
+                DRADELIN.Services.Avtoteka.Service.ServiceUrl = server.BaseUrl.TrimEnd('/');
+
+                await Assert.ThrowsAsync<Exception>(() => new DRADELIN.Services.Avtoteka.Service("id", "sec").MakeCheckAutoRequestAsync("VIN1", CancellationToken.None));
+
+                server.Requests[1].Headers.TryGetValue("Authorization", out var auth);
+                Assert.Equal("Bearer tok-1", auth);
+            }
         }
     }
 

@@ -1,6 +1,7 @@
 using OBBELOR.Libs.SimpleHttp;
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Threading.Tasks;
 using DRADELIN.Services.Avtoteka.Models;
 
@@ -84,8 +85,8 @@ namespace DRADELIN.Services.Avtoteka
                 throw new Exception("Ошибка получения временного токена Автотеки: токен пуст");
             }
 
-            // Reached only with a non-empty token. The token is stored here but never added to the
-            // requests built later in this class.
+            // Reached only with a non-empty token. The token is stored here and sent as a Bearer
+            // Authorization header with the requests built later in this class.
             _token = tokenJson?.access_token;
         }
         /// <summary>
@@ -99,7 +100,7 @@ namespace DRADELIN.Services.Avtoteka
             var param = new { vin = vinCode };
             var jsonPost = JsonConvert.SerializeObject(param);
 
-            SimpleRequest req = new SimpleRequest(url, HttpMetod.POST, null, -1, "application/json", null, "", "", false, null, null);
+            SimpleRequest req = new SimpleRequest(url, HttpMetod.POST, null, -1, "application/json", new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Authorization", "Bearer " + _token) }, "", "", false, null, null);
             var result = req.Execute(jsonPost);
             if (result == null)
             {
@@ -120,7 +121,7 @@ namespace DRADELIN.Services.Avtoteka
         {
             var url = _baseURL + "/autoteka/v1/previews/" + previewId;
 
-            SimpleRequest req = new SimpleRequest(url, HttpMetod.GET, null, -1, "application/json", null, "", "", false, null, null);
+            SimpleRequest req = new SimpleRequest(url, HttpMetod.GET, null, -1, "application/json", new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Authorization", "Bearer " + _token) }, "", "", false, null, null);
             var result = req.Execute(null, null);
             if (result == null)
             {
@@ -141,7 +142,7 @@ namespace DRADELIN.Services.Avtoteka
             var param = new { previewId = previewId };
             var jsonPost = JsonConvert.SerializeObject(param);
 
-            SimpleRequest req = new SimpleRequest(url, HttpMetod.POST, null, -1, "application/json", null, "", "", false, null, null);
+            SimpleRequest req = new SimpleRequest(url, HttpMetod.POST, null, -1, "application/json", new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Authorization", "Bearer " + _token) }, "", "", false, null, null);
             var result = req.Execute(jsonPost);
             if (result == null)
             {
@@ -162,7 +163,7 @@ namespace DRADELIN.Services.Avtoteka
         {
             var url = _baseURL + "/autoteka/v1/reports/" + id;
 
-            SimpleRequest req = new SimpleRequest(url, HttpMetod.GET, null, -1, "application/json", null, "", "", false, null, null);
+            SimpleRequest req = new SimpleRequest(url, HttpMetod.GET, null, -1, "application/json", new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Authorization", "Bearer " + _token) }, "", "", false, null, null);
             var result = req.Execute(null, null);
             if (result == null)
             {
