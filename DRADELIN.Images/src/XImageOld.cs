@@ -103,7 +103,7 @@ namespace DRADELIN.Images
                     file.SaveAs(fileName);
                     if (File.Exists(fileName))
                     {
-                        Image originalImage = Image.FromFile(fileName);
+                        using Image originalImage = Image.FromFile(fileName);
                         if(smallSize.IsEmpty)
                             smallSize = GetDefaultResizedSize(context, "smallSize");
                         Image image = this.ResizeImage(originalImage, smallSize, true, out this.fileError);
@@ -113,6 +113,7 @@ namespace DRADELIN.Images
                             if (!Directory.Exists(subDirPath_Small))
                                 Directory.CreateDirectory(subDirPath_Small);
                             image.Save(Path.Combine(subDirPath_Small, fileNameSmall), ImageFormat.Jpeg);
+                            image.Dispose();
 
                             if (mediumSize.IsEmpty)
                                 mediumSize = GetDefaultResizedSize(context, "mediumSize");
@@ -123,6 +124,7 @@ namespace DRADELIN.Images
                                 if (!Directory.Exists(subDirPath_Medium))
                                     Directory.CreateDirectory(subDirPath_Medium);
                                 image.Save(Path.Combine(subDirPath_Medium, fileNameMedium), ImageFormat.Jpeg);
+                                image.Dispose();
 
                                 this.url = uploadUrl + this.fileId + fi.Extension;
                                 this.surl = uploadUrl + "s/" + fileNameSmall;
