@@ -30,7 +30,7 @@ namespace DRADELIN.Services.PaymentServices.RSB
 
         protected string GetNewTransactionId()
         {
-            return DateTime.Now.Millisecond.ToString();
+            return DateTime.Now.ToString("yyyyMMddHHmmssfff");
         }
 
         public X509Certificate2 Cert
