@@ -58,6 +58,19 @@ namespace Back.Tests.MangoCalls
             Assert.Null(pushed.ConvertToCallRecord());
         }
 
+        [Fact]
+        public void IncomingReleaseSummaryKeepsTheReceiverAsToNumber()
+        {
+            var released = Received();
+            released.EventData.Type = "xsi:CallReleasedEvent";
+            released.EventData.Call.ReleaseTime = "1700000060000";
+
+            var summary = released.ConvertToCallSummary();
+
+            Assert.Equal("tel:+79161234567", summary.From.OriginalNumber);
+            Assert.Equal("79001112233", summary.To.OriginalNumber);
+        }
+
         [Theory]
         [InlineData("79161234567", "79161234567")]
         [InlineData("+79161234567", "%2B79161234567")]

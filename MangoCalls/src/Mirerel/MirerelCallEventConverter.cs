@@ -225,9 +225,9 @@ namespace MangoCalls.Mirerel
             {
                 case CallDirections.In:
                     from = new NumberRecord { LineNumber = realCallerForIn, NumberExtension = "", OriginalNumber = remoteCaller, TakenFromCallId = mirerelCallId };
-                    // Unlike ConvertToCallRecord, the incoming "to" party here takes the remote
-                    // caller as its original number.
-                    to = new NumberRecord { LineNumber = realReceiverPhone, NumberExtension = realCallerForIn, OriginalNumber = remoteCaller, TakenFromCallId = mirerelCallId };
+                    // As in ConvertToCallRecord, the incoming "to" party takes the target user as
+                    // its original number.
+                    to = new NumberRecord { LineNumber = realReceiverPhone, NumberExtension = realCallerForIn, OriginalNumber = realCallerForIn, TakenFromCallId = mirerelCallId };
                     break;
                 case CallDirections.Out:
                     from = new NumberRecord { LineNumber = realCallerForIn, NumberExtension = realCallerForIn, OriginalNumber = realCallerForIn, TakenFromCallId = mirerelCallId };
