@@ -216,9 +216,10 @@ namespace Tortalor.Aquilon2.Core
                             prop.ID);
                     }
                 }
-                // Non-global properties keep their values in ItemData; AdditionalInfo is compared
-                // with the bare id, while global properties store it as "dict:id".
-                qb.AppendFormat(" update ItemData_{0} set StringData = @newValue where StringData = @oldValue and PropertyId in (select id from Properties_{0} where IsGlobal = 0 and Ptype = {1} and AdditionalInfo = '{2}') ", catId, (long)PropertyType.DictionaryProperty, DictionaryId);
+                // Non-global properties keep their values in ItemData; their AdditionalInfo holds
+                // "dict:id" as the DictionaryId setter writes it, with a leading space when it was
+                // empty before.
+                qb.AppendFormat(" update ItemData_{0} set StringData = @newValue where StringData = @oldValue and PropertyId in (select id from Properties_{0} where IsGlobal = 0 and Ptype = {1} and ltrim(AdditionalInfo) = 'dict:{2}') ", catId, (long)PropertyType.DictionaryProperty, DictionaryId);
             }
             System.Data.SqlClient.SqlParameter[] parameters = new System.Data.SqlClient.SqlParameter[]
                 {
