@@ -237,15 +237,15 @@ public partial class Print
                 tags.Add("l_FactAddress" + prefix, ci.CompanyFactAddress.DisplayAddress);
                 tags.Add("l_Inn" + prefix, ci.INN);
                 tags.Add("l_Kpp" + prefix, ci.CompanyKpp);
-                // The OGRN field is picked by legal type. Entrepreneurs take CompanyOgrn here;
-                // organisations take OgrnIp.
+                // The OGRN field is picked by legal type. Entrepreneurs take OgrnIp here;
+                // organisations take CompanyOgrn.
                 if (ci.LegalClientType == ClientLegalStatusTypes.Individual)
                 {
-                    tags.Add("l_Ogrn" + prefix, ci.CompanyOgrn);
+                    tags.Add("l_Ogrn" + prefix, ci.OgrnIp);
                 }
                 else
                 {
-                    tags.Add("l_Ogrn" + prefix, ci.OgrnIp);
+                    tags.Add("l_Ogrn" + prefix, ci.CompanyOgrn);
                 }
 
                 tags.Add("l_Post" + prefix, ci.CeoPositionName ?? "");

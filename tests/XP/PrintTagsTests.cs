@@ -1,4 +1,7 @@
 using System;
+using System.Collections.Generic;
+using DRADELIN.Base.Clients;
+using Tortalor.Aquilon2.Core;
 using Xunit;
 
 namespace Back.Tests.XP
@@ -27,6 +30,23 @@ namespace Back.Tests.XP
                 "", "", "", "123", new DateTime(2026, 2, 1));
 
             Assert.Equal("", tags["contractNumber"]);
+        }
+
+        [Fact]
+        public void LegalTagsOfACompanyCarryItsCompanyOgrn()
+        {
+            var item = new Item { Properties = new Dictionary<long, Property>() };
+            void Add(long id, string alias, string value) => item.Properties.Add(id, new TextProperty { ID = id, Alias = alias, StringValue = value });
+            Add(15, "", "1027700000001");
+            Add(100, "ClietntLegalType", "1");
+            Add(101, "CompanyName", "Пример");
+            Add(102, "CompanyFactAddress", "{}");
+            Add(103, "CompanyPostalAddress", "{}");
+            var tags = new Dictionary<string, string>();
+
+            global::Print.AddTagsForLegal(tags, new ClientInfo(item), "");
+
+            Assert.Equal("1027700000001", tags["l_Ogrn"]);
         }
     }
 }
