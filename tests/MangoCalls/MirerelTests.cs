@@ -59,6 +59,16 @@ namespace Back.Tests.MangoCalls
         }
 
         [Fact]
+        public void HeldEventBecomesAnOnHoldRecord()
+        {
+            var held = Received();
+            held.EventData.Type = "xsi:CallHeldEvent";
+            held.EventData.Call.HeldTime = "1700000030000";
+
+            Assert.Equal("OnHold", held.ConvertToCallRecord().CallState);
+        }
+
+        [Fact]
         public void IncomingReleaseSummaryKeepsTheReceiverAsToNumber()
         {
             var released = Received();

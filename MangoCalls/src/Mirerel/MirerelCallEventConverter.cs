@@ -34,8 +34,8 @@ namespace MangoCalls.Mirerel
             string timestampString = "";
 
             // EventData is not null-checked here, so an event without eventData throws. A
-            // non-numeric or missing time also throws from long.Parse. Held and released events
-            // both map to "Disconnected".
+            // non-numeric or missing time also throws from long.Parse. Held events map to
+            // "OnHold" and released events to "Disconnected".
             switch (instance.EventData.Type)
             {
                 case "xsi:CallOriginatingEvent":
@@ -52,7 +52,7 @@ namespace MangoCalls.Mirerel
                     timestampString = ((long.Parse(instance.EventData.Call.AnswerTime)) / 1000).ToString();
                     break;
                 case "xsi:CallHeldEvent":
-                    callState = "Disconnected";
+                    callState = "OnHold";
                     timestampString = ((long.Parse(instance.EventData.Call.HeldTime)) / 1000).ToString();
                     break;
                 case "xsi:CallReleasedEvent":
