@@ -65,6 +65,12 @@ namespace Back.Tests.Base.Comms
         }
 
         [Fact]
+        public void AHeldCallStaysConnected()
+        {
+            Assert.Equal(CallState.Connected, new CallRecord { CallState = "OnHold" }.GetCallState());
+        }
+
+        [Fact]
         public async Task AnEventOfUnknownTypeIsRefused()
         {
             var unknown = new MangoEvent { Type = (MangoEventType)99, JsonValue = "{}" };

@@ -15,10 +15,10 @@ namespace DRADELIN.Base.Telephony.Interaction.Vats
 				case "Appeared":
 					return CallState.Appeared;
 				case "Connected":
+				// A held call is still live, so it stays connected.
+				case "OnHold":
 					return CallState.Connected;
 				case "Disconnected":
-				// A held call is treated as disconnected.
-				case "OnHold":
 					return CallState.Disconnected;
 				default:
 					return CallState.Unknown;
