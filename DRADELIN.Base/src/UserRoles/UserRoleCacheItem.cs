@@ -61,11 +61,11 @@ namespace DRADELIN.Base.UserRoles {
             CommonPermitionLevels level = extractor != null && !(string.IsNullOrEmpty(module)) && Settings.ContainsKey(module)
                 ? extractor(Settings[module])
                 : CommonPermitionLevels.None;
-            // The all-modules flag only raises low levels: any level at or below Blocked in enum
-            // order becomes Full. Higher stored levels are returned unchanged. This also lifts the
-            // Denied given for a missing module, if Denied sits at or below Blocked.
+            // The all-modules flag only raises low levels: any level below Full becomes Full.
+            // Higher stored levels (Super) are returned unchanged. This also lifts the None given
+            // for a missing module.
             if (AllModulesAccessPermitted) {
-                level = level <= CommonPermitionLevels.None ? CommonPermitionLevels.Full : level;
+                level = level < CommonPermitionLevels.Full ? CommonPermitionLevels.Full : level;
             }
             return level;
         }

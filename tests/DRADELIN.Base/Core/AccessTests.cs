@@ -43,6 +43,15 @@ namespace Back.Tests.Base.Core
         }
 
         [Fact]
+        public void AnAllModulesRoleGetsFullEvenWhereItsModuleLevelIsLower()
+        {
+            var role = new UserRole { AllModulesAccessPermitted = true };
+            var settings = new Dictionary<string, IRoleModuleSetting> { { "clients", new RoleModuleSetting { DataReadingAccessLevel = CommonPermitionLevels.Limited } } };
+
+            Assert.Equal(CommonPermitionLevels.Full, new UserRoleCacheItem(role, settings).GetDataReadingAccessLevel("clients"));
+        }
+
+        [Fact]
         public void NoModuleManagerOrObjectMeansNoAccess()
         {
             Assert.False(AccessFactory.ReadyToAdd(null, BaseObjectTypes.Client, null, DateTime.Now, out _));
