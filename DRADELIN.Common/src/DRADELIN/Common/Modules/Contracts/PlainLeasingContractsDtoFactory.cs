@@ -148,7 +148,7 @@ namespace DRADELIN.Common.Modules.Contracts
 
             field1                  = new FilterFieldDto();
             field1.FieldTitle       = "Изменения с даты";
-            field1.FieldType        = FilterFieldTypes.CheckBox;
+            field1.FieldType        = FilterFieldTypes.Date;
             field1.FieldId          = "dateCircleCheckFrom";
             field1.DefaultValue     = "";
             filterDto.PrimaryFields.Add(field1);
