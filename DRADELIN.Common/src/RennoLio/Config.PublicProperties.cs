@@ -855,8 +855,8 @@ namespace RennoLio
             /// <returns></returns>
             public static int GetPaymentGraph_DayNumberPeny_Third(ActivitiesTypes activityType, ClientLegalStatusTypes clientLegalType)
             {
-                // This method reads the same _Second keys, case for case, as
-                // GetPaymentGraph_DayNumberPeny_Second.
+                // Same layout as GetPaymentGraph_DayNumberPeny_Second, but it reads the _Third keys
+                // for each business line and legal status.
                 int daysPeny = 0;
 
                 switch (activityType)
@@ -864,18 +864,18 @@ namespace RennoLio
                     case ActivitiesTypes.Unspecified:
 
                         if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third, false);
                         else
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_LG, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third_LG, false);
 
                         break;
 
                     case ActivitiesTypes.Pawnshop:
 
                         if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Pawn, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third_Pawn, false);
                         else
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Pawn_LG, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third_Pawn_LG, false);
 
                         break;
 
@@ -883,34 +883,34 @@ namespace RennoLio
                     case ActivitiesTypes.MKK:
 
                         if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_MFO, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third_MFO, false);
                         else
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_MFO_LG, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third_MFO_LG, false);
 
                         break;
 
                     case ActivitiesTypes.Rent:
                         if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Rent, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third_Rent, false);
                         else
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Rent_LG, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third_Rent_LG, false);
                         break;
 
                     case ActivitiesTypes.Leasing:
 
                         if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Leasing, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third_Leasing, false);
                         else
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_Leasing_LG, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third_Leasing_LG, false);
 
                         break;
 
                     default:
 
                         if (clientLegalType == ClientLegalStatusTypes.Person || clientLegalType == ClientLegalStatusTypes.None)
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third, false);
                         else
-                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Second_LG, false);
+                            daysPeny = DRADELIN.Base.Utils.CommonTools.GetInt(PaymentGraph_DayNumberPeny_Third_LG, false);
 
                         break;
                 }
