@@ -448,7 +448,7 @@ namespace DRADELIN.Common.Modules.Contracts
             cell = new TableCellDto();
             cell.ColumnId = "2686362e-14ce-4415-99b8-c402b9d19860";
             cell.CellType = TableCellTypes.Text;
-            cell.Value = CommonTools.FormatSumm(contractDto.CurrentToPaymentBaseSumSt);
+            cell.Value = CommonTools.FormatSumm(contractDto.CurrentToPaymentPercentSumSt);
             result.Cells.Add(cell);
 
             cell = new TableCellDto();
