@@ -1324,10 +1324,10 @@ namespace RennoLio
         }
 
         // The day loop runs to FactClosedDate when the contract has a fact closing date and is
-        // neither PARTLY_RETURN nor CLOSED; otherwise it runs to endDate. It still stops at
-        // endDate either way, so the count never passes the requested date.
+        // not PARTLY_RETURN; otherwise it runs to endDate. It still stops at endDate either way,
+        // so the count never passes the requested date.
         var managerDate = endDate;
-        if (this.FactClosedDate > DateTime2.MinSystemDate && this.State != DogovorState.PARTLY_RETURN && this.State != DogovorState.Closed)
+        if (this.FactClosedDate > DateTime2.MinSystemDate && this.State != DogovorState.PARTLY_RETURN)
         {
           managerDate = this.FactClosedDate;
         }
