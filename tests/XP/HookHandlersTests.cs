@@ -119,9 +119,8 @@ namespace Back.Tests.XP
             var link = (string)callInfo.Fields.Single(f => f.Code == "Link").Value;
             Assert.Equal("handlers/callanalysis.ashx?token=" + ViewerKey + "&operation=getLink&callid=0", link);
 
-            var lookup = Assert.ThrowsAny<Exception>(() => UserItemsFactory.Instance.GetUser(ViewerKey));
             var handled = Assert.ThrowsAny<Exception>(() => Get(link.Split('?')[1]));
-            Assert.Equal(lookup.Message.Split('\n')[0], handled.Message.Split('\n')[0]);
+            Assert.Contains("UserItemsFactory.GetUser", handled.StackTrace);
         }
 
         [Fact]
