@@ -19,6 +19,11 @@ namespace DRADELIN.Services.Avtoteka
         private string _token;
 
         /// <summary>
+        /// Заголовок авторизации с полученным токеном
+        /// </summary>
+        private List<KeyValuePair<string, string>> AuthorizationHeaders => new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Authorization", "Bearer " + _token) };
+
+        /// <summary>
         /// Address of the service; a setting, so that a run can point it at another host.
         /// </summary>
         public static string ServiceUrl = "https://pro.autoteka.ru";
@@ -100,7 +105,7 @@ namespace DRADELIN.Services.Avtoteka
             var param = new { vin = vinCode };
             var jsonPost = JsonConvert.SerializeObject(param);
 
-            SimpleRequest req = new SimpleRequest(url, HttpMetod.POST, null, -1, "application/json", new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Authorization", "Bearer " + _token) }, "", "", false, null, null);
+            SimpleRequest req = new SimpleRequest(url, HttpMetod.POST, null, -1, "application/json", AuthorizationHeaders, "", "", false, null, null);
             var result = req.Execute(jsonPost);
             if (result == null)
             {
@@ -121,7 +126,7 @@ namespace DRADELIN.Services.Avtoteka
         {
             var url = _baseURL + "/autoteka/v1/previews/" + previewId;
 
-            SimpleRequest req = new SimpleRequest(url, HttpMetod.GET, null, -1, "application/json", new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Authorization", "Bearer " + _token) }, "", "", false, null, null);
+            SimpleRequest req = new SimpleRequest(url, HttpMetod.GET, null, -1, "application/json", AuthorizationHeaders, "", "", false, null, null);
             var result = req.Execute(null, null);
             if (result == null)
             {
@@ -142,7 +147,7 @@ namespace DRADELIN.Services.Avtoteka
             var param = new { previewId = previewId };
             var jsonPost = JsonConvert.SerializeObject(param);
 
-            SimpleRequest req = new SimpleRequest(url, HttpMetod.POST, null, -1, "application/json", new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Authorization", "Bearer " + _token) }, "", "", false, null, null);
+            SimpleRequest req = new SimpleRequest(url, HttpMetod.POST, null, -1, "application/json", AuthorizationHeaders, "", "", false, null, null);
             var result = req.Execute(jsonPost);
             if (result == null)
             {
@@ -163,7 +168,7 @@ namespace DRADELIN.Services.Avtoteka
         {
             var url = _baseURL + "/autoteka/v1/reports/" + id;
 
-            SimpleRequest req = new SimpleRequest(url, HttpMetod.GET, null, -1, "application/json", new List<KeyValuePair<string, string>> { new KeyValuePair<string, string>("Authorization", "Bearer " + _token) }, "", "", false, null, null);
+            SimpleRequest req = new SimpleRequest(url, HttpMetod.GET, null, -1, "application/json", AuthorizationHeaders, "", "", false, null, null);
             var result = req.Execute(null, null);
             if (result == null)
             {
