@@ -59,10 +59,6 @@ namespace DRADELIN.Common.Contracts.Processor
                 contract.CarSaleInfo.FirstPaySumm = 0;
                 contract.CarSaleInfo.SaleAdditionalServices = new List<ServicePriceItem>();
 
-                // This update runs in the same transaction as the update below, so a rollback undoes
-                // both.
-                contract.DBItem.Update(t);
-                
                 if (!contract.DBItem.Update(t))
                 {
                     throw new Exception("ошибка сохранения договора");
