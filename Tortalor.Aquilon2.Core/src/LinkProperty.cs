@@ -281,10 +281,11 @@ namespace Tortalor.Aquilon2.Core
                     catch
                     {
                         // On failure the cache is cleared so the next read reloads from the
-                        // database, and the change flag is dropped. The exception is not rethrown.
+                        // database, and the change flag is dropped. The exception is rethrown.
                         tran.Rollback();
                         _ids = null;
                         IsChanged = false;
+                        throw;
                     }
                     finally
                     {
