@@ -51,10 +51,10 @@ namespace Tortalor.Aquilon2.Core
                     cat.IsSystem = true;
                     cat.InsertIdentity(tran);
 
-                    // The row is inserted here, so the setter on the next line finds it for its
-                    // UPDATE; running setup twice inserts a duplicate setting.
-                    DbInfo.AddValue("SystemSettings", "DictionariesCatalogId", cat.ID.ToString());
-                    DictCatId = cat.ID;
+                    // The row is inserted in the transaction, so a rollback takes it away with the
+                    // catalog; running setup twice inserts a duplicate setting.
+                    DbInfo.AddValue("SystemSettings", "DictionariesCatalogId", cat.ID.ToString(), tran);
+                    _dictsCatalogId = cat.ID;
 
                     PropertiesGroup pg = new PropertiesGroup(cl, DictCatId);
                     pg.Title = "Dictionary value properties";
@@ -76,6 +76,7 @@ namespace Tortalor.Aquilon2.Core
                     // If opening the connection fails, tran is still null and this call throws
                     // NullReferenceException.
                     tran.Rollback();
+                    _dictsCatalogId = 0;
                     if (Logs.LoggingType == Logs.LogsType.ThrowOut)
                     {
                         // "throw ex" resets the stack trace of the original exception.
