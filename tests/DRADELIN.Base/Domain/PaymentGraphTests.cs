@@ -37,6 +37,17 @@ namespace Back.Tests.Base.Domain
         }
 
         [Fact]
+        public void AGraphIsFullyPaidOnlyWhenEveryItemHasItsOperation()
+        {
+            var graph = PaymentGraphInfo.CreateGraph(Loan(PaymentGraphTypes.Differ, 30000, 3, 3), null, false, false, 0, 0, out var error);
+
+            // A new graph's items carry no operation (id 0): nothing is paid yet.
+            Assert.False(graph.FullPayment);
+            graph.Items.ForEach(x => x.OperationId = 7);
+            Assert.True(graph.FullPayment);
+        }
+
+        [Fact]
         public void SinglePaymentChargesThirtyDaysAMonth()
         {
             var graph = PaymentGraphInfo.CreateGraph(Loan(PaymentGraphTypes.SinglePay, 30000, 5, 1), null, false, false, 0, 0, out var error);

@@ -188,14 +188,14 @@ namespace DRADELIN.Base.FinTech.PaymentGraph
         [JsonIgnore]
         public bool FullPayment
         {
-            // Only a negative OperationId counts as open here. A null Items list counts as fully
-            // paid.
+            // An item with OperationId 0 or below is still open, as in the sums above. A null Items
+            // list counts as fully paid.
             get
             {
                 bool fullFill = false;
                 if (Items != null)
                 {
-                    if (Items.Count(x => x.OperationId < 0) == 0)
+                    if (Items.Count(x => x.OperationId <= 0) == 0)
                         fullFill = true;
                 }
                 else
