@@ -72,6 +72,23 @@ namespace Back.Tests.Base.Integration
         }
 
         [Fact]
+        public void AV3FineGetsItsPhotosByItsBillId()
+        {
+            const string reply = "{\"success\":true,\"data\":{\"0\":\"http://photo/1.jpg\"}}";
+            using (var server = new LocalServer(r => LocalServer.Reply(200, reply, "application/json")))
+            {
+                var service = new OnlinegibddServiceV3 { AuthToken = "tok", BaseURL = server.BaseUrl.TrimEnd('/') };
+                var fine = new DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd.Dto.OffenseInfo { BillId = "18810177000000000001" }
+                    .ToShtrafovnetVehicleFineData("A123BC77", "7700123456");
+
+                service.GetPhotosForFineData(fine);
+
+                Assert.Equal("{\"bill_id\":\"18810177000000000001\"}", server.Requests.Single().Body);
+                Assert.Equal("http://photo/1.jpg", fine.Pictures.Single().Url);
+            }
+        }
+
+        [Fact]
         public async Task TheV3CarListIsFetchedWithAGet()
         {
             const string reply = "{\"success\":true,\"data\":[]}";

@@ -17,6 +17,7 @@ namespace DRADELIN.Base.Services.VehicleFinesServices.Onlinegibdd
                 Sts = stsNumber,
                 GosNumber = gosNumber,
                 UniqueFineId = instance.BillId,
+                BillId = instance.BillId,
                 FineAccuringDateString = (instance.FineAccuringDateOriginalTz ?? DateTime2.MinSystemDate).ToString("yyyy-MM-dd"),
                 ViolationDateTimeString = (instance.ViolationDateTimeOriginalTz ?? DateTime2.MinSystemDate).ToString("yyyy-MM-dd HH:mm:ss"),
                 FineAmount = Convert.ToInt64(instance.PayBillAmount),
