@@ -27,5 +27,22 @@ namespace Back.Tests.Base.TransferData
             Assert.Equal(new[] { "items_15" }, resolver.OrderedTables);
             Assert.Empty(resolver.CyclicTables);
         }
+
+        [Fact]
+        public void AnItemWithoutADependencyListIsOrderedWithItsCyclicTable()
+        {
+            var items = new List<TransferItem>
+            {
+                new TransferItem { TableName = "A", ItemId = 1, DependentProperties = new List<DependentProperty> { new DependentProperty { Property = "BId", TableName = "B" } } },
+                new TransferItem { TableName = "B", ItemId = 2, DependentProperties = new List<DependentProperty> { new DependentProperty { Property = "AId", TableName = "A" } } },
+                new TransferItem { TableName = "A", ItemId = 3, DependentProperties = null }
+            };
+            var resolver = new DependencyResolver();
+
+            resolver.ProcessTables(items);
+
+            Assert.Empty(resolver.OrderedTables);
+            Assert.Equal(new[] { "a", "b" }, resolver.CyclicTables);
+        }
     }
 }

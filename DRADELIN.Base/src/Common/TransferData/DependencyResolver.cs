@@ -43,7 +43,7 @@ public class DependencyResolver
             if (!_inDegree.ContainsKey(item.TableName.ToLower()))
                 _inDegree[item.TableName.ToLower()] = 0;
 
-            foreach (var dep in item.DependentProperties)
+            foreach (var dep in item.DependentProperties ?? new List<DependentProperty>())
             {
                 if (!_graph.ContainsKey(dep.TableName.ToLower()))
                     _graph[dep.TableName.ToLower()] = new HashSet<string>();

@@ -583,7 +583,7 @@ namespace DRADELIN.Base.Common.TransferData
             {
                 var updateValues = new List<string>();
 
-                foreach (var dependentProperty in itemData.DependentProperties)
+                foreach (var dependentProperty in itemData.DependentProperties ?? new List<DependentProperty>())
                 {
                     string propertyName = "";
                     var currentProperty = GetCurrentProperty(itemData.PropertyColumns, dependentProperty);
