@@ -424,9 +424,9 @@ namespace DRADELIN.Base.Payments.Processor
                             throw new Exception("неизвестная ошибка добавления платежа");
                         }
 
-                        // For a new payment the partner share is always 100 when a partner sum is
-                        // requested; the entered partnerPercent is used only when editing.
-                        result.SetPaymentSum(source?.Code ?? -1, summ, createPartnerSum ? client?.ID ?? -1 : -1, createPartnerSum ? client?.DisplayName ?? "" : "", createPartnerSum ? 100 : 0);
+                        // For a new payment, as when editing, the partner share is the entered
+                        // partnerPercent when a partner sum is requested.
+                        result.SetPaymentSum(source?.Code ?? -1, summ, createPartnerSum ? client?.ID ?? -1 : -1, createPartnerSum ? client?.DisplayName ?? "" : "", createPartnerSum ? partnerPercent : 0);
 
 
                         result.Annotation = annotation;
