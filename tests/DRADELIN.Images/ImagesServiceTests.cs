@@ -153,6 +153,20 @@ namespace Back.Tests.Images
         }
 
         [Fact]
+        public void UploadedFileIsNoLongerHeldOpen()
+        {
+            string picture = Picture("held.png", 64, 48);
+
+            string[] errorFiles;
+            Uploader.Upload("7", "car", "45", new[] { picture }, out errorFiles);
+
+            Assert.Empty(errorFiles);
+            using (new FileStream(picture, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
+        }
+
+        [Fact]
         public void OlderUploadMakesSmallAndMediumCopies()
         {
             string picture = Picture("old.png", 640, 480);

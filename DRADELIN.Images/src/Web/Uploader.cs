@@ -66,12 +66,12 @@ namespace DRADELIN.Images.Web
                 byte[] postHeaderBytes = System.Text.Encoding.UTF8.GetBytes(postHeader);
                 byte[] boundaryBytes = System.Text.Encoding.ASCII.GetBytes("\r\n--" + boundary + "\r\n");
 
-                FileStream fileStream = new FileStream(uploadfile, FileMode.Open, FileAccess.Read);
+                using FileStream fileStream = new FileStream(uploadfile, FileMode.Open, FileAccess.Read);
 
                 long length = postHeaderBytes.Length + fileStream.Length + boundaryBytes.Length;
                 webrequest.ContentLength = length;
 
-                Stream requestStream = webrequest.GetRequestStream();
+                using Stream requestStream = webrequest.GetRequestStream();
                 requestStream.Write(postHeaderBytes, 0, postHeaderBytes.Length);
                 var buffer = new byte[Math.Min(4096, (int)fileStream.Length)];
                 int bytesRead = 0;
@@ -82,9 +82,9 @@ namespace DRADELIN.Images.Web
                 }
                 requestStream.Write(boundaryBytes, 0, boundaryBytes.Length);
                 webrequest.Timeout = 20000;
-                WebResponse responce = webrequest.GetResponse();
-                var s = responce.GetResponseStream();                
-                var sr = new StreamReader(s);
+                using WebResponse responce = webrequest.GetResponse();
+                using var s = responce.GetResponseStream();                
+                using var sr = new StreamReader(s);
                 var res = sr.ReadToEnd();
                 responce.Close();
                 return res;
