@@ -790,6 +790,7 @@ namespace Tortalor.Aquilon2.Core
         /// <returns>Словарь с найденными элементами. Ключом является ID элемента</returns>
         public Dictionary<long, Item> QueryItems(long groupToQuery, HolderStatus statusToQuery, LoadingType loadingType, bool searchInSubGroups)
         {
+            SearchCondition insertedSC = null;
             // The non-short-circuit & has the same result as && here, because both operands are
             // plain bools with no side effects.
             if (groupToQuery > 0 & searchInSubGroups)
@@ -797,34 +798,42 @@ namespace Tortalor.Aquilon2.Core
                 // For a subgroup search the group filter becomes an IN over all subgroups, and the
                 // group argument below becomes -1 so the loader does not narrow to the single
                 // group again.
-                SearchCondition insertedSC = new SearchCondition(DbItemField.GroupId, SearchSign.In, LogicOperators.AND,
+                insertedSC = new SearchCondition(DbItemField.GroupId, SearchSign.In, LogicOperators.AND,
                     SearchCondition.AllSubGroups(_catalogID, groupToQuery));
 
                 // Inserted at position 0 so this AND condition leads the chain. The condition is
-                // added to the shared filter manager each time the method runs, so calling it
-                // twice on one Query stacks duplicate subgroup filters.
+                // taken out of the shared filter manager again once the query has run, so a later
+                // call on one Query does not keep this group's filter.
                 _fm.Conditions.Insert(0, insertedSC);
             }
 			
             if (MainIsolationLevel != null && _fm != null)
                 _fm.MainIsolationLevel = MainIsolationLevel;
 
-            // Paging applies only once PageNumber is set. PageSize.Value assumes a size is also
-            // set, which ConstrainPageNumber guarantees but setting the PageNumber property alone
-            // does not, leading to InvalidOperationException.
-            if (_pageNumber.HasValue)
+            try
             {
-                // The total-pages output of the paged loader is thrown away in this overload.
-                long tp = 0;
-                // Загружаем элементы
-                return Item.GetItems(CurrentLanguage, CatalogID, groupToQuery > 0 & searchInSubGroups ? -1 : groupToQuery,
-                    statusToQuery, loadingType, PageSize.Value, PageNumber.Value, _sm, Transaction, out tp,_fm);
+                // Paging applies only once PageNumber is set. PageSize.Value assumes a size is also
+                // set, which ConstrainPageNumber guarantees but setting the PageNumber property alone
+                // does not, leading to InvalidOperationException.
+                if (_pageNumber.HasValue)
+                {
+                    // The total-pages output of the paged loader is thrown away in this overload.
+                    long tp = 0;
+                    // Загружаем элементы
+                    return Item.GetItems(CurrentLanguage, CatalogID, groupToQuery > 0 & searchInSubGroups ? -1 : groupToQuery,
+                        statusToQuery, loadingType, PageSize.Value, PageNumber.Value, _sm, Transaction, out tp,_fm);
+                }
+                else
+                {
+                    // Загружаем элементы
+                    return Item.GetItems(CurrentLanguage, CatalogID, groupToQuery > 0 & searchInSubGroups ? -1 : groupToQuery,
+                        statusToQuery, loadingType, _sm, _fm, Transaction);
+                }
             }
-            else
+            finally
             {
-                // Загружаем элементы
-                return Item.GetItems(CurrentLanguage, CatalogID, groupToQuery > 0 & searchInSubGroups ? -1 : groupToQuery,
-                    statusToQuery, loadingType, _sm, _fm, Transaction);
+                if (insertedSC != null)
+                    _fm.Conditions.Remove(insertedSC);
             }
         }
 
@@ -841,9 +850,10 @@ namespace Tortalor.Aquilon2.Core
         {
             // -1 means no page count is known. It stays -1 when paging is off.
             totalPagesCount =-1;
+            SearchCondition insertedSC = null;
             if (groupToQuery > 0 & searchInSubGroups)
             {
-                SearchCondition insertedSC = new SearchCondition(DbItemField.GroupId, SearchSign.In, LogicOperators.AND,
+                insertedSC = new SearchCondition(DbItemField.GroupId, SearchSign.In, LogicOperators.AND,
                     SearchCondition.AllSubGroups(_catalogID, groupToQuery));
 
                 _fm.Conditions.Insert(0, insertedSC);
@@ -852,20 +862,28 @@ namespace Tortalor.Aquilon2.Core
             if (MainIsolationLevel != null && _fm != null)
                 _fm.MainIsolationLevel = MainIsolationLevel;
 
-            if (_pageNumber.HasValue)
+            try
             {
-                long tp = 0;
-                // Загружаем элементы
-                Dictionary<long, Item> items = Item.GetItems(CurrentLanguage, CatalogID, groupToQuery > 0 & searchInSubGroups ? -1 : groupToQuery,
-                    statusToQuery, loadingType, PageSize.Value, PageNumber.Value, _sm, Transaction, out tp, _fm);
-                totalPagesCount = tp;
-                return items;
+                if (_pageNumber.HasValue)
+                {
+                    long tp = 0;
+                    // Загружаем элементы
+                    Dictionary<long, Item> items = Item.GetItems(CurrentLanguage, CatalogID, groupToQuery > 0 & searchInSubGroups ? -1 : groupToQuery,
+                        statusToQuery, loadingType, PageSize.Value, PageNumber.Value, _sm, Transaction, out tp, _fm);
+                    totalPagesCount = tp;
+                    return items;
+                }
+                else
+                {
+                    // Загружаем элементы
+                    return Item.GetItems(CurrentLanguage, CatalogID, groupToQuery > 0 & searchInSubGroups ? -1 : groupToQuery,
+                        statusToQuery, loadingType, _sm, _fm, Transaction);
+                }
             }
-            else
+            finally
             {
-                // Загружаем элементы
-                return Item.GetItems(CurrentLanguage, CatalogID, groupToQuery > 0 & searchInSubGroups ? -1 : groupToQuery,
-                    statusToQuery, loadingType, _sm, _fm, Transaction);
+                if (insertedSC != null)
+                    _fm.Conditions.Remove(insertedSC);
             }
         }
 

@@ -43,6 +43,18 @@ namespace Back.Tests.Aquilon2
         }
 
         [Fact]
+        public void SubgroupSearchRunAgainLooksOnlyInTheNewGroup()
+        {
+            var q = new Query(Rus, 5);
+
+            Assert.ThrowsAny<Exception>(() => q.QueryItems(3, HolderStatus.Active, LoadingType.None, true));
+            Assert.ThrowsAny<Exception>(() => q.QueryItems(4, HolderStatus.Active, LoadingType.None, true));
+
+            Assert.Contains("GetAllSubGroups_5(4)", q.GetFilterManager().LastExecQuery);
+            Assert.DoesNotContain("GetAllSubGroups_5(3)", q.GetFilterManager().LastExecQuery);
+        }
+
+        [Fact]
         public void PageSizeAloneAsksForTheFirstPage()
         {
             var q = new Query(Rus, 5).ConstrainPageSize(20);
