@@ -1544,14 +1544,13 @@ namespace Tortalor.Aquilon2.Core
                 {
                     Transaction.Connection.Close();
                 }
-            }
-            // Clears the transaction after the finally block so a later call opens a fresh one
-            // instead of reusing a finished transaction and closed connection. When
-            // ThrowExceptions is set and the catch block rethrows, this line is skipped and
-            // Transaction keeps pointing at the rolled-back transaction.
-            if (isNewT)
-            {
-                Transaction = null;
+                // Clears the transaction in the finally block so a later call opens a fresh one
+                // instead of reusing a finished transaction and closed connection, also when
+                // ThrowExceptions is set and the catch block rethrows.
+                if (isNewT)
+                {
+                    Transaction = null;
+                }
             }
             return result;
         }
@@ -1627,10 +1626,10 @@ namespace Tortalor.Aquilon2.Core
                 {
                     Transaction.Connection.Close();
                 }
-            }
-            if (isNewT)
-            {
-                Transaction = null;
+                if (isNewT)
+                {
+                    Transaction = null;
+                }
             }
             return result;
         }
@@ -1896,11 +1895,10 @@ namespace Tortalor.Aquilon2.Core
                 {
                     Transaction.Connection.Close();
                 }
-
-            }
-            if (isNewT)
-            {
-                Transaction = null;
+                if (isNewT)
+                {
+                    Transaction = null;
+                }
             }
             return result;
 
