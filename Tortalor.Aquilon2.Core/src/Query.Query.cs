@@ -1731,15 +1731,15 @@ namespace Tortalor.Aquilon2.Core
                                         }
                                         else
                                         {
-                                            // With ThrowExceptions off, the transaction is rolled
-                                            // back but the loop keeps going. Later Update and
-                                            // Commit calls run on the finished transaction and
-                                            // fail into the outer catch, so the returned list may
-                                            // hold holders whose rows were never kept.
+                                            // With ThrowExceptions off, a transaction opened here
+                                            // is rolled back and the method returns at once with
+                                            // IsErrors set, as the outer catch does. On a caller's
+                                            // transaction the field is skipped and the loop goes on.
                                             this.IsErrors = true;
                                             if (isNewT)
                                             {
                                                 Transaction.Rollback();
+                                                return result;
                                             }
                                         }
                                     }
@@ -1768,6 +1768,7 @@ namespace Tortalor.Aquilon2.Core
                                             if (isNewT)
                                             {
                                                 Transaction.Rollback();
+                                                return result;
                                             }
                                         }
                                     }
@@ -1828,6 +1829,7 @@ namespace Tortalor.Aquilon2.Core
                                             if (isNewT)
                                             {
                                                 Transaction.Rollback();
+                                                return result;
                                             }
                                         }
                                     }
@@ -1856,6 +1858,7 @@ namespace Tortalor.Aquilon2.Core
                                             if (isNewT)
                                             {
                                                 Transaction.Rollback();
+                                                return result;
                                             }
                                         }
                                     }
