@@ -200,6 +200,7 @@ namespace DRADELIN.Common.Modules.Contracts
                 new ColumnSettings("D342CC31-A85E-42FC-B6F6-944620E12F35", "До оплаты",100, true, nameof(ColumnIds.DaysToPaymentSt)),
                 new ColumnSettings("8dfc46ef-b1e8-4812-b3e8-df285a015ba9", "Оценка залога", 70, true, "CollateralAssessedCost"){IsUsage = false},
                 new ColumnSettings("8DF64940-F8C4-421B-802D-DDE96FBC4327","Оценка" , 70, true, nameof(ColumnIds.PreSaleSummSt)),
+                new ColumnSettings("8CF6A197-2656-489D-AFDF-A8B6D39577F1", "Продан.Сумма", 70, true, nameof(ColumnIds.SaleSummSt)){IsUsage = false},
                 new ColumnSettings("544ca223-1a80-49e3-9e0b-a223f1b4091f", "Доход", 70, true, nameof(ColumnIds.ProfitInSt)){IsUsage = false},
                 new ColumnSettings("d385f052-dbe4-4b63-ac04-7f93f3d583f4", "Расход", 70, true, nameof(ColumnIds.ProfitOutSt)){IsUsage = false},
                 new ColumnSettings("ca711fda-01ce-41bb-8d2b-d6899118d816", "Прибыль", 70, true, nameof(ColumnIds.TotalProfitSt)){IsUsage = false},
