@@ -765,7 +765,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 ColumnId = DogovorIndividualSettingsKeys.TotalMonth,
                 CellType = TableCellTypes.Text,
-                Value = contractModule.TarifLen.ToString()
+                Value = contractModule.PSK.ToString()
             };
 
             tableRow.Cells.Add(tableCell);
