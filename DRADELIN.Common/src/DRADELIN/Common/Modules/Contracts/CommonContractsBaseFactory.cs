@@ -1242,7 +1242,7 @@ namespace DRADELIN.Common.Modules.Contracts
             {
                 ColumnId = DogovorIndividualSettingsKeys.EventTapeZeroLevelType,
                 CellType = TableCellTypes.Text,
-                Value = contractModule.LastEventTapeCommentText.ToString()
+                Value = contractModule.LastEventTapeCommentText_1.ToString()
             };
 
             tableRow.Cells.Add(tableCell);
