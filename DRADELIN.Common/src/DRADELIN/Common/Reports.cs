@@ -1364,9 +1364,14 @@ namespace DRADELIN.Common
                 }
 
                 var contractsHistoryFactory = new DRADELIN.Common.Contracts.ContractsHistory.HistoryItemsFactory();
-                var filter = contractsHistoryFactory.GetFilter("", ReservedEndDate, ReservedEndDate, null, null, null);
+                var filter = contractsHistoryFactory.GetFilter("", ReservedEndDate, ReservedEndDate, FilialId <= 0 ? null : new List<long>() { FilialId }, null, null);
 
                 var historyList = contractsHistoryFactory.GetByFilter(filter);
+
+                if (DRADELIN.Base.Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
+                {
+                    historyList = historyList.Where(x => x.FilialId != 78).ToList();
+                }
 
                 ReservedSumToEndDate = Convert.ToDouble(historyList.Sum(x => x.BaseSumReserved));
 
@@ -1375,9 +1380,14 @@ namespace DRADELIN.Common
                 // February for both bounds.
                 ReservedBeginDate = BeginDate.AddDays(-1);
 
-                filter = contractsHistoryFactory.GetFilter("", ReservedBeginDate, ReservedBeginDate, null, null, null);
+                filter = contractsHistoryFactory.GetFilter("", ReservedBeginDate, ReservedBeginDate, FilialId <= 0 ? null : new List<long>() { FilialId }, null, null);
 
                 historyList = contractsHistoryFactory.GetByFilter(filter);
+
+                if (DRADELIN.Base.Config.RegKey == "31913a04-23cf-487e-b9da-f974d8d498c1")
+                {
+                    historyList = historyList.Where(x => x.FilialId != 78).ToList();
+                }
 
                 ReservedSumToBeginDate = Convert.ToDouble(historyList.Sum(x => x.BaseSumReserved));
 
