@@ -166,7 +166,10 @@ namespace RennoLio
                         }
                         // The last payment's schedule is always read from its previous data, even
                         // when that operation is the current one.
-                        paymentGraphInfoLast = JsonConvert.DeserializeObject(json, typeof(PaymentGraphInfo), DRADELIN.Base.Config.JsonDateFormatSettings) as PaymentGraphInfo;
+                        if (!string.IsNullOrEmpty(json))
+                        {
+                            paymentGraphInfoLast = JsonConvert.DeserializeObject(json, typeof(PaymentGraphInfo), DRADELIN.Base.Config.JsonDateFormatSettings) as PaymentGraphInfo;
+                        }
                     }
 
                     modelNbki2Contract.ContractOpen = null;
