@@ -878,13 +878,14 @@ namespace DRADELIN.Common.Int
         public bool GetArgsNumbers(BaseDogovor dogovor, Operation operation, PrintArgs arg1, PrintArgs arg2, PrintArgs arg3, List<CalculationInfo> pays, out string error)
         {
             // Each category takes the first matching pay. calcRko covers both a bill and a
-            // penalty; the other two may be null, and their use below throws in the branches that
-            // need them.
+            // penalty, and calcRkos keeps all of them; the other two may be null, and their use
+            // below throws in the branches that need them.
             var calcPays = pays.Where(x => x.CategoryId == PaysStandartCategories.DogovorPercentPay).FirstOrDefault();
             var calcKo = pays.Where(x => x.CategoryId == PaysStandartCategories.DogovorBaseSummPay).FirstOrDefault();
-            // Both a bill and a penalty match this filter, but only the first of them becomes the
-            // cash line sent to the partner.
-            var calcRko = pays.Where(x => x.CategoryId == PaysStandartCategories.DogovorBill || x.CategoryId == PaysStandartCategories.DogovorPeny).FirstOrDefault();
+            // Both a bill and a penalty match this filter. A payout sends the first of them; a
+            // payment or closing sends each of them as its own cash line to the partner.
+            var calcRkos = pays.Where(x => x.CategoryId == PaysStandartCategories.DogovorBill || x.CategoryId == PaysStandartCategories.DogovorPeny).ToList();
+            var calcRko = calcRkos.FirstOrDefault();
 
             error = "";
             bool result = false;
@@ -920,12 +921,12 @@ namespace DRADELIN.Common.Int
                     {
                         orderParams.orderType = "pko";
 
-                        if (calcRko != null)
+                        foreach (var calc in calcRkos)
                         {
                             document = new MigomDocument();
                             document.type = "4";
-                            document.cashValue = calcRko.Sum.ToString();
-                            document.description = calcRko.MoneyDescription;
+                            document.cashValue = calc.Sum.ToString();
+                            document.description = calc.MoneyDescription;
                             orderParams.docs.Add(document);
                         }
 
@@ -941,12 +942,12 @@ namespace DRADELIN.Common.Int
                     {
                         orderParams.orderType = "pko";
 
-                        if (calcRko != null)
+                        foreach (var calc in calcRkos)
                         {
                             document = new MigomDocument();
                             document.type = "4";
-                            document.cashValue = calcRko.Sum.ToString();
-                            document.description = calcRko.MoneyDescription;
+                            document.cashValue = calc.Sum.ToString();
+                            document.description = calc.MoneyDescription;
                             orderParams.docs.Add(document);
                         }
 
