@@ -651,7 +651,7 @@ namespace DRADELIN.Common
                                 args1.Summ = Math.Abs(opSum);
                                 args1.Date = DateTime.Now.Date;
                                 args1.ClientId = di.ClientId;
-                                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, MoneyDirection.Out);
+                                args1.AdditionalParams = new PaymentItemsFactory().GetAccountNumbersForCategory(PaysStandartCategories.DogovorBaseSummPay, opSum < 0 ? MoneyDirection.Out : MoneyDirection.In);
                                 args1.PaymentCategories = PaysStandartCategories.DogovorBaseSummPay.ToString();
                                 args1.DogovorId = di.ID;
                                 args1.DogovorStringNumber = di.StringNumber;
