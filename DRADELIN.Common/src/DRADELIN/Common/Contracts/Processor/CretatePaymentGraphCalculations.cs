@@ -156,12 +156,12 @@ namespace DRADELIN.Common.Contracts.Processor
                             flag => _newGraph.FlagsList().Remove(flag));
                     }
 
-                    // Cash and cashless payments get different operation types and different debit
-                    // and credit values: cash uses 0 and 1, cashless uses 1 and 55.
-                    WorkpaperOperations.CreateSubTask(out _operation, bdItem.IsKassaPayment() ? OFSOperationTypes.OFSCategory : OFSOperationTypes.OFSCategoryCashless, accountDate, contractInfo,
-                        currentDogovorSum: contractInfo.ContractSum, debut: bdItem.IsKassaPayment() == true ? 0 : 1, credit: bdItem.IsKassaPayment() == true ? 1 : 55, filial: bdItem.DocFilial());
-                    // The flag follows the caller's source argument and not bdItem.IsKassaPayment,
-                    // so the two can differ.
+                    // Cash and cashless payments, by the caller's source, get different operation
+                    // types and different debit and credit values: cash uses 0 and 1, cashless uses
+                    // 1 and 55.
+                    WorkpaperOperations.CreateSubTask(out _operation, isKassa ? OFSOperationTypes.OFSCategory : OFSOperationTypes.OFSCategoryCashless, accountDate, contractInfo,
+                        currentDogovorSum: contractInfo.ContractSum, debut: isKassa == true ? 0 : 1, credit: isKassa == true ? 1 : 55, filial: bdItem.DocFilial());
+                    // The flag follows the same source argument as the operation type above.
                     _operation.NeedKassaProcessing = isKassa; 
                     _operation.Specify();   
 
