@@ -932,11 +932,10 @@ namespace RennoLio
                                         long percent2 = CommonTools.GetLong(Config.SalonSaledZalogProfitSummValue, false);
                                         if (percent2 > 0)
                                         {
-                                            // Type "2" multiplies the remaining debt, rounded to a
-                                            // whole number, by the configured value. The product
-                                            // is not divided by 100, so a remaining debt of 1000
-                                            // with a value of 5 gives 5000.
-                                            result3 = (decimal)(Convert.ToInt64(Math.Round(EndPaymentsSumm, 2)) * percent2);//Остаток долга x на (%)
+                                            // Type "2" gives the loan the configured percentage of
+                                            // the remaining debt, rounded to a whole number. For
+                                            // example, 5% of a remaining debt of 1000 gives 50.
+                                            result3 = (decimal)(Convert.ToInt64(Math.Round(EndPaymentsSumm, 2)) * percent2) / 100;//Остаток долга x на (%)
                                             result2 = result - result3;
                                         }
                                         break;
