@@ -106,6 +106,10 @@ namespace Back.Tests.Images
             var images = Uploader.Upload("7", "car", "42", new[] { first, second }, out errorFiles);
 
             Assert.Empty(errorFiles);
+            // The upload has let go of its files.
+            using (new FileStream(first, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+            {
+            }
             Assert.Equal(2, images.Count);
             Assert.All(images, i => Assert.StartsWith(_url + "images/7/car/42/", i.Url));
 
@@ -150,20 +154,6 @@ namespace Back.Tests.Images
 
             Assert.Empty(images);
             Assert.Equal(new[] { picture }, errorFiles);
-        }
-
-        [Fact]
-        public void UploadedFileIsNoLongerHeldOpen()
-        {
-            string picture = Picture("held.png", 64, 48);
-
-            string[] errorFiles;
-            Uploader.Upload("7", "car", "45", new[] { picture }, out errorFiles);
-
-            Assert.Empty(errorFiles);
-            using (new FileStream(picture, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
-            {
-            }
         }
 
         [Fact]
